@@ -1,0 +1,11 @@
+namespace Telmetra.StarDynasties.Engine
+{
+    /// <summary>
+    /// Sex used by portraits and characters.
+    /// </summary>
+    public enum BiologicalSex
+    {
+        Male,
+        Female,
+    }
+}

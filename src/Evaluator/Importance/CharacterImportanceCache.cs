@@ -1,0 +1,45 @@
+using Telmetra.StarDynasties.Engine.DomainComponentModel;
+using Telmetra.StarDynasties.Engine.Simulation.Evaluation;
+
+namespace Telmetra.StarDynasties.Engine.Evaluator.Importance
+{
+    /// <summary>
+    /// Experimental
+    /// </summary>
+    [AttachOnCreate(typeof(Character))]
+    internal class CharacterImportanceCache : CharacterComponent, IPostTickEventHandler
+    {
+        /// <summary>
+        /// The cached level is valid for one tick and is recomputed on the first read after
+        /// PostTickEvent.
+        /// </summary>
+        private bool IsCacheValid;
+        private ImportanceLevel CachedImportanceLevel;
+
+        public ImportanceLevel ImportanceLevel
+        {
+            get
+            {
+                if (!IsCacheValid)
+                {
+                    RecalculateCache();
+                }
+
+                return CachedImportanceLevel;
+            }
+        }
+
+        public void PostTickEvent()
+        {
+            // Invalidates the value after every tick so a character's importance never lags more
+            // than one tick behind.
+            IsCacheValid = false;
+        }
+
+        private void RecalculateCache()
+        {
+            CachedImportanceLevel = Game.Events.ImportanceCalculator.Calculate(Character, true);
+            IsCacheValid = true;
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using Telmetra.StarDynasties.Engine.ChildrenSys;
+using Telmetra.StarDynasties.Engine.Creator.Story.Context.Core;
+using Telmetra.StarDynasties.Engine.Creator.Story.Context.Elements;
+using Telmetra.StarDynasties.Engine.Creator.Story.Filter;
+
+namespace Telmetra.StarDynasties.Engine.Simulation.ChildrenSys.Creator.Filters
+{
+	class CanNextChildPermitBeRevokedFilter : Filter<Character>
+	{
+		ChildrenDom ChildrenDom;
+
+		protected override void OnRefsUpdated()
+		{
+			base.OnRefsUpdated();
+			ChildrenDom = Game?.Domains.Get<ChildrenDom>();
+		}
+
+		public override bool PassesFilter(Character character) => 
+			ChildrenDom.RevokeNextChildPermit.CanNextChildPermitBeRevoked(character);
+
+		public override string GetDescriptionScript() => "possessing a revokable permit to have a child";
+	}
+}

@@ -1,0 +1,22 @@
+using Telmetra.StarDynasties.Engine.ChildrenSys;
+using Telmetra.StarDynasties.Engine.Creator.Story.Context.Core;
+using Telmetra.StarDynasties.Engine.Creator.Story.Context.Elements;
+using Telmetra.StarDynasties.Engine.Creator.Story.Filter;
+
+namespace Telmetra.StarDynasties.Engine.Simulation.ChildrenSys.Creator.Filters
+{
+	class CanResolveToStopHavingChildrenFilter : Filter<Character>
+	{
+		ChildrenDom ChildrenDom;
+
+		protected override void OnRefsUpdated()
+		{
+			base.OnRefsUpdated();
+			ChildrenDom = Game?.Domains.Get<ChildrenDom>();
+		}
+
+		public override bool PassesFilter(Character character) => ChildrenDom.CanResolveToStopHavingChildren(character);
+
+		public override string GetDescriptionScript() => "trying to have a child with their spouse";
+	}
+}

@@ -1,0 +1,9 @@
+namespace Telmetra.StarDynasties.Engine.Simulation.ChildrenSys.Events
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    class EventStep
+    {
+    }
+}

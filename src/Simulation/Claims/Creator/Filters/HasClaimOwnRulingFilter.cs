@@ -1,0 +1,65 @@
+using Telmetra.StarDynasties.Engine.Claims;
+using Telmetra.StarDynasties.Engine.Creator.Story.Filter;
+using Telmetra.StarDynasties.Engine.Simulation.Claims.Components;
+
+namespace Telmetra.StarDynasties.Engine.Simulation.Claims.Creator.Filters
+{
+    /// <summary>
+    /// Base for filters testing a ruler's claim on their own faction; each subclass fixes the exact
+    /// strength required.
+    /// </summary>
+    internal abstract class HasClaimOwnRulingFilter : Filter<Character>
+    {
+        protected abstract ClaimStrength Strength { get; }
+
+        public override bool PassesFilter(Character character)
+        {
+            if (character != null)
+            {
+                // Non-rulers always fail, so the None variant matches only rulers lacking such a
+                // claim.
+                if (character.IsRuler())
+                {
+                    CharacterClaims characterClaims = character.Get<CharacterClaims>();
+                    if (characterClaims != null)
+                    {
+                        // This reads the leading claim on the ruler's faction, the same call the
+                        // duke filters make, and not a ruling claim on a system.
+                        return characterClaims.GetLeadingClaimStrength(character.GetFaction()) == this.Strength;
+                    }
+                }
+            }
+            return false;
+        }
+    }
+
+    internal class IsBaronUpstart : HasClaimOwnRulingFilter
+    {
+        protected override ClaimStrength Strength => ClaimStrength.None;
+
+        public override string GetDescriptionScript()
+        {
+            return "an upstart baron";
+        }
+    }
+
+    internal class IsBaronCredible : HasClaimOwnRulingFilter
+    {
+        protected override ClaimStrength Strength => ClaimStrength.Weak;
+
+        public override string GetDescriptionScript()
+        {
+            return "a credible baron";
+        }
+    }
+
+    internal class IsBaronRightful : HasClaimOwnRulingFilter
+    {
+        protected override ClaimStrength Strength => ClaimStrength.Strong;
+
+        public override string GetDescriptionScript()
+        {
+            return "a rightful baron";
+        }
+    }
+}

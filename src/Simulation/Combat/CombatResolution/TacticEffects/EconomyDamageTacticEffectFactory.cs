@@ -1,0 +1,30 @@
+using System;
+using System.Collections.Generic;
+
+namespace Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution.TacticEffects
+{
+	internal class EconomyDamageTacticEffectFactory : TacticEffectFactory
+	{
+		public EconomyDamageTacticEffectFactory(Game game)
+			: base(game, "EconomyDamage")
+		{
+		}
+
+		/// <summary>
+		/// An empty list or unparsable first entry gives value 0.
+		/// </summary>
+		public override ITacticEffect Create(Tactic tactic, TacticEffectType effectType, IList<string> paramList)
+		{
+			float v;
+			if (paramList.Count == 0)
+			{
+				v = 0f;
+			}
+			else
+			{
+				Single.TryParse(paramList[0], out v);
+			}
+			return new EconomyDamageTacticEffect(Game, tactic, effectType, v);
+		}
+	}
+}

@@ -1,0 +1,33 @@
+using System;
+using System.Collections.Generic;
+
+namespace Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution.TacticEffects
+{
+	/// <summary>
+	/// Registered under "EnemyCommanderDeath" but builds a CommanderDeathTacticEffect.
+	/// </summary>
+	internal class EnemyCommanderDeathTacticEffectFactory : TacticEffectFactory
+	{
+		public EnemyCommanderDeathTacticEffectFactory(Game game)
+			: base(game, "EnemyCommanderDeath")
+		{
+		}
+
+		/// <summary>
+		/// An empty list or unparsable first entry gives value 0.
+		/// </summary>
+		public override ITacticEffect Create(Tactic tactic, TacticEffectType effectType, IList<string> paramList)
+		{
+			float v;
+			if (paramList.Count == 0)
+			{
+				v = 0f;
+			}
+			else
+			{
+				Single.TryParse(paramList[0], out v);
+			}
+			return new CommanderDeathTacticEffect(Game, tactic, effectType, v);
+		}
+	}
+}

@@ -1,0 +1,31 @@
+using System;
+using System.Collections.Generic;
+
+namespace Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution.TacticEffects
+{
+	internal class HonorTacticEffectFactory : TacticEffectFactory
+	{
+		public HonorTacticEffectFactory(Game game)
+			: base(game, "Honor")
+		{
+		}
+
+		/// <summary>
+		/// An empty list or unparsable first entry gives value 0.
+		/// </summary>
+		public override ITacticEffect Create(Tactic tactic, TacticEffectType effectType, IList<string> paramList)
+		{
+			float v;
+			if (paramList.Count == 0)
+			{
+				v = 0f;
+			}
+			else
+			{
+				Single.TryParse(paramList[0], out v);
+			}
+
+			return new HonorTacticEffect(Game, tactic, effectType, v);
+		}
+	}
+}

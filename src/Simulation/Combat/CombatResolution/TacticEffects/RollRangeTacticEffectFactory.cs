@@ -1,0 +1,30 @@
+using System;
+using System.Collections.Generic;
+
+namespace Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution.TacticEffects
+{
+	internal class RollRangeTacticEffectFactory : TacticEffectFactory
+	{
+		public RollRangeTacticEffectFactory(Game game)
+			: base(game, "RollRange")
+		{
+		}
+
+		/// <summary>
+		/// An empty list or unparsable first entry gives value 0.
+		/// </summary>
+		public override ITacticEffect Create(Tactic tactic, TacticEffectType effectType, IList<string> paramList)
+		{
+			float v;
+			if (paramList.Count == 0)
+			{
+				v = 0f;
+			}
+			else
+			{
+				Single.TryParse(paramList[0], out v);
+			}
+			return new RollRangeTacticEffect(Game, tactic, effectType, v);
+		}
+	}
+}

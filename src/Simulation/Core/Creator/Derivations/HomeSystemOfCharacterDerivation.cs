@@ -1,0 +1,24 @@
+using Telmetra.StarDynasties.Engine.Creator.Story;
+using Telmetra.StarDynasties.Engine.Creator.Story.Context;
+using Telmetra.StarDynasties.Engine.Creator.Story.Context.Elements;
+using Telmetra.StarDynasties.Engine.Creator.Story.Context.Tags;
+
+namespace Telmetra.StarDynasties.Engine.Simulation.Core.Creator.Derivations
+{
+    class HomeSystemOfCharacterDerivation : Derivation<StarSystem, Character>
+    {
+        /// <summary>
+        /// Adds the home system even if it is null; no check is made on the character or the
+        /// result.
+        /// </summary>
+        protected override void Derive(Character character)
+        {
+            AddDerived(character.GetHomeSystem());
+        }
+
+        protected override string GetLogicalMultiplesScriptPrefixRevised()
+        {
+            return Parameters.GetString("Prediction.Derivation.HomeSystemOfCharacter", true, null);
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using Telmetra.StarDynasties.Engine.Creator.Story.Effects;
+using Telmetra.StarDynasties.Engine.Simulation.Core.Components;
+
+namespace Telmetra.StarDynasties.Engine.Simulation.Core.Creator.Effects
+{
+    internal class DoWinTheGameEffect : StoryNodeEffect
+    {
+        /// <summary>
+        /// Ends the game immediately and takes no part of the update or decision into account.
+        /// </summary>
+        public override void Do(EventUpdate update, Decision decision)
+        {
+            Game.Galaxy.Get<VictoryTracker>().WinTheGame();
+        }
+
+        public override string GetDescriptionScriptRevised()
+        {
+            return Parameters.GetString("Prediction.Effect.DoWinTheGame", true, null);
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using Telmetra.StarDynasties.Engine.EconomySys;
+using Telmetra.StarDynasties.Engine.Simulation.Politics.RulesSys;
+using Telmetra.StarDynasties.Engine.UI;
+using Telmetra.StarDynasties.Engine.UI.WindowsForms;
+
+namespace Telmetra.StarDynasties.Engine.Simulation.EconomySys
+{
+    internal class PowerhouseStartingTrait : StartingTrait
+    {
+        /// <summary>
+        /// Excluded with the recovering trait since both set home infrastructure.
+        /// </summary>
+        public PowerhouseStartingTrait() : base("Economy.PowerhouseStartingTrait", 3)
+        {
+            AddIncombatibleType(typeof(RecoveringStartingTrait));
+        }
+
+        public override void Apply(Game game)
+        {
+            // Sets home infrastructure to 10 outright, replacing any starting value.
+            game.PlayerHouse.HomeSystem.Get<StarEconomy>().SetInfrastructureLevel(10);
+        }
+    }
+}

@@ -1,0 +1,50 @@
+using System;
+using System.Collections.Generic;
+using JetBrains.Annotations;
+using Telmetra.StarDynasties.Engine.OpinionSys;
+using Telmetra.StarDynasties.Engine.Persistence;
+using Telmetra.StarDynasties.Engine.Simulation.States;
+using Telmetra.StarDynasties.Engine.Text;
+
+namespace Telmetra.StarDynasties.Engine.Simulation.Flags
+{
+    /// <summary>
+    /// Named saveable state on an entity; it must be disposed when removed.
+    /// </summary>
+    internal interface IEntityFlag : IEntityState, IPersistable, IDisposable
+    {
+        [PublicAPI]
+        [NotNull]
+        string Name { get; }
+
+        [PublicAPI]
+        bool IsVisible { get; }
+
+        /// <summary>
+        /// True once the flag has ended.
+        /// </summary>
+        [Pure]
+        bool IsFinished { get; }
+
+        /// <summary>
+        /// Effects the flag brings while it is active.
+        /// </summary>
+        [UsedImplicitly]
+        IList<IFlagEffect> FlagEffectList { get; }
+    }
+
+    /// <summary>
+    /// One effect of a flag; Added and Removed are called as the flag comes and goes.
+    /// </summary>
+    internal interface IFlagEffect : IPersistable
+    {
+        [Pure]
+        LazyText GetDescription();
+
+        /// <summary>
+        /// Added and Removed should happen in pairs so that nothing is applied twice.
+        /// </summary>
+        void Added();
+        void Removed();
+    }
+}

@@ -1,0 +1,28 @@
+using Telmetra.StarDynasties.Engine.Creator.Story;
+using Telmetra.StarDynasties.Engine.Creator.Story.Elements.Pooling;
+using Telmetra.StarDynasties.Engine.Creator.Story.Filter;
+using Telmetra.StarDynasties.Engine.Simulation.Conducting;
+using Telmetra.StarDynasties.Engine.Simulation.Core;
+using Telmetra.StarDynasties.Engine.Simulation.PathSys;
+using Telmetra.StarDynasties.Engine.Simulation.Personal;
+using Telmetra.StarDynasties.Engine.Utility;
+
+namespace Telmetra.StarDynasties.Engine.Simulation.Personal.Creator
+{
+	/// <summary>
+	/// Story-generator filter that passes only characters that CharacterExtensions counts as
+	/// adults.
+	/// </summary>
+	internal class IsAdultFilter : Filter<Character>
+	{
+		public override bool PassesFilter(Character character)
+		{
+			return CharacterExtensions.IsAdult(character);
+		}
+
+		public override string GetDescriptionScript()
+		{
+			return "an adult";
+		}
+	}
+}

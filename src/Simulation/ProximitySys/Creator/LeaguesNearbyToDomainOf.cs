@@ -1,0 +1,11 @@
+using Telmetra.StarDynasties.Engine.Simulation.History;
+
+namespace Telmetra.StarDynasties.Engine.Simulation.ProximitySys.Creator
+{
+    /// <summary>
+    /// Generic proximity node bound to a house's domain.
+    /// </summary>
+    class LeaguesNearbyToDomainOf : LeaguesNearbyTo<House>
+    {
+    }
+}

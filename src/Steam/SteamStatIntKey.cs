@@ -1,0 +1,10 @@
+namespace Telmetra.StarDynasties.Engine.Steam
+{
+  public enum SteamStatIntKey
+	{
+    /// <summary>
+    /// Int stats use a separate key enum, so bool and int keys cannot be mixed up in calls.
+    /// </summary>
+    Testing_Int
+	}
+}

@@ -1,0 +1,11 @@
+using Telmetra.StarDynasties.Engine.Text;
+using Telmetra.StarDynasties.Engine.Utility;
+
+namespace Telmetra.StarDynasties.Engine.UI.Interfaces
+{
+  public interface IImageController : IControlController
+  {
+    void SetImage(IImage image);
+    void SetColor(RGBColor color);
+  }
+}

@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using Telmetra.StarDynasties.Engine.Entities;
-using Telmetra.StarDynasties.Engine.Events;
 using Telmetra.StarDynasties.Engine.Simulation;
 using Telmetra.StarDynasties.Engine.Simulation.Politics;
 using Telmetra.StarDynasties.Engine.Simulation.Roles;

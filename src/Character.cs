@@ -1,6 +1,5 @@
 namespace Telmetra.StarDynasties.Engine
 {
-    using Components;
     using Data.Entities;
     using DiplomacySys;
     using DomainComponentModel;
@@ -9,7 +8,6 @@ namespace Telmetra.StarDynasties.Engine
     using Persistence;
     using Relationships;
     using Simulation.Core;
-    using Simulation.Needs.Reactions;
     using Simulation.Politics;
     using Simulation.Roles;
     using System;

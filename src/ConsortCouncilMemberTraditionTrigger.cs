@@ -4,9 +4,7 @@ namespace Telmetra.StarDynasties.Engine
     using Telmetra.StarDynasties.Engine.DomainComponentModel;
     using Telmetra.StarDynasties.Engine.HealthSys;
     using Telmetra.StarDynasties.Engine.Persistence;
-    using Telmetra.StarDynasties.Engine.Simulation.Constitutions.Stability;
     using Telmetra.StarDynasties.Engine.Simulation.Politics;
-    using Telmetra.StarDynasties.Engine.Simulation.Relationships.HouseComponent;
     using System.Collections.Generic;
     using System.Reflection;
 

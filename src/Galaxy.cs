@@ -3,18 +3,10 @@ using Telmetra.StarDynasties.Engine.Data.Entities;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
 using Telmetra.StarDynasties.Engine.Persistence;
-using Telmetra.StarDynasties.Engine.Simulation.MasterSimulation;
 using Telmetra.StarDynasties.Engine.Simulation.Roles;
-using Telmetra.StarDynasties.Engine.Simulation.Space;
 using Telmetra.StarDynasties.Engine.Text;
-using Telmetra.StarDynasties.Engine.Timeline;
 using Telmetra.StarDynasties.Engine.Utility;
-using Telmetra.StarDynasties.Engine.Subscription.Events;
-using Telmetra.StarDynasties.Engine.Simulation.Space.Events;
-using Telmetra.StarDynasties.Engine.Simulation.Character;
-using Telmetra.StarDynasties.Engine.Simulation.Space.Tasks;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
-using Telmetra.StarDynasties.Engine.Subscription;
 using Telmetra.StarDynasties.Engine.Views;
 
 namespace Telmetra.StarDynasties.Engine

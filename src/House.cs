@@ -3,7 +3,6 @@ using Telmetra.StarDynasties.Engine.Memory.Collections;
 using Telmetra.StarDynasties.Engine.Persistence;
 using Telmetra.StarDynasties.Engine.Simulation.Roles;
 using Telmetra.StarDynasties.Engine.Text;
-using Telmetra.StarDynasties.Engine.Timeline;
 using Telmetra.StarDynasties.Engine.Views;
 using System;
 using System.Collections.Generic;

@@ -2,19 +2,15 @@ using log4net;
 
 using Telmetra.StarDynasties.Engine.Data.Entities;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
-using Telmetra.StarDynasties.Engine.Goals;
 using Telmetra.StarDynasties.Engine.Memory;
-using Telmetra.StarDynasties.Engine.Opinion;
 using Telmetra.StarDynasties.Engine.Persistence;
 using Telmetra.StarDynasties.Engine.Relationships.Contact;
 using Telmetra.StarDynasties.Engine.Simulation;
 using Telmetra.StarDynasties.Engine.Simulation.Roles;
 using Telmetra.StarDynasties.Engine.SocialRank;
-using Telmetra.StarDynasties.Engine.Spells;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.UI;
 using Telmetra.StarDynasties.Engine.Utility;
-using Telmetra.StarDynasties.Engine.Utility.Extensions;
 
 namespace Telmetra.StarDynasties.Engine
 {

@@ -1,6 +1,5 @@
 using log4net;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
-using Telmetra.StarDynasties.Engine.DomainModel;
 using Telmetra.StarDynasties.Engine.Memory;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
 using Telmetra.StarDynasties.Engine.Persistence;

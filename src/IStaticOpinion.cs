@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using Telmetra.StarDynasties.Engine.Opinion.Custom.Scalar;
 using Telmetra.StarDynasties.Engine.Relationships.Contact;
 using Telmetra.StarDynasties.Engine.Simulation.Emotion;
 using Telmetra.StarDynasties.Engine.Text;

@@ -8,7 +8,6 @@ namespace Telmetra.StarDynasties.Engine {
   using Telmetra.StarDynasties.Engine.Memory.Collections;
   using Telmetra.StarDynasties.Engine.Politics.AI;
   using Telmetra.StarDynasties.Engine.Roles.AI;
-  using Telmetra.StarDynasties.Engine.Simulation.ComponentSystem;
   using Telmetra.StarDynasties.Engine.Simulation.Core;
   using Telmetra.StarDynasties.Engine.Simulation.Gatherings;
   using Telmetra.StarDynasties.Engine.Simulation.Inheritance.Components;

@@ -25,7 +25,7 @@ namespace Telmetra.StarDynasties.Engine
             ParametersRequested = new HashSet<string>();
             // Path is relative to the working directory; a missing folder makes the static
             // constructor throw, and Parameters is then unusable.
-            string[] csvFilenames = Directory.GetFiles("config\\", "*.csv");
+            string[] csvFilenames = Directory.GetFiles("config/", "*.csv");
             foreach (string filename in csvFilenames)
             {
                 LoadCSVFile(filename);

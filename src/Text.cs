@@ -4,22 +4,14 @@ using System.Linq;
 using Telmetra.StarDynasties.Engine.AI.CalculationTree;
 using Telmetra.StarDynasties.Engine.AI.ActionTree;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
-using Telmetra.StarDynasties.Engine.Simulation.Values;
-using Telmetra.StarDynasties.Engine.Simulation.World;
 using Telmetra.StarDynasties.Engine.Simulation.SocialStatus;
-using Telmetra.StarDynasties.Engine.Simulation.Personality;
 using Telmetra.StarDynasties.Engine.Simulation.Morality;
-using Telmetra.StarDynasties.Engine.Simulation.Relationship;
-using Telmetra.StarDynasties.Engine.Parsing;
-using Telmetra.StarDynasties.Engine.Metalogic;
-using Telmetra.StarDynasties.Engine.Serialization;
 using Metadata = Telmetra.StarDynasties.Engine.DomainComponentModel.Metadata;
 using SystemTimer = System.Timers.Timer;
 using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.AI;
 using Telmetra.StarDynasties.Engine.UI;
-using Telmetra.StarDynasties.Engine.Simulation.Activities;
 using Telmetra.StarDynasties.Engine.Utility;
 
 namespace Telmetra.StarDynasties.Engine

@@ -1,5 +1,3 @@
-using Telmetra.StarDynasties.Engine.Assets.ModifierAssets;
-using Telmetra.StarDynasties.Engine.Assets.ModifierAssets.SimulationModifiers;
 using Telmetra.StarDynasties.Engine.Simulation.Traits;
 using Telmetra.StarDynasties.Engine.Text;
 

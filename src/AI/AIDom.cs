@@ -11,7 +11,6 @@ using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Utility;
 using Telmetra.StarDynasties.Engine.Views;
-using Telmetra.StarDynasties.Engine.Views.CharacterView;
 using System;
 using System.Collections.Generic;
 using System.Linq;

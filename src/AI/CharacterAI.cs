@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using Telmetra.StarDynasties.Engine.AI.ActionTree;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
-using Telmetra.StarDynasties.Engine.Extensions;
-using Telmetra.StarDynasties.Engine.Utility.Collections;
 using log4net;
 
 namespace Telmetra.StarDynasties.Engine.AI

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using Telmetra.StarDynasties.Engine.AI.ActionTree;
 using Telmetra.StarDynasties.Engine.AI.CalculationTree;
-using Telmetra.StarDynasties.Engine.Utility.Extensions;
 
 namespace Telmetra.StarDynasties.Engine.AI
 {

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Telmetra.StarDynasties.Engine.Actions;
-using Telmetra.StarDynasties.Engine.AI.Debug;
 using Telmetra.StarDynasties.Engine.Diagnostics;
 using Telmetra.StarDynasties.Engine.Evaluator;
-using Telmetra.StarDynasties.Engine.Extensions;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Utility;
 

@@ -1,5 +1,4 @@
 using Telmetra.StarDynasties.Engine.Persistence;
-using Telmetra.StarDynasties.Engine.Simulation.Actors.Components;
 using Telmetra.StarDynasties.Engine.Utility;
 using System.Collections.Generic;
 using System.Linq;

@@ -6,7 +6,6 @@ using Telmetra.StarDynasties.Engine.Simulation.ArrestDom;
 using Telmetra.StarDynasties.Engine.Simulation.Claims;
 using Telmetra.StarDynasties.Engine.Simulation.Claims.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Claims.Components;
-using Telmetra.StarDynasties.Engine.Simulation.Common;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Kinship.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Marriage.AI;

@@ -13,7 +13,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.Simulation.Core.AI;
-using Telmetra.StarDynasties.Engine.Simulation.Core.Gender.AI;
 
 namespace Telmetra.StarDynasties.Engine.ChildrenSys
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using Telmetra.StarDynasties.Engine.AI.CalculationTree;
-using Telmetra.StarDynasties.Engine.Simulation.Civitas;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 
 namespace Telmetra.StarDynasties.Engine.ChildrenSys

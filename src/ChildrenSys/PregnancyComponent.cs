@@ -8,7 +8,6 @@ using Telmetra.StarDynasties.Engine.Evaluator;
 using Telmetra.StarDynasties.Engine.HealthSys;
 using Telmetra.StarDynasties.Engine.Inheritance;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
-using Telmetra.StarDynasties.Engine.Memory.TypeManagement;
 using Telmetra.StarDynasties.Engine.Persistence;
 using Telmetra.StarDynasties.Engine.RevisedTutorial;
 using Telmetra.StarDynasties.Engine.Simulation.AdvisorTutorial;
@@ -25,7 +24,6 @@ using Telmetra.StarDynasties.Engine.Utility;
 using Telmetra.StarDynasties.Engine.RomanceSys;
 using Telmetra.StarDynasties.Engine.Simulation.ChildrenSys;
 using Telmetra.StarDynasties.Engine.Simulation.ChildrenSys.Creator;
-using Telmetra.StarDynasties.Engine.Simulation.ChildrenSys.UnpermittedChild;
 
 namespace Telmetra.StarDynasties.Engine.ChildrenSys
 {

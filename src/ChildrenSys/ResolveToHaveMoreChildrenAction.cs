@@ -1,6 +1,4 @@
 using Telmetra.StarDynasties.Engine.Actions;
-using Telmetra.StarDynasties.Engine.Commands;
-using Telmetra.StarDynasties.Engine.Commands.CommandConsole;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.RevisedTutorial;
 using Telmetra.StarDynasties.Engine.Text;

@@ -1,9 +1,6 @@
 using Telmetra.StarDynasties.Engine.Actions;
-using Telmetra.StarDynasties.Engine.Commands;
-using Telmetra.StarDynasties.Engine.Commands.CommandConsole;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.RevisedTutorial;
-using Telmetra.StarDynasties.Engine.Simulation.Claims.Verdicts;
 using Telmetra.StarDynasties.Engine.Text;
 
 

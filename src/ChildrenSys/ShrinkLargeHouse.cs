@@ -5,7 +5,6 @@ using Telmetra.StarDynasties.Engine.AI.ActionTree;
 using Telmetra.StarDynasties.Engine.AI.CalculationTree;
 using Telmetra.StarDynasties.Engine.Simulation;
 using Telmetra.StarDynasties.Engine.Simulation.ArrestDom;
-using Telmetra.StarDynasties.Engine.Simulation.Civitas;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Kinship;
 using Telmetra.StarDynasties.Engine.Simulation.Kinship.AI;

@@ -5,8 +5,6 @@ using Telmetra.StarDynasties.Engine.Persistence;
 
 using System.Xml;
 using System.Linq;
-using Telmetra.StarDynasties.Engine.DataPools;
-using Telmetra.StarDynasties.Engine.Engine.DataPools;
 using Telmetra.StarDynasties.Engine.Memory;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
 using Telmetra.StarDynasties.Engine.Utility;

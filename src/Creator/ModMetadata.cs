@@ -1,5 +1,4 @@
 using System;
-using Telmetra.StarDynasties.Engine.IO;
 using Telmetra.StarDynasties.Engine.Persistence;
 
 namespace Telmetra.StarDynasties.Engine.Creator

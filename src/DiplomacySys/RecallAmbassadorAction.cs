@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.Text;
-using Telmetra.StarDynasties.Engine.Utils;
 
 namespace Telmetra.StarDynasties.Engine.DiplomacySys
 {

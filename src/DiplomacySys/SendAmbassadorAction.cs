@@ -1,6 +1,5 @@
 using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.Text;
-using Telmetra.StarDynasties.Engine.Utils;
 
 namespace Telmetra.StarDynasties.Engine.DiplomacySys
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Telmetra.StarDynasties.Engine.Controllers;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
 using Telmetra.StarDynasties.Engine.Persistence;
 using Telmetra.StarDynasties.Engine.Utility;

@@ -2,7 +2,6 @@ using System.Linq;
 using Telmetra.StarDynasties.Engine.AI.ActionTree;
 using Telmetra.StarDynasties.Engine.AI.CalculationTree;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
-using Telmetra.StarDynasties.Engine.Simulation.Diplomacy.AI;
 using Telmetra.StarDynasties.Engine.Simulation.EconomySys.MoneyPrudency;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Relationships.AI;

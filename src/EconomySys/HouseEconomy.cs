@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.Diagnostics;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
-using Telmetra.StarDynasties.Engine.Flags;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
 using Telmetra.StarDynasties.Engine.Persistence;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
@@ -16,7 +15,6 @@ using Telmetra.StarDynasties.Engine.Simulation.OpinionSys.FlagEffects;
 using Telmetra.StarDynasties.Engine.Simulation.Politics;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Utility;
-using Telmetra.StarDynasties.Engine.Utility.Sorting;
 using log4net;
 
 namespace Telmetra.StarDynasties.Engine.EconomySys {

@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
-using Telmetra.StarDynasties.Engine.Simulation.Characters.CharacterActions;
 using Telmetra.StarDynasties.Engine.Simulation.Claims.Panels;
 using Telmetra.StarDynasties.Engine.Text;
-using Telmetra.StarDynasties.Engine.Text.Hierarchy;
 using Telmetra.StarDynasties.Engine.Simulation.Claims;
 
 namespace Telmetra.StarDynasties.Engine.EconomySys

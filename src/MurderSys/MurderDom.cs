@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.AI.CalculationTree;
-using Telmetra.StarDynasties.Engine.Core;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.HealthSys;
 using Telmetra.StarDynasties.Engine.Roles;

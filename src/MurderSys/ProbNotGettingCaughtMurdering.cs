@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Telmetra.StarDynasties.Engine.AI.CalculationTree;
-using Telmetra.StarDynasties.Engine.Parameters.Simulation;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.SecuritySys;
 using Character = Telmetra.StarDynasties.Engine.Simulation.Core.Character;

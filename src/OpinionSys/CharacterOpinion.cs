@@ -8,7 +8,6 @@ using Telmetra.StarDynasties.Engine.Diagnostics;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
 using Telmetra.StarDynasties.Engine.Persistence;
 using Telmetra.StarDynasties.Engine.Simulation.Core.Events;
-using Telmetra.StarDynasties.Engine.Simulation.DomainModel.Stats;
 using Telmetra.StarDynasties.Engine.Simulation.Emotion;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Utility;

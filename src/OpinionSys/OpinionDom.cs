@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
-using Telmetra.StarDynasties.Engine.Parameters;
-using Telmetra.StarDynasties.Engine.Relationships.Opinion;
 using Telmetra.StarDynasties.Engine.Simulation.OpinionSys;
 using Telmetra.StarDynasties.Engine.Simulation.OpinionSys.FlagEffects;
 using Telmetra.StarDynasties.Engine.Simulation.OpinionSys.Negotiation;

@@ -4,7 +4,6 @@ using Telmetra.StarDynasties.Engine.Simulation.Diplomacy;
 using Telmetra.StarDynasties.Engine.Simulation.Morality.Charging;
 using Telmetra.StarDynasties.Engine.Simulation.Negotiation;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Negotiation.Negotiables;
-using Telmetra.StarDynasties.Engine.Simulation.Positions;
 using Telmetra.StarDynasties.Engine.Simulation.ProximitySys;
 using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment;
 using Telmetra.StarDynasties.Engine.Simulation.Claims;

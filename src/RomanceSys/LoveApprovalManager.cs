@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Telmetra.StarDynasties.Engine.Constants;
 using Telmetra.StarDynasties.Engine.Relationships.Contact;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Simulation.Emotion;

@@ -6,7 +6,6 @@ using Telmetra.StarDynasties.Engine.Persistence;
 using Telmetra.StarDynasties.Engine.Relationships.Contact;
 using Telmetra.StarDynasties.Engine.Simulation.Emotion;
 using Telmetra.StarDynasties.Engine.Text;
-using Telmetra.StarDynasties.Engine.Text.Categories;
 using Telmetra.StarDynasties.Engine.Utility;
 
 namespace Telmetra.StarDynasties.Engine.RomanceSys

@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using Telmetra.StarDynasties.Engine.Core.Factions;
-using Telmetra.StarDynasties.Engine.DataModel;
 using Telmetra.StarDynasties.Engine.Diagnostics;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Memory.Collections;

@@ -1,4 +1,3 @@
-using Telmetra.StarDynasties.Engine.Types;
 
 namespace Telmetra.StarDynasties.Engine.Text
 {

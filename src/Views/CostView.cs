@@ -1,7 +1,6 @@
 using System.Linq;
 using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.Diagnostics;
-using Telmetra.StarDynasties.Engine.Language.Parsing.Rules;
 using Telmetra.StarDynasties.Engine.Simulation.Politics;
 using Telmetra.StarDynasties.Engine.Simulation.SocialStatus;
 using Telmetra.StarDynasties.Engine.Suggestions;

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Telmetra.StarDynasties.Engine.Diagnostics;
-using Telmetra.StarDynasties.Engine.Exceptions;
 using Telmetra.StarDynasties.Engine.Inheritance;
-using Telmetra.StarDynasties.Engine.Language.Parsing;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Politics;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Components;

@@ -4,7 +4,6 @@ namespace Telmetra.StarDynasties.Engine.Views {
 
 	using DomainComponentModel;
 	using EconomySys;
-	using Telmetra.StarDynasties.Diagnostics;
 	using Telmetra.StarDynasties.Engine;
 	using Telmetra.StarDynasties.Engine.ChildrenSys;
 	using Telmetra.StarDynasties.Engine.Data;
@@ -13,9 +12,6 @@ namespace Telmetra.StarDynasties.Engine.Views {
 	using Telmetra.StarDynasties.Engine.Inheritance;
 	using Telmetra.StarDynasties.Engine.Simulation;
 	using Telmetra.StarDynasties.Engine.Simulation.Core;
-	using Telmetra.StarDynasties.Engine.Simulation.Core.Entities;
-	using Telmetra.StarDynasties.Engine.Simulation.Decay;
-	using Telmetra.StarDynasties.Engine.Simulation.Events;
 	using Telmetra.StarDynasties.Engine.Simulation.Military;
 	using Telmetra.StarDynasties.Engine.Simulation.Military.Components;
 	using Telmetra.StarDynasties.Engine.Simulation.Roles;

@@ -3,7 +3,6 @@ using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.Data.Entities;
 using Telmetra.StarDynasties.Engine.EconomySys;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
-using Telmetra.StarDynasties.Engine.Policies;
 using Telmetra.StarDynasties.Engine.ProximitySys;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Military;
@@ -13,7 +12,6 @@ using Telmetra.StarDynasties.Engine.Text;
 using System.Linq;
 using Telmetra.StarDynasties.Engine.Diagnostics;
 using Telmetra.StarDynasties.Engine.Simulation.Military.Components;
-using Telmetra.StarDynasties.Engine.Simulation.Politics.Diplomacy.Interactions;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Components;
 
 namespace Telmetra.StarDynasties.Engine.Views

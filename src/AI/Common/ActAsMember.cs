@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Telmetra.StarDynasties.Engine.AI.ActionTree;
 using Telmetra.StarDynasties.Engine.AI.CalculationTree;
-using Telmetra.StarDynasties.Engine.AI.Emotion;
-using Telmetra.StarDynasties.Engine.AI.Debug;
 using Telmetra.StarDynasties.Engine.Simulation.Emotion.AI;
 
 namespace Telmetra.StarDynasties.Engine.AI.Common

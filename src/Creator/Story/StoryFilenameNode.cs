@@ -1,6 +1,5 @@
 using System;
 using Telmetra.StarDynasties.Engine.Creator.Editor;
-using Telmetra.StarDynasties.Engine.IO;
 using Telmetra.StarDynasties.Engine.Simulation;
 
 namespace Telmetra.StarDynasties.Engine.Creator.Story

@@ -1,6 +1,5 @@
 using System;
 using System.Xml;
-using Telmetra.StarDynasties.Engine.Events;
 using Telmetra.StarDynasties.Engine.Utility;
 using Telmetra.StarDynasties.Engine.Creator.Editor;
 

@@ -1,7 +1,6 @@
 using Telmetra.StarDynasties.Engine.Creator.Story.Context;
 using Telmetra.StarDynasties.Engine.Creator.Story.Effects;
 using Telmetra.StarDynasties.Engine.Evaluator;
-using Telmetra.StarDynasties.Engine.Events;
 
 using Telmetra.StarDynasties.Engine.Creator.Editor;
 

@@ -1,5 +1,4 @@
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
-using Telmetra.StarDynasties.Engine.Simulation.Evaluation;
 
 namespace Telmetra.StarDynasties.Engine.Evaluator.Importance
 {

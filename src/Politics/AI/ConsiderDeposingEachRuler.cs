@@ -9,7 +9,6 @@ using Telmetra.StarDynasties.Engine.Simulation.Morality;
 using Telmetra.StarDynasties.Engine.Simulation.Morality.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Morality.Charging;
 using Telmetra.StarDynasties.Engine.Simulation.Morality.Charging.AI;
-using Telmetra.StarDynasties.Engine.Simulation.Morality.Crimes;
 using Telmetra.StarDynasties.Engine.Simulation.Politics;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Actions;
 using Telmetra.StarDynasties.Engine.Simulation.Relationships.AI;

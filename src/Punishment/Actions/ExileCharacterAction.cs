@@ -4,7 +4,6 @@ namespace Telmetra.StarDynasties.Engine.Punishment.Actions
 
     using Telmetra.StarDynasties.Engine.Actions;
     using Telmetra.StarDynasties.Engine.DomainComponentModel;
-    using Telmetra.StarDynasties.Engine.Localisation;
     using Telmetra.StarDynasties.Engine.Simulation.Kinship;
     using Telmetra.StarDynasties.Engine.Simulation.Morality;
     using Telmetra.StarDynasties.Engine.Simulation.Punishment;

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Telmetra.StarDynasties.Engine.Core;
 using Telmetra.StarDynasties.Engine.DiplomacySys;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
 using Telmetra.StarDynasties.Engine.ProximitySys;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Telmetra.StarDynasties.Engine.Core;
 using Telmetra.StarDynasties.Engine.Diagnostics;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Memory.Collections;

@@ -1,5 +1,4 @@
 using System;
-using Telmetra.StarDynasties.Engine.Core;
 
 namespace Telmetra.StarDynasties.Engine.Relationships.Contact
 {

@@ -5,7 +5,6 @@ using Telmetra.StarDynasties.Engine.Appearance.Components;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Evaluator;
 using Telmetra.StarDynasties.Engine.SocialRank;
-using Telmetra.StarDynasties.Engine.Traits;
 using Telmetra.StarDynasties.Engine.Utility;
 using Telmetra.StarDynasties.Engine.Persistence;
 

@@ -1,14 +1,12 @@
 using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.AI.Common;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
-using Telmetra.StarDynasties.Engine.Games;
 using Telmetra.StarDynasties.Engine.Simulation.ArrestDom.Actions;
 using Telmetra.StarDynasties.Engine.Simulation.ArrestDom.Components;
 using Telmetra.StarDynasties.Engine.Simulation.ArrestDom.Creator;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Morality;
 using Telmetra.StarDynasties.Engine.Simulation.Negotiation;
-using Telmetra.StarDynasties.Engine.Simulation.Royal;
 using Telmetra.StarDynasties.Engine.Simulation.States;
 using Telmetra.StarDynasties.Engine.Simulation.StoryEvents;
 

@@ -1,6 +1,5 @@
 using log4net;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
-using Telmetra.StarDynasties.Engine.Simulation.Ambitions;
 using Telmetra.StarDynasties.Engine.Simulation.ArrestDom.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Inheritance.Components;

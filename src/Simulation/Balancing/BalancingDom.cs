@@ -2,13 +2,11 @@ using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Diagnostics;
 using Telmetra.StarDynasties.Engine.Simulation.Balancing.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
-using Telmetra.StarDynasties.Engine.Superdense_Memory;
 using Telmetra.StarDynasties.Engine.Text;
 using System;
 using System.IO;
 using System.Text;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
-using Telmetra.StarDynasties.Engine.Memory.Diagnostics;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Balancing
 {

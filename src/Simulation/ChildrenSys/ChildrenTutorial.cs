@@ -3,7 +3,6 @@ using Telmetra.StarDynasties.Engine.Configuration;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Simulation.AdvisorTutorial;
 using System.Reflection;
-using Telmetra.StarDynasties.Engine.Simulation.BehaviorTree.RulersBehavior;
 using Telmetra.StarDynasties.Engine.Simulation.Roles;
 using Telmetra.StarDynasties.Engine.AI.Common;
 using Telmetra.StarDynasties.Engine.Suggestions;

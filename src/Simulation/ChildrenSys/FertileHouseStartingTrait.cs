@@ -1,12 +1,9 @@
 using System;
 using Telmetra.StarDynasties.Engine;
 using Telmetra.StarDynasties.Engine.Configuration;
-using Telmetra.StarDynasties.Engine.DomainLogic.TempTable;
 using Telmetra.StarDynasties.Engine.Memory;
 using Telmetra.StarDynasties.Engine.Persistence;
-using Telmetra.StarDynasties.Engine.Serialization;
 using Telmetra.StarDynasties.Engine.Simulation.Flags;
-using Telmetra.StarDynasties.Engine.Simulation.Statistics;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.UI;
 

@@ -2,7 +2,6 @@ using Telmetra.StarDynasties.Engine.Claims;
 using Telmetra.StarDynasties.Engine.Persistence;
 using Telmetra.StarDynasties.Engine.Simulation.Claims.Components;
 using Telmetra.StarDynasties.Engine.Text;
-using Telmetra.StarDynasties.Engine.Unmanaged.Data;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Claims
 {

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Telmetra.StarDynasties.Engine.ArrestSys;
-using Telmetra.StarDynasties.Engine.ClaimsSys;
 using Telmetra.StarDynasties.Engine.HealthSys;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Wars;

@@ -1,8 +1,6 @@
 using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.Claims;
-using Telmetra.StarDynasties.Engine.Content;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
-using Telmetra.StarDynasties.Engine.DomainComponentModel.Events;
 using Telmetra.StarDynasties.Engine.Evaluator;
 using Telmetra.StarDynasties.Engine.Memory;
 using Telmetra.StarDynasties.Engine.Memory.Collections;

@@ -1,17 +1,13 @@
 using System.Collections.Generic;
 using Telmetra.StarDynasties.Engine.Actions;
-using Telmetra.StarDynasties.Engine.Behavior;
 using Telmetra.StarDynasties.Engine.Claims;
-using Telmetra.StarDynasties.Engine.Content;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Memory;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
 using Telmetra.StarDynasties.Engine.RevisedTutorial;
 using Telmetra.StarDynasties.Engine.Simulation.Claims.Components;
-using Telmetra.StarDynasties.Engine.Simulation.GovernmentalOffices;
 using Telmetra.StarDynasties.Engine.Simulation.Politics;
 using Telmetra.StarDynasties.Engine.Simulation.Roles;
-using Telmetra.StarDynasties.Engine.Simulation.Succession;
 using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Utility;

@@ -1,16 +1,9 @@
 using System.Collections.Generic;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
-using Telmetra.StarDynasties.Engine.Economy;
-using Telmetra.StarDynasties.Engine.Economy.Events;
-using Telmetra.StarDynasties.Engine.Economy.Info;
-using Telmetra.StarDynasties.Engine.Economy.Offices;
-using Telmetra.StarDynasties.Engine.Economy.Titles;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
 using Telmetra.StarDynasties.Engine.Simulation.Claims.Components;
-using Telmetra.StarDynasties.Engine.Simulation.Messaging;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.UI;
-using Telmetra.StarDynasties.Engine.UI.Elements;
 using Telmetra.StarDynasties.Engine.Utility;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Claims

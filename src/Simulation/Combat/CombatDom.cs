@@ -16,7 +16,6 @@ using Telmetra.StarDynasties.Engine.Simulation.Combat.Logic;
 using Telmetra.StarDynasties.Engine.Simulation.Combat.Negotiation;
 using Telmetra.StarDynasties.Engine.Simulation.Combat.PreCombat;
 using Telmetra.StarDynasties.Engine.Simulation.Kinship;
-using Telmetra.StarDynasties.Engine.Simulation.Maps;
 using Telmetra.StarDynasties.Engine.Simulation.Morality;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Components;
 using Telmetra.StarDynasties.Engine.Simulation.ProximitySys.Components;

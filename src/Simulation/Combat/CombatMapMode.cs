@@ -1,13 +1,10 @@
 using System;
 using System.Linq;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
-using Telmetra.StarDynasties.Engine.Graphics;
-using Telmetra.StarDynasties.Engine.Map;
 using Telmetra.StarDynasties.Engine.ProximitySys;
 using Telmetra.StarDynasties.Engine.Simulation.Combat.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution;
 using Telmetra.StarDynasties.Engine.Simulation.Combat.Components;
-using Telmetra.StarDynasties.Engine.Simulation.Commanders.Components.Experience;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Politics;
 using Telmetra.StarDynasties.Engine.Text;

@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Telmetra.StarDynasties.Engine.Collections;
-using Telmetra.StarDynasties.Engine.Map;
 using Telmetra.StarDynasties.Engine.Simulation.Combat.Components;
 using Telmetra.StarDynasties.Engine.Simulation.States;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Utility;
-using Telmetra.StarDynasties.Engine.Simulation.FleetMovement.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Combat {

@@ -5,10 +5,6 @@ using Telmetra.StarDynasties.Engine.Data.Entities;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Memory;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
-using Telmetra.StarDynasties.Engine.Properties.Persistence;
-using Telmetra.StarDynasties.Engine.Properties;
-using Telmetra.StarDynasties.Engine.Simulation.Civilization;
-using Telmetra.StarDynasties.Engine.Simulation.Housing;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Core {
 	/// <summary>

@@ -6,7 +6,6 @@ using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Memory;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
 using Telmetra.StarDynasties.Engine.Simulation.Core.Components;
-using Telmetra.StarDynasties.Engine.Simulation.Core.Networking;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Core
 {

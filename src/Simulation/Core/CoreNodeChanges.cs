@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using log4net;
 using Telmetra.StarDynasties.Engine.Data.Entities;
-using Telmetra.StarDynasties.Engine.Simulation.Characters.Components;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Core
 {

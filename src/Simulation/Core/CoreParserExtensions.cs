@@ -1,9 +1,7 @@
-using Telmetra.StarDynasties.Engine.Manipulation;
 using Telmetra.StarDynasties.Engine.Data.Entities;
 using Telmetra.StarDynasties.Engine.Data;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Text.Parsing;
-using Telmetra.StarDynasties.Engine.Manipulation;
 using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.ChildrenSys;
 using Telmetra.StarDynasties.Engine.Inheritance;

@@ -1,7 +1,5 @@
 using Telmetra.StarDynasties.Engine.EconomySys;
-using Telmetra.StarDynasties.Engine.Simulation.Politics.RulesSys;
 using Telmetra.StarDynasties.Engine.UI;
-using Telmetra.StarDynasties.Engine.UI.WindowsForms;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.EconomySys
 {

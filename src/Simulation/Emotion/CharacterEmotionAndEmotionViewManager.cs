@@ -6,7 +6,6 @@ using Telmetra.StarDynasties.Engine.OpinionSys;
 using Telmetra.StarDynasties.Engine.Persistence;
 using Telmetra.StarDynasties.Engine.Simulation.Traits;
 using Telmetra.StarDynasties.Engine.Text;
-using Telmetra.StarDynasties.Engine.Text.Words;
 using Telmetra.StarDynasties.Engine.Utility;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using Telmetra.StarDynasties.Engine.Creator.Story;
 using Telmetra.StarDynasties.Engine.Creator.Story.Calculation;
 using Telmetra.StarDynasties.Engine.Creator.Story.Events;
-using Telmetra.StarDynasties.Engine.Creator.Story.Storylet;
 using Telmetra.StarDynasties.Engine.Simulation.StoryEvents.Components;
 using Telmetra.StarDynasties.Engine.Steam;
 

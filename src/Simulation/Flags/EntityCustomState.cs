@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Telmetra.StarDynasties.Engine.Kernel;
 using Telmetra.StarDynasties.Engine.Memory;
 using Telmetra.StarDynasties.Engine.Persistence;
 using Telmetra.StarDynasties.Engine.Simulation.States;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
-using Telmetra.StarDynasties.Engine.Simulation.Logs.JournalDomain;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Gatherings.Logic;
 using Telmetra.StarDynasties.Engine.Simulation.Core;

@@ -3,15 +3,10 @@ using System.Linq;
 using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Text.Parsing;
-using Telmetra.StarDynasties.Engine.Simulation.Politics.UnlockingActions;
-using Telmetra.StarDynasties.Engine.Resources;
 using Telmetra.StarDynasties.Engine.Simulation.Gatherings;
-using Telmetra.StarDynasties.Engine.ApplicationServices;
-using Telmetra.StarDynasties.Engine.Simulation.Logs.JournalDomain.Tracking;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
-using Telmetra.StarDynasties.Engine.PlayerInformation;
 using Telmetra.StarDynasties.Engine.RevisedTutorial;
 
 

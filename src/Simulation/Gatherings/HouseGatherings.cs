@@ -3,7 +3,6 @@ using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Diagnostics;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
 using Telmetra.StarDynasties.Engine.Persistence;
-using Telmetra.StarDynasties.Engine.Simulation.Galaxies;
 using Telmetra.StarDynasties.Engine.Simulation.Gatherings.StoryEvents;
 using Telmetra.StarDynasties.Engine.Simulation.StoryEvents;
 using Telmetra.StarDynasties.Engine.Text.Parsing;

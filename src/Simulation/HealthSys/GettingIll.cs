@@ -1,10 +1,5 @@
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
-using Telmetra.StarDynasties.Engine.ScheduleSys;
-using Telmetra.StarDynasties.Engine.Schedules;
-using Telmetra.StarDynasties.Engine.Schedules.Fulfillments;
-using Telmetra.StarDynasties.Engine.Schedules.Fulfillments.Subfulfillments;
-using Telmetra.StarDynasties.Engine.Evaluator.Cause;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.HealthSys
 {

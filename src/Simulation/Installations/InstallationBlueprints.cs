@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using LumenWorks.Framework.IO.Csv;
 using log4net;
 using Telmetra.StarDynasties.Engine.Configuration;
-using Telmetra.StarDynasties.Engine.Localize;
 using Telmetra.StarDynasties.Engine.Memory;
 using Telmetra.StarDynasties.Engine.Simulation.Installations.Creator;
 using Telmetra.StarDynasties.Engine.Simulation.StoryEvents;

@@ -9,7 +9,6 @@ using Telmetra.StarDynasties.Engine.Simulation.StoryEvents;
 using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment;
 using Telmetra.StarDynasties.Engine.Suggestions;
 using log4net;
-using Telmetra.StarDynasties.Engine.Localize;
 using Telmetra.StarDynasties.Engine.Text;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Installations {

@@ -4,7 +4,6 @@ using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.EconomySys;
 using Telmetra.StarDynasties.Engine.Evaluator;
-using Telmetra.StarDynasties.Engine.EventSys;
 using Telmetra.StarDynasties.Engine.Memory;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
 using Telmetra.StarDynasties.Engine.Persistence;

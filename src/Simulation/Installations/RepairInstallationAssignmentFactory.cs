@@ -1,11 +1,8 @@
 using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
-using Telmetra.StarDynasties.Engine.Simulation.Actions;
 using Telmetra.StarDynasties.Engine.Simulation.Roles;
-using Telmetra.StarDynasties.Engine.Data.Interverbals;
 using Telmetra.StarDynasties.Engine.Text;
-using Telmetra.StarDynasties.Engine.EventSys;
 using System;
 using System.Collections.Generic;
 using Telmetra.StarDynasties.Engine.Utility;

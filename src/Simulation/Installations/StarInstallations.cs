@@ -8,7 +8,6 @@ using Telmetra.StarDynasties.Engine.Utility;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
 using log4net;
 using Telmetra.StarDynasties.Engine.Simulation.Installations.Creator;
-using Telmetra.StarDynasties.Engine.HardcodedDomains;
 using Telmetra.StarDynasties.Engine.Memory;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Installations

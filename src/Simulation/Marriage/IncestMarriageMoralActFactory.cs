@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Telmetra.StarDynasties.Engine.Hierarchy;
 using Telmetra.StarDynasties.Engine.Marriage;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
 using Telmetra.StarDynasties.Engine.Persistence;

@@ -6,7 +6,6 @@ using log4net;
 using Telmetra.StarDynasties.Engine.Data.Entities;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.EconomySys;
-using Telmetra.StarDynasties.Engine.MapModes;
 using Telmetra.StarDynasties.Engine.Memory;
 using Telmetra.StarDynasties.Engine.Simulation.Initialisation;
 using Telmetra.StarDynasties.Engine.Simulation.Military.Assignments;

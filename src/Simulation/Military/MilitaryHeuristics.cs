@@ -3,15 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
 using Telmetra.StarDynasties.Engine.Simulation.Combat.Components;
-using Telmetra.StarDynasties.Engine.Simulation.Diplomacy.Components;
-using Telmetra.StarDynasties.Engine.Simulation.Events.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Wars;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Roles;
 using Telmetra.StarDynasties.Engine.Text;
-using Telmetra.StarDynasties.Engine.Text.Linking;
-using Telmetra.StarDynasties.Engine.Text.Nodes;
-using Telmetra.StarDynasties.Engine.UI.Map;
 using Telmetra.StarDynasties.Engine.Utility;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Military

@@ -4,12 +4,10 @@ using Telmetra.StarDynasties.Engine.Creator.Story.Effects.Decisions.SuggestedPan
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Memory;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
-using Telmetra.StarDynasties.Engine.Relations.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Combat.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Core.Panels;
-using Telmetra.StarDynasties.Engine.Simulation.Goods;
 using Telmetra.StarDynasties.Engine.Simulation.Military.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Politics;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Wars;

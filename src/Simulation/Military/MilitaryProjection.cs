@@ -1,6 +1,4 @@
 using Telmetra.StarDynasties.Engine.Data.Entities;
-using Telmetra.StarDynasties.Engine.Exceptions;
-using Telmetra.StarDynasties.Engine.Math;
 using Telmetra.StarDynasties.Engine.Text.Parsing;
 using Telmetra.StarDynasties.Engine.Utility;
 using Telmetra.StarDynasties.Engine.Views;

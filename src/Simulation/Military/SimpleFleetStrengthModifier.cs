@@ -1,5 +1,4 @@
 using System;
-using Telmetra.StarDynasties.Engine.Exceptions;
 using Telmetra.StarDynasties.Engine.Persistence;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Text.Parsing;

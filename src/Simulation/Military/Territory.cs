@@ -2,20 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using log4net;
-using Telmetra.StarDynasties.Engine.Logging;
 using Telmetra.StarDynasties.Engine.Memory;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
-using Telmetra.StarDynasties.Engine.Simulation.Serialization;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Simulation.Politics;
-using Telmetra.StarDynasties.Engine.Simulation.Utility;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
-using Telmetra.StarDynasties.Engine.Serialization;
-using Telmetra.StarDynasties.Engine.TimeSys;
-using Telmetra.StarDynasties.Engine.Simulation.AI;
 using Telmetra.StarDynasties.Engine.Data.Entities;
-using Telmetra.StarDynasties.Engine.Simulation.TechTypes;
-using Telmetra.StarDynasties.Engine.JobSys;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Military
 {

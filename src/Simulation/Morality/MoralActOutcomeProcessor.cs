@@ -3,16 +3,9 @@
 using System;
 using System.Collections.Generic;
 using log4net;
-using Telmetra.StarDynasties.Engine.Ai.AutonomyAi;
-using Telmetra.StarDynasties.Engine.Cards;
-using Telmetra.StarDynasties.Engine.Events;
 using Telmetra.StarDynasties.Engine.Memory;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
-using Telmetra.StarDynasties.Engine.Military;
 using Telmetra.StarDynasties.Engine.OpinionSys;
-using Telmetra.StarDynasties.Engine.Simulation.Plays.FurtherableProperties.Components;
-using Telmetra.StarDynasties.Engine.Simulation.Time.Components;
-using Telmetra.StarDynasties.Engine.Simulation.Auras;
 using Telmetra.StarDynasties.Engine.Simulation.Morality.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Morality.Charging;
 using Telmetra.StarDynasties.Engine.Simulation.Morality.Charging.Components;

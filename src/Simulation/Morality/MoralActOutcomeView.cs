@@ -1,22 +1,12 @@
 #region Using Directives
 
 using System;
-using Telmetra.StarDynasties.Engine.Ai.AutonomyAi;
-using Telmetra.StarDynasties.Engine.Audio;
-using Telmetra.StarDynasties.Engine.Cards;
-using Telmetra.StarDynasties.Engine.Cards.Polls;
-using Telmetra.StarDynasties.Engine.EulerDiagrams;
-using Telmetra.StarDynasties.Engine.GameSim;
-using Telmetra.StarDynasties.Engine.Infos;
-using Telmetra.StarDynasties.Engine.LoreSys;
-using Telmetra.StarDynasties.Engine.Media;
 using Telmetra.StarDynasties.Engine.Memory;
 using Telmetra.StarDynasties.Engine.OpinionSys;
 using Telmetra.StarDynasties.Engine.Simulation;
 using Telmetra.StarDynasties.Engine.Simulation.Morality;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Views;
-using Telmetra.StarDynasties.Engine.Trades;
 
 #endregion
 

@@ -8,17 +8,13 @@ using Telmetra.StarDynasties.Engine.Simulation.Roles;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Text.Parsing;
 using Telmetra.StarDynasties.Engine.Simulation.Punishment;
-using Telmetra.StarDynasties.Engine.Simulation.Morality.Mandates;
 using Telmetra.StarDynasties.Engine.Simulation.Morality.Charging;
 using Telmetra.StarDynasties.Engine.Simulation.Morality.Charging.Components;
 using Telmetra.StarDynasties.Engine.Memory;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
 using Telmetra.StarDynasties.Engine.Simulation.Morality.Components;
 using log4net;
-using Telmetra.StarDynasties.Engine.Simulation.Privitization;
 using Telmetra.StarDynasties.Engine.Simulation.Morality.Negotiation;
-using Telmetra.StarDynasties.Engine.Simulation.Cropping;
-using Telmetra.StarDynasties.Engine.Simulation.Economy;
 using Telmetra.StarDynasties.Engine.Simulation.EconomySys;
 using Telmetra.StarDynasties.Engine.Simulation.Morality.FrameForCrime;
 

@@ -2,7 +2,6 @@ using System.Reflection;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Simulation.AdvisorTutorial;
 using Telmetra.StarDynasties.Engine.Simulation.EconomySys;
-using Telmetra.StarDynasties.Engine.Simulation.Morality.Mandates;
 using Telmetra.StarDynasties.Engine.Simulation.Morality.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Roles;
 using Telmetra.StarDynasties.Engine.UI;

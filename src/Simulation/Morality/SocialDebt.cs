@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Telmetra.StarDynasties.Engine.Diagnostics;
 using Telmetra.StarDynasties.Engine.Evaluator;
-using Telmetra.StarDynasties.Engine.GameKernel;
 using Telmetra.StarDynasties.Engine.Persistence;
-using Telmetra.StarDynasties.Engine.Simulation.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Morality.Components;
-using Telmetra.StarDynasties.Engine.Simulation.Settings;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Utility;
 

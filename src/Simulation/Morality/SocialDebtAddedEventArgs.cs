@@ -1,5 +1,4 @@
 using Telmetra.StarDynasties.Engine.Memory;
-using Telmetra.StarDynasties.Engine.Simulation.Components;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Morality {
 	internal class SocialDebtAddedEventArgs : DisposablePooledObject {

@@ -1,13 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Telmetra.StarDynasties.Engine.Evaluator;
-using Telmetra.StarDynasties.Engine.GameKernel;
-using Telmetra.StarDynasties.Engine.IndependentResources;
 using Telmetra.StarDynasties.Engine.Persistence;
-using Telmetra.StarDynasties.Engine.Simulation.Components;
 using Telmetra.StarDynasties.Engine.Simulation.OpinionSys;
-using Telmetra.StarDynasties.Engine.Simulation.Settings;
-using Telmetra.StarDynasties.Engine.Simulation.WitnessInformation;
 using Telmetra.StarDynasties.Engine.Text;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Morality {

@@ -1,11 +1,9 @@
 using System.Collections.Generic;
 using Telmetra.StarDynasties.Engine.Actions;
-using Telmetra.StarDynasties.Engine.Creator.Location;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Evaluator;
 using Telmetra.StarDynasties.Engine.SecuritySys;
 using Telmetra.StarDynasties.Engine.Simulation;
-using Telmetra.StarDynasties.Engine.Simulation.AssignMenu;
 using Telmetra.StarDynasties.Engine.Simulation.Roles;
 using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment;
 using Telmetra.StarDynasties.Engine.Text;

@@ -1,11 +1,9 @@
-using Telmetra.StarDynasties.Engine.Creator.Location;
 using Telmetra.StarDynasties.Engine.Evaluator;
 using Telmetra.StarDynasties.Engine.MurderSys;
 using Telmetra.StarDynasties.Engine.SecuritySys;
 using Telmetra.StarDynasties.Engine.Simulation;
 using Telmetra.StarDynasties.Engine.Simulation.ArrestDom.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Inheritance.Components;
-using Telmetra.StarDynasties.Engine.Simulation.Politics.Unrest.Warstate;
 using Telmetra.StarDynasties.Engine.Simulation.SecuritySys;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.StoryEvents;

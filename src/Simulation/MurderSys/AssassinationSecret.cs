@@ -3,8 +3,6 @@ using Telmetra.StarDynasties.Engine.Evaluator;
 using Telmetra.StarDynasties.Engine.MurderSys;
 using Telmetra.StarDynasties.Engine.Persistence;
 using Telmetra.StarDynasties.Engine.SecuritySys;
-using Telmetra.StarDynasties.Engine.Simulation.Politics.Unrest.Warstate;
-using Telmetra.StarDynasties.Engine.Simulation.Inheritance.Interfaces;
 using Telmetra.StarDynasties.Engine.Simulation.Inheritance;
 using Telmetra.StarDynasties.Engine.Simulation.SecuritySys;
 using Telmetra.StarDynasties.Engine.Simulation.Core;

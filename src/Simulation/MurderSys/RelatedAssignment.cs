@@ -1,6 +1,5 @@
 using Telmetra.StarDynasties.Engine.Creator.Story.Context.Elements;
 using Telmetra.StarDynasties.Engine.Creator;
-using Telmetra.StarDynasties.Engine.Simulation.Creator;
 using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.MurderSys

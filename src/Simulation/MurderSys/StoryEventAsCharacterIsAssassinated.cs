@@ -1,10 +1,7 @@
 using Telmetra.StarDynasties.Engine.Creator;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context;
 using Telmetra.StarDynasties.Engine.Creator.Story.Events;
-using Telmetra.StarDynasties.Engine.Creator.Story.Options;
-using Telmetra.StarDynasties.Engine.Creator.Story.Writer;
 using Telmetra.StarDynasties.Engine.Evaluator;
-using Telmetra.StarDynasties.Engine.Simulation.Creator;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Simulation.StoryEvents;
 using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment;

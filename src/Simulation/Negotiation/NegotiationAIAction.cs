@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Persistence;
-using Telmetra.StarDynasties.Engine.Extensions;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Negotiation
 {

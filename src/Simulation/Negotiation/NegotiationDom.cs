@@ -4,7 +4,6 @@ using System.Linq;
 using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
-using Telmetra.StarDynasties.Engine.Simulation.InterpersonalRelationship;
 using Telmetra.StarDynasties.Engine.Simulation.Kinship;
 using Telmetra.StarDynasties.Engine.Simulation.Morality;
 using Telmetra.StarDynasties.Engine.Simulation.Visibility;

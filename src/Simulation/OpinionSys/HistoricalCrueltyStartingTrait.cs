@@ -1,6 +1,5 @@
 using Telmetra.StarDynasties.Engine.Creator;
 using Telmetra.StarDynasties.Engine.Simulation.Flags;
-using Telmetra.StarDynasties.Engine.Simulation.Opinions;
 using Telmetra.StarDynasties.Engine.Simulation.OpinionSys;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.OpinionSys

@@ -1,4 +1,3 @@
-using Telmetra.StarDynasties.Engine.Common;
 using Telmetra.StarDynasties.Engine.Politics;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.AI;
 

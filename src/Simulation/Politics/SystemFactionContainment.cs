@@ -12,7 +12,6 @@ using Telmetra.StarDynasties.Engine.Text.Parsing;
 using Telmetra.StarDynasties.Engine.Diagnostics;
 using Telmetra.StarDynasties.Engine.Utility;
 using Telmetra.StarDynasties.Engine.Text;
-using Telmetra.StarDynasties.Engine.Commands;
 using Telmetra.StarDynasties.Engine.Simulation.ProximitySys.Events;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
 

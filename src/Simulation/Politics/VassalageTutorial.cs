@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using Telmetra.StarDynasties.Engine.Simulation;
-using Telmetra.StarDynasties.Engine.Simulation.Advisors;
 using Telmetra.StarDynasties.Engine.Evaluator;
 using Telmetra.StarDynasties.Engine.Simulation.Negotiation;
 using Telmetra.StarDynasties.Engine.Simulation.Diplomacy.Actions;
-using Telmetra.StarDynasties.Engine.Simulation.Diplomacy.Negotiation.Negotiables;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Negotiation.Negotiables;
 using Telmetra.StarDynasties.Engine.Simulation.Diplomacy;
 using Telmetra.StarDynasties.Engine.Simulation.Roles;
@@ -15,15 +13,12 @@ using Telmetra.StarDynasties.Engine.Simulation.Politics.AI;
 using Telmetra.StarDynasties.Engine.Politics.AI;
 using Telmetra.StarDynasties.Engine.AI.Common;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Actions;
-using Telmetra.StarDynasties.Engine.Simulation.Politics.Actions.Definitions;
-using Telmetra.StarDynasties.Engine.Simulation.Politics.Negotiation.Negotiables.Definitions;
 using Telmetra.StarDynasties.Engine.Suggestions;
 using Telmetra.StarDynasties.Engine.Text.Parsing;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Simulation.Punishment;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.AI.Nodes.ManageDirectVassalCount;
 using Telmetra.StarDynasties.Engine.Text;
-using Telmetra.StarDynasties.Engine.Data.Singletons;
 using System.Reflection;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Politics

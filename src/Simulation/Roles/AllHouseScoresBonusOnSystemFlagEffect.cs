@@ -1,7 +1,5 @@
 using System;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
-using Telmetra.StarDynasties.Engine.Flags;
-using Telmetra.StarDynasties.Engine.Installations.Implementations;
 using Telmetra.StarDynasties.Engine.Memory;
 using Telmetra.StarDynasties.Engine.Roles;
 using Telmetra.StarDynasties.Engine.Text;

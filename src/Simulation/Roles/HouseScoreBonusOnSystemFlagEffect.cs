@@ -2,7 +2,6 @@ using Telmetra.StarDynasties.Engine.Text;
 using System.Collections.Generic;
 using Telmetra.StarDynasties.Engine.Memory;
 using Telmetra.StarDynasties.Engine.Simulation.Flags;
-using Telmetra.StarDynasties.Engine.Simulation.Traits.Templates;
 using Telmetra.StarDynasties.Engine.Simulation.Flags.Creator;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Roles

@@ -1,9 +1,7 @@
 using Telmetra.StarDynasties.Engine.RomanceSys;
 using Telmetra.StarDynasties.Engine.Simulation.Roles;
-using Telmetra.StarDynasties.Engine.Simulation.Roles.Checks;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Persistence;
-using Telmetra.StarDynasties.Engine.Serialization;
 using Telmetra.StarDynasties.Engine.Memory;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.RomanceSys

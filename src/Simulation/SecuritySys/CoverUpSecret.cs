@@ -5,13 +5,11 @@ namespace Telmetra.StarDynasties.Engine.Simulation.SecuritySys
     using Telmetra.StarDynasties.Engine.Creator.Story.Context;
     using Telmetra.StarDynasties.Engine.Evaluator;
     using Telmetra.StarDynasties.Engine.SecuritySys;
-    using Telmetra.StarDynasties.Engine.Simulation.Core.Entities;
     using Telmetra.StarDynasties.Engine.Simulation.Kinship.AI;
     using Telmetra.StarDynasties.Engine.Simulation.Relationships.AI;
     using Telmetra.StarDynasties.Engine.Simulation.Roles;
     using Telmetra.StarDynasties.Engine.SocialRank;
     using Telmetra.StarDynasties.Engine.Text;
-    using Telmetra.StarDynasties.Engine.Utility.Enums;
     using System.Collections.Generic;
     using System.Linq;
 

@@ -3,7 +3,6 @@ namespace Telmetra.StarDynasties.Engine.Simulation.SecuritySys
     using Telmetra.StarDynasties.Engine.DomainComponentModel;
     using Telmetra.StarDynasties.Engine.Evaluator;
     using Telmetra.StarDynasties.Engine.Simulation.Core;
-    using Telmetra.StarDynasties.Engine.Simulation.Core.Entities;
     using System.Collections.Generic;
 
     /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using log4net;
-using Telmetra.StarDynasties.Engine.Common;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Evaluator;
 using Telmetra.StarDynasties.Engine.Memory;
@@ -10,7 +9,6 @@ using Telmetra.StarDynasties.Engine.SecuritySys;
 using Telmetra.StarDynasties.Engine.Simulation.ArrestDom.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Core.Events;
-using Telmetra.StarDynasties.Engine.Simulation.Debuffs.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Emotion;
 using Telmetra.StarDynasties.Engine.Simulation.Flags;
 using Telmetra.StarDynasties.Engine.Simulation.Map;

@@ -2,20 +2,10 @@ using System;
 using System.Collections.Generic;
 using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
-using Telmetra.StarDynasties.Engine.Map;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
-using Telmetra.StarDynasties.Engine.Memory.Collections.PoolableCollections;
 using Telmetra.StarDynasties.Engine.RevisedTutorial;
 using Telmetra.StarDynasties.Engine.Roles;
-using Telmetra.StarDynasties.Engine.Roles.Mandate;
-using Telmetra.StarDynasties.Engine.RulingCouncil;
-using Telmetra.StarDynasties.Engine.RulingCouncil.CativeGovernorate;
-using Telmetra.StarDynasties.Engine.RulingCouncil.Jurisdiction;
-using Telmetra.StarDynasties.Engine.RulingCouncil.Senate;
 using Telmetra.StarDynasties.Engine.Text;
-using Telmetra.StarDynasties.Engine.Text.Conditional;
-using Telmetra.StarDynasties.Engine.Trade;
-using Telmetra.StarDynasties.Engine.Trade.Stock;
 using Telmetra.StarDynasties.Engine.Utility;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment

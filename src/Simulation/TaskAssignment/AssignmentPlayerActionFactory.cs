@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
-using Telmetra.StarDynasties.Engine.Map;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment

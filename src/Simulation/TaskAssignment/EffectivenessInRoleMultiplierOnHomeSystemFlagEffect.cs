@@ -9,7 +9,6 @@ using Telmetra.StarDynasties.Engine.Simulation.Flags;
 using Telmetra.StarDynasties.Engine.Simulation.Flags.Creator;
 using Telmetra.StarDynasties.Engine.Simulation.Roles;
 using Telmetra.StarDynasties.Engine.Text;
-using Telmetra.StarDynasties.Engine.Variables;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
 {

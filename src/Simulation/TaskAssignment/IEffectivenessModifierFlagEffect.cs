@@ -1,5 +1,4 @@
 using Telmetra.StarDynasties.Engine.Text;
-using Telmetra.StarDynasties.Engine.Simulation.Core.Entities;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Simulation.Flags;
 

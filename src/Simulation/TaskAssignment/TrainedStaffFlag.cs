@@ -1,7 +1,6 @@
 using Telmetra.StarDynasties.Engine.Configuration;
 using Telmetra.StarDynasties.Engine.Memory;
 using Telmetra.StarDynasties.Engine.Simulation.Flags;
-using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment.Effectiveness;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Utility;
 

@@ -10,7 +10,6 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Traits
     using Telmetra.StarDynasties.Engine.Simulation.States;
     using Telmetra.StarDynasties.Engine.Text;
     using Telmetra.StarDynasties.Engine.UI;
-    using Telmetra.StarDynasties.Engine.Utility.Sorting;
 
     /// <summary>
     /// Runs ahead of CoreStateChecker, as the attribute declares.

@@ -1,20 +1,10 @@
 using System;
-using Telmetra.StarDynasties.Engine.Ai;
-using Telmetra.StarDynasties.Engine.Ai.Domain;
 using Telmetra.StarDynasties.Engine.Data.Entities;
-using Telmetra.StarDynasties.Engine.DataStore;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
-using Telmetra.StarDynasties.Engine.Extensions;
-using Telmetra.StarDynasties.Engine.Presentation.Widgets;
-using Telmetra.StarDynasties.Engine.Presentation.Widgets.UnderlyingMechanics;
-using Telmetra.StarDynasties.Engine.Regnal;
 using Telmetra.StarDynasties.Engine.Simulation.Kinship;
 using Telmetra.StarDynasties.Engine.Simulation.Roles;
-using Telmetra.StarDynasties.Engine.Text.Facts;
 using Telmetra.StarDynasties.Engine.Text.Parsing;
-using Telmetra.StarDynasties.Engine.Text.Persuasion;
 using Telmetra.StarDynasties.Engine.Utility;
-using Telmetra.StarDynasties.Engine.Utility.MTRandom;
 using Telmetra.StarDynasties.Engine.Views;
 using Telmetra.StarDynasties.Engine.Views.Views;
 

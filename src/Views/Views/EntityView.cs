@@ -1,24 +1,13 @@
 using Telmetra.StarDynasties.Engine.Diagnostics;
-using Telmetra.StarDynasties.Engine.NetworkSys;
-using Telmetra.StarDynasties.Engine.Politics.Diplomacy.Interactions;
 using Telmetra.StarDynasties.Engine.ProximitySys;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Politics;
-using Telmetra.StarDynasties.Engine.Simulation.Politics.Diplomacy.Components;
-using Telmetra.StarDynasties.Engine.Simulation.Politics.Diplomacy.Interactions;
 using Telmetra.StarDynasties.Engine.Simulation.States;
-using Telmetra.StarDynasties.Engine.Simulation.Storyboard;
 using Telmetra.StarDynasties.Engine.Text;
-using Telmetra.StarDynasties.Engine.Values.Traits;
-using Telmetra.StarDynasties.Engine.Disabled;
-using Telmetra.StarDynasties.Engine.Economy;
 using System.Collections.Generic;
 using System.Linq;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
-using Telmetra.StarDynasties.Engine.Values.Resources;
-using Telmetra.StarDynasties.Engine.Policies;
 using Telmetra.StarDynasties.Engine.Simulation.Military;
-using Telmetra.StarDynasties.Engine.Simulation.Politics.Diplomacy.Components.Relationships;
 
 namespace Telmetra.StarDynasties.Engine.Views.Views
 {

@@ -1,9 +1,5 @@
-using Telmetra.StarDynasties.Engine.Economy;
 using Telmetra.StarDynasties.Engine.ProximitySys;
-using Telmetra.StarDynasties.Engine.Simulation.Invest;
 using Telmetra.StarDynasties.Engine.Simulation.Politics;
-using Telmetra.StarDynasties.Engine.Simulation.Politics.Diplomacy.Commands;
-using Telmetra.StarDynasties.Engine.Simulation.Politics.Diplomacy.Components.Relationships;
 using Telmetra.StarDynasties.Engine.Simulation.States;
 using Telmetra.StarDynasties.Engine.Text;
 using System;

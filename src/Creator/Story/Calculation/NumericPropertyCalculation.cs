@@ -1,6 +1,5 @@
 using System;
 using Telmetra.StarDynasties.Engine.Utility;
-using Telmetra.StarDynasties.Engine.Creator.Scenario;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context;
 using Telmetra.StarDynasties.Engine.Creator.Story.Property;
 using Telmetra.StarDynasties.Engine.Data;

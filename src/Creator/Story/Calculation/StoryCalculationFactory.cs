@@ -1,4 +1,3 @@
-using Telmetra.StarDynasties.Engine.Creator.Scenario;
 using Telmetra.StarDynasties.Engine.Creator.Story.Filter;
 using Telmetra.StarDynasties.Engine.Creator.Story.Property;
 using Telmetra.StarDynasties.Engine.Data;

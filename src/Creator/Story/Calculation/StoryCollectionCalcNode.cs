@@ -1,4 +1,3 @@
-using Telmetra.StarDynasties.Engine.Creator.Scenario;
 using Telmetra.StarDynasties.Engine.Data.Entities;
 
 namespace Telmetra.StarDynasties.Engine.Creator.Story.Calculation {

@@ -1,5 +1,4 @@
 using Telmetra.StarDynasties.Engine.Creator.Editor;
-using Telmetra.StarDynasties.Engine.Creator.Story.Choices;
 using Telmetra.StarDynasties.Engine.Data.Entities;
 using Telmetra.StarDynasties.Engine.Utility;
 

@@ -4,7 +4,6 @@ using Telmetra.StarDynasties.Engine.Creator.Story.Calculation;
 using Telmetra.StarDynasties.Engine.Creator.Story.Calculation.Calculations;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context.Elements;
 using Telmetra.StarDynasties.Engine.Creator.Story.Effects.Decisions;
-using Telmetra.StarDynasties.Engine.Creator.Story.Variables;
 using Telmetra.StarDynasties.Engine.Data.Entities;
 using Telmetra.StarDynasties.Engine.Utility;
 using System;

@@ -2,7 +2,6 @@ using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.Creator.Editor;
 using Telmetra.StarDynasties.Engine.Creator.Story.Calculation.Calculations;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context.Elements;
-using Telmetra.StarDynasties.Engine.Creator.Story.Variables;
 using Telmetra.StarDynasties.Engine.Data.Entities;
 using Telmetra.StarDynasties.Engine.Evaluator;
 using Telmetra.StarDynasties.Engine.Utility;

@@ -1,4 +1,3 @@
-using Telmetra.StarDynasties.Engine.Creator.Persistence;
 using Telmetra.StarDynasties.Engine.Creator.Editor;
 
 namespace Telmetra.StarDynasties.Engine.Creator.Story.Effects

@@ -1,7 +1,6 @@
 using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.Creator.Editor;
 using Telmetra.StarDynasties.Engine.Data.Entities;
-using Telmetra.StarDynasties.Engine.Effects;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
 using Telmetra.StarDynasties.Engine.Utility;
 using System.Collections.Generic;

@@ -2,8 +2,6 @@ using System;
 using log4net;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Persistence;
-using Telmetra.StarDynasties.Engine.Simulation.Core.Entities;
-using Telmetra.StarDynasties.Engine.UI.Scripting;
 using System.Text.RegularExpressions;
 
 namespace Telmetra.StarDynasties.Engine.Creator.Story.Effects

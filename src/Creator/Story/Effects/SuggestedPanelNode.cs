@@ -1,9 +1,6 @@
 using Telmetra.StarDynasties.Engine.Actions;
-using Telmetra.StarDynasties.Engine.Creator.Context;
-using Telmetra.StarDynasties.Engine.Creator.Data;
 using Telmetra.StarDynasties.Engine.Creator.Editor;
 using Telmetra.StarDynasties.Engine.Data.Entities;
-using Telmetra.StarDynasties.Engine.Inputs.Regions;
 using Telmetra.StarDynasties.Engine.Utility;
 using System;
 using System.Collections.Generic;

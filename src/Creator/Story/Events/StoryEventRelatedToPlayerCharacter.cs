@@ -3,13 +3,10 @@ using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.Creator.Editor;
 using Telmetra.StarDynasties.Engine.Creator.Story.Calculation;
 using Telmetra.StarDynasties.Engine.Creator.Story.Calculation.Calculations;
-using Telmetra.StarDynasties.Engine.Creator.Story.Calculation.Formulas;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context.Elements;
 using Telmetra.StarDynasties.Engine.Creator.Story.Effects;
 using Telmetra.StarDynasties.Engine.Creator.Story.Effects.Decisions;
-using Telmetra.StarDynasties.Engine.Creator.Story.Variables;
 using Telmetra.StarDynasties.Engine.Data.Entities;
-using Telmetra.StarDynasties.Engine.Data.Entities.Factories;
 using Telmetra.StarDynasties.Engine.Evaluator;
 using Telmetra.StarDynasties.Engine.Utility;
 

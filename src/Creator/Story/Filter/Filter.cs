@@ -1,8 +1,5 @@
-using Telmetra.StarDynasties.Engine.Component;
 using Telmetra.StarDynasties.Engine.Creator.Story.Ordering;
 using Telmetra.StarDynasties.Engine.Data.Entities;
-using Telmetra.StarDynasties.Engine.Creator.Story.Action;
-using Telmetra.StarDynasties.Engine.Creator.Ui;
 using Telmetra.StarDynasties.Engine.Utility;
 
 namespace Telmetra.StarDynasties.Engine.Creator.Story.Filter

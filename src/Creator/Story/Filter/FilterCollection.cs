@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Telmetra.StarDynasties.Engine.Component;
 using Telmetra.StarDynasties.Engine.Creator.Story.Ordering;
 using Telmetra.StarDynasties.Engine.Data.Entities;
-using Telmetra.StarDynasties.Engine.Creator.Story.Action;
-using Telmetra.StarDynasties.Engine.Creator.Ui;
 using Telmetra.StarDynasties.Engine.Creator.Story.Property;
 using Telmetra.StarDynasties.Engine.Utility;
 using Telmetra.StarDynasties.Engine.UI;

@@ -4,8 +4,6 @@ using Telmetra.StarDynasties.Engine.Creator.Story.Ordering;
 
 namespace Telmetra.StarDynasties.Engine.Creator.Story.Filter
 {
-    using Telmetra.StarDynasties.Engine.Creator.Story.Filter.Number;
-    using Telmetra.StarDynasties.Engine.Creator.Ui;
     using Telmetra.StarDynasties.Engine.Simulation;
     using Telmetra.StarDynasties.Engine.UI;
 

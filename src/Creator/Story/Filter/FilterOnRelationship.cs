@@ -1,6 +1,5 @@
 using Telmetra.StarDynasties.Engine.Data.Entities;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context;
-using Telmetra.StarDynasties.Engine.Creator.Ui;
 
 namespace Telmetra.StarDynasties.Engine.Creator.Story.Filter
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Telmetra.StarDynasties.Engine.Data.Entities;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context;
-using Telmetra.StarDynasties.Engine.Creator.Ui;
 
 namespace Telmetra.StarDynasties.Engine.Creator.Story.Filter
 {

@@ -1,10 +1,6 @@
-using Telmetra.StarDynasties.Engine.Component;
 using Telmetra.StarDynasties.Engine.Creator.Story.Ordering;
 using Telmetra.StarDynasties.Engine.Data.Entities;
-using Telmetra.StarDynasties.Engine.Creator.Story.Action;
-using Telmetra.StarDynasties.Engine.Creator.Ui;
 using Telmetra.StarDynasties.Engine.Creator.Editor;
-using Telmetra.StarDynasties.Engine.Creator.Generator.Blueprint.Ui;
 
 namespace Telmetra.StarDynasties.Engine.Creator.Story.Filter
 {

@@ -1,11 +1,7 @@
 using System;
-using Telmetra.StarDynasties.Engine.Component;
 using Telmetra.StarDynasties.Engine.Creator.Story.Ordering;
 using Telmetra.StarDynasties.Engine.Data.Entities;
-using Telmetra.StarDynasties.Engine.Creator.Story.Action;
 using Telmetra.StarDynasties.Engine.Creator.Story.Property;
-using Telmetra.StarDynasties.Engine.Creator.Ui;
-using Telmetra.StarDynasties.Engine.Creator.Generator.Blueprint.Ui;
 
 namespace Telmetra.StarDynasties.Engine.Creator.Story.Filter
 {

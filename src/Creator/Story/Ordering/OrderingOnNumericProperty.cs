@@ -2,8 +2,6 @@ using System;
 using Telmetra.StarDynasties.Engine.Simulation;
 using Telmetra.StarDynasties.Engine.Data.Entities;
 using Telmetra.StarDynasties.Engine.Creator.Story.Property;
-using Telmetra.StarDynasties.Engine.Creator.Ui;
-using Telmetra.StarDynasties.Engine.Creator.Generator.Blueprint.Ui;
 using Telmetra.StarDynasties.Engine.Utility;
 
 namespace Telmetra.StarDynasties.Engine.Creator.Story.Ordering

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Telmetra.StarDynasties.Engine.Simulation;
-using Telmetra.StarDynasties.Engine.Creator.Ui;
 using Telmetra.StarDynasties.Engine.Creator.Editor;
 using Telmetra.StarDynasties.Engine.Creator.Story.Property;
 using Telmetra.StarDynasties.Engine.Data.Entities;

@@ -1,7 +1,5 @@
 using Telmetra.StarDynasties.Engine.Simulation;
 using Telmetra.StarDynasties.Engine.Data.Entities;
-using Telmetra.StarDynasties.Engine.Creator.Ui;
-using Telmetra.StarDynasties.Engine.Creator.Generator.Blueprint.Ui;
 
 namespace Telmetra.StarDynasties.Engine.Creator.Story.Property
 {

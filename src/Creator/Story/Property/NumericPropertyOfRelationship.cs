@@ -2,8 +2,6 @@ using System;
 using Telmetra.StarDynasties.Engine.Simulation;
 using Telmetra.StarDynasties.Engine.Data.Entities;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context;
-using Telmetra.StarDynasties.Engine.Creator.Ui;
-using Telmetra.StarDynasties.Engine.Creator.Generator.Blueprint.Ui;
 
 namespace Telmetra.StarDynasties.Engine.Creator.Story.Property
 {

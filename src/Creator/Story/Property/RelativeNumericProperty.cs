@@ -1,7 +1,6 @@
 using System;
 using Telmetra.StarDynasties.Engine.Simulation;
 using Telmetra.StarDynasties.Engine.Data.Entities;
-using Telmetra.StarDynasties.Engine.Creator.Generator.Blueprint.Ui;
 using Telmetra.StarDynasties.Engine.UI;
 
 namespace Telmetra.StarDynasties.Engine.Creator.Story.Property

@@ -2,8 +2,6 @@ using Telmetra.StarDynasties.Engine.UI;
 using Telmetra.StarDynasties.Engine.Utility;
 using Telmetra.StarDynasties.Engine.Creator;
 using Telmetra.StarDynasties.Engine.Creator.Story.Filter;
-using Telmetra.StarDynasties.Engine.Data.Entities.Objectives;
-using Telmetra.StarDynasties.Engine.Creator.Ui;
 using Telmetra.StarDynasties.Engine.Data.Entities;
 
 namespace Telmetra.StarDynasties.Engine.Creator.Story.TutorialDependency

@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Telmetra.StarDynasties.Engine.Utility;
-using Telmetra.StarDynasties.Engine.Ui.UiMainMenu;
-using Telmetra.StarDynasties.Engine.Creator.Generator.Blueprint.Ui;
-using Telmetra.StarDynasties.Engine.Creator.Ui;
 using Telmetra.StarDynasties.Engine.Simulation.AdvisorTutorial;
 
 namespace Telmetra.StarDynasties.Engine.Creator.Story.TutorialDependency

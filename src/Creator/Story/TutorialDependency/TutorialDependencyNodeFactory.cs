@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Telmetra.StarDynasties.Engine.Simulation;
 using Telmetra.StarDynasties.Engine.Data.Entities;
-using Telmetra.StarDynasties.Engine.Ui;
 using Telmetra.StarDynasties.Engine.Simulation.AdvisorTutorial;
 
 namespace Telmetra.StarDynasties.Engine.Creator.Story.TutorialDependency

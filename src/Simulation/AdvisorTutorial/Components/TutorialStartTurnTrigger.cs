@@ -1,5 +1,4 @@
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
-using Telmetra.StarDynasties.Engine.DomainComponentModel.Managers;
 using Telmetra.StarDynasties.Engine.Utility;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.AdvisorTutorial.Components

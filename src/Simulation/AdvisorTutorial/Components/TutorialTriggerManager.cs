@@ -6,7 +6,6 @@ using Telmetra.StarDynasties.Engine.Persistence;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Core.Events;
 using Telmetra.StarDynasties.Engine.Utility;
-using Telmetra.StarDynasties.Engine.Traits;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.AdvisorTutorial.Components
 {

@@ -1,7 +1,6 @@
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Core.Events;
-using Telmetra.StarDynasties.Engine.Superdense_Memory;
 
 using System.Collections.Generic;
 using System.Linq;

@@ -1,11 +1,8 @@
 using Telmetra.StarDynasties.Engine.AI.CalculationTree;
-using Telmetra.StarDynasties.Engine.AI.CalculationTree.Plan;
-using Telmetra.StarDynasties.Engine.Claims.AI.ConsiderDemanding;
 using Telmetra.StarDynasties.Engine.Politics.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Kinship.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Morality.AI;
-using Telmetra.StarDynasties.Engine.Simulation.Morality.AI.Standards;
 using Telmetra.StarDynasties.Engine.Simulation.Relationships.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Hubris.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Traits.AI;

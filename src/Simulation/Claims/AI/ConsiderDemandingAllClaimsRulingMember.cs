@@ -1,8 +1,6 @@
 using Telmetra.StarDynasties.Engine.AI.ActionTree;
 using Telmetra.StarDynasties.Engine.AI.CalculationTree;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
-using Telmetra.StarDynasties.Engine.Simulation.History;
-using Telmetra.StarDynasties.Engine.Simulation.HouseCharacterLink;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Claims.AI
 {

@@ -1,13 +1,7 @@
 using Telmetra.StarDynasties.Engine.AI.CalculationTree;
-using Telmetra.StarDynasties.Engine.Diplomacy.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
-using Telmetra.StarDynasties.Engine.Actions.AI.Calcs;
-using Telmetra.StarDynasties.Engine.Simulation.MurderSys.Components;
-using Telmetra.StarDynasties.Engine.Actions.AI.Heuristics;
 using Telmetra.StarDynasties.Engine.Simulation.Relationships.AI;
-using Telmetra.StarDynasties.Engine.AI.CalculationTree.Plan;
 using Telmetra.StarDynasties.Engine.Simulation.Combat.AI;
-using Telmetra.StarDynasties.Engine.Simulation.Kinship.Components.Claims;
 using Telmetra.StarDynasties.Engine.Simulation.MurderSys.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Claims.AI;
 using Telmetra.StarDynasties.Engine.Claims;

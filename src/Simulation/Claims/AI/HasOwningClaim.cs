@@ -1,19 +1,14 @@
 using Telmetra.StarDynasties.Engine.Simulation.Morality.AI;
 using Telmetra.StarDynasties.Engine.Diagnostics;
-using Telmetra.StarDynasties.Engine.Simulation.Prowess.Common;
 using Telmetra.StarDynasties.Engine.Simulation.Combat.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Claims.Components;
-using Telmetra.StarDynasties.Engine.Simulation.Morality.AI.Standards;
-using Telmetra.StarDynasties.Engine.Simulation.Diplomacy.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.AI.CalculationTree;
 using Telmetra.StarDynasties.Engine.Simulation.Claims.Morality;
-using Telmetra.StarDynasties.Engine.Simulation.Core.Claims;
 using Telmetra.StarDynasties.Engine.Simulation.Kinship.AI;
 using Telmetra.StarDynasties.Engine.Relationships;
 using Telmetra.StarDynasties.Engine.Claims;
 using System.Collections.Generic;
-using Telmetra.StarDynasties.Engine.Simulation.Galaxies.Claims;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Claims.AI
 {

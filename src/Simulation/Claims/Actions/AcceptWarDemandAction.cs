@@ -1,10 +1,7 @@
 using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Claims;
-using Telmetra.StarDynasties.Engine.Simulation.Politics.Policies;
 using Telmetra.StarDynasties.Engine.Text;
-using Telmetra.StarDynasties.Engine.Simulation.Morality.Actions;
-using Telmetra.StarDynasties.Engine.Simulation.Claims.Actions.Generics;
 using Telmetra.StarDynasties.Engine.RevisedTutorial;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Claims.Actions

@@ -4,7 +4,6 @@ using Telmetra.StarDynasties.Engine;
 using Telmetra.StarDynasties.Engine.Claims;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Actions;
-using Telmetra.StarDynasties.Engine.Characters;
 using Telmetra.StarDynasties.Engine.Simulation.Morality;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.RevisedTutorial;

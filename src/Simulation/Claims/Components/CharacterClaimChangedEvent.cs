@@ -1,8 +1,6 @@
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
-using Telmetra.StarDynasties.Engine.Interactions.Core.Components;
 using Telmetra.StarDynasties.Engine.Memory;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
-using Telmetra.StarDynasties.Engine.Simulation.Visibility.Events;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Claims.Components
 {

@@ -4,13 +4,10 @@ using System.Linq;
 using Telmetra.StarDynasties.Engine.Claims;
 using Telmetra.StarDynasties.Engine.Diagnostics;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
-using Telmetra.StarDynasties.Engine.Interactions.Core.Components;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
 using Telmetra.StarDynasties.Engine.Persistence;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Negotiation.Utility;
-using Telmetra.StarDynasties.Engine.Simulation.Visibility.Dom;
-using Telmetra.StarDynasties.Engine.Simulation.Visibility.Events;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Claims.Components
 {

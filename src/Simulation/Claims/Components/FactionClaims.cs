@@ -9,10 +9,7 @@ using Telmetra.StarDynasties.Engine.Persistence;
 using Telmetra.StarDynasties.Engine.Simulation.AdvisorTutorial;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Core.Events;
-using Telmetra.StarDynasties.Engine.Simulation.DynamicGiving;
-using Telmetra.StarDynasties.Engine.Simulation.EndTurn;
 using Telmetra.StarDynasties.Engine.Simulation.Negotiation;
-using Telmetra.StarDynasties.Engine.Simulation.Negotiation.Items.Utility;
 using Telmetra.StarDynasties.Engine.Simulation.Negotiation.Utility;
 using Telmetra.StarDynasties.Engine.Simulation.SocialStatus;
 

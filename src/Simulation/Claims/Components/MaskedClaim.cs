@@ -1,5 +1,4 @@
 using Telmetra.StarDynasties.Engine.Claims;
-using Telmetra.StarDynasties.Engine.Interactions.Core.Components;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Claims.Components
 {

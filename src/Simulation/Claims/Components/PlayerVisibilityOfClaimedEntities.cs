@@ -2,11 +2,9 @@ using System.Linq;
 using Telmetra.StarDynasties.Engine.Claims;
 using Telmetra.StarDynasties.Engine.Data.Entities;
 using Telmetra.StarDynasties.Engine.Diagnostics;
-using Telmetra.StarDynasties.Engine.Diagnostics.Serialisation;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Core.Events;
-using Telmetra.StarDynasties.Engine.Simulation.Core.Objectives;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Claims.Components
 {

@@ -1,5 +1,4 @@
 using Telmetra.StarDynasties.Engine.Diagnostics;
-using Telmetra.StarDynasties.Engine.Diagnostics.Serialisation;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Persistence;
 using Telmetra.StarDynasties.Engine.Simulation.Core;

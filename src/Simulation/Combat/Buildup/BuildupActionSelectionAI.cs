@@ -6,15 +6,11 @@ using Telmetra.StarDynasties.Engine.RevisedTutorial;
 using Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution;
 using Telmetra.StarDynasties.Engine.Simulation.Combat.Logic;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
-using Telmetra.StarDynasties.Engine.Simulation.Directory;
-using Telmetra.StarDynasties.Engine.Simulation.Moral.MoralActs.Factory;
 using Telmetra.StarDynasties.Engine.Simulation.Morality;
 using Telmetra.StarDynasties.Engine.Simulation.Morality.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Military;
-using Telmetra.StarDynasties.Engine.Simulation.Precondition;
 using Telmetra.StarDynasties.Engine.Simulation.Traits;
 using Telmetra.StarDynasties.Engine.Simulation.Traits.Core;
-using Telmetra.StarDynasties.Engine.Time;
 using Telmetra.StarDynasties.Engine.Utility;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Buildup {

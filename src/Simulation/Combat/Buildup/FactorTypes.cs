@@ -1,8 +1,6 @@
 using Telmetra.StarDynasties.Engine.Memory;
 using System.Collections.Generic;
 using Telmetra.StarDynasties.Engine.Text;
-using Telmetra.StarDynasties.Engine.Simulation.Morality.Evaluation;
-using Telmetra.StarDynasties.Engine.Simulation.Family;
 using Telmetra.StarDynasties.Engine.Simulation.Relationships;
 using Telmetra.StarDynasties.Engine.Simulation.Kinship;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
@@ -13,7 +11,6 @@ using Telmetra.StarDynasties.Engine.Simulation.Combat.Logic;
 using Telmetra.StarDynasties.Engine.Simulation.Combat;
 using Telmetra.StarDynasties.Engine.Utility;
 using Telmetra.StarDynasties.Engine.Simulation.Politics;
-using Telmetra.StarDynasties.Engine.Text.ScriptHelper;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Buildup {
     internal class OpinionOfDecisionFactor : DecisionLogicFactor {

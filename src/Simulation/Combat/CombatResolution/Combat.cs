@@ -3,7 +3,6 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution
     using System;
     using System.Collections.Generic;
     using Telmetra.StarDynasties.Engine.Data.Entities;
-    using Telmetra.StarDynasties.Engine.Genomes;
     using Telmetra.StarDynasties.Engine.Memory;
     using Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution.Round;
     using Telmetra.StarDynasties.Engine.Simulation.Combat.Logic;

@@ -1,6 +1,4 @@
 using Telmetra.StarDynasties.Engine.Memory;
-using Telmetra.StarDynasties.Engine.Serialization;
-using Telmetra.StarDynasties.Engine.Serialization.Parameterization;
 using Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution.TacticEffects;
 using Telmetra.StarDynasties.Engine.Utility;
 using System.Collections.Generic;

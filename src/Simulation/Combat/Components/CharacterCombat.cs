@@ -8,7 +8,6 @@ using Telmetra.StarDynasties.Engine.Persistence;
 using Telmetra.StarDynasties.Engine.Roles;
 using Telmetra.StarDynasties.Engine.Simulation.Combat;
 using Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution;
-using Telmetra.StarDynasties.Engine.Simulation.Combat.Logic.AssignPersonnel;
 using Telmetra.StarDynasties.Engine.Simulation.Flags;
 using Telmetra.StarDynasties.Engine.Simulation.Roles;
 

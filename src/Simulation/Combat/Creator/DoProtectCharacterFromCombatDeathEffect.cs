@@ -1,4 +1,3 @@
-using Pareto.Framework;
 using Telmetra.StarDynasties.Engine.Creator.Story;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context;
 using Telmetra.StarDynasties.Engine.Creator.Story.Effects;

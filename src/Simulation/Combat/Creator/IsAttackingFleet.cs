@@ -1,4 +1,3 @@
-using Pareto.Framework;
 using Telmetra.StarDynasties.Engine.Creator.Story.Filter;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Creator

@@ -1,4 +1,3 @@
-using Pareto.Framework;
 using Telmetra.StarDynasties.Engine.Creator.Story.Filter;
 using Telmetra.StarDynasties.Engine.Simulation.Military;
 

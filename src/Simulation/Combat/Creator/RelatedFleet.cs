@@ -1,11 +1,8 @@
-using Pareto.Framework;
-using PropertyChanged;
 using Telmetra.StarDynasties.Engine.Creator;
 using Telmetra.StarDynasties.Engine.Creator.Story;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context.Elements;
 using Telmetra.StarDynasties.Engine.Creator.Story.Filter;
-using Telmetra.StarDynasties.Engine.Runtime.Serialization;
 using Telmetra.StarDynasties.Engine.Simulation.Military;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Creator

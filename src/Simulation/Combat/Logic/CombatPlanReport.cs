@@ -4,15 +4,7 @@ using System.Linq;
 using Telmetra.StarDynasties.Engine;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution;
-using Telmetra.StarDynasties.Engine.Simulation.Data;
-using Telmetra.StarDynasties.Engine.Simulation.Data.Pirates;
-using Telmetra.StarDynasties.Engine.Simulation.Galaxy;
-using Telmetra.StarDynasties.Engine.Simulation.Gameplay;
-using Telmetra.StarDynasties.Engine.Simulation.Gameplay.Tutorial.Milestones;
-using Telmetra.StarDynasties.Engine.Simulation.Gameplay.Tutorial.UpdateStrategies;
-using Telmetra.StarDynasties.Engine.Simulation.Gameplay.Tutorial.UpdateStrategies.Condition;
 using Telmetra.StarDynasties.Engine.Simulation.Military;
-using Telmetra.StarDynasties.Engine.Simulation.Objectives;
 using Telmetra.StarDynasties.Engine.Persistence;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Logic {

@@ -5,7 +5,6 @@ using Telmetra.StarDynasties.Engine.Simulation.Combat.Logic;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Kinship;
 using Telmetra.StarDynasties.Engine.Simulation.Morality;
-using Telmetra.StarDynasties.Engine.Simulation.Morality.Crimes;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Wars;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Morality

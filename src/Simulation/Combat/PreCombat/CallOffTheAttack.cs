@@ -1,12 +1,8 @@
 using System;
-using Telmetra.StarDynasties.Engine.Conversation.Responses;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
-using Telmetra.StarDynasties.Engine.Graphics;
-using Telmetra.StarDynasties.Engine.Map;
 using Telmetra.StarDynasties.Engine.RevisedTutorial;
 using Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution;
 using Telmetra.StarDynasties.Engine.Simulation.Negotiation;
-using Telmetra.StarDynasties.Engine.Simulation.Stats.Generic;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.UI;
 using Telmetra.StarDynasties.Engine.Utility;

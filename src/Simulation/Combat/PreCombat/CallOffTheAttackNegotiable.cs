@@ -2,13 +2,11 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.PreCombat
 {
     using System.Collections.Generic;
     using Engine.Persistence;
-    using Telmetra.StarDynasties.Engine.ProceduralContent.DomainGeneration;
     using Simulation.Combat.CombatResolution;
     using Simulation.Combat.Logic;
     using Simulation.Combat.Negotiation;
     using Simulation.Core;
     using Simulation.EconomySys.Negotiation;
-    using Simulation.Military.Battleline;
     using Simulation.Negotiation;
     using Simulation.Negotiation.Utility;
     using Simulation.Politics;

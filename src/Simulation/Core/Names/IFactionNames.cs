@@ -1,5 +1,4 @@
 using Telmetra.StarDynasties.Engine.Text;
-using Telmetra.StarDynasties.Engine.Simulation.StarSystemGeography;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Core.Names
 {

@@ -5,7 +5,6 @@ using Telmetra.StarDynasties.Engine.Persistence;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.UI;
 using Telmetra.StarDynasties.Engine.Text;
-using Telmetra.StarDynasties.Engine.Creator.Story.EntityCategories;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Core.Panels
 {

@@ -1,10 +1,8 @@
 using Telmetra.StarDynasties.Engine.Data.Entities;
-using Telmetra.StarDynasties.Engine.Domain;
 using Telmetra.StarDynasties.Engine.UI;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Text;
 using System.Linq;
-using Telmetra.StarDynasties.Engine.Creator.Story.EntityCategories;
 using Telmetra.StarDynasties.Engine.Creator.Story.Effects.Decisions;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Core.Panels

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Telmetra.StarDynasties.Engine.Data.Entities;
-using Telmetra.StarDynasties.Engine.Domain;
 using Telmetra.StarDynasties.Engine.UI;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Text;

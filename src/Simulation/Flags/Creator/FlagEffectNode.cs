@@ -1,6 +1,5 @@
 using Telmetra.StarDynasties.Engine.Creator;
 using Telmetra.StarDynasties.Engine.Creator.Story;
-using Telmetra.StarDynasties.Engine.Data.MetaModel.Core;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Simulation;
 using System;

@@ -1,6 +1,5 @@
 using Telmetra.StarDynasties.Engine.AI.ActionTree;
 using Telmetra.StarDynasties.Engine.AI.CalculationTree;
-using Telmetra.StarDynasties.Engine.Kernel;
 using Telmetra.StarDynasties.Engine.Simulation.Kinship.AI;
 using Telmetra.StarDynasties.Engine.Simulation.OpinionSys;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.AI;

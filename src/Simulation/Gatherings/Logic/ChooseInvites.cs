@@ -8,8 +8,6 @@ using Telmetra.StarDynasties.Engine.Evaluator;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
 using Telmetra.StarDynasties.Engine.Persistence;
 using Telmetra.StarDynasties.Engine.Politics.AI;
-using Telmetra.StarDynasties.Engine.Relations.CharacterRelations;
-using Telmetra.StarDynasties.Engine.Serialization;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.EconomySys.MoneyPrudency;
 using Telmetra.StarDynasties.Engine.Simulation.Gatherings.Logic;

@@ -1,5 +1,4 @@
 using Telmetra.StarDynasties.Engine.Roles;
-using Telmetra.StarDynasties.Engine.Serialization;
 using Telmetra.StarDynasties.Engine.Simulation.ArrestDom.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Roles;
 

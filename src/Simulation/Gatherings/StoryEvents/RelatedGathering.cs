@@ -2,7 +2,6 @@ using Telmetra.StarDynasties.Engine.Creator;
 using Telmetra.StarDynasties.Engine.Creator.Story;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context;
 using Telmetra.StarDynasties.Engine.Creator.Story.Filter;
-using Telmetra.StarDynasties.Engine.Text.Formatting;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Gatherings.StoryEvents
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Telmetra.StarDynasties.Engine.Main;
 using Telmetra.StarDynasties.Engine.Simulation.StoryEvents;
 using Telmetra.StarDynasties.Engine.Utility;
 

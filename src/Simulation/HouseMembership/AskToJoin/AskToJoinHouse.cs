@@ -4,19 +4,14 @@ using System.Collections.Generic;
 using Telmetra.StarDynasties.Engine.Simulation.Politics;
 using Telmetra.StarDynasties.Engine.Simulation.ArrestDom.Components;
 using Telmetra.StarDynasties.Engine.Text.Parsing;
-using Telmetra.StarDynasties.Engine.Simulation.HouseMembership.MakeDependent;
-using Telmetra.StarDynasties.Engine.Simulation.HouseMembership.MakeIndependent;
 using Telmetra.StarDynasties.Engine.Suggestions;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
 using Telmetra.StarDynasties.Engine.Persistence;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.Evaluator;
-using Telmetra.StarDynasties.Engine.Evaluator.Cause;
-using Telmetra.StarDynasties.Engine.Simulation.RelationshipSys.Events;
 using Telmetra.StarDynasties.Engine.Utility;
 using System;
-using Telmetra.StarDynasties.Engine.Opinions;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.HouseMembership.AskToJoin
 {

@@ -1,6 +1,5 @@
 using Telmetra.StarDynasties.Engine.Inheritance;
 using Telmetra.StarDynasties.Engine.Simulation.MurderSys.AI;
-using Telmetra.StarDynasties.Engine.Simulation.MurderSys.Motives;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Inheritance.AI
 {

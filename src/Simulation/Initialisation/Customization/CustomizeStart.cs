@@ -1,11 +1,8 @@
 using Telmetra.StarDynasties.Engine.Appearance.Components;
-using Telmetra.StarDynasties.Engine.Elements.Components;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
-using Telmetra.StarDynasties.Engine.Narratives.Genes;
 using Telmetra.StarDynasties.Engine.Roles;
 using Telmetra.StarDynasties.Engine.Simulation.Combat;
 using Telmetra.StarDynasties.Engine.Simulation.Combat.Components;
-using Telmetra.StarDynasties.Engine.Simulation.Coping.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Personal;
 

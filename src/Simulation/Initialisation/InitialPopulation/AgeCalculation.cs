@@ -1,7 +1,6 @@
 using Telmetra.StarDynasties.Engine.Memory;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
-using Telmetra.StarDynasties.Engine.Simulation.Names;
 using System;
 using System.Collections.Generic;
 using System.Linq;

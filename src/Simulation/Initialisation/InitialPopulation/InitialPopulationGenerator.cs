@@ -5,7 +5,6 @@ using Telmetra.StarDynasties.Engine.Memory;
 using Telmetra.StarDynasties.Engine.Appearance.Components;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
-using Telmetra.StarDynasties.Engine.Simulation.Initialisation.ClusterNaming;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Initialisation.InitialPopulation {
 

@@ -6,7 +6,6 @@ using Telmetra.StarDynasties.Engine.Memory;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Negotiation;
-using Telmetra.StarDynasties.Engine.Simulation.Negotiation.Proposals;
 using Telmetra.StarDynasties.Engine.Simulation.Negotiation.Utility;
 using Telmetra.StarDynasties.Engine.SocialRank;
 using Telmetra.StarDynasties.Engine.Simulation.SocialRank.Components;

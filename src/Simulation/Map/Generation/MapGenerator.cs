@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Telmetra.StarDynasties.Engine.EvolutionSys;
-using Telmetra.StarDynasties.Engine.EvolutionSys.Utility;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
 using Telmetra.StarDynasties.Engine.ProximitySys;
 using Telmetra.StarDynasties.Engine.Simulation.Core;

@@ -1,5 +1,4 @@
 using Telmetra.StarDynasties.Engine.Memory;
-using Telmetra.StarDynasties.Engine.Simulation.Creator;
 using Telmetra.StarDynasties.Engine.Simulation.Flags;
 using Telmetra.StarDynasties.Engine.Simulation.Military.Creator;
 using Telmetra.StarDynasties.Engine.Text;

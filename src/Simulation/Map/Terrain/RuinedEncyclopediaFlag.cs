@@ -1,6 +1,5 @@
 using Telmetra.StarDynasties.Engine.Configuration;
 using Telmetra.StarDynasties.Engine.Memory;
-using Telmetra.StarDynasties.Engine.Simulation.Creator;
 using Telmetra.StarDynasties.Engine.Simulation.Flags;
 using Telmetra.StarDynasties.Engine.Simulation.Roles;
 using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment;

@@ -1,5 +1,4 @@
 using Telmetra.StarDynasties.Engine.Creator.Story.Filter;
-using Telmetra.StarDynasties.Engine.Creator.Story.Filter.CharacterToCharacter;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Marriage.Creator

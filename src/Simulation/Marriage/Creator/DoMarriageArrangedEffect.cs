@@ -3,7 +3,6 @@ using Telmetra.StarDynasties.Engine.Creator.Story.Context;
 using Telmetra.StarDynasties.Engine.Creator.Story.Effects;
 using Telmetra.StarDynasties.Engine.Creator.Story.Property;
 using Telmetra.StarDynasties.Engine.Marriage;
-using Telmetra.StarDynasties.Engine.Simulation.History;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Marriage.Creator
 {

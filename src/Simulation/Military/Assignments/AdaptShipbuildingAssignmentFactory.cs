@@ -6,23 +6,14 @@ using Telmetra.StarDynasties.Engine.Memory;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
 using Telmetra.StarDynasties.Engine.Simulation.Core.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Politics;
-using Telmetra.StarDynasties.Engine.Simulation.Politics.Factions.Dom;
-using Telmetra.StarDynasties.Engine.Simulation.Politics.Leagues.Dom;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Roles;
-using Telmetra.StarDynasties.Engine.Simulation.Species.Components;
-using Telmetra.StarDynasties.Engine.Simulation.Specializations.NanitesSpec.Dom;
 using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment;
 using Telmetra.StarDynasties.Engine.Simulation.Combat.Components;
 using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.Simulation.Military.Components;
-using Telmetra.StarDynasties.Engine.Serialization;
 using Telmetra.StarDynasties.Engine.Text;
-using Telmetra.StarDynasties.Engine.CoreDynastyEngine.Context;
-using Telmetra.StarDynasties.Engine.GameLogic.GameRules.Civilizations.Dom;
 using Telmetra.StarDynasties.Engine.RevisedTutorial;
-using Telmetra.StarDynasties.Engine.Serialization.Renderables.ImageMaps.Components;
-using Telmetra.StarDynasties.Engine.Simulation.CoreIdentity.Dom;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Military.Assignments
 {

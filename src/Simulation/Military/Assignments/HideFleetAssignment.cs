@@ -9,7 +9,6 @@ using Telmetra.StarDynasties.Engine.Simulation.Core.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Flags;
 using Telmetra.StarDynasties.Engine.Simulation.Military.Creator;
 using Telmetra.StarDynasties.Engine.Simulation.Politics;
-using Telmetra.StarDynasties.Engine.Simulation.Politics.Factions.Dom;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Roles;
 using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment;
@@ -19,8 +18,6 @@ using Telmetra.StarDynasties.Engine.Utility;
 using Telmetra.StarDynasties.Engine.Configuration;
 using Telmetra.StarDynasties.Engine.ProximitySys;
 using Telmetra.StarDynasties.Engine.Simulation.Combat.AI;
-using Telmetra.StarDynasties.Engine.Simulation.Politics.Leagues.Dom;
-using Telmetra.StarDynasties.Engine.GameLogic.GameRules.Civilizations.Dom;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Military.Assignments
 {

@@ -1,7 +1,6 @@
 namespace Telmetra.StarDynasties.Engine.Simulation.Military.Assignments
 {
     using Telmetra.StarDynasties.Engine.Actions;
-    using Telmetra.StarDynasties.Engine.Collections;
     using Telmetra.StarDynasties.Engine.DomainComponentModel;
     using Telmetra.StarDynasties.Engine.Memory;
     using Telmetra.StarDynasties.Engine.Memory.Collections;

@@ -1,37 +1,12 @@
 using System;
-using Telmetra.StarDynasties.Engine.Simulation.Effects;
 using Telmetra.StarDynasties.Engine.Data.Entities;
 using Telmetra.StarDynasties.Engine.Data;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Utility;
 using Telmetra.StarDynasties.Engine.Persistence;
 using Telmetra.StarDynasties.Engine.Simulation.Diplomacy;
-using Telmetra.StarDynasties.Engine.Simulation.Dominion;
-using Telmetra.StarDynasties.Engine.Simulation.Finance;
-using Telmetra.StarDynasties.Engine.Simulation.Ownership;
-using Telmetra.StarDynasties.Engine.Simulation.Parties;
-using Telmetra.StarDynasties.Engine.Simulation.Planets;
 using Telmetra.StarDynasties.Engine.Simulation.Politics;
-using Telmetra.StarDynasties.Engine.Simulation.Reform;
-using Telmetra.StarDynasties.Engine.Simulation.Required;
-using Telmetra.StarDynasties.Engine.Simulation.Situation;
-using Telmetra.StarDynasties.Engine.Simulation.Succession;
-using Telmetra.StarDynasties.Engine.Simulation.Technologies;
 using Telmetra.StarDynasties.Engine.Simulation.Traits;
-using Telmetra.StarDynasties.Engine.Simulation.Victory;
-using Telmetra.StarDynasties.Engine.Simulation.WorldEvents;
-using Telmetra.StarDynasties.Engine.Simulation.Wealth;
-using Telmetra.StarDynasties.Engine.Simulation.Pregnancy;
-using Telmetra.StarDynasties.Engine.Simulation.Names;
-using Telmetra.StarDynasties.Engine.Simulation.Mourning;
-using Telmetra.StarDynasties.Engine.Simulation.Education;
-using Telmetra.StarDynasties.Engine.Simulation.Retirement;
-using Telmetra.StarDynasties.Engine.Simulation.Lifespan;
-using Telmetra.StarDynasties.Engine.Simulation.Jobs;
-using Telmetra.StarDynasties.Engine.Simulation.Planets.Morale;
-using Telmetra.StarDynasties.Engine.Simulation.Planets.Revolution;
-using Telmetra.StarDynasties.Engine.Simulation.Planets.ProfessionFunctions;
-using Telmetra.StarDynasties.Engine.Simulation.Rights;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Military.Components;
 

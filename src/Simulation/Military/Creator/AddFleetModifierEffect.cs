@@ -2,9 +2,7 @@ using System;
 using Telmetra.StarDynasties.Engine.Creator;
 using Telmetra.StarDynasties.Engine.Creator.Story;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context;
-using Telmetra.StarDynasties.Engine.Creator.Story.Context.Extension;
 using Telmetra.StarDynasties.Engine.Creator.Story.Effects;
-using Telmetra.StarDynasties.Engine.Simulation.ActionsSys;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Military.Creator {
 	internal class AddFleetModifierEffect : StoryNodeEffect {

@@ -1,4 +1,3 @@
-using Telmetra.StarDynasties.Engine.Proxy;
 using Telmetra.StarDynasties.Engine.Simulation;
 using Telmetra.StarDynasties.Engine.Creator.Story;
 using Telmetra.StarDynasties.Engine.Simulation.Flags;

@@ -1,4 +1,3 @@
-using Telmetra.StarDynasties.Engine.Parsing;
 using Telmetra.StarDynasties.Engine.Simulation;
 using Telmetra.StarDynasties.Engine.Simulation.Military.Components;
 using Telmetra.StarDynasties.Engine.Text;
@@ -8,7 +7,6 @@ using Telmetra.StarDynasties.Engine.Creator.Story;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context;
 using Telmetra.StarDynasties.Engine.Creator.Story.Effects;
 using Telmetra.StarDynasties.Engine.Creator.Story.Filter;
-using Telmetra.StarDynasties.Engine.Creator.Story.Script;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Military.Creator
 {

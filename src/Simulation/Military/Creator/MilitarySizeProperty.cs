@@ -1,12 +1,8 @@
 using Telmetra.StarDynasties.Engine;
-using Telmetra.StarDynasties.Engine.Commands;
-using Telmetra.StarDynasties.Engine.Commands.Definition;
 using Telmetra.StarDynasties.Engine.Diagnostics;
-using Telmetra.StarDynasties.Engine.Graphics;
 using Telmetra.StarDynasties.Engine.Memory;
 using Telmetra.StarDynasties.Engine.Simulation;
 using Telmetra.StarDynasties.Engine.Simulation.Military;
-using Telmetra.StarDynasties.Engine.Simulation.Military.Dataset;
 using Telmetra.StarDynasties.Engine.Simulation.Military.Components;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Creator;

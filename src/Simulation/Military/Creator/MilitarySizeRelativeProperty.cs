@@ -1,4 +1,3 @@
-using Telmetra.StarDynasties.Engine.Modifiable;
 using Telmetra.StarDynasties.Engine.Simulation;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Creator;

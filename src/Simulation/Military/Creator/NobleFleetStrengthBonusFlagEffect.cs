@@ -1,13 +1,9 @@
 using System.Linq;
 using log4net;
 using Telmetra.StarDynasties.Engine;
-using Telmetra.StarDynasties.Engine.Commands;
-using Telmetra.StarDynasties.Engine.Commands.Definition;
 using Telmetra.StarDynasties.Engine.Diagnostics;
 using Telmetra.StarDynasties.Engine.Memory;
-using Telmetra.StarDynasties.Engine.Parsing;
 using Telmetra.StarDynasties.Engine.Persistence;
-using Telmetra.StarDynasties.Engine.Proxy;
 using Telmetra.StarDynasties.Engine.Simulation;
 using Telmetra.StarDynasties.Engine.Simulation.Military;
 using Telmetra.StarDynasties.Engine.Text;
@@ -17,11 +13,9 @@ using Telmetra.StarDynasties.Engine.Creator.Story;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context;
 using Telmetra.StarDynasties.Engine.Creator.Story.Effects;
 using Telmetra.StarDynasties.Engine.Creator.Story.Filter;
-using Telmetra.StarDynasties.Engine.Creator.Story.Script;
 using Telmetra.StarDynasties.Engine.Simulation.Flags;
 using Telmetra.StarDynasties.Engine.Simulation.Flags.Creator;
 using Telmetra.StarDynasties.Engine.Simulation.Military.Components;
-using Telmetra.StarDynasties.Engine.Structures;
 using Telmetra.StarDynasties.Engine.Text;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Military.Creator

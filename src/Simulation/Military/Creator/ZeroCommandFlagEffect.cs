@@ -3,7 +3,6 @@ using log4net;
 using Telmetra.StarDynasties.Engine;
 using Telmetra.StarDynasties.Engine.Diagnostics;
 using Telmetra.StarDynasties.Engine.Memory;
-using Telmetra.StarDynasties.Engine.Parsing;
 using Telmetra.StarDynasties.Engine.Persistence;
 using Telmetra.StarDynasties.Engine.Simulation;
 using Telmetra.StarDynasties.Engine.Simulation.Flags;
@@ -12,7 +11,6 @@ using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Creator;
 using Telmetra.StarDynasties.Engine.Creator.Editor;
 using Telmetra.StarDynasties.Engine.Creator.Story;
-using Telmetra.StarDynasties.Engine.Creator.Story.Script;
 using Telmetra.StarDynasties.Engine.Simulation.Flags.Creator;
 using Telmetra.StarDynasties.Engine.Simulation.Military.Components;
 

@@ -1,9 +1,7 @@
-using Telmetra.StarDynasties.Engine.Proxy;
 using Telmetra.StarDynasties.Engine.Simulation;
 using Telmetra.StarDynasties.Engine.Creator;
 using Telmetra.StarDynasties.Engine.Creator.Editor;
 using Telmetra.StarDynasties.Engine.Creator.Story;
-using Telmetra.StarDynasties.Engine.Creator.Story.Script;
 using Telmetra.StarDynasties.Engine.Simulation.Flags;
 using Telmetra.StarDynasties.Engine.Simulation.Flags.Creator;
 using Telmetra.StarDynasties.Engine.Simulation.Military.Components;

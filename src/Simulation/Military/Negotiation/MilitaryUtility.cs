@@ -5,10 +5,8 @@ using Telmetra.StarDynasties.Engine;
 using Telmetra.StarDynasties.Engine.Data.Entities;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
 using Telmetra.StarDynasties.Engine.ProximitySys;
-using Telmetra.StarDynasties.Engine.Simulation.ActionsSys;
 using Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
-using Telmetra.StarDynasties.Engine.Simulation.Politics.Treaties;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Wars;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Military.Negotiation {

@@ -1,5 +1,4 @@
 using System.Linq;
-using Telmetra.StarDynasties.Engine.DomainModel;
 using Telmetra.StarDynasties.Engine.Diagnostics;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Simulation.Morality.Charging.Components;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Telmetra.StarDynasties.Engine.Creator.AutoDesc;
 using Telmetra.StarDynasties.Engine.Persistence;
 using Telmetra.StarDynasties.Engine.Simulation.Morality.Charging.Components;
 using Telmetra.StarDynasties.Engine.Text;

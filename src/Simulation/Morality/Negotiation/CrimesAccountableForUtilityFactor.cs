@@ -1,8 +1,5 @@
 using System.Collections.Generic;
-using Telmetra.StarDynasties.Engine.GameKernel;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
-using Telmetra.StarDynasties.Engine.Simulation.Components;
-using Telmetra.StarDynasties.Engine.Simulation.Flag;
 using Telmetra.StarDynasties.Engine.Simulation.Negotiation.Utility;
 using Telmetra.StarDynasties.Engine.Simulation.SocialRank.Components;
 using Telmetra.StarDynasties.Engine.SocialRank;

@@ -1,5 +1,4 @@
 using Telmetra.StarDynasties.Engine.Creator;
-using Telmetra.StarDynasties.Engine.Simulation.Creator;
 using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment;
 using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment.Creator.Filters;
 

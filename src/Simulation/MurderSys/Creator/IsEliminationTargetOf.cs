@@ -1,7 +1,6 @@
 using Telmetra.StarDynasties.Engine.Creator;
 using Telmetra.StarDynasties.Engine.Creator.Story.Filter;
 using Telmetra.StarDynasties.Engine.MurderSys;
-using Telmetra.StarDynasties.Engine.Simulation.Creator;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.MurderSys.Creator
 {

@@ -3,7 +3,6 @@ using Telmetra.StarDynasties.Engine.Data.Entities;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Persistence;
 using Telmetra.StarDynasties.Engine.Simulation.OpinionSys.FlagEffects;
-using Telmetra.StarDynasties.Engine.Simulation.Triggering;
 using Telmetra.StarDynasties.Engine.Utility;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.OpinionSys.Components

@@ -1,9 +1,6 @@
 using Telmetra.StarDynasties.Engine.Creator.Story;
-using Telmetra.StarDynasties.Engine.Creator.Story.Elements.Pooling;
 using Telmetra.StarDynasties.Engine.Creator.Story.Filter;
-using Telmetra.StarDynasties.Engine.Simulation.Conducting;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
-using Telmetra.StarDynasties.Engine.Simulation.PathSys;
 using Telmetra.StarDynasties.Engine.Simulation.Personal;
 using Telmetra.StarDynasties.Engine.Utility;
 

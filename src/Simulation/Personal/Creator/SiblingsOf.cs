@@ -1,9 +1,7 @@
 using Telmetra.StarDynasties.Engine.Creator.Story;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context.Elements;
-using Telmetra.StarDynasties.Engine.Creator.Story.Elements.Pooling;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
-using Telmetra.StarDynasties.Engine.Simulation.PathSys;
 using Telmetra.StarDynasties.Engine.Simulation.Personal;
 using Telmetra.StarDynasties.Engine.Utility;
 

@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using Telmetra.StarDynasties.Engine.Actions;
-using Telmetra.StarDynasties.Engine.Actions.Resources;
-using Telmetra.StarDynasties.Engine.Actions.RevisedResources;
 using Telmetra.StarDynasties.Engine.Claims;
-using Telmetra.StarDynasties.Engine.Domain.Scripts;
 using Telmetra.StarDynasties.Engine.Simulation.Claims.Panels;
 using Telmetra.StarDynasties.Engine.Simulation.Claims.Scripts;
 using Telmetra.StarDynasties.Engine.Simulation.Core;

@@ -1,10 +1,7 @@
 using System.Collections.Generic;
 using log4net;
 using Telmetra.StarDynasties.Engine.Actions;
-using Telmetra.StarDynasties.Engine.Actions.Resources;
-using Telmetra.StarDynasties.Engine.Actions.RevisedResources;
 using Telmetra.StarDynasties.Engine.Claims;
-using Telmetra.StarDynasties.Engine.Domain.Scripts;
 using Telmetra.StarDynasties.Engine.Simulation.Claims.Panels;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Morality;

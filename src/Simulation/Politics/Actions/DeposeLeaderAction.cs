@@ -1,14 +1,11 @@
 using System.Collections.Generic;
 using log4net;
 using Telmetra.StarDynasties.Engine.Actions;
-using Telmetra.StarDynasties.Engine.Actions.Resources;
-using Telmetra.StarDynasties.Engine.Actions.RevisedResources;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.RevisedTutorial;
 using Telmetra.StarDynasties.Engine.Simulation.Claims.Panels;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Morality;
-using Telmetra.StarDynasties.Engine.Simulation.Politics.Rebellions;
 using Telmetra.StarDynasties.Engine.Text;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Actions

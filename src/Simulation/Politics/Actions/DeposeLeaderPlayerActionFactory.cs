@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Telmetra.StarDynasties.Engine.Actions;
-using Telmetra.StarDynasties.Engine.Actions.Resources;
-using Telmetra.StarDynasties.Engine.Actions.RevisedResources;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Actions

@@ -1,4 +1,3 @@
-using Telmetra.StarDynasties.Engine.Commands.PlayerWindow.Common;
 using Telmetra.StarDynasties.Engine.Simulation.Claims.Panels;
 using Telmetra.StarDynasties.Engine.Text;
 using System.Collections.Generic;

@@ -1,11 +1,7 @@
 using System.Collections.Generic;
 using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
-using Telmetra.StarDynasties.Engine.Simulation.Characters;
 using Telmetra.StarDynasties.Engine.Simulation.Claims.Panels;
-using Telmetra.StarDynasties.Engine.Simulation.Core.Systems;
-using Telmetra.StarDynasties.Engine.Simulation.Diplomacy.PrincesRebellions;
-using Telmetra.StarDynasties.Engine.Simulation.Factions;
 using Telmetra.StarDynasties.Engine.Text;
 using System.Linq;
 

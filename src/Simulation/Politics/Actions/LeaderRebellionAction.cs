@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
-using Telmetra.StarDynasties.Engine.Simulation.Characters;
-using Telmetra.StarDynasties.Engine.Simulation.Diplomacy.PrincesRebellions;
 using Telmetra.StarDynasties.Engine.Simulation.Morality;
 using Telmetra.StarDynasties.Engine.Text;
 

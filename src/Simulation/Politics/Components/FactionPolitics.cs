@@ -4,14 +4,10 @@ using Telmetra.StarDynasties.Engine;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Persistence;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
-using Telmetra.StarDynasties.Engine.Simulation.Core.Relationship;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.AI;
 using Telmetra.StarDynasties.Engine.Diagnostics;
-using Telmetra.StarDynasties.Engine.Simulation.Core.Relationship.EdgeData;
 using Telmetra.StarDynasties.Engine.Simulation.Politics;
-using Telmetra.StarDynasties.Engine.Simulation.Galaxy;
 using Telmetra.StarDynasties.Engine.Simulation.Personal;
-using Telmetra.StarDynasties.Engine.Utility.ExtraMath;
 using Telmetra.StarDynasties.Engine.Memory;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
 

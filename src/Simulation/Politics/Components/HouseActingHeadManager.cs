@@ -11,7 +11,6 @@ using Telmetra.StarDynasties.Engine.Simulation.Core.Events;
 using Telmetra.StarDynasties.Engine.Simulation.Personal;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Events;
 using Telmetra.StarDynasties.Engine.Simulation.Roles;
-using Telmetra.StarDynasties.Engine.Simulation.Roles.People;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Components
 {

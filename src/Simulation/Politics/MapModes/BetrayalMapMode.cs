@@ -1,8 +1,6 @@
 using System;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
-using Telmetra.StarDynasties.Engine.Simulation.Politics.AI.ConsiderBetrayingLeader;
-using Telmetra.StarDynasties.Engine.Simulation.Politics.AI.ConsiderBetrayingArchon;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Utility;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using log4net;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
-using Telmetra.StarDynasties.Engine.Simulation.Memory;
 using Telmetra.StarDynasties.Engine.Simulation.Negotiation.Utility;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Components;
 using Telmetra.StarDynasties.Engine.Text;

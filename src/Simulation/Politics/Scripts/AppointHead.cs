@@ -5,18 +5,13 @@ using Telmetra.StarDynasties.Engine.AI.CalculationTree;
 using Telmetra.StarDynasties.Engine.Claims;
 using Telmetra.StarDynasties.Engine.Evaluator;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
-using Telmetra.StarDynasties.Engine.Simulation.AI;
-using Telmetra.StarDynasties.Engine.Simulation.AI.Utility;
 using Telmetra.StarDynasties.Engine.Simulation.Claims.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.EconomySys.AI.Calculations;
-using Telmetra.StarDynasties.Engine.Simulation.Framework;
 using Telmetra.StarDynasties.Engine.Simulation.Kinship.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Map;
 using Telmetra.StarDynasties.Engine.Simulation.Morality;
 using Telmetra.StarDynasties.Engine.Simulation.Morality.AI;
-using Telmetra.StarDynasties.Engine.Simulation.Morality.Trie;
-using Telmetra.StarDynasties.Engine.Simulation.Morality.TrieImplementations;
 using Telmetra.StarDynasties.Engine.Simulation.Relationships.AI;
 using Telmetra.StarDynasties.Engine.Utility;
 

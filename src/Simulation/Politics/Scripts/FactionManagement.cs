@@ -7,7 +7,6 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts {
     using Telmetra.StarDynasties.Engine.Data.Entities;
     using Telmetra.StarDynasties.Engine.Evaluator;
     using Telmetra.StarDynasties.Engine.Memory.Collections;
-    using Telmetra.StarDynasties.Engine.Messages;
     using Telmetra.StarDynasties.Engine.Simulation.Claims;
     using Telmetra.StarDynasties.Engine.Simulation.Claims.Components;
     using Telmetra.StarDynasties.Engine.Simulation.Core;

@@ -2,7 +2,6 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts {
     using System;
     using Telmetra.StarDynasties.Engine.Data.Entities;
     using Telmetra.StarDynasties.Engine.Memory;
-    using Telmetra.StarDynasties.Engine.Simulation.Characters;
 
     /// <summary>
     /// Arguments used by NewHouse.

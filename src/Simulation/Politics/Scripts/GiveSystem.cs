@@ -4,7 +4,6 @@ using System.Linq;
 using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.AI.CalculationTree;
 using Telmetra.StarDynasties.Engine.Claims;
-using Telmetra.StarDynasties.Engine.FactionSys;
 using Telmetra.StarDynasties.Engine.Evaluator;
 using Telmetra.StarDynasties.Engine.Simulation.Claims;
 using Telmetra.StarDynasties.Engine.Simulation.Claims.Components;

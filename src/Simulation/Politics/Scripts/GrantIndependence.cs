@@ -3,16 +3,13 @@ using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.Evaluator;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
 using Telmetra.StarDynasties.Engine.Simulation;
-using Telmetra.StarDynasties.Engine.Simulation.ArmyCommanders.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
-using Telmetra.StarDynasties.Engine.Simulation.Emotions;
 using Telmetra.StarDynasties.Engine.Simulation.Gatherings;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Morality;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Text.Parsing;
-using Telmetra.StarDynasties.Engine.Ui;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Telmetra.StarDynasties.Engine.Simulation.ArrestDom.Components;
-using Telmetra.StarDynasties.Engine.Simulation.Emotions;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Emotions;
 

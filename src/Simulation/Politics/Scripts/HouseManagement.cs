@@ -13,7 +13,6 @@ using Telmetra.StarDynasties.Engine.Simulation.Politics.Events;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Wars;
 using Telmetra.StarDynasties.Engine.Simulation.SocialStatus;
-using Telmetra.StarDynasties.Engine.Simulation.SocialStatus.Components;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Text.Parsing;
 using Telmetra.StarDynasties.Engine.Utility;

@@ -9,16 +9,10 @@ using Telmetra.StarDynasties.Engine.Simulation.Politics.Morality;
 using Telmetra.StarDynasties.Engine.Data.Entities;
 using Telmetra.StarDynasties.Engine.AI.CalculationTree;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
-using Telmetra.StarDynasties.Engine.Simulation.Anniversary;
 using Telmetra.StarDynasties.Engine.Simulation.Relationships.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Kinship.AI;
 using Telmetra.StarDynasties.Engine.Politics.AI;
 using Telmetra.StarDynasties.Engine.Memory;
-using Telmetra.StarDynasties.Engine.Machine.Deduction;
-using Telmetra.StarDynasties.Engine.Simulation.Series.Calendars;
-using Telmetra.StarDynasties.Engine.Memory.Indexes;
-using Telmetra.StarDynasties.Engine.Creator.EventEditor;
-using Telmetra.StarDynasties.Engine.Simulation.Politics.Domain;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using log4net;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Wars;
@@ -31,9 +25,7 @@ using Telmetra.StarDynasties.Engine.Simulation.Negotiation;
 using Telmetra.StarDynasties.Engine.Claims;
 using Telmetra.StarDynasties.Engine.ProximitySys;
 using Telmetra.StarDynasties.Engine.OpinionSys;
-using Telmetra.StarDynasties.Engine.Debugging;
 using Telmetra.StarDynasties.Engine.Simulation.Claims.Components;
-using Telmetra.StarDynasties.Engine.Simulation.Organizations;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Components;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts

@@ -18,7 +18,6 @@ using Telmetra.StarDynasties.Engine.Simulation.Morality.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Morality.Charging.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Emotions;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Morality;
-using Telmetra.StarDynasties.Engine.Simulation.Politics.ScriptHelpers;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Wars;
 using Telmetra.StarDynasties.Engine.Simulation.Relationships;
 using Telmetra.StarDynasties.Engine.Simulation.Relationships.AI;

@@ -4,7 +4,6 @@ using Telmetra.StarDynasties.Engine.Claims;
 using Telmetra.StarDynasties.Engine.Evaluator;
 using Telmetra.StarDynasties.Engine.Simulation.Claims;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
-using Telmetra.StarDynasties.Engine.Simulation.Emotions;
 using Telmetra.StarDynasties.Engine.Simulation.Morality;
 using Telmetra.StarDynasties.Engine.Simulation.ProximitySys.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Relationships.AI;

@@ -3,8 +3,6 @@ using Telmetra.StarDynasties.Engine.Diagnostics;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
 using Telmetra.StarDynasties.Engine.Text;
-using Telmetra.StarDynasties.Engine.Threading;
-using Telmetra.StarDynasties.Engine.Time;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Politics.SystemRebellion
 {

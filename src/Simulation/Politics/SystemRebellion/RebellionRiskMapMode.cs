@@ -1,5 +1,4 @@
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
-using Telmetra.StarDynasties.Engine.Randomness;
 using Telmetra.StarDynasties.Engine.Simulation.Diplomacy;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.UI;

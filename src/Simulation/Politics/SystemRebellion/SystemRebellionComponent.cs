@@ -1,14 +1,9 @@
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Diagnostics;
 using Telmetra.StarDynasties.Engine.Persistence;
-using Telmetra.StarDynasties.Engine.Randomness;
 using Telmetra.StarDynasties.Engine.RevisedTutorial;
 using Telmetra.StarDynasties.Engine.Simulation.AdvisorTutorial;
-using Telmetra.StarDynasties.Engine.Simulation.Diplomacy.Eventide;
-using Telmetra.StarDynasties.Engine.Simulation.Diplomacy.Release;
-using Telmetra.StarDynasties.Engine.Simulation.StarSystemGeneration;
 using Telmetra.StarDynasties.Engine.Text;
-using Telmetra.StarDynasties.Engine.Unity;
 using Telmetra.StarDynasties.Engine.Utility;
 using System;
 using System.Collections.Generic;

@@ -15,7 +15,6 @@ using Telmetra.StarDynasties.Engine.Simulation.Claims.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Combat;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Diplomacy;
-using Telmetra.StarDynasties.Engine.Simulation.Emotions;
 using Telmetra.StarDynasties.Engine.Simulation.Kinship;
 using Telmetra.StarDynasties.Engine.Simulation.Military;
 using Telmetra.StarDynasties.Engine.Simulation.Morality;

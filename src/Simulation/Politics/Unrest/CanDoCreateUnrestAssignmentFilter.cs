@@ -1,9 +1,6 @@
 using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment.Creator;
-using Telmetra.StarDynasties.Engine.UIFramework;
-using Telmetra.StarDynasties.Engine.UIFramework.Design.Components.Text.ContextMenus;
 using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment;
 using Telmetra.StarDynasties.Engine.Text;
-using Telmetra.StarDynasties.Engine.UIFramework.Design.Components;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Unrest
 {

@@ -8,7 +8,6 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Unrest
     using Telmetra.StarDynasties.Engine.Simulation.Core;
     using Telmetra.StarDynasties.Engine.Simulation.EconomySys.MoneyPrudency;
     using Telmetra.StarDynasties.Engine.Simulation.Morality.AI;
-    using Telmetra.StarDynasties.Engine.Simulation.MoodSys;
     using Telmetra.StarDynasties.Engine.Simulation.ProximitySys.AI;
     using Telmetra.StarDynasties.Engine.Simulation.Relationships.AI;
     using Telmetra.StarDynasties.Engine.Simulation.Traits.AI;

@@ -7,7 +7,6 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Unrest
     using Telmetra.StarDynasties.Engine.Evaluator;
     using Telmetra.StarDynasties.Engine.Memory;
     using Telmetra.StarDynasties.Engine.Memory.Collections;
-    using Telmetra.StarDynasties.Engine.MoodSys;
     using Telmetra.StarDynasties.Engine.OpinionSys;
     using Telmetra.StarDynasties.Engine.Politics.AI;
     using Telmetra.StarDynasties.Engine.Simulation.ArrestDom.Components;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Reflection;
-using Telmetra.StarDynasties.Engine.Commands;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Simulation.AdvisorTutorial;
 using Telmetra.StarDynasties.Engine.Simulation.Core;

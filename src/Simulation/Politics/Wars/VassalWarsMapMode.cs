@@ -1,5 +1,4 @@
 using Telmetra.StarDynasties.Engine.Evaluator;
-using Telmetra.StarDynasties.Engine.Simulation.Colonization;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars

@@ -1,5 +1,4 @@
 using Telmetra.StarDynasties.Engine.AI.CalculationTree;
-using Telmetra.StarDynasties.Engine.Data.Entities.Assets;
 using Telmetra.StarDynasties.Engine.ProximitySys;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Text;

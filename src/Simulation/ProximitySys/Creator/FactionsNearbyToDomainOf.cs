@@ -1,4 +1,3 @@
-using Telmetra.StarDynasties.Engine.Simulation.History;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.ProximitySys.Creator
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.AI.ActionTree;
 using Telmetra.StarDynasties.Engine.AI.CalculationTree;
-using Telmetra.StarDynasties.Engine.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Hubris.AI;
 using Telmetra.StarDynasties.Engine.MurderSys;
 using Telmetra.StarDynasties.Engine.Politics.AI;

@@ -8,10 +8,8 @@ using Telmetra.StarDynasties.Engine.Punishment;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Relationships.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Hubris.AI;
-using Telmetra.StarDynasties.Engine.Simulation.Social;
 using Telmetra.StarDynasties.Engine.Simulation.Morality.AI;
 using Telmetra.StarDynasties.Engine.Politics.AI;
-using Telmetra.StarDynasties.Engine.Simulation.Scheduling;
 using Telmetra.StarDynasties.Engine.MurderSys;
 using Telmetra.StarDynasties.Engine.Simulation.Punishment.Actions;
 

@@ -4,8 +4,6 @@ using Telmetra.StarDynasties.Engine.RevisedTutorial;
 using Telmetra.StarDynasties.Engine.Simulation.Kinship;
 using Telmetra.StarDynasties.Engine.Simulation.Morality;
 using Telmetra.StarDynasties.Engine.Simulation.Punishment.Scripts;
-using Telmetra.StarDynasties.Engine.Simulation.Scheduling;
-using Telmetra.StarDynasties.Engine.Simulation.Social;
 using Telmetra.StarDynasties.Engine.Text;
 using System.Collections.Generic;
 namespace Telmetra.StarDynasties.Engine.Simulation.Punishment.Actions {

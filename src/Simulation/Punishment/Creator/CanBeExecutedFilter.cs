@@ -1,4 +1,3 @@
-using Telmetra.StarDynasties.Engine.Core;
 using Telmetra.StarDynasties.Engine.Creator.Story.Filter;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Punishment.Creator

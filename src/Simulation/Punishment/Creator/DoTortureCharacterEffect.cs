@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Telmetra.StarDynasties.Engine.Core;
 using Telmetra.StarDynasties.Engine.Creator.Story;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context;
 using Telmetra.StarDynasties.Engine.Creator.Story.Effects;

@@ -1,4 +1,3 @@
-using Telmetra.StarDynasties.Engine.Core;
 using Telmetra.StarDynasties.Engine.Creator.Story.Effects;
 using Telmetra.StarDynasties.Engine.Punishment;
 

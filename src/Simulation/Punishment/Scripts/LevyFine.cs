@@ -8,8 +8,6 @@ using Telmetra.StarDynasties.Engine.Text;
 using System.Collections.Generic;
 using System.Linq;
 using Telmetra.StarDynasties.Engine.Simulation.Morality;
-using Telmetra.StarDynasties.Engine.Simulation.Departures;
-using Telmetra.StarDynasties.Engine.Simulation.Departures.Components;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Punishment.Scripts
 {

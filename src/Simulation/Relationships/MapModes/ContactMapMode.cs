@@ -1,7 +1,6 @@
 using System;
 
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
-using Telmetra.StarDynasties.Engine.Logging;
 using Telmetra.StarDynasties.Engine.Memory;
 using Telmetra.StarDynasties.Engine.Relationships.Contact;
 using Telmetra.StarDynasties.Engine.Simulation.Core;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using Telmetra.StarDynasties.Engine.Privileges;
 using Telmetra.StarDynasties.Engine.Simulation.Negotiation;
 using Telmetra.StarDynasties.Engine.Simulation.Negotiation.Utility;
 using Telmetra.StarDynasties.Engine.Text;

@@ -1,19 +1,10 @@
 using System;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
-using Telmetra.StarDynasties.Engine.Facts;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
 using Telmetra.StarDynasties.Engine.Roles;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
-using Telmetra.StarDynasties.Engine.Simulation.Areas;
 using Telmetra.StarDynasties.Engine.Simulation.Core.Events;
-using Telmetra.StarDynasties.Engine.Simulation.Facts;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Events;
-using Telmetra.StarDynasties.Engine.Simulation.Roles.Data;
-using Telmetra.StarDynasties.Engine.AI.Data;
-using Telmetra.StarDynasties.Engine.Simulation.Time.Events;
-using Telmetra.StarDynasties.Engine.Collections;
-using Telmetra.StarDynasties.Engine.Database;
-using Telmetra.StarDynasties.Engine.Simulation.Time;
 using Telmetra.StarDynasties.Engine.Memory;
 using Telmetra.StarDynasties.Engine.Utility;
 

@@ -4,9 +4,7 @@ using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Core.Events;
 using log4net;
-using Telmetra.StarDynasties.Engine.Memory.Collections.ObjectModel;
 using Telmetra.StarDynasties.Engine.Roles;
-using Telmetra.StarDynasties.Engine.Collections;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
 using Telmetra.StarDynasties.Engine.Utility;
 

@@ -7,8 +7,6 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.Creator
 	using Telmetra.StarDynasties.Engine.DomainComponentModel;
 	using Telmetra.StarDynasties.Engine.Simulation.Flags;
 	using Telmetra.StarDynasties.Engine.Simulation.Flags.Creator;
-	using Telmetra.StarDynasties.Engine.Simulation.Needs;
-	using Telmetra.StarDynasties.Engine.Simulation.Values;
 
 	// Provides a flag affect to a house that represents a score bonus to a specific role area
 	internal class HouseScoreBonusFlagEffectNode : FlagEffectNode<House> 

@@ -7,8 +7,6 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.Creator
 	using Telmetra.StarDynasties.Engine.DomainComponentModel;
 	using Telmetra.StarDynasties.Engine.Simulation.Flags;
 	using Telmetra.StarDynasties.Engine.Simulation.Flags.Creator;
-	using Telmetra.StarDynasties.Engine.Simulation.Needs;
-	using Telmetra.StarDynasties.Engine.Simulation.Values;
 
 	// Provides a flag affect to a character that represents a skill bonus in a specific role
 	internal class SkillBonusFlagEffectNode : FlagEffectNode<Character> 

@@ -3,7 +3,6 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.Creator
 	using Telmetra.StarDynasties.Engine.DomainComponentModel;
 	using Telmetra.StarDynasties.Engine.Memory;
 	using Telmetra.StarDynasties.Engine.Simulation.Flags;
-	using Telmetra.StarDynasties.Engine.Simulation.Needs;
 
 	// Provides a flag affect to a subject that represents a bonus to the increase rate of a role's skill
 	internal class SkillIncreaseRateBonusFlagEffect<T> : SimpleFlagEffect<T, SkillIncreaseRateBonusFlagEffect<T>.EffectConfig>, ISkillIncreaseRateBonusFlagEffect where T : Entity

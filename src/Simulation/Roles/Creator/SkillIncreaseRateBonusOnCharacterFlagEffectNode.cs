@@ -4,7 +4,6 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.Creator
 	using Telmetra.StarDynasties.Engine.Creator.Story;
 	using Telmetra.StarDynasties.Engine.Simulation.Flags;
 	using Telmetra.StarDynasties.Engine.Simulation.Flags.Creator;
-	using Telmetra.StarDynasties.Engine.Simulation.Needs;
 
 	// Provides a flag affect to a character that represents a bonus to the increase rate of a role's skill
 	[UseReadableName("Skill Increase Rate Bonus on Character")]

@@ -4,7 +4,6 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.Creator
 	using Telmetra.StarDynasties.Engine.Creator.Story;
 	using Telmetra.StarDynasties.Engine.Simulation.Flags;
 	using Telmetra.StarDynasties.Engine.Simulation.Flags.Creator;
-	using Telmetra.StarDynasties.Engine.Simulation.Needs;
 
 	// Provides a flag affect to a house that represents a bonus to the increase rate of a role's skill
 	internal class SkillIncreaseRateBonusOnHouseFlagEffectNode : SimpleFlagEffectWithAmountNode<House, SkillIncreaseRateBonusFlagEffect<House>, SkillIncreaseRateBonusFlagEffect<House>.EffectConfig> 

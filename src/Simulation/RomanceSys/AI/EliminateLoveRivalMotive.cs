@@ -1,5 +1,4 @@
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
-using Telmetra.StarDynasties.Engine.Logging;
 using Telmetra.StarDynasties.Engine.Politics;
 using Telmetra.StarDynasties.Engine.RomanceSys;
 using Telmetra.StarDynasties.Engine.Simulation.MurderSys.AI;

@@ -1,13 +1,8 @@
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
-using Telmetra.StarDynasties.Engine.DomainComponentModel.Serializable;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
 using Telmetra.StarDynasties.Engine.Persistence;
 using Telmetra.StarDynasties.Engine.SecuritySys;
-using Telmetra.StarDynasties.Engine.Simulation.Memory.Opinions.Generators;
 using Telmetra.StarDynasties.Engine.Simulation.MurderSys.AI;
-using Telmetra.StarDynasties.Engine.TextQuest;
-using Telmetra.StarDynasties.Engine.Simulation.SecuritySys.Generators;
-using Telmetra.StarDynasties.Engine.Utility.QuickList;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.SecuritySys.AI
 {

@@ -2,7 +2,6 @@ using Telmetra.StarDynasties.Engine.AI.CalculationTree;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.SecuritySys;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
-using Telmetra.StarDynasties.Engine.Simulation.SecuritySys.Generators;
 using Telmetra.StarDynasties.Engine.Text;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,8 +1,6 @@
 using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context;
 using Telmetra.StarDynasties.Engine.Evaluator;
-using Telmetra.StarDynasties.Engine.Simulation.Intrigue.Components;
-using Telmetra.StarDynasties.Engine.Simulation.Kingdom.Components;
 using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment;
 using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment.Creator.Filters;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;

@@ -1,11 +1,6 @@
 using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.Evaluator;
-using Telmetra.StarDynasties.Engine.Simulation.Intrigue.Components;
-using Telmetra.StarDynasties.Engine.Simulation.Kinship.Components;
-using Telmetra.StarDynasties.Engine.Style;
 using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment;
-using Telmetra.StarDynasties.Engine.Simulation.Stars.Components;
-using Telmetra.StarDynasties.Engine.Simulation.Stars;
 using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment.Creator.Effects;
 using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment.Creator.Filters;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;

@@ -1,17 +1,9 @@
 using Telmetra.StarDynasties.Engine.Actions;
-using Telmetra.StarDynasties.Engine.Collections;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context;
 using Telmetra.StarDynasties.Engine.Evaluator;
-using Telmetra.StarDynasties.Engine.EventSys.Components.Updating.Data;
 using Telmetra.StarDynasties.Engine.OpinionSys;
-using Telmetra.StarDynasties.Engine.Simulation.Intrigue.Components;
-using Telmetra.StarDynasties.Engine.Simulation.Kingdom.Components;
-using Telmetra.StarDynasties.Engine.Simulation.Kinship.Components;
-using Telmetra.StarDynasties.Engine.Simulation.Relations;
 using Telmetra.StarDynasties.Engine.Simulation.Roles;
-using Telmetra.StarDynasties.Engine.Simulation.Roles.Classes;
 using Telmetra.StarDynasties.Engine.Simulation.SecuritySys;
-using Telmetra.StarDynasties.Engine.Style;
 using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment.Creator.Effects;
 using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment.Creator.Filters;
 using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment;

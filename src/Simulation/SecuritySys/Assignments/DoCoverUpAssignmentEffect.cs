@@ -1,17 +1,12 @@
 using Telmetra.StarDynasties.Engine.Actions;
-using Telmetra.StarDynasties.Engine.Collections;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context;
 using Telmetra.StarDynasties.Engine.Evaluator;
-using Telmetra.StarDynasties.Engine.Simulation.Intrigue.Components;
-using Telmetra.StarDynasties.Engine.Simulation.Kingdom.Components;
-using Telmetra.StarDynasties.Engine.Simulation.Kinship.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Roles;
 using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment.Creator.Filters;
 using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment.Creator.Effects;
 using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment;
 using Telmetra.StarDynasties.Engine.Persistence;
 using Telmetra.StarDynasties.Engine.Text;
-using Telmetra.StarDynasties.Engine.Validation;
 using Telmetra.StarDynasties.Engine.SecuritySys;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.SecuritySys.Assignments

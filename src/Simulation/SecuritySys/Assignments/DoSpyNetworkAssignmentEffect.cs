@@ -1,10 +1,6 @@
 using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.Evaluator;
-using Telmetra.StarDynasties.Engine.Simulation.Intrigue.Components;
-using Telmetra.StarDynasties.Engine.Simulation.Kinship.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Roles;
-using Telmetra.StarDynasties.Engine.Simulation.Stars.SystemComponents;
-using Telmetra.StarDynasties.Engine.Simulation.Stars;
 using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment.Creator.Effects;
 using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment.Creator.Filters;
 using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment;

@@ -1,12 +1,8 @@
 using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.Evaluator;
 using Telmetra.StarDynasties.Engine.OpinionSys;
-using Telmetra.StarDynasties.Engine.Simulation.Intrigue.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Inheritance.Components;
-using Telmetra.StarDynasties.Engine.Simulation.Kinship.Components;
-using Telmetra.StarDynasties.Engine.Simulation.Relations;
 using Telmetra.StarDynasties.Engine.Simulation.Roles;
-using Telmetra.StarDynasties.Engine.Style;
 using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment;
 using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment.Creator.Effects;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
@@ -14,7 +10,6 @@ using Telmetra.StarDynasties.Engine.Memory;
 using Telmetra.StarDynasties.Engine.Persistence;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Utility;
-using Telmetra.StarDynasties.Engine.Validation;
 using System.Linq;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.SecuritySys.Assignments

@@ -1,7 +1,6 @@
 using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.Simulation.Roles;
 using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment;
-using Telmetra.StarDynasties.Engine.DomainComponentModel.Components;
 using Telmetra.StarDynasties.Engine.Persistence;
 using Telmetra.StarDynasties.Engine.Text;
 using System.Collections.Generic;

@@ -6,7 +6,6 @@ using Telmetra.StarDynasties.Engine.Creator.Story.Effects;
 using Telmetra.StarDynasties.Engine.Evaluator;
 using Telmetra.StarDynasties.Engine.Persistence;
 using Telmetra.StarDynasties.Engine.SecuritySys;
-using StarDynasties.Resources;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.SecuritySys.Creator
 {

@@ -1,4 +1,3 @@
-using Telmetra.StarDynasties.Engine.Creator.Editor.PropertyGroups.PropertyObjects;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context;
 using Telmetra.StarDynasties.Engine.Creator.Story.Effects;
 using Telmetra.StarDynasties.Engine.Creator.Story.Property;

@@ -2,7 +2,6 @@ namespace Telmetra.StarDynasties.Engine.Simulation.SocialRank.Components
 {
     using Telmetra.StarDynasties.Engine.DomainComponentModel;
     using Telmetra.StarDynasties.Engine.SocialRank;
-    using Telmetra.StarDynasties.Engine.Simulation.Core.Entities;
 
     /// <summary>
     /// Caches a character's social rank and recalculates it lazily after MarkAsDirty.

@@ -2,7 +2,6 @@ namespace Telmetra.StarDynasties.Engine.Simulation.SocialRank.Creator
 {
     using Telmetra.StarDynasties.Engine.Creator;
     using Telmetra.StarDynasties.Engine.Creator.Story.Ordering;
-    using Telmetra.StarDynasties.Engine.Simulation.Core.Entities;
     using Telmetra.StarDynasties.Engine.Simulation.Inheritance;
     using Telmetra.StarDynasties.Engine.Simulation.Inheritance.Components;
     using Telmetra.StarDynasties.Engine.Simulation.Roles;

@@ -1,7 +1,6 @@
 namespace Telmetra.StarDynasties.Engine.Simulation.SocialRank.Negotiation
 {
     using Telmetra.StarDynasties.Engine.SocialRank;
-    using Telmetra.StarDynasties.Engine.Simulation.Core.Entities;
     using Telmetra.StarDynasties.Engine.Simulation.Negotiation.Utility;
     using Telmetra.StarDynasties.Engine.Simulation.SocialRank.Components;
     using System;

@@ -6,7 +6,6 @@ namespace Telmetra.StarDynasties.Engine.Simulation.SocialStatus.Creator
     using Telmetra.StarDynasties.Engine.Creator.Story.Context;
     using Telmetra.StarDynasties.Engine.Creator.Story.Effects;
     using Telmetra.StarDynasties.Engine.Evaluator;
-    using Telmetra.StarDynasties.Engine.Simulation.Core.Entities;
     using Telmetra.StarDynasties.Engine.Utility;
     using System;
     using System.Collections.Generic;

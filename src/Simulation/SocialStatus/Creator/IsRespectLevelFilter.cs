@@ -2,7 +2,6 @@ namespace Telmetra.StarDynasties.Engine.Simulation.SocialStatus.Creator
 {
     using Telmetra.StarDynasties.Engine.Creator.Story;
     using Telmetra.StarDynasties.Engine.Creator.Story.Filter;
-    using Telmetra.StarDynasties.Engine.Simulation.Core.Entities;
     using System;
     using System.Collections.Generic;
     using System.Reflection;

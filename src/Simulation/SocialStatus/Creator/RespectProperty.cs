@@ -1,7 +1,6 @@
 namespace Telmetra.StarDynasties.Engine.Simulation.SocialStatus.Creator
 {
     using Telmetra.StarDynasties.Engine.Creator.Story.Property;
-    using Telmetra.StarDynasties.Engine.Simulation.Core.Entities;
     using System;
 
     /// <summary>

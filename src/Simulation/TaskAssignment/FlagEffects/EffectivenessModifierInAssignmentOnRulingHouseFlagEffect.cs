@@ -2,7 +2,6 @@ using Telmetra.StarDynasties.Engine.Memory;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
 using Telmetra.StarDynasties.Engine.Persistence;
 using Telmetra.StarDynasties.Engine.Simulation.Flags;
-using Telmetra.StarDynasties.Engine.Simulation.ProjectSys;
 using Telmetra.StarDynasties.Engine.Text;
 using System;
 using System.Collections.Generic;

@@ -7,7 +7,6 @@ using Telmetra.StarDynasties.Engine.Simulation.Flags.Creator;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Creator;
 using System;
-using Telmetra.StarDynasties.Engine.Math;
 using Telmetra.StarDynasties.Engine.Utility;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment.FlagEffects

@@ -1,4 +1,3 @@
-using Telmetra.StarDynasties.Engine.Simulation.Traits.Personalities;
 using Telmetra.StarDynasties.Engine.Text;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Traits.Core

@@ -1,7 +1,6 @@
 using System;
 using log4net;
 using Telmetra.StarDynasties.Engine.Creator.Editor;
-using Telmetra.StarDynasties.Engine.Creator.Story.Condition;
 using Telmetra.StarDynasties.Engine.Utility;
 
 namespace Telmetra.StarDynasties.Engine.Creator.Story.Calculation.Calculations {

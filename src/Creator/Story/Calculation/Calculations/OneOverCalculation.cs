@@ -1,4 +1,3 @@
-using Telmetra.StarDynasties.Engine.Creator.Persistence;
 
 namespace Telmetra.StarDynasties.Engine.Creator.Story.Calculation.Calculations
 {

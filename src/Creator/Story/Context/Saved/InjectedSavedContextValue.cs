@@ -1,5 +1,4 @@
 using log4net;
-using Telmetra.StarDynasties.Engine.IO;
 using Telmetra.StarDynasties.Engine.Memory;
 using Telmetra.StarDynasties.Engine.Persistence;
 

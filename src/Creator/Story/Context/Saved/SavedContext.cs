@@ -1,5 +1,4 @@
 using Telmetra.StarDynasties.Engine.Data;
-using Telmetra.StarDynasties.Engine.IO;
 using Telmetra.StarDynasties.Engine.Memory;
 using Telmetra.StarDynasties.Engine.Persistence;
 using System.Linq;

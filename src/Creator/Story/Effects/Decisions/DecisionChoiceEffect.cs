@@ -3,36 +3,19 @@ using System.Collections.Generic;
 using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.Creator.Editor;
 using Telmetra.StarDynasties.Engine.Data.Entities;
-using Telmetra.StarDynasties.Engine.Data.Update.Events;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
-using Telmetra.StarDynasties.Engine.Game.Decisions;
 using Telmetra.StarDynasties.Engine.Simulation.Morality;
 using Telmetra.StarDynasties.Engine.Simulation.SocialStatus;
 using Telmetra.StarDynasties.Engine.Utility;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context;
 using Telmetra.StarDynasties.Engine.Creator.Story.Update;
 using Telmetra.StarDynasties.Engine.Creator.Story.Effects.Decisions.SuggestedPanels;
-using Telmetra.StarDynasties.Engine.Creator.Story.Properties;
 using Telmetra.StarDynasties.Engine.Creator.Story.Filter;
 using Telmetra.StarDynasties.Engine.Data;
-using Telmetra.StarDynasties.Engine.Data.Update;
-using Telmetra.StarDynasties.Engine.Creator.Story.Choice;
-using Telmetra.StarDynasties.Engine.Game.Filters;
-using Telmetra.StarDynasties.Engine.Game.Filters.CharacterFilters;
-using Telmetra.StarDynasties.Engine.Game.Filters.HouseFilters;
-using Telmetra.StarDynasties.Engine.Game.Filters.StarSystemFilters;
-using Telmetra.StarDynasties.Engine.Game.Filters.FactionFilters;
-using Telmetra.StarDynasties.Engine.Game.Filters.LeagueFilters;
 using Telmetra.StarDynasties.Engine.Simulation;
-using Telmetra.StarDynasties.Engine.Game;
-using Telmetra.StarDynasties.Engine.Creator.Graph;
-using Telmetra.StarDynasties.Engine.Game.Timeline;
 using Telmetra.StarDynasties.Engine.Creator.Story.Calculation;
 using Telmetra.StarDynasties.Engine.Creator.Story.Calculation.Calculations;
-using Telmetra.StarDynasties.Engine.Game.Contexts;
 using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment;
-using Telmetra.StarDynasties.Engine.Simulation.AICharacter.Weights;
-using Telmetra.StarDynasties.Engine.Data.Update.Opportunities;
 
 namespace Telmetra.StarDynasties.Engine.Creator.Story.Effects.Decisions {
   /// <summary>

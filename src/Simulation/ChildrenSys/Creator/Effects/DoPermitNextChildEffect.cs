@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Telmetra.StarDynasties.Engine.ChildrenSys;
-using Telmetra.StarDynasties.Engine.Creator.InfluenceMap.Core;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context;
-using Telmetra.StarDynasties.Engine.Creator.Story.Context.Core;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context.Elements;
 using Telmetra.StarDynasties.Engine.Creator.Story.Effects;
 using Telmetra.StarDynasties.Engine.Memory;

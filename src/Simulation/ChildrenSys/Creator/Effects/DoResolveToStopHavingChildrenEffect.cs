@@ -1,6 +1,5 @@
 using Telmetra.StarDynasties.Engine.ChildrenSys;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context;
-using Telmetra.StarDynasties.Engine.Creator.Story.Context.Core;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context.Elements;
 using Telmetra.StarDynasties.Engine.Creator.Story.Effects;
 

@@ -1,5 +1,4 @@
 using Telmetra.StarDynasties.Engine.ChildrenSys;
-using Telmetra.StarDynasties.Engine.Creator.Story.Context.Core;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context.Elements;
 using Telmetra.StarDynasties.Engine.Creator.Story.Filter;
 

@@ -1,6 +1,5 @@
 using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment;
 using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment.Creator.Effects;
-using Telmetra.StarDynasties.Engine.Simulation.Worlds;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Claims.Creator.Effects
 {

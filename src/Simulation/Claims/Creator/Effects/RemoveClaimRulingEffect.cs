@@ -4,7 +4,6 @@ using Telmetra.StarDynasties.Engine.Creator.Story.Context;
 using Telmetra.StarDynasties.Engine.Creator.Story.Effects;
 using Telmetra.StarDynasties.Engine.Simulation.Claims.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
-using Telmetra.StarDynasties.Engine.Simulation.PlayerSystems;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Claims.Creator.Effects
 {

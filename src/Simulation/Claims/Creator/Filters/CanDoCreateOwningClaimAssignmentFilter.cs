@@ -1,6 +1,5 @@
 using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment;
 using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment.Creator.Filters;
-using Telmetra.StarDynasties.Engine.Simulation.Worlds;
 #if !UNITY
 using Telmetra.StarDynasties.Engine.Creator;
 #endif

@@ -5,7 +5,6 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Buildup.JoinRequest
     using Telmetra.StarDynasties.Engine.Evaluator;
     using Telmetra.StarDynasties.Engine.Simulation.Combat.Logic;
     using Telmetra.StarDynasties.Engine.Simulation.Core;
-    using Telmetra.StarDynasties.Engine.Simulation.Logbook;
     using Telmetra.StarDynasties.Engine.Simulation.Military;
     using Telmetra.StarDynasties.Engine.Simulation.Morality;
     using Telmetra.StarDynasties.Engine.Simulation.Traits.Core;

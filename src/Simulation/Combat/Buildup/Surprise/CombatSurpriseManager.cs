@@ -2,14 +2,9 @@ using log4net;
 using System;
 using System.Runtime.CompilerServices;
 using Telmetra.StarDynasties.Engine.Evaluator;
-using Telmetra.StarDynasties.Engine.Memory.Strings;
 using Telmetra.StarDynasties.Engine.RevisedTutorial;
 using Telmetra.StarDynasties.Engine.Simulation.Combat.Logic;
-using Telmetra.StarDynasties.Engine.Simulation.General;
-using Telmetra.StarDynasties.Engine.Simulation.Galaxies;
-using Telmetra.StarDynasties.Engine.Simulation.Persons.Characters;
 using Telmetra.StarDynasties.Engine.Simulation.Negotiation;
-using Telmetra.StarDynasties.Engine.Simulation.Persons.Houses;
 using Telmetra.StarDynasties.Engine.Simulation.Morality;
 using Telmetra.StarDynasties.Engine.Memory;
 using Telmetra.StarDynasties.Engine.Text;
@@ -17,13 +12,9 @@ using Telmetra.StarDynasties.Engine.Simulation.Military;
 using Telmetra.StarDynasties.Engine.SecuritySys;
 using Telmetra.StarDynasties.Engine.Simulation.Roles;
 using Telmetra.StarDynasties.Engine.Persistence;
-using Telmetra.StarDynasties.Engine.Simulation.General.Event;
-using Telmetra.StarDynasties.Engine.Simulation.General.Decisions;
 using Telmetra.StarDynasties.Engine.Simulation.Traits.Core;
-using Telmetra.StarDynasties.Engine.Simulation.Streams;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
 using Telmetra.StarDynasties.Engine.UI;
-using Telmetra.StarDynasties.Engine.Simulation.Emotions;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Buildup.Surprise
 {

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using Telmetra.StarDynasties.Engine.Memory;
 using Telmetra.StarDynasties.Engine.Persistence;
 using Telmetra.StarDynasties.Engine.Simulation.Flags;
-using Telmetra.StarDynasties.Engine.Simulation.Galaxies;
-using Telmetra.StarDynasties.Engine.Simulation.Persons.Houses;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Buildup.Surprise
 {

@@ -2,8 +2,6 @@ using Telmetra.StarDynasties.Engine.Creator.Story.Context;
 using Telmetra.StarDynasties.Engine.Persistence;
 using Telmetra.StarDynasties.Engine.Simulation.Flags;
 using Telmetra.StarDynasties.Engine.Simulation.Flags.Creator;
-using Telmetra.StarDynasties.Engine.Simulation.Galaxies;
-using Telmetra.StarDynasties.Engine.Simulation.Persons.Houses;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Buildup.Surprise
 {

@@ -1,14 +1,11 @@
-using Pareto.Framework;
 using Telmetra.StarDynasties.Engine.Creator;
 using Telmetra.StarDynasties.Engine.Creator.Story;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context;
 using Telmetra.StarDynasties.Engine.Simulation.Military;
 using Telmetra.StarDynasties.Engine.Creator.Story.Property;
 using Telmetra.StarDynasties.Engine.Creator.Story.Filter;
-using Telmetra.StarDynasties.Engine.Simulation.Combat.Creator.Selectors;
 using Telmetra.StarDynasties.Engine.Simulation.Combat.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Combat.Components;
-using Telmetra.StarDynasties.Engine.Creator.Story.Selectors;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Creator.Events
 {

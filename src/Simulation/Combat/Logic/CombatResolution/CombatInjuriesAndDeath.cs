@@ -1,8 +1,5 @@
 using System.Collections.Generic;
-using Pareto.Framework;
-using PropertyChanged;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
-using Telmetra.StarDynasties.Engine.Runtime.Serialization;
 using Telmetra.StarDynasties.Engine.HealthSys;
 using Telmetra.StarDynasties.Engine.Simulation.Military;
 using Telmetra.StarDynasties.Engine.Simulation.StoryEvents;
@@ -10,16 +7,12 @@ using Telmetra.StarDynasties.Engine.Simulation.Flags;
 using Telmetra.StarDynasties.Engine.Evaluator;
 using Telmetra.StarDynasties.Engine.Creator;
 using Telmetra.StarDynasties.Engine.Inheritance;
-using Telmetra.StarDynasties.Engine.Logic;
-using Telmetra.StarDynasties.Engine.Runtime;
 using Telmetra.StarDynasties.Engine.Simulation;
 using Telmetra.StarDynasties.Engine.Simulation.Combat;
 using Telmetra.StarDynasties.Engine.Simulation.Combat.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Combat.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Combat.Creator;
 using Telmetra.StarDynasties.Engine.Simulation.Combat.Creator.Events;
-using Telmetra.StarDynasties.Engine.Simulation.Combat.Creator.Selectors;
-using Telmetra.StarDynasties.Engine.Simulation.Ships.Alliances;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Logic.CombatResolution
 {

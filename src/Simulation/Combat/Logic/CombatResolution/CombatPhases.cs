@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Pareto.Framework;
 using System.Linq;
 using Telmetra.StarDynasties.Engine.Utility;
 using Telmetra.StarDynasties.Engine.Simulation;

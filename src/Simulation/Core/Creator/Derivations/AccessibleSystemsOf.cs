@@ -1,7 +1,6 @@
 using Telmetra.StarDynasties.Engine.Creator.Story;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context.Elements;
-using Telmetra.StarDynasties.Engine.Creator.Story.Context.Tags;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Core.Creator.Derivations
 {

@@ -1,8 +1,5 @@
-using Telmetra.StarDynasties.Engine.Data.Components.Properties;
-using Telmetra.StarDynasties.Engine.Serialization;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Morality.AI;
-using Telmetra.StarDynasties.Engine.Simulation.Visibility.Components;
 using Telmetra.StarDynasties.Engine.Text;
 using System.Collections.Generic;
 

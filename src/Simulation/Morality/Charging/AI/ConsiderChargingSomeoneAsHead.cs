@@ -1,10 +1,6 @@
 using Telmetra.StarDynasties.Engine.AI.ActionTree;
 using Telmetra.StarDynasties.Engine.AI.CalculationTree;
-using Telmetra.StarDynasties.Engine.Data.Components.Properties;
-using Telmetra.StarDynasties.Engine.Memory.Epoch;
-using Telmetra.StarDynasties.Engine.Serialization;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
-using Telmetra.StarDynasties.Engine.Simulation.Core.Goals;
 using Telmetra.StarDynasties.Engine.Simulation.Morality.Charging.Components;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Morality.Charging.AI

@@ -1,17 +1,10 @@
 using Telmetra.StarDynasties.Engine.AI.ActionTree;
 using Telmetra.StarDynasties.Engine.AI.CalculationTree;
-using Telmetra.StarDynasties.Engine.Data.Components.Properties;
 using Telmetra.StarDynasties.Engine.Diagnostics;
-using Telmetra.StarDynasties.Engine.Exceptions;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
-using Telmetra.StarDynasties.Engine.Memory.Epoch;
-using Telmetra.StarDynasties.Engine.Serialization;
-using Telmetra.StarDynasties.Engine.ShutdownWork;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
-using Telmetra.StarDynasties.Engine.Simulation.Core.Goals;
 using Telmetra.StarDynasties.Engine.Simulation.Morality.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Morality.Charging.Components;
-using Telmetra.StarDynasties.Engine.Simulation.Visibility.Components;
 using Telmetra.StarDynasties.Engine.Text;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Morality.Charging.AI

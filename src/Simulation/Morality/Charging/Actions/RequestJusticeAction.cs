@@ -1,15 +1,10 @@
 using System.Collections.Generic;
 using log4net;
 using Telmetra.StarDynasties.Engine.Actions;
-using Telmetra.StarDynasties.Engine.Events;
-using Telmetra.StarDynasties.Engine.Localization;
 using Telmetra.StarDynasties.Engine.Persistence;
-using Telmetra.StarDynasties.Engine.Simulation.Relationships.Components;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Utility;
 using Telmetra.StarDynasties.Engine.Simulation.Morality.Charging.Components;
-using Telmetra.StarDynasties.Engine.Presentation.ExtensionMethods;
-using Telmetra.StarDynasties.Engine.Presentation.Mapping.Components;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Morality.Charging.Actions
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Telmetra.StarDynasties.Engine.DomainModel;
 using Telmetra.StarDynasties.Engine.Persistence;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Memory.Collections;

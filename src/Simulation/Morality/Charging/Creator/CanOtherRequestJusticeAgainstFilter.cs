@@ -1,8 +1,6 @@
 using JetBrains.Annotations;
 using Telmetra.StarDynasties.Engine.Actions;
-using Telmetra.StarDynasties.Engine.Context;
 using Telmetra.StarDynasties.Engine.Creator.Story.Filter;
-using Telmetra.StarDynasties.Engine.DomainModel;
 using Telmetra.StarDynasties.Engine.Persistence;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Morality.Charging.Creator {

@@ -2,8 +2,6 @@ using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context;
 using Telmetra.StarDynasties.Engine.Creator.Story.Effects;
 using Telmetra.StarDynasties.Engine.Persistence;
-using Telmetra.StarDynasties.Engine.Context;
-using Telmetra.StarDynasties.Engine.DomainModel;
 using Telmetra.StarDynasties.Engine.Evaluator;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Morality.Charging.Creator {

@@ -1,8 +1,6 @@
 using Telmetra.StarDynasties.Engine.Creator.Story.Context;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context.Elements;
 using Telmetra.StarDynasties.Engine.Persistence;
-using Telmetra.StarDynasties.Engine.Context;
-using Telmetra.StarDynasties.Engine.DomainModel;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Morality.Charging.Creator {
 

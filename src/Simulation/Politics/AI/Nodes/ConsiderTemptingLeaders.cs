@@ -9,7 +9,6 @@ using Telmetra.StarDynasties.Engine.Politics.AI;
 using Telmetra.StarDynasties.Engine.ProximitySys;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Kinship.AI;
-using Telmetra.StarDynasties.Engine.Simulation.Map.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Military.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Morality.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Morality.Charging.AI;

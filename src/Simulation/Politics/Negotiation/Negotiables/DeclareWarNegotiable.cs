@@ -1,17 +1,12 @@
 using System.Collections.Generic;
-using Telmetra.StarDynasties.Engine.DataCollections;
 using Telmetra.StarDynasties.Engine.Evaluator;
 using Telmetra.StarDynasties.Engine.Simulation.Combat;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
-using Telmetra.StarDynasties.Engine.Simulation.Economy;
 using Telmetra.StarDynasties.Engine.Simulation.Morality;
 using Telmetra.StarDynasties.Engine.Simulation.Negotiation;
 using Telmetra.StarDynasties.Engine.Simulation.Negotiation.Utility;
-using Telmetra.StarDynasties.Engine.Simulation.Politics.Faith.Actions;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Wars;
 using Telmetra.StarDynasties.Engine.Simulation.SocialStatus;
-using Telmetra.StarDynasties.Engine.Simulation.SocialStatus.Utility;
-using Telmetra.StarDynasties.Engine.Simulation.SystemIinteraction;
 using Telmetra.StarDynasties.Engine.Utility;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Negotiation.Negotiables

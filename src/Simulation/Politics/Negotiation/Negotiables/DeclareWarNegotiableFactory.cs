@@ -3,8 +3,6 @@ using Telmetra.StarDynasties.Engine.Simulation.Negotiation;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Wars;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Negotiation.Negotiables;
 using Telmetra.StarDynasties.Engine.RevisedTutorial;
-using Telmetra.StarDynasties.Engine.Simulation.Contacts.Actions;
-using Telmetra.StarDynasties.Engine.GameAction;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Negotiation.Negotiables
 {

@@ -4,7 +4,6 @@ using Telmetra.StarDynasties.Engine.Creator.Editor;
 using Telmetra.StarDynasties.Engine.Creator.Story;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context;
 using Telmetra.StarDynasties.Engine.Creator.Story.Effects;
-using Telmetra.StarDynasties.Engine.Helpers.Loading;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Politics.SystemRebellion.Creator
 {

@@ -1,5 +1,4 @@
 using Telmetra.StarDynasties.Engine.Creator.Story.Property;
-using Telmetra.StarDynasties.Engine.Simulation.SystemMap;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Politics.SystemRebellion.Creator
 {

@@ -9,11 +9,8 @@ using Telmetra.StarDynasties.Engine.Simulation.Flags;
 using Telmetra.StarDynasties.Engine.Simulation.Flags.Creator;
 using Telmetra.StarDynasties.Engine.Simulation.Installations;
 using Telmetra.StarDynasties.Engine.Simulation.Installations.Creator;
-using Telmetra.StarDynasties.Engine.Simulation.Opinions;
-using Telmetra.StarDynasties.Engine.Simulation.Opinions.Creator;
 using Telmetra.StarDynasties.Engine.Simulation.OpinionSys;
 using Telmetra.StarDynasties.Engine.Simulation.OpinionSys.FlagEffects;
-using Telmetra.StarDynasties.Engine.Simulation.SystemMap;
 using Telmetra.StarDynasties.Engine.Text;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Politics.SystemRebellion.Creator

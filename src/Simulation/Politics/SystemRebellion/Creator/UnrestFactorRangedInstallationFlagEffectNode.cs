@@ -6,8 +6,6 @@ using Telmetra.StarDynasties.Engine.Memory;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Flags;
 using Telmetra.StarDynasties.Engine.Simulation.Installations.Creator;
-using Telmetra.StarDynasties.Engine.Simulation.Opinions;
-using Telmetra.StarDynasties.Engine.Simulation.Opinions.Creator;
 using Telmetra.StarDynasties.Engine.Simulation.OpinionSys;
 using Telmetra.StarDynasties.Engine.Simulation.OpinionSys.FlagEffects;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.SystemRebellion.Factors;

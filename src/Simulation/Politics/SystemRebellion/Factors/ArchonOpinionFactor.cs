@@ -1,5 +1,4 @@
 using Telmetra.StarDynasties.Engine.OpinionSys;
-using Telmetra.StarDynasties.Engine.Simulation.Characters;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.SystemRebellion;
 using Environment=System.Environment;

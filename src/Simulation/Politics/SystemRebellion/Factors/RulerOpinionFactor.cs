@@ -1,6 +1,5 @@
 using System;
 using Telmetra.StarDynasties.Engine.OpinionSys;
-using Telmetra.StarDynasties.Engine.Simulation.Characters;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.SystemRebellion;
 using Environment = System.Environment;

@@ -10,14 +10,11 @@ using Telmetra.StarDynasties.Engine.Simulation.Politics.AI.Calculations;
 using Telmetra.StarDynasties.Engine.Simulation.Relationships.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Traits.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Traits.Core;
-using Telmetra.StarDynasties.Engine.Simulation.Politics.AI.WorldView;
-using Telmetra.StarDynasties.Engine.Simulation.Fah;
 using Telmetra.StarDynasties.Engine.Data.Entities;
 using Telmetra.StarDynasties.Engine.Politics.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Morality.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Morality;
 using Telmetra.StarDynasties.Engine.Simulation.Morality.Charging.AI;
-using Telmetra.StarDynasties.Engine.AI.CalculationTree.AdjMods;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.AI
 {

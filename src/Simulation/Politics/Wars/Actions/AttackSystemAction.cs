@@ -4,9 +4,6 @@ using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Simulation.Claims.Panels;
 using Telmetra.StarDynasties.Engine.RevisedTutorial;
 using Telmetra.StarDynasties.Engine.Actions;
-using Telmetra.StarDynasties.Engine.DomainComponentModel.EntityCreating;
-using Telmetra.StarDynasties.Engine.UIFramework;
-using Telmetra.StarDynasties.Engine.UIFramework.Design.Components.Text.TooltipEngine;
 using Telmetra.StarDynasties.Engine.Simulation.Combat.Components;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Actions

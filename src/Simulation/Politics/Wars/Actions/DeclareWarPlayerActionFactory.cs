@@ -1,16 +1,9 @@
 using System.Collections.Generic;
 using Telmetra.StarDynasties.Engine;
 using Telmetra.StarDynasties.Engine.Text;
-using Telmetra.StarDynasties.Engine.UIFramework.Design.Components.Forms;
-using Telmetra.StarDynasties.Engine.UIFramework.Design.Components.Notifications;
 using Telmetra.StarDynasties.Engine.Actions;
-using Telmetra.StarDynasties.Engine.Simulation.Reasoning.FunctionEngine;
 using Telmetra.StarDynasties.Engine.RevisedTutorial;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
-using Telmetra.StarDynasties.Engine.UIFramework;
-using Telmetra.StarDynasties.Engine.UIFramework.Design.Components;
-using Telmetra.StarDynasties.Engine.UIFramework.Design.Components.Text.TooltipEngine;
-using Telmetra.StarDynasties.Engine.Simulation.Diplomacy.Panels;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Actions
 {

@@ -1,15 +1,9 @@
 using System.Collections.Generic;
-using Telmetra.StarDynasties.Engine.Simulation.Reasoning;
 
-using Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Panels;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Components;
 
 using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.Text;
-using Telmetra.StarDynasties.Engine.UIFramework.Design.Components;
-using Telmetra.StarDynasties.Engine.UIFramework;
-using Telmetra.StarDynasties.Engine.UIFramework.Design.Components.Text.TooltipEngine;
-using Telmetra.StarDynasties.Engine.Simulation.Errors.Text;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Actions
 {

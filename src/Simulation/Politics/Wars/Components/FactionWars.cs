@@ -7,17 +7,12 @@ using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
 using Telmetra.StarDynasties.Engine.Persistence;
 using Telmetra.StarDynasties.Engine.ProximitySys;
-using Telmetra.StarDynasties.Engine.Simulation.BlackMarket;
-using Telmetra.StarDynasties.Engine.Simulation.Character.Dynasties;
 using Telmetra.StarDynasties.Engine.Simulation.Claims;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Core.Events;
-using Telmetra.StarDynasties.Engine.Simulation.Loyalty.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Negotiation.Utility;
 using Telmetra.StarDynasties.Engine.Simulation.ProximitySys.Components;
-using Telmetra.StarDynasties.Engine.Simulation.Politics.Vassalization.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Creator;
-using Telmetra.StarDynasties.Engine.Simulation.RebelsAndInsurrection.Components;
 using Telmetra.StarDynasties.Engine.Simulation.StoryEvents;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Components

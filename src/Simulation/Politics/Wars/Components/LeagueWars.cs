@@ -3,8 +3,6 @@ using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Simulation.Claims.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Core.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Core.Events;
-using Telmetra.StarDynasties.Engine.Simulation.Fah.Components;
-using Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Logic;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Components
 {

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Telmetra.StarDynasties.Engine.Memory;
-using Telmetra.StarDynasties.Engine.Ontology;
 using Telmetra.StarDynasties.Engine.Simulation.Combat;
-using  Telmetra.StarDynasties.Engine.Simulation.Morality.Utility;
 using Telmetra.StarDynasties.Engine.Simulation.Negotiation;
 using Telmetra.StarDynasties.Engine.Simulation.Negotiation.Utility;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Negotiation.Negotiables;

@@ -8,11 +8,9 @@ using Telmetra.StarDynasties.Engine.Simulation.Military.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Emotions;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Relationships.AI;
-using Heuristics;
 using System.Collections.Generic;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Actions;
-using Telmetra.StarDynasties.Engine.Ontology;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Scripts
 {

@@ -2,8 +2,6 @@ using System.Linq;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context;
 using Telmetra.StarDynasties.Engine.Creator.Story.Effects;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
-using Telmetra.StarDynasties.Engine.Simulation.Facts;
-using Telmetra.StarDynasties.Engine.Simulation.PlayerInterface;
 using Telmetra.StarDynasties.Engine.Creator.Story;
 
 using Telmetra.StarDynasties.Engine.Memory.Collections;

@@ -2,7 +2,6 @@ using Telmetra.StarDynasties.Engine.Creator.Story;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context;
 using Telmetra.StarDynasties.Engine.Creator.Story.Effects;
 using Telmetra.StarDynasties.Engine.Roles;
-using Telmetra.StarDynasties.Engine.Types;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Roles.Creator.Effects
 {

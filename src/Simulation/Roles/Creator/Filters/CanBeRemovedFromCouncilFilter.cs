@@ -2,7 +2,6 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.Creator.Filters
 {
 	using Telmetra.StarDynasties.Engine.Creator.Story.Filter;
 	using Telmetra.StarDynasties.Engine.Roles;
-	using Telmetra.StarDynasties.Engine.Roles.CouncilMembers;
 
 	// Accepts a character who can be removed from their council position
 	internal class CanBeRemovedFromCouncilFilter : Filter<Character> 

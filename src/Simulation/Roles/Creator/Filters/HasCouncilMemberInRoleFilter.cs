@@ -3,7 +3,6 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.Creator.Filters
 	using Telmetra.StarDynasties.Engine.Creator.Story.Filter;
 	using Telmetra.StarDynasties.Engine.DomainComponentModel;
 	using Telmetra.StarDynasties.Engine.Roles;
-	using Telmetra.StarDynasties.Engine.Roles.CouncilMembers;
 
 	// Accepts a house that has a council member in a specific role
 	internal class HasCouncilMemberInRoleFilter : ComplexFilter<House> 

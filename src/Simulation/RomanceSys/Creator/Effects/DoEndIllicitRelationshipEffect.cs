@@ -2,7 +2,6 @@ using Telmetra.StarDynasties.Engine.Creator.Story;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context;
 using Telmetra.StarDynasties.Engine.Creator.Story.Effects;
 using Telmetra.StarDynasties.Engine.RomanceSys;
-using Telmetra.StarDynasties.Engine.Simulation.RomanceSys.Events;
 using Telmetra.StarDynasties.Engine.Text;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.RomanceSys.Creator.Effects

@@ -1,7 +1,6 @@
 using Telmetra.StarDynasties.Engine.Creator.Story.Context;
 using Telmetra.StarDynasties.Engine.Creator.Story.Effects;
 using Telmetra.StarDynasties.Engine.SecuritySys;
-using Telmetra.StarDynasties.Engine.Types;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.SecuritySys.Creator.Effects
 {

@@ -1,9 +1,7 @@
 using Telmetra.StarDynasties.Engine.Creator.Story.Context;
-using Telmetra.StarDynasties.Engine.Creator.Story.Context.Also;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context.Elements;
 using Telmetra.StarDynasties.Engine.Creator.Story.Filter;
 using Telmetra.StarDynasties.Engine.SecuritySys;
-using StarDynasties.Resources;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.SecuritySys.Creator.Filters
 {

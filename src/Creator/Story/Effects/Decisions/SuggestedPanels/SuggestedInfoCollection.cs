@@ -4,20 +4,10 @@ using Telmetra.StarDynasties.Engine.Data.Entities;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.UI;
 using Telmetra.StarDynasties.Engine.Utility;
-using Telmetra.StarDynasties.Engine.Game.Decisions;
 using System.Collections.Generic;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context;
 using Telmetra.StarDynasties.Engine.Creator.Story.Update;
-using Telmetra.StarDynasties.Engine.Creator.Story.Properties;
 using Telmetra.StarDynasties.Engine.Creator.Story.Filter;
-using Telmetra.StarDynasties.Engine.Data.Update;
-using Telmetra.StarDynasties.Engine.Creator.Story.Choice;
-using Telmetra.StarDynasties.Engine.Game.Filters;
-using Telmetra.StarDynasties.Engine.Game.Filters.CharacterFilters;
-using Telmetra.StarDynasties.Engine.Game.Filters.HouseFilters;
-using Telmetra.StarDynasties.Engine.Game.Filters.StarSystemFilters;
-using Telmetra.StarDynasties.Engine.Game.Filters.LeagueFilters;
-using Telmetra.StarDynasties.Engine.Game.Filters.FactionFilters;
 
 namespace Telmetra.StarDynasties.Engine.Creator.Story.Effects.Decisions.SuggestedPanels {
   /// <summary>

@@ -6,7 +6,6 @@ using Telmetra.StarDynasties.Engine.Data.Entities;
 using Telmetra.StarDynasties.Engine.ProximitySys;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Kinship.AI;
-using Telmetra.StarDynasties.Engine.Simulation.Map.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Military.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Actions;
 using Telmetra.StarDynasties.Engine.Simulation.Relationships.AI;

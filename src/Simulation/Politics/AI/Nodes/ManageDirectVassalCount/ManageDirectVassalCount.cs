@@ -10,7 +10,6 @@ using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.EconomySys.AI.Calculations;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.AI.Calculations;
 using Telmetra.StarDynasties.Engine.Simulation.Kinship.AI;
-using Telmetra.StarDynasties.Engine.Simulation.Map.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Military.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Morality.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Morality.Charging.AI;

@@ -1,6 +1,7 @@
 using log4net;
 using Telmetra.StarDynasties.Engine.AI;
 using Telmetra.StarDynasties.Engine.Actions;
+using Telmetra.StarDynasties.Engine.Creator;
 using Telmetra.StarDynasties.Engine.Diagnostics;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Evaluator;
@@ -10,6 +11,7 @@ using Telmetra.StarDynasties.Engine.RevisedTutorial;
 using Telmetra.StarDynasties.Engine.Simulation;
 using Telmetra.StarDynasties.Engine.Simulation.AdvisorTutorial;
 using Telmetra.StarDynasties.Engine.Simulation.Map;
+using Telmetra.StarDynasties.Engine.Steam;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Text.Parsing;
 using Telmetra.StarDynasties.Engine.UI;
@@ -38,6 +40,11 @@ namespace Telmetra.StarDynasties.Engine
         private static readonly ILog Log = LogManager.GetLogger(typeof(Game));
 
         public enum GameState { Unstarted, Starting, Simulating, Finishing }
+        /// <summary>
+        /// How many root objects of a save to read: the summary is the first root, the game the
+        /// second.
+        /// </summary>
+        public enum PersistAttributeGroups { GameSummary = 1, Full = 2 }
         public delegate void IntegrityCheckFailedEventHandler(Game game, IntegrityReport integrityReport);
 
         private Thread SimulationThread;
@@ -47,6 +54,7 @@ namespace Telmetra.StarDynasties.Engine
         private bool UseAIThisPlayerTurn;
         private List<Entity> EntityList;
         private GalaxyView _GalaxyView;
+        private ModSetup _ModSetup;
 
         internal enum TickState { PreTick, PreTurnNonCharacter, CharacterTurn, PostTick }
 
@@ -175,6 +183,23 @@ namespace Telmetra.StarDynasties.Engine
         public UnityProfiling Profiling { get; private set; }
         internal StarSystem PlayerChosenStarSystem { get; private set; }
         public IEnumerable<MapModeView> MapModes { get { return Domains.Get<MapDom>().MapModes.Select(m => new MapModeView(m)); } }
+
+        /// <summary>
+        /// The mods this game uses, so far the core mod alone from the mod library; loaded on
+        /// first use.
+        /// </summary>
+        internal ModSetup ModSetup
+        {
+            get
+            {
+                if (_ModSetup == null)
+                {
+                    _ModSetup = new ModSetup();
+                    _ModSetup.LoadMods();
+                }
+                return _ModSetup;
+            }
+        }
 
         [PersistableProperty]
         public bool IsInStoryMode { get; private set; }
@@ -331,6 +356,23 @@ namespace Telmetra.StarDynasties.Engine
         public void AppendText(string key, Dictionary<string, object> textDict, LazyText text)
         {
             ParsingManager.AppendParsedTextByKey(key, textDict, text);
+        }
+
+        /// <summary>
+        /// Parses the text at once instead of keeping a keyed script; the values are named "0" to
+        /// "6".
+        /// </summary>
+        internal LazyText GetTextSimple(string key, object val0, object val1 = null, object val2 = null, object val3 = null, object val4 = null, object val5 = null, object val6 = null)
+        {
+            return ParsingManager.AppendParsedTextByKey(key, new Dictionary<string, object> { { "0", val0 }, { "1", val1 }, { "2", val2 }, { "3", val3 }, { "4", val4 }, { "5", val5 }, { "6", val6 } });
+        }
+
+        /// <summary>
+        /// Goes through the host's Steam wrapper, as the victory stats do.
+        /// </summary>
+        internal void UnlockAchievement(SteamAchievementKey key)
+        {
+            Main.SteamWrapper.UnlockAchievement(key);
         }
 
         internal void InstantiatedDeserialized(List<object> allDeserializedObjectList)

@@ -105,6 +105,9 @@ namespace Telmetra.StarDynasties.Engine {
 				if(Game.Domains.Get<InitialisationDom>().TrySetPlayerHouseAndReportSuccessRevised(Config)) {
 					//tell the game domains to begin player character tracking
 					//and release threads on game that are awaiting this point
+					if (Config.StartInStoryMode) {
+						Game.SwitchToStoryMode();
+					}
 					Game.AwaitStart();
 					if (ProgressedCallback != null) {
 						ProgressedCallback.Invoke(this, new GameCreationProgressedEventArgs(Config, 100));

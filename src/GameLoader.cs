@@ -59,7 +59,7 @@ namespace Telmetra.StarDynasties.Engine {
 
 			try {
 				//force check for malformed file etc
-				SavedGameSummary ret = Deserializer.Retrieve(filename, (uint)Game.PersistAttributeGroups.GameSummary)[0] as SavedGameSummary;
+				SavedGameSummary ret = Deserializer.Retrieve(filename, (int)Game.PersistAttributeGroups.GameSummary)[0] as SavedGameSummary;
 
 				return ret;
 			} catch {
@@ -130,7 +130,7 @@ namespace Telmetra.StarDynasties.Engine {
 				List<object> objects;
 				// In a full save the game is the second object read. FinishGameLoading has to run
 				// before the simulation thread starts.
-				Game game = Deserializer.Retrieve(filename, out objects, (uint)Game.PersistAttributeGroups.Full)[1] as Game;
+				Game game = Deserializer.Retrieve(filename, out objects, (int)Game.PersistAttributeGroups.Full)[1] as Game;
 				game.FinishGameLoading(objects);
 				
 				Game.StartThread(game, null);
@@ -297,7 +297,7 @@ namespace Telmetra.StarDynasties.Engine {
 					var facialData = appearanceCmpt.FacialFeatureData;
 					FaceID = facialData.FaceID;
 					EyesID = facialData.EyesID;
-					EyebrowsID = facialData.EyesID;
+					EyebrowsID = facialData.EyebrowsID;
 					NoseID = facialData.NoseID;
 					MouthID = facialData.MouthID;
 					IrisColor = facialData.IrisColor;

@@ -6,6 +6,7 @@ using Telmetra.StarDynasties.Engine.AI.CalculationTree;
 using Telmetra.StarDynasties.Engine.Diagnostics;
 using Telmetra.StarDynasties.Engine.ProximitySys;
 using Telmetra.StarDynasties.Engine.Simulation.Combat;
+using Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Military;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Wars;
@@ -336,7 +337,7 @@ namespace Telmetra.StarDynasties.Engine {
       public override LazyText GetName(Context context) {
         // GetAction returns null when no action map was given, so a node built without a map calls
         // GetTitle on null here.
-        var name = LazyText.Get("Years since Last Action (", GetAction(context).GetTitle(null), ")");
+        var name = LazyText.Get("Years since Last Action (", GetAction(context).GetTitle(null, false), ")");
         if(ActorMKey != "Actor") { name.Append(" by ", context.GetCharacter(ActorMKey)); }
         name.Append(" (Match=" + (UsePartialMatch ? "Partial" : "Exact") + ")");
         return name;

@@ -3,6 +3,7 @@ using Telmetra.StarDynasties.Engine.Memory;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using Telmetra.StarDynasties.Engine.Data.Entities;
 
 namespace Telmetra.StarDynasties.Engine
 {

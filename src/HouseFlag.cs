@@ -115,7 +115,7 @@ namespace Telmetra.StarDynasties.Engine
         /// Declared before Default so the list is already loaded when the parameterless constructor
         /// runs; Default never reads the list, though.
         /// </summary>
-        private static readonly List<string> _EmblemIDList = Parameters.LoadStringList("config\\emblems.txt");
+        private static readonly List<string> _EmblemIDList = Parameters.LoadStringList("config/emblems.txt");
         public static readonly IList<string> EmblemIDList = _EmblemIDList.AsReadOnly();
         public static readonly HouseFlag Default = new HouseFlag();
     }

@@ -5,7 +5,7 @@ namespace Telmetra.StarDynasties.Engine {
     /// Attached to each character when created online, and detached on disable, with offline
     /// skipped in both cases.
     /// </summary>
-    [AttachOnCreate(typeof(Character), attachOffline: false), DetachOnDisable(disableOffline: false)]
+    [AttachOnCreate(typeof(Character), false), DetachOnDisable(false)]
     class CharacterKinship : EntityEvent<KinDistanceChangedEventArgs> {
         /// <summary>
         /// On enable, the character's close-kin awareness is brought up to date and the genetic

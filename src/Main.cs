@@ -44,6 +44,7 @@ namespace Telmetra.StarDynasties.Engine {
 					if (!IsLoggingConfigured) {
 						log4net.Config.XmlConfigurator.Configure(new System.IO.FileInfo(Parameters.GetString("General.LoggingConfigFile")));
 						Log = LogManager.GetLogger(typeof(Main));
+						IsLoggingConfigured = true;
 					}
 
 					EntityLibrary.Initialize();

@@ -6,6 +6,7 @@ using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Initialisation;
 using Telmetra.StarDynasties.Engine.Simulation.Map;
+using Telmetra.StarDynasties.Engine.Simulation.Map.Creator;
 using Telmetra.StarDynasties.Engine.Simulation.Map.Generation;
 using Telmetra.StarDynasties.Engine.Simulation.Map.Terrain;
 using Telmetra.StarDynasties.Engine.Simulation.Politics;

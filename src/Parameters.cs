@@ -120,6 +120,33 @@ namespace Telmetra.StarDynasties.Engine
             return list;
         }
         /// <summary>
+        /// Counts the rows of a Key,Text CSV in rowCount and the words of their texts in wordCount.
+        /// A key already in keysSeen adds its row but not its words, and a help string naming it.
+        /// </summary>
+        public static void CountAllRowsInKVPCSV(string filename, ref int rowCount, ref int wordCount, ref HashSet<string> keysSeen, ref List<string> keyFailureHelpStrings)
+        {
+            using (var csvReader = new CsvReader(new StreamReader(filename), true, ',', '"', '"', '#', ValueTrimmingOptions.None))
+            {
+                while (csvReader.ReadNextRecord())
+                {
+                    string key = csvReader[0];
+                    if (string.IsNullOrEmpty(key))
+                    {
+                        continue;
+                    }
+                    rowCount++;
+                    if (keysSeen.Add(key))
+                    {
+                        wordCount += TextFileHelper.CountWords(csvReader[1]);
+                    }
+                    else
+                    {
+                        keyFailureHelpStrings.Add("Key '" + key + "' is defined more than once in " + filename);
+                    }
+                }
+            }
+        }
+        /// <summary>
         /// Every key is tested, so the result order follows dictionary order; the pattern must
         /// define group 1 or each match adds an empty string.
         /// </summary>
@@ -247,6 +274,31 @@ namespace Telmetra.StarDynasties.Engine
             string fullKey = GetFullKey(key, keyPrefixObj);
             ParametersRequested.Add(fullKey);
             return GetParam(fullKey);
+        }
+        /// <summary>
+        /// Throws KeyNotFoundException for a missing key when asked to, instead of returning null.
+        /// </summary>
+        public static string GetString(string key, bool throwIfMISsing, object keyPrefixObj = null)
+        {
+            string value = GetString(key, keyPrefixObj);
+            if (value == null && throwIfMISsing)
+            {
+                throw new KeyNotFoundException("Parameter with key '" + GetFullKey(key, keyPrefixObj) + "' not found");
+            }
+            return value;
+        }
+        /// <summary>
+        /// Fills named placeholders from name/value pairs, e.g. Format("K", "Other", x) replaces
+        /// "{Other}" in the value of K with x.
+        /// </summary>
+        public static string Format(string key, params object[] namesAndValues)
+        {
+            string text = GetString(key);
+            for (int i = 0; text != null && i + 1 < namesAndValues.Length; i += 2)
+            {
+                text = text.Replace("{" + namesAndValues[i] + "}", namesAndValues[i + 1]?.ToString());
+            }
+            return text;
         }
         public static double GetDouble(string key, object keyPrefixObj = null)
         {

@@ -83,8 +83,8 @@ namespace Telmetra.StarDynasties.Engine
 
         public override void IntegrityCheck(IntegrityReport integrityReport)
         {
-            // Below moderate integrity level no relationship checks run at all.
-            if (integrityReport.IntegrityLevel >= IntegrityReport.Level.WorldGenerationOrModerate)
+            // Below Good integrity level no relationship checks run at all.
+            if (integrityReport.IntegrityLevel >= IntegrityLevel.Good)
             {
                 foreach (Character character in Game.Galaxy.AllCharacterList)
                 {

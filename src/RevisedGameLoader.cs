@@ -29,8 +29,9 @@ namespace Telmetra.StarDynasties.Engine {
             var thr = new Thread(() => {
                 Game game = null;
                 try {
+                    Main.EnsureCreatorPackLibraryLoaded();
                     List<object> objects;
-                    game = Deserializer.Retrieve(filename, out objects, (uint)Game.PersistAttributeGroups.Full)[1] as Game;
+                    game = Deserializer.Retrieve(filename, out objects, (int)Game.PersistAttributeGroups.Full)[1] as Game;
                     game.FinishGameLoading(objects);
                     Game.StartThread(game, null);
                 } catch(Exception e) {
@@ -58,10 +59,14 @@ namespace Telmetra.StarDynasties.Engine {
             var thr = new Thread(() => {
                 Game game = null;
                 try {
+                    Main.EnsureCreatorPackLibraryLoaded();
                     game = new Game(seed, Difficulty.Medium, null, false);
                     game.Debug.IsDebugMode = true;
                     game.Domains.Get<InitialisationDom>().SetPlayerHouseAtRandom();
                     game.UpdateHistory.TrimToPlayerCharacter();
+                    if (startInStoryMode) {
+                        game.SwitchToStoryMode();
+                    }
                     Game.StartThread(game, null);
                 } catch(Exception e) {
                     Log.Error("CreateDebugGameAsync() failed with exception", e);
@@ -86,7 +91,7 @@ namespace Telmetra.StarDynasties.Engine {
 
             //force check for malformed file etc
             try {
-                GameLoader.SavedGameSummary ret = Deserializer.Retrieve(filename, (uint)Game.PersistAttributeGroups.GameSummary)[0] as GameLoader.SavedGameSummary;
+                GameLoader.SavedGameSummary ret = Deserializer.Retrieve(filename, (int)Game.PersistAttributeGroups.GameSummary)[0] as GameLoader.SavedGameSummary;
                 return ret;
             } catch {
                 return null;

@@ -145,8 +145,8 @@ namespace Telmetra.StarDynasties.Engine
 
         public override void IntegrityCheck(IntegrityReport integrityReport)
         {
-            // The per-seat cross-check only runs at Review level or higher.
-            if (integrityReport.IntegrityLevel >= IntegrityReport.Level.Review)
+            // The per-seat cross-check only runs at Good level or higher.
+            if (integrityReport.IntegrityLevel >= IntegrityLevel.Good)
             {
                 foreach (House h in this.Game.Galaxy.HouseList)
                     if (h.IsEnabled)

@@ -31,7 +31,7 @@ namespace Telmetra.StarDynasties.Engine {
 		public StartingTrait(string name, int score = 0, Action<Game> applyDelegate = null) {
 			this.Name = name;
 			this.Score = score;
-			this.ApplyDelegate = null;
+			this.ApplyDelegate = applyDelegate;
 		}
 
 		public StartingTrait(string name, int score, Action<Game> applyDelegate, params Type[] incombatibleArr)

@@ -6,7 +6,6 @@ using Telmetra.StarDynasties.Engine.AI.ActionTree;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Simulation.SocialStatus;
 using Telmetra.StarDynasties.Engine.Simulation.Morality;
-using Metadata = Telmetra.StarDynasties.Engine.DomainComponentModel.Metadata;
 using SystemTimer = System.Timers.Timer;
 using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.Text;

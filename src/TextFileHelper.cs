@@ -174,7 +174,7 @@ namespace Telmetra.StarDynasties.Engine
         /// Counts runs of non-whitespace, e.g. "  a bc d " gives 3; empty or all-whitespace text
         /// gives 0.
         /// </summary>
-        private static int CountWords(string s)
+        internal static int CountWords(string s)
         {
             int c = 0;
             bool blank = true;

@@ -129,7 +129,7 @@ namespace Telmetra.StarDynasties.Engine.AI {
             }
         }
 
-        public void ExecuteIfAction(ActionStub actionStub) {
+        public void ExecuteIfAction(CharacterView.ActionStub actionStub) {
             if (actionStub != null && actionStub.Action != null) {
                 Game.Debug.QueueSpecificAction(actionStub.Action);
             }
@@ -138,7 +138,7 @@ namespace Telmetra.StarDynasties.Engine.AI {
         /// <summary>
         /// Unlike ExecuteIfAction, runs the action immediately rather than queueing it.
         /// </summary>
-        public void ExecuteOnCurrentThreadIfAction(ActionStub actionStub) {
+        public void ExecuteOnCurrentThreadIfAction(CharacterView.ActionStub actionStub) {
             if (actionStub != null && actionStub.Action != null) {
                 Game.Debug.DoSpecificAction(actionStub.Action);
             }

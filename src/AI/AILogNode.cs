@@ -16,7 +16,7 @@ namespace Telmetra.StarDynasties.Engine.AI {
         public readonly ITextTreeNode UtilityTextTree;
         private readonly List<AILogNode> ChildList = new List<AILogNode>();
 
-        public AILogNode(AILogNode parentNode, IActionTreeNode actionTreeNode, Dictionary<string, object> context, LazyText innerMessage, string analysis, ITextTreeNode utilityTextTree) {
+        public AILogNode(AILogNode parentNode, IActionTreeNode actionTreeNode, Dictionary<string, object> context, LazyText innerMessage, string analysis = null, ITextTreeNode utilityTextTree = null) {
             ParentNode = parentNode;
             ActionTreeNode = actionTreeNode;
             UtilityTextTree = utilityTextTree;

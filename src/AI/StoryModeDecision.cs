@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Telmetra.StarDynasties.Engine.Actions;
+using Telmetra.StarDynasties.Engine.AI.ActionTree;
 using Telmetra.StarDynasties.Engine.Diagnostics;
 using Telmetra.StarDynasties.Engine.Evaluator;
 using Telmetra.StarDynasties.Engine.Text;

@@ -34,7 +34,7 @@ namespace Telmetra.StarDynasties.Engine.Creator
             return GetReadableName(type, null, suffixesToRemove);
         }
 
-        internal static string GetReadableName(Type type, Type baseType, params string[] suffixesToRemove)
+        internal static string GetReadableName(this Type type, Type baseType, params string[] suffixesToRemove)
         {
             string name;
 

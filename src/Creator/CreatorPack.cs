@@ -13,8 +13,13 @@ namespace Telmetra.StarDynasties.Engine.Creator
         public string Name
         {
             get;
-            private set;
+            internal set;
         }
+
+        /// <summary>
+        /// The mod the pack belongs to; null for the packs of the library.
+        /// </summary>
+        public Mod Mod { get; private set; }
 
         public Version FileVersion
         {
@@ -48,8 +53,9 @@ namespace Telmetra.StarDynasties.Engine.Creator
         /// </summary>
         Dictionary<string, string> VolatileTextDictionary;
 
-        public CreatorPack()
+        public CreatorPack(Mod mod = null)
         {
+            Mod = mod;
             Name = "NewPack";
             FileVersion = Main.Version;
 
@@ -58,19 +64,19 @@ namespace Telmetra.StarDynasties.Engine.Creator
             ConfigDictionary = new Dictionary<string, object>();
         }
 
-        public static CreatorPack Load(string filename)
+        public static CreatorPack Load(string filename, Mod mod = null)
         {
             string name = GetNameFromFilename(filename);
 
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.Load(filename);
 
-            CreatorPack pack = new CreatorPack();
+            CreatorPack pack = new CreatorPack(mod);
             pack.Name = name;
 
             // The CSV sits beside the XML with the same base name. The first row is a header, '#'
             // starts a comment line and a doubled quote escapes a quote.
-            using (var reader = new CsvReader(new StreamReader(GetPathFromFilename(filename) + name + ".csv"), true,
+            using (var reader = new CsvReader(new StreamReader(GetCSVFilename(filename)), true,
                 ',', '"', '"', '#', ValueTrimmingOptions.None))
             {
                 reader.GetFieldHeaders();
@@ -125,20 +131,26 @@ namespace Telmetra.StarDynasties.Engine.Creator
             return pack;
         }
 
+        /// <summary>
+        /// The CSV that holds a pack's texts sits beside its XML with the same base name.
+        /// </summary>
+        internal static string GetCSVFilename(string xmlFilename)
+        {
+            return GetPathFromFilename(xmlFilename) + GetNameFromFilename(xmlFilename) + ".csv";
+        }
+
         static string GetPathFromFilename(string filename)
         {
-            // Only backslash counts as a separator; with none, the path is empty and files resolve
-            // against the working directory.
-            return filename.Substring(0, filename.LastIndexOf('\\') + 1);
+            // Backslash and slash both count as separators; with none, the path is empty and files
+            // resolve against the working directory.
+            return filename.Substring(0, filename.LastIndexOfAny(Separators) + 1);
         }
+
+        static readonly char[] Separators = { '\\', '/' };
 
         static string GetNameFromFilename(string filename)
         {
-            string name = filename;
-            if (name.Contains('\\'))
-            {
-                name = name.Substring(name.LastIndexOf('\\') + 1);
-            }
+            string name = filename.Substring(filename.LastIndexOfAny(Separators) + 1);
 
             if (name.EndsWith(".xml"))
             {

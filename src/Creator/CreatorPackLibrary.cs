@@ -15,7 +15,7 @@ namespace Telmetra.StarDynasties.Engine.Creator
         /// <summary>
         /// A relative path, resolved against the process working directory.
         /// </summary>
-        const string PacksPath = @"config\packs\";
+        const string PacksPath = "config/packs/";
 
         List<CreatorPack> CreatorPackList = new List<CreatorPack>();
         private static readonly ILog Log =
@@ -128,7 +128,7 @@ namespace Telmetra.StarDynasties.Engine.Creator
             }
 
             // Writes under a relative "tmp" folder, which must already exist.
-            File.WriteAllText(@"tmp\storylet_updates.csv", csvOut.ToString());
+            File.WriteAllText("tmp/storylet_updates.csv", csvOut.ToString());
         }
     }
 }

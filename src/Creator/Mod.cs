@@ -97,7 +97,7 @@ namespace Telmetra.StarDynasties.Engine.Creator
         private void LoadHeader()
         {
             XmlDocument = new XmlDocument();
-            RootFileFullName = Path + "\\mod.xml";
+            RootFileFullName = Path + "/mod.xml";
 
             if (File.Exists(RootFileFullName))
             {
@@ -114,8 +114,8 @@ namespace Telmetra.StarDynasties.Engine.Creator
 
             if (string.IsNullOrEmpty(Name))
             {
-                // Defaults to the last path segment, e.g. "C:\Game\Mods\Alpha" gives "Alpha".
-                Name = Path.Substring(Path.LastIndexOf('\\') + 1);
+                // Defaults to the folder name, e.g. "Mods/Alpha" gives "Alpha".
+                Name = DirectoryInfo.Name;
                 needToSave = true;
             }
     
@@ -164,7 +164,7 @@ namespace Telmetra.StarDynasties.Engine.Creator
         }
 
         /// <summary>
-        /// Writes each pack to "&lt;Path&gt;\&lt;pack name&gt;.xml". Setting the version afterwards
+        /// Writes each pack to "&lt;Path&gt;/&lt;pack name&gt;.xml". Setting the version afterwards
         /// also rewrites the header through SetRootProperty.
         /// </summary>
         public void SaveAllPackContents()
@@ -172,13 +172,13 @@ namespace Telmetra.StarDynasties.Engine.Creator
             EnsurePackFilesLoaded();
 
             for (int i = 0; i < InternalPackList.Count; i++)
-                InternalPackList[i].Pack.Save(Path + "\\" + InternalPackList[i].Pack.Name + ".xml");
+                InternalPackList[i].Pack.Save(Path + "/" + InternalPackList[i].Pack.Name + ".xml");
 
             SavedOnGameVersion = Main.Version;
         }
 
         /// <summary>
-        /// Reads "&lt;Path&gt;\&lt;pack name&gt;.csv" and returns only the value the helper
+        /// Reads "&lt;Path&gt;/&lt;pack name&gt;.csv" and returns only the word count the helper
         /// accumulates in key. The row count and the seen-key set are discarded.
         /// </summary>
         public int GetFilteredWordCount(ICreatorPack pack)
@@ -189,7 +189,7 @@ namespace Telmetra.StarDynasties.Engine.Creator
             HashSet<string> keysSeen = new HashSet<string>();
             List<string> keyFailureHelpStrings = new List<string>();
 
-            Parameters.CountAllRowsInKVPCSV(Path + "\\" + pack.Name + ".csv", ref count, ref key, ref keysSeen, ref keyFailureHelpStrings);
+            Parameters.CountAllRowsInKVPCSV(Path + "/" + pack.Name + ".csv", ref count, ref key, ref keysSeen, ref keyFailureHelpStrings);
 
             return key;
         }
@@ -216,7 +216,7 @@ namespace Telmetra.StarDynasties.Engine.Creator
             }
 
             var pack = new CreatorPack(this);
-            var filename = Path + "\\" + packName + ".xml";
+            var filename = Path + "/" + packName + ".xml";
             pack.Save(filename);
 
             InternalPackList.Add(new PackMetadata(pack, new FileInfo(filename)));
@@ -282,7 +282,7 @@ namespace Telmetra.StarDynasties.Engine.Creator
             {
                 InternalPackList[index].Pack.Name = name;
                 DeletePackFiles(index);
-                var filename = Path + "\\" + name + ".xml";
+                var filename = Path + "/" + name + ".xml";
                 InternalPackList[index].Pack.Save(filename);
                 InternalPackList[index].CurrentFileInfo = new FileInfo(filename);
             }

@@ -63,6 +63,7 @@ namespace Telmetra.StarDynasties.Engine.Diagnostics
             Stopwatches = new Diagnostics.Stopwatches();
             RegisterTelemetrySource(Stopwatches);
             RegisterTelemetrySource(new SimpleSafePoolTelemetry());
+            RegisterTelemetrySource(new UnusedParametersTelemetry());
         }
 
         /// <summary>

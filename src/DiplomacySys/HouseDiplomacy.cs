@@ -14,7 +14,7 @@ namespace Telmetra.StarDynasties.Engine.DiplomacySys
     /// Per-house ambassador bookkeeping: which house holds our envoy, which houses keep envoys
     /// here, and a time-ordered log of every posting and recall. Not attached at new-game start.
     /// </summary>
-    [AttachOnCreate(typeof(House), attachAtNewGameStart: false)]
+    [AttachOnCreate(typeof(House), false)]
     internal class HouseDiplomacy : HouseComponent, IPersistable, IEntityEventSubscriber<HouseRoleScoresChangedEventArgs>
                                                           , IEntityEventSubscriber<HouseMergePreEventArgs>, IEntityEventSubscriber<CharacterRoleChangedEventArgs>
                                                           , IEntityEventSubscriber<HouseTypeChangedEventArgs>, IIntegrityChecker

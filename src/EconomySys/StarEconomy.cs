@@ -195,7 +195,7 @@ namespace Telmetra.StarDynasties.Engine.EconomySys
                 LootLevel = value;
 
                 Game.Events.AddChangeRecord("Economy.ModifyLootLevelRecord",
-                                            StarSystem, new Actions.Cost(0, GetLootWealthGain()));
+                                            StarSystem, new Engine.Actions.Cost(0, GetLootWealthGain()));
             }
         }
 

@@ -121,7 +121,7 @@ namespace Telmetra.StarDynasties.Engine.Evaluator
                     + entry.LowestHeads);
             }
 
-            string FileTarget = @"tmp\popuptelemetry.csv";
+            string FileTarget = "tmp/popuptelemetry.csv";
             System.IO.File.WriteAllText(FileTarget, builder.ToString());
             return LazyText.Get(Environment.NewLine + "Update Visibility Report - output to " + FileTarget);
         }

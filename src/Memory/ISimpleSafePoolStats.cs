@@ -41,8 +41,10 @@ namespace Telmetra.StarDynasties.Engine.Memory
         /// <summary>
         /// maxPoolSize must be positive, since the array is allocated with that size.
         /// createDelegate is not checked until Get has to create an object.
+        /// canRetainManagedResources tells that pooled objects keep their managed memory (such as a
+        /// cleared collection's buckets) while they wait in the pool.
         /// </summary>
-        public SimpleSafePool(Func<T> createDelegate, int maxPoolSize = DefaultMaxPoolSize, bool registerWithTelemetry = true)
+        public SimpleSafePool(Func<T> createDelegate, int maxPoolSize = DefaultMaxPoolSize, bool registerWithTelemetry = true, bool canRetainManagedResources = false)
         {
             this.Create = createDelegate;
             this.MaxPoolSize = maxPoolSize;

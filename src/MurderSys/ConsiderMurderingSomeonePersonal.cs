@@ -11,7 +11,7 @@ using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Morality.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Traits.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Traits.Core;
-using Character = Telmetra.StarDynasties.Engine.Simulation.Core.Character;
+using Character = Telmetra.StarDynasties.Engine.Character;
 
 namespace Telmetra.StarDynasties.Engine.MurderSys
 {
@@ -32,7 +32,7 @@ namespace Telmetra.StarDynasties.Engine.MurderSys
             CoreDom coreDom = Game.Domains.Get<CoreDom>();
             // Mean time to happen is two years; the multiplier is 1 when the actor has no master,
             // otherwise the rubberband value maps 0..1 onto 1..2.
-            Utility = new ProbFromMTTH((float)TimeDom.YearsToTicks(2),
+            Utility = new Heuristics.ProbFromMTTH((float)TimeDom.YearsToTicks(2),
                 new IfThenElse((c) => { return coreDom.Traversal.GetMaster(c.GetCharacter("Actor")) != null;},
                     new LinearMap(new RubberbandCalc(Game, "Actor"), 0, 1, 1, 2),
                     new ConstantValue(1)));

@@ -13,7 +13,7 @@ using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Morality.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Traits.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Traits.Core;
-using Character = Telmetra.StarDynasties.Engine.Simulation.Core.Character;
+using Character = Telmetra.StarDynasties.Engine.Character;
 
 namespace Telmetra.StarDynasties.Engine.MurderSys
 {
@@ -51,7 +51,7 @@ namespace Telmetra.StarDynasties.Engine.MurderSys
                     // the target's house Security score and the actor's moral strength each
                     // lengthen it.
                     Utility =
-                        new ProbFromMTTH(1, 250, 
+                        new Heuristics.ProbFromMTTH(1, 250, 
                             new ThreePointMapClamp(new AdjApprovalTo(Game, "Actor", "TargetCharacter"), -1, -0.2f, 1, 0.5f, 10, 1000),
                             new ThreePointMapClamp(new ApprovalTo(Game, "TargetCharacter", "Actor"),    -1, 0f,  1, 0.5f, 1, 5),
                             new TraitToMultiplier<Cowardly>(Game, "Actor", 2),

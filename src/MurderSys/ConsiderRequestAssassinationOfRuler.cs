@@ -6,7 +6,7 @@ using Telmetra.StarDynasties.Engine.Simulation.Kinship.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Relationships.AI;
 using Telmetra.StarDynasties.Engine.Simulation;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
-using Character = Telmetra.StarDynasties.Engine.Simulation.Core.Character;
+using Character = Telmetra.StarDynasties.Engine.Character;
 
 namespace Telmetra.StarDynasties.Engine.MurderSys
 {
@@ -24,7 +24,7 @@ namespace Telmetra.StarDynasties.Engine.MurderSys
 
         private class ConsiderRequestAssassinationOfEachRuler : ForEachSequenceNode<Character>
         {
-            public ConsiderRequestAssassinationOfEachRuler(Game game) : base(game, new ProbFromMTTH((float)TimeDom.YearsToTicks(NodeMTTHInYears)), "TargetCharacter", new ProbabilityNode(game, new RequestAssassinationOfSpecificRuler(game)))
+            public ConsiderRequestAssassinationOfEachRuler(Game game) : base(game, new Heuristics.ProbFromMTTH((float)TimeDom.YearsToTicks(NodeMTTHInYears)), "TargetCharacter", new ProbabilityNode(game, new RequestAssassinationOfSpecificRuler(game)))
             {
             }
 
@@ -43,8 +43,8 @@ namespace Telmetra.StarDynasties.Engine.MurderSys
                     // Base mean time to happen is 0.2: low contact raises it up to tenfold, strong
                     // mutual approval raises it up to 1000-fold, and close kinship up to fourfold.
                     Utility =
-                        new ProbFromMTTH(0.2f,
-                            new LinearMapClamp(new ContactTo(Game, "Actor", "TargetCharacter"), 0, 0.6f, 10, 1),
+                        new Heuristics.ProbFromMTTH(0.2f,
+                            new LinearMapClamp(new Heuristics.ContactTo(Game, "Actor", "TargetCharacter"), 0, 0.6f, 10, 1),
                             new ThreePointMapClamp(new AdjSumMutualApprovals(Game, "Actor", "TargetCharacter"), -2, -0.5f, 2, 0, 10, 1000),
                             new LinearMapClamp(new AdjKinshipFactor(Game, "Actor", "TargetCharacter"), 0, 0.85f, 1, 4)
                             );

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Telmetra.StarDynasties.Engine.AI.CalculationTree;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.SecuritySys;
-using Character = Telmetra.StarDynasties.Engine.Simulation.Core.Character;
+using Character = Telmetra.StarDynasties.Engine.Character;
 
 namespace Telmetra.StarDynasties.Engine.MurderSys
 {

@@ -20,7 +20,7 @@ namespace Telmetra.StarDynasties.Engine.OpinionSys
   /// Holds the opinions this character is responsible for; created with each character but not
   /// copied.
   /// </summary>
-  [AttachOnCreate(typeof(Character), copyTo: false)]
+  [AttachOnCreate(typeof(Character), false)]
   class CharacterOpinion :
     CharacterComponent,
     IPostTickEventHandler,

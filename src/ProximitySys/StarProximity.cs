@@ -8,6 +8,7 @@ using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.ProximitySys.Events;
 using Telmetra.StarDynasties.Engine.Utility;
 using log4net;
+using Telmetra.StarDynasties.Engine.Simulation.ProximitySys;
 namespace Telmetra.StarDynasties.Engine.ProximitySys {
 	
 	[AttachOnCreate(typeof(StarSystem), false)]

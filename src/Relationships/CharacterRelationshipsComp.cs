@@ -14,8 +14,8 @@ namespace Telmetra.StarDynasties.Engine.Relationships
     /// Attached to every character; handlers re-evaluate contact whenever visibility, house,
     /// hosting house, location, kinship, role or council membership of that character changes.
     /// </summary>
-    [AttachOnEnable(typeof(Character), suppress: false)]
-    [DetachOnDisable(suppress: true)]
+    [AttachOnEnable(typeof(Character), false)]
+    [DetachOnDisable(true)]
     internal class CharacterRelationshipsComp :
         CharacterComponent,
         IDebugGetDataFactory,

@@ -13,6 +13,7 @@ using Telmetra.StarDynasties.Engine.DiplomacySys;
 using Telmetra.StarDynasties.Engine.EconomySys;
 using Telmetra.StarDynasties.Engine.Diagnostics;
 using Telmetra.StarDynasties.Engine.Views;
+using Telmetra.StarDynasties.Engine.Actions;
 
 namespace Telmetra.StarDynasties.Engine.RevisedTutorial
 {
@@ -163,7 +164,7 @@ namespace Telmetra.StarDynasties.Engine.RevisedTutorial
             // partner.
             Character mother = Game.PlayerCharacter;
             Character father = Game.Domains.Get<PersonalDom>().GetSpouse(mother);
-            if (mother.Sex == Sex.Male)
+            if (mother.Sex == BiologicalSex.Male)
             {
                 mother = father;
                 father = Game.PlayerCharacter;
@@ -210,7 +211,7 @@ namespace Telmetra.StarDynasties.Engine.RevisedTutorial
                 for (int j = 0; j < factionProximity.NearbyFactionList.Count; j++)
                 {
                     Character leader = factionProximity.NearbyFactionList[j].GetCurrentLeader();
-                    if (chargingDom.CanRequestJusticeAgainst(ruler, leader) == ChargeErrorType.None)
+                    if (chargingDom.CanRequestJusticeAgainst(ruler, leader) == VisibleValidity.Valid)
                     {
                         // The combat system and first vassal are stored before the charge is made,
                         // so the combat section has targets when it opens.

@@ -43,8 +43,8 @@ namespace Telmetra.StarDynasties.Engine.RomanceSys {
 					// Factors multiply: low approval of the lover (up to 50x) and a happy marriage
 					// push toward ending, while a public affair cuts the chance to a tenth. The 15
 					// cap keeps stacked factors bounded.
-					this.Utility = new Heuristics.ProbFromMTTH(1f / TimeDom.YearsToTicks(ConsiderEndingRomanticRelationships.NodeMTTHInYears), maxProbability: 15f,
-						subCalculations: new ICalculationNode[] {
+					this.Utility = new Heuristics.ProbFromMTTH(1f / TimeDom.YearsToTicks(ConsiderEndingRomanticRelationships.NodeMTTHInYears), 15f,
+						new ICalculationNode[] {
 						new ThreePointMapClamp(new AdjApprovalTo(game, "Actor", "TargetCharacter"), -1f, 0.1f, 1f,
 							0f, 1f, 50f),
 						new ThreePointMapClamp(new ApprovalTo(game, "TargetCharacter", "Actor"), -1f, 0.1f, 1f, 0.5f,

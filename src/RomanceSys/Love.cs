@@ -26,6 +26,7 @@ using Telmetra.StarDynasties.Engine.Simulation.Morality;
 using Telmetra.StarDynasties.Engine.Simulation.Morality.Components;
 using Telmetra.StarDynasties.Engine.Simulation.SocialStatus;
 using Telmetra.StarDynasties.Engine.Text;
+using Telmetra.StarDynasties.Engine.Simulation.RomanceSys;
 
 namespace Telmetra.StarDynasties.Engine.RomanceSys
 {

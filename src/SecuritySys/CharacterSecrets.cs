@@ -9,7 +9,7 @@ using Telmetra.StarDynasties.Engine.Simulation;
 
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 namespace Telmetra.StarDynasties.Engine.SecuritySys {
-	[AttachOnCreate(typeof(Character), avoidEnables: false)]
+	[AttachOnCreate(typeof(Character), false)]
     internal class CharacterSecrets : CharacterComponent, IPreTurnEventHandler, ITrimmable, IPersistable, IIdentifiesIfEnabled, IDebugActionFactory, IDebugActionWithTargetFactory, ISimulationTriggerHandler {
         private List<Secret> _SecretList = new List<Secret>();
         public IList<Secret> SecretList { get; private set; }

@@ -22,5 +22,9 @@ namespace Telmetra.StarDynasties.Engine.Steam
         {
             
         }
+
+        public void UnlockAchievement(SteamAchievementKey key)
+        {
+        }
     }
 }

@@ -1,7 +1,7 @@
 namespace Telmetra.StarDynasties.Engine.Steam
 {
     /// <summary>
-    /// Reads and writes Steam stats as bool or int, by key type.
+    /// Reads and writes Steam stats as bool or int, by key type, and unlocks achievements.
     /// </summary>
     public interface ISteamworks
     {
@@ -9,5 +9,6 @@ namespace Telmetra.StarDynasties.Engine.Steam
         void SetStat(SteamStatBoolKey key, bool value);
         int GetStat(SteamStatIntKey key);
         void SetStat(SteamStatIntKey key, int value);
+        void UnlockAchievement(SteamAchievementKey key);
     }
 }

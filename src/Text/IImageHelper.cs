@@ -37,7 +37,7 @@ namespace Telmetra.StarDynasties.Engine.Text
             return output;
         }
 
-        public static string AppendIcon(IImage icon, float size = 1f, float vOffset = 0f)
+        public static string AppendIcon(this IImage icon, float size = 1f, float vOffset = 0f)
         {
             return AppendIcon(icon.ID, icon.Color, size, vOffset);
         }

@@ -133,6 +133,15 @@ namespace Telmetra.StarDynasties.Engine.UI
         }
 
         /// <summary>
+        /// Reads the colour from the hex value of the key, or from the given hex string when the
+        /// key has no value.
+        /// </summary>
+        internal static RGBColor LoadColor(string key, string defaultHex)
+        {
+            return RGBColor.FromHex(Parameters.IsKeyPresentWithValue(key) ? Parameters.GetString(key) : defaultHex);
+        }
+
+        /// <summary>
         /// Every role not named here, including any value added to HouseRole later, falls through
         /// to TechnologyColor.
         /// </summary>

@@ -47,6 +47,8 @@ namespace Telmetra.StarDynasties.Engine.UI
         public event Action<VisibleUpdate, UIPoint, IControlController> ShowUpdateContextRequested;
         public event Action<HouseView> ShowHierarchyRequested;
         public event Action<CharacterView> ShowFamilyTreeRequested;
+        public event Action<IList<StarSystemView>> HighlightSystemsRequested;
+        public event Action ClearHighlightedSystemsRequested;
 
 
 
@@ -150,6 +152,17 @@ namespace Telmetra.StarDynasties.Engine.UI
         internal void RequestShowFamilyTree(Character character)
         {
             ShowFamilyTreeRequested?.Invoke(this.Game.ViewManager.GetView<CharacterView>(character));
+        }
+        /// <summary>
+        /// The views are copied into a new list, since callers may hand in a pooled list.
+        /// </summary>
+        internal void RequestHighlightSystems(IEnumerable<StarSystem> systems)
+        {
+            HighlightSystemsRequested?.Invoke(systems.Select(s => this.Game.ViewManager.GetView<StarSystemView>(s)).ToList());
+        }
+        internal void RequestClearHighlightedSystems()
+        {
+            ClearHighlightedSystemsRequested?.Invoke();
         }
     }
 }

@@ -24,7 +24,7 @@ namespace Telmetra.StarDynasties.Engine.Utility
         /// <summary>
         /// Performs fast array concat operation.
         /// </summary>
-        public static T[] Merge<T>(T[] firstArr, T[] secondArr)
+        public static T[] Merge<T>(this T[] firstArr, T[] secondArr)
         {
             // Both arguments must be non-null. The result is always a new array, even when one of
             // the inputs is empty.

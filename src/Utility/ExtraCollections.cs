@@ -275,7 +275,7 @@ namespace Telmetra.StarDynasties.Engine.Utility
         /// <summary>
         /// Determines if the element is present in the set, if it is not, it is added to both the set and the collection, otherwise nothing happens.
         /// </summary>
-        public static void AddToBothIfNotPresentInSet<T>(T item, ICollection<T> collection, HashSet<T> set)
+        public static void AddToBothIfNotPresentInSet<T>(this T item, ICollection<T> collection, HashSet<T> set)
         {
             if (set.Add(item)) { collection.Add(item); }
         }

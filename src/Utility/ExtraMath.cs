@@ -160,9 +160,15 @@ namespace Telmetra.StarDynasties.Engine.Utility
 		}
 		
 		
-		public static float Sigmoid( float x )
+		public static float Sigmoid( this float x )
 		{
 			return 1f / (1f + (float)Math.Exp(-x));
+		}
+
+
+		public static float LargerOf( this float a, float b )
+		{
+			return Math.Max( a, b );
 		}
 
 
@@ -176,7 +182,7 @@ namespace Telmetra.StarDynasties.Engine.Utility
 		}
 		
 
-		public static float LinearMap( float value,
+		public static float LinearMap( this float value,
 		                               float minRangeBase, float maxRangeBase,
 		                               float minRangeTarget, float maxRangeTarget )
 		{
@@ -191,7 +197,7 @@ namespace Telmetra.StarDynasties.Engine.Utility
 		}
 
 		
-		public static float LinearMapClamp( float value,
+		public static float LinearMapClamp( this float value,
 		                               float minRangeBase, float maxRangeBase,
 		                               float minRangeTarget, float maxRangeTarget )
 		{
@@ -203,7 +209,7 @@ namespace Telmetra.StarDynasties.Engine.Utility
 		}
 		
 		
-		public static float LinearMap( float value,
+		public static float LinearMap( this float value,
 		                               float minRangeBase, float midRangeBase, float maxRangeBase,
 		                               float minRangeTarget, float midRangeTarget, float maxRangeTarget )
 		{
@@ -219,7 +225,7 @@ namespace Telmetra.StarDynasties.Engine.Utility
 		}
 
 		
-		public static float LinearMapClamp( float value,
+		public static float LinearMapClamp( this float value,
 		                               float minRangeBase, float midRangeBase, float maxRangeBase,
 		                               float minRangeTarget, float midRangeTarget, float maxRangeTarget )
 		{
@@ -233,7 +239,7 @@ namespace Telmetra.StarDynasties.Engine.Utility
 		}
 		
 
-		public static float LinearMap( float value,
+		public static float LinearMap( this float value,
 		                               float r0, float r1, float r2, float r3,
 		                               float t0, float t1, float t2, float t3 )
 		{
@@ -250,7 +256,7 @@ namespace Telmetra.StarDynasties.Engine.Utility
 		}
 		
 		
-		public static float LinearMapClamp( float value,
+		public static float LinearMapClamp( this float value,
 		                               float r0, float r1, float r2, float r3,
 		                               float t0, float t1, float t2, float t3 )
 		{
@@ -267,7 +273,7 @@ namespace Telmetra.StarDynasties.Engine.Utility
 		}
 		
 		
-		public static float LinearMapClamp( float value, float[] r, float[] t )
+		public static float LinearMapClamp( this float value, float[] r, float[] t )
 		{
 			if( r.Length != t.Length )
 				throw new ArgumentException();
@@ -322,7 +328,7 @@ namespace Telmetra.StarDynasties.Engine.Utility
 		}
 
 
-		public static float WeightedMedian( IList<float> valueList, IList<float> weightList )
+		public static float WeightedMedian( this IList<float> valueList, IList<float> weightList )
 		{
 			if( valueList == null )
 				throw new ArgumentNullException( "valueList" );
@@ -542,7 +548,7 @@ namespace Telmetra.StarDynasties.Engine.Utility
 		/// RoundToSignificantDigits(12345, 2) gives 12000, truncated toward zero rather than
 		/// rounded.
 		/// </summary>
-		public static int RoundToSignificantDigits( int value, int numDigits )
+		public static int RoundToSignificantDigits( this int value, int numDigits )
 		{
 			bool isNeg = value < 0;
 			

@@ -7,7 +7,7 @@ namespace Telmetra.StarDynasties.Engine.Utility
 {
 	public static class ExtraText
 	{
-		public static string AddSpacesToSentence( string text, bool preserveAcronyms )
+		public static string AddSpacesToSentence( this string text, bool preserveAcronyms = true )
 		{
 			if( String.IsNullOrEmpty(text) )
 				return String.Empty;
@@ -29,6 +29,15 @@ namespace Telmetra.StarDynasties.Engine.Utility
 			}
 
 			return newText.ToString();
+		}
+
+
+		/// <summary>
+		/// Fills the {key} placeholders of format with value; other placeholders stay as they are.
+		/// </summary>
+		public static string Format( string format, string key, object value )
+		{
+			return format.Replace( "{" + key + "}", value?.ToString() );
 		}
 
 
@@ -86,7 +95,7 @@ namespace Telmetra.StarDynasties.Engine.Utility
 		}
 
 
-		public static string CreateSeriesSentencePart( List<string> elementList )
+		public static string CreateSeriesSentencePart( this List<string> elementList )
 		{
 			return CreateSeriesSentencePart( ",", elementList );
 		}
@@ -172,7 +181,7 @@ namespace Telmetra.StarDynasties.Engine.Utility
 		}
 		
 		
-		public static string Nth( int n )
+		public static string Nth( this int n )
 		{
 			if( n <= 0 )
 				throw new ArgumentException( "n (" + n + ") must be greater than 0" );

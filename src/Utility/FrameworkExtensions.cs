@@ -135,7 +135,7 @@ namespace Telmetra.StarDynasties.Engine.Utility
         /// </summary>
         /// <param name="hexDigit">The hex digit.</param>
         /// <returns>The integer value for the hex digit.</returns>
-        public static int FromHex(char hexDigit)
+        public static int FromHex(this char hexDigit)
         {
             try
             {

@@ -58,7 +58,7 @@ namespace Telmetra.StarDynasties.Engine.Utility
 		/// </summary>
 		/// <typeparam name="TValue">Type of the values to sort.</typeparam>
 		/// <param name="valueList">List containing values to sort.</param>
-		public static void QuickSort<TValue>(IList<TValue> valueList)
+		public static void QuickSort<TValue>(this IList<TValue> valueList)
 		{
 			// The private overloads read a midpoint at right = -1 for an empty list, so they must
 			// not be called with a count of 0.
@@ -75,7 +75,7 @@ namespace Telmetra.StarDynasties.Engine.Utility
 		/// <typeparam name="TValue">Type of the values to sort.</typeparam>
 		/// <param name="valueList">List containing the values to sort.</param>
 		/// <param name="comparer">Comparer used to sort the items.</param>
-		public static void QuickSort<TValue>(IList<TValue> valueList, IComparer<TValue> comparer)
+		public static void QuickSort<TValue>(this IList<TValue> valueList, IComparer<TValue> comparer)
 		{
 			// The comparer is not checked for null; a null comparer fails at its first Compare
 			// call.
@@ -92,7 +92,7 @@ namespace Telmetra.StarDynasties.Engine.Utility
 		/// <typeparam name="TValue">Type of the values to sort.</typeparam>
 		/// <param name="valueList">List containing the values to sort.</param>
 		/// <param name="comparison">Comparison delegate use to compare the values.</param>
-		public static void QuickSort<TValue>(IList<TValue> valueList, Comparison<TValue> comparison)
+		public static void QuickSort<TValue>(this IList<TValue> valueList, Comparison<TValue> comparison)
 		{
 			if (null == valueList) {
 				throw new ArgumentNullException("valueList");
@@ -108,7 +108,7 @@ namespace Telmetra.StarDynasties.Engine.Utility
 		/// <typeparam name="TValue">Type of the value items.</typeparam>
 		/// <param name="keyList">List containing the keys.</param>
 		/// <param name="valueList">List containing the values.</param>
-		public static void QuickSort<TKey, TValue>(IList<TKey> keyList,
+		public static void QuickSort<TKey, TValue>(this IList<TKey> keyList,
 			IList<TValue> valueList)
 		{
 			if (null == keyList) {
@@ -135,7 +135,7 @@ namespace Telmetra.StarDynasties.Engine.Utility
 		/// <param name="keyList">List containing the keys.</param>
 		/// <param name="valueList">List containing the values.</param>
 		/// <param name="comparison">Comparison delegate use to compare the keys.</param>
-		public static void QuickSort<TKey, TValue>(IList<TKey> keyList, IList<TValue> valueList,
+		public static void QuickSort<TKey, TValue>(this IList<TKey> keyList, IList<TValue> valueList,
 			Comparison<TKey> comparison)
 		{
 			if (null == keyList) {

@@ -4,7 +4,7 @@ namespace Telmetra.StarDynasties.Engine.Views
 	using Telmetra.StarDynasties.Engine.OpinionSys;
 	using Telmetra.StarDynasties.Engine.Relationships.Contact;
 	using Telmetra.StarDynasties.Engine.Simulation.Emotion;
-	using Object = Telmetra.StarDynasties.Engine.Data.Entities.Entity;
+	using Object = Telmetra.StarDynasties.Engine.DomainComponentModel.Entity;
 
 	/// <summary>
 	/// View of one directed relationship from a source character to a target character. Every value

@@ -33,18 +33,18 @@ namespace Telmetra.StarDynasties.Engine.Views
         public float X { get { return StarSystem.X; } }
         public float Y { get { return StarSystem.Y; } }
         public override bool IsVisible { get { ConfirmState(); return Game.Domains.Get<VisibilityDom>().IsVisible(StarSystem); } }
-        public HouseView RulingHouse { get { ConfirmState(); return GetView(StarSystem.RulingHouse); } }
-        public CharacterView CurrentRuler { get { ConfirmState(); return GetView(StarSystem.GetCurrentRuler()); } }
-        public CharacterView LegalRuler { get { ConfirmState(); return GetView(StarSystem.GetLegalRuler()); } }
-        public CharacterView CurrentLeader { get { ConfirmState(); return GetView(StarSystem.GetCurrentLeader()); } }
+        public HouseView RulingHouse { get { ConfirmState(); return GetView<HouseView>(StarSystem.RulingHouse); } }
+        public CharacterView CurrentRuler { get { ConfirmState(); return GetView<CharacterView>(StarSystem.GetCurrentRuler()); } }
+        public CharacterView LegalRuler { get { ConfirmState(); return GetView<CharacterView>(StarSystem.GetLegalRuler()); } }
+        public CharacterView CurrentLeader { get { ConfirmState(); return GetView<CharacterView>(StarSystem.GetCurrentLeader()); } }
         public bool IsPopulated { get { ConfirmState(); return StarSystem.IsPopulated(); } }
-        public FactionView Faction { get { ConfirmState(); return GetView(StarSystem.Faction); } }
+        public FactionView Faction { get { ConfirmState(); return GetView<FactionView>(StarSystem.Faction); } }
         /// <summary>
         /// Falls back to the faction that contains the system when the system has none of its own,
         /// so a faction view is still returned for unowned systems.
         /// </summary>
-        public FactionView FactionEvenIfEmpty { get { ConfirmState(); return GetView(StarSystem.Faction ?? StarSystem.Get<StarSystemPolitics>().ContainingFaction); } }
-        public LeagueView League { get { ConfirmState(); return GetView(StarSystem.GetLeague()); } }
+        public FactionView FactionEvenIfEmpty { get { ConfirmState(); return GetView<FactionView>(StarSystem.Faction ?? StarSystem.Get<StarSystemPolitics>().ContainingFaction); } }
+        public LeagueView League { get { ConfirmState(); return GetView<LeagueView>(StarSystem.GetLeague()); } }
         public bool IsCapitalSystem { get { ConfirmState(); return StarSystem.IsCapitalSystem(); } }
         public int InfrastructureLevel { get { ConfirmState(); return StarSystem.Get<StarEconomy>().InfrastructureLevel; } }
         public bool IsColonized { get { ConfirmState(); return StarSystem.IsColonized; } }

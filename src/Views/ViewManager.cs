@@ -6,7 +6,7 @@ namespace Telmetra.StarDynasties.Engine.Views
 	using Telmetra.StarDynasties.Engine.Data.Entities;
 	using Telmetra.StarDynasties.Engine.Views.Views;
 	using System;
-	using SimulationEntity = Telmetra.StarDynasties.Engine.Data.Entities.Entity;
+	using SimulationEntity = Telmetra.StarDynasties.Engine.DomainComponentModel.Entity;
 
 	class ViewManager
 	{

@@ -21,7 +21,7 @@ namespace Telmetra.StarDynasties.Engine.AI.ActionTree {
 			if(action == null) {
 				return LazyText.Get("No action");
 			}
-			return action.GetTitle();
+			return action.GetTitle(null, false);
 		}
 
 		public ICharacterAction GetActionIfValid(Dictionary<string, object> context) {

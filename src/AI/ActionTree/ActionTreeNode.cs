@@ -227,7 +227,7 @@ namespace Telmetra.StarDynasties.Engine.AI.ActionTree
             return Enumerable.Empty<NextActionTreeNode>();
         }
 
-        protected void LogMessage(System.Collections.Generic.Dictionary<string, object> context, string msg, ICalculationNode utility)
+        protected void LogMessage(System.Collections.Generic.Dictionary<string, object> context, string msg, ICalculationNode utility = null)
         {
             Game.AI.ActionTreeLogger.LogMessage(this, context, msg, utility);
         }

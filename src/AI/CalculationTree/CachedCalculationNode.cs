@@ -19,6 +19,11 @@ namespace Telmetra.StarDynasties.Engine.AI.CalculationTree
         {
         }
 
+        public CachedCalculationNode( Game game )
+            : this( game, null, new ICalculationNode[0] )
+        {
+        }
+
         public CachedCalculationNode( IEnumerable<ICalculationNode> children ) 
             : this( null, null, children )
         {

@@ -10,17 +10,19 @@ namespace Telmetra.StarDynasties.Engine.AI.CalculationTree {
 		readonly ICalculationNode PowerNode;
 
 		/// <summary>
-		/// The constructor takes the exponent first, but ChildList holds the base first, then the
-		/// exponent.
+		/// ChildList holds the base first, then the exponent.
 		/// </summary>
-		public Power(string name, ICalculationNode powerNode, ICalculationNode baseNode) : base(name, new ICalculationNode[] { baseNode, powerNode }) {
+		public Power(string name, ICalculationNode baseNode, ICalculationNode powerNode) : base(name, new ICalculationNode[] { baseNode, powerNode }) {
 			BaseNode = baseNode;
 			PowerNode = powerNode;
 		}
 
-		public Power(ICalculationNode powerNode, ICalculationNode baseNode) : this(null, powerNode, baseNode) { }
+		public Power(ICalculationNode baseNode, ICalculationNode powerNode) : this(null, baseNode, powerNode) { }
 
-		public Power(string name, float exponent, ICalculationNode baseNode) : this(name, new ConstantValue(exponent), baseNode) { }
+		/// <summary>
+		/// The float overloads take the exponent first.
+		/// </summary>
+		public Power(string name, float exponent, ICalculationNode baseNode) : this(name, baseNode, new ConstantValue(exponent)) { }
 
 		public Power(float exponent, ICalculationNode baseNode) : this(null, exponent, baseNode) { }
 

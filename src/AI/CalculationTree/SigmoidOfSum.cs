@@ -32,6 +32,17 @@ namespace Telmetra.StarDynasties.Engine.AI.CalculationTree {
 
 		public SigmoidOfSum(params ICalculationNode[] inputList) : this(null, 0, 1, inputList) { }
 
+		/// <summary>
+		/// Inputs added or removed from outside go to the inner Sum.
+		/// </summary>
+		public override void AddChildNode(ICalculationNode child) {
+			((Sum)ChildList[0]).AddChildNode(child);
+		}
+
+		public override void Remove(ICalculationNode child) {
+			((Sum)ChildList[0]).Remove(child);
+		}
+
 		public override float GetValue(Dictionary<string, object> context) {
 			float value = ExtraMath.Sigmoid(ChildList[0].GetValue(context) * SumMultiplier.Value);
 

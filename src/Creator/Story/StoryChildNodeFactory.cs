@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Telmetra.StarDynasties.Engine.Creator.Editor;
 using Telmetra.StarDynasties.Engine.Reflection;
 using Telmetra.StarDynasties.Engine.Utility;
 
@@ -127,7 +128,7 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story
                 DefaultBlueprint = BlueprintList.FirstOrDefault(b => b.NameList.Contains(blueprintName));
         }
 
-        public void AddBlueprint(string name, string readableName, Func<T> createInstance, bool hideFromEditor, params string[] alternateNames)
+        public void AddBlueprint(string name, string readableName, Func<T> createInstance, bool hideFromEditor = false, params string[] alternateNames)
         {
             // Uniqueness is checked only against primary names and readable names. Alternate names
             // may repeat or collide.

@@ -12,7 +12,7 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story
 		/// digits, commas and dots.
 		/// </summary>
 		public StoryNameInput() : 
-			base(StringPropertySize.Small, false, @"[^a-z,A-Z,0-9,\.]", "Name")
+			base(StringPropertySize.Small, false, @"[^a-z,A-Z,0-9,\.]", "Name", null)
 		{
 		}
 		

@@ -29,7 +29,7 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story
             Serialization.Mode = SerializationMode.Attribute;
         }
 
-        public StoryStringNode(StringPropertySize size, bool canBeEmpty, string trimRegex, string name, string helpInfo, string value)
+        public StoryStringNode(StringPropertySize size, bool canBeEmpty = false, string trimRegex = null, string name = null, string helpInfo = null, string value = null)
             : this(name, helpInfo)
         {
             Size = size;

@@ -56,13 +56,19 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story
 
 			public bool DoBlankUpdate {get; private set;}
 
+			/// <summary>
+			/// Base of the default name a new storylet gets, e.g. "NewEvent" gives "NewEvent1".
+			/// </summary>
+			public string DefaultStoryName {get; private set;}
+
 			public static readonly Config Default = new Config();
 
 			//name and helpInfo should always be provided by subclasses, defaults provided to prevent compiling erros during prototyping
 			public Config(string name = null, string helpInfo = null,  
 				bool doMTTHCalculation = true, string mtthNodeName = "MTTH", string mtthNodeHelpInfo = null, float mtthNodeMultiplier = 1,
 				StoryNodeUpdateGenerator.Config updateGeneratorConfig = null,
-				bool doComments = true, bool doTriggerOnlyOnce = true, bool doDecisionConfig = true, bool doEffects = true, bool doBlankUpdate = false)
+				bool doComments = true, bool doTriggerOnlyOnce = true, bool doDecisionConfig = true, bool doEffects = true, bool doBlankUpdate = false,
+				string defaultStoryName = "NewEvent")
 			{
 				Name = name;
 				HelpInfo = helpInfo;
@@ -84,6 +90,8 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story
 				DoEffects = doEffects;
 
 				DoBlankUpdate = doBlankUpdate;
+
+				DefaultStoryName = defaultStoryName;
 			}
 		}
 		
@@ -92,6 +100,7 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story
 		
 		//Section 1, the name and comments inputs
 		private StoryNameInput StoryNameInput;
+		private readonly string DefaultStoryName;
 		private StoryStringNode CommentsNode;
 		private StoryBoolNode TriggerOnceFlag;
 		
@@ -148,6 +157,7 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story
 
 			//StoryNameInput : has no help info as it mirrors the name
 			AddFixedChild(this.StoryNameInput = new StoryNameInput());
+			DefaultStoryName = config.DefaultStoryName;
 
 			//Comments : syntactic sugar, undocumented
 			if (config.DoComments)
@@ -202,7 +212,7 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story
 				// A nested storylet is named within its parent story's scope. It also loses its
 				// MTTH and trigger-once sections, so GetProb returns 1 and the trigger-once checks
 				// are skipped.
-				this.StoryNameInput.SetNamingScope(ParentStory, this, "NewEvent");
+				this.StoryNameInput.SetNamingScope(ParentStory, this, DefaultStoryName);
 				if (this.MTTHCalculation != null)
 					RemoveFixedChild(this.MTTHCalculation);
 				if (this.TriggerOnceFlag != null)
@@ -214,7 +224,7 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story
 		{
 			// A top-level storylet is named within the creator pack's scope rather than a parent
 			// story's.
-			this.StoryNameInput.SetNamingScope(creatorPack, this, "NewEvent");
+			this.StoryNameInput.SetNamingScope(creatorPack, this, DefaultStoryName);
 		}
 		
 		public void Save(XmlElement createableElement, CreatorPack creatorPack)

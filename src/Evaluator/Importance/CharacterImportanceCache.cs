@@ -15,6 +15,17 @@ namespace Telmetra.StarDynasties.Engine.Evaluator.Importance
         private bool IsCacheValid;
         private ImportanceLevel CachedImportanceLevel;
 
+        /// <summary>
+        /// How notable the shared history with the player is, set by story effects.
+        /// </summary>
+        public float PlayerHistoryHeuristic { get; private set; }
+
+        public void SetPlayerHistoryHeuristic(float playerHistoryHeuristic)
+        {
+            PlayerHistoryHeuristic = playerHistoryHeuristic;
+            IsCacheValid = false;
+        }
+
         public ImportanceLevel ImportanceLevel
         {
             get

@@ -27,7 +27,7 @@ namespace Telmetra.StarDynasties.Engine.Evaluator.Importance
             return result;
         }
 
-        public override string GetDescriptionScriptRevised()
+        public override string GetDescriptionScript()
         {
             return Parameters.GetString("Prediction.Property.CharacterImportance");
         }

@@ -37,7 +37,7 @@ namespace Telmetra.StarDynasties.Engine.Evaluator.Importance
             return cache != null && cache.ImportanceLevel == ImportanceLevel.GetSelectedItem();
         }
 
-        public override string GetDescriptionScriptRevised()
+        public override string GetDescriptionScript()
         {
             return Parameters.Format("Prediction.Filter.IsImportanceLevel", "ImportanceLevel", ImportanceCalculator.MapToText(ImportanceLevel.GetSelectedItem()));
         }

@@ -63,7 +63,7 @@ namespace Telmetra.StarDynasties.Engine.Evaluator.Importance
         /// <summary>
         /// Has no description text.
         /// </summary>
-        public override string GetDescriptionScriptRevised()
+        public override string GetDescriptionScript()
         {
             return null;
         }

@@ -92,22 +92,22 @@ namespace Telmetra.StarDynasties.Engine.Punishment.AI
                     // kinship all feed into the sum, so small changes in the sum have a strong
                     // effect.
                     Utility = new Heuristics.ProbFromMTTH(
-                        maxPerMonth: 1,
-                        monthEquiv: 150, 
-                        weightAndValues: new ICalculationNode[] {
+                        1,
+                        150, 
+                        new ICalculationNode[] {
                             new Power((new Sum(
                                 new ICalculationNode[] {
                                     new ThreePointMapClamp(new FactorPoliticalComfortHeuristic(Game,
                                         new AdjChargedAgainst(Game, "Actor", "TargetCharacter"), "Actor", 
-                                        noCostBelow: -0.2f, lowCostBelow: 0.2f, lowThreshold: 0.6f, highThreshold: 3, minCost: 1, maxCost: 0.25f), -3, -0.1f, 0, -6, 0, 10),
+                                        null, -0.2f, 0.2f, 0.6f, 3, 1, 0.25f), -3, -0.1f, 0, -6, 0, 10),
                             
                                     new LinearMap(new HasTrait<Brave>(Game, "Actor"), 
-                                        minValue: -1, maxValue: 1, nearValue: 0.25f, farValue: -0.25f),
+                                        -1, 1, 0.25f, -0.25f),
                                                                 
                                     new ThreePointMapClamp(new AdjApprovalTo(Game, "Actor", "TargetCharacter"), -1, 0, 1, -2, 0, 3),
                                     new ThreePointMapClamp(new ApprovalTo(Game, "TargetCharacter", "Actor"), -1, 0, 1, -0.5f, 0, 1),
 
-                                    new LinearMapClamp(new AdjKinshipFactor(Game, "Actor", "TargetCharacter"), lowValue: 0, highValue: 0.85f, lowScore: 0, highScore: 1),
+                                    new LinearMapClamp(new AdjKinshipFactor(Game, "Actor", "TargetCharacter"), 0, 0.85f, 0, 1),
                                 })
                             ), new ConstantValue(4))
                         }
@@ -122,7 +122,7 @@ namespace Telmetra.StarDynasties.Engine.Punishment.AI
                                 new ICalculationNode[] {
                                     new ConstantValue(0.02f),
                                     new Square(new LinearMapClamp(new AdjMoralStrength(game, MurderDom.MurderCrime, "Actor", "TargetCharacter"), 
-                                        lowValue: -2, highValue: 0, lowScore: 0, highScore: 1)),
+                                        -2, 0, 0, 1)),
                                     new LinearMap(Game.Domains.Get<MurderDom>().GetHasEliminationMotiveCheck("Actor", "TargetCharacter"), 0, 1, 0, 0.5f)
                                 }),
                             (c) => new ExecuteAction(game, c.GetCharacter("Actor"), c.GetCharacter("TargetCharacter"))
@@ -133,7 +133,7 @@ namespace Telmetra.StarDynasties.Engine.Punishment.AI
                         new RetrieveAndPunish(
                             game,
                             new Square(new LinearMapClamp(new AdjMoralStrength(game, PunishmentDom.TortureCharacter.TortureCrime, "Actor", "TargetCharacter"), 
-                                lowValue: -2, highValue: 0, lowScore: 0, highScore: 1)),
+                                -2, 0, 0, 1)),
                             (c) => new TortureAction(game, c.GetCharacter("Actor"), c.GetCharacter("TargetCharacter"))
                             )
                     );
@@ -149,7 +149,7 @@ namespace Telmetra.StarDynasties.Engine.Punishment.AI
                                     new ICalculationNode[] {
                                         new ConstantValue(0.01f),
                                         new Square(new LinearMapClamp(new AdjMoralStrength(game, PunishmentDom.ExileCharacter.ExileCharacterCrime, "Actor", "TargetCharacter"), 
-                                            lowValue: -2, highValue: 0, lowScore: 0, highScore: 1))
+                                            -2, 0, 0, 1))
                                     }),
                                 (c) => new ExileCharacterAction(game, c.GetCharacter("Actor"), c.GetCharacter("TargetCharacter"))
                                 )

@@ -22,9 +22,9 @@ namespace Telmetra.StarDynasties.Engine.Relationships.Contact
 
         public override void IntegrityCheck(Diagnostics.IntegrityReport integrityReport)
         {
-            // VeryStrong and above recompute every living pair; Good checks only one fixed pair of
-            // IDs to keep the check cheap.
-            if (integrityReport.IntegrityLevel >= IntegrityLevel.VeryStrong)
+            // Exhaustive recomputes every living pair; Good checks only one fixed pair of IDs to
+            // keep the check cheap.
+            if (integrityReport.IntegrityLevel >= IntegrityLevel.Exhaustive)
             {
                 foreach (var c in Game.Galaxy.CharacterList)
                 {

@@ -27,7 +27,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.AdvisorTutorial
 			{
 				// Types that cannot be created without arguments are skipped with a warning, since
 				// Activator needs a parameterless constructor.
-				if (!IsEnabled.CheckType(tutorialType, true)) { continue; }
+				if (!Reflection.IsEnabled.CheckType(tutorialType, true)) { continue; }
 
 				if (tutorialType.GetConstructor(Type.EmptyTypes) == null)
 				{

@@ -18,7 +18,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.ArrestDom
             TutorialLock = RevisedTutorial.TutorialLock.ArrestAndRelease;
         }
 
-        public override void AppendNegotiables(Simulation.Character actor, Simulation.Character targetCharacter, NegotiableType negType, IList<Negotiable> negotiableList)
+        public override void AppendNegotiables(Character actor, Character targetCharacter, NegotiableType negType, IList<Negotiable> negotiableList)
         {
             // One threat is offered per prisoner from the target's house. A combined threat is
             // added only when there are two or more, since with a single prisoner it would
@@ -26,14 +26,14 @@ namespace Telmetra.StarDynasties.Engine.Simulation.ArrestDom
             if (targetCharacter.IsCurrent() && targetCharacter.IsRuler())
             {
                 HouseArrest houseArrest = actor.House.Get<HouseArrest>();
-                using (PooledList<Simulation.Character> prisonerList = PooledList<Simulation.Character>.Get(houseArrest.ArrestedCharacterList.Count))
+                using (PooledList<Character> prisonerList = PooledList<Character>.Get(houseArrest.ArrestedCharacterList.Count))
                 {
                     for (int i = 0; i < houseArrest.ArrestedCharacterList.Count; i++)
                     {
                         if (houseArrest.ArrestedCharacterList[i].House == targetCharacter.House)
                         {
                             prisonerList.Add(houseArrest.ArrestedCharacterList[i]);
-                            using (PooledList<Simulation.Character> individualPrisonerList = PooledList<Simulation.Character>.Get(1))
+                            using (PooledList<Character> individualPrisonerList = PooledList<Character>.Get(1))
                             {
                                 individualPrisonerList.Add(houseArrest.ArrestedCharacterList[i]);
                                 // The per-prisoner list can be disposed right away because Get

@@ -14,7 +14,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.ArrestDom
             TutorialLock = RevisedTutorial.TutorialLock.ArrestAndRelease;
         }
 
-        public override void AppendNegotiables(Simulation.Character actor, Simulation.Character targetCharacter, NegotiableType negType, IList<Negotiable> negotiableList)
+        public override void AppendNegotiables(Character actor, Character targetCharacter, NegotiableType negType, IList<Negotiable> negotiableList)
         {
             // Both sides must be current rulers. One offer is made per prisoner of the actor's
             // house who belongs to the target's house and can be freed by the actor.

@@ -42,7 +42,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Balancing
 					stab.NumLeagueChange.ToString() + ", " + mtth2.ToString("n1") + ", " + faction.IsEnabled.ToString());
 			}
 
-			string path = @"tmp\factionstability.csv";
+			string path = "tmp/factionstability.csv";
 			// Relative path, so the tmp folder must exist under the working directory or the write
 			// throws.
 			File.WriteAllText(path, sb.ToString());

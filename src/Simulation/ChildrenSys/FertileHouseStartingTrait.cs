@@ -43,9 +43,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.ChildrenSys {
         /// <summary>
         /// Builds a starting trait from a text key, the value 3 and no further argument.
         /// </summary>
-        public FertileHouseStartingTrait() : base("Children.FertileHouse.StartingTrait", 3, null) { }
+        public FertileHouseStartingTrait() : base("Children.FertileHouse.StartingTrait", 3, (Action<Game>) null) { }
         public override void Apply(Game game) {
-            var playerFlags = game.PlayerHouse.Get<Flags.EntityFlags>();
+            var playerFlags = game.PlayerHouse.Get<Simulation.Flags.EntityFlags>();
             var flag = FertileHouseStartingTraitFlag.Get(game, game.PlayerHouse);
             // The flag is stored under its own name in the player house's flags.
             playerFlags.AddFlag(flag.Name, flag);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Telmetra.StarDynasties.Engine.Inheritance;
 
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Core
@@ -14,7 +15,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core
 	using Negotiation.Utility;
 	using Persistence;
 
-	[AttachOnCreate(typeof(Character), shareInTemplates: false)]
+	[AttachOnCreate(typeof(Character), false)]
 	[After(typeof(CharacterDiedEvent))] //being alive or dead can impact various things
 	partial class CharacterCore : CharacterComponent, IPersistable, IDebugActionFactory, IDebugActionWithTargetFactory, IDebugGetDataFactory, IDebugGetDataWithTargetFactory
 	{

@@ -21,9 +21,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core
 
 		public void IntegrityCheck(IntegrityReport report)
 		{
-			// The player-leader check runs at every level above None. Most structural checks below
-			// run at every level, and the ones that need Standard are marked.
-			if (report.IntegrityLevel > IntegrityLevel.None)
+			// The player-leader check runs at every level. Most structural checks below run at
+			// every level, and the ones that need Good are marked.
+			if (report.IntegrityLevel >= IntegrityLevel.UIRobust)
 			{
 				if (Game.PlayerCharacter != null && !Game.PlayerCharacter.IsLeader())
 				{
@@ -102,14 +102,14 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core
 					{
 						// Below Standard, a missing legal head is reported only for houses visible
 						// to the player.
-						if (report.IntegrityLevel >= IntegrityLevel.Standard || VisibilityDom.IsVisible(house))
+						if (report.IntegrityLevel >= IntegrityLevel.Good || VisibilityDom.IsVisible(house))
 						{
 							report.AddFailure("House " + house.ID + " does not have a legal head");
 						}
 					}
 					else
 					{
-						if (report.IntegrityLevel >= IntegrityLevel.Standard)
+						if (report.IntegrityLevel >= IntegrityLevel.Good)
 						{
 							if (!house.MemberList.Contains(house.LegalHead))
 							{
@@ -159,7 +159,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core
 											  residentHouse.HomeSystem);
 						}
 					}
-					if (report.IntegrityLevel >= IntegrityLevel.Standard)
+					if (report.IntegrityLevel >= IntegrityLevel.Good)
 					{
 						if (starSystem.RulingHouse == null)
 						{
@@ -205,7 +205,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core
 				// league.
 				if (faction.IsAlive())
 				{
-					if (report.IntegrityLevel >= IntegrityLevel.Standard)
+					if (report.IntegrityLevel >= IntegrityLevel.Good)
 					{
 						if (faction.CapitalSystem == null)
 						{
@@ -239,7 +239,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core
 						report.AddFailure(league + " contains a faction (" + faction + ") whose .League reference is " + faction.League);
 					}
 
-					if (report.IntegrityLevel >= IntegrityLevel.Standard && !faction.IsAlive())
+					if (report.IntegrityLevel >= IntegrityLevel.Good && !faction.IsAlive())
 					{
 						report.AddFailure(league + " contains a faction (" + faction + ") that is dead");
 					}
@@ -247,7 +247,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core
 				
 				if (league.IsEnabled)
 				{
-					if (report.IntegrityLevel >= IntegrityLevel.Standard)
+					if (report.IntegrityLevel >= IntegrityLevel.Good)
 					{
 						// Only enabled factions count toward the league size, while any faction
 						// listed at all must be alive at Standard. A league needs at least two
@@ -258,7 +258,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core
 						}
 					}
 
-					if (report.IntegrityLevel >= IntegrityLevel.Standard)
+					if (report.IntegrityLevel >= IntegrityLevel.Good)
 					{
 						if (league.FactionList.Where(f => f.IsEnabled).Count() == 1)
 						{
@@ -274,7 +274,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core
 					}
 					else
 					{
-						if (report.IntegrityLevel >= IntegrityLevel.Standard)
+						if (report.IntegrityLevel >= IntegrityLevel.Good)
 						{
 							if (!league.FactionList.Contains(league.MasterFaction))
 							{

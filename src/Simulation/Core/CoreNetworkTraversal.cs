@@ -5,6 +5,8 @@ using Telmetra.StarDynasties.Engine.Data.Entities;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Memory;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
+using Telmetra.StarDynasties.Engine.ProximitySys;
+using Telmetra.StarDynasties.Engine.Simulation.Politics.Wars;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Core {
 	/// <summary>
@@ -890,6 +892,47 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core {
 		internal PooledList<StarSystem> GetSystems(Entity domain) {
 
 			return AppendSystems(domain) as PooledList<StarSystem>;
+		}
+
+		/// <summary>
+		/// Which nearby systems do not count as accessible. A system is foreign when it lies in a
+		/// faction other than the house's, even if it is empty.
+		/// </summary>
+		internal enum ExcludeFromAccessible {
+			None,
+			Foreign,
+			AtWar,
+		}
+
+		/// <summary>
+		/// A system is accessible to a house if it is in the house's domain, or nearby to a system
+		/// of the domain and not excluded.
+		/// </summary>
+		internal bool IsAccessible(House house, StarSystem starSystem, ExcludeFromAccessible exclude) {
+
+			using (var list = PooledList<StarSystem>.Get()) {
+				return AppendAccessible(house, list, exclude).Contains(starSystem);
+			}
+		}
+
+		internal IList<StarSystem> AppendAccessible(House house, IList<StarSystem> systemList, ExcludeFromAccessible exclude) {
+
+			if (house == null)
+				return systemList;
+			var faction = house.GetFaction();
+			using (var domainList = GetSystems(house.GetDomain())) {
+				MemoryHelper.AddFromList<StarSystem, StarSystem>(systemList, domainList);
+				for (int i = 0; i < domainList.Count; i++) {
+					foreach (var nearby in domainList[i].Get<StarProximity>().NearbySystemList) {
+						if (systemList.Contains(nearby)
+						    || (exclude == ExcludeFromAccessible.Foreign && nearby.Faction != null && nearby.Faction != faction)
+						    || (exclude == ExcludeFromAccessible.AtWar && nearby.Faction != null && faction != null && Game.Domains.Get<WarDom>().AreAtWar(faction, nearby.Faction)))
+							continue;
+						systemList.Add(nearby);
+					}
+				}
+			}
+			return systemList;
 		}
 
 		/// <summary>

@@ -200,7 +200,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core
 		/// </summary>
 		public string isMale(Character character)
 		{
-			if(character.Sex == Telmetra.StarDynasties.Engine.Data.Sex.MALE) return "T";
+			if(character.Sex == BiologicalSex.Male) return "T";
 			return "F";
 		}
 		/// <summary>
@@ -208,7 +208,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core
 		/// </summary>
 		public string man(Character character)
 		{
-			if (character.Sex == Telmetra.StarDynasties.Engine.Data.Sex.MALE) return "man";
+			if (character.Sex == BiologicalSex.Male) return "man";
 			return "woman";
 		}
 

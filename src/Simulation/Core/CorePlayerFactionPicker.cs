@@ -27,7 +27,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core
             this.InheritanceDom = this.Game.Domains.Get<InheritanceDom>();
         }
 
-        public bool IsValidCandidate(Data.Entities.Faction faction)
+        public bool IsValidCandidate(Faction faction)
         {
             // Factions holding fewer than three systems are never offered.
             if(faction.SystemList.Count < 3)
@@ -35,7 +35,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core
                 return false;
             }
 
-            Data.Entities.Character legalLeader = faction.GetLegalLeader();
+            Character legalLeader = faction.GetLegalLeader();
             // A leader with at least ten fertile years left is enough on their own.
             if(this.ChildrenDom.CalcPersonalFertilityYears(legalLeader) >= 10f)
             {
@@ -43,7 +43,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core
             }
 
             // check for children with power. This is the most likely successor.
-            Data.Entities.Character likelyHeir = this.InheritanceDom.IdentifyNaturalHeir(legalLeader);
+            Character likelyHeir = this.InheritanceDom.IdentifyNaturalHeir(legalLeader);
             // Otherwise the natural heir must exist and be either a minor, have ten or more
             // fertile years, or already have a living child. A leader with no identifiable heir
             // makes the faction invalid.

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Diagnostics;
 using Telmetra.StarDynasties.Engine.Simulation.Negotiation.Utility;
+using Telmetra.StarDynasties.Engine.Data.Entities;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Core
 {

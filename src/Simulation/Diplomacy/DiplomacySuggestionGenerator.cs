@@ -5,7 +5,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Diplomacy
 	using Telmetra.StarDynasties.Engine.DiplomacySys;
 	using Telmetra.StarDynasties.Engine.Memory.Collections;
 	using Roles;
-	using Suggestions;
+	using Engine.Suggestions;
 	using Text;
 
 	/// <summary>

@@ -3,6 +3,7 @@ using Telmetra.StarDynasties.Engine.RevisedTutorial;
 using Telmetra.StarDynasties.Engine.Simulation.Roles;
 using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment;
 using Telmetra.StarDynasties.Engine.Text;
+using Telmetra.StarDynasties.Engine.DomainComponentModel;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Diplomacy {
   class ImproveRelationsAssignmentFactory : AssignmentOnCharacterFactory {

@@ -47,7 +47,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.EconomySys
                 sample.WriteSample(textToWrite);
             }
 
-            System.IO.File.WriteAllText("tmp\\houseeconsamples.csv", textToWrite.ToString());
+            System.IO.File.WriteAllText("tmp/houseeconsamples.csv", textToWrite.ToString());
 
             // System Telemetry
 
@@ -60,9 +60,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.EconomySys
                 sample.WriteSample(textToWrite);
             }
 
-            System.IO.File.WriteAllText("tmp\\systemeconsamples.csv", textToWrite.ToString());
+            System.IO.File.WriteAllText("tmp/systemeconsamples.csv", textToWrite.ToString());
 
-            return LazyText.Get(Environment.NewLine + "Faction Economy Size Samples - output to tmp\\houseeconsamples.csv" + Environment.NewLine + "Star System Economy Size Samples - output to tmp\\systemeconsamples.csv");
+            return LazyText.Get(Environment.NewLine + "Faction Economy Size Samples - output to tmp/houseeconsamples.csv" + Environment.NewLine + "Star System Economy Size Samples - output to tmp/systemeconsamples.csv");
         }
 
         /// <summary>

@@ -10,6 +10,7 @@ using Telmetra.StarDynasties.Engine.Simulation.Flags;
 using Telmetra.StarDynasties.Engine.Simulation.Negotiation;
 using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment;
 using Telmetra.StarDynasties.Engine.Text;
+using Telmetra.StarDynasties.Engine.DomainComponentModel;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.EconomySys
 {
@@ -139,7 +140,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.EconomySys
 
                     if (Assignment.TargetHouse.HomeSystem != null)
                     {
-                        var economy = Assignment.TargetHouse.HomeSystem.Get<EconomySys.StarEconomy>();
+                        var economy = Assignment.TargetHouse.HomeSystem.Get<Engine.EconomySys.StarEconomy>();
                         if (economy != null)
                         {
                             // Infrastructure level 15 adds 0.05 and level 6 adds 0.02. This is

@@ -11,26 +11,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Flags
     /// <summary>
     /// Named saveable state on an entity; it must be disposed when removed.
     /// </summary>
-    internal interface IEntityFlag : IEntityState, IPersistable, IDisposable
+    internal partial interface IEntityFlag : IEntityState, IPersistable, IDisposable
     {
-        [PublicAPI]
-        [NotNull]
-        string Name { get; }
-
-        [PublicAPI]
-        bool IsVisible { get; }
-
-        /// <summary>
-        /// True once the flag has ended.
-        /// </summary>
-        [Pure]
-        bool IsFinished { get; }
-
-        /// <summary>
-        /// Effects the flag brings while it is active.
-        /// </summary>
-        [UsedImplicitly]
-        IList<IFlagEffect> FlagEffectList { get; }
     }
 
     /// <summary>

@@ -7,7 +7,7 @@ using Telmetra.StarDynasties.Engine.Simulation.States;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Flags
 {
-    internal interface IEntityFlag : IEntityState
+    internal partial interface IEntityFlag : IEntityState
     {
         /// <summary>
         /// Gets the object that is used to verify this flag.

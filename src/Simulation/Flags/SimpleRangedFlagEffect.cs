@@ -4,14 +4,6 @@ using System.Collections.Generic;
 namespace Telmetra.StarDynasties.Engine.Simulation.Flags
 {
     /// <summary>
-    /// Like a SimpleFlagEffectConfig, but includes a Range
-    /// </summary>
-    public interface ISimpleRangedFlagEffectConfig
-    {
-        int Range { get; }
-    }
-
-    /// <summary>
     /// Flag effect on a source star system that spreads to every colonized system within
     /// Config.Range.
     /// </summary>

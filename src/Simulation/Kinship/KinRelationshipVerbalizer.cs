@@ -13,6 +13,19 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Kinship
 	/// </summary>
 	internal class KinRelationshipVerbalizer : ITelemetryReportSource
 	{
+		/// <summary>
+		/// The possessive put before a kin term; None gives the bare term.
+		/// </summary>
+		public enum PossessiveDeterminer
+		{
+			None,
+			My,
+			Your,
+			His,
+			Her,
+			Their,
+		}
+
 		private static readonly List<Tuple<string, string>> KinTypeTermMapping;
 		/// <summary>
 		/// Loads the ordered pattern-to-term pairs from the parameters; the order sets which

@@ -120,7 +120,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Kinship
 			GetKinshipPathTraverser = new GetKinshipPathGraphTraverser();
 			// Every determiner gets an empty map up front, so MapTerm's indexer lookup cannot miss
 			// a key.
-			foreach (var possType in MemoryHelper.EnumValues<PossessiveDeterminer>())
+			foreach (var possType in Utility.ExtraCollections.GetEnumValues<PossessiveDeterminer>())
 			{
 				KinTypeMaps[possType] = new Dictionary_KinTypeToTermMapType_String_String();
 			}

@@ -63,7 +63,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Kinship
 			KinshipDom = Game.Domains.Get<KinshipDom>();
 			PersonalDom = Game.Domains.Get<PersonalDom>();
 			GetKinshipPathTraverser = new GetKinshipPathGraphTraverser();
-			foreach (var possType in MemoryHelper.EnumValues<KinRelationshipVerbalizer.PossessiveDeterminer>())
+			foreach (var possType in ExtraCollections.GetEnumValues<KinRelationshipVerbalizer.PossessiveDeterminer>())
 			{
 				KinTypeMaps[possType] = new Dictionary_KinTypeToTermMapType();
 			}

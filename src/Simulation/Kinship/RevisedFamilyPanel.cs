@@ -8,7 +8,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Kinship
 
     [DomainComponentModel.Before(typeof (RevisedHistoryPanel))]
     [CanBeShownFor(typeof (Character))]
-    class RevisedFamilyPanel : EntitySubPanelSubController
+    class FamilyPanel : EntitySubPanelSubController
     {
         Character Character;
         public override void Initialize()

@@ -41,29 +41,29 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Marriage
 			// strength of 0 gives 2 and strength of 1 gives 0, so a stronger partner house weighs
 			// less.
 			ChoosePartnerWeight = new Multiply(1,
-		     new LinearMapClamp(new RelativeDomainStrength(game, "Actor", "TargetPartnerHead", isSocial: true, isPolitical: false)
-						, lowInput: 0, highInput: 1, lowOutput: 2f, highOutput: 0),
+		     new LinearMapClamp(new RelativeDomainStrength(game, "Actor", "TargetPartnerHead", true, false)
+						, 0, 1, 2f, 0),
 
 		     new LinearMapClamp(new Kinship.AI.AdjKinshipFactor(game, "Actor", "TargetPartnerHead"),
-		      lowInput: 0f, highInput: 1.0f, lowOutput: 1f, highOutput: 0f),
+		      0f, 1.0f, 1f, 0f),
 
 		     new Kinship.AI.KinshipFactor(game, "TargetPartner", "TargetPartnerHead"),
 
 		     new LinearMapClamp(
 										new Relationships.AI.AdjSumMutualApprovals(Game, "Actor", "TargetPartnerHead"),
-								lowInput: -2, highInput: 2, lowOutput: 0.5f, highOutput: 1.5f)
+								-2, 2, 0.5f, 1.5f)
 
 								,
 		     new LinearMapClamp(
-		      new AI.CalculationTree.GetValueCalc("Remaining Fertility in Potential Marriage", c =>
+		      new Engine.AI.CalculationTree.GetValueCalc("Remaining Fertility in Potential Marriage", c =>
 		      Children.CalcPairwiseFertilityYears((Character)c["HouseMember"], (Character)c["TargetPartner"])),
 		       0f, 30f, 0.25f, 2f)
 
 		     , new LinearMapClamp(new Heuristics.AreSexuallyCompatible(game, "HouseMember", "TargetPartner"), 0, 1.0f, 0.1f, 1.0f)
 
 		     ,new LinearMapClamp(new Relationships.AI.AdjApprovalTo(game, "Actor", "TargetPartner")
-											,lowInput:-2, highInput:2, lowOutput: 0.75f, highOutput: 1.25f)
-		     , new LinearMapClamp(new Claims.AI.HasAnyClaim(game, "TargetPartner"), 0, 1, 1.0f, 1.25f)
+											,-2, 2, 0.75f, 1.25f)
+		     , new LinearMapClamp(new Engine.Claims.AI.HasAnyClaim(game, "TargetPartner"), 0, 1, 1.0f, 1.25f)
 			);
 
 			// The first node weighs the partner moving and the second is a flat 1. House rank
@@ -81,7 +81,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Marriage
 							,new ConstantValue("My House is lower in Rank", 0.5f)
 						,new ConstantValue("Houses are equal in Rank", 0.75f)
 						),
-				   new LinearMapClamp(new ChildrenSys.HousePopulationComfort(Game), 1, -1, 2f, 0)),
+				   new LinearMapClamp(new Engine.ChildrenSys.HousePopulationComfort(Game), 1, -1, 2f, 0)),
 			   new ConstantValue(1),
 			};
 		}

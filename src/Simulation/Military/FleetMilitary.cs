@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Telmetra.StarDynasties.Engine.ProximitySys;
+using Telmetra.StarDynasties.Engine.Simulation.Military.Creator.HouseFleetStrengthFlagEffect;
 using Encoding=System.Text.Encoding;
 
 #pragma warning disable 660,661
@@ -516,7 +517,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Military
         private IList<IFleetStrengthModifier> AppendModifiers(House house, IList<IFleetStrengthModifier> modifierList)
         {
             Membership.AppendModifiers(house, modifierList);
-            using (var flagEffectList = house.Get<EntityFlags>().GetAllFlagEffects<HouseFleetStrengthFlagEffect.IHouseFleetStrengthFlagEffect>())
+            using (var flagEffectList = house.Get<EntityFlags>().GetAllFlagEffects<IHouseFleetStrengthFlagEffect>())
             {
                 for (int i = 0; i < flagEffectList.Count; i++)
                 {

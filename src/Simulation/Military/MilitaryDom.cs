@@ -87,13 +87,13 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Military {
             LazyText.Get("Frigates" + Environment.NewLine + Environment.NewLine, UntitledFrigateHelpText);
 
         public static readonly SimpleTextElement BomberElement = new SimpleTextElement(
-            "Bomber", BomberIcon, helpText: BomberHelpText);
+            "Bomber", BomberIcon, null, BomberHelpText);
 
         public static readonly SimpleTextElement InterceptorElement = new SimpleTextElement(
-            "Interceptor", InterceptorIcon, helpText: InterceptorHelpText);
+            "Interceptor", InterceptorIcon, null, InterceptorHelpText);
 
         public static readonly SimpleTextElement FrigateElement = new SimpleTextElement(
-            "Frigate", FrigateIcon, helpText: FrigateHelpText);
+            "Frigate", FrigateIcon, null, FrigateHelpText);
 
         /// <summary>
         /// Order is bomber, interceptor, frigate and must match in both lists, since callers may

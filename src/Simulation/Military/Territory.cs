@@ -1,3 +1,4 @@
+using JetBrains.Annotations;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -52,7 +53,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Military
             _SystemList.Add(initialSystem);
             SystemSet.Add(initialSystem);
             
-            var proximity = initialSystem.Get<ProximitySys.StarProximity>();
+            var proximity = initialSystem.Get<Engine.ProximitySys.StarProximity>();
             for(int i=0; i<proximity.NearbySystemList.Count; i++)
             {
                 if (!proximity.NearbySystemList[i].IsPopulated())
@@ -87,7 +88,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Military
                 BorderSet.Remove(starSystem);
                 _BorderList.Remove(starSystem);
 
-                var proximity = starSystem.Get<ProximitySys.StarProximity>();
+                var proximity = starSystem.Get<Engine.ProximitySys.StarProximity>();
                 for (int i = 0; i < proximity.NearbySystemList.Count; i++)
                 {
                     var nearbySystem = proximity.NearbySystemList[i];
@@ -171,7 +172,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Military
                     if (allVisited.Add(current))
                     {
                         allInRange.Add(current);
-                        var proximity = current.Get<ProximitySys.StarProximity>();
+                        var proximity = current.Get<Engine.ProximitySys.StarProximity>();
                         for(int i=0; i<proximity.NearbySystemList.Count; i++)
                         {
                             if (!proximity.NearbySystemList[i].IsPopulated())
@@ -211,7 +212,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Military
                     var current = expansionList[expansionList.Count-1];
                     expansionList.RemoveAt(expansionList.Count - 1);
                     visited.Add(current);
-                    var proximity = current.Get<ProximitySys.StarProximity>();
+                    var proximity = current.Get<Engine.ProximitySys.StarProximity>();
                     for(int i=0; i<proximity.NearbySystemList.Count; i++)
                     {
                         var nearbySystem = proximity.NearbySystemList[i];

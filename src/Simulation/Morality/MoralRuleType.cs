@@ -25,20 +25,4 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality
         [UsedImplicitly]
         FavourMitigated
     }
-
-    /// <summary>
-    /// Rules for how a character answers another's past moral acts.
-    /// </summary>
-    internal enum ReciprocalMoralRuleType
-    {
-        [UsedImplicitly]Ingratitude,
-        [UsedImplicitly]Forgiveness,
-        [UsedImplicitly]Punishment,
-        [UsedImplicitly]Repayment,
-        [UsedImplicitly]NegatingGoodwill,
-        [UsedImplicitly]Redemption,
-
-        [UsedImplicitly]
-        Justice
-    }
 }

@@ -106,7 +106,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality
             SocialDebtModified = new EntityEvent<SocialDebtModifiedEventArgs>();
 
             Game.ParsingManager.AddDelegate("moralOutcome", ParseMoralOutcome);
-            Game.ParsingManager.AddDelegate<MoralActOutcome>("descOutcome", InjectDescription);
+            Game.ParsingManager.AddDelegate("descOutcome", InjectDescription);
 
             Game.ParsingManager.AddDelegate("crimeIcon", () => { return MoralRule.EmbeddedCrimeIcon; });
             Game.ParsingManager.AddDelegate("favourIcon", () => { return MoralRule.EmbeddedFavourIcon; });

@@ -146,7 +146,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.OpinionSys
 			else
 			{
 				// Text is parsed at the time the update occurred, not at the current time.
-				return Game.ParsingManager.AppendParsedText (scriptKey, GetTextDictionary(), new TextContext (endTime: Update.TimeOccurred));
+				return Game.ParsingManager.AppendParsedText (scriptKey, GetTextDictionary(), new TextContext (atTime: Update.TimeOccurred));
 			}
 		}
 

@@ -83,26 +83,26 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics
 			};
 		}
 
-		internal Actions.VisibleValidity CanRequestChangeAllegiance(Character actor, StarSystem starSystem, Text.LazyText invalidReason)
+		internal Engine.Actions.VisibleValidity CanRequestChangeAllegiance(Character actor, StarSystem starSystem, Text.LazyText invalidReason)
 		{
 			// Every failure is hidden except a non-bordering target. Only that case is shown to
 			// the player, with a reason.
 			if (actor == null || starSystem == null)
-				return Actions.VisibleValidity.InvalidHide;
+				return Engine.Actions.VisibleValidity.InvalidHide;
 			if (!actor.IsCurrent() || !actor.IsLeader())
-				return Actions.VisibleValidity.InvalidHide;
+				return Engine.Actions.VisibleValidity.InvalidHide;
 			if (starSystem.IsCapitalSystem())
-				return Actions.VisibleValidity.InvalidHide;
+				return Engine.Actions.VisibleValidity.InvalidHide;
 			if (actor.GetFaction() == starSystem.Faction)
-				return Actions.VisibleValidity.InvalidHide;
+				return Engine.Actions.VisibleValidity.InvalidHide;
 			if (!IsTargetBorderingNonCapitalSystem(actor.GetFaction(), starSystem))
 			{
 				// invalidReason may be null when the caller only needs the validity.
 				if (invalidReason != null)
 					invalidReason.Append(starSystem, " is not a system that borders your faction");
-				return Actions.VisibleValidity.InvalidShow;
+				return Engine.Actions.VisibleValidity.InvalidShow;
 			}
-			return Actions.VisibleValidity.Valid;
+			return Engine.Actions.VisibleValidity.Valid;
 		}
 
 		internal void ChangeAllegianceOffer(House rulingHouse, Faction destinationFaction)
@@ -347,7 +347,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics
 					faction == targetSystem.Faction)
 				return false;
 
-			bool targetBordersFaction = faction.Get<ProximitySys.FactionProximity>().IsNearbyTo(targetSystem);
+			bool targetBordersFaction = faction.Get<Engine.ProximitySys.FactionProximity>().IsNearbyTo(targetSystem);
 
 			return targetBordersFaction;
 		}

@@ -28,11 +28,13 @@ using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Text.Parsing;
 using Telmetra.StarDynasties.Engine.UI;
 using Telmetra.StarDynasties.Engine.Utility;
+using Telmetra.StarDynasties.Engine.Simulation.Roles;
+using Sex = Telmetra.StarDynasties.Engine.BiologicalSex;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Politics
 {
     [After(typeof(TraitDom))]
-    [After(typeof(Claims.ClaimsDom))]
+    [After(typeof(Engine.Claims.ClaimsDom))]
     [After(typeof(CoreDom))]
     class PoliticsDom : Domain, ISuggestionGenerator
     {

@@ -36,8 +36,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics
 
         void IIntegrityChecker.IntegrityCheck(IntegrityReport report)
         {
-            // Recomputes every system's faction, so it only runs at Production level or above.
-            if (report.IntegrityLevel >= IntegrityReport.IntegrityLevels.Production)
+            // Recomputes every system's faction, so it only runs at Good level or above.
+            if (report.IntegrityLevel >= IntegrityLevel.Good)
             {
                 foreach (var system in this.Game.Galaxy.AllStarSystemList)
                 {

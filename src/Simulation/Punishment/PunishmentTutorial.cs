@@ -7,10 +7,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Punishment
     using Engine.Punishment.Actions;
     using Engine.Punishment.AI;
 
-    using Morality;
-    using Morality.Charging;
-    using Morality.Charging.AI;
-    using Morality.Charging.Actions;
+    using Simulation.Morality;
+    using Simulation.Morality.Charging;
+    using Simulation.Morality.Charging.AI;
+    using Simulation.Morality.Charging.Actions;
     using AdvisorTutorial;
 
     /// <summary>

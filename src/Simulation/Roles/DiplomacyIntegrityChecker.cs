@@ -24,7 +24,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles
 		{
 			// Skipped at lower integrity levels, because it walks every house and every
 			// ambassador.
-			if (report.IntegrityLevel >= IntegrityReport.Level.ExtensiveChecks)
+			if (report.IntegrityLevel >= IntegrityLevel.Exhaustive)
 			{
 				var houses = Game.Galaxy.HouseList;
 				for (int i = 0; i < houses.Count; i++)

@@ -9,15 +9,12 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles
     internal interface ISkillBonus
     {
         bool IsRoleSensitive { [Pure]get; }
-        [Pure]
-        HouseRole Role { get; }
+        HouseRole Role { [Pure]get; }
         /// <summary>
         /// When true, Amount is a percentage rather than a flat value.
         /// </summary>
-        [Pure]
-        bool IsPercentage { get; }
-        [Pure]
-        float Amount { get; }
+        bool IsPercentage { [Pure]get; }
+        float Amount { [Pure]get; }
 
         [Pure, CanBeNull]
         LazyText GetReasonDescription();

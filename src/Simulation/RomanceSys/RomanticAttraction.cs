@@ -6,6 +6,7 @@ using Telmetra.StarDynasties.Engine.Simulation.SecuritySys;
 using Telmetra.StarDynasties.Engine.Text;
 using System;
 using System.Collections.Generic;
+using Telmetra.StarDynasties.Engine.DomainComponentModel;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.RomanceSys
 {
@@ -186,7 +187,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.RomanceSys
     public void MarriedLoveInterest()
     {
       EventUpdate eventUpdate = this.Game.Events.OpenUpdate("Romance.RomanticAttractionRevealedByMarriageUpdate", StoryAbstraction.TightDependent, ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
-      eventUpdate.SetLocation(this.Admirer.Location, (WorldSpace) null);
+      eventUpdate.SetLocation(this.Admirer.Location, (string) null);
       eventUpdate.AddRelatedCharacter(this.Admirer, "Admirer");
       eventUpdate.AddRelatedCharacter(this.TargetCharacter, "TargetCharacter");
       this.RevealedExt((Character) null, eventUpdate);

@@ -8,6 +8,7 @@ using Telmetra.StarDynasties.Engine.Simulation.SecuritySys;
 using Telmetra.StarDynasties.Engine.Simulation.Traits.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Traits.Core;
 using System.Collections.Generic;
+using Telmetra.StarDynasties.Engine.DomainComponentModel;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.RomanceSys
 {
@@ -45,7 +46,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.RomanceSys
     public void Do(Character actor, Character askedCharacter)
     {
       EventUpdate update = this.Game.Events.OpenUpdate("RomanceSys.SuggestIllicitRomanceDecisionUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
-      update.SetLocation(actor.Location, (WorldSpace) null);
+      update.SetLocation(actor.Location, (string) null);
       update.AddRelatedCharacter(actor, "Character");
       // The proposal itself stays hidden.
       update.IsHidden = true;
@@ -107,7 +108,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.RomanceSys
     private void Refused(Character character, Character askedCharacter)
     {
       EventUpdate eventUpdate = this.Game.Events.OpenUpdate("RomanceSys.IllicitRomanceRefusedUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
-      eventUpdate.SetLocation(character.Location, (WorldSpace) null);
+      eventUpdate.SetLocation(character.Location, (string) null);
       eventUpdate.AddRelatedCharacter(character, "Character");
       eventUpdate.AddRelatedCharacter(askedCharacter, "AskedCharacter");
       // Only a player proposer is told the key of the lowest factor from the last evaluation.

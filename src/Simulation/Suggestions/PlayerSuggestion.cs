@@ -36,14 +36,11 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Suggestions
 			this.AddFixedChild(this.StoryNodeContext = new StoryNodeContext("Context"));
 			this.AddFixedChild(this.Description = new StoryStringNode(
 				size: StringPropertySize.Large, 
-				multiline: false, 
-				name: nameof(Description), 
-				description: null, 
-				textAttributeName: null)
+				name: nameof(Description))
 			{
 				Serialization = { Mode = SerializationMode.TextAttribute }
 			});
-			this.AddFixedChild(this.SuggestionIcon = new StoryIconNode("Icon", null, "icon_kinclose", true));
+			this.AddFixedChild(this.SuggestionIcon = new StoryIconNode("Icon", null, "icon_kinclose"));
 			this.AddFixedChild(this.SuggestionInfos = new SuggestedInfoCollection());
 
 			// PlayerCharacter must stay the first context child, because OnRefsUpdated gets it

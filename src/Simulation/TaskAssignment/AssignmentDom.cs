@@ -199,7 +199,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
 						// An assignment is kept only when it is valid and no active assignment
 						// counts as the same. This is a nested scan, so the cost grows with
 						// candidates times active assignments.
-						if (assignmentBase[i].IsValid() == AssignmentValidity.Success) {
+						if (assignmentBase[i].IsValid(null) == VisibleValidity.Valid) {
 							bool isAlreadyAssigned = false;
 
 							for (int j = 0; j < houseAssignment.ActiveAssignmentList.Count; j++) {
@@ -241,7 +241,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
 
 					// enumerate all unassigned, this looks hideous, but does the job
 					for (int i = 0; i < assignmentBase.Count; i++) {
-						if (assignmentBase[i].IsValid() == AssignmentValidity.Success) {
+						if (assignmentBase[i].IsValid(null) == VisibleValidity.Valid) {
 							bool isAlreadyAssigned = false;
 
 							for (int j = 0; j < houseAssignment.ActiveAssignmentList.Count; j++) {

@@ -53,7 +53,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
 
       // New assignments pay their full cost; running ones pay only the cost of moving the assignee
       // to another location and get the in-progress bias.
-      if( Assignment.State == AssignmentState.Inactive ) {
+      if( Assignment.State == TaskAssignment.Assignment.AssignmentState.Inactive ) {
         utility += GetCostUtility( Assignment.GetCost() ) * CostMultiplier;
       } else {
         if( Assignment.AssigneeLocation != assigneeLocation ) {

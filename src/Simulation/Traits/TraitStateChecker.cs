@@ -10,6 +10,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Traits
     using Telmetra.StarDynasties.Engine.Simulation.States;
     using Telmetra.StarDynasties.Engine.Text;
     using Telmetra.StarDynasties.Engine.UI;
+    using Telmetra.StarDynasties.Engine.Utility;
 
     /// <summary>
     /// Runs ahead of CoreStateChecker, as the attribute declares.

@@ -1,6 +1,7 @@
 using Telmetra.StarDynasties.Engine.Diagnostics;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Simulation.Visibility.Rules;
+using Telmetra.StarDynasties.Engine.Simulation.Core.Events;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Visibility
 {

@@ -564,7 +564,7 @@ namespace Telmetra.StarDynasties.Engine.Text.Parsing {
                     name = "they";
                 }
                 else {
-                    name = character.Sex == Sex.Male ? "he" : "she";
+                    name = character.Sex == BiologicalSex.Male ? "he" : "she";
                 }
                 return PooledTextElement.Get(name, Game.ViewManager.GetView<CharacterView>(character));
             }
@@ -605,7 +605,7 @@ namespace Telmetra.StarDynasties.Engine.Text.Parsing {
                             whose = "their ";
                         }
                         else {
-                            whose = possessingCharacter.Sex == Sex.Male ? "his " : "her ";
+                            whose = possessingCharacter.Sex == BiologicalSex.Male ? "his " : "her ";
                         }
                         // Close kin use the genetic wording. Spouses and close non-genetic kin use
                         // the general relationship wording below.
@@ -620,7 +620,7 @@ namespace Telmetra.StarDynasties.Engine.Text.Parsing {
                             whose = "their ";
                         }
                         else {
-                            whose = possessingCharacter.Sex == Sex.Male ? "his " : "her ";
+                            whose = possessingCharacter.Sex == BiologicalSex.Male ? "his " : "her ";
                         }
                         return PooledTextElement.Get(whose + KinshipDom.Verbalizer.VerbaliseRelationship(possessingCharacter, character), Game.ViewManager.GetView<CharacterView>(character));
                     }
@@ -644,7 +644,7 @@ namespace Telmetra.StarDynasties.Engine.Text.Parsing {
             if (!character.IsVisible()) {
                 return unknown;
             }
-            if (character.Sex == Sex.Male) {
+            if (character.Sex == BiologicalSex.Male) {
                 return male;
             }
             return female;
@@ -670,7 +670,7 @@ namespace Telmetra.StarDynasties.Engine.Text.Parsing {
             else if (!character.IsVisible()) {
                 result.Append(unknown);
             }
-            else if (character.Sex == Sex.Male) {
+            else if (character.Sex == BiologicalSex.Male) {
                 result.Append(male);
             }
             else {

@@ -381,7 +381,7 @@ namespace Telmetra.StarDynasties.Engine.Text.Parsing {
 
             switch (character.Sex)
             {
-                case Sex.Male:
+                case BiologicalSex.Male:
                     return str_m;
                 default:
                     return str_f;
@@ -897,7 +897,7 @@ namespace Telmetra.StarDynasties.Engine.Text.Parsing {
                             str = "Ihr";
                             break;
                         case KinRelationshipVerbalizer_de.Case.Genetive:
-                            str = character.Sex == Sex.Male ? "Euer" : "Eure";
+                            str = character.Sex == BiologicalSex.Male ? "Euer" : "Eure";
                             break;
                         default:
                             str = "Euch";
@@ -914,7 +914,7 @@ namespace Telmetra.StarDynasties.Engine.Text.Parsing {
                 {
                     switch (character.Sex)
                     {
-                        case Sex.Male:
+                        case BiologicalSex.Male:
                             str = "er";
                             break;
                         default:
@@ -1145,7 +1145,7 @@ namespace Telmetra.StarDynasties.Engine.Text.Parsing {
 
             switch (character.Sex)
             {
-                case Sex.Male:
+                case BiologicalSex.Male:
                     return male;
                 default:
                     return female;
@@ -1178,7 +1178,7 @@ namespace Telmetra.StarDynasties.Engine.Text.Parsing {
 
             switch (character.Sex)
             {
-                case Sex.Male:
+                case BiologicalSex.Male:
                     return male;
                 default:
                     return female;

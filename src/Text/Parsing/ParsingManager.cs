@@ -267,6 +267,45 @@ namespace Telmetra.StarDynasties.Engine.Text.Parsing
 				dict.Clear();
 			}
 		}
+		public LazyText AppendParsedTextByKey(string scriptKey, string paramA, object valueA, string paramB, object valueB, string paramC, object valueC, string paramD, object valueD, LazyText text = null)
+		{
+			Dictionary<string, object> dict;
+			if (ReusableDictionary != null)
+			{
+				dict = ReusableDictionary;
+			}
+			else
+			{
+				dict = new Dictionary<string, object>();
+				ReusableDictionary = dict;
+			}
+
+			if (paramA != null)
+			{
+				dict[paramA] = valueA;
+			}
+			if (paramB != null)
+			{
+				dict[paramB] = valueB;
+			}
+			if (paramC != null)
+			{
+				dict[paramC] = valueC;
+			}
+			if (paramD != null)
+			{
+				dict[paramD] = valueD;
+			}
+
+			try
+			{
+				return AppendParsedTextByKey(scriptKey, dict, text);
+			}
+			finally
+			{
+				dict.Clear();
+			}
+		}
 		public void OnCreatorPackLibraryReloaded()
 		{
 			FlushKeyParserMapBeforeNextUse = true;

@@ -19,6 +19,8 @@ namespace Telmetra.StarDynasties.Engine.Views.Views
     {
         public abstract bool IsVisible { get; }
 
+        internal Entity Entity { get { return Model as Entity; } }
+
         /// <summary>
         /// Model is cast with "as", so a model that is not an Entity reaches the debug source as
         /// null.

@@ -46,7 +46,7 @@ namespace Telmetra.StarDynasties.Engine.Views.Views
         /// across the three sources are kept.
         /// </summary>
         public IEnumerable<ITextElement> States { get { ConfirmState(); var mgr = Game.Domains.Get<StateDom>(); var r = mgr.GetStates(League.GetArchonHouse()).Cast<ITextElement>().ToList(); r.AddRange(mgr.GetStates(League.MasterFaction).Cast<ITextElement>()); r.AddRange(mgr.GetStates(League).Cast<ITextElement>()); return r; } }
-        public CharacterView Heir { get { ConfirmState(); return GetView(Game.Domains.Get<InheritanceDom>().IdentifyHeir(League.GetLegalArchon())); } }
+        public CharacterView Heir { get { ConfirmState(); return GetView<CharacterView>(Game.Domains.Get<InheritanceDom>().IdentifyHeir(League.GetLegalArchon())); } }
         /// <summary>
         /// A league without a master faction is never the player's league.
         /// </summary>

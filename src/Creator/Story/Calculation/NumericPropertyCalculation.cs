@@ -1,4 +1,5 @@
 using System;
+using Telmetra.StarDynasties.Engine.Creator.Editor;
 using Telmetra.StarDynasties.Engine.Utility;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context;
 using Telmetra.StarDynasties.Engine.Creator.Story.Property;

@@ -20,7 +20,7 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Config
             _EmptyContext = new EmptyContext();
             // The name input is added before the element collection, so child order is name first,
             // then elements.
-            AddFixedChild( StoryNameInput = new StoryNameInput(null) );
+            AddFixedChild( StoryNameInput = new StoryNameInput() );
             AddFixedChild( ElementCollection = new StoryCollectionNode<IConfigBundleElement>("Elements", null) );
             // The refs are set again after Load so that the loaded children point back to this
             // bundle.

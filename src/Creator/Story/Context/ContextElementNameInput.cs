@@ -28,7 +28,7 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Context {
         }
 
         public ContextElementNameInput(IVariable variable, string defaultName)
-            : base(size:StringPropertySize.Small, showClear:false, pattern:"[^a-z,A-Z,0-9]", description:"Name") {
+            : base(size:StringPropertySize.Small, canBeEmpty:false, trimRegex:"[^a-z,A-Z,0-9]", name:"Name") {
             Variable = variable;
             DefaultName = defaultName;
         }

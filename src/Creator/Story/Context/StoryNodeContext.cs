@@ -30,8 +30,8 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Context
 			get { return base.MinRemovableChild + NumNonRemovable; }
 		}
 
-		public StoryNodeContext()
-			: base("Context", null)
+		public StoryNodeContext(string name = "Context")
+			: base(name, null)
 		{
 			Serialization.IdentifierName = "Context";
 			Serialization.DynamicChildName = "ContextElement";

@@ -30,7 +30,7 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Effects
             Game.Events.IsSuppressingChangeRecords = false;
         }
 
-        public override string GetDescriptionScriptRevised() { return null; }
+        public override string GetDescriptionScript() { return null; }
 
         /// <summary>
         /// Passing typeof(IStoryContainingEffect) here restricts which effects can be nested as

@@ -32,7 +32,7 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Effects
             );
         }
         
-        public override string GetDescriptionScriptRevised()
+        public override string GetDescriptionScript()
         {
             return null;
         }

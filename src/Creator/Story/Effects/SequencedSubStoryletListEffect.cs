@@ -17,7 +17,7 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Effects
         {      
         }
 
-        public override string GetDescriptionScriptRevised() { return null; }
+        public override string GetDescriptionScript() { return null; }
 
         public void Do()
         {

@@ -10,14 +10,6 @@ using Telmetra.StarDynasties.Engine.Simulation.StoryEvents;
 namespace Telmetra.StarDynasties.Engine.Creator.Story.Effects
 {
     /// <summary>
-    /// Lets callers run the list trigger without knowing the element type.
-    /// </summary>
-    internal interface ITriggerStoryEventOnListNode : IStoryNode
-    {
-        void DoStoryEventOnList();
-    }
-
-    /// <summary>
     /// For each element of a list of T, fills the target storylet's passed matchers and then tests
     /// and triggers it. Dynamic children must be PassedVariable entries, each mapping a local
     /// variable to a matcher in the target.
@@ -129,7 +121,7 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Effects
                             {
                                 var passedChild = GetDynamicChild(childIndex) as PassedVariable;
                                 if (Log.IsDebugEnabled)
-                                    Log.Debug("Passing variable " + passedChild.LocalScopeVariable.GetDescriptionScriptRevised() + " to " + passedChild.PassedScopeVariable.GetValue());
+                                    Log.Debug("Passing variable " + passedChild.LocalScopeVariable.GetDescriptionScript() + " to " + passedChild.PassedScopeVariable.GetValue());
 
                                 var subVariable = CachedStorylet.Context.GetVariableUntyped(passedChild.PassedScopeVariable.GetValue()) as IPassedMatcher;
                                 if (subVariable != null)

@@ -20,7 +20,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.ArrestDom.Creator
             return 0;
         }
 
-        public override string GetDescriptionScriptRevised()
+        public override string GetDescriptionScript()
         {
             return Parameters.GetString("Prediction.Property.TurnsSinceArrested", true);
         }

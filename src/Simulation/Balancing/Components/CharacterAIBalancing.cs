@@ -14,7 +14,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Balancing.Components
 	/// Attached to every enabled character and removed again on disable, so debug menus only list
 	/// live characters.
 	/// </summary>
-	[AttachOnEnable(typeof(Character), strict: false)]
+	[AttachOnEnable(typeof(Character), false)]
 	[DetachOnDisable(true)]
 	class CharacterAIBalancing : CharacterComponent, IDebugGetDataFactory,
 		IDebugGetDataWithTargetFactory

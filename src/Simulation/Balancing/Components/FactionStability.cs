@@ -10,7 +10,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Balancing.Components
 	/// <summary>
 	/// Tracks how long a faction has been active and how often its systems and league changed.
 	/// </summary>
-	[AttachOnCreate(typeof(Faction), strict: false)]
+	[AttachOnCreate(typeof(Faction), false)]
 	class FactionStability : FactionComponent,
 		IEntityEventSubscriber<SystemFactionChangedEventArgs>, IEntityEventSubscriber<FactionLeagueChangedEventArgs>
 	{

@@ -39,7 +39,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.ChildrenSys.AI
 				var actor = context["Actor"] as Character;
 				// Only women sharing the actor's location whose next-child permit the actor is
 				// able to revoke are considered.
-				return actor.Location.LocatedCharacterList.Where(c => c.Sex == Sex.Female && ChildrenDom.RevokeNextChildPermit.CanRevokeNextChildPermit(actor, c));
+				return actor.Location.LocatedCharacterList.Where(c => c.Sex == BiologicalSex.Female && ChildrenDom.RevokeNextChildPermit.CanRevokeNextChildPermit(actor, c));
 			}
 
 			protected override void ModifyContext(Dictionary<string, object> context, Character element)

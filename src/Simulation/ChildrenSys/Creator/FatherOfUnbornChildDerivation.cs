@@ -27,7 +27,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.ChildrenSys.Creator
                 AddDerived(pregnancyComponent.FatherOfBaby);
         }
 
-        protected override string GetLogicalMultiplesScriptPrefixRevised()
+        protected override string GetLogicalMultiplesScriptPrefix()
         {
             return Parameters.GetString("Prediction.Derivation.FatherOfUnbornChild");
         }

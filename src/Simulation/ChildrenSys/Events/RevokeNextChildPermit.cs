@@ -2,6 +2,7 @@ using System.Linq;
 using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.ChildrenSys;
 using Telmetra.StarDynasties.Engine.Text;
+using Telmetra.StarDynasties.Engine.Evaluator;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.ChildrenSys.Events
 {

@@ -49,11 +49,11 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.AI
             var calcs = new ICalculationNode[]
             {
                 new Power(
-                    new CalculationTree.Sum(
+                    new Sum(
                         new ConstantValue(0.75f),
 
-                        new LinearMap(new RubberbandCalc(Game, "Actor", includeBlanket : true, keyName : "Loser"),
-                            min : 0, max : 1f, minOutput : 0, maxOutput : 0.5f),
+                        new LinearMap(new RubberbandCalc(Game, "Actor", true, "Loser"),
+                            0, 1f, 0, 0.5f),
 
                         new ThreePointMapClamp(
                             new AdjSumMutualApprovals(Game, "Actor", "Claimant"),
@@ -61,8 +61,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.AI
                             4, 0, -2),
 
                         new LinearMapClamp(
-                            new AdjKinshipFactor(Game, "Actor", "Claimant", excludeSpouseLinks: false),
-                            minInput: 0, minOutput: 0, maxInput: 0.85f, maxOutput: -1f),
+                            new AdjKinshipFactor(Game, "Actor", "Claimant", false),
+                            0, 0.85f, 0, -1f),
 
                         new ThreePointMapClamp(
                             new AdjSumMutualApprovals(Game, "Actor", "Loser"),
@@ -70,17 +70,17 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.AI
                             -2, 0, 4),
 
                         new LinearMapClamp(
-                            new AdjKinshipFactor(Game, "Actor", "Loser", excludeSpouseLinks: false),
-                            minInput: 0, minOutput: 0, maxInput: 0.85f, maxOutput: 1f),
+                            new AdjKinshipFactor(Game, "Actor", "Loser", false),
+                            0, 0.85f, 0, 1f),
 
                         new LinearMap(new HasTrait<Brave>(Game, "Actor"),
-                            min : -1, max : 1, minOutput : 0.4f, maxOutput : -0.4f),
+                            -1, 1, 0.4f, -0.4f),
 
                         new ThreePointMapClamp(
                             new FactorPoliticalComfortHeuristic(Game,
                                 new AdjMoralStrength(Game, claimsDom.OfferToChampion.ChampionMoralActFactory, "Actor", "DemandTarget"),
-                                minNegativeChange: -0.2f, maxNegativeChange: 0.2f,
-                                minNegativeModifer: 0.6f, maxNegativeModifer:  3f, negativeDropoff:1f, negativeDropStart: 0.25f),
+                                null, null, -0.2f, 0.2f,
+                                0.6f, 3f, 1f, 0.25f),
                             -10, -1, 0,
                             10, 1, 0
                         ),
@@ -92,8 +92,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.AI
                                     -1, 0, 2),
 
                                 new LinearMapClamp(
-                                    new AdjKinshipFactor(Game, "DemandTarget", "Loser", excludeSpouseLinks: false),
-                                    minInput: 0, minOutput: 0, maxInput: 0.85f, maxOutput: 0.5f),
+                                    new AdjKinshipFactor(Game, "DemandTarget", "Loser", false),
+                                    0, 0.85f, 0, 0.5f),
 
                                 new ThreePointMapClamp(
                                     new AdjSumMutualApprovals(Game, "DemandTarget", "Claimant"),
@@ -101,8 +101,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.AI
                                     2, 0, -1),
 
                                 new LinearMapClamp(
-                                    new AdjKinshipFactor(Game, "DemandTarget", "Claimant", excludeSpouseLinks: false),
-                                    minInput: 0, minOutput: 0, maxInput: 0.85f, maxOutput: -0.5f),
+                                    new AdjKinshipFactor(Game, "DemandTarget", "Claimant", false),
+                                    0, 0.85f, 0, -0.5f),
 
 
                                 new ThreePointMapClamp(
@@ -111,8 +111,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.AI
                                     2, 0, -1),
 
                                 new LinearMapClamp(
-                                    new AdjKinshipFactor(Game, "Actor", "DemandTarget", excludeSpouseLinks: false),
-                                    minInput: 0, minOutput: 0, maxInput: 0.85f, maxOutput: -0.5f),
+                                    new AdjKinshipFactor(Game, "Actor", "DemandTarget", false),
+                                    0, 0.85f, 0, -0.5f),
 
                                 new IfElseList(
                                     context => !context.GetCharacter(CoreDom.ActorKey).IsRuler(),

@@ -25,7 +25,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.AI
 		/// </summary>
 		private const float NodeMTTHInYears = 5f;
 
-		public ConsiderDemandingAllClaims(Game game) : base(game, NodeMTTHInYears)
+		public ConsiderDemandingAllClaims(Game game) : base(game, NodeMTTHInYears, null)
 		{
 			// Domains are fetched once here so the lambdas in the tree below capture them rather
 			// than looking them up on every evaluation.

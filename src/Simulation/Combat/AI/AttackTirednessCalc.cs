@@ -1,3 +1,9 @@
+using System;
+using System.Collections.Generic;
+using Telmetra.StarDynasties.Engine.AI.CalculationTree;
+using Telmetra.StarDynasties.Engine.Simulation.Combat.Components;
+using Telmetra.StarDynasties.Engine.Simulation.Core;
+
 namespace Telmetra.StarDynasties.Engine.Simulation.Combat.AI;
 
 internal class AttackTirednessCalc : CalculationNode {

@@ -1,3 +1,7 @@
+using System.Collections.Generic;
+using Telmetra.StarDynasties.Engine.AI.CalculationTree;
+using Telmetra.StarDynasties.Engine.Diagnostics;
+
 namespace Telmetra.StarDynasties.Engine.Simulation.Combat.AI;
 
 /// <summary>

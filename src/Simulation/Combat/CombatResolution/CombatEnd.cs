@@ -157,7 +157,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution
 		/// </summary>
 		bool ApplyEconomyDamage(Combat combat, EventUpdate update)
 		{
-			var starEconomy = combat.Location.Get<EconomySys.StarEconomy>();
+			var starEconomy = combat.Location.Get<Engine.EconomySys.StarEconomy>();
 			var prevInfrastructureLevel = starEconomy.InfrastructureLevel;
 
 			var damage = (combat.AttackerStartingFleetStrength.Total + combat.DefenderStartingFleetStrength.Total

@@ -65,7 +65,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Components
     {
       EntityFlags flags = character.Get<EntityFlags>();
       // Clear out old assigned flag since the period will have expired by now
-      var oldFlag = flags.GetFlag( "Combat.AssignedToFleet" ) as AssignedToFleetFlag;
+      var oldFlag = flags.GetFlag( "Combat.AssignedToFleet" ) as Logic.AssignPersonnel.AssignedToFleetFlag;
       if( oldFlag != null && oldFlag.IsFinished )
         flags.RemoveFlag( "Combat.AssignedToFleet" );
     }

@@ -4,6 +4,7 @@ using Telmetra.StarDynasties.Engine.Creator.Story.Property;
 using Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution;
 using Telmetra.StarDynasties.Engine.Simulation.Combat.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Military;
+using Telmetra.StarDynasties.Engine.Creator.Story.Context;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Creator
 {
@@ -49,7 +50,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Creator
 			if(combatMap == null)
 				return 0f;
 
-			CombatChance probAttack = combatMap.GetAttack(starSystem);
+			CombatMap.CombatPrediction probAttack = combatMap.GetAttack(starSystem);
 			return probAttack.PWC;
 		}
 		
@@ -103,10 +104,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Creator
 			if(faction.IsMasterFaction())
 				combatMap = faction.League.Get<LeagueCombatMap>();
 			else
-				combatMap = faction.Get<Simulation.Combat.AI.FactionCombatMap>();
+				combatMap = faction.Get<Simulation.Combat.Components.FactionCombatMap>();
 
 			// Each unset link is passed as null, which widens the search in that dimension.
-			CombatChance combatChance = combatMap.GetLeastFavourableAttackFrom(attackingFaction, defendingFaction, defendingSystem);
+			CombatMap.CombatPrediction combatChance = combatMap.GetLeastFavourableAttackFrom(attackingFaction, defendingFaction, defendingSystem);
 			return combatChance.PWC;
 		}
 		

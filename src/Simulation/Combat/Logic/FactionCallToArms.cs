@@ -33,7 +33,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Logic
 			{
 				new Telmetra.StarDynasties.Engine.AI.CalculationTree.ConstantValue(1f),
 				new Telmetra.StarDynasties.Engine.AI.CalculationTree.Multiply(
-					new Telmetra.StarDynasties.Engine.AI.CalculationTree.Power(5f, new Telmetra.StarDynasties.Engine.AI.CalculationTree.LinearMapClamp(new Telmetra.StarDynasties.Engine.Simulation.Relationships.AI.AdjApprovalTo(this.Game, "Actor", "Leader"), -1f, 1f, 1f, 0f)),
+					new Telmetra.StarDynasties.Engine.AI.CalculationTree.Power(new Telmetra.StarDynasties.Engine.AI.CalculationTree.ConstantValue(5f), new Telmetra.StarDynasties.Engine.AI.CalculationTree.LinearMapClamp(new Telmetra.StarDynasties.Engine.Simulation.Relationships.AI.AdjApprovalTo(this.Game, "Actor", "Leader"), -1f, 1f, 1f, 0f)),
 					new Telmetra.StarDynasties.Engine.Simulation.Traits.AI.TraitToMultiplier<Telmetra.StarDynasties.Engine.Simulation.Traits.Core.RuleBreaker>(this.Game, "Actor", 1.5f),
 					new Telmetra.StarDynasties.Engine.Simulation.Traits.AI.TraitToMultiplier<Telmetra.StarDynasties.Engine.Simulation.Traits.Core.Cowardly>(this.Game, "Actor", 1.25f),
 					new Telmetra.StarDynasties.Engine.Simulation.Traits.AI.TraitToMultiplier<Telmetra.StarDynasties.Engine.Simulation.Traits.Core.Greedy>(this.Game, "Actor", 1.25f)

@@ -23,7 +23,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Logic
         readonly EmotionDom EmotionDom;
         readonly CombatDom CombatDom;
         readonly VisibilityDom VisibilityDom;
-        readonly OpinionSys.OpinionDom OpinionDom;
+        readonly Engine.OpinionSys.OpinionDom OpinionDom;
         readonly SocialStatusDom SocialStatusDom;
         readonly FactionCallToArms FactionCallToArms;
         public readonly RefusedCallCrime RefusedCallCrime;
@@ -37,7 +37,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Logic
             CombatDom = Game.Domains.Get<CombatDom>();
             VisibilityDom = Game.Domains.Get<VisibilityDom>();
             TutorialDom = Game.Domains.Get<Simulation.AdvisorTutorial.TutorialDom>();
-            OpinionDom = Game.Domains.Get<OpinionSys.OpinionDom>();
+            OpinionDom = Game.Domains.Get<Engine.OpinionSys.OpinionDom>();
             SocialStatusDom = Game.Domains.Get<SocialStatusDom>();
             FactionCallToArms = new FactionCallToArms(Game);
             RefusedCallCrime = new RefusedCallCrime(Game);
@@ -49,7 +49,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Logic
                 new ConstantValue(1),
                 new Multiply
                 {
-                    new Power(5, new LinearMapClamp(new AdjApprovalTo(Game, "Actor", "Archon"), -1, 1, 1, 0)),
+                    new Power(new ConstantValue(5), new LinearMapClamp(new AdjApprovalTo(Game, "Actor", "Archon"), -1, 1, 1, 0)),
                     new TraitToMultiplier<RuleBreaker>(Game, "Actor", 1.5f),
                     new TraitToMultiplier<Cowardly>(Game, "Actor", 1.25f),
                     new TraitToMultiplier<Greedy>(Game, "Actor", 1.25f),

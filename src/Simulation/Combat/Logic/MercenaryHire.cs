@@ -53,7 +53,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Logic
                     new ConstantValue("My Home System", 10 ),
                     new ConstantValue("NOT My Home System", 1)),
             new LinearMapClamp(new GetValueCalc("Impact on battle", "Impact"), 0,1,0, 5),
-            new LinearMapClamp(new GetValueCalc("Portion of my wealth I will retain", "PortionWealthRemaining"), 0,1, 0.5, 1)
+            new LinearMapClamp(new GetValueCalc("Portion of my wealth I will retain", "PortionWealthRemaining"), 0,1, 0.5f, 1)
         };
 
         /// <summary>
@@ -92,8 +92,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Logic
                 {
                     FleetStrength mercFleetSize = new FleetStrength(purchasedUnits / MercenaryCostPerUnit);
                     // The change in the estimated chance of winning that these mercenaries bring.
-                    float impactOnBattle = CombatResolution.CombatPrediction.EstimateProbWinCombat(totalStrength + mercFleetSize, oppTotalStrength)
-                        - CombatResolution.CombatPrediction.EstimateProbWinCombat(totalStrength, oppTotalStrength);
+                    float impactOnBattle = Combat.CombatResolution.CombatPrediction.EstimateProbWinCombat(totalStrength + mercFleetSize, oppTotalStrength)
+                        - Combat.CombatResolution.CombatPrediction.EstimateProbWinCombat(totalStrength, oppTotalStrength);
                     
                     list.Add(HireMercenariesDecisionAcceptWeight);
                     choices.Add(new DecisionChoice(Game, "Combat.HireMercenaries.AcceptChoice", () => HireMercenaries(plan, mercFleetSize), 

@@ -73,25 +73,25 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Logic
                     ),
                     "!Combat.SupportRequest.AskingApprovalReason",
                     new LinearMapClamp(
-                        new AdjApprovalTo(game, owner: "Actor", target: "AskingCharacter"),
+                        new AdjApprovalTo(game, "Actor", "AskingCharacter"),
                         -1f, 1f,
                         -1f, +1f // We expect to be agreed to if we ask the character
                     ),
                     "!Combat.SupportRequest.AskingApprovalToMeReason",
                     new LinearMapClamp(
-                        new ApprovalTo(game, owner: "AskingCharacter", target: "Actor"),
+                        new ApprovalTo(game, "AskingCharacter", "Actor"),
                         -1f, 1f,
                         -0.25f, +0.25f
                     ),
                     "!Combat.SupportRequest.EnemyApprovalReason",
                     new LinearMapClamp(
-                        new AdjApprovalTo(game, owner: "Actor", target: "EnemyCharacter"),
+                        new AdjApprovalTo(game, "Actor", "EnemyCharacter"),
                         -1f, 1f,
                         +1f, -1f // If I already dislike the enemy, I'm likely to help, and vice versa
                     ),
                     "!Combat.SupportRequest.EnemyApprovalToMeReason",
                     new LinearMapClamp(
-                        new ApprovalTo(game, owner: "EnemyCharacter", target: "Actor"),
+                        new ApprovalTo(game, "EnemyCharacter", "Actor"),
                         -1f, 1f,
                         +0.25f, -0.25f
                     ),
@@ -132,7 +132,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Logic
                             -2f, +2f,
                             -1f, +1f // Can add or subtract up to 1
                         ),
-                        factorExpansionHouseOffset: -0.2f, factorExpansionHouseScale: +0.2f
+                        minComfort: -0.2f, midComfort: +0.2f
                     ),
 
                     // Strength
@@ -143,7 +143,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Logic
                                 chosenFactions.GetCharacter("Actor"),
                                 (CombatPlanForSide)chosenFactions["Plan"]
                             ),
-                            defender: true
+                            true
                         ),
                         0.25f, 1f,
                         0f, -1f

@@ -12,6 +12,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Negotiation
     using System.Collections.Generic;
     using Text;
     using Utility;
+    using Simulation.Combat.CombatResolution;
 
     /// <summary>
     /// Safetyofhomesystemutilityfactor.
@@ -66,11 +67,11 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Negotiation
         /// <summary>
         /// Relationshipsdom.
         /// </summary>
-        private readonly Simulation.Relationships.RelationshipsDom RelationshipsDom;
+        private readonly RelationshipsDom RelationshipsDom;
         /// <summary>
         /// Kinshipdom.
         /// </summary>
-        private readonly Simulation.Kinship.KinshipDom KinshipDom;
+        private readonly KinshipDom KinshipDom;
 
         /// <summary>
         /// Multiplier.
@@ -89,8 +90,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Negotiation
             this.CoreDom = this.Game.Domains.Get<CoreDom>();
             this.MilitaryDom = this.Game.Domains.Get<MilitaryDom>();
             this.WarDom = this.Game.Domains.Get<WarDom>();
-            this.RelationshipsDom = this.Game.Domains.Get<Simulation.Relationships.RelationshipsDom>();
-            this.KinshipDom = this.Game.Domains.Get<Simulation.Kinship.KinshipDom>();
+            this.RelationshipsDom = this.Game.Domains.Get<RelationshipsDom>();
+            this.KinshipDom = this.Game.Domains.Get<KinshipDom>();
         }
 
         /// <summary>

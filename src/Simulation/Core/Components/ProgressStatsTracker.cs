@@ -181,7 +181,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core.Components {
 		}
 
 		private float CalculateIncome() {
-			return Game.PlayerHouse.Get<EconomySys.HouseEconomy>().GrossIncomeThisTick;
+			return Game.PlayerHouse.Get<Engine.EconomySys.HouseEconomy>().GrossIncomeThisTick;
 		}
 
 		private float CalculatePoliticalStability() {

@@ -147,7 +147,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core.Components
                 reign.PostTicksAsLeader++;
                 reign.SumGeneralOpinion += OpinionDom.GetGeneralOpinion(reign.Leader);
                 reign.UsedAP += reign.Leader.Get<ResetActionPointsTrigger>().GetUsedThisTurn();
-                if (reign.Leader.Get<HealthSys.CharacterHealth>().IsIll)
+                if (reign.Leader.Get<Engine.HealthSys.CharacterHealth>().IsIll)
                     reign.PostTicksIll++;
 
                 if (Game.PlayerCharacter.GetFaction() != null)

@@ -65,7 +65,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core.Creator
         /// Before the first spawn there is no house to name, so a generic unknown-house text is
         /// shown instead of the variable placeholder.
         /// </summary>
-        public override string GetDescriptionScriptRevised()
+        public override string GetDescriptionScript()
         {
             if (SpawnedHouse == null)
             {
@@ -74,7 +74,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core.Creator
             return "{" + VariableName + "}";
         }
 
-        public override string GetExplanationScriptRevised()
+        public override string GetExplanationScript()
         {
             return null;
         }

@@ -9,7 +9,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core.Events
     /// <summary>
     /// Attached when a star system is created, with initialisation done once per game.
     /// </summary>
-    [AttachOnCreate(typeof(StarSystem), initOncePerGame: true)]
+    [AttachOnCreate(typeof(StarSystem), true)]
     class ActingRulerChangedEvent : EntityEvent<ActingRulerChangedEventArgs>, IPersistable, IEntityEventSubscriber<RulingHouseChangedEventArgs>, IEntityEventSubscriber<ActingHeadChangedEventArgs>
     {
         private static ILog Log = LogManager.GetLogger(typeof(ActingRulerChangedEvent));

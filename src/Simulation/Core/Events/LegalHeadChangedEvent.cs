@@ -6,7 +6,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core.Events
    /// Carries no logic of its own; its publishers are elsewhere, and legal leader and ruler
    /// tracking subscribe per house.
    /// </summary>
-   [AttachOnEnable(typeof(House), sideEffects: false)]
+   [AttachOnEnable(typeof(House), false)]
    internal class LegalHeadChangedEvent : EntityEvent<LegalHeadChangedEventArgs>
    {
    }

@@ -7,8 +7,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core.Events
    /// An event slot attached to both factions and leagues; LegalArchonChangedEvent and
    /// HouseTypeChangedEvent read its Prev and New factions, either of which may be null.
    /// </summary>
-   [AttachOnEnable(typeof(Faction), sideEffects: false)]
-   [AttachOnEnable(typeof(League), sideEffects: false)]
+   [AttachOnEnable(typeof(Faction), false)]
+   [AttachOnEnable(typeof(League), false)]
    internal class MasterFactionChangedEvent : EntityEvent<MasterFactionChangedEventArgs>
    { }
 

@@ -7,7 +7,7 @@ using log4net;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Core.Events
 {
-   [AttachOnEnable(typeof(Galaxy), sideEffects:false)]
+   [AttachOnEnable(typeof(Galaxy), false)]
    internal class PlayerFactionChangedEvent : EntityEvent<PlayerFactionChangedEventArgs>,
                                               IIntegrityChecker,
                                               IEntityEventSubscriber<PlayerHomeSystemChangedEventArgs>,

@@ -2,6 +2,7 @@ using System.Linq;
 using Telmetra.StarDynasties.Engine.UI;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Creator.Story.Effects.Decisions;
+using SuggestedPanels = Telmetra.StarDynasties.Engine.Creator.Story.Effects.Decisions.SuggestedPanels;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Core.Panels

@@ -7,6 +7,7 @@ using Telmetra.StarDynasties.Engine.Utility;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.UI.Interfaces;
 using Telmetra.StarDynasties.Engine.Creator.Story.Effects.Decisions;
+using SuggestedPanels = Telmetra.StarDynasties.Engine.Creator.Story.Effects.Decisions.SuggestedPanels;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Data.Entities;
 

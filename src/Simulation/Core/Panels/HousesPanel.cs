@@ -4,6 +4,7 @@ using Telmetra.StarDynasties.Engine.UI;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Utility;
 using Telmetra.StarDynasties.Engine.Creator.Story.Effects.Decisions;
+using SuggestedPanels = Telmetra.StarDynasties.Engine.Creator.Story.Effects.Decisions.SuggestedPanels;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Core.Panels
 {

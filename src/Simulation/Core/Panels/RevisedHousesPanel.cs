@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Telmetra.StarDynasties.Engine.Creator.Story.Effects.Decisions;
+using SuggestedPanels = Telmetra.StarDynasties.Engine.Creator.Story.Effects.Decisions.SuggestedPanels;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.UI;

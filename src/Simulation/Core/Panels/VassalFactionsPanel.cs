@@ -4,6 +4,7 @@ using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Text;
 using System.Linq;
 using Telmetra.StarDynasties.Engine.Creator.Story.Effects.Decisions;
+using SuggestedPanels = Telmetra.StarDynasties.Engine.Creator.Story.Effects.Decisions.SuggestedPanels;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Core.Panels
 {

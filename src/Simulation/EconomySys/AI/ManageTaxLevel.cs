@@ -1,10 +1,12 @@
 using Telmetra.StarDynasties.Engine.AI.ActionTree;
 using Telmetra.StarDynasties.Engine.AI.CalculationTree;
+using Telmetra.StarDynasties.Engine.EconomySys;
 using Telmetra.StarDynasties.Engine.Simulation.EconomySys.AI.Calculations;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Traits.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Traits.Core;
 using System.Collections.Generic;
+using Telmetra.StarDynasties.Engine.Simulation.Core;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.EconomySys.AI
 {
@@ -27,7 +29,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.EconomySys.AI
 			: ActionNode
 		{
 			public RaiseTaxLevel(Game game)
-				: base (game, null)
+				: base (game, (ICalculationNode) null)
 			{
 				// The sum is raised to the sixth power, so only sums near or above 1 give a real
 				// chance; e.g. 0.5 becomes about 0.016.
@@ -70,7 +72,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.EconomySys.AI
 			: ActionNode
 		{
 			public LowerTaxLevel(Game game)
-				: base (game, null)
+				: base (game, (ICalculationNode) null)
 			{
 				// Mean time of 50 against 20 for raising, so taxes are lowered less readily.
 				Utility = new Heuristics.ProbFromMTTH (1f, 50f, new Power (

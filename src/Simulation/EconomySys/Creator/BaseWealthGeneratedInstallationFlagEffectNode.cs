@@ -2,6 +2,7 @@ using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.Simulation.Flags.Creator;
 using Telmetra.StarDynasties.Engine.Simulation.Installations;
 using Telmetra.StarDynasties.Engine.Simulation.Installations.Creator;
+using Telmetra.StarDynasties.Engine.Simulation.Flags;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.EconomySys.Creator
 {

@@ -1,5 +1,6 @@
 using Telmetra.StarDynasties.Engine.Creator;
 using Telmetra.StarDynasties.Engine.Simulation.Flags.Creator;
+using Telmetra.StarDynasties.Engine.Simulation.Flags;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.EconomySys.Creator
 {

@@ -1,4 +1,5 @@
 using Telmetra.StarDynasties.Engine.Simulation.Flags.Creator;
+using Telmetra.StarDynasties.Engine.Simulation.Flags;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.EconomySys.Creator
 {

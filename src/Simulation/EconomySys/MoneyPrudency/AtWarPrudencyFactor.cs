@@ -15,7 +15,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.EconomySys.MoneyPrudency {
         var combatMap = faction.IsMasterFaction()
           ? faction.League.Get<Telmetra.StarDynasties.Engine.Simulation.Combat.Components.LeagueCombatMap>()
           : (Telmetra.StarDynasties.Engine.Simulation.Combat.Components.CombatMap)
-            faction.Get<Telmetra.StarDynasties.Engine.Simulation.Combat.AI.FactionCombatMap>();
+            faction.Get<Telmetra.StarDynasties.Engine.Simulation.Combat.Components.FactionCombatMap>();
 
         var factionWars = faction.Get<Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Components.FactionWars>();
 

@@ -3,6 +3,7 @@ using Telmetra.StarDynasties.Engine.Creator.Story;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Simulation.Flags;
 using System.Collections.Generic;
+using Telmetra.StarDynasties.Engine.Creator;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Flags.Creator {
 

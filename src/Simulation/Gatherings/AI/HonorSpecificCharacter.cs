@@ -82,7 +82,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Gatherings.AI {
                                 -1.0f, 0.0f, 1.0f, -2.0f, 0.0f, 1.0f
                           ),
                           new LinearMap(
-                                new AdjKinshipFactor(Game, "Actor", "TargetCharacter", areLinesShared:false),
+                                new AdjKinshipFactor(Game, "Actor", "TargetCharacter", false),
                                 0.0f, .85f, 0.0f, 0.5f) 
                       )
                   ),

@@ -20,7 +20,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Gatherings.Creator
 			return this.GatheringsDom.CanDo(house);
 		}
 
-		public override string GetDescriptionScriptRevised()
+		public override string GetDescriptionScript()
 		{
 			return Parameters.GetString("Prediction.Filter.CanHostGathering");
 		}

@@ -93,11 +93,11 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Gatherings.Creator
         /// Without a hosting house there is nothing to describe, so null is returned rather than a
         /// partial sentence.
         /// </summary>
-        public override string GetDescriptionScriptRevised()
+        public override string GetDescriptionScript()
         {
             if (HostingHouseLink.HasValue)
             {
-                return Parameters.Format("Prediction.Effect.DoGathering", "HostingHouse", HostingHouseLink.GetDescriptionScriptRevised());
+                return Parameters.Format("Prediction.Effect.DoGathering", "HostingHouse", HostingHouseLink.GetDescriptionScript());
             }
             return null;
         }

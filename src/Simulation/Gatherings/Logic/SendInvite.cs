@@ -46,7 +46,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Gatherings.Logic {
                     new Sum(
                         .25f,
                         new AdjSumMutualApprovals(Game, "Actor", "Host"),
-                        new AdjKinshipFactor(Game, "Actor", "Host", areLinesShared: false),
+                        new AdjKinshipFactor(Game, "Actor", "Host", false),
                         new Multiply(
                             .5f,
                             new IsMasterOfCalc(Game, "Host", "Actor")

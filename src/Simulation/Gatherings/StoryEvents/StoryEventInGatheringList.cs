@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Telmetra.StarDynasties.Engine.Simulation.StoryEvents;
 using Telmetra.StarDynasties.Engine.Utility;
+using Telmetra.StarDynasties.Engine.Creator;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Gatherings.StoryEvents
 {

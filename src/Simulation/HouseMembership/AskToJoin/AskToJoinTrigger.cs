@@ -26,11 +26,11 @@ namespace Telmetra.StarDynasties.Engine.Simulation.HouseMembership.AskToJoin
         public void PreTurnEvent()
         {
             // Runs only once the tutorial lock is open, for non-player ruling houses whose pop
-            // comfort is at least Friendly.
+            // comfort is at least Good.
             if (Game.TutorialStateManager.IsUnlocked(TutorialLock.JoinHouseAI) &&
                 House.IsRuling() &&
                 !House.IsPlayerHouse() &&
-                HouseChildren.GetPopComfort() >= PopComfortLevel.Friendly)
+                HouseChildren.GetPopComfort() >= HouseChildrenComponent.HousePopulationComfort.Good)
             {
                 var currentHead = House.GetCurrentHead();
                 if (currentHead.IsLegal())

@@ -41,7 +41,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations.Creator
 			return false;
 		}
 
-		public override string GetDescriptionScriptRevised()
+		public override string GetDescriptionScript()
 		{
 			return Parameters.GetString("Prediction.Filter.HasInstallation");
 		}

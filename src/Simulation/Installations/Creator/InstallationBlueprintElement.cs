@@ -282,10 +282,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations.Creator
             AddFixedChild(IDNode = new StoryStringNode(StringPropertySize.Small, false, "[^a-z,A-Z,0-9,+,\\-,;,_]", "ID"));
             AddFixedChild(InstallationNameNode = new StoryStringNode(StringPropertySize.Small, false, "Installation Name"));
             InstallationNameNode.Serialization.Mode = SerializationMode.TextAttribute;
-            AddFixedChild(ImageNode = new StoryImageNode("Image", "", "Installation_MainSettlement", "InstallationImages"));
+            AddFixedChild(ImageNode = new StoryImageNode("Image", "", "Installation_MainSettlement"));
             AddFixedChild(Tint = new StoryEnumSelectionNode<TintIfAvailable>());
             AddFixedChild(ShowIconNode = new StoryBoolNode("Show Icon", false));
-            AddFixedChild(IconNode = new StoryIconNode("Icon", null, "icon_kinclose", true));
+            AddFixedChild(IconNode = new StoryIconNode("Icon", null, "icon_kinclose"));
             AddFixedChild(DescriptionNode = new StoryStringNode(StringPropertySize.Large, true, "Description"));
             DescriptionNode.Serialization.Mode = SerializationMode.TextAttribute;
             AddFixedChild(CostNode = new StoryEnumSelectionNode<InstallationCost>("Cost"));

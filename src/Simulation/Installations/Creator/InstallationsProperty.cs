@@ -29,7 +29,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations.Creator
 			return starInstallations.GetNumInstallations(State.GetSelectedItem().Value);
 		}
 
-		public override string GetDescriptionScriptRevised()
+		public override string GetDescriptionScript()
 		{
 			return Parameters.GetString("Prediction.Property.Installations");
 		}

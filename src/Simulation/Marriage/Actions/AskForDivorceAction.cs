@@ -5,7 +5,7 @@ using Telmetra.StarDynasties.Engine.Simulation.Morality;
 using System.Collections.Generic;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Marriage.Actions {
-	using HealthSys;
+	using Engine.HealthSys;
 	using Core;
 
 	/// <summary>

@@ -57,11 +57,11 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Marriage.Creator
         /// <summary>
         /// Returns null unless both spouses are set, so no half-filled prediction is shown.
         /// </summary>
-        public override string GetDescriptionScriptRevised()
+        public override string GetDescriptionScript()
         {
             if(FirstSpouseLink.HasValue && SecondSpouseLink.HasValue)
             {
-                return Parameters.Format("Prediction.Effect.DoMarriageArranged", "FirstSpouse", FirstSpouseLink.GetDescriptionScriptRevised(), "SecondSpouse", SecondSpouseLink.GetDescriptionScriptRevised());
+                return Parameters.Format("Prediction.Effect.DoMarriageArranged", "FirstSpouse", FirstSpouseLink.GetDescriptionScript(), "SecondSpouse", SecondSpouseLink.GetDescriptionScript());
             }
 
             return null;

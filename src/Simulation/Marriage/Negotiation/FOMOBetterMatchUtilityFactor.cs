@@ -7,7 +7,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Marriage.Negotiation
     internal class FOMOBetterMatchUtilityFactor : UtilityFactor
     {
         private readonly KinshipDom KinshipDom;
-        private readonly SocialRank.SocialRankDom SocialRankDom;
+        private readonly Engine.SocialRank.SocialRankDom SocialRankDom;
         private Character KinMember;
 
         /// <summary>
@@ -19,7 +19,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Marriage.Negotiation
         public FOMOBetterMatchUtilityFactor(Game game) : base(game, "Fear of Missing Out on Better Match")
         {
             KinshipDom = Game.Domains.Get<KinshipDom>();
-            SocialRankDom = Game.Domains.Get<SocialRank.SocialRankDom>();
+            SocialRankDom = Game.Domains.Get<Engine.SocialRank.SocialRankDom>();
         }
 
         public override float GetValue(Character character)

@@ -320,7 +320,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Marriage.Negotiation
                 Character otherSpouse = (character == OfferSpouse) ? ConsiderSpouse : OfferSpouse;
                 utility += RelationshipsDom.GetAdjApprovalTowards(character, otherSpouse);
 
-                if (character.Get<RomanceSys.Love>().LovedCharacter == otherSpouse)
+                if (character.Get<Engine.RomanceSys.Love>().LovedCharacter == otherSpouse)
                 {
                     utility += 0.5f;
                 }

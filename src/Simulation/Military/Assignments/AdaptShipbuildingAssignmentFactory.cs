@@ -14,6 +14,7 @@ using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.Simulation.Military.Components;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.RevisedTutorial;
+using Telmetra.StarDynasties.Engine.DomainComponentModel;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Military.Assignments
 {

@@ -13,6 +13,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Military.Assignments
     using Telmetra.StarDynasties.Engine.Utility;
 
     using System;
+    using DomainComponentModel;
 
     internal class RebuildFleetAssignment : AssignmentOnSystem
     {

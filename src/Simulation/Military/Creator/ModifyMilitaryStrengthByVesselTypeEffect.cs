@@ -67,7 +67,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Military.Creator
 			return new FleetStrength(vessel == Vessel.MilitaryShip ? amount : 0.0f, vessel == Vessel.Interceptor ? amount : 0.0f, vessel == Vessel.Frigate ? amount : 0.0f);
 		}
 
-		public override string GetDescriptionScriptRevised()
+		public override string GetDescriptionScript()
 		{
 			// Returns null when no houses are linked, so no description is shown.
 			if (this.HouseListLink.HasValue == true)
@@ -77,7 +77,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Military.Creator
 				return Parameters.Format("Prediction.Effect.ModifyMilitaryStrengthByVesselType", "Amount", this.Amount.GetValue(),
 					"VesselCol", Telmetra.StarDynasties.Engine.Simulation.Military.MilitaryDom.VesselElementList[(int)vessel].Image.Color.ToHex(),
 					"VesselImageID", Telmetra.StarDynasties.Engine.Simulation.Military.MilitaryDom.VesselElementList[(int)vessel].Image.ID,
-					"HouseList", this.HouseListLink.GetDescriptionScriptRevised());
+					"HouseList", this.HouseListLink.GetDescriptionScript());
 			}
 			return null;
 		}

@@ -20,9 +20,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality.Charging {
 
         #region IIntegrityChecker Members
         public void IntegrityCheck(IntegrityReport report) {
-            // Below the Low integrity level this check is skipped entirely; it walks every
+            // Below the UIRobust integrity level this check is skipped entirely; it walks every
             // character, so it only runs when the report asks for it.
-            if (report.IntegrityLevel < IntegrityLevel.Low) {
+            if (report.IntegrityLevel < IntegrityLevel.UIRobust) {
                 return;
             }
 

@@ -13,6 +13,7 @@ using Telmetra.StarDynasties.Engine.Simulation.Politics.AI;
 using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Utility;
+using Telmetra.StarDynasties.Engine.DomainComponentModel;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Morality.FrameForCrime
 {
@@ -239,7 +240,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality.FrameForCrime
             }
             text.Append(" (per turn). ");
 
-            text.Append("On success, our involvement will become a secret of (").Append(SecuritySys.SecurityDom.SecretHardName).
+            text.Append("On success, our involvement will become a secret of (").Append(Engine.SecuritySys.SecurityDom.SecretHardName).
                 Append(") difficulty, and this assignment will end.");
             text.Append(Environment.NewLine);
             text.AppendInverseColorCodedSigned(CalculateCaughtProbability(atEffectiveness), 0, "%").Append(" Chance of Getting Caught per turn");
@@ -268,7 +269,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality.FrameForCrime
             }
             text.Append(" (per turn). ");
 
-            text.Append("On success, our involvement will become a secret of (").Append(SecuritySys.SecurityDom.SecretHardName).
+            text.Append("On success, our involvement will become a secret of (").Append(Engine.SecuritySys.SecurityDom.SecretHardName).
                 Append(") difficulty, and this assignment will end.");
             text.Append(Environment.NewLine);
             text.AppendInverseColorCodedSigned(CalculateCaughtProbability(100), 0, "%").Append(" to ").AppendInverseColorCodedSigned(CalculateCaughtProbability(0), 0, "%").Append(" Chance of Getting Caught per turn");

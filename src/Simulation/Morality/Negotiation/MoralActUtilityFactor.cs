@@ -31,7 +31,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality.Negotiation
         public const float StrengthMultiplier = 0.03f;
         readonly MoralityDom MoralityDom;
         readonly Simulation.Core.CoreDom CoreDom;
-        readonly OpinionSys.OpinionDom OpinionDom;
+        readonly Engine.OpinionSys.OpinionDom OpinionDom;
         readonly Simulation.Politics.PoliticsDom PoliticsDom;
         IEnumerable<MoralAct> MoralActs;
         IEnumerable<MoralActOutcome> MoralActOutcomes;
@@ -45,7 +45,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality.Negotiation
         {
             MoralityDom = Game.Domains.Get<MoralityDom>();
             CoreDom = Game.Domains.Get<Simulation.Core.CoreDom>();
-            OpinionDom = Game.Domains.Get<OpinionSys.OpinionDom>();
+            OpinionDom = Game.Domains.Get<Engine.OpinionSys.OpinionDom>();
             PoliticsDom = Game.Domains.Get<Simulation.Politics.PoliticsDom>();
         }
 

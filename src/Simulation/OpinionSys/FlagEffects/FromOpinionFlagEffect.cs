@@ -7,7 +7,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.OpinionSys.FlagEffects {
     /// Opinion flag effect that changes only how the source character sees the stored target, never
     /// general opinion.
     /// </summary>
-    internal class FromOpinionFlagEffect : OpinionFlagEffect<OpinionFlagEffectConfig> {
+    internal partial class FromOpinionFlagEffect : OpinionFlagEffect<OpinionFlagEffectConfig> {
         public static FromOpinionFlagEffect Get(
             Game game,
             string configName,

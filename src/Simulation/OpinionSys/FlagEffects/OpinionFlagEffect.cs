@@ -4,6 +4,7 @@ using Telmetra.StarDynasties.Engine.Persistence;
 using Telmetra.StarDynasties.Engine.Simulation.Flags;
 using Telmetra.StarDynasties.Engine.Simulation.OpinionSys.Components;
 using Telmetra.StarDynasties.Engine.Text;
+using Telmetra.StarDynasties.Engine.Memory;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.OpinionSys.FlagEffects
 {

@@ -51,9 +51,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.AI
         {
             var leader = faction.GetCurrentLeader();
             var factionPoliticsMap = faction.Get<FactionPoliticsMap>();
-            var factionProximity = faction.Get<ProximitySys.FactionProximity>();
+            var factionProximity = faction.Get<Engine.ProximitySys.FactionProximity>();
             // Assumes the faction has a capital system; no null check is made here.
-            var capitalProximity = faction.CapitalSystem.Get<ProximitySys.StarProximity>();
+            var capitalProximity = faction.CapitalSystem.Get<Engine.ProximitySys.StarProximity>();
             float enemyTotalScore = 0;
             float myTotalScore = 0;
 

@@ -42,7 +42,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Actions
 				Actor.IsCurrent() &&
 				Actor.IsRuler() &&
 				!Actor.IsLeader() &&
-				Actor.GetHomeSystem().Get<ProximitySys.StarProximity>().NearbySystemList.Contains(TargetSystem) &&
+				Actor.GetHomeSystem().Get<Engine.ProximitySys.StarProximity>().NearbySystemList.Contains(TargetSystem) &&
 				TargetSystem.IsPopulated() &&
 				Game.Domains.Get<CombatDom>().AssignPersonnel.CanAssignAnyPersonnel(TargetSystem, Actor.House);
 		}

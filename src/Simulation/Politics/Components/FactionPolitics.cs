@@ -10,6 +10,7 @@ using Telmetra.StarDynasties.Engine.Simulation.Politics;
 using Telmetra.StarDynasties.Engine.Simulation.Personal;
 using Telmetra.StarDynasties.Engine.Memory;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
+using static Telmetra.StarDynasties.Engine.Utility.ExtraMath;
 
 
 // Politics-specific components for Factions.

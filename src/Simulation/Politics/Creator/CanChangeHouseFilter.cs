@@ -28,9 +28,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Creator
 			return PoliticsDom.House.CanChangeHouse(character, OtherLink.Get());
 		}
 
-		public override string GetDescriptionScriptRevised()
+		public override string GetDescriptionScript()
 		{
-			return Parameters.Format("Prediction.Filter.CanChangeHouse", "House", OtherLink.GetDescriptionScriptRevised());
+			return Parameters.Format("Prediction.Filter.CanChangeHouse", "House", OtherLink.GetDescriptionScript());
 		}
 	}
 }

@@ -38,10 +38,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Creator
 				PoliticsDom.House.ChangeHouse(character, house, BlamedCharacterLink.Get());
 		}
 
-		public override string GetDescriptionScriptRevised()
+		public override string GetDescriptionScript()
 		{
-			return Parameters.Format("Prediction.Effect.ChangeHouse", "Character", CharacterLink.GetDescriptionScriptRevised(),
-				"TargetHouse", TargetHouseLink.GetDescriptionScriptRevised());
+			return Parameters.Format("Prediction.Effect.ChangeHouse", "Character", CharacterLink.GetDescriptionScript(),
+				"TargetHouse", TargetHouseLink.GetDescriptionScript());
 		}
 	}
 }

@@ -1,6 +1,8 @@
 using System;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
+using static Telmetra.StarDynasties.Engine.Simulation.Politics.AI.ConsiderBetrayingLeader;
+using static Telmetra.StarDynasties.Engine.Simulation.Politics.AI.ConsiderBetrayingArchon;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Utility;
 

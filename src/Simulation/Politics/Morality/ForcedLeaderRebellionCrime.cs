@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Telmetra.StarDynasties.Engine.Simulation.Claims;
 using Telmetra.StarDynasties.Engine.Simulation.Kinship;
 using Telmetra.StarDynasties.Engine.Simulation.Morality;
+using Telmetra.StarDynasties.Engine.Utility;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Morality
 {

@@ -5,6 +5,7 @@ using Telmetra.StarDynasties.Engine.Simulation.Claims.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Claims.Morality;
 using Telmetra.StarDynasties.Engine.Simulation.Kinship;
 using Telmetra.StarDynasties.Engine.Simulation.Morality;
+using Telmetra.StarDynasties.Engine.Utility;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Morality
 {

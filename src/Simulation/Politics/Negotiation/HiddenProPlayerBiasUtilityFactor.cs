@@ -28,8 +28,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Negotiation
 
 		public override float GetValue(Character character)
 		{
-			// On Very Easy the bias is doubled. For example, a bias of 10 gives 20.
-			if (Game.Difficulty == GameDifficulty.VeryEasy)
+			// On Easy the bias is doubled. For example, a bias of 10 gives 20.
+			if (Game.Difficulty == Difficulty.Easy)
 				return Bias * 2;
 			return Bias;
 		}

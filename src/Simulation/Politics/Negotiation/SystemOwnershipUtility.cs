@@ -186,7 +186,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Negotiation
                     // archon and takes the indirect weights.
                     bool isVassal = character == currentLeader;
 
-                    float preVLecon = starSystem.Get<EconomySys.StarEconomy>().GetMaskedBaseWealthGenerated() * (isVassal ? VassalSystemEconomyMultiplier : IndirectVassalSystemEconomyMultiplier);
+                    float preVLecon = starSystem.Get<Engine.EconomySys.StarEconomy>().GetMaskedBaseWealthGenerated() * (isVassal ? VassalSystemEconomyMultiplier : IndirectVassalSystemEconomyMultiplier);
                     // The vassal-limit penalty runs from 0 to 1, so being at or over twice the
                     // limit wipes out the economic part entirely.
                     float econ = preVLecon * (1 - PoliticsDom.VassalLimitUtilityFactor.GetIncomePenaltyMasked(character));
@@ -253,7 +253,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Negotiation
                 {
                     bool isVassal = character == currentLeader;
 
-                    float preVLecon = starSystem.Get<EconomySys.StarEconomy>().GetBaseWealthGenerated() * (isVassal ? VassalSystemEconomyMultiplier : IndirectVassalSystemEconomyMultiplier);
+                    float preVLecon = starSystem.Get<Engine.EconomySys.StarEconomy>().GetBaseWealthGenerated() * (isVassal ? VassalSystemEconomyMultiplier : IndirectVassalSystemEconomyMultiplier);
                     float econ = preVLecon * (1 - PoliticsDom.VassalLimitUtilityFactor.GetIncomePenaltyUnmasked(character));
 
                     float mil = MilitaryDom.GetStrength(starSystem.RulingHouse).Total * (isVassal ? VassalMilitaryMultiplier : IndirectVassalMilitaryMultiplier);

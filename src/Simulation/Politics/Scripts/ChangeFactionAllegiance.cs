@@ -21,6 +21,7 @@ using Telmetra.StarDynasties.Engine.Text;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Telmetra.StarDynasties.Engine.DomainComponentModel;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
 {

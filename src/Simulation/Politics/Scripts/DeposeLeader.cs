@@ -34,7 +34,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
         private readonly Combat.CombatDom CombatDom;
         private readonly Engine.Claims.ClaimsDom ClaimsDom;
         private readonly Simulation.Politics.Wars.WarDom WarDom;
-        private readonly OpinionSys.OpinionDom OpinionDom;
+        private readonly Engine.OpinionSys.OpinionDom OpinionDom;
         private readonly SocialStatus.SocialStatusDom SocialStatusDom;
         public DeposedLeaderCrime DeposedLeaderCrime { get; private set; }
         private SimpleMoralActFactory RefusedAssistAttackCrime;
@@ -67,7 +67,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
             CombatDom = Game.Domains.Get<Combat.CombatDom>();
             ClaimsDom = Game.Domains.Get<Engine.Claims.ClaimsDom>();
             WarDom = Game.Domains.Get<Simulation.Politics.Wars.WarDom>();
-            OpinionDom = Game.Domains.Get<OpinionSys.OpinionDom>();
+            OpinionDom = Game.Domains.Get<Engine.OpinionSys.OpinionDom>();
             SocialStatusDom = Game.Domains.Get<SocialStatus.SocialStatusDom>();
             // Registration makes this class the handler for pressing leading claims through the
             // claims domain.
@@ -378,7 +378,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
             // Resisting is offered only if another faction of the same league lies near the
             // capital, as someone who could join the fight. Otherwise the leader's alternative is
             // to break away.
-            if (faction.CapitalSystem.Get<ProximitySys.StarProximity>().NearbyFactionList.Any(f => f != faction && f.League == faction.League))
+            if (faction.CapitalSystem.Get<Engine.ProximitySys.StarProximity>().NearbyFactionList.Any(f => f != faction && f.League == faction.League))
             {
                 couldPoorMenCollectThemselves = true;
                 decision.AddChoice(new DecisionChoice(Game, "Politics.DeposeRuler.ResistDeposeChoice", () =>

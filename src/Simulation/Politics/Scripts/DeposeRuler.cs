@@ -47,7 +47,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
         readonly CoreDom CoreDom;
         readonly CombatDom CombatDom;
         readonly ClaimsDom ClaimsDom;
-        readonly OpinionSys.OpinionDom OpinionDom;
+        readonly Engine.OpinionSys.OpinionDom OpinionDom;
         readonly SocialStatusDom SocialStatusDom;
 
         SimpleMoralActFactory RefusedAssistAttackCrime;
@@ -79,7 +79,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
             CoreDom = Game.Domains.Get<CoreDom>();
             CombatDom = Game.Domains.Get<CombatDom>();
             ClaimsDom = Game.Domains.Get<ClaimsDom>();
-            OpinionDom = Game.Domains.Get<OpinionSys.OpinionDom>();
+            OpinionDom = Game.Domains.Get<Engine.OpinionSys.OpinionDom>();
             SocialStatusDom = Game.Domains.Get<SocialStatusDom>();
 
             // Registration happens in the constructor, so every constructed instance is added to
@@ -547,7 +547,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
             combatContext.AssistInAttackNasty = RefusedAssistAttackCrime;
             combatContext.AssistInDefenseNasty = RefusedAssistDefenseCrime;
             combatContext.AttackerStartsWithSurprise = false;
-            CombatOutcome outcome = CombatDom.DoCombat(combatContext);
+            CombatResult outcome = CombatDom.DoCombat(combatContext);
             // A win for the leader installs the replacement. A loss makes the system break away as
             // a new faction.
             if (outcome.WasAttackerWinner)

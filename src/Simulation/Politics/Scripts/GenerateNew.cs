@@ -2,6 +2,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts {
     using System;
     using Telmetra.StarDynasties.Engine.Data.Entities;
     using Telmetra.StarDynasties.Engine.Memory;
+    using Simulation.Core;
 
     /// <summary>
     /// Arguments used by NewHouse.
@@ -38,14 +39,14 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts {
         private Game                         Game;
         private CoreDom                      CoreDom;
         private PersonalDom                  PersonalDom;
-        private Telmetra.StarDynasties.Engine.Simulation.Visibilities.VisibilityDom VisibilityDom;
+        private Telmetra.StarDynasties.Engine.VisibilityDom VisibilityDom;
         private PoliticsDom                  PoliticsDom;
 
         public GenerateNew(Game game) {
             this.Game          = game;
             this.CoreDom          = this.Game.Domains.Get<CoreDom>();
             this.PersonalDom       = this.Game.Domains.Get<PersonalDom>();
-            this.VisibilityDom = this.Game.Domains.Get<Telmetra.StarDynasties.Engine.Simulation.Visibilities.VisibilityDom>();
+            this.VisibilityDom = this.Game.Domains.Get<Telmetra.StarDynasties.Engine.VisibilityDom>();
             this.PoliticsDom    = this.Game.Domains.Get<PoliticsDom>();
         }
 

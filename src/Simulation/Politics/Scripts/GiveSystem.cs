@@ -24,8 +24,8 @@ using Telmetra.StarDynasties.Engine.Text.Parsing;
 using Telmetra.StarDynasties.Engine.Utility;
 using log4net;
 using CoreEntityExtensions = Telmetra.StarDynasties.Engine.Simulation.Core.CoreEntityExtensions;
-using Faction = Telmetra.StarDynasties.Engine.FactionSys.Faction;
-using Game = Telmetra.StarDynasties.Engine.GameSys.Game;
+using Faction = Telmetra.StarDynasties.Engine.Faction;
+using Game = Telmetra.StarDynasties.Engine.Game;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
 {
@@ -38,7 +38,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
 		private Game Game;
 		private CoreDom CoreDom;
 		private EmotionDom EmotionDom;
-		private OpinionSys.OpinionDom OpinionDom;
+		private Engine.OpinionSys.OpinionDom OpinionDom;
 		private PoliticsDom PoliticsDom;
 		private ClaimsDom ClaimsDom;
 		private SocialStatusDom SocialStatusDom;
@@ -78,7 +78,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
 			EmotionDom = Game.Domains.Get<EmotionDom>();
 			PoliticsDom = Game.Domains.Get<PoliticsDom>();
 			ClaimsDom = Game.Domains.Get<ClaimsDom>();
-			OpinionDom = Game.Domains.Get<OpinionSys.OpinionDom>();
+			OpinionDom = Game.Domains.Get<Engine.OpinionSys.OpinionDom>();
 			SocialStatusDom = Game.Domains.Get<SocialStatusDom>();
 
 			ClaimsDom.AddClaimPressingFactory(this);
@@ -185,7 +185,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
 				return VisibleValidity.InvalidShow;
 			}
 			// we're giving to a faction we're not nearby
-			if (!starSystem.Get<ProximitySys.StarProximity>().NearbyFactionList.Contains(targetFaction))
+			if (!starSystem.Get<Engine.ProximitySys.StarProximity>().NearbyFactionList.Contains(targetFaction))
 			{
 				if (invalidReason != null)
 					invalidReason.Append(actor, " cannot give ", starSystem, " to ", targetFaction, " because it is not bordering that faction");
@@ -235,7 +235,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
 		public IEnumerable<Faction> GetValidTargets(StarSystem starSystem)
 		{
 			// The system's own faction is filtered out. No other check of CanGive is applied.
-			return starSystem.Get<ProximitySys.StarProximity>().NearbyFactionList.Where(f => !(f == starSystem.Faction));
+			return starSystem.Get<Engine.ProximitySys.StarProximity>().NearbyFactionList.Where(f => !(f == starSystem.Faction));
 		}
 
 		public void OfferSystem(StarSystem starSystem, Faction targetFaction)

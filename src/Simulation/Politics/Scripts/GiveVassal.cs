@@ -36,7 +36,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
         private readonly EmotionDom EmotionDom;
         private readonly Engine.Claims.ClaimsDom ClaimsDom;
         private readonly SocialStatus.SocialStatusDom SocialStatusDom;
-        public readonly Morality.SimpleMoralActFactory GiveVassalFavour;
+        public readonly Simulation.Morality.SimpleMoralActFactory GiveVassalFavour;
 
         private readonly AI.CalculationTree.ICalculationNode KeepFactionWeight;
         private readonly AI.CalculationTree.ICalculationNode ChooseFactionWeight;
@@ -56,9 +56,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
             // be usable through the claims interface once construction finishes.
             ClaimsDom.AddClaimPressingFactory(this);
 
-            GiveVassalFavour = new Morality.SimpleMoralActFactory(Game, "Politics.GiveVassalFavour",
-                    Morality.MoralActType.Favour,
-                    new Morality.MoralRuleFactory(
+            GiveVassalFavour = new Simulation.Morality.SimpleMoralActFactory(Game, "Politics.GiveVassalFavour",
+                    Simulation.Morality.MoralActType.Favour,
+                    new Simulation.Morality.MoralRuleFactory(
                             Game,
                             "Politics.GiveVassalFavourMoralRule",
                             FavourStrength));
@@ -276,7 +276,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
                 return Actions.VisibleValidity.InvalidHide;
 
             if (actorFaction.Get<Simulation.Claims.Components.FactionClaims>().GetMasterAsMasterClaimStrength(targetFaction) !=
-                Claims.ClaimStrength.None)
+                Engine.Claims.ClaimStrength.None)
                 return Actions.VisibleValidity.InvalidHide;
 
             var targetArchon = targetFaction.GetCurrentArchon();
@@ -661,9 +661,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
         /// No extra moral acts are raised here, since Do already triggers the favour through
         /// GiveContext.Gift.
         /// </summary>
-        IEnumerable<Morality.MoralAct> Claims.IClaimPressingActionFactory.GetChampionMoralActs(Character actor, Claims.Claim claim)
+        IEnumerable<Simulation.Morality.MoralAct> Claims.IClaimPressingActionFactory.GetChampionMoralActs(Character actor, Claims.Claim claim)
         {
-            return Enumerable.Empty<Morality.MoralAct>();
+            return Enumerable.Empty<Simulation.Morality.MoralAct>();
         }
     }
 }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Telmetra.StarDynasties.Engine.Simulation.ArrestDom.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Emotions;
+using Telmetra.StarDynasties.Engine.Evaluator;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
 {

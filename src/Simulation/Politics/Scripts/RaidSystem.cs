@@ -16,7 +16,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
         private readonly EmotionDom EmotionDom;
         private readonly CombatDom CombatDom;
         public readonly MoralActFactory RaidCrime;
-        private readonly OpinionSys.OpinionDom OpinionDom;
+        private readonly Engine.OpinionSys.OpinionDom OpinionDom;
         private readonly SocialStatusDom SocialStatusDom;
         private readonly MoralActFactory AssistRaidFavour;
         private readonly MoralActFactory AssistRaidDefenseFavour;
@@ -28,7 +28,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
             Game = game;
             EmotionDom = Game.Domains.Get<EmotionDom>();
             CombatDom = Game.Domains.Get<CombatDom>();
-            OpinionDom = Game.Domains.Get<OpinionSys.OpinionDom>(); ;
+            OpinionDom = Game.Domains.Get<Engine.OpinionSys.OpinionDom>(); ;
             SocialStatusDom = Game.Domains.Get<SocialStatusDom>();
 
             RaidCrime = new SimpleMoralActFactory(Game, "Politics.RaidCrime", MoralActType.Crime,

@@ -63,7 +63,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
 			// and a house not near any rebel gets -0.25.
 			JoinRebellionWeightList = new List<ICalculationNode>
 			{
-				new Heaviside (new Sum (new[] { //deciding factors
+				new Heaviside (new Sum (new ICalculationNode[] { //deciding factors
 					new ThreePointMapClamp (new AdjApprovalTo (Game, "Actor", "OldLeader"), -1f, -0.1f, 1f, 0.9f, 0f, -1.1f), //adjusted approval of old leader
 					new LinearMapClamp (new ApprovalTo (Game, "OldLeader", "Actor"), -1f, 1f, 0.5f, -0.5f), //approval of actor
 					new ThreePointMapClamp (new AdjApprovalTo (Game, "Actor", "NewLeader"), -1f, 0.1f, 1f, -1.1f, 0f, 0.9f), //adjusted approval of new leader

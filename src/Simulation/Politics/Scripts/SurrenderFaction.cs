@@ -232,7 +232,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
             if (targetFaction.League == null)
             {
                 // the faction is not in a league
-                if (!actorFaction.Get<ProximitySys.FactionProximity>().NearbyFactionList.Contains(targetFaction))
+                if (!actorFaction.Get<Engine.ProximitySys.FactionProximity>().NearbyFactionList.Contains(targetFaction))
                 {
                     if (invalidReason != null)
                         invalidReason.Append(actorFaction, " does not border ", targetFaction);
@@ -256,7 +256,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
                     return VisibleValidity.InvalidShow;
                 }
 
-                if (!actorFaction.Get<ProximitySys.FactionProximity>().NearbyFactionList.Contains(targetFaction))
+                if (!actorFaction.Get<Engine.ProximitySys.FactionProximity>().NearbyFactionList.Contains(targetFaction))
                 {
                     if (invalidReason != null)
                         invalidReason.Append(actorFaction, " does not border ", targetFaction);
@@ -268,7 +268,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
                 // offering and offered are in the same league
                 if (actorFaction.IsVassalFaction() && targetFaction.IsVassalFaction())
                 {
-                    if (!actorFaction.Get<ProximitySys.FactionProximity>().NearbyFactionList.Contains(targetFaction))
+                    if (!actorFaction.Get<Engine.ProximitySys.FactionProximity>().NearbyFactionList.Contains(targetFaction))
                     {
                         if (invalidReason != null)
                             invalidReason.Append(actorFaction, " does not border ", targetFaction);
@@ -325,7 +325,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
             if (actorFaction.League == null)
             {
                 // the faction is not in a league
-                if (!targetFaction.Get<ProximitySys.FactionProximity>().NearbyFactionList.Contains(actorFaction))
+                if (!targetFaction.Get<Engine.ProximitySys.FactionProximity>().NearbyFactionList.Contains(actorFaction))
                 {
                     if (invalidReason != null)
                         invalidReason.Append(actorFaction, " does not border ", targetFaction);
@@ -342,7 +342,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
                     return VisibleValidity.InvalidShow;
                 }
 
-                if (!targetFaction.Get<ProximitySys.FactionProximity>().NearbyFactionList.Contains(actorFaction))
+                if (!targetFaction.Get<Engine.ProximitySys.FactionProximity>().NearbyFactionList.Contains(actorFaction))
                 {
                     if (invalidReason != null)
                         invalidReason.Append(actorFaction, " does not border ", targetFaction);
@@ -354,7 +354,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
                 // offering and offered are in the same league
                 if (actorFaction.IsVassalFaction() && targetFaction.IsVassalFaction())
                 {
-                    if (!actorFaction.Get<ProximitySys.FactionProximity>().NearbyFactionList.Contains(targetFaction))
+                    if (!actorFaction.Get<Engine.ProximitySys.FactionProximity>().NearbyFactionList.Contains(targetFaction))
                     {
                         if (invalidReason != null)
                             invalidReason.Append(actorFaction, " does not border ", targetFaction);
@@ -419,7 +419,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
             var claims = actorFaction.Get<FactionClaims>();
 
             // Hidden when the actor already holds an owning claim on the target's capital.
-            if (claims.GetOwningClaimStrength(targetFaction.CapitalSystem) != OwningClaimStrength.None)
+            if (claims.GetOwningClaimStrength(targetFaction.CapitalSystem) != ClaimStrength.None)
                 return VisibleValidity.InvalidHide; // already claims that system
 
             if (actorFaction.Get<FactionWars>().ExplicitWars.Any(w => w.DefendingFaction == targetFaction &&

@@ -24,8 +24,7 @@ using Telmetra.StarDynasties.Engine.Simulation.Politics.Emotions;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Traits.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Traits.AI;
-using Heuristics = Telmetra.StarDynasties.Engine.AI.Heuristics;
-using Random = Telmetra.StarDynasties.Engine.AI.CalculationTree.Random;
+using Heuristics = Telmetra.StarDynasties.Engine.Heuristics;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
 {
@@ -83,7 +82,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
 			OfferDecisionWeightList = new List<Telmetra.StarDynasties.Engine.AI.CalculationTree.ICalculationNode>()
 			{
 				new DecisionFactorSum(Game, 
-					new LinearMapClamp(new Heuristics.RandomBasedOnCharID("Actor"), 0, 1, -0.1f, 0.1f), "|DecisionFactor.UnshownReason",
+					new LinearMapClamp(new Heuristics.RandomBasedOnCharID("Actor"), 0, 1, -0.1f, 0.1f), "!DecisionFactor.UnshownReason",
 					new IsAtWarWithCalc(Game, "Actor", "OfferingFaction"), "!Politics.Vassalage.OfferRefuse.TrustReason",
 					new ThreePointMapClamp(new AdjSumMutualApprovals(Game, "Actor", "OfferingFaction"), -2, -0.75f, 2, -1.45f, -0.2f, 2.55f), "!DecisionFactor.UnshownReason",
 					new LinearMapClamp(new HasTrait<Greedy>(Game, "Actor"),
@@ -110,7 +109,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
 						0, 0.67f, 1, -0.25f, 0, 0.5f), "!Politics.Vassalage.RequestRefuse.NotEmbattledReason",
 					new ThreePointMapClamp(new FactionNumEnemiesAnalysis(Game, "Actor"), -1, 0, 1, 0.5f, 0, -0.5f),
 						"!DecisionFactor.UnshownReason",
-					new LinearMapClamp(new PWCWorstOnSystemFromAny("Actor"), 0.2f, 1, 0, 1), "!Politics.Vassalage.RequestRefuse.ApprovalReason",
+					new LinearMapClamp(new PWCWorstOnSystemFromAny("Actor", false), 0.2f, 1, 0, 1), "!Politics.Vassalage.RequestRefuse.ApprovalReason",
 					new ThreePointMapClamp(new AdjSumMutualApprovals(Game, "Actor", "RequestingFaction"), -2, 0, 2, -1, 0, 0.5f),
 						"!DecisionFactor.UnshownReason",
 					new LinearMap(new AdjKinshipFactor(Game, "Actor", "RequestingFaction", false), 0, 0.85f, 0, 0.5f), "!DecisionRefuse.AggressiveReason",

@@ -32,7 +32,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Unrest
         {
             // A house with no ambassadors abroad yields no elements, so the node has nothing to
             // choose from.
-            return context.GetHouse("Actor").Get<DiplomacySys.HouseDiplomacy>()
+            return context.GetHouse("Actor").Get<Engine.DiplomacySys.HouseDiplomacy>()
                     .HousesToWhichAmbassadorSent.Select(x => x.HomeSystem);
         }
 

@@ -37,7 +37,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Unrest
         public override void AppendEffectDescription(LazyText text, TextContext context)
         {
             text.Append("Increase in Unrest (Rebellion Risk) on a chosen system. ");
-            text.Append((object) "Our involvement will become a secret of (", (object) SecuritySys.SecurityDom.SecretMediumName, (object) ") difficulty.", (object) null, (object) null, (object) null, (object) null, (object) null, (object) null);
+            text.Append((object) "Our involvement will become a secret of (", (object) Engine.SecuritySys.SecurityDom.SecretMediumName, (object) ") difficulty.", (object) null, (object) null, (object) null, (object) null, (object) null, (object) null);
             text.Append(Environment.NewLine);
             text.Append(Environment.NewLine + "There is a chance that our agent will be caught in the attempt.");
         }

@@ -18,6 +18,7 @@ using Telmetra.StarDynasties.Engine.Simulation.Traits;
 using Telmetra.StarDynasties.Engine.Suggestions;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Utility;
+using Telmetra.StarDynasties.Engine.Roles;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Unrest {
     /// <summary>
@@ -30,7 +31,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Unrest {
         private EmotionDom EmotionDom;
         private MoralityDom MoralityDom;
         private SystemRebellionDom SystemRebellionDom;
-        private OpinionSys.OpinionDom OpinionDom;
+        private Engine.OpinionSys.OpinionDom OpinionDom;
         private SocialStatusDom SocialStatusDom;
 
         /// <summary>
@@ -44,7 +45,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Unrest {
             this.EmotionDom = Game.Domains.Get<EmotionDom>();
             this.MoralityDom = Game.Domains.Get<MoralityDom>();
             this.SystemRebellionDom = Game.Domains.Get<SystemRebellionDom>();
-            this.OpinionDom = Game.Domains.Get<OpinionSys.OpinionDom>();
+            this.OpinionDom = Game.Domains.Get<Engine.OpinionSys.OpinionDom>();
             this.SocialStatusDom = Game.Domains.Get<SocialStatusDom>();
 
             // Built in Awake rather than inline because the factories need the Game instance.

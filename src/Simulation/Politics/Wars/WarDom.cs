@@ -73,12 +73,12 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars
     }
 
     /// <summary>
-    /// Basic level and above: a master faction must not be in an explicit war with a faction of its
+    /// Good level and above: a master faction must not be in an explicit war with a faction of its
     /// own league, and a dead but still enabled faction must hold no explicit wars.
     /// </summary>
     public override void IntegrityCheck(IntegrityReport integrityReport)
     {
-      if (integrityReport.IntegrityLevel >= IntegrityLevel.Basic)
+      if (integrityReport.IntegrityLevel >= IntegrityLevel.Good)
       {
         foreach (var faction in Game.Galaxy.AllFactionList)
         {

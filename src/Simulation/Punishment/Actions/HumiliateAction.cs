@@ -4,6 +4,7 @@ using Telmetra.StarDynasties.Engine.Simulation.Kinship;
 using Telmetra.StarDynasties.Engine.Simulation.Morality;
 using Telmetra.StarDynasties.Engine.Text;
 using System.Collections.Generic;
+using Telmetra.StarDynasties.Engine.Punishment;
 namespace Telmetra.StarDynasties.Engine.Simulation.Punishment.Actions {
     /// <summary>
     /// Player or AI action in which the actor humiliates a target character for a small action

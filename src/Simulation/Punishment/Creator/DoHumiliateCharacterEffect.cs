@@ -24,8 +24,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Punishment.Creator {
             PunishmentDom.TortureCharacter.DoTorture(CharacterLink.Get(), UseNormalMorality.IsChecked);
         }
 
-        public override string GetDescriptionScriptRevised() {
-            return Parameters.Format("Prediction.Effect.DoHumiliateCharacter", "Character", CharacterLink.GetDescriptionScriptRevised());
+        public override string GetDescriptionScript() {
+            return Parameters.Format("Prediction.Effect.DoHumiliateCharacter", "Character", CharacterLink.GetDescriptionScript());
         }
 
         /// <summary>

@@ -6,6 +6,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.Actions
 	using DomainComponentModel;
 	using Morality;
 	using Telmetra.StarDynasties.Engine.Actions;
+	using Simulation.Morality;
 
 	/// <summary>
 	/// Lets the player appoint a council member, or change one, for a single role in the player's

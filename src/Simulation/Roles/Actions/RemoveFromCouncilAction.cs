@@ -7,6 +7,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.Actions
 	using Telmetra.StarDynasties.Engine.Actions;
 	using RevisedTutorial;
 	using Text;
+	using Simulation.Morality;
 
 	/// <summary>
 	/// Dismisses the target from the council. RolesDom.CanRemoveFromCouncil decides whether that is

@@ -11,23 +11,13 @@ namespace Telmetra.StarDynasties.Engine.Simulation.RomanceSys.Creator
     internal class StoryEventOnEndSecretRelationship : Telmetra.StarDynasties.Engine.Creator.Story.Storylet
     {
         private static readonly Config StoryletConfig = new Config(
-            categoryOverride               : null,
             helpInfo                       : _HelpInfo,
-            canHaveMultipleMatches         : false,
-            possibleParents                : null,
-            possibleSiblingsAfter          : null,
-            userGainImprintance            : 0,
             updateGeneratorConfig          : new Telmetra.StarDynasties.Engine.Creator.Story.Update.StoryNodeUpdateGenerator.Config(true, 
                                                                                     true, 
                                                                                     true, 
                                                                                     false, 
                                                                                     true, 
-                                                                                    true),
-            isPlayable                     : false,
-            isPlayableByEmpire             : false,
-            isPlayableByPlayer             : false,
-            canAutofire                    : true,
-            autostartable                  : false);
+                                                                                    true));
 
         private const string _HelpInfo = "When the player character's secret relationship partner ends the relationship,\r\nthe game will pick an event of this type from all such events that have the \r\nmandatory context";
 
@@ -52,7 +42,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.RomanceSys.Creator
             StoryNodeContext.AddNonRemovableChild(this.PlayerCharacter);
             this.IntimatePartner = new RelatedIntimatePartner();
             StoryNodeContext.AddNonRemovableChild(this.IntimatePartner);
-            this.PartnerLocation = new RelatedStarSystem(relationshipTitle: null, relationshipHelpInfo: "This is the partner's current location", instanceTitle: "PartnerLocation");
+            this.PartnerLocation = new RelatedStarSystem(null, "This is the partner's current location", "PartnerLocation");
             StoryNodeContext.AddNonRemovableChild(this.PartnerLocation);
         }
 
@@ -187,9 +177,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.RomanceSys.Creator
         [Telmetra.StarDynasties.Engine.Creator.HideFromEditor]
         private class RelatedIntimatePartner : RelatedEntity<Character>
         {
-            public RelatedIntimatePartner() : base(relationshipTitle     : null, relationshipHelpInfo    : "This is the partner that has just dumped the player", 
-                                                   instanceTitle         : "IntimatePartner",                     forceEntityIfDefaultLinkExists   : true, 
-                                                   useDefaultEntityLinks : true) { }
+            public RelatedIntimatePartner() : base(null, "This is the partner that has just dumped the player", "IntimatePartner") { }
         }
     }
 }

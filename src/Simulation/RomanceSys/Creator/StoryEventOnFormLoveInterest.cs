@@ -10,18 +10,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.RomanceSys.Creator
     internal class StoryEventOnFormLoveInterest : Telmetra.StarDynasties.Engine.Creator.Story.Storylet
     {
         private static readonly Telmetra.StarDynasties.Engine.Creator.Story.Storylet.Config StoryletConfig = new Telmetra.StarDynasties.Engine.Creator.Story.Storylet.Config(
-            categoryOverride                : null,
             helpInfo                        : _HelpInfo,
-            canHaveMultipleMatches          : false,
-            possibleParents                 : null,
-            possibleSiblingsAfter           : null,
-            userGainImprintance             : 0f,
-            updateGeneratorConfig           : new Telmetra.StarDynasties.Engine.Creator.Story.Update.StoryNodeUpdateGenerator.Config(true, true, true, false, true, true),
-            isPlayable                      : false,
-            isPlayableByEmpire              : false,
-            isPlayableByPlayer              : false,
-            canAutofire                     : true,
-            autostartable                   : false);
+            updateGeneratorConfig           : new Telmetra.StarDynasties.Engine.Creator.Story.Update.StoryNodeUpdateGenerator.Config(true, true, true, false, true, true));
 
         private const string _HelpInfo = "When the player character forms a love interest, the game will pick an event of\r\nthis type from all such events that have the mandatory context.";
 
@@ -46,7 +36,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.RomanceSys.Creator
             StoryNodeContext.AddNonRemovableChild(PlayerCharacter);
             this.LoveInterest = new RelatedLoveInterest();
             StoryNodeContext.AddNonRemovableChild(LoveInterest);
-            this.PlayerHomeSystem   = new RelatedStarSystem(relationshipTitle: null, relationshipHelpInfo:"This is the player's home system", instanceTitle: "PlayerHomeSystem");
+            this.PlayerHomeSystem   = new RelatedStarSystem(null, "This is the player's home system", "PlayerHomeSystem");
             StoryNodeContext.AddNonRemovableChild(PlayerHomeSystem);
         }
         
@@ -124,9 +114,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.RomanceSys.Creator
         [Telmetra.StarDynasties.Engine.Creator.HideFromEditor]
         private class RelatedLoveInterest : Telmetra.StarDynasties.Engine.Creator.Story.Context.Elements.RelatedEntity<Character>
         {
-            public RelatedLoveInterest() : base(relationshipTitle     : null, relationshipHelpInfo    : "This is the love interest that has just been formed", 
-                                                instanceTitle         : "LoveInterest",                     forceEntityIfDefaultLinkExists   : true, 
-                                                useDefaultEntityLinks : true) { }
+            public RelatedLoveInterest() : base(null, "This is the love interest that has just been formed", "LoveInterest") { }
         }
     }
 }

@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Telmetra.StarDynasties.Engine.RevisedTutorial;
 using Telmetra.StarDynasties.Engine.SecuritySys;
+using Telmetra.StarDynasties.Engine.DomainComponentModel;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.SecuritySys.Assignments
 {

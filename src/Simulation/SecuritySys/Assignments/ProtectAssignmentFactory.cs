@@ -6,6 +6,7 @@ using Telmetra.StarDynasties.Engine.Text;
 using System.Collections.Generic;
 using System.Linq;
 using Telmetra.StarDynasties.Engine.RevisedTutorial;
+using Telmetra.StarDynasties.Engine.DomainComponentModel;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.SecuritySys.Assignments
 {

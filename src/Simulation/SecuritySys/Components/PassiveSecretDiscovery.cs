@@ -17,7 +17,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.SecuritySys.Components
     /// Each turn, rolls whether each secret is uncovered passively, either by a ruling house's
     /// security or by a well-placed contact, and builds the tooltip showing those odds.
     /// </summary>
-    [AttachOnCreate(typeof(Galaxy), isReattachable: false)]
+    [AttachOnCreate(typeof(Galaxy), false)]
     internal class PassiveSecretDiscovery : GalaxyComponent, IPreTickEventHandler, ISimulationTriggerHandler
     {
         /// <summary>
@@ -242,7 +242,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.SecuritySys.Components
         /// Attached to every enabled character. Each turn it asks the galaxy component to roll
         /// every secret that character holds.
         /// </summary>
-        [AttachOnEnable(typeof(Character), isReattachable: false)]
+        [AttachOnEnable(typeof(Character), false)]
         [DetachOnDisable]
         private class CharacterTrigger : CharacterComponent, IPreTurnEventHandler, ISimulationTriggerHandler
         {

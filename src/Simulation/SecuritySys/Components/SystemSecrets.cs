@@ -5,7 +5,7 @@ using Telmetra.StarDynasties.Engine.SecuritySys;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.SecuritySys.Components
 {
-    [AttachOnCreate(typeof(StarSystem), isReattachable: false)]
+    [AttachOnCreate(typeof(StarSystem), false)]
     internal class SystemSecrets : StarSystemComponent
     {
         /// <summary>

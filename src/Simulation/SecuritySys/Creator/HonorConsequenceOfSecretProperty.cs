@@ -1,3 +1,4 @@
+using JetBrains.Annotations;
 using System;
 using System.Collections.Generic;
 using Telmetra.StarDynasties.Engine.Creator.Story.Property;
@@ -47,9 +48,9 @@ This property has a non-negligble performance cost.";
             return num;
         }
 
-        public override string GetDescriptionScriptRevised()
+        public override string GetDescriptionScript()
         {
-            return Parameters.Format("Prediction.Property.HonorConsequenceOfSecret", "Link", Link.GetDescriptionScriptRevised());
+            return Parameters.Format("Prediction.Property.HonorConsequenceOfSecret", "Link", Link.GetDescriptionScript());
         }
     }
 }

@@ -1,3 +1,4 @@
+using JetBrains.Annotations;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context.Elements;
 using Telmetra.StarDynasties.Engine.SecuritySys;
 

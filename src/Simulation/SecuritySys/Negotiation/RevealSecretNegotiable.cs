@@ -7,6 +7,7 @@ using Telmetra.StarDynasties.Engine.Simulation.Negotiation.Utility;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.SecuritySys;
 using Telmetra.StarDynasties.Engine.UI;
+using Telmetra.StarDynasties.Engine.Memory.Collections;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.SecuritySys.Negotiation {
     /// <summary>

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.StoryEvents.Components
 {
-    [AttachOnCreate(typeof(Galaxy), cascadeOnChildren: false)]
+    [AttachOnCreate(typeof(Galaxy), false)]
     internal class GalaxyStoryEventsComponent : GalaxyComponent, IPersistable, IDebugActionFactory
     {
         /// <summary>

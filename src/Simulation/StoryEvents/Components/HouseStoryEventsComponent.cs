@@ -3,8 +3,8 @@ using System.Linq;
 using Telmetra.StarDynasties.Engine.Creator.Story.Events;
 using Telmetra.StarDynasties.Engine.Diagnostics;
 using Telmetra.StarDynasties.Engine.RevisedTutorial;
-using Attach = Telmetra.StarDynasties.Engine.DomainComponentModel.AttachOnEnableAttribute;
-using Detach = Telmetra.StarDynasties.Engine.DomainComponentModel.DetachOnDisableAttribute;
+using Attach = Telmetra.StarDynasties.Engine.DomainComponentModel.AttachOnEnable;
+using Detach = Telmetra.StarDynasties.Engine.DomainComponentModel.DetachOnDisable;
  
 namespace Telmetra.StarDynasties.Engine.Simulation.StoryEvents.Components
 {
@@ -12,7 +12,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.StoryEvents.Components
     /// Attached only to House itself, not subclasses, and detached again when the house is
     /// disabled, so a disabled house runs no events.
     /// </summary>
-    [Attach(typeof(House), inherit: false), Detach(inherit: true)]
+    [Attach(typeof(House), false), Detach(true)]
     internal class HouseStoryEventsComponent : StoryEventsComponent
     {
         private StoryEventsList<StoryEventRelatedToHouse, House>

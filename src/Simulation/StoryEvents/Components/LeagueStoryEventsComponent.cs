@@ -4,15 +4,15 @@ using Telmetra.StarDynasties.Engine.Creator.Story.Events;
 using Telmetra.StarDynasties.Engine.Data.Entities;
 using Telmetra.StarDynasties.Engine.Diagnostics;
 using Telmetra.StarDynasties.Engine.RevisedTutorial;
-using Attach = Telmetra.StarDynasties.Engine.DomainComponentModel.AttachOnEnableAttribute;
-using Detach = Telmetra.StarDynasties.Engine.DomainComponentModel.DetachOnDisableAttribute;
+using Attach = Telmetra.StarDynasties.Engine.DomainComponentModel.AttachOnEnable;
+using Detach = Telmetra.StarDynasties.Engine.DomainComponentModel.DetachOnDisable;
  
 namespace Telmetra.StarDynasties.Engine.Simulation.StoryEvents.Components
 {
     /// <summary>
     /// Attached only to League itself and detached when the league is disabled.
     /// </summary>
-    [Attach(typeof(League), inherit: false), Detach(inherit: true)]
+    [Attach(typeof(League), false), Detach(true)]
     internal class LeagueStoryEventsComponent : StoryEventsComponent
     {
         private StoryEventsList<StoryEventRelatedToLeague, League>

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Telmetra.StarDynasties.Engine.Creator.Story.Events;
 using Telmetra.StarDynasties.Engine.RevisedTutorial;
-using Attach = Telmetra.StarDynasties.Engine.DomainComponentModel.AttachOnCreateAttribute;
+using Attach = Telmetra.StarDynasties.Engine.DomainComponentModel.AttachOnCreate;
  
 namespace Telmetra.StarDynasties.Engine.Simulation.StoryEvents.Components
 {
@@ -10,7 +10,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.StoryEvents.Components
     /// Attached when a star system is created; unlike houses and leagues, it has no detach on
     /// disable.
     /// </summary>
-    [Attach(typeof(StarSystem), inherit: false)]
+    [Attach(typeof(StarSystem), false)]
     internal class SystemStoryEventsComponent : StoryEventsComponent
     {
         private StoryEventsList<StoryEventRelatedToStarSystem, StarSystem>

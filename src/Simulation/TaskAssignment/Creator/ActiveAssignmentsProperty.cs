@@ -28,7 +28,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment.Creator
 			return 0f;
 		}
 
-		public override string GetDescriptionScriptRevised()
+		public override string GetDescriptionScript()
 		{
 			return Parameters.GetString("Prediction.Property.ActiveAssignments");
 		}

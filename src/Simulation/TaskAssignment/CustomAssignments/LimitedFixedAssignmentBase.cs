@@ -82,27 +82,24 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment.CustomAssignme
 
 			this.AddFixedChild(this.ReferenceTypeNode = new StoryStringNode(
 				size: StringPropertySize.Small,
-				multiline: true,
 				name: "Reference Type",
-				description: $"A string to use subsequently if you want to be able to fetch this assignment{'\r'}{'\n'}using the 'Is Reference Type' filter")
+				helpInfo: $"A string to use subsequently if you want to be able to fetch this assignment{'\r'}{'\n'}using the 'Is Reference Type' filter")
 			{
 				Serialization = { Mode = SerializationMode.Attribute }
 			});
 
 			this.AddFixedChild(this.Title = new StoryStringNode(
 				size: StringPropertySize.Medium,
-				multiline: false,
 				name: "Title",
-				description: $"The name of the assignment, as it is shown in the action list, or on the members{'\r'}{'\n'}panel. You only have access to {{PlayerCharacter}} and {{PlayerHouse}} as context. If{'\r'}{'\n'}this assignment has a target, it is also available as {{Target}}.")
+				helpInfo: $"The name of the assignment, as it is shown in the action list, or on the members{'\r'}{'\n'}panel. You only have access to {{PlayerCharacter}} and {{PlayerHouse}} as context. If{'\r'}{'\n'}this assignment has a target, it is also available as {{Target}}.")
 			{
 				Serialization = { Mode = SerializationMode.TextAttribute }
 			});
 
 			this.AddFixedChild(this.EffectDescription = new StoryStringNode(
 				size: StringPropertySize.Large,
-				multiline: true,
 				name: "Effect Description",
-				description: $"This is what the player is told will be the outcome of completing the {'\r'}{'\n'}assignment, in various tooltips. You only have access to {{PlayerCharacter}} and {'\r'}{'\n'}{{PlayerHouse}} as context. If this assignment has a target, it is also available{'\r'}{'\n'}as {{Target}}.")
+				helpInfo: $"This is what the player is told will be the outcome of completing the {'\r'}{'\n'}assignment, in various tooltips. You only have access to {{PlayerCharacter}} and {'\r'}{'\n'}{{PlayerHouse}} as context. If this assignment has a target, it is also available{'\r'}{'\n'}as {{Target}}.")
 			{
 				Serialization = { Mode = SerializationMode.TextAttribute }
 			});
@@ -110,7 +107,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment.CustomAssignme
 			this.AddFixedChild(this.RelatedSkillSelector = new StoryEnumSelectionNode<HouseRole>());
 			// Duration defaults to 100 and is bounded to the range 0 to 1000 in the editor.
 			this.AddFixedChild(this.DurationNode = new StoryNumberNode("Duration", 100, 0, 1000));
-			this.AddFixedChild(this.Icon = new StoryIconNode("Icon", null, "icon_terrain_shipyard", false));
+			this.AddFixedChild(this.Icon = new StoryIconNode("Icon", null, "icon_terrain_shipyard"));
 
 			this.AddFixedChild(this.ValidityContextWrapper = new ContextStoryWrapper(
 				"Validity Context",

@@ -7,7 +7,6 @@ using Telmetra.StarDynasties.Engine.Simulation.Flags;
 using Telmetra.StarDynasties.Engine.Simulation.Flags.Creator;
 using Telmetra.StarDynasties.Engine.Simulation.Roles;
 using Telmetra.StarDynasties.Engine.Text;
-using MathHelper = Telmetra.StarDynasties.Engine.Common.MathHelper;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment.FlagEffects
 {

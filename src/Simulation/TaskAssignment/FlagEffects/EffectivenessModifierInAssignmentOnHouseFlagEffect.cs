@@ -8,7 +8,6 @@ using Telmetra.StarDynasties.Engine.Simulation.Flags;
 using Telmetra.StarDynasties.Engine.Simulation.Flags.Creator;
 using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment.Creator;
 using Telmetra.StarDynasties.Engine.Text;
-using MathHelper = Telmetra.StarDynasties.Engine.Common.MathHelper;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment.FlagEffects
 {

@@ -1,6 +1,7 @@
 using Telmetra.StarDynasties.Engine.Creator;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context;
 using Telmetra.StarDynasties.Engine.Simulation.Flags.Creator;
+using Telmetra.StarDynasties.Engine.Simulation.Flags;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment.FlagEffects
 {

@@ -3,12 +3,6 @@ using Telmetra.StarDynasties.Engine.Utility;
 
 namespace Telmetra.StarDynasties.Engine.Creator.Story.Context.Elements
 {
-	internal interface IDerivation<T> : IStoryNode
-	{
-		IList<T> Derive();
-		void Reset();
-	}
-
 	/// <summary>
 	/// Base for derivations that map each item of a linked source list to zero or more outputs.
 	/// </summary>

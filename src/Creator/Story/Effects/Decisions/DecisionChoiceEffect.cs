@@ -208,7 +208,7 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Effects.Decisions {
   internal class DecisionChoiceNothingHappensEffect : StoryNodeEffect, IDecisionChoiceEffect {
     private StoryStringNode Title;
     private StoryStringNode Description;
-    private Editor.StoryBoolNode DescribeOutcome;
+    private StoryBoolNode DescribeOutcome;
     private MoneyCostSelector MoneyCostSelector;
     private APCostSelector APCostSelector;
     private SuggestedInfoCollection SuggestedInfoCollection;
@@ -234,7 +234,7 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Effects.Decisions {
       Description.Serialization.Mode = SerializationMode.TextAttribute;
       Description.Serialization.IdentifierName = "Description";
 
-      AddFixedChild(DescribeOutcome = new Editor.StoryBoolNode("Describe Outcome", "If set, will describe what the choice will lead to when moused over", true));
+      AddFixedChild(DescribeOutcome = new StoryBoolNode("Describe Outcome", "If set, will describe what the choice will lead to when moused over", true));
       AddFixedChild(MoneyCostSelector = new MoneyCostSelector());
       AddFixedChild(APCostSelector = new APCostSelector());
       AddFixedChild(RelatedCharacter = new Link<Character>("Related Character", true));

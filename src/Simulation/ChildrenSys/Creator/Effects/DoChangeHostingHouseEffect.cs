@@ -44,12 +44,12 @@ namespace Telmetra.StarDynasties.Engine.Simulation.ChildrenSys.Creator.Effects
         /// <summary>
         /// Returns null until both links are set, so an incomplete effect gets no description.
         /// </summary>
-        public override string GetDescriptionScriptRevised()
+        public override string GetDescriptionScript()
         {
             return ((CharacterLink.HasValue) && (HouseLink.HasValue))
                 ? Parameters.Format("Prediction.Effect.DoChangeHostingHouse",
                     "Character", CharacterLink,
-                    "House", HouseLink.GetDescriptionScriptRevised())
+                    "House", HouseLink.GetDescriptionScript())
                 : null;
         }
     }

@@ -54,15 +54,15 @@ namespace Telmetra.StarDynasties.Engine.Simulation.ChildrenSys.Creator.Effects
         /// The mother is required for a description. Without a father the no-father text is used
         /// instead.
         /// </summary>
-        public override string GetDescriptionScriptRevised()
+        public override string GetDescriptionScript()
         {
             return (MotherLink.HasValue)
                 ? FatherLink.HasValue
                     ? Parameters.Format("Prediction.Effect.DoChildbirth",
-                        "Mother", MotherLink.GetDescriptionScriptRevised(),
-                        "Father", FatherLink.GetDescriptionScriptRevised())
+                        "Mother", MotherLink.GetDescriptionScript(),
+                        "Father", FatherLink.GetDescriptionScript())
                     : Parameters.Format("Prediction.Effect.DoChildbirth.NoFather",
-                        "Mother", MotherLink.GetDescriptionScriptRevised())
+                        "Mother", MotherLink.GetDescriptionScript())
                 : null;
         }
     }

@@ -1,3 +1,13 @@
+using System.Collections.Generic;
+using System.Linq;
+using Telmetra.StarDynasties.Engine.Evaluator;
+using Telmetra.StarDynasties.Engine.Simulation.Combat.Logic;
+using Telmetra.StarDynasties.Engine.Simulation.Military;
+using Telmetra.StarDynasties.Engine.Simulation.Morality;
+using Telmetra.StarDynasties.Engine.Simulation.Negotiation;
+using Telmetra.StarDynasties.Engine.Simulation.Politics.Wars;
+using Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Components;
+
 namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Buildup.JoinRequest;
 
 /// <summary>

@@ -1,3 +1,6 @@
+using Telmetra.StarDynasties.Engine.Simulation.Kinship;
+using Telmetra.StarDynasties.Engine.Simulation.Morality;
+
 namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Buildup.JoinRequest;
 
 /// <summary>

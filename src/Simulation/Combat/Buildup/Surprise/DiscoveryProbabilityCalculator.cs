@@ -83,21 +83,21 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Buildup.Surprise
             {
                 result += DiscoveryProbabilityCalculator.BaseProbabilityPersonal;
                 if (text != null)
-                    text.Append(Environment.NewLine + "  ").AppendColorCoded(DiscoveryProbabilityCalculator.BaseProbabilityPersonal * 100, percentage: "%")
+                    text.Append(Environment.NewLine + "  ").AppendColorCoded(DiscoveryProbabilityCalculator.BaseProbabilityPersonal * 100, suffix: "%")
                         .Append("<indent=12em>").Append("Base Probability (Personal Military)").Append("</indent>");
             }
             else if (this.CoreDom.Traversal.IsMaster(plan.Fleet.FleetLeadingHouse, house))
             {
                 result += DiscoveryProbabilityCalculator.BaseProbabilityVassalOrMaster;
                 if (text != null)
-                    text.Append(Environment.NewLine + "  ").AppendColorCoded(DiscoveryProbabilityCalculator.BaseProbabilityVassalOrMaster * 100, percentage: "%")
+                    text.Append(Environment.NewLine + "  ").AppendColorCoded(DiscoveryProbabilityCalculator.BaseProbabilityVassalOrMaster * 100, suffix: "%")
                         .Append("<indent=12em>").Append("Base Probability (Direct Vassal)").Append("</indent>");
             }
             else if (this.CoreDom.Traversal.IsMaster(house, plan.Fleet.FleetLeadingHouse))
             {
                 result += DiscoveryProbabilityCalculator.BaseProbabilityVassalOrMaster;
                 if (text != null)
-                    text.Append(Environment.NewLine + "  ").AppendColorCoded(DiscoveryProbabilityCalculator.BaseProbabilityVassalOrMaster * 100, percentage: "%")
+                    text.Append(Environment.NewLine + "  ").AppendColorCoded(DiscoveryProbabilityCalculator.BaseProbabilityVassalOrMaster * 100, suffix: "%")
                         .Append("<indent=12em>").Append("Base Probability (Master)").Append("</indent>");
             }
             else
@@ -109,12 +109,12 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Buildup.Surprise
                     // This check only changes the label shown in the text.
                     if (this.CoreDom.Traversal.IsDirectOrIndirectMaster(plan.Fleet.FleetLeadingHouse, house))
                     {
-                        text.Append(Environment.NewLine + "  ").AppendColorCoded(DiscoveryProbabilityCalculator.BaseProbabilityOther * 100, percentage: "%")
+                        text.Append(Environment.NewLine + "  ").AppendColorCoded(DiscoveryProbabilityCalculator.BaseProbabilityOther * 100, suffix: "%")
                             .Append("<indent=12em>").Append("Base Probability (Indirect Vassal)").Append("</indent>");
                     }
                     else
                     {
-                        text.Append(Environment.NewLine + "  ").AppendColorCoded(DiscoveryProbabilityCalculator.BaseProbabilityOther * 100, percentage: "%")
+                        text.Append(Environment.NewLine + "  ").AppendColorCoded(DiscoveryProbabilityCalculator.BaseProbabilityOther * 100, suffix: "%")
                             .Append("<indent=12em>").Append("Base Probability (Foreign House)").Append("</indent>");
                     }
                 }
@@ -148,7 +148,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Buildup.Surprise
                 result += fleetSizePenalty;
                 if (text != null)
                 {
-                    text.Append(Environment.NewLine + "  ").AppendColorCoded(fleetSizePenalty * 100, percentage: "%").Append("<indent=12em>").Append("Hosted Guests").Append("</indent>");
+                    text.Append(Environment.NewLine + "  ").AppendColorCoded(fleetSizePenalty * 100, suffix: "%").Append("<indent=12em>").Append("Hosted Guests").Append("</indent>");
                 }
             }
             return result;
@@ -170,7 +170,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Buildup.Surprise
                 result += fleetSizePenalty;
                 if (text != null)
                 {
-                    text.Append(Environment.NewLine + "  ").AppendColorCoded(fleetSizePenalty * 100, percentage: "%").Append("<indent=12em>").Append("Fleet Size").Append("</indent>");
+                    text.Append(Environment.NewLine + "  ").AppendColorCoded(fleetSizePenalty * 100, suffix: "%").Append("<indent=12em>").Append("Fleet Size").Append("</indent>");
                 }
             }
             return result;
@@ -196,7 +196,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Buildup.Surprise
                     result += DiscoveryProbabilityCalculator.DiplomatProbability;
                     if (text != null)
                     {
-                        text.Append(Environment.NewLine + "  ").AppendColorCodedSigned(DiscoveryProbabilityCalculator.DiplomatProbability * 100, percentage: "%")
+                        text.Append(Environment.NewLine + "  ").AppendColorCodedSigned(DiscoveryProbabilityCalculator.DiplomatProbability * 100, suffix: "%")
                             .Append("<indent=12em>").Append(currentMaster, " has diplomat here").Append("</indent>");
                     }
                 }

@@ -39,7 +39,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core.Creator.Derivations
             }            
         }
 
-        protected override string GetLogicalMultiplesScriptPrefixRevised()
+        protected override string GetLogicalMultiplesScriptPrefix()
         {
             return Parameters.GetString("Prediction.Derivation.AccessibleSystemsOf", true, null);
         }

@@ -15,7 +15,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core.Creator.Derivations
             AddDerived(character.GetHomeSystem());
         }
 
-        protected override string GetLogicalMultiplesScriptPrefixRevised()
+        protected override string GetLogicalMultiplesScriptPrefix()
         {
             return Parameters.GetString("Prediction.Derivation.HomeSystemOfCharacter", true, null);
         }

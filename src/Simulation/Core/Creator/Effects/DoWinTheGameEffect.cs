@@ -13,7 +13,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core.Creator.Effects
             Game.Galaxy.Get<VictoryTracker>().WinTheGame();
         }
 
-        public override string GetDescriptionScriptRevised()
+        public override string GetDescriptionScript()
         {
             return Parameters.GetString("Prediction.Effect.DoWinTheGame", true, null);
         }

@@ -1,6 +1,7 @@
 using System;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context;
 using Telmetra.StarDynasties.Engine.Creator.Story.Effects;
+using Telmetra.StarDynasties.Engine.Creator.Story;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Core.Creator.Effects {
     /// <summary>

@@ -38,9 +38,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core.Creator.Filters
             return CoreDom.Traversal.IsAccessible(OtherLink.Get(), starSystem, Exclude.GetSelectedItem());
         }
 
-        public override string GetDescriptionScriptRevised()
+        public override string GetDescriptionScript()
         {
-            return Parameters.Format("Prediction.Filter.IsAccessibleTo", "Other", OtherLink.GetDescriptionScriptRevised());
+            return Parameters.Format("Prediction.Filter.IsAccessibleTo", "Other", OtherLink.GetDescriptionScript());
         }
     }
 }

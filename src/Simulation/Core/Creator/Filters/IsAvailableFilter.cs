@@ -29,7 +29,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core.Creator.Filters
             return CoreDom.IsAvailable(character);
         }
 
-        public override string GetDescriptionScriptRevised()
+        public override string GetDescriptionScript()
         {
             return Parameters.GetString("Prediction.Filter.IsAvailable", true, null);
         }

@@ -13,9 +13,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core.Creator.Filters
             return other != null && other.Location == starSystem;
         }
 
-        public override string GetDescriptionScriptRevised()
+        public override string GetDescriptionScript()
         {
-            return Parameters.Format("Prediction.Filter.IsCurrentLocationOf", "Other", OtherLink.GetDescriptionScriptRevised());
+            return Parameters.Format("Prediction.Filter.IsCurrentLocationOf", "Other", OtherLink.GetDescriptionScript());
         }
     }
 }

@@ -11,9 +11,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core.Creator.Filters
             return OtherLink.Get().GetHomeSystem() == starSystem;
         }
 
-        public override string GetDescriptionScriptRevised()
+        public override string GetDescriptionScript()
         {
-            return Parameters.Format("Prediction.Filter.IsHomeSystemOf", "Other", OtherLink.GetDescriptionScriptRevised());
+            return Parameters.Format("Prediction.Filter.IsHomeSystemOf", "Other", OtherLink.GetDescriptionScript());
         }
     }
 }

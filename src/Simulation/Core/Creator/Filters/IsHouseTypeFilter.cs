@@ -24,7 +24,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core.Creator.Filters
             return house.GetHouseType() == (Engine.HouseType)type;
         }
 
-        public override string GetDescriptionScriptRevised()
+        public override string GetDescriptionScript()
         {
             return House.Translate((Engine.HouseType)HouseType.GetSelectedItem());
         }

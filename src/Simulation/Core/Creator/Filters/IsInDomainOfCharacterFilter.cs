@@ -24,9 +24,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core.Creator.Filters
             return other != null && other.IsHead() && CoreDom.Traversal.IsMemberOfDomainOf(other.House, starSystem);
         }
 
-        public override string GetDescriptionScriptRevised()
+        public override string GetDescriptionScript()
         {
-            return Parameters.Format("Prediction.Filter.IsInDomainOf", "Other", OtherLink.GetDescriptionScriptRevised());
+            return Parameters.Format("Prediction.Filter.IsInDomainOf", "Other", OtherLink.GetDescriptionScript());
         }
     }
 }

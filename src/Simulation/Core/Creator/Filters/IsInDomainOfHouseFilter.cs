@@ -23,9 +23,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core.Creator.Filters
             return other != null && CoreDom.Traversal.IsMemberOfDomainOf(other, starSystem);
         }
 
-        public override string GetDescriptionScriptRevised()
+        public override string GetDescriptionScript()
         {
-            return Parameters.Format("Prediction.Filter.IsInDomainOf", "Other", OtherLink.GetDescriptionScriptRevised());
+            return Parameters.Format("Prediction.Filter.IsInDomainOf", "Other", OtherLink.GetDescriptionScript());
         }
     }
 }

@@ -1,4 +1,5 @@
 using Telmetra.StarDynasties.Engine.Creator.Story.Filter;
+using Telmetra.StarDynasties.Engine.Creator.Story;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Core.Creator.Filters {
     /// <summary>

@@ -23,9 +23,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core.Creator.Filters
             return CoreDom.Traversal.AreMembersOfSameDomain(starSystem, other);
         }
 
-        public override string GetDescriptionScriptRevised()
+        public override string GetDescriptionScript()
         {
-            return Parameters.Format("Prediction.Filter.IsMemberOfSameDomainAs", "Other", OtherLink.GetDescriptionScriptRevised());
+            return Parameters.Format("Prediction.Filter.IsMemberOfSameDomainAs", "Other", OtherLink.GetDescriptionScript());
         }
     }
 }

@@ -18,9 +18,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core.Creator.Filters
             return other != null && (other.Father == character || other.Mother == character);
         }
 
-        public override string GetDescriptionScriptRevised()
+        public override string GetDescriptionScript()
         {
-            return Parameters.Format("Prediction.Filter.IsParentOf", "Other", OtherLink.GetDescriptionScriptRevised());
+            return Parameters.Format("Prediction.Filter.IsParentOf", "Other", OtherLink.GetDescriptionScript());
         }
     }
 }

@@ -26,9 +26,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core.Creator.Filters
             return false;
         }
 
-        public override string GetDescriptionScriptRevised()
+        public override string GetDescriptionScript()
         {
-            return Parameters.Format("Prediction.Filter.IsResidentOf", "Other", OtherLink.GetDescriptionScriptRevised());
+            return Parameters.Format("Prediction.Filter.IsResidentOf", "Other", OtherLink.GetDescriptionScript());
         }
     }
 }

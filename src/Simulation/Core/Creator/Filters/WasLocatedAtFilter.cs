@@ -1,5 +1,6 @@
 using System;
 using Telmetra.StarDynasties.Engine.Creator.Story.Filter;
+using Telmetra.StarDynasties.Engine.Creator.Story;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Core.Creator.Filters {
     /// <summary>

@@ -54,7 +54,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations.Creator.Effects
             }
         }
 
-        public override string GetDescriptionScriptRevised()
+        public override string GetDescriptionScript()
         {
             InstallationBlueprintElement blueprint = InstallationsDom.Blueprints.GetBlueprint(InstallationBlueprintIDNode.GetValue());
 
@@ -70,7 +70,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations.Creator.Effects
                     // at that index.
                     return Parameters.Format("Prediction.Effect.AddInstallation",
                         "Installation", blueprint.InstallationName,
-                        "StarSystemList", StarSystemListLink.GetDescriptionScriptRevised(),
+                        "StarSystemList", StarSystemListLink.GetDescriptionScript(),
                         "Effects", PredictionTextHelper.Indent(blueprint.GetEffectsDescriptionShort(starSystems[0], true).ToString()));
                 }
             }

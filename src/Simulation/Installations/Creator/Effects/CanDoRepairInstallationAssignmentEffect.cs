@@ -54,13 +54,13 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations.Creator.Effects
             return null;
         }
 
-        public override string GetDescriptionScriptRevised()
+        public override string GetDescriptionScript()
         {
             InstallationBlueprintElement blueprint = InstallationsDom.Blueprints.GetBlueprint(IDNode.GetValue());
 
             if (blueprint != null)
             {
-                return Parameters.Format("Prediction.Effect.CanDoRepairInstallationAssignment", "Installation", blueprint.InstallationName, "Target", TargetLink.GetDescriptionScriptRevised());
+                return Parameters.Format("Prediction.Effect.CanDoRepairInstallationAssignment", "Installation", blueprint.InstallationName, "Target", TargetLink.GetDescriptionScript());
             }
             else
             {

@@ -59,14 +59,14 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations.Creator.Effects
             }
         }
 
-        public override string GetDescriptionScriptRevised()
+        public override string GetDescriptionScript()
         {
             InstallationBlueprintElement blueprint = InstallationsDom.Blueprints.GetBlueprint(InstallationBlueprintIDNode.GetValue());
 
             if (blueprint != null)
                 return Parameters.Format("Prediction.Effect.DoInstallationAbandon",
                     "Installation", blueprint.InstallationName,
-                    "StarSystemList", StarSystemListLink.GetDescriptionScriptRevised());
+                    "StarSystemList", StarSystemListLink.GetDescriptionScript());
 
             return null;
         }

@@ -53,7 +53,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations.Creator.Effects
             }
         }
 
-        public override string GetDescriptionScriptRevised()
+        public override string GetDescriptionScript()
         {
             // Null when the ID matches no blueprint, leaving the effect undescribed.
             InstallationBlueprintElement blueprint = InstallationsDom.Blueprints.GetBlueprint(InstallationBlueprintIDNode.GetValue());
@@ -61,7 +61,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations.Creator.Effects
             if (blueprint != null)
                 return Parameters.Format("Prediction.Effect.DoInstallationRepair",
                     "Installation", blueprint.InstallationName,
-                    "StarSystemList", StarSystemListLink.GetDescriptionScriptRevised());
+                    "StarSystemList", StarSystemListLink.GetDescriptionScript());
                 
             return null;
         }

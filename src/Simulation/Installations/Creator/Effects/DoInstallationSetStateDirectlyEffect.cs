@@ -69,7 +69,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations.Creator.Effects
             }
         }
 
-        public override string GetDescriptionScriptRevised()
+        public override string GetDescriptionScript()
         {
             InstallationBlueprintElement blueprint = InstallationsDom.Blueprints.GetBlueprint(InstallationBlueprintIDNode.GetValue());
 
@@ -82,11 +82,11 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations.Creator.Effects
                     case State.Functional:
                         return Parameters.Format("Prediction.Effect.DoInstallationRepair",
                             "Installation", blueprint.InstallationName,
-                            "StarSystemList", StarSystemListLink.GetDescriptionScriptRevised());
+                            "StarSystemList", StarSystemListLink.GetDescriptionScript());
                     case State.InDisrepair:
                         return Parameters.Format("Prediction.Effect.DoInstallationAbandon",
                             "Installation", blueprint.InstallationName,
-                            "StarSystemList", StarSystemListLink.GetDescriptionScriptRevised());
+                            "StarSystemList", StarSystemListLink.GetDescriptionScript());
                 }
             }
             // Reached for an unknown blueprint or an unhandled state.

@@ -51,14 +51,14 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations.Creator.Effects
             return null;
         }
 
-        protected override string GetDescriptionScriptValidatedRevised()
+        protected override string GetDescriptionScriptValidated()
         {
             // Text is built only for a known blueprint; an unknown ID returns null.
             InstallationBlueprintElement blueprint = InstallationsDom.Blueprints.GetBlueprint(IDNode.GetValue());
 
             if (blueprint != null)
             {
-                return Parameters.Format("Prediction.Effect.DoImproveRelationsAssignment", "Assignee", AssigneeLink.GetDescriptionScriptRevised(), "Installation", blueprint.InstallationName, "Target", TargetLink.GetDescriptionScriptRevised());
+                return Parameters.Format("Prediction.Effect.DoImproveRelationsAssignment", "Assignee", AssigneeLink.GetDescriptionScript(), "Installation", blueprint.InstallationName, "Target", TargetLink.GetDescriptionScript());
             }
             else
             {

@@ -50,7 +50,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations.Creator.Effects
             }
         }
 
-        public override string GetDescriptionScriptRevised()
+        public override string GetDescriptionScript()
         {
             // Null when the ID matches no blueprint.
             InstallationBlueprintElement blueprint = InstallationsDom.Blueprints.GetBlueprint(InstallationBlueprintIDNode.GetValue());
@@ -58,7 +58,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations.Creator.Effects
             if (blueprint != null)
                 return Parameters.Format("Prediction.Effect.RemoveInstallation",
                     "Installation", blueprint.InstallationName,
-                    "StarSystemList", StarSystemListLink.GetDescriptionScriptRevised());
+                    "StarSystemList", StarSystemListLink.GetDescriptionScript());
                 
             return null;
         }

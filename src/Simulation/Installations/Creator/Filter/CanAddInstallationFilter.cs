@@ -37,7 +37,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations.Creator.Filter
             return installations != null && installations.CanAddInstallation(InstallationBlueprintIDNode.GetValue());
         }
 
-        public override string GetDescriptionScriptRevised()
+        public override string GetDescriptionScript()
         {
             InstallationBlueprintElement blueprint = InstallationsDom.Blueprints.GetBlueprint(InstallationBlueprintIDNode.GetValue());
             if (blueprint != null)

@@ -43,7 +43,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations.Creator.Filter
             return false;
         }
 
-        public override string GetDescriptionScriptRevised()
+        public override string GetDescriptionScript()
         {
             InstallationBlueprintElement blueprint = InstallationsDom.Blueprints.GetBlueprint(InstallationBlueprintIDNode.GetValue());
             if (blueprint != null)

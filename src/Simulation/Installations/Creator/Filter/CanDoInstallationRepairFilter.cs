@@ -39,7 +39,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations.Creator.Filter
             return false;
         }
 
-        public override string GetDescriptionScriptRevised()
+        public override string GetDescriptionScript()
         {
             // Description is null when the ID matches no blueprint, so an unset ID shows no text.
             var blueprint = InstallationsDom.Blueprints.GetBlueprint(InstallationBlueprintIDNode.GetValue());

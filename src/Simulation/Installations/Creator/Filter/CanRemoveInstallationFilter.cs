@@ -39,7 +39,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations.Creator.Filter
             return false;
         }
 
-        public override string GetDescriptionScriptRevised()
+        public override string GetDescriptionScript()
         {
             // Returns null when the ID names no blueprint, so the editor shows nothing for a bad
             // ID.

@@ -8,6 +8,7 @@ using Telmetra.StarDynasties.Engine.Simulation.Relationships.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Traits.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Traits.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Kinship.AI;
+using Telmetra.StarDynasties.Engine.Simulation.Morality.Charging.Actions;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Morality.Charging.AI
 {
@@ -73,7 +74,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality.Charging.AI
                 // otherwise the escalate/delegate curve tops out at 50; the remaining factors
                 // scale by honour, kinship, approval of the judge and crime seriousness, where
                 // strength 0 maps to 1 and 2 or more to 0.01.
-                base.Utility = new ProbFromMTTH(1.0f,
+                base.Utility = new Heuristics.ProbFromMTTH(1.0f,
                     new IfThenElse((c) => (float)c["ChargeStrength"] == 0,
                         new ThreePointMapClamp("Considering to charge against a personal crime", new AdjApprovalTo(game, "Actor", "TargetCharacter"), -1.0f, 0.0f, 1f, 1f, 5.0f, 1000f),                            
                         new ThreePointMapClamp("Considering to escalate / delegate a charge", new AdjApprovalTo(game, "Actor", "TargetCharacter"), -1.0f, 0.0f, 1f, 1f, 5.0f, 50f)),

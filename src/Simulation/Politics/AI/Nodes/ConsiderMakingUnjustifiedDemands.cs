@@ -133,7 +133,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.AI.Nodes
                         ),
                         new LinearMap
                         (
-                            new FactorPoliticalComfortHeuristic(Game, new AdjMoralStrength(Game, claims.PressClaimDemand.DemandCrime, "Actor", "TargetFaction"), minPressureVal: 0.2f, maxPressureVal: 0.6f, minPressureApproval: 3, maxPressureApproval: 1, maxPressure: 0.25f),
+                            new FactorPoliticalComfortHeuristic(Game, new AdjMoralStrength(Game, claims.PressClaimDemand.DemandCrime, "Actor", "TargetFaction"), midComfort: 0.2f, maxComfort: 0.6f, impactAtMin: 3, impactAtMid: 1, impactAtMax: 0.25f),
                             -1, 0,
                             0, -1
                         ),
@@ -224,7 +224,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.AI.Nodes
                                 ),
                                 new ThreePointMapClamp
                                 (
-                                    new PWCWorstOwnSystemFromTarget("TargetFaction"),
+                                    new PWCWorstOwnSystemFromTarget("TargetFaction", true),
                                     0, .67f, 1,
                                     0, 0, 3.5f
                                 ),

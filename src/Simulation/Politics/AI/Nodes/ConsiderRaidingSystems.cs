@@ -109,7 +109,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.AI.Nodes
                     });
                 // Product of the two factors: e.g. same faction with loot level 3 scores 30, while
                 // any other faction scores 0 whatever its loot.
-                this.Utility = new Prod(greedCalc, weaknessCalc);
+                this.Utility = new Multiply(greedCalc, weaknessCalc);
             }
         }
     }

@@ -72,7 +72,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.AI.Nodes
 						new Heuristics.ProbFromMTTH(1f,
 							new Power(
 								new Sum(
-									new[]
+									new ICalculationNode[]
 									{
 										new ThreePointMapClamp(new PoliticalStanceCalc(this.Game, "Actor", "TargetLeague"), -1f, -0.35f, 1f, 0f, 1f, 2.5f),
 										new ThreePointMapClamp(new FactorPoliticalComfortHeuristic(this.Game, new AdjMoralStrength(game, pol.ChangeFactionAllegiance.ChangedAllegianceAcceptedCrime, "Actor", "TargetLeague"), "Actor", null, -0.2f, 0.2f, 0.6f, 3, 1, 0.25f), -11, -1, 0f, 6f, 1f, 0),

@@ -11,6 +11,7 @@ using Telmetra.StarDynasties.Engine.RevisedTutorial;
 using Telmetra.StarDynasties.Engine.Simulation;
 using Telmetra.StarDynasties.Engine.SocialRank;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
+using Telmetra.StarDynasties.Engine.Actions;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Negotiation.Negotiables
 {
@@ -186,12 +187,12 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Negotiation.Negotiab
 
 			if ( targetCharacter.IsLeader ( ) )
 			{
-				if ( PoliticsDom.DeposeLeader.CanDeposeLeader ( actor , targetCharacter.GetFaction ( ) ) == BasicAttemptResult.Yes )
+				if ( PoliticsDom.DeposeLeader.CanDeposeLeader ( actor , targetCharacter.GetFaction ( ) , null ) == VisibleValidity.Valid )
 				{
 					negotiableList.Add ( DeposeRulerOrLeaderNegotiable.Get ( Game , actor , targetCharacter ) ) ;
 				}
 			}
-			else if ( PoliticsDom.DeposeRuler.CanDeposeRuler ( actor , targetCharacter.GetHomeSystem ( ) ) == BasicAttemptResult.Yes )
+			else if ( PoliticsDom.DeposeRuler.CanDeposeRuler ( actor , targetCharacter.GetHomeSystem ( ) , null ) == VisibleValidity.Valid )
 			{
 				negotiableList.Add ( DeposeRulerOrLeaderNegotiable.Get ( Game , actor , targetCharacter ) ) ;
 			}

@@ -13,6 +13,7 @@ using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Morality;
 using Telmetra.StarDynasties.Engine.RevisedTutorial;
 using Telmetra.StarDynasties.Engine.SocialRank;
+using Telmetra.StarDynasties.Engine.Actions;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Negotiation.Negotiables
 {
@@ -70,7 +71,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Negotiation.Negotiab
             // factions can add up to N entries.
             for (int i = 0; i < actorLeague.FactionList.Count; i++)
             {
-                if (PoliticsDom.GiveVassal.CanGiveAwayTo(actor, actorLeague.FactionList[i], targetFaction, null, true) != ChangeFactionAllegianceReason.OK)
+                if (PoliticsDom.GiveVassal.CanGiveAwayTo(actor, actorLeague.FactionList[i], targetFaction, null, true) != VisibleValidity.Valid)
                     continue;
 
                 negotiableList.Add(GiveVassalNegotiable.Get(Game, actor, targetCharacter, negType, actorLeague.FactionList[i]));
@@ -126,7 +127,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Negotiation.Negotiab
                 var faction2 = Game.PlayerCharacter.GetFaction();
 
                 // Ask this faction's archon to hand it over to the player's faction
-                if (PoliticsDom.GiveVassal.CanGiveAwayTo(target, faction, faction2, null, false) != ChangeFactionAllegianceReason.OK)
+                if (PoliticsDom.GiveVassal.CanGiveAwayTo(target, faction, faction2, null, false) != VisibleValidity.Valid)
                     return;
 
                 requestList.Add(GiveVassalNegotiable.Get(Game, target, Game.PlayerCharacter, NegotiableType.Request, faction));
@@ -139,7 +140,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Negotiation.Negotiab
 
                 foreach (var childFaction in childFactionList)
                 {
-                    if(PoliticsDom.GiveVassal.CanGiveAwayTo(Game.PlayerCharacter, faction, childFaction, null, false) != ChangeFactionAllegianceReason.OK)
+                    if(PoliticsDom.GiveVassal.CanGiveAwayTo(Game.PlayerCharacter, faction, childFaction, null, false) != VisibleValidity.Valid)
                         continue;
 
                     requestList.Add(GiveVassalNegotiable.Get(Game, Game.PlayerCharacter, childFaction.GetCurrentLeader(), NegotiableType.Offer, faction));

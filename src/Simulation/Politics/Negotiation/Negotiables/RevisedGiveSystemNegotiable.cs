@@ -21,6 +21,7 @@ using Telmetra.StarDynasties.Engine.Persistence;
 using Telmetra.StarDynasties.Engine.RevisedTutorial;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Actions ;
 using Telmetra.StarDynasties.Engine.Text;
+using Telmetra.StarDynasties.Engine.Actions;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Negotiation.Negotiables
 {
@@ -297,7 +298,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Negotiation.Negotiab
 				actor.GetLeague ( ) != null && actor.GetLeague ( ) == targetCharacter.GetLeague ( ) ||
 				actor.IsPlayerCharacter ( ) || targetCharacter.IsPlayerCharacter ( ) && negType != NegotiableType.Offer && negType != NegotiableType.FavourRequest )
 			{
-				if ( PoliticsDom.GiveSystem.CanGive ( actor ) == BasicAttemptResult.Yes && targetCharacter.IsLeader ( ) && targetCharacter.IsCurrent ( ) &&
+				if ( PoliticsDom.GiveSystem.CanGive ( actor , null ) == VisibleValidity.Valid && targetCharacter.IsLeader ( ) && targetCharacter.IsCurrent ( ) &&
 					( negType != NegotiableType.FavourRequest || MoralityDom.GetStrengthOfFavoursThatCanBeCalledInBy ( targetCharacter , actor ) >= 2 ) )
 				{
 					Faction actorFaction = actor.GetFaction ( ) ;
@@ -308,7 +309,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Negotiation.Negotiab
 					for ( int i = 0 ; i < actorFaction.SystemList.Count ; i++ )
 					{
 						var starSystem = actorFaction.SystemList [ i ] ;
-						if ( PoliticsDom.GiveSystem.CanGive ( actor , starSystem , targetFaction , null , true ) == BasicAttemptResult.Yes )
+						if ( PoliticsDom.GiveSystem.CanGive ( actor , starSystem , targetFaction , null , true ) == VisibleValidity.Valid )
 						{
 							actList.Add ( RevisedGiveSystemNegotiable.Get ( Game , actor , targetCharacter , negType , starSystem ) ) ;
 						}
@@ -344,7 +345,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Negotiation.Negotiab
 				// the player's own system, it is offered to each valid target faction.
 				if ( owner != Game.PlayerCharacter )
 				{
-					if ( PoliticsDom.GiveSystem.CanGive ( owner , system , Game.PlayerCharacter.GetFaction ( ) , null , false ) == BasicAttemptResult.Yes )
+					if ( PoliticsDom.GiveSystem.CanGive ( owner , system , Game.PlayerCharacter.GetFaction ( ) , null , false ) == VisibleValidity.Valid )
 					{
 						openerList.Add ( RevisedGiveSystemNegotiable.Get ( Game , owner , Game.PlayerCharacter , NegotiableType.Request , system ) ) ;
 					}
@@ -353,7 +354,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Negotiation.Negotiab
 				{
 					foreach ( Faction faction in PoliticsDom.GiveSystem.GetValidTargets ( system ) )
 					{
-						if ( PoliticsDom.GiveSystem.CanGive ( Game.PlayerCharacter , system , faction , null , false ) == BasicAttemptResult.Yes )
+						if ( PoliticsDom.GiveSystem.CanGive ( Game.PlayerCharacter , system , faction , null , false ) == VisibleValidity.Valid )
 						{
 							openerList.Add ( RevisedGiveSystemNegotiable.Get ( Game , Game.PlayerCharacter , faction.GetCurrentLeader ( ) , NegotiableType.Offer , system ) ) ;
 						}

@@ -16,6 +16,7 @@ using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Negotiation;
 using Telmetra.StarDynasties.Engine.RevisedTutorial;
 using Telmetra.StarDynasties.Engine.Data.Entities;
+using Telmetra.StarDynasties.Engine.Actions;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Negotiation.Negotiables {
 	/// <summary>
@@ -169,7 +170,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Negotiation.Negotiab
 			// Only a current leader of a faction can receive a surrender, and the action must
 			// report Valid for that faction.
 			if (targetCharacter.IsCurrent() && targetCharacter.IsLeader())
-				if(PoliticsDom.SurrenderFaction.CanOffer(actor, targetCharacter.GetFaction()) == ActionValidity.Valid) {
+				if(PoliticsDom.SurrenderFaction.CanOffer(actor, targetCharacter.GetFaction(), null) == VisibleValidity.Valid) {
 					actList.Add(SurrenderFactionNegotiable.Get(this.Game, actor, targetCharacter, negType));
 				}
 		}

@@ -18,6 +18,7 @@ using Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Negotiation;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Evaluator;
 using Telmetra.StarDynasties.Engine.RevisedTutorial;
+using Telmetra.StarDynasties.Engine.Actions;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Negotiation.Negotiables {
     /// <summary>
@@ -162,7 +163,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Negotiation.Negotiab
             NegotiableType negType,
             IList<Negotiable> actList) {
             if (targetCharacter.IsCurrent() && targetCharacter.IsLeader())
-                if (PoliticsDom.OfferVassalage.CanOffer(actor, targetCharacter.GetFaction(), (LazyText)null) == ActionValidity.Valid) {
+                if (PoliticsDom.OfferVassalage.CanOffer(actor, targetCharacter.GetFaction(), (LazyText)null) == VisibleValidity.Valid) {
                     actList.Add(VassalageNegotiable.Get(this.Game, actor, targetCharacter, negType));
                 }
         }

@@ -19,7 +19,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.SystemRebellion.Crea
 			return compo != null ? compo.Unrest : 0;
 		}
 
-		public override string GetDescriptionScriptRevised()
+		public override string GetDescriptionScript()
 		{
 			return Parameters.GetString("Prediction.Property.PopulationUnrest");
 		}

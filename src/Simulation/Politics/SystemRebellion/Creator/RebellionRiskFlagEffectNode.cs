@@ -19,8 +19,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.SystemRebellion.Crea
       AddFixedChild(
         RiskSummary = new(
           size: StringPropertySize.Small,
-          isMultiLine: false,
-          nameKey: "Risk Summary"
+          canBeEmpty: false,
+          name: "Risk Summary"
         )
       );
       RiskSummary.Serialization.IdentifierName = "Summary";
@@ -29,8 +29,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.SystemRebellion.Crea
       AddFixedChild(
         RiskDescription = new(
           size: StringPropertySize.Medium,
-          isMultiLine: true,
-          nameKey: "Risk Tooltip"
+          canBeEmpty: false,
+          name: "Risk Tooltip"
         )
       );
       RiskDescription.Serialization.IdentifierName = "Description";

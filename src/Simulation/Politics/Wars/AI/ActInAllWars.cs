@@ -11,6 +11,7 @@ using Telmetra.StarDynasties.Engine.Simulation.Politics.AI.Calculations;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Components;
 using Telmetra.StarDynasties.Engine.Simulation.Traits.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Traits.Core;
+using Telmetra.StarDynasties.Engine.Simulation.Core;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.AI
 {
@@ -162,7 +163,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.AI
                                 Morality.UnjustifiedAnnexationCrime.IsUnjustified(
                                     c.GetCharacter("Actor"), c.GetStarSystem("StarSystem"),
                                     c.GetFaction("Actor"), c.GetFaction("StarSystem")) ? 1f : 0f), 0f, 0f, 1f, 0.8f)
-                            , new CanPayCost(game.Domains.Get<Simulation.Morality.Domain>().Entity.CreateMoralAct(
+                            , new CanPayCost(game.Domains.Get<Simulation.Morality.MoralityDom>().Entity.CreateMoralAct(
                             "InvadingSystem")), new LinearMapClamp(
                                 new GetValueCalc("ActionPoints",
                                     c => c.GetCharacter("Actor").ActionPoints),
@@ -177,7 +178,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.AI
                                          // map; other factions use their own map.
                                          Combat.Components.CombatMap combatMap = otherFaction.IsMasterFaction()
                                          ? (Combat.Components.CombatMap)otherFaction.League.Get<Combat.Components.LeagueCombatMap>()
-                                         : otherFaction.Get<FactionCombatMap>();
+                                         : otherFaction.Get<Combat.Components.FactionCombatMap>();
                                          var upcomingAttack = combatMap.GetAttack(system);
                                          var otherFleets = upcomingAttack.FleetHouses;
 

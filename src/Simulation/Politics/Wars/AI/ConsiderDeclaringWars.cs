@@ -15,6 +15,7 @@ using Telmetra.StarDynasties.Engine.Politics.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Morality.AI;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Morality;
 using Telmetra.StarDynasties.Engine.Simulation.Morality.Charging.AI;
+using Telmetra.StarDynasties.Engine.Simulation.Core;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.AI
 {
@@ -58,7 +59,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.AI
         private class DeclareSpecificWar : ActionIfPossibleNode
         {
             public DeclareSpecificWar(Game game)
-                : base(game, c => new Politics.Wars.Actions.DeclareWarAction(game, c.GetCharacter("Actor"), c.GetFaction("TargetLeader")))
+                : base(game, c => new DeclareWarAction(game, c.GetCharacter("Actor"), c.GetFaction("TargetLeader")))
             {
                 // The summed factors are raised to the 5th power and turned into a per-check
                 // chance from a mean time to happen between 4 and 250.
@@ -91,8 +92,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.AI
                                 , new ConstantValue(10f)
                             ) 
                         )
-                    ))
-                    , new ConstantValue(5f)
+                    )
+                    , new ConstantValue(5f))
                 );
             }
         }

@@ -1,5 +1,12 @@
 using System.Collections.Generic;
 using System.Linq;
+using Telmetra.StarDynasties.Engine.Actions;
+using Telmetra.StarDynasties.Engine.Claims;
+using Telmetra.StarDynasties.Engine.Evaluator;
+using Telmetra.StarDynasties.Engine.Simulation.Claims;
+using Telmetra.StarDynasties.Engine.Simulation.Core;
+using Telmetra.StarDynasties.Engine.Simulation.Morality;
+using Telmetra.StarDynasties.Engine.Text;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Scripts
 {
@@ -258,7 +265,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Scripts
 
                 return VisibleValidity.Valid;
         }
-        private readonly AI.CalculationTree.ICalculationNode AcceptClaimDemandWeight = new AI.CalculationTree.ConstantValue(1f);
+        private readonly Engine.AI.CalculationTree.ICalculationNode AcceptClaimDemandWeight = new Engine.AI.CalculationTree.ConstantValue(1f);
 
         /// <summary>
         /// Starts a war between the two factions. If threatenedOutcomes is supplied, those outcomes

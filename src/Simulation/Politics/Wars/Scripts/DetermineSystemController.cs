@@ -1,6 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Telmetra.StarDynasties.Engine.Evaluator;
+using Telmetra.StarDynasties.Engine.Simulation.Core;
+using Telmetra.StarDynasties.Engine.Simulation.Morality;
+using Telmetra.StarDynasties.Engine.Simulation.SocialStatus;
+using Telmetra.StarDynasties.Engine.Utility;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Scripts
 {
@@ -16,7 +21,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Scripts
         private readonly CoreDom CoreDom;
         private readonly SocialStatusDom SocialStatusDom;
         private readonly SimpleMoralActFactory RefuseCrime;
-        private readonly List<AI.CalculationTree.ICalculationNode> DecisionWeightList;
+        private readonly List<Engine.AI.CalculationTree.ICalculationNode> DecisionWeightList;
 
         public DetermineSystemController(Game game)
         {
@@ -33,16 +38,16 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Scripts
                 );
             // Index 0 holds the factor sum whose lowest factor is later read to explain a refusal,
             // so it must stay first.
-            DecisionWeightList = new List<AI.CalculationTree.ICalculationNode>()
+            DecisionWeightList = new List<Engine.AI.CalculationTree.ICalculationNode>()
             {
-                new AI.CalculationTree.DecisionFactorSum(Game, new AI.CalculationTree.LinearMapClamp(new Heuristics.RandomBasedOnCharID("Actor"),0f,1f,-0.1f,0.1f), "!SystemConquered.MasterDemand.ApprovalReason", 
-                new AI.CalculationTree.ThreePointMapClamp(new Relationships.AI.AdjApprovalTo(Game, "Actor", "Archon"), -1f, 0f, 1f, -1f, 0f, 0.5f), "!SystemConquered.MasterDemand.KinshipReason",
-                new AI.CalculationTree.LinearMapClamp(new Kinship.AI.AdjKinshipFactor(Game, "Actor", "Archon",false),0f,0.85f,0f,0.25f), "!SystemConquered.MasterDemand.FavoursReason",
-                new AI.CalculationTree.LinearMap(new Engine.Politics.AI.FactorPoliticalComfortHeuristic(Game, new Morality.AI.AdjMoralStrength(Game, RefuseCrime, "Actor", "Archon"),null, null, -0.2f, 0.2f, 0.6f, 3f, 1f, 0.25f), -1f, 0f, 0f, -1f), "!SystemConquered.MasterDemand.MilitaryReason",
-                new AI.CalculationTree.ThreePointMapClamp(new Simulation.Combat.AI.CalcPWC(Game, new Simulation.Military.AI.DomainMilitaryStrength(Game, "Actor", true, false, null),new Simulation.Military.AI.DomainMilitaryStrength(Game, "Archon", true, false, "Actor")),0f, 0.5f, 1f, 1f, 0f, -1f), "!SystemConquered.MasterDemand.ClaimReason",
-                new AI.CalculationTree.IfThenElse((c)=>WarDom.GetWarChampioningClaimRelatedTo(c.GetCharacter("Actor"), c.GetStarSystem("StarSystem")) != null,
-                new AI.CalculationTree.ConstantValue(-0.25f))),
-                new AI.CalculationTree.ConstantValue(0.01f)
+                new Engine.AI.CalculationTree.DecisionFactorSum(Game, new Engine.AI.CalculationTree.LinearMapClamp(new Heuristics.RandomBasedOnCharID("Actor"),0f,1f,-0.1f,0.1f), "!SystemConquered.MasterDemand.ApprovalReason", 
+                new Engine.AI.CalculationTree.ThreePointMapClamp(new Relationships.AI.AdjApprovalTo(Game, "Actor", "Archon"), -1f, 0f, 1f, -1f, 0f, 0.5f), "!SystemConquered.MasterDemand.KinshipReason",
+                new Engine.AI.CalculationTree.LinearMapClamp(new Kinship.AI.AdjKinshipFactor(Game, "Actor", "Archon",false),0f,0.85f,0f,0.25f), "!SystemConquered.MasterDemand.FavoursReason",
+                new Engine.AI.CalculationTree.LinearMap(new Engine.Politics.AI.FactorPoliticalComfortHeuristic(Game, new Simulation.Morality.AI.AdjMoralStrength(Game, RefuseCrime, "Actor", "Archon"),null, null, -0.2f, 0.2f, 0.6f, 3f, 1f, 0.25f), -1f, 0f, 0f, -1f), "!SystemConquered.MasterDemand.MilitaryReason",
+                new Engine.AI.CalculationTree.ThreePointMapClamp(new Simulation.Combat.AI.CalcPWC(Game, new Simulation.Military.AI.DomainMilitaryStrength(Game, "Actor", true, false, null),new Simulation.Military.AI.DomainMilitaryStrength(Game, "Archon", true, false, "Actor")),0f, 0.5f, 1f, 1f, 0f, -1f), "!SystemConquered.MasterDemand.ClaimReason",
+                new Engine.AI.CalculationTree.IfThenElse((c)=>WarDom.GetWarChampioningClaimRelatedTo(c.GetCharacter("Actor"), c.GetStarSystem("StarSystem")) != null,
+                new Engine.AI.CalculationTree.ConstantValue(-0.25f))),
+                new Engine.AI.CalculationTree.ConstantValue(0.01f)
             };
 
         }
@@ -93,7 +98,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Scripts
                             TitleKey = "General.RefuseRequest",
                             SuggestedInfoList = new List<SuggestedInfo>
                             {
-                                new SuggestedInfo(masterLeader, new Type[] { typeof(Morality.JusticePanel), typeof(WarsPanel) })
+                                new SuggestedInfo(masterLeader, new Type[] { typeof(Simulation.Morality.JusticePanel), typeof(WarsPanel) })
                             },
                             MoralActOutcomes = RefuseCrime.GetOutcomes(factionLeader, masterLeader)
                         }));
@@ -150,7 +155,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Scripts
             {
                 // Only a player archon receives the explanation, taken from the most recent
                 // evaluation of the weight sum.
-                update.AddDescription(((AI.CalculationTree.DecisionFactorSum)DecisionWeightList[0]).GetKeyOfLastLowestFactor());
+                update.AddDescription(((Engine.AI.CalculationTree.DecisionFactorSum)DecisionWeightList[0]).GetKeyOfLastLowestFactor());
             }
             update.SetParameter("TargetCharacter", starSystem.GetCurrentArchon());
             EmotionDom.AddEventEmotion(update, "Politics.Wars.SystemConquered.RefusedControl", starSystem.GetLeague().GetArchons(), ResponsibleParty.Solely(defeatedLeader, 1f), 1f);

@@ -22,7 +22,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Scripts
 		private readonly PoliticsDom PoliticsDom;
 		private readonly CoreDom CoreDom;
 		private readonly EmotionDom EmotionDom;
-		private readonly OpinionSys.OpinionDom OpinionDom;
+		private readonly Engine.OpinionSys.OpinionDom OpinionDom;
 		private readonly SocialStatus.SocialStatusDom SocialStatusDom;
 		private readonly DetermineSystemOwner DetermineSystemOwner;
 
@@ -32,7 +32,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Scripts
 			PoliticsDom = Game.Domains.Get<PoliticsDom>();
 			CoreDom = Game.Domains.Get<CoreDom>();
 			EmotionDom = Game.Domains.Get<EmotionDom>();
-			OpinionDom = Game.Domains.Get<OpinionSys.OpinionDom>();
+			OpinionDom = Game.Domains.Get<Engine.OpinionSys.OpinionDom>();
 			SocialStatusDom = Game.Domains.Get<SocialStatus.SocialStatusDom>();
 			DetermineSystemOwner = new DetermineSystemOwner(Game);
 		}

@@ -37,7 +37,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Scripts
 			OfferPeaceDecisionWeights = new List<ICalculationNode>{
 				new DecisionFactorSum(
 					Game,
-					new LinearMapClamp(new RandomBasedOnCharID("Actor"), 0f, 1f, -0.1f, 0.1f), "!Wars.OfferPeace.StrengthReason",
+					new LinearMapClamp(new Heuristics.RandomBasedOnCharID("Actor"), 0f, 1f, -0.1f, 0.1f), "!Wars.OfferPeace.StrengthReason",
 					new LinearMap(
 						new Power( 1.5f,
 							new CalcPWC(Game,

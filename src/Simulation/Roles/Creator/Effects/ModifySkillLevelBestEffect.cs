@@ -24,7 +24,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.Creator.Effects
             AddFixedChild(Amount = new StoryNumberNode("Amount", defaultValue: 0f, minValue: -1000f, maxValue: +1000f));
         }
 
-        public override void Do(EventUpdate update, Types.Decision decision)
+        public override void Do(EventUpdate update, Decision decision)
         {
             var character = CharacterLink.Get();
 
@@ -58,12 +58,12 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.Creator.Effects
         /// <summary>
         /// Returns null, so no description, until a character is linked.
         /// </summary>
-        public override string GetDescriptionScriptRevised()
+        public override string GetDescriptionScript()
         {
             if (CharacterLink.HasValue)
             {
                 return Parameters.Format("Prediction.Effect.ModifySkillLevelBest",
-                    "Character", CharacterLink.GetDescriptionScriptRevised(),
+                    "Character", CharacterLink.GetDescriptionScript(),
                     "Amount", Amount.GetValue().ToString("n0"));
             }
 

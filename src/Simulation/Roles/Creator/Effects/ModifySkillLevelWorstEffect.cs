@@ -58,12 +58,12 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.Creator.Effects
         /// <summary>
         /// Returns null, so no description, until a character is linked.
         /// </summary>
-        public override string GetDescriptionScriptRevised()
+        public override string GetDescriptionScript()
         {
             if (CharacterLink.HasValue)
             {
                 return Parameters.Format("Prediction.Effect.ModifySkillLevelWorst",
-                    "Character", CharacterLink.GetDescriptionScriptRevised(),
+                    "Character", CharacterLink.GetDescriptionScript(),
                     "Amount", Amount.GetValue().ToString("n0"));
             }
 

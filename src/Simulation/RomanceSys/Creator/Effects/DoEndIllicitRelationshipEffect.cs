@@ -47,9 +47,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.RomanceSys.Creator.Effects
             RomanceDom.EndRomance(endingCharacter, otherCharacter, endingCharacter, true, AllowReplacementEvents.IsChecked);
         }
 
-        public override string GetDescriptionScriptRevised()
+        public override string GetDescriptionScript()
         {
-            return Parameters.Format("Prediction.Effect.DoEndIllicitRelationship", "EndingCharacter", EndingCharacterLink.GetDescriptionScriptRevised(), "OtherCharacter", OtherCharacterLink.GetDescriptionScriptRevised());
+            return Parameters.Format("Prediction.Effect.DoEndIllicitRelationship", "EndingCharacter", EndingCharacterLink.GetDescriptionScript(), "OtherCharacter", OtherCharacterLink.GetDescriptionScript());
         }
     }
 }

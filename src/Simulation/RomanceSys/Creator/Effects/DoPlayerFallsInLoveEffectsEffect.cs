@@ -34,9 +34,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.RomanceSys.Creator.Effects
             }
         }
 
-        public override string GetDescriptionScriptRevised()
+        public override string GetDescriptionScript()
         {
-            return Parameters.Format("Prediction.Effect.DoPlayerFallsInLoveEffects", "Target", TargetCharacterLink.GetDescriptionScriptRevised());
+            return Parameters.Format("Prediction.Effect.DoPlayerFallsInLoveEffects", "Target", TargetCharacterLink.GetDescriptionScript());
         }
     }
 }

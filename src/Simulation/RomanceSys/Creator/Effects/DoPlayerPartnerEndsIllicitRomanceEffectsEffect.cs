@@ -33,9 +33,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.RomanceSys.Creator.Effects
             }
         }
 
-        public override string GetDescriptionScriptRevised()
+        public override string GetDescriptionScript()
         {
-            return Parameters.Format("Prediction.Effect.DoPlayerPartnerEndsIllicitRomanceEffects", "EndingCharacter", EndingCharacterLink.GetDescriptionScriptRevised());
+            return Parameters.Format("Prediction.Effect.DoPlayerPartnerEndsIllicitRomanceEffects", "EndingCharacter", EndingCharacterLink.GetDescriptionScript());
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using Telmetra.StarDynasties.Engine.Creator.Story;
 using Telmetra.StarDynasties.Engine.Creator.Story.Filter;
+using Telmetra.StarDynasties.Engine.RomanceSys;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.RomanceSys.Creator.Filters
 {

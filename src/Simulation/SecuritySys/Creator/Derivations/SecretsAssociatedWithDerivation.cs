@@ -21,7 +21,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.SecuritySys.Creator.Derivatio
             }
         }
 
-        protected override string GetLogicalMultiplesScriptPrefixRevised()
+        protected override string GetLogicalMultiplesScriptPrefix()
         {
             return Parameters.GetString("Prediction.Derivation.SecretsAssociatedWith");
         }

@@ -7,6 +7,7 @@ using Telmetra.StarDynasties.Engine.Creator.Story.Effects;
 using Telmetra.StarDynasties.Engine.Memory.Collections;
 using Telmetra.StarDynasties.Engine.SecuritySys;
 using Telmetra.StarDynasties.Engine.Utility;
+using Telmetra.StarDynasties.Engine.Creator.Story;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.SecuritySys.Creator.Effects
 {

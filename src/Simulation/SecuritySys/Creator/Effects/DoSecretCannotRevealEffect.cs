@@ -52,10 +52,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.SecuritySys.Creator.Effects
         /// Only the character is put into the description text; the secret and the pleased
         /// character are not shown.
         /// </summary>
-        public override string GetDescriptionScriptRevised()
+        public override string GetDescriptionScript()
         {
             return Parameters.Format("Prediction.Effect.DoSecretCannotReveal", 
-               "Character", CharacterLink.GetDescriptionScriptRevised());
+               "Character", CharacterLink.GetDescriptionScript());
         }
     }
 }

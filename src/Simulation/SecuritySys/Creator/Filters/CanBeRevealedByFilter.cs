@@ -1,3 +1,4 @@
+using JetBrains.Annotations;
 using Telmetra.StarDynasties.Engine.Creator.Story.Filter;
 using Telmetra.StarDynasties.Engine.SecuritySys;
 using Telmetra.StarDynasties.Engine.Text.Parsing;
@@ -30,9 +31,9 @@ not be able to reveal it (because e.g. they've already used it in blackmail)";
             return SecurityDom.CanRevealSecret(this.OtherLink.Get(), secret);
         }
 
-        public override string GetDescriptionScriptRevised()
+        public override string GetDescriptionScript()
         {
-            return Parameters.Format("Prediction.Filter.CanBeRevealedBy", "Other", OtherLink.GetDescriptionScriptRevised());
+            return Parameters.Format("Prediction.Filter.CanBeRevealedBy", "Other", OtherLink.GetDescriptionScript());
         }
     }
 }

@@ -1,3 +1,4 @@
+using JetBrains.Annotations;
 using Telmetra.StarDynasties.Engine.Creator.Story;
 using Telmetra.StarDynasties.Engine.Creator.Story.Filter;
 using Telmetra.StarDynasties.Engine.SecuritySys;
@@ -26,7 +27,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.SecuritySys.Creator.Filters
                 == SecretDiscoveryDifficultySelection.GetSelectedItem();
         }
 
-        public override string GetDescriptionScriptRevised()
+        public override string GetDescriptionScript()
         {
             return Parameters.Format(
                 "Prediction.Filter.IsDiscoveryDifficulty",

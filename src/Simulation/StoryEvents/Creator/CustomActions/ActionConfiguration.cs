@@ -42,27 +42,27 @@ namespace Telmetra.StarDynasties.Engine.Simulation.StoryEvents.Creator.CustomAct
 
             AddFixedChild(ActionTitle = new StoryStringNode(
                 size: StringPropertySize.Medium,
-                startOptional: false,
-                title: "Title",
-                description: "The name of the action as it is shown in the list. As the action will only be \r\nshown if it's context matches, you have full access to it for this text."));
+                canBeEmpty: false,
+                name: "Title",
+                helpInfo: "The name of the action as it is shown in the list. As the action will only be \r\nshown if it's context matches, you have full access to it for this text."));
             // Title, description and category are stored as text attributes, so they go through
             // the text system rather than plain values.
             ActionTitle.Serialization.Mode = SerializationMode.TextAttribute;
 
             AddFixedChild(ActionDescription = new StoryStringNode(
                 size: StringPropertySize.Large,
-                startOptional: true,
-                title: "Description",
-                description: "The description that will be show in the action's tooltip. You have full access \r\nto the context for this text."));
+                canBeEmpty: true,
+                name: "Description",
+                helpInfo: "The description that will be show in the action's tooltip. You have full access \r\nto the context for this text."));
             ActionDescription.Serialization.Mode = SerializationMode.TextAttribute;
 
-            AddFixedChild(APCost = new StoryNumberNode(title: "AP Cost", min: 0f, initial: 0f, max: 16f));
-            AddFixedChild(MoneyCost = new StoryNumberNode(title: "Money Cost", min: 0f, initial: 0f, max: 1000f));
+            AddFixedChild(APCost = new StoryNumberNode(name: "AP Cost", minValue: 0f, defaultValue: 0f, maxValue: 16f));
+            AddFixedChild(MoneyCost = new StoryNumberNode(name: "Money Cost", minValue: 0f, defaultValue: 0f, maxValue: 1000f));
             AddFixedChild(CategoryString = new StoryStringNode(
                 size: StringPropertySize.Small,
-                startOptional: true,
-                title: "Category",
-                description: "The action will be shown under this header in the action list. The context is\r\nnot available for this."));
+                canBeEmpty: true,
+                name: "Category",
+                helpInfo: "The action will be shown under this header in the action list. The context is\r\nnot available for this."));
             CategoryString.Serialization.Mode = SerializationMode.TextAttribute;
         }
     }

@@ -81,7 +81,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.StoryEvents.Creator.CustomAct
         {
             var description = base.GetDescription(forceVisibility);
 
-            var descriptionScript = StoryEventPlayerAction != null ? StoryEventPlayerAction.GetDescriptionScriptRevised() : null;
+            var descriptionScript = StoryEventPlayerAction != null ? StoryEventPlayerAction.GetDescriptionScript() : null;
             // A null or empty script leaves the base description unchanged; otherwise it follows
             // after a blank line.
             if (!string.IsNullOrEmpty(descriptionScript))

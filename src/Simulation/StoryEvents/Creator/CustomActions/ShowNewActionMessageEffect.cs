@@ -1,3 +1,4 @@
+using JetBrains.Annotations;
 using System.Reflection;
 using log4net;
 using Telmetra.StarDynasties.Engine.Creator.Editor;
@@ -60,7 +61,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.StoryEvents.Creator.CustomAct
                 null);
         }
 
-        public override string GetDescriptionScriptRevised()
+        public override string GetDescriptionScript()
         {
             // Editor description fills slots "0" and "1" with the raw name and help strings.
             return Parameters.Format(

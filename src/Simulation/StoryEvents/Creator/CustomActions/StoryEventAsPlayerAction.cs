@@ -1,3 +1,4 @@
+using JetBrains.Annotations;
 using Telmetra.StarDynasties.Engine.Actions;
 using Telmetra.StarDynasties.Engine.Text;
 

@@ -19,7 +19,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.StoryEvents.Creator.CustomAct
         public readonly ChoicePrerequisiteCollection Prerequisites;
         protected RelatedCharacter PlayerCharacter { get; private set; }
 
-        public StoryEventAsPlayerActionBase() : base(new Config(eventType:"MTTH"))
+        public StoryEventAsPlayerActionBase() : base(new Config(mtthNodeName: "MTTH"))
         {
             HelpInfo = @"The StoryEventAsPlayerAction series of event types let you add actions to the 
 game that the player can trigger at will. The action will be available to the
@@ -79,7 +79,7 @@ Actions list.";
                     {
                         StoryNodeContext.Populate(pooledDict);
                         Game.ParsingManager.AppendParsedText(
-                            Prerequisites.GetDescriptionScriptRevised(),
+                            Prerequisites.GetDescriptionScript(),
                             pooledDict,
                             invalidReason);
                     }

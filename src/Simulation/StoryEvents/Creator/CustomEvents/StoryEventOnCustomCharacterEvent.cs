@@ -20,7 +20,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.StoryEvents.Creator.CustomEve
         public StoryEventOnCustomCharacterEvent() : base()
         {
             // Inserted at index 0 so the identifier comes before the fields the base class adds.
-            InsertFixedChild(0, CustomEventIdentifierNode = new StoryStringNode(StringPropertySize.Small, allowMultipleLines: false, "Custom Event Identifier"));
+            InsertFixedChild(0, CustomEventIdentifierNode = new StoryStringNode(StringPropertySize.Small, canBeEmpty: false, "Custom Event Identifier"));
         }
     }
 }

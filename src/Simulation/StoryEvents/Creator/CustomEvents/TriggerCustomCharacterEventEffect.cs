@@ -15,7 +15,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.StoryEvents.Creator.CustomEve
 
         public TriggerCustomCharacterEventEffect() : base(null, null)
         {
-            AddFixedChild(CustomEventIdentifier = new StoryStringNode(StringPropertySize.Small, allowMultipleLines: false, "Custom Event Identifier"));
+            AddFixedChild(CustomEventIdentifier = new StoryStringNode(StringPropertySize.Small, canBeEmpty: false, "Custom Event Identifier"));
             AddFixedChild(CharacterLink = new Link<Character>("Related Character"));
         }
 

@@ -3,6 +3,7 @@ using Telmetra.StarDynasties.Engine.Creator.Story.Effects;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using System;
+using Telmetra.StarDynasties.Engine.Actions;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment.Creator.Effects
 {
@@ -104,7 +105,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment.Creator.Effect
                 
                 // Only a valid assignment is carried out; this returns early so the Dispose below
                 // is skipped.
-                if (assignment.IsValid() == AssignmentNotPossibleReason.Valid)
+                if (assignment.IsValid(null) == VisibleValidity.Valid)
                 {
                     assignment.Do();
                     return;

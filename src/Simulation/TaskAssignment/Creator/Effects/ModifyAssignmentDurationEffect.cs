@@ -33,7 +33,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment.Creator.Effect
 			this.AssignmentLink.Get().ModifySunkDurationCost(-(int)this.Amount.GetValue());
 		}
 
-		public override string GetDescriptionScriptRevised()
+		public override string GetDescriptionScript()
 		{
 			return null;
 		}

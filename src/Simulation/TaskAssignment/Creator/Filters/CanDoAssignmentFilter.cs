@@ -4,6 +4,7 @@ using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Creator.Story;
 using Telmetra.StarDynasties.Engine.Creator;
 using Telmetra.StarDynasties.Engine.Memory;
+using Telmetra.StarDynasties.Engine.Actions;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment.Creator.Filters
 {
@@ -88,7 +89,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment.Creator.Filter
             }
 
             // The full validity check comes last, after the cheaper checks.
-            if (assignment.IsValid() != AssignmentNotPossibleReason.Valid)
+            if (assignment.IsValid(null) != VisibleValidity.Valid)
             {
                 return false;
             }

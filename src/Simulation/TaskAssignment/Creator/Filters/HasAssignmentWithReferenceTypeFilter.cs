@@ -43,7 +43,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment.Creator.Filter
 			return false;
 		}
 
-		public override string GetDescriptionScriptRevised()
+		public override string GetDescriptionScript()
 		{
 			return Parameters.GetString("Prediction.Filter.HasAssignmentWithReferenceType");
 		}

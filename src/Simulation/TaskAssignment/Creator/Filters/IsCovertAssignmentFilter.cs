@@ -13,7 +13,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment.Creator.Filter
 			return assignment.IsCovert;
 		}
 
-		public override string GetDescriptionScriptRevised()
+		public override string GetDescriptionScript()
 		{
 			return Parameters.GetString("Prediction.Filter.IsCovertAssignment");
 		}

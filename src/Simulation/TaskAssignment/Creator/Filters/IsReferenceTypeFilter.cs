@@ -28,7 +28,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment.Creator.Filter
 			return (custom != null && custom.ReferenceType == this.ReferenceType.GetValue());
 		}
 
-		public override string GetDescriptionScriptRevised()
+		public override string GetDescriptionScript()
 		{
 			return Parameters.GetString("Prediction.Filter.IsAssignmentType");
 		}

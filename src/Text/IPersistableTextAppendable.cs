@@ -1,0 +1,8 @@
+using Telmetra.StarDynasties.Engine.Persistence;
+
+namespace Telmetra.StarDynasties.Engine.Text
+{
+  public interface IPersistableTextAppendable : ITextAppendable, IPersistable
+  {
+  }
+}

@@ -938,7 +938,7 @@ namespace Telmetra.StarDynasties.Engine
 
         #region Miscellaneous Methods
 
-        public string GetName(bool forceVisibility)
+        public string GetName(bool forceVisibility = false)
         {
             // A set DeathDate means the name is frozen at the moment of death and the live title
             // checks below are skipped.

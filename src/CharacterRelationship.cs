@@ -49,11 +49,11 @@ namespace Telmetra.StarDynasties.Engine
     static CharacterRelationship()
     {
       // When the other person is hated, how much is happiness modified
-      HappinessEmpathyCurve[(int)ContactLevel.Seen] = 0.5f;
-      HappinessEmpathyCurve[(int)ContactLevel.Met] = 0.35f;
-      HappinessEmpathyCurve[(int)ContactLevel.Acquainted] = 0.1f;
-      HappinessEmpathyCurve[(int)ContactLevel.NoContact] = 0.025f;
-      HappinessEmpathyCurve[(int)ContactLevel.Unknown] = 0;
+      HappinessEmpathyCurve[(int)ContactLevel.Highest] = 0.5f;
+      HappinessEmpathyCurve[(int)ContactLevel.High] = 0.35f;
+      HappinessEmpathyCurve[(int)ContactLevel.Medium] = 0.1f;
+      HappinessEmpathyCurve[(int)ContactLevel.Low] = 0.025f;
+      HappinessEmpathyCurve[(int)ContactLevel.Lowest] = 0;
     }
 
     [PersistableProperty]

@@ -49,7 +49,7 @@ namespace Telmetra.StarDynasties.Engine {
 		/// one update, and only after that update closes is the estate passed on, so inheritance is
 		/// never part of the death event.
 		/// </summary>
-		public void CharacterDied(Character character, Character blamedCharacter) {
+		public void CharacterDied(Character character, Character blamedCharacter = null) {
 			string eventName;
             // The first match wins, so a player's kin who is also a ruler gets the Kin event and
             // never the Ruler or Leader one.
@@ -65,7 +65,7 @@ namespace Telmetra.StarDynasties.Engine {
             } else
 				eventName = "CharacterDiedUpdate";
 
-			var ev = Game.Events.OpenUpdate(eventName, context: Evaluator.ContextWhileOpen.Normal, storyAbstraction: Evaluator.StoryAbstraction.TightDependent);
+			var ev = Game.Events.OpenUpdate(eventName, contextWhileOpen: Evaluator.ContextWhileOpen.Normal, defaultChildAbstraction: Evaluator.StoryAbstraction.TightDependent);
 			ev.SetLocation(character.Location);
 			ev.AddRelatedCharacter(character, Evaluator.MinimumImportance.Medium, "Character");
 
@@ -78,7 +78,7 @@ namespace Telmetra.StarDynasties.Engine {
 					var emotionStrength = (float)Math.Pow(Math.Abs(affinityToCharacter), 1.5) * Math.Sign(affinityToCharacter);
 					// The whole responsibility is put on blamedCharacter. Each witness's emotion
 					// is scaled by their own approval of the deceased.
-					Emotion.AddEventEmotion(ev, "CharacterDiedEmotion", actor: livingCharacterList[i], responsibleParty: ResponsibleParty.Solely(blamedCharacter, affinityPercent: 1f), strength: emotionStrength);
+					Emotion.AddEventEmotion(ev, "CharacterDiedEmotion", effectedCharacter: livingCharacterList[i], responsiblePartyList: ResponsibleParty.Solely(blamedCharacter, responsibilityPortion: 1f), intensityMultiplier: emotionStrength);
 				}
 			}
             
@@ -107,11 +107,11 @@ namespace Telmetra.StarDynasties.Engine {
 			// fall through and end up with a cleared home system.
 			if (heir == null && deceased.IsLegal()) {
 				var houseType = house.GetHouseType();
-				if (houseType == HouseType.None) {
-					// For a HouseType.None house, a heir is created only when the house still has
+				if (houseType == HouseType.Noble) {
+					// For a HouseType.Noble house, a heir is created only when the house still has
 					// living members or when the deceased carries social debt.
 					if (house.LivingMemberList.Count() > 0 || IsInteresting(deceased))
-						heir = PoliticsDom.GenerateNew.NewNobleHeir(house);
+						heir = PoliticsDom.GenerateNew.NewNobleHeir(house, null);
 				} else if (houseType == HouseType.Leading) {
 					using (var houseArgs = NewHouseArgs.Get(house.HomeSystem)) {
 						houseArgs.GenerateMembersAndHead = true;
@@ -167,9 +167,9 @@ namespace Telmetra.StarDynasties.Engine {
                 var prevHomeSystem = inheritedHouse.HomeSystem;
                 var prevFaction = inheritedHouse.GetFaction();
                 
-                var ev = Game.Events.OpenUpdate("InheritedUpdate", Evaluator.StoryAbstraction.LeakyDependent, context: Evaluator.ContextWhileOpen.Normal, storyAbstraction: Evaluator.StoryAbstraction.TightDependent);
+                var ev = Game.Events.OpenUpdate("InheritedUpdate", Evaluator.StoryAbstraction.LeakyDependent, contextWhileOpen: Evaluator.ContextWhileOpen.Normal, defaultChildAbstraction: Evaluator.StoryAbstraction.TightDependent);
 				ev.SetLocation(inheritedHouse.HomeSystem);
-				ev.AddRelatedCharacter(heir, houseType == HouseType.None ? Evaluator.MinimumImportance.High : Evaluator.MinimumImportance.VeryHigh, "Character");
+				ev.AddRelatedCharacter(heir, houseType == HouseType.Noble ? Evaluator.MinimumImportance.High : Evaluator.MinimumImportance.Medium, "Character");
 				// The label depends on house type. A ruling house shows its former home system, a
 				// noble house shows the house, and any other type shows its former faction. Both
 				// previous values are read before TransferHouse runs.
@@ -178,7 +178,7 @@ namespace Telmetra.StarDynasties.Engine {
 
                 // The house is transferred while the update is still open, so the changes it makes
                 // belong to the InheritedUpdate event.
-                PoliticsDom.House.TransferHouse(inheritedHouse, heir, newFaction: null, notLossIfPlayerHouse: notLossIfPlayerHouse);
+                PoliticsDom.House.TransferHouse(inheritedHouse, heir, responsibleCharacter: null, notLossIfPlayerHouse: notLossIfPlayerHouse);
 
 				OnInherited(heir, deceased);
 				Game.Events.CloseUpdate(ev);
@@ -186,7 +186,7 @@ namespace Telmetra.StarDynasties.Engine {
 				// When there is no house and nothing else was passed on, no event is raised and no
 				// inheritance handlers are called.
 				if (!nonHouseEstateTransfer.IsEmpty) {
-					var ev = Game.Events.OpenUpdate("InheritedNonHouseUpdate", context: Evaluator.ContextWhileOpen.Normal, storyAbstraction: Evaluator.StoryAbstraction.TightDependent);
+					var ev = Game.Events.OpenUpdate("InheritedNonHouseUpdate", contextWhileOpen: Evaluator.ContextWhileOpen.Normal, defaultChildAbstraction: Evaluator.StoryAbstraction.TightDependent);
 					ev.SetLocation(heir.Location);
 					ev.AddRelatedCharacter(heir, Evaluator.MinimumImportance.High, "Heir");
 					ev.AddRelatedCharacter(deceased, Evaluator.MinimumImportance.High, "Deceased");

@@ -26,11 +26,13 @@ namespace Telmetra.StarDynasties.Engine
             }
         }
 
+        public static readonly Cost FixedCost = Cost.AP_Medium;
+
         public override Cost Cost
         {
             get
             {
-                return Cost.AP_Medium;
+                return FixedCost;
             }
         }
 

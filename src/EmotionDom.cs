@@ -123,7 +123,7 @@ namespace Telmetra.StarDynasties.Engine {
         }
 
         internal void AddEventEmotion(EventUpdate update, string emotionName,
-            Character effectedCharacter, List<ResponsibleParty> responsiblePartyList,
+            Character effectedCharacter, List<ResponsibleParty> responsiblePartyList = null,
             float intensityMultiplier = 1) {
             if (effectedCharacter.IsEnabled) {
                 AddEmotion(new EventEmotion(Game, emotionName, effectedCharacter,

@@ -244,7 +244,7 @@ namespace Telmetra.StarDynasties.Engine {
 		/// choose, and finally pays the cost and runs the chosen action.
 		/// </summary>
 		public void                                 CloseAsDecision( EventUpdate update, Decision decision
-			, bool showBeyondActor )
+			, bool showBeyondActor = false )
 		{
 			Error.Assert( IsEventInProgress, "Cannot do a decision if an event is not in progress" );
 			Error.Assert( update == null || update.ChildList == null || update.ChildList.Count == 0
@@ -452,7 +452,7 @@ namespace Telmetra.StarDynasties.Engine {
 		}
 
 		/// <summary>
-		/// True if any dependent or Parent-edge descendant, reached only through such edges, has
+		/// True if any dependent or Replace-edge descendant, reached only through such edges, has
 		/// been shown.
 		/// </summary>
 		private bool            IsConclusionUpdate( EventUpdate update )
@@ -462,7 +462,7 @@ namespace Telmetra.StarDynasties.Engine {
 				for( int i = 0; i < update.ChildList.Count; i++ )
 				{
 					EventUpdate child = update.ChildList[ i ];
-					if( child.Abstraction == StoryAbstraction.Parent 
+					if( child.Abstraction == StoryAbstraction.Replace 
 						|| child.Abstraction == StoryAbstraction.TightDependent
 						|| child.Abstraction == StoryAbstraction.LeakyDependent )
 					{
@@ -520,7 +520,7 @@ namespace Telmetra.StarDynasties.Engine {
 			}
 			else if( update.Abstraction == StoryAbstraction.TightDependent 
 					|| update.Abstraction == StoryAbstraction.TightIndependent
-					|| ( update.Abstraction == StoryAbstraction.Parent
+					|| ( update.Abstraction == StoryAbstraction.Replace
 							&& update.ParentUpdate != null 
 							&& !VisibilityDom.IsVisible( update.ParentUpdate )
 					) )
@@ -538,7 +538,7 @@ namespace Telmetra.StarDynasties.Engine {
 						while( update.ParentUpdate != null )
 						{
 							update = update.ParentUpdate;
-							if( update.Abstraction != StoryAbstraction.Parent 
+							if( update.Abstraction != StoryAbstraction.Replace 
 								&& update.GetImportance( null ) >= importance )
 							{
 								// Ignore the child's importance if the parent is more important
@@ -562,7 +562,7 @@ namespace Telmetra.StarDynasties.Engine {
 			bool parentIsShown = false;
 
 			if( node.ParentUpdate != null 
-				&& ( node.Abstraction == StoryAbstraction.Parent 
+				&& ( node.Abstraction == StoryAbstraction.Replace 
 						|| node.Abstraction == StoryAbstraction.TightDependent 
 						|| node.Abstraction == StoryAbstraction.LeakyDependent ) )
 			{
@@ -579,9 +579,9 @@ namespace Telmetra.StarDynasties.Engine {
 				}
 			}
 
-			// A Parent-edge node under a shown parent is represented by that parent and is not
+			// A Replace-edge node under a shown parent is represented by that parent and is not
 			// shown again.
-			if( showNode && ( !parentIsShown || node.Abstraction != StoryAbstraction.Parent ) )
+			if( showNode && ( !parentIsShown || node.Abstraction != StoryAbstraction.Replace ) )
 			{
 				if( node.ContextWhileOpen != ContextWhileOpen.DoesntProvideContext 
 					|| ClosedSet.Contains( node ) )	// We'll always show it after it's closed if it's visible

@@ -143,7 +143,7 @@ namespace Telmetra.StarDynasties.Engine
     }
 
     #region IFactionDataAccess
-    public string GetName(bool forceVisibility)
+    public string GetName(bool forceVisibility = false)
     {
       if (forceVisibility || Visibility.IsVisible(this))
       {

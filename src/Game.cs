@@ -359,6 +359,24 @@ namespace Telmetra.StarDynasties.Engine
         }
 
         /// <summary>
+        /// Each value is named by the string before it, e.g. GetText(key, "House", house) fills
+        /// {House}; pairs with a null name are left out.
+        /// </summary>
+        internal LazyText GetText(string key, string name0, object val0, string name1 = null, object val1 = null, string name2 = null, object val2 = null, string name3 = null, object val3 = null, string name4 = null, object val4 = null, string name5 = null, object val5 = null, string name6 = null, object val6 = null, string name7 = null, object val7 = null)
+        {
+            var textDict = new Dictionary<string, object>();
+            var names = new[] { name0, name1, name2, name3, name4, name5, name6, name7 };
+            var values = new[] { val0, val1, val2, val3, val4, val5, val6, val7 };
+            for (var i = 0; i < names.Length; ++i)
+            {
+                if (names[i] != null)
+                    textDict[names[i]] = values[i];
+            }
+            using (var kbe = ParamedKeyedScriptNamed.Get(this, key, textDict))
+                return LazyText.Get(kbe);
+        }
+
+        /// <summary>
         /// Parses the text at once instead of keeping a keyed script; the values are named "0" to
         /// "6".
         /// </summary>

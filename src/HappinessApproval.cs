@@ -18,11 +18,11 @@ namespace Telmetra.StarDynasties.Engine {
             // The array is sized by the number of enum values, so this relies on ContactLevel
             // values being contiguous from zero.
             ContactLevelMapping = new float[Enum.GetValues(typeof(ContactLevel)).Length];
-            ContactLevelMapping[(int)ContactLevel.Intimate] = 1f;
-            ContactLevelMapping[(int)ContactLevel.Friend] = 0.75f;
-            ContactLevelMapping[(int)ContactLevel.Acquaintance] = 0.5f;
-            ContactLevelMapping[(int)ContactLevel.Noticed] = 0.25f;
-            ContactLevelMapping[(int)ContactLevel.None] = 0;
+            ContactLevelMapping[(int)ContactLevel.Highest] = 1f;
+            ContactLevelMapping[(int)ContactLevel.High] = 0.75f;
+            ContactLevelMapping[(int)ContactLevel.Medium] = 0.5f;
+            ContactLevelMapping[(int)ContactLevel.Low] = 0.25f;
+            ContactLevelMapping[(int)ContactLevel.Lowest] = 0;
         }
 
         public HappinessApproval(Game game) {

@@ -122,7 +122,7 @@ namespace Telmetra.StarDynasties.Engine
             if (_ActingHead != null) _HeadList.Add(_ActingHead);
         }
 
-        public string GetName(bool forceVisibility)
+        public string GetName(bool forceVisibility = false)
         {
             if (forceVisibility || Visibility.IsVisible(this))
             {

@@ -9,5 +9,9 @@ namespace Telmetra.StarDynasties.Engine
         Ruling,
         Leading,
         Archon,
+        /// <summary>
+        /// Not a rank: a saved game summary whose house rank was not recorded.
+        /// </summary>
+        Unknown,
     }
 }

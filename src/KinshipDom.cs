@@ -652,7 +652,7 @@ namespace Telmetra.StarDynasties.Engine
         /// Collects the kin of both characters before any update, so that people who were connected
         /// only through the changed link still get their distances refreshed or reset.
         /// </summary>
-        internal void RecalculateKinDistancesInLocality(Character character, Character otherCharacter)
+        internal void RecalculateKinDistancesInLocality(Character character, Character otherCharacter = null)
         {
             var existingKin = this.GetAllKinTraverser.GetAllKin(character, KinshipDom.MaxKinDistance, false);
             if (otherCharacter != null)

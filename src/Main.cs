@@ -48,6 +48,7 @@ namespace Telmetra.StarDynasties.Engine {
 					}
 
 					EntityLibrary.Initialize();
+					UI.ExtendedColorLibrary.Load();
 					AutomaticTypeInitialization.EnsureInitialized();
 
 					_IsActive = true;

@@ -48,6 +48,7 @@ namespace Telmetra.StarDynasties.Engine
 
         private MapGenerator MapGenerator;
         public Func<IList<StarSystemView>, bool> MapValidator;
+        public GetWithinRangeTraverser GetWithinRange { get; private set; }
 
         public MapDom()
         {
@@ -60,6 +61,7 @@ namespace Telmetra.StarDynasties.Engine
             // other domains must exist by Awake.
             Game.Domains.Get<StoryEventsDom>().Add(StoryEventsOnColonyRebuilt = new StoryEventsList<StoryEventWhenStarSystemColonyRebuilt, StarSystem>(Game));
             MapGenerator = new MapGenerator(Game);
+            GetWithinRange = new GetWithinRangeTraverser();
 
             CoreDom = Game.Domains.Get<CoreDom>();
             Proximity = Game.Domains.Get<ProximitySys.ProximityDom>();
@@ -135,6 +137,29 @@ namespace Telmetra.StarDynasties.Engine
             // Trigger StarSystemRepopulatedEvent on the star system and on the domain
             starSystem.Get<StarSystemRepopulatedEvent>().Publish(args2);
             StarSystemRepopulatedEvent.Publish(args2);
+        }
+
+        /// <summary>
+        /// Appends to a list the systems within a number of steps of a start system.
+        /// </summary>
+        internal class GetWithinRangeTraverser : LinkedSystemTraverser
+        {
+            private IList<StarSystem> WithinRangeList;
+            private bool ExcludeStart;
+
+            public void AppendWithinRange(StarSystem starSystem, int range, bool isColonizedImpassable, bool isPopulatedImpassable, bool isStartAlwaysPassable, bool excludeStart, IList<StarSystem> withinRangeList)
+            {
+                WithinRangeList = withinRangeList;
+                ExcludeStart = excludeStart;
+                Traverse(starSystem, range, null, isColonizedImpassable, isPopulatedImpassable, isStartAlwaysPassable);
+                WithinRangeList = null;
+            }
+
+            protected override void ExploreNode(StarSystem currentNode, int lengthOfShortestPath)
+            {
+                if (!ExcludeStart || currentNode != StartSystem)
+                    WithinRangeList.Add(currentNode);
+            }
         }
 
         /// <summary>

@@ -84,7 +84,7 @@ namespace Telmetra.StarDynasties.Engine {
 			}
 		}
 
-		protected void AddIncombatibleType(Type type) {
+		protected void AddIncompatibleType(Type type) {
 			this.IncompatibleTypeList.Add(type);
 		}
 

@@ -318,6 +318,17 @@ namespace Telmetra.StarDynasties.Engine
             Decision Decision;
             int ChoiceIndex;
 
+            /// <summary>
+            /// The choice's weight calculation is the node's utility, which DecisionNode ranks the
+            /// choices by.
+            /// </summary>
+            public DecisionChoiceNode(Game game, Decision decision, int choiceIndex)
+                : base(game, decision.ChoiceList[choiceIndex].GetTitle(), decision.ChoiceList[choiceIndex].WeightCalculation)
+            {
+                Decision = decision;
+                ChoiceIndex = choiceIndex;
+            }
+
             public void ModifyContext(Dictionary<string, object> context)
             {
                 // The outcomes of this choice are exposed to the weight calculation under a fixed
@@ -398,7 +409,7 @@ namespace Telmetra.StarDynasties.Engine
             get { return SuggestedInfoList; }
         }
 
-        internal DecisionChoice(Game game, string actionName, Action sequence, Config config = null)
+        internal DecisionChoice(Game game, string actionName, Action sequence = null, Config config = null)
         {
             Game = game;
             ActionName = actionName;

@@ -786,7 +786,7 @@ namespace Telmetra.StarDynasties.Engine
         public void HandleEvent(Entity entity, NearbySystemsOfFactionChangedEventArgs eventArgs)
         {
             // Faction leaders must have awareness of the nearby rulers.
-            using (var rulers = eventArgs.NearbySystemList.AppendRulers(null)) {
+            using (var rulers = (PooledList<Character>)eventArgs.NearbySystemList.AppendRulers(null)) {
                 EnsureAwarenessOf(eventArgs.Faction.GetLegalLeader(), rulers);
                 EnsureAwarenessOf(eventArgs.Faction.GetActingLeader(), rulers);
             }
@@ -846,13 +846,13 @@ namespace Telmetra.StarDynasties.Engine
 
             using (var atWarWithList = PooledList<Faction>.Get(157)) {
                 atWarWithList.AddRange(Wars.GetFactionsConsideredAtWarWith(faction));
-                using (var atWarWithRulerList = atWarWithList.AppendRulers(null)) {
+                using (var atWarWithRulerList = (PooledList<Character>)atWarWithList.AppendRulers(null)) {
                     EnsureAwarenessOf(atWarWithRulerList, capitalSystem.GetLegalRuler());
                     EnsureAwarenessOf(atWarWithRulerList, capitalSystem.GetActingRuler());
                 }
             }
 
-            using (var factionHeadList = faction.AppendHeads(null)) {
+            using (var factionHeadList = (PooledList<Character>)faction.AppendHeads(null)) {
                 EnsureAwarenessOf(factionHeadList, capitalSystem.GetLegalRuler());
                 EnsureAwarenessOf(factionHeadList, capitalSystem.GetActingRuler());
             }

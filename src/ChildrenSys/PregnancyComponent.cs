@@ -562,8 +562,8 @@ namespace Telmetra.StarDynasties.Engine.ChildrenSys
 			// It is closed before the story events run.
 			var update = Game.Events.OpenUpdate( "ChildrenSys.PregnantUpdate" );
 			update.SetLocation( mother.Location );
-			update.AddRelatedCharacter( mother, text: "Mother" );
-			update.AddRelatedCharacter( father, text: "Father" );
+			update.AddRelatedCharacter( mother, useParameterName: "Mother" );
+			update.AddRelatedCharacter( father, useParameterName: "Father" );
 
 			// Called once from each side, so each parent gets the pregnant emotion toward the
 			// other, and each parent's spouse, if that spouse is not the other parent, gets
@@ -603,8 +603,8 @@ namespace Telmetra.StarDynasties.Engine.ChildrenSys
 			var update =
 				Game.Events.OpenUpdate( "ChildrenSys.ChildBornUpdate" );
 			update.SetLocation( Character.Location );
-			update.AddRelatedCharacter( Character, text: "Mother" );
-			update.AddRelatedCharacter( FatherOfBaby, text: "Father" );
+			update.AddRelatedCharacter( Character, useParameterName: "Mother" );
+			update.AddRelatedCharacter( FatherOfBaby, useParameterName: "Father" );
 			update.ClearDescription();
 
 			// A child reveals a hidden affair. The next child edge is set just before
@@ -653,7 +653,7 @@ namespace Telmetra.StarDynasties.Engine.ChildrenSys
 			var newBorn = CoreDom.NodeChanges.CreateCharacter( Game.Galaxy.CurrentTime,
 				Game.Random.Next( 2 ) == 0 ? BiologicalSex.Male : BiologicalSex.Female, FatherOfBaby,
 				Character, house );
-			update.AddRelatedCharacter( newBorn, text: "Child" );
+			update.AddRelatedCharacter( newBorn, useParameterName: "Child" );
 			update.AddDefaultDescription();
 
 			Kinship.RecalculateKinDistancesInLocality( newBorn );
@@ -694,8 +694,8 @@ namespace Telmetra.StarDynasties.Engine.ChildrenSys
 					? "ChildrenSys.MiscarriageUpdate"
 					: "ChildrenSys.StillbirthUpdate" );
 			update.SetLocation( Character.Location );
-			update.AddRelatedCharacter( Character, text: "Mother" );
-			update.AddRelatedCharacter( FatherOfBaby, text: "Father" );
+			update.AddRelatedCharacter( Character, useParameterName: "Mother" );
+			update.AddRelatedCharacter( FatherOfBaby, useParameterName: "Father" );
 
 			update.SetParameter( "MonthsPregnant", monthsPregnant );
 
@@ -711,7 +711,7 @@ namespace Telmetra.StarDynasties.Engine.ChildrenSys
 			{
 				EmotionDom.EndEmotion( FatherOfBaby, "ChildrenSys.CharacterPregnantEmotion" );
 				EmotionDom.AddEventEmotion( update, "ChildrenSys.MiscarriageEmotion",
-					FatherOfBaby, importanceOverride: 0.5f );
+					FatherOfBaby, intensityMultiplier: 0.5f );
 			}
 
 			Game.Events.CloseUpdate( update );
@@ -721,8 +721,8 @@ namespace Telmetra.StarDynasties.Engine.ChildrenSys
 		{
 			var update = Game.Events.OpenUpdate( "ChildrenSys.StillbirthUpdate" );
 			update.SetLocation( Character.Location );
-			update.AddRelatedCharacter( Character, text: "Mother" );
-			update.AddRelatedCharacter( FatherOfBaby, text: "Father" );
+			update.AddRelatedCharacter( Character, useParameterName: "Mother" );
+			update.AddRelatedCharacter( FatherOfBaby, useParameterName: "Father" );
 
 			update.SetParameter( "MonthsPregnant", 9 );
 

@@ -137,7 +137,7 @@ namespace Telmetra.StarDynasties.Engine.DiplomacySys
         /// hostingHeadBlamedCharacter may be null. In that case no blamed character is linked to
         /// the event and no emotion is added.
         /// </summary>
-        internal void AmbassadorReturned(Character ambassador, Character hostingHeadBlamedCharacter)
+        internal void AmbassadorReturned(Character ambassador, Character hostingHeadBlamedCharacter = null)
         {
             House newHouse = ambassador.House;
             Character sendingHead = newHouse.GetCurrentHead();

@@ -157,7 +157,7 @@ namespace Telmetra.StarDynasties.Engine.DiplomacySys
             // finished applying.
             Game.Events.QueueEvent(() =>
             {
-                if (House.GetHouseType() == HouseType.HouseOfPower)
+                if (House.GetHouseType() == HouseType.Noble)
                 {
                     foreach (Character ambassador in AmbassadorsInstalledHere.ToList())
                     {

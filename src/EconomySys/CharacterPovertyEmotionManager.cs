@@ -204,13 +204,13 @@ namespace Telmetra.StarDynasties.Engine.EconomySys
         public HousePovertyEmotion(Game game, Character effectedCharacter, Character currentHead)
             : base(
             game: game,
-            emotionTypeStr: "EconomySys.HousePovertyEmotion",
+            name: "EconomySys.HousePovertyEmotion",
             // This is incorrect. They are solely responsible if they are not the legal head.
             // However, affiliation between all members of a house will still result in tension
             // and a decrease in the magnitude of the impact on approval.
-            responsibleParty: ResponsibleParty.Solely(
+            responsiblePartyList: ResponsibleParty.Solely(
                 responsibleCharacter: currentHead,
-                percentResponsible: 0.5f),
+                responsibilityPortion: 0.5f),
             effectedCharacter: effectedCharacter)
         {
             this.CurrentHead = currentHead;

@@ -383,10 +383,10 @@ namespace Telmetra.StarDynasties.Engine.EconomySys
 
         public RulerTaxEmotion(Game game, Character effectedCharacter, Character taxingCharacter)
             : base(game,
-                emotionTypeStr: "EconomySys.RulerTaxEmotion",
-                responsibleParty: ResponsibleParty.Solely(
+                name: "EconomySys.RulerTaxEmotion",
+                responsiblePartyList: ResponsibleParty.Solely(
                     responsibleCharacter: GetBlamedCharacter(effectedCharacter),
-                    percentResponsible: 1.0f),
+                    responsibilityPortion: 1.0f),
                 effectedCharacter: effectedCharacter)
         {
             this.CurrentLeader = taxingCharacter;

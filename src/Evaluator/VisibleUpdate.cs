@@ -483,7 +483,7 @@ namespace Telmetra.StarDynasties.Engine.Evaluator
                     // The result is SUCCESS when the clamped minimum plus the character's
                     // importance level reaches MajorAtImportance.
                     string result = (mod + (int) importanceLevel) >= EventUpdate.MajorAtImportance ? "<pv>SUCCESS</pv>" : "<nv>FAIL</nv>";
-                    text.Append(Game.GetText("UpdateShownReason.Importance.MinimumLine", impText, result));
+                    text.Append(Game.GetText("UpdateShownReason.Importance.MinimumLine", (object)impText, result));
                 }
                 if (Update.InfoCharacterList.Count == 1)
                 {
@@ -542,7 +542,7 @@ namespace Telmetra.StarDynasties.Engine.Evaluator
                         int mod = Math.Max(1, Math.Min(5, (int) Update.RelatedCharacterByMinImportanceList[i].MinimumImportance + overallImportanceModifier));
                         string impText = ImportanceCalculator.MapToText((MinimumImportance) mod);
                         string result = (mod + (int) importanceLevel) >= EventUpdate.MajorAtImportance ? "<pv>SUCCESS</pv>" : "<nv>FAIL</nv>";
-                        text.Append(Game.GetText("UpdateShownReason.Importance.MinimumLine", impText, result));
+                        text.Append(Game.GetText("UpdateShownReason.Importance.MinimumLine", (object)impText, result));
                     }
                     if (Update.InfoCharacterList.Count == 1)
                     {

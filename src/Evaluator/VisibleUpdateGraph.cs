@@ -151,7 +151,7 @@ namespace Telmetra.StarDynasties.Engine.Evaluator
         }
 
         /// <summary>
-        /// Visible, non-transparent children become nodes. Transparent or invisible children are
+        /// Visible children without a Replace edge become nodes. Replace-edge or invisible children are
         /// skipped, but their descendants are attached to the current node, which flattens the
         /// tree. Subtrees under exceptUpdate are left out entirely.
         /// </summary>
@@ -165,7 +165,7 @@ namespace Telmetra.StarDynasties.Engine.Evaluator
                     {
                         if (update.ChildList[i].IsVisible() || update.ChildList[i] == forceVisibleUpdate)
                         {
-                            if (update.ChildList[i].Abstraction != StoryAbstraction.Transparent)
+                            if (update.ChildList[i].Abstraction != StoryAbstraction.Replace)
                             {
                                 var visUp = VisibleUpdate.Get(Game, this, update.ChildList[i], exceptUpdate);
                                 visibleUpdate.AddChild(visUp);

@@ -106,7 +106,7 @@ namespace Telmetra.StarDynasties.Engine.Inheritance
 			isNatural = true;
 			if (character == null) { return null; }
 			// Illegal characters pass no estate house, so CanInherit applies none of the
-			// Native-house restrictions to their heirs.
+			// Noble-house restrictions to their heirs.
 			House houseInEstate = null; if (character.IsLegal()) { houseInEstate = character.House; }
 			// An empty list lets the fallback branches call Contains without null checks.
 			// IdentifyNaturalHeir checks for null itself.
@@ -126,9 +126,9 @@ namespace Telmetra.StarDynasties.Engine.Inheritance
 			}
 			var house = character.House;
 			var houseType = house.GetHouseType();
-			if (houseType == HouseType.Native)
+			if (houseType == HouseType.Noble)
 			{
-				// A Native fallback heir still counts as natural, even though they come from the
+				// A Noble fallback heir still counts as natural, even though they come from the
 				// wider house membership rather than the family line.
 				isNatural = true;
 				return house.LivingMemberList.Where(c => c != character && CanInherit(c, houseInEstate) && !invalidAsHeirs.Contains(c)).FirstOrDefault();
@@ -244,10 +244,10 @@ namespace Telmetra.StarDynasties.Engine.Inheritance
 		private bool CanInherit(Character character, House houseInEstate)
 		{
 			if (!character.IsAlive()) { return false; }
-			// Only estates of Native houses block heirs who belong to another house and do not
+			// Only estates of Noble houses block heirs who belong to another house and do not
 			// head it. Such a heir is rejected if within kin distance 3 of that house's head,
 			// already its ruling heir, or a council member.
-			if (houseInEstate != null && houseInEstate.GetHouseType() == HouseType.Native && character.House != null && character.House != houseInEstate && character.House.LegalHead != character)
+			if (houseInEstate != null && houseInEstate.GetHouseType() == HouseType.Noble && character.House != null && character.House != houseInEstate && character.House.LegalHead != character)
 			{
 				if (KinshipDom.GetKinDistanceBetween(character.House.LegalHead, character) <= 3) { return false; }
 				if (character.House.Get<RulingHouseInheritance>().Heir == character) { return false; }

@@ -383,7 +383,7 @@ namespace Telmetra.StarDynasties.Engine.Marriage {
 		/// genetic distance is strictly below the normal-kin limit. Otherwise, the character's own
 		/// house head.
 		/// </summary>
-		public Character IdentifyMarriageAuthority(Character character, LazyText reason) {
+		public Character IdentifyMarriageAuthority(Character character, LazyText reason = null) {
 			Character nearest = null;
 
 			Character head = character.GetCurrentHead();

@@ -32,7 +32,7 @@ namespace Telmetra.StarDynasties.Engine.MurderSys {
         [PersistableProperty] public Character Victim { get; private set; }
 
         //================================================================================================================
-        public MurderAttempt(Game game, Character killer, Character victim, Character abnormallyAwareCharacter) :
+        public MurderAttempt(Game game, Character killer, Character victim, Character abnormallyAwareCharacter = null) :
                 base(game, "Secret.Murder") {
             TrackPerpetrator(Killer = killer);
             TrackVictim(Victim = victim);

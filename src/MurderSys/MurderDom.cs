@@ -56,20 +56,20 @@ namespace Telmetra.StarDynasties.Engine.MurderSys
             // The Crime and ThouShaltNot variants share the same key and rules and differ only in
             // MoralActType. Both the general rule and the kinship rule take their strength from
             // the victim's rank.
-            MurderCrime = new SimpleMoralActFactory(Game, "Murder.MurderCrime", MoralActType.Crime, new MoralRuleFactory(Game, "Murder.DoNotMurderMoralRule", (a, t, d)=> GetMoralStrength(t)), new KinshipMoralRuleFactory(Game, (a, t, d)=> GetMoralStrength(t)));
-            MurderShaltNot = new SimpleMoralActFactory(Game, "Murder.MurderCrime", MoralActType.ThouShaltNot, new MoralRuleFactory(Game, "Murder.DoNotMurderMoralRule", (a, t, d)=> GetMoralStrength(t)), new KinshipMoralRuleFactory(Game, (a, t, d)=> GetMoralStrength(t)));
+            MurderCrime = new SimpleMoralActFactory(Game, "Murder.MurderCrime", MoralActType.Crime, new MoralRuleFactory(Game, "Murder.DoNotMurderMoralRule", (a, t, d)=> GetMoralStrength(t)), new KinshipMoralRuleFactory(Game, (a, t, d)=> GetMoralStrength(t), 1));
+            MurderShaltNot = new SimpleMoralActFactory(Game, "Murder.MurderCrime", MoralActType.ThouShaltNot, new MoralRuleFactory(Game, "Murder.DoNotMurderMoralRule", (a, t, d)=> GetMoralStrength(t)), new KinshipMoralRuleFactory(Game, (a, t, d)=> GetMoralStrength(t), 1));
 
             // An attempt weighs one point less than a murder of the same victim but is capped at
             // -1, so it never becomes neutral. Example: a Lower victim gives -2 for murder and -1
             // for an attempt; a Medium victim gives -4 and -3.
-            AttemptedMurderCrime = new SimpleMoralActFactory(Game, "Murder.AttemptedMurderCrime", MoralActType.Crime, new MoralRuleFactory(Game, "Murder.DoNotMurderMoralRule", (a, t, d)=> Math.Min(-1, GetMoralStrength(t)+1)), new KinshipMoralRuleFactory(Game, (a, t, d)=> Math.Min(-1, GetMoralStrength(t)+1)));
-            AttemptedMurderShaltNot = new SimpleMoralActFactory(Game, "Murder.AttemptedMurderCrime", MoralActType.ThouShaltNot, new MoralRuleFactory(Game, "Murder.DoNotMurderMoralRule", (a, t, d)=> Math.Min(-1, GetMoralStrength(t)+1)), new KinshipMoralRuleFactory(Game, (a, t, d)=> Math.Min(-1, GetMoralStrength(t)+1)));
+            AttemptedMurderCrime = new SimpleMoralActFactory(Game, "Murder.AttemptedMurderCrime", MoralActType.Crime, new MoralRuleFactory(Game, "Murder.DoNotMurderMoralRule", (a, t, d)=> Math.Min(-1, GetMoralStrength(t)+1)), new KinshipMoralRuleFactory(Game, (a, t, d)=> Math.Min(-1, GetMoralStrength(t)+1), 1));
+            AttemptedMurderShaltNot = new SimpleMoralActFactory(Game, "Murder.AttemptedMurderCrime", MoralActType.ThouShaltNot, new MoralRuleFactory(Game, "Murder.DoNotMurderMoralRule", (a, t, d)=> Math.Min(-1, GetMoralStrength(t)+1)), new KinshipMoralRuleFactory(Game, (a, t, d)=> Math.Min(-1, GetMoralStrength(t)+1), 1));
 
             // Conspiracy takes half the murder strength using integer division, which truncates
             // toward zero. Lower gives -1, Low gives -1, Medium gives -2, High gives -2, and any
             // other rank gives -3.
-            MurderConspiracyCrime = new SimpleMoralActFactory(Game, "Murder.MurderConspiracyCrime", MoralActType.Crime, new MoralRuleFactory(Game, "Murder.DoNotConspireMurderMoralRule", (a, t, d)=> GetMoralStrength(t)/2), new KinshipMoralRuleFactory(Game, (a, t, d)=> GetMoralStrength(t)/2));
-            MurderConspiracyShaltNot = new SimpleMoralActFactory(Game, "Murder.MurderConspiracyCrime", MoralActType.ThouShaltNot, new MoralRuleFactory(Game, "Murder.DoNotConspireMurderMoralRule", (a, t, d)=> GetMoralStrength(t)/2), new KinshipMoralRuleFactory(Game, (a, t, d)=> GetMoralStrength(t)/2));
+            MurderConspiracyCrime = new SimpleMoralActFactory(Game, "Murder.MurderConspiracyCrime", MoralActType.Crime, new MoralRuleFactory(Game, "Murder.DoNotConspireMurderMoralRule", (a, t, d)=> GetMoralStrength(t)/2), new KinshipMoralRuleFactory(Game, (a, t, d)=> GetMoralStrength(t)/2, 1));
+            MurderConspiracyShaltNot = new SimpleMoralActFactory(Game, "Murder.MurderConspiracyCrime", MoralActType.ThouShaltNot, new MoralRuleFactory(Game, "Murder.DoNotConspireMurderMoralRule", (a, t, d)=> GetMoralStrength(t)/2), new KinshipMoralRuleFactory(Game, (a, t, d)=> GetMoralStrength(t)/2, 1));
 
             Game.Domains.Get<AssignmentDom>().RegisterFactory(new AssassinateAssignmentFactory(Game));
 
@@ -123,14 +123,14 @@ namespace Telmetra.StarDynasties.Engine.MurderSys
         }
 
         /// <summary>
-        /// More negative values mean a heavier wrong. The strength runs from -2 for Rank.Lower to
+        /// More negative values mean a heavier wrong. The strength runs from -2 for Rank.Insignificant to
         /// -6, and every rank above High falls into the final branch.
         /// </summary>
         public int GetMoralStrength(Character victim)
         {
             Rank rank = victim.Get<Simulation.SocialRank.Components.CharacterSocialRank>().Rank;
             int strength;
-            if (rank == Rank.Lower)
+            if (rank == Rank.Insignificant)
             {
                 strength = -2;
             }

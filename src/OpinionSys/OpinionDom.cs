@@ -34,13 +34,13 @@ namespace Telmetra.StarDynasties.Engine.OpinionSys
         {
             // Every ContactLevel needs an entry here; one left out stays 0 and silently cancels
             // opinions seen at that level.
-            ContactLevelMapping[(int) ContactLevel.DiplomaticCourtesy] = 1.0f;
-            ContactLevelMapping[(int) ContactLevel.MilitaryAccess] = 0.75f;
-            ContactLevelMapping[(int) ContactLevel.AllyTolerance] = 0.5f;
-            ContactLevelMapping[(int) ContactLevel.Animosity] = 0.25f;
-            // FaceToFace maps to 0, so an observer at that contact level gets no approval at all
+            ContactLevelMapping[(int) ContactLevel.Highest] = 1.0f;
+            ContactLevelMapping[(int) ContactLevel.High] = 0.75f;
+            ContactLevelMapping[(int) ContactLevel.Medium] = 0.5f;
+            ContactLevelMapping[(int) ContactLevel.Low] = 0.25f;
+            // Lowest maps to 0, so an observer at that contact level gets no approval at all
             // from the opinion.
-            ContactLevelMapping[(int) ContactLevel.FaceToFace] = 0.0f;
+            ContactLevelMapping[(int) ContactLevel.Lowest] = 0.0f;
         }
 
         public OpinionViewManager ViewManager { get; private set; }
@@ -54,9 +54,9 @@ namespace Telmetra.StarDynasties.Engine.OpinionSys
             Emotion = Game.Domains.Get<EmotionDom>();
             Personal = Game.Domains.Get<PersonalDom>();
             ViewManager = new OpinionViewManager(Game);
-            // Registered as non-persistent, so it is left out of saved state and is rebuilt here
-            // on every Awake.
-            this.RelationshipsDom.AddStaticOpinion(new OpinionFlagApprovalManager(Game), isPersistant: false);
+            // Registered as updated by triggers rather than before each tick; it is rebuilt here on
+            // every Awake.
+            this.RelationshipsDom.AddStaticOpinion(new OpinionFlagApprovalManager(Game), isPreTickUpdated: false);
             GeneralOpinionUtilityFactor = new GeneralOpinionUtilityFactor(Game);
         }
         #endregion

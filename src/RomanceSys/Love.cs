@@ -625,7 +625,7 @@ namespace Telmetra.StarDynasties.Engine.RomanceSys
 
 		/// <summary>
 		/// Returns years. For example, approval 0.4 lies halfway between 0.2 and 0.6, giving 1.5
-		/// years. A rank of None with Medium contact then makes that 1.5 × 4 × 2 = 12 years.
+		/// years. A rank of Insignificant with Medium contact then makes that 1.5 × 4 × 2 = 12 years.
 		/// </summary>
 		private float GetLoveInterestMTTHIfAttractive(CharacterRelationship relationship, Rank thisCharRank)
 		{
@@ -635,7 +635,7 @@ namespace Telmetra.StarDynasties.Engine.RomanceSys
 			// here as a meeting between the characters. Higher approval gives shorter MTTH, so it's more likely they'll form an attraction to each other.
 			float MTTHYears = ExtraMath.LinearMapClamp(relationship.GetApproval(), 0.1f, 0.2f, 0.6f, 1.0f, 4f, 2f, 1f, 0.5f);
 
-			if (thisCharRank == Rank.None)
+			if (thisCharRank == Rank.Insignificant)
 			{
 				MTTHYears *= 4f;
 			}

@@ -120,7 +120,7 @@ namespace Telmetra.StarDynasties.Engine.RomanceSys
             SuggestIllicitRomanceEvent = new SuggestIllicitRomanceEvent(Game);
             Game.Domains.Get<MurderDom>().AddEliminationMotive(new EliminateLoveRivalMotive(Game));
 
-            Relationships.AddStaticOpinion(new LoveApprovalManager(Game));
+            Relationships.AddStaticOpinion(new LoveApprovalManager(Game), false);
 
             Game.Domains.Get<StateDom>().AddChecker(new RomanceStateChecker(Game));
 
@@ -186,7 +186,7 @@ namespace Telmetra.StarDynasties.Engine.RomanceSys
         /// Only an existing romance that is not yet revealed may be revealed; the assert enforces
         /// this.
         /// </summary>
-        internal void RevealRomance(Character character, Character otherCharacter, Character revealingCharacter)
+        internal void RevealRomance(Character character, Character otherCharacter, Character revealingCharacter = null)
         {
             var romance = character.Get<CharacterRomance>().GetRomanceWith(otherCharacter);
             Error.Assert(romance != null && !romance.IsRevealed);

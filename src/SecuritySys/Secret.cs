@@ -104,6 +104,10 @@ namespace Telmetra.StarDynasties.Engine.SecuritySys
         /// A list of characters aware of this secret
         /// </summary>
         public IList<Character> AwareCharacterList { get { return _AwareCharacterList.AsReadOnly(); } }
+        /// <summary>
+        /// Where the secret took place: the location of its first revealable update, if any
+        /// </summary>
+        public StarSystem Location { get { return RevealableUpdateList.Count > 0 ? RevealableUpdateList[0].Location : null; } }
 
         /// <summary>
         /// The base difficulty to discovery this secret before any other factors kick in

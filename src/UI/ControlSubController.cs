@@ -88,6 +88,12 @@ namespace Telmetra.StarDynasties.Engine.UI
             remove { Controller.PointerEntered -= value; }
         }
 
+        public event EventHandler<PointerData> PointerExited
+        {
+            add { Controller.PointerExited += value; }
+            remove { Controller.PointerExited -= value; }
+        }
+
         protected virtual void OnChangedController()
         {
         }

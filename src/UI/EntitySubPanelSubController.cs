@@ -154,9 +154,9 @@ namespace Telmetra.StarDynasties.Engine.UI
             return SubController.AddCharacterCard(rect);
         }
 
-        public LabelSubController AddLabel(UIRect rect, TextType type, TextAdjustment alignment)
+        public LabelSubController AddLabel(UIRect rect, TextType type, TextAdjustment textAdjustment)
         {
-            return SubController.AddLabel(rect, type, alignment);
+            return SubController.AddLabel(rect, type, textAdjustment);
         }
 
         public ImageSubController AddImage(UIRect rect)

@@ -23,5 +23,9 @@ namespace Telmetra.StarDynasties.Engine.UI
         {
             this.Controller.SetColor(color);
         }
+        public void SetImageType(ImageType type)
+        {
+            this.Controller.SetImageType(type);
+        }
     }
 }

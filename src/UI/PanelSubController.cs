@@ -154,10 +154,10 @@ namespace Telmetra.StarDynasties.Engine.UI
             return ribbon;
         }
 
-        public LabelSubController AddLabel(UIRect rect, TextType type, TextAdjustment adjustment)
+        public LabelSubController AddLabel(UIRect rect, TextType type = TextType.RevisedDefault, TextAdjustment textAdjustment = TextAdjustment.TopLeft)
         {
             var label = new LabelSubController(this.Game, this);
-            label.Controller = this.Controller.AddLabel(label, rect, type, adjustment);
+            label.Controller = this.Controller.AddLabel(label, rect, type, textAdjustment);
             this.ControlList.Add(label);
             return label;
         }

@@ -177,7 +177,7 @@ namespace Telmetra.StarDynasties.Engine.Views
                 // The text is built in order: an intro holding the current, lowest and highest
                 // levels, then the calculator's explanation, then the outro. Reordering these
                 // steps reorders the displayed paragraph.
-                LazyText text = Game.GetText("CharacterImportance.Intro", ImportanceCalculator.MapToText(Game.Events.ImportanceCalculator.Calculate(Character, false)), ImportanceCalculator.MapToText(ImportanceLevel.Lowest), ImportanceCalculator.MapToText(ImportanceLevel.Highest), null, null);
+                LazyText text = Game.GetText("CharacterImportance.Intro", (object)ImportanceCalculator.MapToText(Game.Events.ImportanceCalculator.Calculate(Character, false)), ImportanceCalculator.MapToText(ImportanceLevel.Lowest), ImportanceCalculator.MapToText(ImportanceLevel.Highest), null, null);
                 Game.Events.ImportanceCalculator.AppendExplanation(text, Character, false);
                 text.Append(Parameters.GetString("CharacterImportance.Outro", null));
 

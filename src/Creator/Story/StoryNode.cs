@@ -21,6 +21,7 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story
 		public string HelpInfo { get; protected set; }
 		
 		public StoryNodeSerializationSettings Serialization { get; private set; }
+		public StoryNode Parent { get; private set; }
 		public string TextKey { get; private set; }
 		
 		protected StoryletBase Story { get; private set; }
@@ -271,6 +272,7 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story
 						}
 						
 						DynamicChildList.Add(childNode);
+						childNode.Parent = this;
 						childNode.Load(this, node as XmlElement, creatorPack);
 					}
 				}
@@ -318,6 +320,7 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story
 				}
 
 				DynamicChildList.Add(childNode);
+				childNode.Parent = this;
 				childNode.Load(this, tempElement, creatorPack);
 				
 				childNode.SetRefs(Story, Game);
@@ -373,6 +376,7 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story
 			if (childNode != null)
 			{
 				FixedChildList.Add(childNode);
+				childNode.Parent = this;
 				
 				//Set child ref if child is being added after init ref call
 				if (this.Story != null)
@@ -387,6 +391,7 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story
 			if (childNode != null)
 			{
 				FixedChildList.Insert(index, childNode);
+				childNode.Parent = this;
 				
 				//Set child ref if child is being added after init ref call
 				if (this.Story != null)
@@ -410,6 +415,7 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story
 				// Dynamic children always get refs straight away, unlike fixed children, which
 				// only get them once Story has been set.
 				DynamicChildList.Add(childNode);
+				childNode.Parent = this;
 				childNode.SetRefs(this.Story, this.Game);
 				OnDynamicChildAdded(childNode);
 			}
@@ -420,6 +426,7 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story
 			if (childNode != null)
 			{
 				DynamicChildList.Insert(index, childNode);
+				childNode.Parent = this;
 				childNode.SetRefs(this.Story, this.Game);
 				OnDynamicChildAdded(childNode);
 			}

@@ -102,7 +102,7 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story
 		private StoryNameInput StoryNameInput;
 		private readonly string DefaultStoryName;
 		private StoryStringNode CommentsNode;
-		private StoryBoolNode TriggerOnceFlag;
+		protected StoryBoolNode TriggerOnceFlag;
 		
 		//Section 2, the context of the event
 		protected StoryNodeContext StoryNodeContext {get; private set;}

@@ -138,9 +138,8 @@ namespace Telmetra.StarDynasties.Engine.Punishment.AI
                             )
                     );
                     
-                    // Lower house types can only execute or torture. Exile is added from Common
-                    // upward, and fines only from Noble upward.
-                    if(houseType >= HouseType.Common)
+                    // Exile and fines are added from Noble, the lowest house type, upward.
+                    if(houseType >= HouseType.Noble)
                     {
                         AddChildNode(
                             new RetrieveAndPunish(

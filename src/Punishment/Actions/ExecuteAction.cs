@@ -42,11 +42,13 @@ namespace Telmetra.StarDynasties.Engine.Punishment.Actions
             }
         }
 
+        public static readonly Cost FixedCost = Cost.AP_Medium;
+
         public override Cost Cost
         {
             get
             {
-                return Cost.AP_Medium;
+                return FixedCost;
             }
         }
 

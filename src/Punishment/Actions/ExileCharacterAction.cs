@@ -40,12 +40,14 @@ namespace Telmetra.StarDynasties.Engine.Punishment.Actions
             }
         }
 
+        public static readonly Cost FixedCost = Cost.AP_Small;
+
         public override Cost Cost
         {
             get
             {
                 // Exile costs less than execution, which uses the medium cost.
-                return Cost.AP_Small;
+                return FixedCost;
             }
         }
 

@@ -40,12 +40,14 @@ namespace Telmetra.StarDynasties.Engine.Punishment.Actions
             }
         }
 
+        public static readonly Cost FixedCost = Cost.AP_Small;
+
         public override Cost Cost
         {
             get
             {
                 // Same small cost as exile, below execution's medium cost.
-                return Cost.AP_Small;
+                return FixedCost;
             }
         }
 

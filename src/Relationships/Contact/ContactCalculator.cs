@@ -22,9 +22,9 @@ namespace Telmetra.StarDynasties.Engine.Relationships.Contact
 
         /// <summary>
         /// Table is not symmetric: the first index is the observing house's type and the second the
-        /// target's, so swapping the pair can change the result (Archon to Minor at tier 0 is High,
-        /// Minor to Archon at tier 0 is also High, but Minor to HouseImportant at tier 1 is Low
-        /// while HouseImportant to Minor at tier 1 is Lowest).
+        /// target's, so swapping the pair can change the result (Archon to Noble at tier 0 is High,
+        /// Noble to Archon at tier 0 is also High, but Noble to Ruling at tier 1 is Low
+        /// while Ruling to Noble at tier 1 is Lowest).
         /// </summary>
         static ContactCalculator()
         {
@@ -32,42 +32,42 @@ namespace Telmetra.StarDynasties.Engine.Relationships.Contact
             // so slots 6 to 9 stay at the default enum value and are never read by the code shown.
             MinContactByHouseRelationship = new ContactLevel[4, 4, 10]; //house types, house types, proximity (0-5)
 
-            //HouseImportant
-            MinContactByHouseRelationship[(int)HouseType.HouseImportant, (int)HouseType.HouseImportant, 0] = ContactLevel.High;
-            MinContactByHouseRelationship[(int)HouseType.HouseImportant, (int)HouseType.HouseImportant, 1] = ContactLevel.High;
-            MinContactByHouseRelationship[(int)HouseType.HouseImportant, (int)HouseType.HouseImportant, 2] = ContactLevel.High;
-            MinContactByHouseRelationship[(int)HouseType.HouseImportant, (int)HouseType.HouseImportant, 3] = ContactLevel.High;
-            MinContactByHouseRelationship[(int)HouseType.HouseImportant, (int)HouseType.HouseImportant, 4] = ContactLevel.Medium;
-            MinContactByHouseRelationship[(int)HouseType.HouseImportant, (int)HouseType.HouseImportant, 5] = ContactLevel.Low;
+            //Ruling
+            MinContactByHouseRelationship[(int)HouseType.Ruling, (int)HouseType.Ruling, 0] = ContactLevel.High;
+            MinContactByHouseRelationship[(int)HouseType.Ruling, (int)HouseType.Ruling, 1] = ContactLevel.High;
+            MinContactByHouseRelationship[(int)HouseType.Ruling, (int)HouseType.Ruling, 2] = ContactLevel.High;
+            MinContactByHouseRelationship[(int)HouseType.Ruling, (int)HouseType.Ruling, 3] = ContactLevel.High;
+            MinContactByHouseRelationship[(int)HouseType.Ruling, (int)HouseType.Ruling, 4] = ContactLevel.Medium;
+            MinContactByHouseRelationship[(int)HouseType.Ruling, (int)HouseType.Ruling, 5] = ContactLevel.Low;
 
-            MinContactByHouseRelationship[(int)HouseType.HouseImportant, (int)HouseType.Leading, 0] = ContactLevel.High;
-            MinContactByHouseRelationship[(int)HouseType.HouseImportant, (int)HouseType.Leading, 1] = ContactLevel.High;
-            MinContactByHouseRelationship[(int)HouseType.HouseImportant, (int)HouseType.Leading, 2] = ContactLevel.High;
-            MinContactByHouseRelationship[(int)HouseType.HouseImportant, (int)HouseType.Leading, 3] = ContactLevel.High;
-            MinContactByHouseRelationship[(int)HouseType.HouseImportant, (int)HouseType.Leading, 4] = ContactLevel.Low;
-            MinContactByHouseRelationship[(int)HouseType.HouseImportant, (int)HouseType.Leading, 5] = ContactLevel.Lowest;
+            MinContactByHouseRelationship[(int)HouseType.Ruling, (int)HouseType.Leading, 0] = ContactLevel.High;
+            MinContactByHouseRelationship[(int)HouseType.Ruling, (int)HouseType.Leading, 1] = ContactLevel.High;
+            MinContactByHouseRelationship[(int)HouseType.Ruling, (int)HouseType.Leading, 2] = ContactLevel.High;
+            MinContactByHouseRelationship[(int)HouseType.Ruling, (int)HouseType.Leading, 3] = ContactLevel.High;
+            MinContactByHouseRelationship[(int)HouseType.Ruling, (int)HouseType.Leading, 4] = ContactLevel.Low;
+            MinContactByHouseRelationship[(int)HouseType.Ruling, (int)HouseType.Leading, 5] = ContactLevel.Lowest;
 
-            MinContactByHouseRelationship[(int)HouseType.HouseImportant, (int)HouseType.Archon, 0] = ContactLevel.Medium;
-            MinContactByHouseRelationship[(int)HouseType.HouseImportant, (int)HouseType.Archon, 1] = ContactLevel.Medium;
-            MinContactByHouseRelationship[(int)HouseType.HouseImportant, (int)HouseType.Archon, 2] = ContactLevel.Low;
-            MinContactByHouseRelationship[(int)HouseType.HouseImportant, (int)HouseType.Archon, 3] = ContactLevel.Lowest;
-            MinContactByHouseRelationship[(int)HouseType.HouseImportant, (int)HouseType.Archon, 4] = ContactLevel.Lowest;
-            MinContactByHouseRelationship[(int)HouseType.HouseImportant, (int)HouseType.Archon, 5] = ContactLevel.Lowest;
+            MinContactByHouseRelationship[(int)HouseType.Ruling, (int)HouseType.Archon, 0] = ContactLevel.Medium;
+            MinContactByHouseRelationship[(int)HouseType.Ruling, (int)HouseType.Archon, 1] = ContactLevel.Medium;
+            MinContactByHouseRelationship[(int)HouseType.Ruling, (int)HouseType.Archon, 2] = ContactLevel.Low;
+            MinContactByHouseRelationship[(int)HouseType.Ruling, (int)HouseType.Archon, 3] = ContactLevel.Lowest;
+            MinContactByHouseRelationship[(int)HouseType.Ruling, (int)HouseType.Archon, 4] = ContactLevel.Lowest;
+            MinContactByHouseRelationship[(int)HouseType.Ruling, (int)HouseType.Archon, 5] = ContactLevel.Lowest;
 
-            MinContactByHouseRelationship[(int)HouseType.HouseImportant, (int)HouseType.Minor, 0] = ContactLevel.Medium;
-            MinContactByHouseRelationship[(int)HouseType.HouseImportant, (int)HouseType.Minor, 1] = ContactLevel.Lowest;
-            MinContactByHouseRelationship[(int)HouseType.HouseImportant, (int)HouseType.Minor, 2] = ContactLevel.Lowest;
-            MinContactByHouseRelationship[(int)HouseType.HouseImportant, (int)HouseType.Minor, 3] = ContactLevel.Lowest;
-            MinContactByHouseRelationship[(int)HouseType.HouseImportant, (int)HouseType.Minor, 4] = ContactLevel.Lowest;
-            MinContactByHouseRelationship[(int)HouseType.HouseImportant, (int)HouseType.Minor, 5] = ContactLevel.Lowest;
+            MinContactByHouseRelationship[(int)HouseType.Ruling, (int)HouseType.Noble, 0] = ContactLevel.Medium;
+            MinContactByHouseRelationship[(int)HouseType.Ruling, (int)HouseType.Noble, 1] = ContactLevel.Lowest;
+            MinContactByHouseRelationship[(int)HouseType.Ruling, (int)HouseType.Noble, 2] = ContactLevel.Lowest;
+            MinContactByHouseRelationship[(int)HouseType.Ruling, (int)HouseType.Noble, 3] = ContactLevel.Lowest;
+            MinContactByHouseRelationship[(int)HouseType.Ruling, (int)HouseType.Noble, 4] = ContactLevel.Lowest;
+            MinContactByHouseRelationship[(int)HouseType.Ruling, (int)HouseType.Noble, 5] = ContactLevel.Lowest;
 
             //Leading
-            MinContactByHouseRelationship[(int)HouseType.Leading, (int)HouseType.HouseImportant, 0] = ContactLevel.High;
-            MinContactByHouseRelationship[(int)HouseType.Leading, (int)HouseType.HouseImportant, 1] = ContactLevel.High;
-            MinContactByHouseRelationship[(int)HouseType.Leading, (int)HouseType.HouseImportant, 2] = ContactLevel.High;
-            MinContactByHouseRelationship[(int)HouseType.Leading, (int)HouseType.HouseImportant, 3] = ContactLevel.High;
-            MinContactByHouseRelationship[(int)HouseType.Leading, (int)HouseType.HouseImportant, 4] = ContactLevel.Medium;
-            MinContactByHouseRelationship[(int)HouseType.Leading, (int)HouseType.HouseImportant, 5] = ContactLevel.Low;
+            MinContactByHouseRelationship[(int)HouseType.Leading, (int)HouseType.Ruling, 0] = ContactLevel.High;
+            MinContactByHouseRelationship[(int)HouseType.Leading, (int)HouseType.Ruling, 1] = ContactLevel.High;
+            MinContactByHouseRelationship[(int)HouseType.Leading, (int)HouseType.Ruling, 2] = ContactLevel.High;
+            MinContactByHouseRelationship[(int)HouseType.Leading, (int)HouseType.Ruling, 3] = ContactLevel.High;
+            MinContactByHouseRelationship[(int)HouseType.Leading, (int)HouseType.Ruling, 4] = ContactLevel.Medium;
+            MinContactByHouseRelationship[(int)HouseType.Leading, (int)HouseType.Ruling, 5] = ContactLevel.Low;
 
             MinContactByHouseRelationship[(int)HouseType.Leading, (int)HouseType.Leading, 0] = ContactLevel.High;
             MinContactByHouseRelationship[(int)HouseType.Leading, (int)HouseType.Leading, 1] = ContactLevel.High;
@@ -83,20 +83,20 @@ namespace Telmetra.StarDynasties.Engine.Relationships.Contact
             MinContactByHouseRelationship[(int)HouseType.Leading, (int)HouseType.Archon, 4] = ContactLevel.Lowest;
             MinContactByHouseRelationship[(int)HouseType.Leading, (int)HouseType.Archon, 5] = ContactLevel.Lowest;
 
-            MinContactByHouseRelationship[(int)HouseType.Leading, (int)HouseType.Minor, 0] = ContactLevel.Medium;
-            MinContactByHouseRelationship[(int)HouseType.Leading, (int)HouseType.Minor, 1] = ContactLevel.Lowest;
-            MinContactByHouseRelationship[(int)HouseType.Leading, (int)HouseType.Minor, 2] = ContactLevel.Lowest;
-            MinContactByHouseRelationship[(int)HouseType.Leading, (int)HouseType.Minor, 3] = ContactLevel.Lowest;
-            MinContactByHouseRelationship[(int)HouseType.Leading, (int)HouseType.Minor, 4] = ContactLevel.Lowest;
-            MinContactByHouseRelationship[(int)HouseType.Leading, (int)HouseType.Minor, 5] = ContactLevel.Lowest;
+            MinContactByHouseRelationship[(int)HouseType.Leading, (int)HouseType.Noble, 0] = ContactLevel.Medium;
+            MinContactByHouseRelationship[(int)HouseType.Leading, (int)HouseType.Noble, 1] = ContactLevel.Lowest;
+            MinContactByHouseRelationship[(int)HouseType.Leading, (int)HouseType.Noble, 2] = ContactLevel.Lowest;
+            MinContactByHouseRelationship[(int)HouseType.Leading, (int)HouseType.Noble, 3] = ContactLevel.Lowest;
+            MinContactByHouseRelationship[(int)HouseType.Leading, (int)HouseType.Noble, 4] = ContactLevel.Lowest;
+            MinContactByHouseRelationship[(int)HouseType.Leading, (int)HouseType.Noble, 5] = ContactLevel.Lowest;
 
             //Archon
-            MinContactByHouseRelationship[(int)HouseType.Archon, (int)HouseType.HouseImportant, 0] = ContactLevel.High;
-            MinContactByHouseRelationship[(int)HouseType.Archon, (int)HouseType.HouseImportant, 1] = ContactLevel.High;
-            MinContactByHouseRelationship[(int)HouseType.Archon, (int)HouseType.HouseImportant, 2] = ContactLevel.Medium;
-            MinContactByHouseRelationship[(int)HouseType.Archon, (int)HouseType.HouseImportant, 3] = ContactLevel.Medium;
-            MinContactByHouseRelationship[(int)HouseType.Archon, (int)HouseType.HouseImportant, 4] = ContactLevel.Lowest;
-            MinContactByHouseRelationship[(int)HouseType.Archon, (int)HouseType.HouseImportant, 5] = ContactLevel.Lowest;
+            MinContactByHouseRelationship[(int)HouseType.Archon, (int)HouseType.Ruling, 0] = ContactLevel.High;
+            MinContactByHouseRelationship[(int)HouseType.Archon, (int)HouseType.Ruling, 1] = ContactLevel.High;
+            MinContactByHouseRelationship[(int)HouseType.Archon, (int)HouseType.Ruling, 2] = ContactLevel.Medium;
+            MinContactByHouseRelationship[(int)HouseType.Archon, (int)HouseType.Ruling, 3] = ContactLevel.Medium;
+            MinContactByHouseRelationship[(int)HouseType.Archon, (int)HouseType.Ruling, 4] = ContactLevel.Lowest;
+            MinContactByHouseRelationship[(int)HouseType.Archon, (int)HouseType.Ruling, 5] = ContactLevel.Lowest;
 
             MinContactByHouseRelationship[(int)HouseType.Archon, (int)HouseType.Leading, 0] = ContactLevel.High;
             MinContactByHouseRelationship[(int)HouseType.Archon, (int)HouseType.Leading, 1] = ContactLevel.High;
@@ -112,41 +112,41 @@ namespace Telmetra.StarDynasties.Engine.Relationships.Contact
             MinContactByHouseRelationship[(int)HouseType.Archon, (int)HouseType.Archon, 4] = ContactLevel.Lowest;
             MinContactByHouseRelationship[(int)HouseType.Archon, (int)HouseType.Archon, 5] = ContactLevel.Lowest;
 
-            MinContactByHouseRelationship[(int)HouseType.Archon, (int)HouseType.Minor, 0] = ContactLevel.High;
-            MinContactByHouseRelationship[(int)HouseType.Archon, (int)HouseType.Minor, 1] = ContactLevel.Lowest;
-            MinContactByHouseRelationship[(int)HouseType.Archon, (int)HouseType.Minor, 2] = ContactLevel.Lowest;
-            MinContactByHouseRelationship[(int)HouseType.Archon, (int)HouseType.Minor, 3] = ContactLevel.Lowest;
-            MinContactByHouseRelationship[(int)HouseType.Archon, (int)HouseType.Minor, 4] = ContactLevel.Lowest;
-            MinContactByHouseRelationship[(int)HouseType.Archon, (int)HouseType.Minor, 5] = ContactLevel.Lowest;
+            MinContactByHouseRelationship[(int)HouseType.Archon, (int)HouseType.Noble, 0] = ContactLevel.High;
+            MinContactByHouseRelationship[(int)HouseType.Archon, (int)HouseType.Noble, 1] = ContactLevel.Lowest;
+            MinContactByHouseRelationship[(int)HouseType.Archon, (int)HouseType.Noble, 2] = ContactLevel.Lowest;
+            MinContactByHouseRelationship[(int)HouseType.Archon, (int)HouseType.Noble, 3] = ContactLevel.Lowest;
+            MinContactByHouseRelationship[(int)HouseType.Archon, (int)HouseType.Noble, 4] = ContactLevel.Lowest;
+            MinContactByHouseRelationship[(int)HouseType.Archon, (int)HouseType.Noble, 5] = ContactLevel.Lowest;
 
-            //Minor
-            MinContactByHouseRelationship[(int)HouseType.Minor, (int)HouseType.HouseImportant, 0] = ContactLevel.High;
-            MinContactByHouseRelationship[(int)HouseType.Minor, (int)HouseType.HouseImportant, 1] = ContactLevel.Low;
-            MinContactByHouseRelationship[(int)HouseType.Minor, (int)HouseType.HouseImportant, 2] = ContactLevel.Low;
-            MinContactByHouseRelationship[(int)HouseType.Minor, (int)HouseType.HouseImportant, 3] = ContactLevel.Low;
-            MinContactByHouseRelationship[(int)HouseType.Minor, (int)HouseType.HouseImportant, 4] = ContactLevel.Lowest;
-            MinContactByHouseRelationship[(int)HouseType.Minor, (int)HouseType.HouseImportant, 5] = ContactLevel.Lowest;
+            //Noble
+            MinContactByHouseRelationship[(int)HouseType.Noble, (int)HouseType.Ruling, 0] = ContactLevel.High;
+            MinContactByHouseRelationship[(int)HouseType.Noble, (int)HouseType.Ruling, 1] = ContactLevel.Low;
+            MinContactByHouseRelationship[(int)HouseType.Noble, (int)HouseType.Ruling, 2] = ContactLevel.Low;
+            MinContactByHouseRelationship[(int)HouseType.Noble, (int)HouseType.Ruling, 3] = ContactLevel.Low;
+            MinContactByHouseRelationship[(int)HouseType.Noble, (int)HouseType.Ruling, 4] = ContactLevel.Lowest;
+            MinContactByHouseRelationship[(int)HouseType.Noble, (int)HouseType.Ruling, 5] = ContactLevel.Lowest;
 
-            MinContactByHouseRelationship[(int)HouseType.Minor, (int)HouseType.Leading, 0] = ContactLevel.High;
-            MinContactByHouseRelationship[(int)HouseType.Minor, (int)HouseType.Leading, 1] = ContactLevel.Low;
-            MinContactByHouseRelationship[(int)HouseType.Minor, (int)HouseType.Leading, 2] = ContactLevel.Low;
-            MinContactByHouseRelationship[(int)HouseType.Minor, (int)HouseType.Leading, 3] = ContactLevel.Lowest;
-            MinContactByHouseRelationship[(int)HouseType.Minor, (int)HouseType.Leading, 4] = ContactLevel.Lowest;
-            MinContactByHouseRelationship[(int)HouseType.Minor, (int)HouseType.Leading, 5] = ContactLevel.Lowest;
+            MinContactByHouseRelationship[(int)HouseType.Noble, (int)HouseType.Leading, 0] = ContactLevel.High;
+            MinContactByHouseRelationship[(int)HouseType.Noble, (int)HouseType.Leading, 1] = ContactLevel.Low;
+            MinContactByHouseRelationship[(int)HouseType.Noble, (int)HouseType.Leading, 2] = ContactLevel.Low;
+            MinContactByHouseRelationship[(int)HouseType.Noble, (int)HouseType.Leading, 3] = ContactLevel.Lowest;
+            MinContactByHouseRelationship[(int)HouseType.Noble, (int)HouseType.Leading, 4] = ContactLevel.Lowest;
+            MinContactByHouseRelationship[(int)HouseType.Noble, (int)HouseType.Leading, 5] = ContactLevel.Lowest;
 
-            MinContactByHouseRelationship[(int)HouseType.Minor, (int)HouseType.Archon, 0] = ContactLevel.High;
-            MinContactByHouseRelationship[(int)HouseType.Minor, (int)HouseType.Archon, 1] = ContactLevel.Low;
-            MinContactByHouseRelationship[(int)HouseType.Minor, (int)HouseType.Archon, 2] = ContactLevel.Lowest;
-            MinContactByHouseRelationship[(int)HouseType.Minor, (int)HouseType.Archon, 3] = ContactLevel.Lowest;
-            MinContactByHouseRelationship[(int)HouseType.Minor, (int)HouseType.Archon, 4] = ContactLevel.Lowest;
-            MinContactByHouseRelationship[(int)HouseType.Minor, (int)HouseType.Archon, 5] = ContactLevel.Lowest;
+            MinContactByHouseRelationship[(int)HouseType.Noble, (int)HouseType.Archon, 0] = ContactLevel.High;
+            MinContactByHouseRelationship[(int)HouseType.Noble, (int)HouseType.Archon, 1] = ContactLevel.Low;
+            MinContactByHouseRelationship[(int)HouseType.Noble, (int)HouseType.Archon, 2] = ContactLevel.Lowest;
+            MinContactByHouseRelationship[(int)HouseType.Noble, (int)HouseType.Archon, 3] = ContactLevel.Lowest;
+            MinContactByHouseRelationship[(int)HouseType.Noble, (int)HouseType.Archon, 4] = ContactLevel.Lowest;
+            MinContactByHouseRelationship[(int)HouseType.Noble, (int)HouseType.Archon, 5] = ContactLevel.Lowest;
 
-            MinContactByHouseRelationship[(int)HouseType.Minor, (int)HouseType.Minor, 0] = ContactLevel.Medium;
-            MinContactByHouseRelationship[(int)HouseType.Minor, (int)HouseType.Minor, 1] = ContactLevel.Lowest;
-            MinContactByHouseRelationship[(int)HouseType.Minor, (int)HouseType.Minor, 2] = ContactLevel.Lowest;
-            MinContactByHouseRelationship[(int)HouseType.Minor, (int)HouseType.Minor, 3] = ContactLevel.Lowest;
-            MinContactByHouseRelationship[(int)HouseType.Minor, (int)HouseType.Minor, 4] = ContactLevel.Lowest;
-            MinContactByHouseRelationship[(int)HouseType.Minor, (int)HouseType.Minor, 5] = ContactLevel.Lowest;
+            MinContactByHouseRelationship[(int)HouseType.Noble, (int)HouseType.Noble, 0] = ContactLevel.Medium;
+            MinContactByHouseRelationship[(int)HouseType.Noble, (int)HouseType.Noble, 1] = ContactLevel.Lowest;
+            MinContactByHouseRelationship[(int)HouseType.Noble, (int)HouseType.Noble, 2] = ContactLevel.Lowest;
+            MinContactByHouseRelationship[(int)HouseType.Noble, (int)HouseType.Noble, 3] = ContactLevel.Lowest;
+            MinContactByHouseRelationship[(int)HouseType.Noble, (int)HouseType.Noble, 4] = ContactLevel.Lowest;
+            MinContactByHouseRelationship[(int)HouseType.Noble, (int)HouseType.Noble, 5] = ContactLevel.Lowest;
         }
 
         public ContactCalculator(Game game)
@@ -203,7 +203,7 @@ namespace Telmetra.StarDynasties.Engine.Relationships.Contact
             if (minContact < ContactLevel.Highest)
             {
                 //If I have a powerful crush on this person
-                using (var romanticPartners = Romance.AppendRomanticPartners(character))
+                using (var romanticPartners = Romance.GetRomanticPartners(character))
                 {
                     if (romanticPartners.Contains(targetCharacter))
                         minContact = (ContactLevel)Math.Min((int)minContact + 1, (int)ContactLevel.Highest);

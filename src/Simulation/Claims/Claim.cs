@@ -198,16 +198,14 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims
         #region Non-Virtual Methods
         public virtual void Strengthen()
         {
-            // Steps up one level. Weak becomes Contentious, and Contentious or Strong become
-            // Strong.
-            ModifyStrength(Strength == ClaimStrength.Weak ? ClaimStrength.Contentious : ClaimStrength.Strong);
+            // Steps up one level: Weak or Strong become Strong.
+            ModifyStrength(ClaimStrength.Strong);
         }
 
         public virtual void Weaken()
         {
-            // Steps down one level. Strong becomes Contentious, and Contentious or Weak become
-            // Weak, which then leads to removal.
-            ModifyStrength(Strength == ClaimStrength.Strong ? ClaimStrength.Contentious : ClaimStrength.Weak);
+            // Steps down one level: Strong or Weak become Weak, which then leads to removal.
+            ModifyStrength(ClaimStrength.Weak);
         }
 
         public LazyText GetTooltipText()
@@ -292,8 +290,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims
             }
 
             // This runs whether or not the strength changed, so any call that leaves the claim
-            // Weak removes it. For example, Weaken on a Contentious claim drops it to Weak and
-            // then removes it.
+            // Weak removes it. For example, Weaken on a Strong claim drops it to Weak and then
+            // removes it.
             if(Strength == ClaimStrength.Weak)
             {
                 Remove();

@@ -57,11 +57,11 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims
                     // A missing ruling claim on the home system marks the ruler as an upstart. Any
                     // strength other than Weak counts as rightful.
                     if (rulingClaim == null)
-                        yield return new SimpleEntityState(active: false, icon: UpstartRulerIcon, description: "Upstart Ruler", tooltip: Game.ParsingManager.AppendParsedTextByKey("Claims.State.UpstartRuler.Tooltip", "Character", character, "YearsLeft", yearsLeft), priority: 3000);
+                        yield return new SimpleEntityState(isImportant: false, imageID: UpstartRulerIcon, altText: "Upstart Ruler", tooltipText: Game.ParsingManager.AppendParsedTextByKey("Claims.State.UpstartRuler.Tooltip", "Character", character, "YearsLeft", yearsLeft), group: 3000);
                     else if (rulingClaim.Strength == ClaimStrength.Weak)
-                        yield return new SimpleEntityState(active: false, icon: CredibleRulerIcon, description: "Credible Ruler", tooltip: Game.ParsingManager.AppendParsedTextByKey("Claims.State.CredibleRuler.Tooltip", "Character", character, "YearsLeft", yearsLeft), priority: 3000);
+                        yield return new SimpleEntityState(isImportant: false, imageID: CredibleRulerIcon, altText: "Credible Ruler", tooltipText: Game.ParsingManager.AppendParsedTextByKey("Claims.State.CredibleRuler.Tooltip", "Character", character, "YearsLeft", yearsLeft), group: 3000);
                     else
-                        yield return new SimpleEntityState(active: false, icon: RightfulRulerIcon, description: "Rightful Ruler", tooltip: Game.ParsingManager.AppendParsedTextByKey("Claims.State.RightfulRuler.Tooltip", "Character", character), priority: 3000);
+                        yield return new SimpleEntityState(isImportant: false, imageID: RightfulRulerIcon, altText: "Rightful Ruler", tooltipText: Game.ParsingManager.AppendParsedTextByKey("Claims.State.RightfulRuler.Tooltip", "Character", character), group: 3000);
                 }
                 if (character.IsLeader())
                 {
@@ -71,17 +71,17 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims
                     var yearsLeft = faction.Get<FactionClaims>().GetYearsToStrengthenLeadingClaim();
 
                     if (leadingClaim == null)
-                        yield return new SimpleEntityState(active: false, icon: UpstartLeaderIcon, description: "Upstart Leader", tooltip: Game.ParsingManager.AppendParsedTextByKey("Claims.State.UpstartLeader.Tooltip", "Character", character, "YearsLeft", yearsLeft), priority: 3000);
+                        yield return new SimpleEntityState(isImportant: false, imageID: UpstartLeaderIcon, altText: "Upstart Leader", tooltipText: Game.ParsingManager.AppendParsedTextByKey("Claims.State.UpstartLeader.Tooltip", "Character", character, "YearsLeft", yearsLeft), group: 3000);
                     else if (leadingClaim.Strength == ClaimStrength.Weak)
-                        yield return new SimpleEntityState(active: false, icon: CredibleRulerIcon, description: "Credible Leader", tooltip: Game.ParsingManager.AppendParsedTextByKey("Claims.State.CredibleLeader.Tooltip", "Character", character, "YearsLeft", yearsLeft), priority: 3000);
+                        yield return new SimpleEntityState(isImportant: false, imageID: CredibleRulerIcon, altText: "Credible Leader", tooltipText: Game.ParsingManager.AppendParsedTextByKey("Claims.State.CredibleLeader.Tooltip", "Character", character, "YearsLeft", yearsLeft), group: 3000);
                     else
-                        yield return new SimpleEntityState(active: false, icon: RightfulLeaderIcon, description: "Rightful Leader", tooltip: Game.ParsingManager.AppendParsedTextByKey("Claims.State.RightfulLeader.Tooltip", "Character", character), priority: 3000);
+                        yield return new SimpleEntityState(isImportant: false, imageID: RightfulLeaderIcon, altText: "Rightful Leader", tooltipText: Game.ParsingManager.AppendParsedTextByKey("Claims.State.RightfulLeader.Tooltip", "Character", character), group: 3000);
                 }
                 // Unused claims are listed regardless of rank, so a character who is neither ruler
                 // nor leader can still show as a claimant.
                 var claims = characterClaims.GetUnusedClaims();
                 if (claims.Any())
-                    yield return new SimpleEntityState(active: false, icon: "stateclaimant", description: "Claimant", tooltip: Game.ParsingManager.AppendParsedTextByKey("Claims.State.Claimant.Tooltip", "Claims", claims), priority: 3000);
+                    yield return new SimpleEntityState(isImportant: false, imageID: "stateclaimant", altText: "Claimant", tooltipText: Game.ParsingManager.AppendParsedTextByKey("Claims.State.Claimant.Tooltip", "Claims", claims), group: 3000);
             }
         }
 
@@ -101,7 +101,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims
                     var yearsToStrengthenOwningClaim = starSystem.Get<StarSystemClaims>().GetYearsToStrengthenRulingClaim();
                     // Only Nonexistent, Weak and Strong produce a state. Any other strength value
                     // shows nothing for the ruler.
-                    if (claimStrength == ClaimStrength.Nonexistent)
+                    if (claimStrength == ClaimStrength.None)
                         yield return new SimpleEntityState(false, UpstartRulerIcon, "Upstart Ruler", Game.ParsingManager.AppendParsedTextByKey("Claims.State.SystemWithUpstartRuler.Tooltip", "StarSystem", starSystem, "YearsLeft", yearsToStrengthenOwningClaim), null, 3000);
                     else if (claimStrength == ClaimStrength.Weak)
                         yield return new SimpleEntityState(false, CredibleRulerIcon, "Credible Ruler", Game.ParsingManager.AppendParsedTextByKey("Claims.State.SystemWithCredibleRuler.Tooltip", "StarSystem", starSystem, "YearsLeft", yearsToStrengthenOwningClaim), null, 3000);
@@ -116,7 +116,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims
                 var yearsToStrengthenRulingClaim = starSystem.Get<StarSystemClaims>().GetYearsToStrengthenOwningClaim();
                 // The same mapping is used as for rulers, but with leader icons and "Owned"
                 // wording.
-                if (strength == ClaimStrength.Nonexistent)
+                if (strength == ClaimStrength.None)
                     yield return new SimpleEntityState(false, UpstartLeaderIcon, "Illegitimately Owned", Game.ParsingManager.AppendParsedTextByKey("Claims.State.SystemWithUpstartFaction.Tooltip", "StarSystem", starSystem, "YearsLeft", yearsToStrengthenRulingClaim), null, 3000);
                 else if (strength == ClaimStrength.Weak)
                     yield return new SimpleEntityState(false, CredibleLeaderIcon, "Credibly Owned", Game.ParsingManager.AppendParsedTextByKey("Claims.State.SystemWithCredibleFaction.Tooltip", "StarSystem", starSystem, "YearsLeft", yearsToStrengthenRulingClaim), null, 3000);
@@ -136,7 +136,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims
             {
                 var claimStrength = leader.Get<CharacterClaims>().GetLeadingClaimStrength(faction);
                 var yearsToStrengthen = faction.Get<FactionClaims>().GetYearsToStrengthenLeadingClaim();
-                if (claimStrength == ClaimStrength.Nonexistent)
+                if (claimStrength == ClaimStrength.None)
                     yield return new SimpleEntityState(false, UpstartRulerIcon, "Upstart Leader", Game.ParsingManager.AppendParsedTextByKey("Claims.State.FactionWithUpstartLeader.Tooltip", "Faction", faction, "YearsLeft", yearsToStrengthen), null, 3000);
                 else if (claimStrength == ClaimStrength.Weak)
                     yield return new SimpleEntityState(false, CredibleRulerIcon, "Credible Leader", Game.ParsingManager.AppendParsedTextByKey("Claims.State.FactionWithCredibleLeader.Tooltip", "Faction", faction, "YearsLeft", yearsToStrengthen), null, 3000);
@@ -149,7 +149,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims
                 // master faction.
                 var claimStrength = faction.Get<FactionClaims>().GetMasterAsVassalClaimStrength(faction.GetMasterFaction());
                 var yearsLeft = faction.Get<FactionClaims>().GetYearsToStrengthenMasterClaim();
-                if (claimStrength == ClaimStrength.Nonexistent)
+                if (claimStrength == ClaimStrength.None)
                     yield return new SimpleEntityState(false, UpstartLeaderIcon, "Upstart Master", Game.ParsingManager.AppendParsedTextByKey("Claims.State.FactionWithUpstartMaster.Tooltip", "Faction", faction, "YearsLeft", yearsLeft), null, 3000);
                 else if (claimStrength == ClaimStrength.Weak)
                     yield return new SimpleEntityState(false, CredibleLeaderIcon, "Credible Master", Game.ParsingManager.AppendParsedTextByKey("Claims.State.FactionWithCredibleMaster.Tooltip", "Faction", faction, "YearsLeft", yearsLeft), null, 3000);
@@ -160,7 +160,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims
             // the character claimant state.
             var claims = faction.Get<FactionClaims>().GetUnusedClaims();
             if (claims.Any())
-                yield return new SimpleEntityState(active: false, icon: "stateclaimant", description: "Has Claims", tooltip: Game.ParsingManager.AppendParsedTextByKey("Claims.State.ClaimantFaction.Tooltip", "Claims", claims), priority: 3000);
+                yield return new SimpleEntityState(isImportant: false, imageID: "stateclaimant", altText: "Has Claims", tooltipText: Game.ParsingManager.AppendParsedTextByKey("Claims.State.ClaimantFaction.Tooltip", "Claims", claims), group: 3000);
         }
     }
 }

@@ -14,6 +14,11 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core
     [After(typeof(TraitDom))]
     class CoreDom : Domain
     {
+        /// <summary>
+        /// Context key of the character who acts.
+        /// </summary>
+        public const string ActorKey = "Actor";
+
         private VisibilityDom Visibility;
         public PlayerManagement PlayerManagement { get; private set; }
         public CoreNodeChanges NodeChanges { get; private set; }

@@ -999,6 +999,20 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core {
 		}
 
 		/// <summary>
+		/// Two systems share a domain when they are the same system, or lie in the same faction or
+		/// in factions of the same league.
+		/// </summary>
+		public bool AreMembersOfSameDomain(StarSystem starSystem, StarSystem otherStarSystem) {
+
+			if (starSystem == otherStarSystem)
+				return true;
+			if (starSystem == null || otherStarSystem == null || starSystem.Faction == null || otherStarSystem.Faction == null)
+				return false;
+			return starSystem.Faction == otherStarSystem.Faction
+			       || (starSystem.Faction.League != null && starSystem.Faction.League == otherStarSystem.Faction.League);
+		}
+
+		/// <summary>
 		/// Both entities must be enabled. The subject belongs if its faction is this faction or has
 		/// this faction as master.
 		/// </summary>

@@ -49,37 +49,37 @@ namespace Telmetra.StarDynasties.Engine.Simulation.EconomySys
                     // as Positive and High as Negative. Only the tooltip key differs between
                     // faction roles, so keep all three branches in step when changing the look.
                     yield return new SimpleEntityState(
-                    solid: false,
-                    icon: "statetaxlow",
+                    isImportant: false,
+                    imageID: "statetaxlow",
                     color: ColorLibrary.Positive,
-                    name: "Low Taxes",
-                    tooltip: Game.ParsingManager.AppendParsedTextByKey("Claims.State.LowTaxes.Vassal.Tooltip"),
-                    action: null,
-                    priority: 3000);
+                    altText: "Low Taxes",
+                    tooltipText: Game.ParsingManager.AppendParsedTextByKey("Claims.State.LowTaxes.Vassal.Tooltip"),
+                    contextObject: null,
+                    group: 3000);
                 }
                 else if (factionEconomy.TaxLevel ==
                     TaxLevel.Medium)
                 {
                     yield return new SimpleEntityState(
-                    solid: false,
-                    icon: "statetaxmedium",
+                    isImportant: false,
+                    imageID: "statetaxmedium",
                     color: ColorLibrary.NeutralValue,
-                    name: "Medium Taxes",
-                    tooltip: Game.ParsingManager.AppendParsedTextByKey("Claims.State.MediumTaxes.Vassal.Tooltip"),
-                    action: null,
-                    priority: 3000);
+                    altText: "Medium Taxes",
+                    tooltipText: Game.ParsingManager.AppendParsedTextByKey("Claims.State.MediumTaxes.Vassal.Tooltip"),
+                    contextObject: null,
+                    group: 3000);
                 }
                 else if (factionEconomy.TaxLevel ==
                     TaxLevel.High)
                 {
                     yield return new SimpleEntityState(
-                    solid: false,
-                    icon: "statetaxhigh",
+                    isImportant: false,
+                    imageID: "statetaxhigh",
                     color: ColorLibrary.Negative,
-                    name: "High Taxes",
-                    tooltip: Game.ParsingManager.AppendParsedTextByKey("Claims.State.HighTaxes.Vassal.Tooltip"),
-                    action: null,
-                    priority: 3000);
+                    altText: "High Taxes",
+                    tooltipText: Game.ParsingManager.AppendParsedTextByKey("Claims.State.HighTaxes.Vassal.Tooltip"),
+                    contextObject: null,
+                    group: 3000);
                 }
             }
             else if (faction.IsMasterFaction())
@@ -89,37 +89,37 @@ namespace Telmetra.StarDynasties.Engine.Simulation.EconomySys
                     TaxLevel.Low)
                 {
                     yield return new SimpleEntityState(
-                    solid: false,
-                    icon: "statetaxlow",
+                    isImportant: false,
+                    imageID: "statetaxlow",
                     color: ColorLibrary.Positive,
-                    name: "Low Taxes",
-                    tooltip: Game.ParsingManager.AppendParsedTextByKey("Claims.State.LowTaxes.League.Tooltip"),
-                    action: null,
-                    priority: 3000);
+                    altText: "Low Taxes",
+                    tooltipText: Game.ParsingManager.AppendParsedTextByKey("Claims.State.LowTaxes.League.Tooltip"),
+                    contextObject: null,
+                    group: 3000);
                 }
                 else if (factionEconomy.TaxLevel ==
                     TaxLevel.Medium)
                 {
                     yield return new SimpleEntityState(
-                    solid: false,
-                    icon: "statetaxmedium",
+                    isImportant: false,
+                    imageID: "statetaxmedium",
                     color: ColorLibrary.NeutralValue,
-                    name: "Medium Taxes",
-                    tooltip: Game.ParsingManager.AppendParsedTextByKey("Claims.State.MediumTaxes.League.Tooltip"),
-                    action: null,
-                    priority: 3000);
+                    altText: "Medium Taxes",
+                    tooltipText: Game.ParsingManager.AppendParsedTextByKey("Claims.State.MediumTaxes.League.Tooltip"),
+                    contextObject: null,
+                    group: 3000);
                 }
                 else if (factionEconomy.TaxLevel ==
                     TaxLevel.High)
                 {
                     yield return new SimpleEntityState(
-                    solid: false,
-                    icon: "statetaxhigh",
+                    isImportant: false,
+                    imageID: "statetaxhigh",
                     color: ColorLibrary.Negative,
-                    name: "High Taxes",
-                    tooltip: Game.ParsingManager.AppendParsedTextByKey("Claims.State.HighTaxes.League.Tooltip"),
-                    action: null,
-                    priority: 3000);
+                    altText: "High Taxes",
+                    tooltipText: Game.ParsingManager.AppendParsedTextByKey("Claims.State.HighTaxes.League.Tooltip"),
+                    contextObject: null,
+                    group: 3000);
                 }
             }
             else
@@ -129,37 +129,37 @@ namespace Telmetra.StarDynasties.Engine.Simulation.EconomySys
                     TaxLevel.Low)
                 {
                     yield return new SimpleEntityState(
-                    solid: false,
-                    icon: "statetaxlow",
+                    isImportant: false,
+                    imageID: "statetaxlow",
                     color: ColorLibrary.Positive,
-                    name: "Low Taxes",
-                    tooltip: Game.ParsingManager.AppendParsedTextByKey("Claims.State.LowTaxes.Tooltip"),
-                    action: null,
-                    priority: 3000);
+                    altText: "Low Taxes",
+                    tooltipText: Game.ParsingManager.AppendParsedTextByKey("Claims.State.LowTaxes.Tooltip"),
+                    contextObject: null,
+                    group: 3000);
                 }
                 else if (factionEconomy.TaxLevel ==
                     TaxLevel.Medium)
                 {
                     yield return new SimpleEntityState(
-                    solid: false,
-                    icon: "statetaxmedium",
+                    isImportant: false,
+                    imageID: "statetaxmedium",
                     color: ColorLibrary.NeutralValue,
-                    name: "Medium Taxes",
-                    tooltip: Game.ParsingManager.AppendParsedTextByKey("Claims.State.MediumTaxes.Tooltip"),
-                    action: null,
-                    priority: 3000);
+                    altText: "Medium Taxes",
+                    tooltipText: Game.ParsingManager.AppendParsedTextByKey("Claims.State.MediumTaxes.Tooltip"),
+                    contextObject: null,
+                    group: 3000);
                 }
                 else if (factionEconomy.TaxLevel ==
                     TaxLevel.High)
                 {
                     yield return new SimpleEntityState(
-                    solid: false,
-                    icon: "statetaxhigh",
+                    isImportant: false,
+                    imageID: "statetaxhigh",
                     color: ColorLibrary.Negative,
-                    name: "High Taxes",
-                    tooltip: Game.ParsingManager.AppendParsedTextByKey("Claims.State.HighTaxes.Tooltip"),
-                    action: null,
-                    priority: 3000);
+                    altText: "High Taxes",
+                    tooltipText: Game.ParsingManager.AppendParsedTextByKey("Claims.State.HighTaxes.Tooltip"),
+                    contextObject: null,
+                    group: 3000);
                 }
             }
         }

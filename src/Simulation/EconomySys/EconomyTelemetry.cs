@@ -70,7 +70,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.EconomySys
         /// </summary>
         public void AddSample(House house)
         {
-            if (!house.IsEnabled || house.GetHouseType() == HouseType.None)
+            if (!house.IsEnabled || house.GetHouseType() == HouseType.Noble)
             {
                 return;
             }

@@ -10,7 +10,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.EconomySys
         /// </summary>
         public PowerhouseStartingTrait() : base("Economy.PowerhouseStartingTrait", 3)
         {
-            AddIncombatibleType(typeof(RecoveringStartingTrait));
+            AddIncompatibleType(typeof(RecoveringStartingTrait));
         }
 
         public override void Apply(Game game)

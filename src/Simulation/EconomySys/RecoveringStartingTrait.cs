@@ -10,7 +10,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.EconomySys
         /// </summary>
         public RecoveringStartingTrait() : base("Economy.RecoveringStartingTrait", -2)
         {
-            AddIncombatibleType(typeof(PowerhouseStartingTrait));
+            AddIncompatibleType(typeof(PowerhouseStartingTrait));
         }
 
         public override void Apply(Game game)

@@ -182,7 +182,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Expeditions
                 }
             }
 
-            if (!Game.TutorialStateManager.IsUnlocked(RevisedTutorial.TutorialLock.ExpeditionEvents))
+            if (!Game.TutorialStateManager.IsUnlocked(RevisedTutorial.TutorialLock.PreTurnEvents))
             {
                 lt.Append(Environment.NewLine+Environment.NewLine+"<nv>", Parameters.GetString("Expeditions.UIIndicator.Tooltip.Locked"), "</nv>");
             }
@@ -202,7 +202,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Expeditions
         private bool AccrueExpeditionsPoints()
         {
             // While expeditions are tutorial-locked, no points accrue and nothing triggers.
-            if (Game.TutorialStateManager.IsUnlocked(RevisedTutorial.TutorialLock.ExpeditionEvents))
+            if (Game.TutorialStateManager.IsUnlocked(RevisedTutorial.TutorialLock.PreTurnEvents))
             {
                 UpdateLastAccrual();
                 ExpeditionPoints += LastAccrual;

@@ -166,7 +166,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Flags
         /// With a null context, any flag of that name counts; otherwise the flag must hold that
         /// same object by reference.
         /// </summary>
-        public bool HasFlag(string name, object contextObject)
+        public bool HasFlag(string name, object contextObject = null)
         {
             if (IsTraceDebugLogging && Log.IsDebugEnabled)
             {

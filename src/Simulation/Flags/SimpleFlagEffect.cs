@@ -42,10 +42,18 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Flags
     {
         public float Amount { get; private set; }
 
+        public string ShortFlagScript { get; private set; }
+
         public SimpleFlagEffectConfigWithAmount(string configName, string flagScript, string reasonScript, float amount)
             : base(configName, flagScript, reasonScript)
         {
             this.Amount = amount;
+        }
+
+        public SimpleFlagEffectConfigWithAmount(string configName, string flagScript, string shortFlagScript, string reasonScript, float amount)
+            : this(configName, flagScript, reasonScript, amount)
+        {
+            this.ShortFlagScript = shortFlagScript;
         }
 
         public override void Populate(Dictionary<string, object> textDictionary)
@@ -58,7 +66,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Flags
 
     internal class SimpleFlagEffect<TEntity, TConfig> : 
         DisposablePooledObject,
-        IFlagEffect,
+        ISimpleFlagEffect,
         IInitializable
         where TEntity : Entity
         where TConfig : SimpleFlagEffectConfig
@@ -162,6 +170,20 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Flags
             return retVal;
         }
 
+        /// <summary>
+        /// Parses the config's short flag script, or the flag script when the config has none.
+        /// </summary>
+        public LazyText GetShortDescription()
+        {
+            var textDictionary = PooledDictionary<string, object>.Get();
+            this.PrepConfig();
+            this.Config.Populate(this.Game, textDictionary);
+            this.Populate(textDictionary);
+            var retVal = this.Game.ParsingManager.AppendParsedText((this.Config as SimpleFlagEffectConfigWithAmount)?.ShortFlagScript ?? this.Config.FlagScript, textDictionary);
+            textDictionary.Dispose();
+            return retVal;
+        }
+
         public LazyText GetDescriptionWithReason()
         {
             var textDictionary = PooledDictionary<string, object>.Get();
@@ -189,7 +211,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Flags
             }
         }
 
-        protected ReasonAmount GetReasonAmount(float amount, bool isNotPercent = false)
+        protected ReasonAmount GetReasonAmount(float amount, bool isNotPercent = false, bool allowDecimals = true)
         {
             // A persistable dictionary is used instead of a pooled one because ReasonAmount keeps
             // and saves it.
@@ -197,7 +219,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Flags
             this.PrepConfig();
             this.Config.Populate(this.Game, dictionary);
             this.Populate(dictionary);
-            return new ReasonAmount(this.Game, dictionary, this.Config.ReasonScript, amount, isNotPercent);
+            return new ReasonAmount(this.Game, dictionary, this.Config.ReasonScript, amount, isNotPercent, allowDecimals);
         }
         
         protected class ReasonAmount : IPersistableTextAppendable, IInitializable
@@ -218,13 +240,19 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Flags
             [PersistableProperty("0.9.2.0")]
             protected bool IsNotPercent { get; private set; }
 
-            public ReasonAmount(Game game, PersistableDictionary<string, object> textDictionary, string reasonScript, float amount, bool isNotPercent = false)
+            /// <summary>
+            /// Not saved, so a loaded amount shows with decimals again.
+            /// </summary>
+            protected bool IsWithoutDecimals { get; private set; }
+
+            public ReasonAmount(Game game, PersistableDictionary<string, object> textDictionary, string reasonScript, float amount, bool isNotPercent = false, bool allowDecimals = true)
             {
                 this.Game = game;
                 this.TextDictionary = textDictionary;
                 this.ReasonScript = reasonScript;
                 this.Amount = amount;
                 this.IsNotPercent = isNotPercent;
+                this.IsWithoutDecimals = !allowDecimals;
             }
 
             void IInitializable.Initialize(Game game)
@@ -239,12 +267,12 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Flags
                 if (this.IsNotPercent)
                 {
                     // Raw amounts show with no decimals or suffix; percentages show with one
-                    // decimal and "%".
+                    // decimal, or none when decimals are not allowed, and "%".
                     text.Append(" (").AppendColorCodedSigned(this.Amount, 0, null).Append(")");
                 }
                 else
                 {
-                    text.Append(" (").AppendColorCodedSigned(this.Amount, 1, "%").Append(")");
+                    text.Append(" (").AppendColorCodedSigned(this.Amount, this.IsWithoutDecimals ? 0 : 1, "%").Append(")");
                 }
             } 
         }        

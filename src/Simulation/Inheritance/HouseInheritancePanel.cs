@@ -39,7 +39,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Inheritance
 
 
             // Seperators
-            UIImage image0;
+            ImageSubController image0;
             image0 = AddImage(new UIRect(0, listArea.Top, listArea.Width - 20, 1));
             image0.SetColor(ColorLibrary.Seperator);
 

@@ -57,7 +57,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
 			{
 				if (this.Rarity == InstallationRarity.Special)
 					return ColorLibrary.Purple;
-				if (this.IsRanged == true && this.Cost >= InstallationCost.Average && this.Rarity >= InstallationRarity.Uncommon)
+				if (this.IsRanged == true && this.Cost >= InstallationCost.Medium && this.Rarity >= InstallationRarity.Uncommon)
 					return ColorLibrary.Yellow;
 				return RGBColors.Transparent;
 			}

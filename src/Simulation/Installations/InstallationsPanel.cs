@@ -109,7 +109,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
                 this.CoreDom = this.Game.Domains.Get<CoreDom>();
                 UIRect rect = new UIRect(0f, 0f, base.Size.Width, base.Size.Height);
                 this.Background = this.AddImage(rect);
-                this.Background.SetColor(ColorLibrary.TextboxLight);
+                this.Background.SetColor(ExtendedColorLibrary.TextboxLight);
                 // Picture area uses a 16:9 aspect at full row height: for a 77 pixel row it is
                 // about 136.9 wide. The label starts after it and stops 64 pixels short of the
                 // right edge, leaving room for the repair button.
@@ -278,7 +278,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
                             // game is static, no event runs, it is the player's turn and the
                             // tutorial lock is open. The stored state records only validity and
                             // cost, not these game conditions.
-                            this.RepairButton.ShowEnabled(this.Game.IsStatic && !this.Game.Events.IsEventInProgress && this.Game.IsInPlayerTurn && this.Game.TutorialStateManager.IsUnlocked(TutorialLock.RepairInstallationAssignment));
+                            this.RepairButton.ShowEnabled(this.Game.IsStatic && !this.Game.Events.IsEventInProgress && this.Game.IsInPlayerTurn && this.Game.TutorialStateManager.IsUnlocked(TutorialLock.MaintainColonyAssignment));
                             this.LastRepairButtonEnabledState = true;
                         }
                         else

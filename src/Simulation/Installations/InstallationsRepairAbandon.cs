@@ -92,8 +92,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
                 eventUpdate.AddRelatedCharacter(currentRuler, MinimumImportance.Highest, null);
                 if (installation.IsRanged)
                 {
-                    eventUpdate.AddShownAdditionalToCharacter(currentLeader, true, false);
-                    eventUpdate.AddShownAdditionalToCharacter(currentArchon, true, false);
+                    eventUpdate.AddShownAdditionalToCharacter(currentLeader, true);
+                    eventUpdate.AddShownAdditionalToCharacter(currentArchon, true);
                 }
 
                 // Inside a dedicated update no separate change record is shown, and the running
@@ -207,8 +207,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
                 // lost.
                 if (installation.State == InstallationState.Functional && installation.IsRanged)
                 {
-                    eventUpdate.AddShownAdditionalToCharacter(currentLeader, true, false);
-                    eventUpdate.AddShownAdditionalToCharacter(currentArchon, true, false);
+                    eventUpdate.AddShownAdditionalToCharacter(currentLeader, true);
+                    eventUpdate.AddShownAdditionalToCharacter(currentArchon, true);
                 }
 
                 this.AbandonWithEmotion(eventUpdate, installation, blamedCharacter);

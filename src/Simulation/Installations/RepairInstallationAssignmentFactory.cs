@@ -33,7 +33,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations {
 			IsOngoing = false;
 			IconID = "assignment_maintain";
 			UpdateImageKey = "repairsinternal";
-			TutorialLock = TutorialLock.RepairInstallationAssignment;
+			TutorialLock = TutorialLock.MaintainColonyAssignment;
 
             InstallationsDom = Game.Domains.Get<InstallationsDom>();
 		}

@@ -38,7 +38,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Kinship
             this.StrengthIncPerLevel = strengthIncPerLevel;
         }
 
-        public void ApplyIfRelevant(MoralAct act, Dictionary<string, object> parameterDictionary)
+        public void ApplyIfRelevant(MoralAct act, Dictionary<string, object> parameterDictionary = null)
         {
             // A strength function, when given, replaces the stored close-kin strength on every
             // call.

@@ -241,7 +241,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Marriage
 						  }));
 			}
 			// Redundant decisions are not allowed when the event is closed.
-			Game.Events.CloseAsDecision(decisionUpdate, decision, allowRedundantDecisions: false);
+			Game.Events.CloseAsDecision(decisionUpdate, decision, showBeyondActor: false);
 		}
 		public enum MarriageMoveConsequence { NoChange, HouseMemberMoves, TargetPartnerMoves, NotYetDetermined }
 		/// <summary>

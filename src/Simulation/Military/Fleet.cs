@@ -221,7 +221,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Military
             return master != null && IsMember(master);
         }
 
-        public bool CanAdd(House house, LazyText invalidReason)
+        public bool CanAdd(House house, LazyText invalidReason = null)
         {
             return Buildup.CanAdd(house, invalidReason);
         }

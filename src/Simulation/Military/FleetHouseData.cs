@@ -11,7 +11,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Military
         public Character Commander { get; set; }
         public House House { get; private set; }
         public Character BlamedCharacter { get; private set; }
-        public FleetHouseData(House house, Character blamedCharacter)
+        public FleetHouseData(House house, Character blamedCharacter = null)
         {
             House = house;
             BlamedCharacter = blamedCharacter;

@@ -31,7 +31,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Military {
 		public static TacticallyPigheadedStartingTraitFlag Get(Game game, House house) {
 			var newFlag = DisposablePooledObject.Get(() => new TacticallyPigheadedStartingTraitFlag(), 128);
 			newFlag.InitializeEffectivenessFlag(game, house);
-			newFlag.AddFlagEffect(FleetStrengthMultiplierFromLeadingHouseFlagEffect.Get(game, EffectConfig, house));
+			newFlag.AddFlagEffect(FleetStrengthMultiplierFromLeadingHouseFlagEffect.Get(game, EffectConfig.ConfigName, house));
 			return newFlag;
 		}
 

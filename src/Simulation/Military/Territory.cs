@@ -437,7 +437,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Military
                 // Ruling houses and houses of type None count as in range whenever CanAdd passes.
                 // Leaders and archons also need a path from their capital to the border through
                 // systems they master.
-                if (type == HouseType.None || type == HouseType.Ruling)
+                if (type == HouseType.Noble || type == HouseType.Ruling)
                     return true;
                 else if(type == HouseType.Leading)
                 {

@@ -111,7 +111,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality
         /// </summary>
         protected override void Update(object entity)
         {
-            this.SetTitle(TitleText, tooltip: this.Game.GetText("Panel.Justice.Title.Tooltip", entity), iconStyleName: "morality");
+            this.SetTitle(TitleText, this.Game.GetText("Panel.Justice.Title.Tooltip", entity), "morality");
             // The panel is only registered for Character, so the cast is expected to succeed.
             var character = entity as Character;
             this.SetSubTitle(LazyText.Get(character));
@@ -121,10 +121,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality
             IEnumerable<JusticeCharge> chargesMade = character.Get<Telmetra.StarDynasties.Engine.Simulation.Morality.Charging.Components.CharacterCharging>().ChargesMade.Where(c => c.Strength > 0);
             // These lists are disposed when the using block ends. Rows only keep references to the
             // items they hold, so the list data is handed to the control inside the block.
-            using (var crimesAgainst = this.MoralityDom.AppendCrimesThatCanBeRevengedBy(character))
-            using (var crimesCommitted = this.MoralityDom.AppendCrimesAccountableFor(character))
-            using (var favoursBanked = this.MoralityDom.AppendFavoursThatCanBeCalledInBy(character))
-            using (var favoursOwedTo = this.MoralityDom.AppendFavoursWhichCanBeReturnedBy(character))
+            using (var crimesAgainst = this.MoralityDom.GetCrimesThatCanBeRevengedBy(character))
+            using (var crimesCommitted = this.MoralityDom.GetCrimesAccountableFor(character))
+            using (var favoursBanked = this.MoralityDom.GetFavoursThatCanBeCalledInBy(character))
+            using (var favoursOwedTo = this.MoralityDom.GetFavoursWhichCanBeReturnedBy(character))
             {
                 this.CellDataList.Clear();
 

@@ -110,7 +110,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality
         public MoralAct(Game game, string name, MoralActType actType, Character actor, Character targetCharacter, int maxAdditionalReciprocalStrength) : this(game, name, actType, actor, targetCharacter, true, maxAdditionalReciprocalStrength)
         {
         }
-        public MoralAct(Game game, string name, MoralActType actType, Character actor, Character targetCharacter) : this(game, name, actType, actor, targetCharacter, false, 0)
+        public MoralAct(Game game, string name, MoralActType actType, Character actor, Character targetCharacter = null) : this(game, name, actType, actor, targetCharacter, false, 0)
         {
         }
 

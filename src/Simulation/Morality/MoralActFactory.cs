@@ -17,7 +17,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality
             MoralityDom = Game.Domains.Get<MoralityDom>();
         }
 
-        public abstract IEnumerable<MoralAct> GetMoralActs(Character actor, Character targetCharacter, Dictionary<string, object> parameterDictionary);
+        public abstract IEnumerable<MoralAct> GetMoralActs(Character actor, Character targetCharacter, Dictionary<string, object> parameterDictionary = null);
 
         public IEnumerable<MoralActOutcome> GetOutcomes(Character actor, Character targetCharacter = null, Dictionary<string, object> parameterDictionary = null)
         {

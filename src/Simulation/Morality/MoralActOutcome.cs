@@ -93,6 +93,13 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality
                 return MoralAct.TargetCharacter;
             }
         }
+        public MoralAct MoralActAccess
+        {
+            get
+            {
+                return MoralAct;
+            }
+        }
         public MoralActType ActType
         {
             get

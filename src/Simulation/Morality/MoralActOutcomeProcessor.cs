@@ -151,7 +151,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality
 									for ( int k = 0; k < rules.Count; k++ )
 									{
 										var rule = rules[k];
-										if ( rule.RuleType == MoralRuleType.Crime ||
+										if ( rule.RuleType == MoralRuleType.ThouShaltNot ||
 											 rule.RuleType == MoralRuleType.ThouShalt )
 										{
 											// Only crime and thou-shalt rules give an instant

@@ -39,7 +39,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality
 		/// <summary>
 		/// Append a few repeating icons to the text element that represents the moral weight of a moral act.
 		/// </summary>
-		public static void AppendIcon( LazyText text, MoralActType actType, int strength )
+		public static void AppendIcon( LazyText text, MoralActType actType, int strength = 1 )
 		{
 			// The sign is dropped: crimes and favours of the same size show the same number of
 			// icons.

@@ -100,7 +100,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.MurderSys
 			decisionScene.AddRelatedCharacter( instigator, "Instigator" );
 			decisionScene.SetParameter( "Character", victim );
 			
-			Decision instigatorDecision = new Decision( instigator, parameterDictionary: new RefList{ { "TargetCharacter", victim } } );
+			Decision instigatorDecision = new Decision( instigator, weightContext: new RefList{ { "TargetCharacter", victim } } );
 			
 			// DoNotFilter keeps this choice in every case, so the decision still has one option
 			// when nobody known can murder the victim.

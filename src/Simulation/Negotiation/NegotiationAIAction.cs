@@ -17,7 +17,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Negotiation
         private Negotiable Threat;
 
         public NegotiationAIAction(Game game, Character actor, Character targetCharacter,
-            Negotiable requestOrDemand, Negotiable threat)
+            Negotiable requestOrDemand, Negotiable threat = null)
             : base(game, actor, targetCharacter)
         {
             this.RequestOrDemand = requestOrDemand;

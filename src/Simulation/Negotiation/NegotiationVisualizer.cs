@@ -36,7 +36,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Negotiation
 			text.Append(GetLogResult(requester, responder, winningRequest, winningResponseOrThreat, responseType, requesterOutcome));
 
 			// Log all valid requests and their expected responses.
-			using (PooledList<Negotiable> requests = NegotiationDom.Analyzer.GetRequests(requester, responder))
+			using (PooledList<Negotiable> requests = NegotiationDom.Analyzer.GetRequests(requester, responder, responder.IsPlayerCharacter(), false))
 			{
 				using (PooledList<Negotiable> responses = NegotiationDom.Analyzer.GetResponses(requester, responder))
 				{

@@ -53,7 +53,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Negotiation {
          var favour_result = ExpectedResponseOutcome.Refuse;
          // Only offered when the player holds at least as much callable favour strength as this
          // request costs.
-         if (request.NegotiableType == NegotiableType.GivenFavour
+         if (request.NegotiableType == NegotiableType.Request
          && request.IsFavourIfOutrightAccept
          && MoralityDom.GetStrengthOfFavoursThatCanBeCalledInBy(Game.PlayerCharacter, responder) >= request.FavourStrength) {
             // The request is converted in place to predict the favour variant and must be

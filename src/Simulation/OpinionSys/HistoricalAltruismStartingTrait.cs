@@ -11,7 +11,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.OpinionSys
     /// Initializes a new instance of the <see cref="HistoricalAltruismStartingTrait"/> class.
     /// </summary>
     public HistoricalAltruismStartingTrait()
-      : base("Opinion.HistoricalAltruism.StartingTrait", 5, 10)
+      : base("Opinion.HistoricalAltruism.StartingTrait", 5)
     {
       // The altruism and cruelty starting traits exclude each other.
       AddIncompatibleType(typeof(HistoricalCrueltyStartingTraitFlag));

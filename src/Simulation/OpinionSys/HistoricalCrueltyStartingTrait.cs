@@ -10,7 +10,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.OpinionSys
 	class HistoricalCrueltyStartingTrait : StartingTrait
 	{
 		public HistoricalCrueltyStartingTrait()
-			: base("Opinion.HistoricalCruelty.StartingTrait", -5, -10)
+			: base("Opinion.HistoricalCruelty.StartingTrait", -5)
 		{
 			AddIncompatibleType(typeof(HistoricalAltruismStartingTrait));
 		}

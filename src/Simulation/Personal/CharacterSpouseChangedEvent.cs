@@ -17,7 +17,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Personal
 		public readonly Character PrevSpouse;
 		public readonly Character NewSpouse;
 
-		public CharacterSpouseChangedEventArgs(Character character, Character prevSpouse, Character newSpouse)
+		public CharacterSpouseChangedEventArgs(Character character, Character prevSpouse, Character newSpouse = null)
 		{
 			Character = character;
 			PrevSpouse = prevSpouse;

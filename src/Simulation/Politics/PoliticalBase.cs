@@ -76,9 +76,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics
                 if (CoreDom.MaskedTraversal.GetLegalHead(house) == character || CoreDom.MaskedTraversal.GetActingHead(house) == character)
                 {
                     HouseType houseType = CoreDom.MaskedTraversal.GetHouseType(house);
-                    // Family houses have no weighting rule in GetWeightMasked, so they are skipped
+                    // Noble houses have no weighting rule in GetWeightMasked, so they are skipped
                     // here as well.
-                    if (houseType != HouseType.Family)
+                    if (houseType != HouseType.Noble)
                     {
                         IList<CharacterRelationship> relationshipList = character.RelationshipList;
                         for (int i = 0; i < relationshipList.Count; i++)

@@ -21,7 +21,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.SecuritySys {
         ListSubController<Secret> SecretListControl;
 
         public override void Initialize() {
-            base.SetTitle(TitleText, toolTipText: null, iconRef: null);
+            base.SetTitle(TitleText, null, null);
 
             // The list area is wider than the panel's draw area and one unit shorter.
             var listArea = new UIRect(0f, 0f, this.DrawArea.Width + 26, this.DrawArea.Height - 1);

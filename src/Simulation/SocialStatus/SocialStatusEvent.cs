@@ -93,7 +93,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.SocialStatus
             Update = null;
         }
  
-        public LazyText GetDescription(bool forceVisibility)
+        public LazyText GetDescription(bool forceVisibility = false)
         {
             using (var dictionary = PooledDictionary<string, object>.Get())
             {

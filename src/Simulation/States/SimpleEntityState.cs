@@ -14,7 +14,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.States
         public int Group { get; protected set; }
 
         public SimpleEntityState(bool isImportant, IImage image, string altText, LazyText tooltipText,
-                                 object contextObject, int group = 3000)
+                                 object contextObject = null, int group = 3000)
             : base(altText, image, contextObject, tooltipText)
         {
             IsImportant = isImportant;
@@ -23,7 +23,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.States
 
         public SimpleEntityState(bool isImportant, string imageID, 
                                  RGBColor color, string altText, LazyText tooltipText,
-                                 object contextObject, int group = 3000)
+                                 object contextObject = null, int group = 3000)
             : this(isImportant, new SimpleImageRef(imageID, color), altText, tooltipText, contextObject, group)
         {
         }
@@ -33,7 +33,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.States
         /// </summary>
         public SimpleEntityState(bool isImportant, string imageID,
                                  string altText, LazyText tooltipText,
-                                 object contextObject, int group = 3000)
+                                 object contextObject = null, int group = 3000)
         : this(isImportant, new SimpleImageRef(imageID, Utility.RGBColors.White), altText, tooltipText, contextObject, group)
         {}
     }

@@ -4,7 +4,9 @@ using Telmetra.StarDynasties.Engine.Creator.Story.Events;
 using Telmetra.StarDynasties.Engine.Data.Entities;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Diagnostics;
+using Telmetra.StarDynasties.Engine.Simulation.StoryEvents.Creator.CustomActions;
 using Telmetra.StarDynasties.Engine.Simulation.StoryEvents.Creator.CustomEvents;
+using Telmetra.StarDynasties.Engine.Simulation.StoryEvents.Names;
 using Telmetra.StarDynasties.Engine.Simulation.Traits;
 using log4net;
 
@@ -34,6 +36,20 @@ namespace Telmetra.StarDynasties.Engine.Simulation.StoryEvents
 
         public StoryEventsList<StoryEventRelatedToPlayerCharacter, Character> PlayerEvents { get; private set; }
 
+        public StoryEventsList<StoryEventAsPlayerAction> PlayerActionEvents { get; private set; }
+        public StoryEventsList<StoryEventAsPlayerActionOnCharacter> PlayerActionOnCharacterEvents { get; private set; }
+        public StoryEventsList<StoryEventAsPlayerActionOnHouse> PlayerActionOnHouseEvents { get; private set; }
+        public StoryEventsList<StoryEventAsPlayerActionOnStarSystem> PlayerActionOnStarSystemEvents { get; private set; }
+
+        public ConfigBundleList ConfigBundles { get; private set; }
+
+        public INamesRepository NamesRepository { get; private set; }
+
+        /// <summary>
+        /// Raised after Reload has rebuilt every list.
+        /// </summary>
+        public event System.Action ModsReloadedInternal;
+
         public CustomEvents CustomEvents { get; private set; }
 
         private List<IStoryEventsList> ListOfEventLists = new List<IStoryEventsList>();
@@ -58,6 +74,12 @@ namespace Telmetra.StarDynasties.Engine.Simulation.StoryEvents
             Add(LeagueEvents = new StoryEventsList<StoryEventRelatedToLeague, League>(Game));
             Add(ThrottledLeagueEvents = new StoryEventsList<ThrottledStoryEventRelatedToLeague, League>(Game));
             Add(PlayerEvents = new StoryEventsList<StoryEventRelatedToPlayerCharacter, Character>(Game));
+            Add(PlayerActionEvents = new StoryEventsList<StoryEventAsPlayerAction>(Game));
+            Add(PlayerActionOnCharacterEvents = new StoryEventsList<StoryEventAsPlayerActionOnCharacter>(Game));
+            Add(PlayerActionOnHouseEvents = new StoryEventsList<StoryEventAsPlayerActionOnHouse>(Game));
+            Add(PlayerActionOnStarSystemEvents = new StoryEventsList<StoryEventAsPlayerActionOnStarSystem>(Game));
+            Add(ConfigBundles = new ConfigBundleList(Game));
+            NamesRepository = new NamesRepository(this);
             Add(CustomEvents = new CustomEvents(Game));
 
             // Fills every list registered above from the creator pack library in one pass.
@@ -75,6 +97,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.StoryEvents
             Main.CreatorPackLibrary.ForceReload();
             Game.ParsingManager.OnCreatorPackLibraryReloaded();
             ReloadInternal();
+            if (ModsReloadedInternal != null)
+            {
+                ModsReloadedInternal();
+            }
         }
 
         private void ReloadInternal()
@@ -96,6 +122,25 @@ namespace Telmetra.StarDynasties.Engine.Simulation.StoryEvents
             {
                 eventsList.Reload();
             }
+        }
+
+        /// <summary>
+        /// True when a config bundle holds an <see cref="IgnoreCreatableElement"/> with this name.
+        /// </summary>
+        public bool IsIgnored(string createableName)
+        {
+            using (var ignoreElements = ConfigBundles.Get<IgnoreCreatableElement>())
+            {
+                for (int i = 0; i < ignoreElements.Count; i++)
+                {
+                    if (ignoreElements[i].CreateableName == createableName)
+                    {
+                        return true;
+                    }
+                }
+            }
+
+            return false;
         }
 
         /// <summary>

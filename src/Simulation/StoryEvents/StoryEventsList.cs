@@ -11,7 +11,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.StoryEvents
     /// Holds every storylet of one type from the creator packs, sorted by StoryName so the order is
     /// the same on every reload.
     /// </summary>
-    class StoryEventsList<TStorylet> : IStoryEventsList where TStorylet : Storylet
+    class StoryEventsList<TStorylet> : IStoryEventsList where TStorylet : StoryletBase
     {
         protected readonly Game Game;
 
@@ -103,12 +103,25 @@ namespace Telmetra.StarDynasties.Engine.Simulation.StoryEvents
 
     class StoryEventsList<TEvent, TEventParam> : PrimableStoryEventsList<TEvent, TEventParam> where TEvent : Storylet, IParamedStoryEvent<TEventParam>
     {
+        private readonly bool AllowForDisabledEntity = true;
+
         public StoryEventsList(Game game) : base(game)
         {
         }
 
+        /// <param name="allowForDisabledEntity">If false, Do does nothing for an entity that is no longer enabled</param>
+        public StoryEventsList(Game game, bool allowForDisabledEntity) : base(game)
+        {
+            AllowForDisabledEntity = allowForDisabledEntity;
+        }
+
         public void Do(TEventParam param)
         {
+            if (!AllowForDisabledEntity && param is DomainComponentModel.Entity entity && !entity.IsEnabled)
+            {
+                return;
+            }
+
             // A primed event runs only for the matching parameter, replaces the normal pass for
             // that call, and is cleared after running once.
             if (PrimedEvent != null && EqualityComparer<TEventParam>.Default.Equals(Primer, param))
@@ -148,10 +161,19 @@ namespace Telmetra.StarDynasties.Engine.Simulation.StoryEvents
 
         public void Do(TEventParam param)
         {
+            DoAndConfirm(param);
+        }
+
+        /// <summary>
+        /// Returns false when no event ran, that is when every weight is zero.
+        /// </summary>
+        public bool DoAndConfirm(TEventParam param)
+        {
             if (PrimedEvent != null && EqualityComparer<TEventParam>.Default.Equals(Primer, param))
             {
                 PrimedEvent.DoDebug(param);
                 UnPrime();
+                return true;
             }
             else
             {
@@ -172,9 +194,11 @@ namespace Telmetra.StarDynasties.Engine.Simulation.StoryEvents
                     if (weights[index] > 0)
                     {
                         events[index].Do(param);
+                        return true;
                     }
                 }
             }
+            return false;
         }
 
         public IEnumerable<DebugAction> GetDebugActions(TEventParam param)

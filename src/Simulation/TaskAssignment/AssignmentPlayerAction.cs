@@ -73,7 +73,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
 			Cost.Refund(Actor);
 
 			// Make initial decision
-			var initialDecisionUpdate = Game.Events.OpenUpdate("Assignment.AssignCharacterDecisionUpdate", abstraction: Evaluator.StoryAbstraction.TightDependent);
+			var initialDecisionUpdate = Game.Events.OpenUpdate("Assignment.AssignCharacterDecisionUpdate", abstractionLevel: Evaluator.StoryAbstraction.TightDependent);
 			initialDecisionUpdate.SetLocation(Assignment.GetTargetLocation());
 			initialDecisionUpdate.SetParameter("Assignment", Assignment);
 			Assignment.ExtendAssignDecisionUpdate(initialDecisionUpdate);

@@ -50,7 +50,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Traits
                                 new SimpleImageRef("traitlesbian", ColorLibrary.Purple), 
                                 trait.Text, 
                                 trait.SubText, 
-                                sortWeight: 1000);
+                                group: 1000);
                     }
                     else if (trait is Sickly)
                     {
@@ -58,13 +58,13 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Traits
                         // so it orders apart from the rest.
                         yield return
                             new SimpleEntityState(
-                                false, trait.Image, trait.Text, trait.SubText, sortWeight: 2000);
+                                false, trait.Image, trait.Text, trait.SubText, group: 2000);
                     }
                     else
                     {
                         yield return
                             new SimpleEntityState(
-                                false, trait.Image, trait.Text, trait.SubText, sortWeight: 1000);
+                                false, trait.Image, trait.Text, trait.SubText, group: 1000);
                     }
                 }
             }

@@ -54,7 +54,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Visibility
                             perceiveForCharacterList.Add(relatedCharacterByMinImportanceList[characterByMinImportanceIndex].Character);
                             maximumMinImportance = relatedCharacterByMinImportanceList[characterByMinImportanceIndex].MinimumImportance;
                         }
-                        else if (relatedCharacterByMinImportanceList[characterByMinImportanceIndex].MinimumImportance == maximumMinImportance && maximumMinImportance != MinimumImportance.Ignore)
+                        else if (relatedCharacterByMinImportanceList[characterByMinImportanceIndex].MinimumImportance == maximumMinImportance && maximumMinImportance != MinimumImportance.PlayerOnly)
                         {
                             perceiveForCharacterList.Add(relatedCharacterByMinImportanceList[characterByMinImportanceIndex].Character);
                         }

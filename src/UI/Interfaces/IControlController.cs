@@ -30,6 +30,11 @@ namespace Telmetra.StarDynasties.Engine.UI.Interfaces
     event EventHandler<PointerData> PointerEntered;
 
     /// <summary>
+    /// Triggered whenever the user moves the pointer off the control
+    /// </summary>
+    event EventHandler<PointerData> PointerExited;
+
+    /// <summary>
     /// Sets the control as active in the UI. This should be used to deactivate irrelevant controls to improve
     /// performance.
     /// </summary>

@@ -7,5 +7,6 @@ namespace Telmetra.StarDynasties.Engine.UI.Interfaces
   {
     void SetImage(IImage image);
     void SetColor(RGBColor color);
+    void SetImageType(ImageType type);
   }
 }

@@ -42,6 +42,11 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Context
 			update.SetParameter(VariableName, VariableValue);
 		}
 
+		public void Populate(System.Collections.Generic.Dictionary<string, object> parameterDictionary)
+		{
+			parameterDictionary[VariableName] = VariableValue;
+		}
+
 		public string GetDescriptionScript()
 		{
 			return "{" + VariableName + "}";

@@ -114,6 +114,16 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Context
 			BaseContext.Populate(update);
 		}
 
+		public void Populate(Dictionary<string, object> parameterDictionary)
+		{
+			for (int i = 0; i < AdditionalVariableList.Count; i++)
+			{
+				AdditionalVariableList[i].Populate(parameterDictionary);
+			}
+
+			BaseContext.Populate(parameterDictionary);
+		}
+
 		public IVariable<T> ReverseLookup<T>(T value) where T : class
 		{
 			if (value != null)

@@ -11,6 +11,7 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Context
         bool HasValue { get; }
 
         void Populate(EventUpdate update);
+        void Populate(System.Collections.Generic.Dictionary<string, object> parameterDictionary);
         string GetDescriptionScript();
         string GetExplanationScript();
 

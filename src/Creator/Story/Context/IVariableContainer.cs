@@ -17,6 +17,7 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Context
         List<string> GetAllVariableNames();
 
         void Populate(EventUpdate update);
+        void Populate(Dictionary<string, object> parameterDictionary);
 
         /// <summary>
         /// Finds the variable that holds the given object.

@@ -34,7 +34,7 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Context
 			get { return Variable != null; }
 		}
 
-		public Link(string name, string helpInfo, bool canBeEmpty)
+		public Link(string name, string helpInfo, bool canBeEmpty = false)
 			: base(name != null ? name : typeof(T).Name, helpInfo)
 		{
 			if (name == null)

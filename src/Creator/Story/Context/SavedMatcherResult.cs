@@ -56,6 +56,11 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Context
 			update.SetParameter(VariableName, Get());
 		}
 
+		public void Populate(System.Collections.Generic.Dictionary<string, object> parameterDictionary)
+		{
+			parameterDictionary[VariableName] = Get();
+		}
+
 		public string GetDescriptionScript()
 		{
 			return "{" + VariableName + "}";

@@ -202,6 +202,14 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Context
 			}
 		}
 
+		public void Populate(Dictionary<string, object> parameterDictionary)
+		{
+			for (int i = 0; i < NumChildren; i++)
+			{
+				(GetChild(i) as StoryNodeContextElement).Populate(parameterDictionary);
+			}
+		}
+
 		public IVariable<T> ReverseLookup<T>(T value) where T : class
 		{
 			if (value != null)

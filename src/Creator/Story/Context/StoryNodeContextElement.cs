@@ -18,6 +18,8 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Context
 
 		public abstract void Populate(EventUpdate update);
 
+		public abstract void Populate(Dictionary<string, object> parameterDictionary);
+
 		public abstract string GetDescriptionScript();
 
 		public abstract string GetExplanationScript();
@@ -121,6 +123,14 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Context
 		public override object GetUntyped()
 		{
 			return Get();
+		}
+
+		/// <summary>
+		/// Publishes Get(), as the Populate(EventUpdate) of most elements does.
+		/// </summary>
+		public override void Populate(Dictionary<string, object> parameterDictionary)
+		{
+			parameterDictionary[VariableName] = Get();
 		}
 
 		public abstract T Get();

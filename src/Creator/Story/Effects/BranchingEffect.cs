@@ -169,8 +169,8 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Effects
 			/// Effects that contain stories are excluded, so a branch cannot nest storylets.
 			/// </summary>
 			private static StoryChildNodeFactory<IStoryNodeEffect> DynamicChildFactory = new StoryChildNodeFactory<IStoryNodeEffect>(
-				isAbstract: true,
-				excludedBlueprintTypeList: new Type[] { typeof(IStoryContainingEffect) }
+				addDefaultBlueprints: true,
+				excludeDerivedFrom: new Type[] { typeof(IStoryContainingEffect) }
 			);
 		}
 	}

@@ -117,8 +117,8 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Effects
 			}
 
 			private static StoryChildNodeFactory<IStoryNodeEffect> DynamicChildFactory = new StoryChildNodeFactory<IStoryNodeEffect>(
-				isAbstract: true,
-				excludedBlueprintTypeList: new Type[] { typeof(IStoryContainingEffect) }
+				addDefaultBlueprints: true,
+				excludeDerivedFrom: new Type[] { typeof(IStoryContainingEffect) }
 			);
 		}
 

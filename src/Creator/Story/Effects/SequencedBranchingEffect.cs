@@ -128,8 +128,8 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Effects
         /// _StoryLetList through the editor.
         /// </summary>
         private static StoryChildNodeFactory<Branch> DynamicChildFactory = new StoryChildNodeFactory<Branch>(
-            isAbstract: true,
-            allowedBlueprintTypeList: new Type[] { typeof(SimpleBranch) }
+            addDefaultBlueprints: true,
+            excludeDerivedFrom: new Type[] { typeof(BranchStorylet), typeof(BranchSubStorylet) }
         );
 	}
 

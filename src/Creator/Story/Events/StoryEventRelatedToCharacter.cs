@@ -43,10 +43,10 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Events
 			StoryNodeContext.AddNonRemovableChild(RelatedCharacter);
 		}
 
-		public StoryEventRelatedToCharacterBase(Config config)
+		public StoryEventRelatedToCharacterBase(Config config, string variableName = null)
 			: base (config)
 		{
-			RelatedCharacter = new RelatedCharacter();
+			RelatedCharacter = new RelatedCharacter(null, null, variableName);
 			StoryNodeContext.AddNonRemovableChild(RelatedCharacter);
 		}
 
@@ -79,7 +79,7 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Events
 		public void DoDebug(Character character)
 		{
 			RelatedCharacter.Entity = character;
-			TestConditionsAndTrigger(isDebug: true);
+			TestConditionsAndTrigger(isTraceDebugEnabled: true);
 		}
 	}
 

@@ -62,7 +62,7 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Events
 		public void DoDebug(Faction faction)
 		{
 			RelatedFaction.Entity = faction;
-			TestConditionsAndTrigger(isDebug: true);
+			TestConditionsAndTrigger(isTraceDebugEnabled: true);
 		}
 	}
 

@@ -61,7 +61,7 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Events
 		public void DoDebug(House house)
 		{
 			RelatedHouse.Entity = house;
-			TestConditionsAndTrigger(isDebug: true);
+			TestConditionsAndTrigger(isTraceDebugEnabled: true);
 		}
 	}
 

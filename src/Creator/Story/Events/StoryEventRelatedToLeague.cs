@@ -62,7 +62,7 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Events
 		public void DoDebug(League league)
 		{
 			RelatedLeague.Entity = league;
-			TestConditionsAndTrigger(isDebug: true);
+			TestConditionsAndTrigger(isTraceDebugEnabled: true);
 		}
 	}
 

@@ -63,7 +63,7 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Events
 		public void DoDebug(StarSystem starSystem)
 		{
 			RelatedStarSystem.Entity = starSystem;
-			TestConditionsAndTrigger(isDebug: true);
+			TestConditionsAndTrigger(isTraceDebugEnabled: true);
 		}
 	}
 

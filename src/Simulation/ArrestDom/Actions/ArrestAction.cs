@@ -18,7 +18,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.ArrestDom.Actions
     internal class ArrestAction : CharacterActionOnTargetCharacter
     {
         public override string Name { get { return "Arrest.ArrestAction"; } }
-        public override Cost Cost { get { return Cost.AP_Small; } }
+        public static readonly Cost FixedCost = Cost.AP_Small;
+
+        public override Cost Cost { get { return FixedCost; } }
 
         public ArrestAction(Game game, Character actor, Character targetCharacter)
             : base(game, actor, targetCharacter)

@@ -34,6 +34,11 @@ namespace Telmetra.StarDynasties.Engine.Simulation.ArrestDom.Components {
         private EmotionDom EmotionDom;
         [PersistableProperty]
         public House ArrestingHouse { get; private set; }
+        /// <summary>
+        /// The tick of the last Arrest; a transfer keeps it.
+        /// </summary>
+        [PersistableProperty]
+        public int ArrestedTick { get; private set; }
         public MaskedIsUnderArrest IsUnderArrestMasked { get; private set; }
 
         public bool IsUnderArrest {
@@ -140,9 +145,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.ArrestDom.Components {
                 // closed.
                 EventUpdate update = Game.Events.OpenUpdate("Arrest.ArrestUpdate");
                 update.SetLocation(Character.Location);
-                update.AddRelatedCharacter(Character, valueAtLeast: MinimumImportance.High, role: "Victim");
-                update.AddRelatedCharacter(arrestingRuler, valueAtLeast: MinimumImportance.Highest, role: "CurrentRuler");
-                update.AddRelatedCharacter(victimHead, valueAtLeast: MinimumImportance.PlayerOnly);
+                update.AddRelatedCharacter(Character, minImportance: MinimumImportance.High, useParameterName: "Victim");
+                update.AddRelatedCharacter(arrestingRuler, minImportance: MinimumImportance.Highest, useParameterName: "CurrentRuler");
+                update.AddRelatedCharacter(victimHead, minImportance: MinimumImportance.PlayerOnly);
                 update.SetParameter("Location", arrestingHouse.HomeSystem);
 
                 using (PooledList<MoralAct> moralActs = ArrestDom.ArrestCrime.GetMoralActs(arrestingRuler, Character, caughtRedHanded)) {
@@ -154,6 +159,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.ArrestDom.Components {
                 // ArrestingHouse must be set before the hosting change and before publishing, so
                 // that subscribers and the integrity check see the new holder.
                 ArrestingHouse = arrestingHouse;
+                ArrestedTick = Game.Galaxy.CurrentTime.Tick;
                 CoreDom.EdgeChanges.ChangeHostingHouse(Character, ArrestingHouse);
                 ArrestingHouse.Get<HouseArrest>().AddArrested(Character);
                 using (ArrestedEventArgs arrestedEventArgs = ArrestedEventArgs.Get(Character, ArrestingHouse)) {
@@ -177,9 +183,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.ArrestDom.Components {
 
                 EventUpdate update = Game.Events.OpenUpdate("Arrest.FreeUpdate");
                 update.SetLocation(Character.Location);
-                update.AddRelatedCharacter(Character, valueAtLeast: MinimumImportance.High, role: "Victim");
-                update.AddRelatedCharacter(arrestingRuler, valueAtLeast: MinimumImportance.Highest, role: "CurrentRuler");
-                update.AddRelatedCharacter(victimHead, valueAtLeast: MinimumImportance.PlayerOnly);
+                update.AddRelatedCharacter(Character, minImportance: MinimumImportance.High, useParameterName: "Victim");
+                update.AddRelatedCharacter(arrestingRuler, minImportance: MinimumImportance.Highest, useParameterName: "CurrentRuler");
+                update.AddRelatedCharacter(victimHead, minImportance: MinimumImportance.PlayerOnly);
 
                 EmotionDom.AddEventEmotion(update, "Arrest.FreedEmotion", Character, blamedCharacter == null ? null : ResponsibleParty.Solely(blamedCharacter));
 

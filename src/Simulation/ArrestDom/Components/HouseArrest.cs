@@ -54,7 +54,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.ArrestDom.Components {
         }
 
         void IEntityEventSubscriber<HouseTypeChangedEventArgs>.HandleEvent(DomainComponentModel.Entity entity, HouseTypeChangedEventArgs eventArgs) {
-            if (eventArgs.NewHouseType == HouseType.Successorless) {
+            if (eventArgs.NewHouseType == HouseType.Noble) {
                 //Free all arrested characters if the house is succesorless.
                 for (int i = _ArrestedCharacterList.Count - 1; i >= 0; i--) {
                     _ArrestedCharacterList[i].Get<CharacterArrest>().Free(null);

@@ -28,7 +28,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.ArrestDom.Creator
         /// <summary>
         /// Editor values are limited to -100..100.
         /// </summary>
-        public TurnsSinceArrestedProperty() : base(floatMin: -100, floatMax: 100)
+        public TurnsSinceArrestedProperty() : base(minRange: -100, maxRange: 100)
         {
         }
     }

@@ -56,7 +56,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.ChildrenSys.Flags
             {
                 HouseChildrenComponent childrenComponent = Entity.Get<HouseChildrenComponent>();
                 if (childrenComponent != null)
-                    childrenComponent.RecalculateFairPopulationLimit();
+                    childrenComponent.UpdateLimitBasedOnCurrentIncome();
             }
         }
 
@@ -72,7 +72,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.ChildrenSys.Flags
             {
                 HouseChildrenComponent childrenComponent = Entity.Get<HouseChildrenComponent>();
                 if (childrenComponent != null)
-                    childrenComponent.RecalculateFairPopulationLimit();
+                    childrenComponent.UpdateLimitBasedOnCurrentIncome();
             }
         }
 

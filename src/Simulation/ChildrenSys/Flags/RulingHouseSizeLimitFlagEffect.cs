@@ -62,7 +62,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.ChildrenSys.Flags
             {
                 HouseChildrenComponent childrenComponent = Entity.RulingHouse.Get<HouseChildrenComponent>();
                 if (childrenComponent != null)
-                    childrenComponent.RecalculateFairPopulationLimit();
+                    childrenComponent.UpdateLimitBasedOnCurrentIncome();
             }
         }
 
@@ -78,7 +78,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.ChildrenSys.Flags
             {
                 HouseChildrenComponent childrenComponent = Entity.RulingHouse.Get<HouseChildrenComponent>();
                 if (childrenComponent != null)
-                    childrenComponent.RecalculateFairPopulationLimit();
+                    childrenComponent.UpdateLimitBasedOnCurrentIncome();
             }
         }
 

@@ -69,7 +69,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.Actions
 			// The description follows the likely outcome of pressing the demand on the target, so
 			// it shows what championing would lead to.
 			DemandConsequence c = Game.Domains.Get<Telmetra.StarDynasties.Engine.Claims.ClaimsDom>().PressClaimDemand.GetDemandConsequence(Actor, TargetCharacter);
-			if (c == DemandConsequence.ActorConcedes) return "Claims.ChampionAction.Description";
+			if (c == DemandConsequence.NonRulerActorRebels) return "Claims.ChampionAction.Description";
 			else if (c == DemandConsequence.ActorRebels) return "Claims.ChampionAction.ActorRebels.Description";
 			else if (c == DemandConsequence.TargetRebels) return "Claims.ChampionAction.TargetRebels.Description";
 			else if (c == DemandConsequence.StartWar) return "Claims.ChampionAction.StartWar.Description";

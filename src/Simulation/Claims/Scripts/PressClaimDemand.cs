@@ -259,8 +259,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.Scripts
             update.SetLocation(actor.Location);
             // When the consequence is EndWar, both characters only need to be listed, not
             // described.
-            update.AddRelatedCharacter(actor, consequence == DemandConsequence.EndWar ? MinimumImportance.IfEnumerated : MinimumImportance.IfWithDescription, "Character");
-            update.AddRelatedCharacter(targetCharacter, consequence == DemandConsequence.EndWar ? MinimumImportance.IfEnumerated : MinimumImportance.IfWithDescription, "AskedCharacter");
+            update.AddRelatedCharacter(actor, consequence == DemandConsequence.EndWar ? MinimumImportance.Low : MinimumImportance.Medium, "Character");
+            update.AddRelatedCharacter(targetCharacter, consequence == DemandConsequence.EndWar ? MinimumImportance.Low : MinimumImportance.Medium, "AskedCharacter");
             update.AddRelatedCharacter(claim.ClaimantController, MinimumImportance.PlayerOnly);
             update.SetParameter("StarSystem", actor.GetHomeSystem());
             update.SetParameter("Claim", claim);
@@ -448,8 +448,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.Scripts
 
             EventUpdate update = Game.Events.OpenUpdate("Claims.RefusedDemandUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
             update.SetLocation(refusingCharacter.Location);
-            update.AddRelatedCharacter(refusingCharacter, consequence == DemandConsequence.EndWar ? MinimumImportance.IfEnumerated : MinimumImportance.IfWithDescription, "Character");
-            update.AddRelatedCharacter(demandingCharacter, consequence == DemandConsequence.EndWar ? MinimumImportance.IfEnumerated : MinimumImportance.IfWithDescription, "DemandingCharacter");
+            update.AddRelatedCharacter(refusingCharacter, consequence == DemandConsequence.EndWar ? MinimumImportance.Low : MinimumImportance.Medium, "Character");
+            update.AddRelatedCharacter(demandingCharacter, consequence == DemandConsequence.EndWar ? MinimumImportance.Low : MinimumImportance.Medium, "DemandingCharacter");
             if (updateDemandParameter != null)
             {
                 update.SetParameter("Demand", updateDemandParameter);

@@ -309,7 +309,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Buildup {
                     int thoushalts = 0;
                     int balance = 0;
                     for(int i = 0; i < outcomeList.Count; i++) {
-                        if(outcomeList[i].ActType == MoralActType.None) {
+                        if(outcomeList[i].ActType == MoralActType.ThouShaltNot) {
                             ammoneeds += Math.Abs(outcomeList[i].Strength);
                         } else if(outcomeList[i].ActType == MoralActType.ThouShalt) {
                             thoushalts += Math.Abs(outcomeList[i].Strength);

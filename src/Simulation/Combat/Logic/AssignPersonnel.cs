@@ -284,7 +284,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Logic {
 				// Instances come from a pool of up to 128. OnRelease clears the references so that
 				// pooled objects do not keep systems or characters alive.
 				AssignedToFleetFlag obj = DisposablePooledObject.Get(() => new AssignedToFleetFlag(), 128);
-				obj.InitializeEntityFlagBase(game);
+				obj.InitializeEntityFlagBase(game, null);
 				obj.StarSystem = starSystem;
 				obj.AssignedTick = game.Galaxy.CurrentTime.Tick;
 				obj.AssignedInTurnOfCharacter = game.CurrentCharacterInTurn;

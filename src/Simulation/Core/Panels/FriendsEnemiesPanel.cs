@@ -82,7 +82,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core.Panels
 		{
             RelationshipsDom = Game.Domains.Get<RelationshipsDom>();
 			
-			SetTitle(text: LazyText.Get("Relationships"));
+			SetTitle(LazyText.Get("Relationships"));
 
 			// Setup the Only Rulers Toggle
 			OnlyRulersToggle = AddToggle(ToggleRect);

@@ -14,6 +14,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.DiplomacySys.Creator
                 AddDerived(houseDiplomacy.SentAmbassadors);
             }
         }
+        protected override string GetLogicalMultiplesScriptPrefix()
+        {
+            return "the ambassadors sent by ";
+        }
         public SentAmbassadorsDerivation() {}
     }
 }

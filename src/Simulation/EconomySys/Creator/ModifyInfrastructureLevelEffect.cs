@@ -27,7 +27,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.EconomySys.Creator
             Ordering = StoryNodeEffectOrdering.Earlier;
 
             // The link disallows null, yet Do still checks for null before use.
-            AddFixedChild(StarSystemLink = new Link<StarSystem>(allowNull: false));
+            AddFixedChild(StarSystemLink = new Link<StarSystem>(canBeEmpty: false));
             // Editor range is -20 to 20; the value is truncated to int when applied and shown.
             AddFixedChild(Amount = new StoryNumberNode("Amount", 0, -20, 20));
         }

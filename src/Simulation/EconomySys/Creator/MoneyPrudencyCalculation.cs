@@ -26,7 +26,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.EconomySys.Creator
         {
             HelpInfo = "Heuristic that takes a spending amount and returns a value between -1..1 that \r\nrepresents how prudent the character should be about spending that amount, where\r\n-1 is uncaring, and 1 is very cautious.";
 
-            AddFixedChild(CharacterLink = new Link<Character>(allowNull: false));
+            AddFixedChild(CharacterLink = new Link<Character>(canBeEmpty: false));
             AddFixedChild(MoneyCostSelector = new MoneyCostSelector());
         }
 

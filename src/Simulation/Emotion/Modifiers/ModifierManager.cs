@@ -38,22 +38,22 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Emotion.Modifiers
 						"IsArchon",
 						"Is Archon",
 						CoreStateChecker.ArchonIcon,
-						match: c => { return c.IsArchon(); }));
+						null, null, hasSimpleAttributeCheck: c => { return c.IsArchon(); }));
 			ModifierList.Add(new Modifier(
 						"IsLeader",
 						"Is Leader",
 						CoreStateChecker.LeaderIcon,
-							match: c => { return c.IsLeader() && !c.IsArchon(); }));
+							null, null, hasSimpleAttributeCheck: c => { return c.IsLeader() && !c.IsArchon(); }));
 			ModifierList.Add(new Modifier(
 						"IsRuler",
 						"Is Ruler",
 						CoreStateChecker.RulerIcon,
-							match: c => { return c.IsRuler() && !c.IsLeader(); }));
+							null, null, hasSimpleAttributeCheck: c => { return c.IsRuler() && !c.IsLeader(); }));
 			ModifierList.Add(new Modifier(
 						"IsHead",
 						"Is Head",
 						CoreStateChecker.NobleIcon,
-						match: c => { return c.IsHead(); }));
+						null, null, hasSimpleAttributeCheck: c => { return c.IsHead(); }));
 			// The affiliation checks exclude each other by tier: same house, then same system but
 			// another house, then same faction but another system, then same league but another
 			// faction. Each one needs a non-null r.
@@ -61,27 +61,27 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Emotion.Modifiers
 						"SameHouse",
 						"Member of Same House",
 						new SimpleImageRef("icon_noblelegal", ColorLibrary.RankNoble),
-						match: (c, r) => { return r != null && c.House == r.House; }));
+						null, null, hasAttributeCheck: (c, r) => { return r != null && c.House == r.House; }));
 			ModifierList.Add(new Modifier(
 						"SameSystem",
 						"Same Home System",
 						new SimpleImageRef(@"notcolonized", RGBColors.White),
-						match: (c, r) => { return r != null && c.House != r.House && c.GetHomeSystem() == r.GetHomeSystem(); }));
+						null, null, hasAttributeCheck: (c, r) => { return r != null && c.House != r.House && c.GetHomeSystem() == r.GetHomeSystem(); }));
 			ModifierList.Add(new Modifier(
 						"SameFaction",
 						"Same Faction",
 						new SimpleImageRef(@"icon_leaderlegal", ColorLibrary.RankLeader),
-						match: (c, r) => { return r != null && c.GetHomeSystem() != r.GetHomeSystem() && c.GetFaction() == r.GetFaction(); }));
+						null, null, hasAttributeCheck: (c, r) => { return r != null && c.GetHomeSystem() != r.GetHomeSystem() && c.GetFaction() == r.GetFaction(); }));
 			ModifierList.Add(new Modifier(
 						"SameLeague",
 						"Same League",
 						new SimpleImageRef(@"icon_archonlegal", ColorLibrary.RankArchon),
-						match: (c, r) => { return r != null && c.GetFaction() != r.GetFaction() && c.GetLeague() == r.GetLeague(); }));
+						null, null, hasAttributeCheck: (c, r) => { return r != null && c.GetFaction() != r.GetFaction() && c.GetLeague() == r.GetLeague(); }));
 			ModifierList.Add(new Modifier(
 						"SameKin",
 						"Kin Related",
 						new SimpleImageRef(@"icon_kinnormal", KinshipStateChecker.NormalKinColor),
-						match: (c, r) => { return r != null && KinshipDom.AreKinRelated(c, r); }));
+						null, null, hasAttributeCheck: (c, r) => { return r != null && KinshipDom.AreKinRelated(c, r); }));
 		}
 
 		public void AddModifier(IModifier modifier)

@@ -19,6 +19,13 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Gatherings.StoryEvents
             update.SetParameter("Occasion", gathering.Occasion);
         }
 
+        public override void Populate(System.Collections.Generic.Dictionary<string, object> parameterDictionary)
+        {
+            var gathering = Get();
+            if (gathering == null) return;
+            parameterDictionary["Occasion"] = gathering.Occasion;
+        }
+
         /// <summary>
         /// Gatherings are not kept as a saved story result.
         /// </summary>

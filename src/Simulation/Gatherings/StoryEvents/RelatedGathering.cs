@@ -77,6 +77,12 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Gatherings.StoryEvents
             update.SetParameter("Occasion", Gathering.Occasion);
         }
 
+        public override void Populate(System.Collections.Generic.Dictionary<string, object> parameterDictionary)
+        {
+            if (Gathering == null) return;
+            parameterDictionary["Occasion"] = Gathering.Occasion;
+        }
+
         public override string GetDescriptionScript() => null;
         public override string GetExplanationScript() => null;
         public override IVariable GetAsSavedResult() => null;

@@ -30,7 +30,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Gatherings.StoryEvents
         {
             // Sorting by story name gives a fixed firing order within a stage.
             _EventList = new XList<StoryEventInGathering>(
-                CreatorPackLibrary.GetAll<StoryEventInGathering>()
+                Main.CreatorPackLibrary.GetAll<StoryEventInGathering>()
                 .Where(s => s.Stage == Stage)
                 .OrderBy(s => s.StoryName)
             );

@@ -31,7 +31,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Inheritance.Creator
             CharacterList = new List<Character>();
             AddFixedChild(CharacterListLink = new ListLink<Character>("Character(s)"));
             CharacterListLink.Serialization.IdentifierName = "CharacterList";
-            AddFixedChild(BlamedCharacter = new Link<Character>("Blamed Character", required:true));
+            AddFixedChild(BlamedCharacter = new Link<Character>("Blamed Character", canBeEmpty: false));
             AddFixedChild(IsImmoralAct = new StoryBoolNode("Is Immoral Act", "If this is set, the blamed character will be considered to have committed an immoral act"));
         }
 
@@ -102,7 +102,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Inheritance.Creator
                 CharacterListLink.Get(CharacterList);
                 for (int i = 0; i < CharacterList.Count; i++)
                 {
-                    outcomeList.AddRange(MurderDom.MurderCrime.GetOutcomes(actor, CharacterList[i], history: null));
+                    outcomeList.AddRange(MurderDom.MurderCrime.GetOutcomes(actor, CharacterList[i], null));
                 }
             }
         }

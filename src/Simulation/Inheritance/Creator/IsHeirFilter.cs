@@ -56,7 +56,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Inheritance.Creator
 					{ return highestRuling.GetHouseType() >= HouseType.Leading; }
 					// Great house rank is required:
 					else if (requiredRank == HeirRank.Great)
-					{ return highestRuling.GetHouseType() >= HouseType.Great; }
+					{ return highestRuling.GetHouseType() >= HouseType.Archon; }
 				}
 			}
 			// Also reached for null characters, characters without inheritance data, and unknown

@@ -163,7 +163,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Military.Components
 				// Flag bonuses add to a base rate of 1, so a bonus of 0.2 builds 20% more per unit
 				// spent.
 				float replenishRate = 1.0f;
-				using (var bonusRates = Flags.AppendAllFlagEffects<Simulation.Military.Creator.IReplenishRateBonusFlagEffect>())
+				using (var bonusRates = Flags.GetAllFlagEffects<Simulation.Military.Creator.IReplenishRateBonusFlagEffect>())
 				{
 					for (int i = 0; i < bonusRates.Count; ++i)
 					{

@@ -24,6 +24,13 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Military.Creator
       return effect;
     }
 
+    public static ReplenishRateBonusFlagEffect Get(Game game, string configName, StarSystem starSystem)
+    {
+      ReplenishRateBonusFlagEffect effect = DisposablePooledObject.Get<ReplenishRateBonusFlagEffect>(() => new ReplenishRateBonusFlagEffect(), 128);
+      effect.InitializeSimpleFlagEffect(game, configName, starSystem);
+      return effect;
+    }
+
 
     /// <summary>
     /// Converts the percentage amount to a fraction, so 50 becomes 0.5.
@@ -43,8 +50,12 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Military.Creator
       /// Fixed config name, so all instances share one config.
       /// </summary>
       public EffectConfig(string reasonScript, float amount)
-        : base(
-          "Military.ReplenishRateBonusEffectConfig", "<av>{Amount}%</av> Military Replenish Rate", reasonScript, amount)
+        : this("Military.ReplenishRateBonusEffectConfig", reasonScript, amount)
+      {
+      }
+
+      public EffectConfig(string configName, string reasonScript, float amount)
+        : base(configName, "<av>{Amount}%</av> Military Replenish Rate", reasonScript, amount)
       {
       }
     }

@@ -270,7 +270,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality.Charging {
                 // positive, the ">= 4" branch is only reached when ignore is zero, and that case
                 // is taken first.
                 update.AddRelatedCharacter(executor,
-                        ignore == 0 ? MinimumImportance.Default :
+                        ignore == 0 ? MinimumImportance.PlayerOnly :
                         ignore >= 4 ? MinimumImportance.Lowest : MinimumImportance.Low, "Executor");
                 update.AddRelatedCharacter(Victim, MinimumImportance.Highest, "Victim");
                 update.AddRelatedCharacter(Criminal, MinimumImportance.Highest, "Criminal");

@@ -30,7 +30,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality.FrameForCrime
             else
                 moralAct = new MoralAct(Game, "Morality.FalseCrime", MoralActType.Crime, framedCharacter, ruler);
             moralAct.AddMoralRule(new MoralRule(Game, "Morality.FalseCrimeRule", BaseCrimeStrength));
-            KinshipMoralRuleFactory.ApplyRule(Game, moralAct, BaseCrimeStrength);
+            KinshipMoralRuleFactory.ApplyRule(Game, moralAct, BaseCrimeStrength, 1);
             return moralAct;
         }
     }

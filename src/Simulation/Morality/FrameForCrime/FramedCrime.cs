@@ -18,7 +18,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality.FrameForCrime
         {
             MoralAct moralAct = new MoralAct(Game, "Morality.FramedCrime", MoralActType.Crime, mastermind, framedCharacter);
             moralAct.AddMoralRule(new MoralRule(Game, "Morality.FramedMoralRule", FalseCrime.BaseCrimeStrength));
-            KinshipMoralRuleFactory.ApplyRule(Game, moralAct, Simulation.Morality.FrameForCrime.FalseCrime.BaseCrimeStrength);
+            KinshipMoralRuleFactory.ApplyRule(Game, moralAct, Simulation.Morality.FrameForCrime.FalseCrime.BaseCrimeStrength, 1);
 			// The agent who did the framing is recorded as a conspirator, not the main actor.
 			moralAct.AddConspirator(framingCharacter);
             return moralAct;

@@ -252,7 +252,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Negotiation.Utility {
 
             float value = 1.0f;
             // The using block disposes the defender list once the loop ends.
-            using (var possibleDefenders = combatMap.AppendDefenses(system, character.House)) {
+            using (var possibleDefenders = (Memory.Collections.PooledList<CombatMap.CombatPrediction>)combatMap.AppendDefenses(system, character.House)) {
                 for (int i = 0; i < possibleDefenders.Count; i++) {
                     var P = possibleDefenders[i];
                     House enemy_H = P.OpponentHouse;

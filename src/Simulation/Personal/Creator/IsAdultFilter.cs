@@ -7,14 +7,13 @@ using Telmetra.StarDynasties.Engine.Utility;
 namespace Telmetra.StarDynasties.Engine.Simulation.Personal.Creator
 {
 	/// <summary>
-	/// Story-generator filter that passes only characters that CharacterExtensions counts as
-	/// adults.
+	/// Story-generator filter that passes only characters that count as adults.
 	/// </summary>
 	internal class IsAdultFilter : Filter<Character>
 	{
 		public override bool PassesFilter(Character character)
 		{
-			return CharacterExtensions.IsAdult(character);
+			return character.IsAdult();
 		}
 
 		public override string GetDescriptionScript()

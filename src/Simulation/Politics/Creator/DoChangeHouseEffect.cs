@@ -18,7 +18,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Creator
 		{
 			AddFixedChild(CharacterLink = new Link<Character>(null));
 			AddFixedChild(TargetHouseLink = new Link<House>("Target House"));
-			AddFixedChild(BlamedCharacterLink = new Link<Character>("Blamed Character", optional: true));
+			AddFixedChild(BlamedCharacterLink = new Link<Character>("Blamed Character", canBeEmpty: true));
 		}
 
 		protected override void OnRefsUpdated()

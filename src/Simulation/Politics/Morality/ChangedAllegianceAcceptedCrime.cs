@@ -55,7 +55,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Morality {
 			if (moralAct.Actor.House.HasProcessTag("LeadingRulerRebellion"))
 				moralAct.AddMoralRule(new MoralRule(this.Game, "Politics.LeadingRebellionExceptionMoralRule", 3));
 
-			this.KinshipMoralRuleFactory.ApplyIfRelevant(moralAct);
+			this.KinshipMoralRuleFactory.ApplyIfRelevant(moralAct, null);
 
 			return moralAct.Yield();
 		}
@@ -104,7 +104,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Morality {
 			if (isLeadingLeaderRebellion)
 				moralAct.AddMoralRule(new MoralRule(this.Game, "Politics.LeadingRebellionExceptionMoralRule", 5));
 
-			this.KinshipMoralRuleFactory.ApplyIfRelevant(moralAct);
+			this.KinshipMoralRuleFactory.ApplyIfRelevant(moralAct, null);
 
 			return moralAct.Yield();
 		}

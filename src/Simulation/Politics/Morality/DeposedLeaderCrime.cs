@@ -61,7 +61,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Morality
 			// The replacement's claim set against the deposed leader's claim lessens the -4 base
 			// penalty, weighted at -3.
 			moralAct.AddMoralRule(new ClaimMitigatedMoralRule(this.Game, -3, currentLeaderClaim, chosenReplacementClaim));
-			this.KinshipMoralRuleFactory.ApplyIfRelevant(moralAct);
+			this.KinshipMoralRuleFactory.ApplyIfRelevant(moralAct, null);
 			return moralAct.Yield();
 		}
 

@@ -22,7 +22,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Morality
             : base(game)
         {
             PoliticsDom = Game.Domains.Get<PoliticsDom>();
-            this.KinshipMoralRuleFactory = new KinshipMoralRuleFactory(Game, baseStrength: -2);
+            this.KinshipMoralRuleFactory = new KinshipMoralRuleFactory(Game, strengthIfCloseKin: -2);
         }
                 
         /// <summary>

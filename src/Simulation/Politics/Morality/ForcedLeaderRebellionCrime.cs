@@ -17,7 +17,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Morality
             : base(game)
         {
             // Kinship weighs in at the same -4 as the base rule.
-            KinshipMoralRuleFactory = new KinshipMoralRuleFactory(Game, baseStrength: LeaderRebellionCrime.BaseStrength + 2);
+            KinshipMoralRuleFactory = new KinshipMoralRuleFactory(Game, strengthIfCloseKin: LeaderRebellionCrime.BaseStrength + 2);
         }
 
         const string ThreatMoralActName = "Politics.ThreatenedForcedRulerRebellionCrime";

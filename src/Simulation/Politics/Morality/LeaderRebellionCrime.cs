@@ -20,7 +20,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Morality
         public LeaderRebellionCrime(Game game)
             : base(game)
         {
-            KinshipMoralRuleFactory = new KinshipMoralRuleFactory(Game, baseStrength: BaseStrength);
+            KinshipMoralRuleFactory = new KinshipMoralRuleFactory(Game, strengthIfCloseKin: BaseStrength);
         }
 
         /// <summary>
@@ -54,7 +54,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Morality
                 if (claim.ClaimantController == currentRebellingLeader)
                 {
                     //This is my claim, I can only be forgiven to the extent my legitimacy is deserved
-                    ma.AddMoralRule(new ClaimMitigatedMoralRule(Game, strength: BaseStrength, claim: claim));
+                    ma.AddMoralRule(new ClaimMitigatedMoralRule(Game, maxMitigatableStrength: BaseStrength, contestingClaim: claim));
                 }
                 else
                 {
@@ -65,7 +65,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Morality
             else
             {
                 //Automatically mitigate the crime by the amount my master would have if they had a mastered claim on me
-                ma.AddMoralRule(new ClaimMitigatedMoralRule(Game, strength: BaseStrength + 2, claim: legalArchon.GetFaction().Get<FactionClaims>().GetMasterAsMasterClaim(currentRebellingLeader.GetFaction())));
+                ma.AddMoralRule(new ClaimMitigatedMoralRule(Game, maxMitigatableStrength: BaseStrength + 2, contestingClaim: legalArchon.GetFaction().Get<FactionClaims>().GetMasterAsMasterClaim(currentRebellingLeader.GetFaction())));
             }
 
 

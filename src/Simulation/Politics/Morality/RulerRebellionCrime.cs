@@ -16,7 +16,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Morality
         public RulerRebellionCrime(Game game, RulerRebellionEvent rulerRebellion) : base(game)
         {
             this.RulerRebellion = rulerRebellion;
-            this.KinshipMoralRuleFactory = new KinshipMoralRuleFactory(Game, baseStrength: -4);
+            this.KinshipMoralRuleFactory = new KinshipMoralRuleFactory(Game, strengthIfCloseKin: -4);
         }
 
         /// <summary>

@@ -56,13 +56,13 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Morality
 
                 // With no claim supplied, the rebel house's claim is weighed against the ruling
                 // house's claim on the same system, scaled by @base.
-                ma.AddMoralRule(new ClaimMitigatedMoralRule(Game, strength: @base, claim: rulingClaim, otherClaim: claim));
+                ma.AddMoralRule(new ClaimMitigatedMoralRule(Game, maxMitigatableStrength: @base, defendingClaim: rulingClaim, contestingClaim: claim));
             }
             else
             {
                 // The sign is flipped so a claim's mitigation strength becomes the strength of
                 // this rule.
-                ma.AddMoralRule(new ClaimMitigatedMoralRule(Game, strength: (-1)*claim.CrimeMitigationStrength, claim: claim));
+                ma.AddMoralRule(new ClaimMitigatedMoralRule(Game, maxMitigatableStrength: (-1)*claim.CrimeMitigationStrength, contestingClaim: claim));
             }
 
             this.KinshipMoralRuleFactory.ApplyIfRelevant(ma, null);

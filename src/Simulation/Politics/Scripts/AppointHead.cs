@@ -316,8 +316,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts {
       update.AddRelatedCharacter(appointingCharacter, "Character");
       update.AddRelatedCharacter(
         character,
-        importance: MinimumImportance.Medium,
-        key: "LegalHead"
+        minImportance: MinimumImportance.Medium,
+        useParameterName: "LegalHead"
       );
 
       // Moral acts fire only when a non-legal or lower-ranked house's character is raised, and the
@@ -373,8 +373,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts {
             update.SetLocation(starSystem, "TargetSystem");
             update.AddRelatedCharacter(
               appointingCharacter,
-              importance: MinimumImportance.Medium,
-              key: "Character"
+              minImportance: MinimumImportance.Medium,
+              useParameterName: "Character"
             );
             
             var engagedToHead = appointingCharacter.House.IsLeading();

@@ -248,7 +248,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
             update.AddRelatedCharacter(actor, "Leader");
             update.AddRelatedCharacter(targetCharacter, "TargetCharacter");
             update.SetParameter("Ruler", targetCharacter);
-            var decision = new Decision(actor, context: new RefList
+            var decision = new Decision(actor, weightContext: new RefList
             {
                 {"StarSystem", starSystem},
             });
@@ -379,9 +379,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
 
             EventUpdate update = Game.Events.OpenUpdate("RulerDeposedUpdate");
             update.SetLocation(starSystem);
-            update.AddRelatedCharacter(originalLeader,priority: MinimumImportance.High, "Leader");
-            update.AddRelatedCharacter(ruler,priority: MinimumImportance.Medium, "Ruler");
-            update.AddRelatedCharacter(replacingCharacter, priority: MinimumImportance.Medium, "Replacement");
+            update.AddRelatedCharacter(originalLeader,minImportance: MinimumImportance.High, "Leader");
+            update.AddRelatedCharacter(ruler,minImportance: MinimumImportance.Medium, "Ruler");
+            update.AddRelatedCharacter(replacingCharacter, minImportance: MinimumImportance.Medium, "Replacement");
             update.ImportanceAlgorithm = UpdateImportanceAlgo.MinimumTwo;
 
             // Without earlier threats the crime is triggered now. With them, those threats become
@@ -475,9 +475,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
             headerUpdate.SetParameter("Ruler", ruler);
             EventUpdate update = Game.Events.OpenUpdate("Politics.DeposeRuler.ReactionUpdate");
             update.SetLocation(starSystem);
-            update.AddRelatedCharacter(leader,priority: MinimumImportance.High, "Leader");
-            update.AddRelatedCharacter(ruler,priority: MinimumImportance.Medium, "Ruler");
-            update.AddRelatedCharacter(chosenReplacement, priority: MinimumImportance.Medium, "Replacement");
+            update.AddRelatedCharacter(leader,minImportance: MinimumImportance.High, "Leader");
+            update.AddRelatedCharacter(ruler,minImportance: MinimumImportance.Medium, "Ruler");
+            update.AddRelatedCharacter(chosenReplacement, minImportance: MinimumImportance.Medium, "Replacement");
             update.ImportanceAlgorithm = UpdateImportanceAlgo.Minimum;
             // The emotion reaches every head of the deposed house, not only the ruler, with the
             // leader solely responsible.
@@ -485,7 +485,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
             EmotionDom.AddEventEmotion(update, "Politics.DeposeRuler.ChosenReplacementEmotion", chosenReplacement, ResponsibleParty.Solely(leader));
             SocialStatusDom.AddEvent("Politics.DeposeRuler.ChosenReplacementStatusEvent",update,chosenReplacement);
             
-            var decision = new Decision(ruler, context: new RefList
+            var decision = new Decision(ruler, weightContext: new RefList
             {
                 {"Leader", leader},
             });
@@ -569,8 +569,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
             Character currentRuler = starSystem.GetCurrentRuler();
             EventUpdate update = Game.Events.OpenUpdate("Politics.DeposeRuler.RebellionUpdate");
             update.SetLocation(starSystem);
-            update.AddRelatedCharacter(leader, priority: MinimumImportance.Medium, "Leader");
-            update.AddRelatedCharacter(currentRuler, priority: MinimumImportance.Medium, "Ruler");
+            update.AddRelatedCharacter(leader, minImportance: MinimumImportance.Medium, "Leader");
+            update.AddRelatedCharacter(currentRuler, minImportance: MinimumImportance.Medium, "Ruler");
 
             if (deposeThreatOutcomes == null)
             {
@@ -593,8 +593,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
             Character legalRuler = starSystem.GetLegalRuler();
             EventUpdate update = Game.Events.OpenUpdate("RulerDeposeFailedUpdate");
             update.SetLocation(starSystem);
-            update.AddRelatedCharacter(originalLeader, priority: MinimumImportance.Low, "Leader");
-            update.AddRelatedCharacter(legalRuler, priority: MinimumImportance.Low, "Ruler");
+            update.AddRelatedCharacter(originalLeader, minImportance: MinimumImportance.Low, "Leader");
+            update.AddRelatedCharacter(legalRuler, minImportance: MinimumImportance.Low, "Ruler");
             update.SetParameter("Faction", faction);
             // A master faction's breakaway joins no league. Otherwise the new faction stays in the
             // old one's league.

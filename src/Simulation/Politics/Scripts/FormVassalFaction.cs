@@ -73,9 +73,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts {
             Faction newFaction =  this.PoliticsDom.Faction.CreateNewFaction(starSystem, currentFaction.League, currentFaction.GetCurrentLeader());
 
             FactionClaims claims = currentFaction.Get<FactionClaims>();
-            // The master claim is one step weaker than the old owning claim: Strong gives Normal,
+            // The master claim keeps the old owning claim's strength: Strong gives Strong,
             // anything else gives Weak.
-            claims.AddMasterClaim(newFaction, claims.GetOwningClaimStrength(starSystem) == ClaimStrength.Strong ? ClaimStrength.Normal : ClaimStrength.Weak);
+            claims.AddMasterClaim(newFaction, claims.GetOwningClaimStrength(starSystem) == ClaimStrength.Strong ? ClaimStrength.Strong : ClaimStrength.Weak);
         }
     }
 }

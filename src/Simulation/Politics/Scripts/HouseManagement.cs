@@ -443,7 +443,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
 			CoreDom.EdgeChanges.ChangeHomeSystemOfHouse(otherHouse, null);
 		}
 
-		internal void ChangeHouse(Character character, House house, Character blamedCharacter)
+		internal void ChangeHouse(Character character, House house, Character blamedCharacter = null)
 		{
 			var previousHouse = character.House;
 			// Moving a character into their own house does nothing. This also stops the dependent

@@ -411,7 +411,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
             {
                 var archonClaimStrength = archonFactionClaims.GetMasterAsMasterClaimStrength(vassalFaction);
                 var rebelClaimStrength = rebelMasterFactionClaims.GetMasterAsMasterClaimStrength(vassalFaction);
-                if ((archonClaimStrength > rebelClaimStrength) && (vassalFaction.GetLegalLeader().Get<CharacterClaims>().GetLeadingClaimStrength(vassalFaction) != ClaimStrength.Absent))
+                if ((archonClaimStrength > rebelClaimStrength) && (vassalFaction.GetLegalLeader().Get<CharacterClaims>().GetLeadingClaimStrength(vassalFaction) != ClaimStrength.None))
                 {
                     rebelMasterFactionClaims.AddMasterClaim(vassalFaction, rebelClaimStrength + 1);
                 }

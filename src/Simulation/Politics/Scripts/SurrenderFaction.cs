@@ -550,14 +550,14 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
                                DemandConsequence.EndWar
                     ? MinimumImportance.Low
                     : MinimumImportance.Medium,
-                relatedKeys: "Leader");
+                useParameterName: "Leader");
             eventUpdate.AddRelatedCharacter(
                 defendingLeader,
                 minImportance: demandConsequence ==
                                DemandConsequence.EndWar
                     ? MinimumImportance.Low
                     : MinimumImportance.Medium,
-                relatedKeys: "TargetLeader");
+                useParameterName: "TargetLeader");
             eventUpdate.SetParameter("Faction", targetFaction);
 
             // Accepting gives targetFaction to the demander as a forced surrender, with the

@@ -470,8 +470,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
 
 			var demandEvt = Game.Events.OpenUpdate("Politics.VassalageOffer.DemandUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
 			demandEvt.SetLocation(demandingFaction.CapitalSystem);
-			demandEvt.AddRelatedCharacter(demandingCurrentLeader, demandConsequence == DemandConsequence.EndWar ? MinimumImportance.Continent : MinimumImportance.System, "Leader");
-			demandEvt.AddRelatedCharacter(targetCurrentLeader, demandConsequence == DemandConsequence.EndWar ? MinimumImportance.Continent : MinimumImportance.System, "TargetLeader");
+			demandEvt.AddRelatedCharacter(demandingCurrentLeader, demandConsequence == DemandConsequence.EndWar ? MinimumImportance.Low : MinimumImportance.Medium, "Leader");
+			demandEvt.AddRelatedCharacter(targetCurrentLeader, demandConsequence == DemandConsequence.EndWar ? MinimumImportance.Low : MinimumImportance.Medium, "TargetLeader");
 			// If the target leader accepts, the target becomes the demander's vassal under Forced
 			// context.
 			var acceptedChoice = new DecisionChoice(Game, "Politics.OfferVassalage.DemandedChoice", () => Accepted(targetFaction, demandingFaction, demandingCurrentLeader, GiveContext.Forced), new DecisionChoice.Config()

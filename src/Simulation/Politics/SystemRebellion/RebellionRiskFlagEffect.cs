@@ -71,12 +71,19 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.SystemRebellion {
             return LazyText.Get("<v>" + (Config.Amount > 0 ? "+" : "") + (Config.Amount * 100).ToString("n0") + "</v> to rebellion risk on ", StarSystem);
         }
 
+        /// <summary>
+        /// The description without the star system.
+        /// </summary>
+        public LazyText GetShortDescription() {
+            return LazyText.Get("<v>" + (Config.Amount > 0 ? "+" : "") + (Config.Amount * 100).ToString("n0") + "</v> to rebellion risk");
+        }
+
 
         public void Added() {
             if (StarSystem != null) {
                 var component = StarSystem.Get<SystemRebellionComponent>();
                 if (component != null) {
-                    component.AddEvent(Config.RiskName, Config.Amount);
+                    component.AddEvent(Config.RiskName, Config.Amount, 0);
                 }
             }
         }

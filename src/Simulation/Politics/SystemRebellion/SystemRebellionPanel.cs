@@ -60,8 +60,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.SystemRebellion
         /// </summary>
         protected override void Update(object entity)
         {
-            SetTitle(TitleText, tooltip: Game.GetText("Panel.RebellionRisk.Title.Tooltip", entity),
-                     helpTextKey: "systemrebellion");
+            SetTitle(TitleText, Game.GetText("Panel.RebellionRisk.Title.Tooltip", entity),
+                     "systemrebellion");
 
             var starSystem = entity as StarSystem;
             SetSubTitle(LazyText.Get(starSystem," against ",starSystem.GetCurrentRuler()));

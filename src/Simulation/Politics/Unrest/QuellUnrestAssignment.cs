@@ -24,6 +24,11 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Unrest
             return unrestAssignment;
         }
 
+        /// <summary>
+        /// Unrest is quelled on the house's home system.
+        /// </summary>
+        public StarSystem TargetSystem { get { return House.HomeSystem; } }
+
         protected override IAssignmentUtility GetUtility()
         {
             return (IAssignmentUtility) new QuellUnrestAssignment.QuellUnrestUtility(this);

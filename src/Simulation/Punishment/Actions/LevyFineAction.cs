@@ -23,9 +23,11 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Punishment.Actions
             get { return "Punishment.LevyFineAction"; }
         }
 
+        public static readonly Cost FixedCost = Cost.AP_Small;
+
         public override Cost Cost
         {
-            get { return Cost.AP_Small; }
+            get { return FixedCost; }
         }
 
         public override string HelpTopic

@@ -137,7 +137,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Punishment.Scripts
                 // The executioner is raised to VeryHigh importance only when at least one moral
                 // outcome has a nonzero strength, meaning somebody actually judged the act.
                 update.AddRelatedCharacter(actor,
-                    (outcomes.Any(o => o.Strength != 0) ? MinimumImportance.VeryHigh : MinimumImportance.High),
+                    (outcomes.Any(o => o.Strength != 0) ? MinimumImportance.Medium : MinimumImportance.High),
                     "Executioner");
                 update.AddRelatedCharacter(targetCharacter, MinimumImportance.Medium, "TargetCharacter");
 

@@ -34,13 +34,13 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Punishment.Scripts
         {
             this.Game = game;
             this.PersonalDom = this.Game.Domains.Get<PersonalDom>();
-            // Penalty grows with the target's rank: Lowest -1, Low and Medium -2, High -3, and any
+            // Penalty grows with the target's rank: Insignificant -1, Low and Medium -2, High -3, and any
             // other rank -4. The same function feeds both the general rule and the kinship rule.
             Func<Character, Character, Dictionary<string, object>, int> bonusFunc = (Character a, Character t, Dictionary<string, object> d) =>
             {
                 switch (t.Get<CharacterSocialRank>().Rank)
                 {
-                    case Rank.Lowest:
+                    case Rank.Insignificant:
                         return -1;
                     case Rank.Low:
                         return -2;
@@ -55,7 +55,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Punishment.Scripts
 
             ExileCharacterCrime = new SimpleMoralActFactory(Game, "Punishment.ExileCharacterCrime", MoralActType.Crime,
                 new MoralRuleFactory(Game, "Punishment.ExileCharacterCrimeMoralRule", bonusFunc),
-                new KinshipMoralRuleFactory(Game, bonusFunc));
+                new KinshipMoralRuleFactory(Game, bonusFunc, 1));
         }
 
         internal bool CanBeExiledByRuler(Character targetCharacter)
@@ -159,7 +159,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Punishment.Scripts
                 // factory.
                 IEnumerable<MoralActOutcome> outcomes = punishDom.ExileCharacter.ExileCharacterCrime.TriggerMoralActs(update, actor, targetCharacter);
                 update.AddRelatedCharacter(actor,
-                    (outcomes.Any(o => o.Strength != 0) ? MinimumImportance.VeryHigh : MinimumImportance.High),
+                    (outcomes.Any(o => o.Strength != 0) ? MinimumImportance.Medium : MinimumImportance.High),
                     "Character");
                 update.AddRelatedCharacter(targetCharacter, MinimumImportance.Medium, "TargetCharacter");
                 // Runs while the exile update is still open, so the refuge update becomes its

@@ -51,7 +51,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Punishment.Scripts
 
             TortureCrime = new SimpleMoralActFactory(Game, "Punishment.TortureCrime", MoralActType.Crime,
                 new MoralRuleFactory(Game, "Punishment.TortureCrimeMoralRule", bonusFunc),
-                new KinshipMoralRuleFactory(Game, bonusFunc));
+                new KinshipMoralRuleFactory(Game, bonusFunc, 1));
         }
 
         internal bool CanBeTorturedByRuler(Character targetCharacter)
@@ -148,7 +148,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Punishment.Scripts
                 {
                     IEnumerable<MoralActOutcome> outcomes = TortureCrime.TriggerMoralActs(update, actor, targetCharacter);
                     update.AddRelatedCharacter(actor,
-                        (outcomes.Any(o => o.Strength != 0) ? MinimumImportance.VeryHigh : MinimumImportance.High),
+                        (outcomes.Any(o => o.Strength != 0) ? MinimumImportance.Medium : MinimumImportance.High),
                         "Character");
                 }
                 else

@@ -18,8 +18,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Relationships.Creator
         /// </summary>
         public AdjSumMutualApprovalsProperty()
             : base(helpInfo: _helpInfo,
-                min: -200f,
-                max: 200f)
+                minRange: -200f,
+                maxRange: 200f)
         {
         }
 

@@ -22,9 +22,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Relationships.Creator
         /// </summary>
         public ContactToInLastTick()
             : base(helpInfo: _HelpInfo,
-                min: 0f,
-                max: 4f,
-                otherRoleName: "Target Character" 
+                minRange: 0f,
+                maxRange: 4f,
+                linkName: "Target Character" 
                 )
         {
         }

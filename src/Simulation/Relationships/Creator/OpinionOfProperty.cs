@@ -19,9 +19,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Relationships.Creator
         public OpinionOfProperty(string name, string helpInfo)
             : base(name: name,
                 helpInfo: helpInfo,
-                min: -100f,
-                max: 100f,
-                otherRoleName: "Other") 
+                minRange: -100f,
+                maxRange: 100f,
+                linkName: "Other") 
         {
             // Null name or help info from the parameterless constructor falls back to the
             // opinion-of defaults, letting subclasses such as OpinionFromProperty supply their own

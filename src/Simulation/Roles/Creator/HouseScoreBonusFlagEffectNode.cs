@@ -33,7 +33,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.Creator
 			base.OnLoad(creatorPack);
 			// Registers the config under this node's text key; Get finds it later by that same
 			// key.
-			creatorPack.SetConfig<HouseScoreBonusFlagEffect.EffectConfig>(this.TextKey, new HouseScoreBonusFlagEffect.EffectConfig(RoleSelector.GetSelectedItem(), Amount.GetValue(), ReasonDescriptionScript.GetValue()));
+			creatorPack.SetConfig(this.TextKey, new HouseScoreBonusFlagEffect.EffectConfig(RoleSelector.GetSelectedItem(), Amount.GetValue(), ReasonDescriptionScript.GetValue()));
 		}
 
 		public override IFlagEffect Get(House house)

@@ -34,7 +34,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.Creator
 		{
 			base.OnLoad(creatorPack);
 			// Uses the role-specific config, unlike the all-skills node, which passes no role.
-			creatorPack.SetConfig<SkillBonusFlagEffect.EffectConfig>(this.TextKey, new SkillBonusFlagEffect.EffectConfig(RoleSelector.GetSelectedItem(), Amount.GetValue(), IsPercentage.IsChecked, ReasonDescriptionScript.GetValue()));
+			creatorPack.SetConfig(this.TextKey, new SkillBonusFlagEffect.EffectConfig(RoleSelector.GetSelectedItem(), Amount.GetValue(), IsPercentage.IsChecked, ReasonDescriptionScript.GetValue()));
 		}
 
 		public override IFlagEffect Get(Character character)

@@ -31,7 +31,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.Creator
 		{
 			base.OnLoad(creatorPack);
 			// The config is built without a role argument, which selects the all-skills form.
-			creatorPack.SetConfig<SkillBonusFlagEffect.EffectConfig>(this.TextKey, new SkillBonusFlagEffect.EffectConfig(Amount.GetValue(), IsPercentage.IsChecked, ReasonDescriptionScript.GetValue()));
+			creatorPack.SetConfig(this.TextKey, new SkillBonusFlagEffect.EffectConfig(Amount.GetValue(), IsPercentage.IsChecked, ReasonDescriptionScript.GetValue()));
 		}
 
 		public override IFlagEffect Get(Character character)

@@ -47,7 +47,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.RomanceSys.AI
 
 			// The partner list is disposable and is released when the using block ends, including
 			// on early return.
-			using (var romanticPartners = Romance.AppendRomanticPartners(character, null))
+			using (var romanticPartners = Romance.GetRomanticPartners(character))
 				for (int i = 0; i < romanticPartners.Count; i++)
 				{
 					Character romanceInterest = romanticPartners[i];

@@ -143,10 +143,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.SecuritySys.Assignments
 
 		static SpyNetworkAssignment()
 		{
-			SecretDiscoveryMTTHByDifficulty[(int)SecretDiscoveryDifficulty.Trivial] = 20f;
 			SecretDiscoveryMTTHByDifficulty[(int)SecretDiscoveryDifficulty.Easy] = 40f;
 			SecretDiscoveryMTTHByDifficulty[(int)SecretDiscoveryDifficulty.Medium] = 80f;
 			SecretDiscoveryMTTHByDifficulty[(int)SecretDiscoveryDifficulty.Hard] = 160f;
+			SecretDiscoveryMTTHByDifficulty[(int)SecretDiscoveryDifficulty.VeryHard] = 320f;
 			SecretDiscoveryMTTHByDifficulty[(int)SecretDiscoveryDifficulty.Never] = 1e+07f;
 		}
 
@@ -284,10 +284,19 @@ namespace Telmetra.StarDynasties.Engine.Simulation.SecuritySys.Assignments
 			}
 		}
 
-		private float CalculateDiscoveryBonus(float atEffectiveness)
+		private static float CalculateDiscoveryBonus(float atEffectiveness)
 		{
 			// Percent bonus to discovery checks: effectiveness 0..100 gives 0..400.
 			return atEffectiveness * 4f;
+		}
+
+		/// <summary>
+		/// Chance per tick that a network at full effectiveness discovers a secret of the given
+		/// difficulty.
+		/// </summary>
+		public static float GetProbOfDiscoveringSecretAtMaxEffectiveness(SecretDiscoveryDifficulty difficulty)
+		{
+			return (1 + CalculateDiscoveryBonus(100f) / 100) / SecretDiscoveryMTTHByDifficulty[(int)difficulty];
 		}
 
 		private class SpyNetworkUtility : AssignmentUtility<SpyNetworkAssignment>

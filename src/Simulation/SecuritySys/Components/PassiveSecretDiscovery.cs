@@ -414,7 +414,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.SecuritySys.Components
                             if (contactLevel != ContactLevel.Highest && contact.Location == secret.Location)
                                 contactLevel = (ContactLevel) (contactLevel + 1);
 
-                            if (contactLevel >= ContactLevel.Neighbour)
+                            if (contactLevel >= ContactLevel.Low)
                             {
                                 float probabilityMultiplier = contactLevel.ToQuadratic();
 

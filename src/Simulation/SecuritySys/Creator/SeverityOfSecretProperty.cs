@@ -11,7 +11,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.SecuritySys.Creator
     /// </summary>
     internal class SeverityOfSecretProperty : NumericProperty<Secret>
     {
-        public SeverityOfSecretProperty() : base(max: 10)
+        public SeverityOfSecretProperty() : base(maxRange: 10)
         {
         }
 

@@ -10,10 +10,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Traits.Core
 	{
 		public Greedy() : base
 		(
-			key: "Greedy",
-			display: new SimpleImageRef("traitgreedy", TraitDom.StandardNegativeColor),
-			generalApproval: TraitDom.StandardGeneralApprovalNegative,
-			opposedTrait: typeof (Satisfied)
+			name: "Greedy",
+			image: new SimpleImageRef("traitgreedy", TraitDom.StandardNegativeColor),
+			approvalNone: TraitDom.StandardGeneralApprovalNegative,
+			opposedTraitType: typeof (Satisfied)
 		)
 		{
 
@@ -47,10 +47,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Traits.Core
 		/// </summary>
 		public Satisfied() : base
 		(
-			key: "Satisfied",
-			display: new SimpleImageRef("traitgenerous", TraitDom.StandardPositiveColor),
-			generalApproval: TraitDom.StandardGeneralApprovalPositive,
-			opposedTrait: typeof (Greedy)
+			name: "Satisfied",
+			image: new SimpleImageRef("traitgenerous", TraitDom.StandardPositiveColor),
+			approvalNone: TraitDom.StandardGeneralApprovalPositive,
+			opposedTraitType: typeof (Greedy)
 			)
 		{
 

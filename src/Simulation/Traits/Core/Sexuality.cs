@@ -12,7 +12,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Traits.Core
 	{
 		public SexualPreferenceTraitGroup() : base
 		(
-			chance: 0.95,
+			nullFrequency: 0.95,
 			traits: new Trait[]
 			{
 				new Gay(),
@@ -31,11 +31,11 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Traits.Core
 		/// </summary>
 		public Gay() : base
 		(
-			key: "Gay",
-			display: new SimpleImageRef("traitgay", ColorLibrary.Purple),
-			chance: 0.025,
-			generalApproval: 0,
-			generalDisapproval: 0
+			name: "Gay",
+			image: new SimpleImageRef("traitgay", ColorLibrary.Purple),
+			frequencyInGroup: 0.025,
+			approvalNone: 0,
+			approvalSame: 0
 		)
 		{
 
@@ -47,11 +47,11 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Traits.Core
 	{
 		public Bisexual() : base
 		(
-			key: "Bisexual",
-			display: new SimpleImageRef("traitbisexual", ColorLibrary.Purple),
-			chance: 0.025,
-			generalApproval: 0,
-			generalDisapproval: 0
+			name: "Bisexual",
+			image: new SimpleImageRef("traitbisexual", ColorLibrary.Purple),
+			frequencyInGroup: 0.025,
+			approvalNone: 0,
+			approvalSame: 0
 		)
 		{
 

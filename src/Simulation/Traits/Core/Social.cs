@@ -27,10 +27,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Traits.Core
 	{
 		public Friendly() : base
 		(
-			key: "Friendly",
-			display: new SimpleImageRef("traitfriendly", TraitDom.StandardPositiveColor),
-			generalApproval: TraitDom.StandardGeneralApprovalPositive,
-			opposedTrait: typeof(Reserved)
+			name: "Friendly",
+			image: new SimpleImageRef("traitfriendly", TraitDom.StandardPositiveColor),
+			approvalNone: TraitDom.StandardGeneralApprovalPositive,
+			opposedTraitType: typeof(Reserved)
 		)
 		{
 
@@ -57,10 +57,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Traits.Core
 	{
 		public Reserved() : base
 		(
-			key: "Reserved",
-			display: new SimpleImageRef("traitreserved", TraitDom.StandardNegativeColor),
-			generalApproval: TraitDom.StandardGeneralApprovalNegative,
-			opposedTrait: typeof(Friendly)
+			name: "Reserved",
+			image: new SimpleImageRef("traitreserved", TraitDom.StandardNegativeColor),
+			approvalNone: TraitDom.StandardGeneralApprovalNegative,
+			opposedTraitType: typeof(Friendly)
 		)
 		{
 

@@ -26,10 +26,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Traits.Core
 	{
 		public RuleBreaker() : base
 		(
-			key: "RuleBreaker",
-			display: new SimpleImageRef("traitrulebreaker", TraitDom.StandardNegativeColor),
-			generalApproval: TraitDom.StandardGeneralApprovalNegative,
-			opposedTrait: typeof (Honorable)
+			name: "RuleBreaker",
+			image: new SimpleImageRef("traitrulebreaker", TraitDom.StandardNegativeColor),
+			approvalNone: TraitDom.StandardGeneralApprovalNegative,
+			opposedTraitType: typeof (Honorable)
 		)
 		{
 
@@ -61,10 +61,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Traits.Core
 	{
 		public Honorable() : base
 		(
-			key: "Honorable",
-			display: new SimpleImageRef("traithonorable", TraitDom.StandardPositiveColor),
-			generalApproval: TraitDom.StandardGeneralApprovalPositive,
-			opposedTrait: typeof(RuleBreaker)
+			name: "Honorable",
+			image: new SimpleImageRef("traithonorable", TraitDom.StandardPositiveColor),
+			approvalNone: TraitDom.StandardGeneralApprovalPositive,
+			opposedTraitType: typeof(RuleBreaker)
 			)
 		{
 

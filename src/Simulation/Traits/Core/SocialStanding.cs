@@ -26,10 +26,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Traits.Core
 	{
 		public Proud() : base
 		(
-			key: "Proud",
-			display: new SimpleImageRef("traitproud", TraitDom.StandardNegativeColor),
-			generalApproval: TraitDom.StandardGeneralApprovalNegative,
-			opposedTrait: typeof (Humble)
+			name: "Proud",
+			image: new SimpleImageRef("traitproud", TraitDom.StandardNegativeColor),
+			approvalNone: TraitDom.StandardGeneralApprovalNegative,
+			opposedTraitType: typeof (Humble)
 		)
 		{
 
@@ -55,10 +55,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Traits.Core
 	{
 		public Humble() : base
 		(
-			key: "Humble",
-			display: new SimpleImageRef("traithumble", TraitDom.StandardPositiveColor),
-			generalApproval: TraitDom.StandardGeneralApprovalPositive,
-			opposedTrait: typeof(Proud)
+			name: "Humble",
+			image: new SimpleImageRef("traithumble", TraitDom.StandardPositiveColor),
+			approvalNone: TraitDom.StandardGeneralApprovalPositive,
+			opposedTraitType: typeof(Proud)
 			)
 		{
 

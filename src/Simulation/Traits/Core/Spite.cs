@@ -26,10 +26,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Traits.Core
 	{
 		public Vengeful() : base
 		(
-			key: "Vengeful",
-			display: new SimpleImageRef("traitvengeful", TraitDom.StandardNegativeColor),
-			generalApproval: TraitDom.StandardGeneralApprovalNegative,
-			opposedTrait: typeof (Forgiving)
+			name: "Vengeful",
+			image: new SimpleImageRef("traitvengeful", TraitDom.StandardNegativeColor),
+			approvalNone: TraitDom.StandardGeneralApprovalNegative,
+			opposedTraitType: typeof (Forgiving)
 		)
 		{
 
@@ -66,10 +66,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Traits.Core
 	{
 		public Forgiving() : base
 		(
-			key: "Forgiving",
-			display: new SimpleImageRef("traitforgiving", TraitDom.StandardPositiveColor),
-			generalApproval: TraitDom.StandardGeneralApprovalPositive,
-			opposedTrait: typeof(Vengeful)
+			name: "Forgiving",
+			image: new SimpleImageRef("traitforgiving", TraitDom.StandardPositiveColor),
+			approvalNone: TraitDom.StandardGeneralApprovalPositive,
+			opposedTraitType: typeof(Vengeful)
 			)
 		{
 

@@ -100,7 +100,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Visibility.Rules
         /// </summary>
         void IEntityEventSubscriber<HouseTypeChangedEventArgs>.HandleEvent(Entity entity, HouseTypeChangedEventArgs eventArgs)
         {
-            if (eventArgs.NewHouseType != HouseType.None)
+            if (eventArgs.NewHouseType != HouseType.Noble)
             {
                 if (eventArgs.House.LegalHead != null)
                 {

@@ -179,6 +179,15 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Context.Elements
             }
         }
 
+        public override void Populate(Dictionary<string, object> parameterDictionary)
+        {
+            if (MakeAvailableForText.IsChecked)
+            {
+                Get();
+                parameterDictionary[VariableName] = new PersistableList<T>(MatchedElementList);
+            }
+        }
+
         public override string GetDescriptionScript()
         {
             Get();

@@ -191,6 +191,11 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Context.Elements
             update.SetParameter(VariableName, Entity);
         }
 
+        public override void Populate(Dictionary<string, object> parameterDictionary)
+        {
+            parameterDictionary[VariableName] = Entity;
+        }
+
         public override string GetDescriptionScript()
         {
             return "{" + VariableName + "}";
@@ -342,6 +347,15 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Context.Elements
             {
                 Get();
                 update.SetParameter(VariableName, new PersistableList<T>(MatchedElementList));
+            }
+        }
+
+        public override void Populate(Dictionary<string, object> parameterDictionary)
+        {
+            if (MakeAvailableForText.IsChecked)
+            {
+                Get();
+                parameterDictionary[VariableName] = new PersistableList<T>(MatchedElementList);
             }
         }
 
@@ -517,6 +531,10 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Context.Elements
         /// elements.
         /// </summary>
         public override void Populate(EventUpdate update)
+        {
+        }
+
+        public override void Populate(Dictionary<string, object> parameterDictionary)
         {
         }
 

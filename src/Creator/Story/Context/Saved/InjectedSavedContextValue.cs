@@ -53,6 +53,11 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Context.Saved
 		{
 			update.SetParameter(VariableName, VariableValue);
 		}
+
+		public void Populate(System.Collections.Generic.Dictionary<string, object> parameterDictionary)
+		{
+			parameterDictionary[VariableName] = VariableValue;
+		}
 		#endregion
 
 		#region IDescribable implementation

@@ -136,6 +136,14 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Context.Saved
 				SavedVariableList[i].Populate(update);
 			}
 		}
+
+		public void Populate(System.Collections.Generic.Dictionary<string, object> parameterDictionary)
+		{
+			for (int i = 0; i < SavedVariableList.Count; i++)
+			{
+				SavedVariableList[i].Populate(parameterDictionary);
+			}
+		}
 		#endregion
 		#endregion
 

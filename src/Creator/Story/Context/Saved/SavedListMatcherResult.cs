@@ -72,6 +72,11 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Context.Saved
 			// Wrapped in PersistableList so the parameter can be saved with the update.
 			update.SetParameter(VariableName, new PersistableList<T>(MatchedElementList));
 		}
+
+		public void Populate(System.Collections.Generic.Dictionary<string, object> parameterDictionary)
+		{
+			parameterDictionary[VariableName] = new PersistableList<T>(MatchedElementList);
+		}
 		#endregion
 
 		#region IDescribable implementation

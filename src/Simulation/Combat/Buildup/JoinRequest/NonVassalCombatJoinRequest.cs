@@ -402,7 +402,7 @@ internal class NonVassalCombatJoinRequest {
             // A lower importance threshold applies when the player is the refuser or the asker, so
             // the player sees the update.
             u.ImportanceAlgorithm = targetCharacter.IsPlayerCharacter() || plan.Fleet.FleetLeader.IsPlayerCharacter()
-                ? UpdateImportanceAlgo.MinimumOne
+                ? UpdateImportanceAlgo.Maximum
                 : UpdateImportanceAlgo.MinimumTwo;
 
             u.SetParameter("EnemyCharacter", plan.OpponentFleet.FleetLeader);

@@ -324,19 +324,19 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution.Round
 
 		static CombatDamageStep()
 		{
-			// The first index is the attacking type and the second is the target type. Battleship,
+			// The first index is the attacking type and the second is the target type. Bomber,
 			// interceptor and frigate each deal double damage to one class and half to another.
 			TypeOnTypeDamageMultiplier = new float[MilitaryDom.NumVesselType, MilitaryDom.NumVesselType];
 
-			TypeOnTypeDamageMultiplier[(int)Vessel.Battleship, (int)Vessel.Battleship] = 1.0f;
-			TypeOnTypeDamageMultiplier[(int)Vessel.Battleship, (int)Vessel.Interceptor] = 0.5f;
-			TypeOnTypeDamageMultiplier[(int)Vessel.Battleship, (int)Vessel.Frigate] = 2.0f;
+			TypeOnTypeDamageMultiplier[(int)Vessel.Bomber, (int)Vessel.Bomber] = 1.0f;
+			TypeOnTypeDamageMultiplier[(int)Vessel.Bomber, (int)Vessel.Interceptor] = 0.5f;
+			TypeOnTypeDamageMultiplier[(int)Vessel.Bomber, (int)Vessel.Frigate] = 2.0f;
 
-			TypeOnTypeDamageMultiplier[(int)Vessel.Interceptor, (int)Vessel.Battleship] = 2.0f;
+			TypeOnTypeDamageMultiplier[(int)Vessel.Interceptor, (int)Vessel.Bomber] = 2.0f;
 			TypeOnTypeDamageMultiplier[(int)Vessel.Interceptor, (int)Vessel.Interceptor] = 1.0f;
 			TypeOnTypeDamageMultiplier[(int)Vessel.Interceptor, (int)Vessel.Frigate] = 0.5f;
 
-			TypeOnTypeDamageMultiplier[(int)Vessel.Frigate, (int)Vessel.Battleship] = 0.5f;
+			TypeOnTypeDamageMultiplier[(int)Vessel.Frigate, (int)Vessel.Bomber] = 0.5f;
 			TypeOnTypeDamageMultiplier[(int)Vessel.Frigate, (int)Vessel.Interceptor] = 2.0f;
 			TypeOnTypeDamageMultiplier[(int)Vessel.Frigate, (int)Vessel.Frigate] = 1.0f;
 		}

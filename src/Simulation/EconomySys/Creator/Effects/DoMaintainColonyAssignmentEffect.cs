@@ -23,7 +23,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.EconomySys.Creator.Effects
             // checked, not the assignee's.
             if (targetSystem != null && CoreDom.Traversal.IsMemberOfDomainOf(Game.PlayerHouse, targetSystem))
             {
-                return base.GetValidAssignment(house, targetSystem);
+                return MaintainColonyAssignment.Get(Game, Factory, house, targetSystem);
             }
             return null;
         }

@@ -14,7 +14,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.EconomySys.Creator.Effects
             // matched.
             if (house.IsLeading())
             {
-                return base.GetValidAssignment(house);
+                return SupportAdministrationAssignment.Get(Game, Factory, house);
             }
             return null;
         }

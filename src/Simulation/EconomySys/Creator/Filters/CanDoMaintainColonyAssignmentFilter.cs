@@ -23,7 +23,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.EconomySys.Creator.Filters
             // be set.
             if (targetSystem != null && CoreDom.Traversal.IsMemberOfDomainOf(Game.PlayerHouse, targetSystem))
             {
-                return base.GetValidAssignment(house, targetSystem);
+                return MaintainColonyAssignment.Get(Game, Factory, house, targetSystem);
             }
             return null;
         }

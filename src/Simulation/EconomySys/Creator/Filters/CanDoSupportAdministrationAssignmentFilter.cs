@@ -13,7 +13,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.EconomySys.Creator.Filters
             // Same test as DoSupportAdministrationAssignmentEffect; keep them matched.
             if (house.IsLeading())
             {
-                return base.GetValidAssignment(house);
+                return SupportAdministrationAssignment.Get(Game, Factory, house);
             }
             return null;
         }

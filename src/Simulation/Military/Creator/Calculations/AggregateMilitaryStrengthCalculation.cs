@@ -30,7 +30,7 @@ abstract class AggregateMilitaryStrengthCalculation : StoryParentCalcNode
   public AggregateMilitaryStrengthCalculation(string name = null)
     : base(name)
   {
-    AddFixedChild(UseMidStrength = new StoryBoolNode("Use Mid Strength", "If set, heuristic is based on expected strength in the mid-term, and is \r\nless effected by a short term drop in military", defaultValue: true));
+    AddFixedChild(UseMidStrength = new StoryBoolNode("Use Mid Strength", "If set, heuristic is based on expected strength in the mid-term, and is \r\nless effected by a short term drop in military", value: true));
     AddFixedChild(UseLinearSum = new StoryBoolNode("Use Linear Sum", "If set, heuristic is based on a simple sum of personal + vassal militaries.\r\nWhen unset, heuristic uses diminishing returns on the value, better \r\nreflecting uncertainty and local unavailability."));
   }
 

@@ -39,11 +39,13 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality.Charging.Actions
             get { return "Charging.RequestJusticeAction"; }
         }
 
+        public static readonly Cost FixedCost = Cost.AP_Small;
+
         public override Cost Cost
         {
             get
             {
-                return Cost.AP_Small;
+                return FixedCost;
             }
         }
 

@@ -62,7 +62,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.AI.Nodes
 					: base(game,
 						"TargetLeader",
 						new TemptLeader(game),
-						stateCondition: ExecutionState.Success)
+						stateIfEmpty: ExecutionState.Success)
 				{
 					var pol = this.Game.Domains.Get<PoliticsDom>();
 

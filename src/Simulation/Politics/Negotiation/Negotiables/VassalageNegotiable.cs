@@ -132,7 +132,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Negotiation.Negotiab
                 // The target's side gains a weak master claim on the actor only where it held
                 // none, which makes the offer more appealing.
                 var targetClaims = targetFaction.Get<FactionClaims>();
-                if (targetClaims.GetMasterAsMasterClaimStrength(actorFaction) == ClaimStrength.Invalid) {
+                if (targetClaims.GetMasterAsMasterClaimStrength(actorFaction) == ClaimStrength.None) {
                     targetClaims.SetMasterClaimMasked(actorFaction, ClaimStrength.Weak);
                     factorList.Add(this.ClaimsDom.MasterClaimsUtilityFactor);
                 }

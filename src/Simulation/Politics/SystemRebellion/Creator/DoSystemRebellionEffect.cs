@@ -12,14 +12,16 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.SystemRebellion.Crea
       AddFixedChild(StarSystemLink = new Link<StarSystem>());
       AddFixedChild(
         HouseLink = new Link<House>(
-          nameKey: "House",
-          descriptionKey: "Set this if you want a specific house on the system to lead the rebellion"
+          name: "House",
+          helpInfo: "Set this if you want a specific house on the system to lead the rebellion",
+          canBeEmpty: true
         )
       );
       AddFixedChild(
         BlamedCharacterLink = new Link<Character>(
-          nameKey: "Blamed Character",
-          descriptionKey: "If left unset, this will default to the head of the rebellion house"
+          name: "Blamed Character",
+          helpInfo: "If left unset, this will default to the head of the rebellion house",
+          canBeEmpty: true
         )
       );
       AddFixedChild(IsSurprise = new StoryBoolNode("Is Surprise"));

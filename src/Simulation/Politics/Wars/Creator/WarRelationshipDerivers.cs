@@ -14,7 +14,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Creator
         RelatedFaction Faction;
         RelatedFaction EnemyFaction;
         public StoryEventRelatedToWar()
-            : base(debugOnly: true)
+            : base()
         {
             Faction = new RelatedFaction("Faction",
                 "This is the starting faction of the event", "Faction");
@@ -58,7 +58,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Creator
         {
             Faction.Entity = faction;
             EnemyFaction.Entity = enemyFaction;
-            TestConditionsAndTrigger(debug: true);            
+            TestConditionsAndTrigger(isTraceDebugEnabled: true);            
         }
     }
 

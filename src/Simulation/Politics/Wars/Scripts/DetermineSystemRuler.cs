@@ -143,7 +143,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Scripts
             update.AddRelatedCharacter(decidingLeader, "Leader");
             update.AddRelatedCharacter(currentRuler, "Ruler");
             Decision decision =
-                new Decision(decidingLeader, parameters: new RefList() { { "StarSystem", starSystem } });
+                new Decision(decidingLeader, weightContext: new RefList() { { "StarSystem", starSystem } });
             // Keeping the current ruler is still judged against the pledge, since the legal ruler
             // may not be the claimant.
             decision.AddChoice(

@@ -28,7 +28,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.RomanceSys.Creator.Filters
         private StoryEnumSelectionNode<VisibilityStateEnum> VisibilityState;
         private StoryEnumSelectionNode<SecretStateEnum> SecretState;
 
-        public IsInLoveWithFilter() : base(fixedTitle: null)
+        public IsInLoveWithFilter() : base()
         {
             this.HelpInfo = "Is this character in love with the other character?";
             this.AddFixedChild(this.KnowsTheyAreLoveInterest = new StoryBoolNode("Knows They Are", "If set, only matches if the other character knows they are the love interest", false));

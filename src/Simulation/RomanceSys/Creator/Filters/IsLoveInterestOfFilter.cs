@@ -28,7 +28,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.RomanceSys.Creator.Filters
         private StoryEnumSelectionNode<VisibilityStateEnum> VisibilityState;
         private StoryEnumSelectionNode<SecretStateEnum> SecretState;
 
-        public IsLoveInterestOfFilter() : base(fixedTitle: null)
+        public IsLoveInterestOfFilter() : base()
         {
             this.HelpInfo = "Is this character the love interest of the other character?";
             this.AddFixedChild(this.KnowsTheyAreLoveInterest = new StoryBoolNode("Knows They Are", "If set, only matches if the character knows they are the love interest", false));

@@ -3,7 +3,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.RomanceSys.Creator.Filters
     // ReSharper disable once InconsistentNaming
     internal class WasUnattractiveToThisTickFilter : Telmetra.StarDynasties.Engine.Creator.Story.Filter.FilterOnRelationship<Character, Character>
     {
-        public WasUnattractiveToThisTickFilter() : base(fixedTitle: null)
+        public WasUnattractiveToThisTickFilter() : base()
         {
             this.HelpInfo = "Was this character unattractive to the other character this tick?";
         }

@@ -18,8 +18,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.SecuritySys.Creator.Effects
         {
             HelpInfo = "The given secret can no longer be revealed by the given character";
             
-            SecretLink = new Link<Secret>(isDetachable: false);
-            CharacterLink = new Link<Character>(isDetachable: false);
+            SecretLink = new Link<Secret>(canBeEmpty: false);
+            CharacterLink = new Link<Character>(canBeEmpty: false);
             // The third argument is true where the other two links pass isDetachable: false, so
             // this link is the optional one; its value may be null when passed on.
             PleasedCharacterLink = new Link<Character>("Pleased Character", "This character is pleased that the first character can no longer reveal", true);

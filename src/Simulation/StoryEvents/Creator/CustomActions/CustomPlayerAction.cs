@@ -27,8 +27,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.StoryEvents.Creator.CustomAct
         {
             if (StoryEventPlayerAction != null)
             {
-                // Cost is checked here, so an unaffordable action shows as invalid.
-                return StoryEventPlayerAction.GetValidityExt(invalidReason, ignoreCost: false);
+                return StoryEventPlayerAction.GetValidityExt(invalidReason);
             }
             return base.GetValidityExt(invalidReason);
         }

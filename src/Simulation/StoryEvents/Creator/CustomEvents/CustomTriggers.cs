@@ -45,10 +45,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.StoryEvents.Creator.CustomEve
                 if (!StoryEventsDom.IsIgnored(AllEventList[i].CreateableName))
                 {
                     WeightedStoryEventsList<StoryEventOnCustomCharacterEvent, Character> list;
-                    if (!Map.TryGetValue(AllEventList[i].CustomTriggerIdentifier, out list))
+                    if (!Map.TryGetValue(AllEventList[i].CustomEventIdentifier, out list))
                     {
                         list = new WeightedStoryEventsList<StoryEventOnCustomCharacterEvent, Character>(Game);
-                        Map[AllEventList[i].CustomTriggerIdentifier] = list;
+                        Map[AllEventList[i].CustomEventIdentifier] = list;
                         MasterList.Add(list);
                     }
                     list.Add(AllEventList[i]);

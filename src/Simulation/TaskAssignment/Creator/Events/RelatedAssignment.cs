@@ -18,7 +18,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment.Creator.Events
 		/// The entity is interactive and removable, unlike the fixed context variables.
 		/// </summary>
 		public RelatedAssignment(string name = null, string helpInfo = null, string variableName = null)
-			: base(name, helpInfo, variableName, interactive: true, removable: true)
+			: base(name, helpInfo, variableName, isMandatoryLocked: false)
 		{
 		}
 	}

@@ -53,7 +53,7 @@ namespace Telmetra.StarDynasties.Engine
             if (house.LivingMemberList.Count >= house.Get<HouseChildrenComponent>().GetFairPopulationLimit())
             {
                 return this.Game.Domains.Get<ChildrenDom>().AllowedPopOverflowShaltNot.GetMoralActs(
-                        house.GetCurrentHead());
+                        house.GetCurrentHead(), null);
             }
             return Enumerable.Empty<MoralAct>();
         }

@@ -72,7 +72,7 @@ namespace Telmetra.StarDynasties.Engine
             var warDom = Game.Domains.Get<WarDom>();
             // Moral acts are judged against the target faction's legal leader, not the faction
             // itself.
-            return warDom.DeclareWarCrime.GetMoralActs(Actor, TargetFaction.GetLegalLeader());
+            return warDom.DeclareWarCrime.GetMoralActs(Actor, TargetFaction.GetLegalLeader(), null);
         }
         public override void Do()
         {

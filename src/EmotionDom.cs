@@ -133,7 +133,7 @@ namespace Telmetra.StarDynasties.Engine {
 
         internal void AddEventEmotion(EventUpdate update, string emotionName,
             IEnumerable<Character> effectedCharacters,
-            List<ResponsibleParty> responsiblePartyList, float intensityMultiplier = 1) {
+            List<ResponsibleParty> responsiblePartyList = null, float intensityMultiplier = 1) {
             foreach (Character character in effectedCharacters) {
                 AddEventEmotion(update, emotionName, character, responsiblePartyList,
                     intensityMultiplier);

@@ -862,7 +862,7 @@ namespace Telmetra.StarDynasties.Engine
         /// that is missing or empty the result is "default_event". forceVisibility is not used
         /// here.
         /// </summary>
-        public string GetImageRef(bool forceVisibility)
+        public string GetImageRef(bool forceVisibility = false)
         {
             if (!string.IsNullOrEmpty(ImageKey))
                 return ImageKey;

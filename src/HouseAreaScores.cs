@@ -223,7 +223,7 @@ namespace Telmetra.StarDynasties.Engine
 		/// Mark the values as being dirty because something may have changed.
 		/// </summary>
 		/// <param name="generateEvent">True to publish a scores changed event.</param>
-		private void MarkCacheAsDirty(bool generateEvent)
+		internal void MarkCacheAsDirty(bool generateEvent = true)
 		{
 			for (int i = 0; i < CacheDirtyList.Count; i++)
 				CacheDirtyList[i] = true;

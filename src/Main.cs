@@ -33,6 +33,10 @@ namespace Telmetra.StarDynasties.Engine {
 
 		internal static CreatorPackLibrary CreatorPackLibrary { get; private set; }
 		internal static ISteamworks SteamWrapper { get; private set; }
+		/// <summary>
+		/// The language of the texts in the config files, which hold English ones.
+		/// </summary>
+		internal static Language Language { get { return Language.English; } }
 
 		/// <summary>
 		/// Safe to call more than once, because it does nothing while already active. Logging is

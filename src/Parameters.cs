@@ -288,6 +288,21 @@ namespace Telmetra.StarDynasties.Engine
             return value;
         }
         /// <summary>
+        /// The store holds the values of one language, Main.Language, so the plain value is the
+        /// one in that language.
+        /// </summary>
+        public static string GetString(string key, Language language)
+        {
+            return GetString(key);
+        }
+        /// <summary>
+        /// For values that do not change with the language, such as file names.
+        /// </summary>
+        public static string GetInvariant(string key)
+        {
+            return GetString(key);
+        }
+        /// <summary>
         /// Fills named placeholders from name/value pairs, e.g. Format("K", "Other", x) replaces
         /// "{Other}" in the value of K with x.
         /// </summary>

@@ -21,7 +21,7 @@ namespace Telmetra.StarDynasties.Engine
 
         internal ResponsibleParty(
             Character character,
-            float portion)
+            float portion = 1f)
         {
             Character = character;
             Portion = portion;

@@ -131,7 +131,7 @@ namespace Telmetra.StarDynasties.Engine
             this.CouncilMemberChangedEvent = new Simulation.Roles.CouncilMemberChangedEvent();
             this.Game.Domains.Get<StateDom>().AddChecker(new Simulation.Roles.RoleStateChecker(this.Game));
             // This lets parsed text resolve role icons by name through the "roleIcon" delegate.
-            this.Game.ParsingManager.AddDelegate("roleIcon", s => RolesDom.GetIconAsTextElement(s));
+            this.Game.ParsingManager.AddDelegate("roleIcon", (Func<ExRoles.HouseRole, SimpleTextElement>)(s => RolesDom.GetIconAsTextElement(s)));
             this.HouseScoresUtilityFactor = new ExRoles.Negotiation.HouseScoresUtilityFactor(this.Game);
             // The train assignment factory is kept as a property and also registered with the
             // assignment domain, so both refer to the same instance.

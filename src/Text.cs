@@ -147,7 +147,7 @@ namespace Telmetra.StarDynasties.Engine
         /// Each choice keeps its index across ChoiceList, GetWeightList and ExtendContextList, so
         /// choices must only be added through this method.
         /// </summary>
-        internal void AddChoice(DecisionChoice choice)
+        internal Decision AddChoice(DecisionChoice choice)
         {
             ChoiceList.Add(choice);
 
@@ -194,6 +194,7 @@ namespace Telmetra.StarDynasties.Engine
             {
                 ExtendContextList.Add(null);
             }
+            return this;
         }
 
         internal void AddChoices(IEnumerable<DecisionChoice> choiceCollection)

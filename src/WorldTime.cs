@@ -17,7 +17,7 @@ namespace Telmetra.StarDynasties.Engine
 		[PersistableProperty]
 		public int SubTick { get; private set; }
 
-		public WorldTime(int tick, int subTick)
+		public WorldTime(int tick, int subTick = 0)
 		{
 			// SubTick must not be negative; GetLastTimeWhen steps back across ticks by using
 			// int.MaxValue instead.

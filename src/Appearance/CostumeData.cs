@@ -175,7 +175,7 @@ namespace Telmetra.StarDynasties.Engine.Appearance
         public CostumeData(Game game, Character character, SkinData skinData, HairData hairData){
             Game = game;
             CostumeID = VariantHelper.GetRandomVariantID(Game, character, VariantHelper.AppearanceElementType.Costume);
-            SnapshotCollection = new SnapshotCollection<CostumeDataSnapshot>(allowAdditionalSnapshots:true);
+            SnapshotCollection = new SnapshotCollection<CostumeDataSnapshot>(nonDefaultConstructer: true);
             SetCostumeColor(character, skinData, hairData);
         }
 

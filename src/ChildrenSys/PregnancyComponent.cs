@@ -317,6 +317,19 @@ namespace Telmetra.StarDynasties.Engine.ChildrenSys
 		}
 
 		/// <summary>
+		/// The child is born at once, with or without a pregnancy; nothing happens while the mother
+		/// is pregnant by another father.
+		/// </summary>
+		public void InstantBirth( Character father, bool testUnpermittedBirth )
+		{
+			if ( IsPregnant() && FatherOfBaby != father )
+				return;
+
+			FatherOfBaby = father;
+			OnBirthEventsList.Do( Birth( testUnpermittedBirth ) );
+		}
+
+		/// <summary>
 		/// Counts elapsed ticks since conception. This is only meaningful while pregnant; with the
 		/// MinValue sentinel the result is not a real duration.
 		/// </summary>
@@ -596,7 +609,7 @@ namespace Telmetra.StarDynasties.Engine.ChildrenSys
 		/// Used both for a normal birth and before a maternal death. It clears the pregnancy, but
 		/// FatherOfBaby stays set so the code after EndPregnancy can still use it.
 		/// </summary>
-		private Character Birth()
+		private Character Birth( bool testUnpermittedBirth = true )
 		{
 			var ruler = Character.GetCurrentHead();
 			var house = Character.House;
@@ -619,7 +632,7 @@ namespace Telmetra.StarDynasties.Engine.ChildrenSys
 			// Neither parent being the ruler is the condition for crime checks. Married parents
 			// are charged only when they lack permission for another child; unmarried parents are
 			// always charged.
-			if ( Character != ruler && FatherOfBaby != ruler )
+			if ( testUnpermittedBirth && Character != ruler && FatherOfBaby != ruler )
 			{
 				List< MoralAct > acts = null;
 				if ( PersonalDom.WasEverUndivorcedSpouseOf( Character, FatherOfBaby ) )
@@ -640,8 +653,7 @@ namespace Telmetra.StarDynasties.Engine.ChildrenSys
 
 				if ( acts != null )
 				{
-					Morality.TriggerMoralActsAsConspiracy( update, acts,
-						allowIncompleteConspiracy: false );
+					Morality.TriggerMoralActsAsConspiracy( update, acts );
 				}
 			}
 

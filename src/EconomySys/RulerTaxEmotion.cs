@@ -369,13 +369,12 @@ namespace Telmetra.StarDynasties.Engine.EconomySys
                 : (taxLevel == TaxLevel.High ? TaxLevelHighHappiness : TaxLevelMediumHappiness);
 
             // Estimates the opinion for a preview of a tax level, assuming full responsibility,
-            // unit relationship and hardness, and 20 occurrences. It does not depend on any
-            // particular emotion instance.
+            // unit empathy, and 20 ticks. It does not depend on any particular emotion instance.
             return EstimateNetOpinion(
-                totalExperienceIntensity: opinionLevel * 1.0f,     // Fully responsible (1.0f).
-                relationshipIntensity: 1.0f,        // Arbitrary, base thing to display.
-                hardness: 1.0f,                     // Not a blocking (hard) emotion.
-                occurrences: 20);
+                emotionIntensity: opinionLevel,
+                responsibilityPortion: 1.0f,        // Fully responsible.
+                approvalEmpathy: 1.0f,              // Arbitrary, base thing to display.
+                ticks: 20);
         }
 
         [PersistableProperty]

@@ -58,6 +58,12 @@ namespace Telmetra.StarDynasties.Engine.EconomySys
         public float BaseWealthGeneratedThisTick { get; private set; }
 
         /// <summary>
+        /// Sum of the base wealth flag effects on this system, added to the income of its level.
+        /// </summary>
+        [PersistableProperty]
+        public float BaseWealthGeneratedBonus { get; private set; }
+
+        /// <summary>
         /// Wealth generated is the amount of money star system produces each turn
         /// </summary>
         [PersistableProperty]
@@ -220,12 +226,34 @@ namespace Telmetra.StarDynasties.Engine.EconomySys
 
         public float GetBaseWealthGenerated()
         {
-            return IncomeAtLevel[InfrastructureLevel];
+            return IncomeAtLevel[InfrastructureLevel] + BaseWealthGeneratedBonus;
         }
 
         public float GetMaskedBaseWealthGenerated()
         {
-            return IncomeAtLevel[MaskedInfrastructureLevel.Value];
+            return IncomeAtLevel[MaskedInfrastructureLevel.Value] + BaseWealthGeneratedBonus;
+        }
+
+        /// <summary>
+        /// Called when a base wealth flag effect is added to or removed from this system.
+        /// </summary>
+        public void RecalculateBaseWealthGenerated()
+        {
+            BaseWealthGeneratedBonus = 0;
+            using (var flags = Flags.GetAllFlagEffects<BaseWealthGeneratedFlagEffect>())
+            {
+                for (var i = 0; i < flags.Count; i++)
+                {
+                    BaseWealthGeneratedBonus += flags[i].Config.Amount;
+                }
+            }
+            using (var flags = Flags.GetAllFlagEffects<BaseWealthGeneratedRangedFlagEffect>())
+            {
+                for (var i = 0; i < flags.Count; i++)
+                {
+                    BaseWealthGeneratedBonus += flags[i].Amount;
+                }
+            }
         }
 
         public void TickEconomy()
@@ -233,7 +261,7 @@ namespace Telmetra.StarDynasties.Engine.EconomySys
             InfrastructureLevelThisTick = InfrastructureLevel;
             // The level is snapshotted first so this tick's base wealth and the reported level
             // agree even if the live level changes later in the turn.
-            BaseWealthGeneratedThisTick = IncomeAtLevel[InfrastructureLevelThisTick];
+            BaseWealthGeneratedThisTick = IncomeAtLevel[InfrastructureLevelThisTick] + BaseWealthGeneratedBonus;
             // Bonuses add up as percentages on top of 1, so two +0.1 bonuses give 1.2, not 1.21.
             // Negative bonuses can push the modifier, and so the wealth, below zero.
             var modifier = 1f;

@@ -6,7 +6,7 @@ namespace Telmetra.StarDynasties.Engine.Evaluator
         /// <summary>
         /// Unknown or null strings fall back to Personal rather than failing.
         /// </summary>
-        internal static UpdateCategory FromString(string updateCategory)
+        internal static UpdateCategory FromString(this string updateCategory)
         {
             switch (updateCategory)
             {

@@ -402,9 +402,9 @@ namespace Telmetra.StarDynasties.Engine.Evaluator
         {
             get
             {
-                // Decision and Unspecified reasons have no explanation text in
+                // Decision and NotYetDetermined reasons have no explanation text in
                 // AppendShownExplanation.
-                return Update.ShownReason != UpdateShownReason.Unspecified && Update.ShownReason != UpdateShownReason.Decision;
+                return Update.ShownReason != UpdateShownReason.NotYetDetermined && Update.ShownReason != UpdateShownReason.Decision;
             }
         }
 

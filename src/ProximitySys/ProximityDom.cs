@@ -136,6 +136,22 @@ namespace Telmetra.StarDynasties.Engine.ProximitySys
         /// Fills only the nearby systems layer. The faction and league layers are not touched,
         /// since at this point no system has an owner.
         /// </summary>
+        internal bool AreDomainsBordering(House house, House otherHouse)
+        {
+            // Two domains border when a system of one is nearby to a system of the other.
+            var coreDom = Game.Domains.Get<CoreDom>();
+            using (var systemList = coreDom.Traversal.GetSystems(house.GetDomain()))
+            using (var otherSystemList = coreDom.Traversal.GetSystems(otherHouse.GetDomain()))
+            {
+                for (int i = 0; i < systemList.Count; i++)
+                {
+                    if (systemList[i].Get<StarProximity>().NearbySystemList.Any(s => otherSystemList.Contains(s)))
+                        return true;
+                }
+            }
+            return false;
+        }
+
         internal void CalculateProximityForAllSystemsBeforePopulation()
         {
             using (var systemList = PooledList<StarSystem>.Get(64))

@@ -290,9 +290,10 @@ namespace Telmetra.StarDynasties.Engine.RomanceSys
 
         /// <summary>
         /// A null endingCharacter means the romance ended for both. Otherwise it is the partner who
-        /// ended it.
+        /// ended it. Without allowReplacementEvents a player left behind gets the standard update
+        /// instead of a story event.
         /// </summary>
-        public void EndRomance(Character endingCharacter, bool showUpdate)
+        public void EndRomance(Character endingCharacter, bool showUpdate, bool allowReplacementEvents = true)
         {
             // From here on the secret uses the past-romance name.
             SecretName = "Secret.IllicitRomance.Past";
@@ -341,10 +342,10 @@ namespace Telmetra.StarDynasties.Engine.RomanceSys
                 // Any endingCharacter other than FirstPartner makes FirstPartner the other
                 // character.
                 var otherCharacter = endingCharacter == FirstPartner ? SecondPartner : FirstPartner;
-                // If the partner left behind is a player, a story event is picked at random,
-                // weighted for the ender, and receives this secret. This branch opens no update
+                // If the partner left behind is a player and replacement events are allowed, a
+                // story event is picked at random, weighted for the ender, and receives this secret. This branch opens no update
                 // and ends no emotions itself.
-                if (otherCharacter.IsPlayerCharacter())
+                if (otherCharacter.IsPlayerCharacter() && allowReplacementEvents)
                 {
                     // scores[i] is the weight of EventList[i], so the returned index selects that
                     // event.

@@ -167,14 +167,14 @@ namespace Telmetra.StarDynasties.Engine.RomanceSys
         /// The romance must exist; it is looked up from the first character's side and passed on
         /// without a null check.
         /// </summary>
-        internal void EndRomance(Character character, Character otherCharacter, Character endingCharacter, bool showUpdate = true)
+        internal void EndRomance(Character character, Character otherCharacter, Character endingCharacter, bool showUpdate = true, bool allowReplacementEvents = true)
         {
             var romance = character.Get<CharacterRomance>().GetRomanceWith(otherCharacter);
             // Detached from both partners before EndRomance runs, so code reacting to the end no
             // longer finds the pair as partners.
             character.Get<CharacterRomance>().RemoveIllicitRomance(romance);
             otherCharacter.Get<CharacterRomance>().RemoveIllicitRomance(romance);
-            romance.EndRomance(endingCharacter, showUpdate);
+            romance.EndRomance(endingCharacter, showUpdate, allowReplacementEvents);
 
             if (Log.IsDebugEnabled)
             {

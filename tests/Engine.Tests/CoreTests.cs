@@ -1,10 +1,76 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Telmetra.StarDynasties.Engine;
 using Telmetra.StarDynasties.Engine.Configuration;
+using Telmetra.StarDynasties.Engine.Persistence;
 using Xunit;
 
 namespace Engine.Tests
 {
     public class CoreTests
     {
+        private enum Rank { Low, High }
+
+        private class SavedHouse : IPersistable, IRetrievedHandler
+        {
+            [PersistableField] public string Name;
+            [PersistableField] public int Wealth;
+            [PersistableField] public Rank Rank;
+            [PersistableField] public SavedHouse Liege;
+            [PersistableField] public IEnumerable<SavedHouse> Vassals;
+            [PersistableField] public PersistableDictionary<string, SavedHouse> ByName;
+            [PersistableProperty] public float? Prestige { get; set; }
+            public int VassalsSeenOnRetrieved = -1;
+
+            void IRetrievedHandler.OnRetrieved()
+            {
+                VassalsSeenOnRetrieved = Liege == null ? -1 : Liege.Vassals.Count();
+            }
+        }
+
+        [Fact]
+        public void SaveAndLoadKeepFieldsListsAndSharedReferences()
+        {
+            var liege = new SavedHouse { Name = "Atreo", Wealth = 120, Rank = Rank.High, Prestige = 2.5f };
+            var first = new SavedHouse { Name = "Brell", Wealth = 30, Liege = liege };
+            var second = new SavedHouse { Name = null, Wealth = -4, Liege = liege };
+            liege.Vassals = new List<SavedHouse> { first, second };
+            liege.ByName = new PersistableDictionary<string, SavedHouse> { { "Brell", first } };
+            var file = Path.GetTempFileName();
+
+            Serializer.Persist(file, Version.Get("1.2.3.4"), liege);
+            var loaded = (SavedHouse)Deserializer.Retrieve(file)[0];
+            File.Delete(file);
+
+            Assert.Equal(("Atreo", 120, Rank.High, (float?)2.5f), (loaded.Name, loaded.Wealth, loaded.Rank, loaded.Prestige));
+            var vassals = loaded.Vassals.ToList();
+            Assert.Equal(new[] { "Brell", null }, vassals.Select(v => v.Name));
+            Assert.Equal(new[] { 30, -4 }, vassals.Select(v => v.Wealth));
+            Assert.All(vassals, v => Assert.Same(loaded, v.Liege));
+            Assert.Null(vassals[1].Prestige);
+            Assert.Same(vassals[0], Assert.Single(loaded.ByName).Value);
+            // Referenced objects are told they were read only once the whole graph is in.
+            Assert.All(vassals, v => Assert.Equal(2, v.VassalsSeenOnRetrieved));
+        }
+
+        [Fact]
+        public void LoadReadsRootsInOrderAndStopsAtTheCountAsked()
+        {
+            var summary = new SavedHouse { Name = "summary" };
+            var game = new SavedHouse { Name = "game", Liege = summary };
+            var file = Path.GetTempFileName();
+
+            Serializer.Persist(file, Version.Get("1.2.3.4"), summary, game);
+            var header = Deserializer.Retrieve(file, 1);
+            var all = Deserializer.Retrieve(file);
+            File.Delete(file);
+
+            Assert.Equal("summary", Assert.IsType<SavedHouse>(Assert.Single(header)).Name);
+            Assert.Equal(new[] { "summary", "game" }, all.Cast<SavedHouse>().Select(h => h.Name));
+            Assert.Same(all[0], ((SavedHouse)all[1]).Liege);
+        }
+
         private static int AutoInitializedRuns;
         private static bool NotAutoInitializedRan;
 

@@ -23,8 +23,11 @@ namespace Telmetra.StarDynasties.Engine.AI.CalculationTree {
 
 		public override float GetValue(Dictionary<string, object> context) {
 			// Clamping keeps the output between the two targets, e.g. base 0..10 to 0..1 maps 15
-			// to 1 and -3 to 0. Equal base bounds still divide by zero.
-			return (Math.Min(MaxRangeBase.Value, Math.Max(MinRangeBase.Value, BaseCalculation.GetValue(context))) - MinRangeBase.Value)
+			// to 1 and -3 to 0; a falling base range such as 1..-1 is clamped the same way.
+			// Equal base bounds still divide by zero.
+			float low = Math.Min(MinRangeBase.Value, MaxRangeBase.Value);
+			float high = Math.Max(MinRangeBase.Value, MaxRangeBase.Value);
+			return (Math.Min(high, Math.Max(low, BaseCalculation.GetValue(context))) - MinRangeBase.Value)
 				* ((MaxRangeTarget.Value - MinRangeTarget.Value) / (MaxRangeBase.Value - MinRangeBase.Value)) + MinRangeTarget.Value;
 		}
 	}

@@ -148,7 +148,7 @@ namespace Telmetra.StarDynasties.Engine.Data.Entities
         #region Private members
 
         [PersistableField]
-        private SnapshotCollection<LeagueSnapshot> SnapshotCollection = new SnapshotCollection<LeagueSnapshot>(keepAllSnapshots: true);
+        private SnapshotCollection<LeagueSnapshot> SnapshotCollection = new SnapshotCollection<LeagueSnapshot>(nonDefaultConstructer: true);
 
         private PooledEnumeratorList<Faction> _FactionList = new PooledEnumeratorList<Faction>();
         private VisibilityDom VisibilityDom;

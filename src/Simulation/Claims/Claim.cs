@@ -134,7 +134,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims
         #region ITextAppendable
 
         public abstract void AppendTo(LazyText text, TextContext context);
-        public abstract void AppendToSentenceEnding(LazyText text, TextContext context);
+        public abstract void AppendToSentenceEnding(LazyText text, TextContext context = default(TextContext));
 
         #endregion
 

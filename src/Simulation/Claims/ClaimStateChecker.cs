@@ -57,11 +57,11 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims
                     // A missing ruling claim on the home system marks the ruler as an upstart. Any
                     // strength other than Weak counts as rightful.
                     if (rulingClaim == null)
-                        yield return new SimpleEntityState(isImportant: false, imageID: UpstartRulerIcon, altText: "Upstart Ruler", tooltipText: Game.ParsingManager.AppendParsedTextByKey("Claims.State.UpstartRuler.Tooltip", "Character", character, "YearsLeft", yearsLeft), group: 3000);
+                        yield return new SimpleEntityState(isImportant: false, image: UpstartRulerIcon, altText: "Upstart Ruler", tooltipText: Game.ParsingManager.AppendParsedTextByKey("Claims.State.UpstartRuler.Tooltip", "Character", character, "YearsLeft", yearsLeft), group: 3000);
                     else if (rulingClaim.Strength == ClaimStrength.Weak)
-                        yield return new SimpleEntityState(isImportant: false, imageID: CredibleRulerIcon, altText: "Credible Ruler", tooltipText: Game.ParsingManager.AppendParsedTextByKey("Claims.State.CredibleRuler.Tooltip", "Character", character, "YearsLeft", yearsLeft), group: 3000);
+                        yield return new SimpleEntityState(isImportant: false, image: CredibleRulerIcon, altText: "Credible Ruler", tooltipText: Game.ParsingManager.AppendParsedTextByKey("Claims.State.CredibleRuler.Tooltip", "Character", character, "YearsLeft", yearsLeft), group: 3000);
                     else
-                        yield return new SimpleEntityState(isImportant: false, imageID: RightfulRulerIcon, altText: "Rightful Ruler", tooltipText: Game.ParsingManager.AppendParsedTextByKey("Claims.State.RightfulRuler.Tooltip", "Character", character), group: 3000);
+                        yield return new SimpleEntityState(isImportant: false, image: RightfulRulerIcon, altText: "Rightful Ruler", tooltipText: Game.ParsingManager.AppendParsedTextByKey("Claims.State.RightfulRuler.Tooltip", "Character", character), group: 3000);
                 }
                 if (character.IsLeader())
                 {
@@ -71,11 +71,11 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims
                     var yearsLeft = faction.Get<FactionClaims>().GetYearsToStrengthenLeadingClaim();
 
                     if (leadingClaim == null)
-                        yield return new SimpleEntityState(isImportant: false, imageID: UpstartLeaderIcon, altText: "Upstart Leader", tooltipText: Game.ParsingManager.AppendParsedTextByKey("Claims.State.UpstartLeader.Tooltip", "Character", character, "YearsLeft", yearsLeft), group: 3000);
+                        yield return new SimpleEntityState(isImportant: false, image: UpstartLeaderIcon, altText: "Upstart Leader", tooltipText: Game.ParsingManager.AppendParsedTextByKey("Claims.State.UpstartLeader.Tooltip", "Character", character, "YearsLeft", yearsLeft), group: 3000);
                     else if (leadingClaim.Strength == ClaimStrength.Weak)
-                        yield return new SimpleEntityState(isImportant: false, imageID: CredibleRulerIcon, altText: "Credible Leader", tooltipText: Game.ParsingManager.AppendParsedTextByKey("Claims.State.CredibleLeader.Tooltip", "Character", character, "YearsLeft", yearsLeft), group: 3000);
+                        yield return new SimpleEntityState(isImportant: false, image: CredibleRulerIcon, altText: "Credible Leader", tooltipText: Game.ParsingManager.AppendParsedTextByKey("Claims.State.CredibleLeader.Tooltip", "Character", character, "YearsLeft", yearsLeft), group: 3000);
                     else
-                        yield return new SimpleEntityState(isImportant: false, imageID: RightfulLeaderIcon, altText: "Rightful Leader", tooltipText: Game.ParsingManager.AppendParsedTextByKey("Claims.State.RightfulLeader.Tooltip", "Character", character), group: 3000);
+                        yield return new SimpleEntityState(isImportant: false, image: RightfulLeaderIcon, altText: "Rightful Leader", tooltipText: Game.ParsingManager.AppendParsedTextByKey("Claims.State.RightfulLeader.Tooltip", "Character", character), group: 3000);
                 }
                 // Unused claims are listed regardless of rank, so a character who is neither ruler
                 // nor leader can still show as a claimant.

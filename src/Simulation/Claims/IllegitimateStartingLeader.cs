@@ -15,7 +15,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims
     internal class IllegitimateStartingLeader : StartingTrait
     {
         public IllegitimateStartingLeader()
-            : base("Claims.IllegitimateStartingLeader", costToPick: -2, apply: null)
+            : base("Claims.IllegitimateStartingLeader", score: -2, applyDelegate: null)
         {
         }
 

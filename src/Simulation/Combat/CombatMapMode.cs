@@ -61,7 +61,7 @@ internal class CombatMapMode : DefaultMapMode
             focusFaction = Game.PlayerCharacter.GetFaction();
 
         // An empty system borrows its nearest star system; with none it is drawn transparent.
-        var nearestStar = starSystem.GetNearestStarSystemIfEmpty();
+        var nearestStar = PoliticsDom.GetNearestStarSystemIfEmpty(starSystem);
         if (nearestStar == null)
         {
             color = contrastColor = RGBColors.Transparent;
@@ -94,7 +94,7 @@ internal class CombatMapMode : DefaultMapMode
         RGBColor color, contrastColor;
         // Starting at 1 means any real prediction below certainty replaces it.
         float worstPWC = 1; Faction worstOpponent = null;
-        var nearestStar = starSystem.GetNearestStarSystemIfEmpty();
+        var nearestStar = PoliticsDom.GetNearestStarSystemIfEmpty(starSystem);
         if (nearestStar != null)
         {
             if (focusFaction.IsMasterFaction())

@@ -94,5 +94,13 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core
         {
             MaskedNodeChanges.GameLoaded();
         }
+
+        /// <summary>
+        /// A character is available for story events unless dead, ill, a child or under arrest.
+        /// </summary>
+        public bool IsAvailable(Character character)
+        {
+            return character.IsAlive() && !Engine.HealthSys.HealthExtensions.IsIll(character) && character.IsAdult() && !ArrestDom.Components.CharacterArrestExtensions.IsUnderArrest(character);
+        }
     }
 }

@@ -157,7 +157,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Diplomacy {
             if (Assignment.TargetCharacter.IsLeader()) {
               // Weighs the relative strength of the two houses' domains and the faction-level
               // politics heuristic, mapped so that -1 gives 0 and +1 gives 1.
-              result *= milDom.Heuristics.GetRelativeDomainStrength(Assignment.House, Assignment.TargetCharacter.House).LinearMapClamp(0.2f, 0.5f, 0.8f, 1.0f, 0.75f);
+              result *= milDom.Heuristics.GetRelativeDomainStrength(Assignment.House, Assignment.TargetCharacter.House).LinearMapClamp(0.2f, 0.5f, 0.8f, 1.0f, 0.75f, 0.5f);
               var politics = Assignment.House.GetFaction().Get<FactionPoliticsMap>();
               if (politics != null) {
                 result *= politics.GetHeuristic(Assignment.TargetCharacter.GetFaction()).LinearMapClamp(-1.0f, 1.0f, 0.0f, 1.0f);

@@ -9,7 +9,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.DiplomacySys {
     /// Ordered after the rebellion tutorial, and depends on it and the roles tutorial; shows one
     /// advisor update tied to the diplomacy role.
     /// </summary>
-    [After(new System.Type[] {typeof (RebellionTutorial)})]
+    [After(typeof (RebellionTutorial))]
   [Obfuscation(Exclude = true, ApplyToMembers = false)]
   internal class DiplomacyTutorial : Tutorial {
     private DiplomacyDom DiplomacyDom;
@@ -18,7 +18,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.DiplomacySys {
       this.DiplomacyDom = this.Game.Domains.Get<DiplomacyDom>();
       this.AddDependency<RebellionTutorial>();
       this.AddDependency<RolesTutorial>();
-      this.AddUpdate("Diplomacy.TutorialUpdate1", Tutorial.AdvisorType.Role, (object) HouseRole.Diplomacy);
+      this.AddUpdate("Diplomacy.TutorialUpdate1", Tutorial.AdvisorType.Role, HouseRole.Diplomacy);
     }
     protected override void EnableFeatures() {
     }

@@ -17,8 +17,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.EconomySys
 
         static BeanCountersStartingTraitFlag()
         {
-            FixedFlagConfig = new EntityFlagBase.Config("Economy.BeanCounters.StartingFlag", description: "Economy.BeanCounters.Description",
-                shortName: Parameters.GetString("BeanCountersStartingTraitFlag.Title"),icon: new SimpleImageRef("assignment_improvetax", ColorLibrary.Positive));
+            FixedFlagConfig = new EntityFlagBase.Config("Economy.BeanCounters.StartingFlag", subTextScriptKey: "Economy.BeanCounters.Description",
+                text: Parameters.GetString("BeanCountersStartingTraitFlag.Title"),image: new SimpleImageRef("assignment_improvetax", ColorLibrary.Positive));
             EffectConfig = new HouseGrossIncomeMultiplierFlagEffect.EffectConfig("BeanCountersBonus", Parameters.GetString("BeanCountersStartingTraitFlag.Title"), 0.20f);
             // The effect config is registered under its name so it can be found by that name.
             Parameters.Add(EffectConfig.ConfigName, EffectConfig);

@@ -17,8 +17,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.EconomySys
 
         static SpendthriftsStartingTraitFlag()
         {
-            FixedFlagConfig = new EntityFlagBase.Config("Economy.Spendthrifts.StartingFlag", description: "Economy.Spendthrifts.Description",
-                shortName:Parameters.GetString("SpendthriftsStartingTraitFlag.Title"),icon: new SimpleImageRef("assignment_improvetax", ColorLibrary.Negative));
+            FixedFlagConfig = new EntityFlagBase.Config("Economy.Spendthrifts.StartingFlag", subTextScriptKey: "Economy.Spendthrifts.Description",
+                text: Parameters.GetString("SpendthriftsStartingTraitFlag.Title"),image: new SimpleImageRef("assignment_improvetax", ColorLibrary.Negative));
 
             // Negative multiplier. It mirrors Bean Counters with the sign flipped.
             EffectConfig = new HouseGrossIncomeMultiplierFlagEffect.EffectConfig("SpendthriftsBonus", Parameters.GetString("SpendthriftsStartingTraitFlag.Title"), -0.20f);

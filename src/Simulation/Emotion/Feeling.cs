@@ -44,7 +44,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Emotion
 		/// Every ModifierImpact is wrapped as a FeelingModifierImpact, which always reports
 		/// AddFractionOfBase.
 		/// </summary>
-		internal Feeling(float intensity, LazyText description, IEnumerable<ModifierImpact> modifierImpacts, List<Feeling> childFeelingList)
+		internal Feeling(float intensity, LazyText description, IEnumerable<ModifierImpact> modifierImpacts, List<Feeling> childFeelingList = null)
 			: this(intensity, description, modifierImpacts.Select(m => new FeelingModifierImpact(m)).Cast<IFeelingModifier>().ToList(), childFeelingList)
 		{
 		}

@@ -184,6 +184,17 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Flags
             return retVal;
         }
 
+        public LazyText GetReason()
+        {
+            var textDictionary = PooledDictionary<string, object>.Get();
+            this.PrepConfig();
+            this.Config.Populate(this.Game, textDictionary);
+            this.Populate(textDictionary);
+            var retVal = this.Game.ParsingManager.AppendParsedText(this.Config.ReasonScript, textDictionary);
+            textDictionary.Dispose();
+            return retVal;
+        }
+
         public LazyText GetDescriptionWithReason()
         {
             var textDictionary = PooledDictionary<string, object>.Get();

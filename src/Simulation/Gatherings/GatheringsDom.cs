@@ -314,10 +314,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Gatherings
 						using (Gathering gathering = Gathering.Get(
 							game: Game,
 							isMajor: false,
-							hostinghouse: hostingHouse,
+							hostingHouse: hostingHouse,
 							occasion: occasion,
 							expectedHouseList: inviteList,
-							honoredCharacters: honoredCharacterList,
+							honoredCharacterList: honoredCharacterList,
 							organizer: organizer,
 							context: context))
 						{

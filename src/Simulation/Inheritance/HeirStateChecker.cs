@@ -105,7 +105,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Inheritance
 						for (int i = 0; i < claimList.Count; i++)
 						{
 							tooltipText.Append(Environment.NewLine);
-							claimList[i].Claim.AppendTo(tooltipText, claimList[i].Strength);
+							claimList[i].Claim.AppendTo(tooltipText, TextContext.Default);
 							// Each copy goes back to the pool once it has been added to the
 							// tooltip; the list itself is disposed by the using.
 							claimList[i].Dispose();

@@ -38,12 +38,12 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Inheritance
                     text = text.Append(" dies");
                     suggestions.Add(
                         new SimplePlayerSuggestion(Game,
-                            IconName: "icon_leader",
-                            IconColor: SuggestionGenerator.IconUrgent,
+                            "icon_leader",
+                            SuggestionGenerator.IconUrgent,
 
-                            Title: text,
+                            text,
 
-                            GoTo: new SuggestedInfo(Game.PlayerHouse)
+                            new SuggestedInfo(Game.PlayerHouse)
                             )
                         );
                 }

@@ -66,7 +66,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations {
                 // 5 installations the threshold is 1) and at least one ruined installation is
                 // affordable.
                 if(installations != null && installations.NumFunctionalInstallations <= (installations.NumInstallations / 3) && installations.InstallationList.Any(n => n.State == InstallationState.InDisrepair && n.RepairMoneyCost.CanPay(Game.PlayerCharacter))) {
-                    yield return new SimplePlayerSuggestion(Game, "homeinstallationssuggestion", "icon_economywarning", SuggestionGenerator.IconInfo, LazyText.Get(Parameters.GetString("Installations.Suggestion.HomeInstallations", true, null)), homeSystem, new SuggestedInfo(homeSystem));
+                    yield return new SimplePlayerSuggestion(Game, "icon_economywarning", SuggestionGenerator.IconInfo, LazyText.Get(Parameters.GetString("Installations.Suggestion.HomeInstallations", true, null)), homeSystem, new SuggestedInfo(homeSystem));
                 }
             }
         }

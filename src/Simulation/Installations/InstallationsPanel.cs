@@ -252,7 +252,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
                 {
                     this.AlreadyUnderRepairLabel.SetActive(false);
                     this.RepairAssignment = RepairInstallationAssignment.Get(this.Game, this.InstallationsDom.RepairInstallationFactory, this.Game.PlayerHouse, this.LastInstallation.StarSystem, this.LastInstallation);
-                    Cost startCost = this.RepairAssignment.GetStartCost();
+                    Cost startCost = this.RepairAssignment.GetCost();
                     LazyText output = LazyText.Get(null, null, null, null, null, null, null, null, null);
                     VisibleValidity visibleValidity = this.RepairAssignment.IsValid(output);
                     // InvalidHide suppresses the button entirely; InvalidShow keeps it visible but

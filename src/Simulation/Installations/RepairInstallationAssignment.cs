@@ -113,10 +113,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations {
 		/// The cost to start this action now.
 		/// </summary>
 		/// <returns></returns>
-		public override Cost GetStartCost() {
+		public override Cost GetCost() {
 			// Repair money is added on top of the base start cost. With no installation set, only
 			// the base cost applies.
-			return base.GetStartCost() + (Installation == null ? Cost.Free : Installation.RepairMoneyCost);
+			return base.GetCost() + (Installation == null ? Cost.Free : Installation.RepairMoneyCost);
 		}
 
 		/// <summary>
@@ -335,7 +335,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations {
 				if (Assignment.House.HomeSystem != Assignment.TargetSystem || installations.InstallationList.Count > 1) {
 					Character character = Assignment.House.GetCurrentHead();
 					float money = character.Get<CharacterEconomy>().Wealth;
-					float prudMoney = economyDom.GetMoneyPrudencyPointCached(character);
+					float prudMoney = economyDom.GetMoneyPrudencyPoint(character);
 					// Below the prudency point the multiplier falls sharply. For example, wealth
 					// 50 against a prudency point of 100 gives 0.5 × 0.25 = 0.125. Any shortfall
 					// at all caps it at 0.25.

@@ -210,7 +210,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations {
                         VisibleValidity validity = assignment.IsValid(null);
                         if (validity == VisibleValidity.Valid)
                         {
-                            if (assignment.GetStartCost().CanPay(Game.PlayerCharacter))
+                            if (assignment.GetCost().CanPay(Game.PlayerCharacter))
                             {
                                 withinRange = true;
                                 break;

@@ -18,7 +18,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Kinship
 		/// <summary>
 		/// Constructor.
 		/// </summary>
-		public KinMapMode(Game game) : base(game, new SimpleImageRef("icon_kinclose"), LazyText.Get("Kin" + Environment.NewLine + Environment.NewLine + "Highlights systems that are ruled by a relative of the focused character, or the player character if there is no focused character."), showOwner: true, showLeader: true, showContested: false)
+		public KinMapMode(Game game) : base(game, new SimpleImageRef("icon_kinclose"), LazyText.Get("Kin" + Environment.NewLine + Environment.NewLine + "Highlights systems that are ruled by a relative of the focused character, or the player character if there is no focused character."), showStates: true, showCapital: true, showVassalWars: false)
 		{
 			this.KinshipDom = this.Game.Domains.Get<KinshipDom>();
 			this.ShowDirectWars = false;

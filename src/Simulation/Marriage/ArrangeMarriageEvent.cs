@@ -108,10 +108,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Marriage
 		/// <summary>
 		/// Closer kin cost more, from 2 for non-kin up to 5 for close kin.
 		/// </summary>
-		private static Cost NonKinCost = new Cost(2);
-		private static Cost DistantKinCost = new Cost(3);
-		private static Cost NormalKinCost = new Cost(4);
-		private static Cost ClosedKinCost = new Cost(5);
+		private static Cost NonKinCost = new Cost(2, 0);
+		private static Cost DistantKinCost = new Cost(3, 0);
+		private static Cost NormalKinCost = new Cost(4, 0);
+		private static Cost ClosedKinCost = new Cost(5, 0);
 
 		private Game Game;
 		private Character Actor;
@@ -385,7 +385,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Marriage
 			{
 				// The partner moves in every case except HouseMemberMoves, so NoChange also passes
 				// true.
-				Game.Domains.Get<MarriageDom>().MarriageEvents.Marriage(HouseMember, TargetPartner, allowRedundantMarriage: true, marrieeMoves: moveConsequence != MarriageMoveConsequence.HouseMemberMoves);
+				Game.Domains.Get<MarriageDom>().MarriageEvents.Marriage(HouseMember, TargetPartner, isFirstAuthorityInstigating: true, isFirstSpouseDominant: moveConsequence != MarriageMoveConsequence.HouseMemberMoves);
 			}
 		}
 	}

@@ -110,7 +110,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Marriage
             [PersistableField] private Character FirstSpouse;
             [PersistableField] private Character SecondSpouse;
 
-            public IncestMoralRule(Game game, Character firstSpouse, Character secondSpouse) : base(game, "Marriage.IncestMarriageMoralRule", -2.0f)
+            public IncestMoralRule(Game game, Character firstSpouse, Character secondSpouse) : base(game, "Marriage.IncestMarriageMoralRule", -2)
             {
                 FirstSpouse = firstSpouse;
                 SecondSpouse = secondSpouse;

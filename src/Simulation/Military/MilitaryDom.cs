@@ -267,7 +267,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Military {
             }
             strength = fleet.ProjectedStrength;
             maxStrength = fleet.MaxProjectedStrength;
-            breakdown = fleet.ExplainStrength(isFactionComprisedOfOne: faction.SystemList.Count == 1);
+            breakdown = fleet.ExplainStrength();
         }
         
         public void CalculateMilitaryProjection(House house, StarSystem targetStarSystem, out FleetStrength strength,

@@ -521,7 +521,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality
 
         internal IList<MoralActOutcome> GetOutcomes(IEnumerable<MoralAct> moralActs)
         {
-            return MoralActOutcomeProcessor.GetOutcomes(moralActs, false);
+            return MoralActOutcomeProcessor.GetOutcomes(moralActs, false, null, false);
         }
         /// <summary>
         /// delayReciprocalUsage is passed inverted to the processor.

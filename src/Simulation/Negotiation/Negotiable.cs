@@ -235,7 +235,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Negotiation
         /// A favour request is compatible only when paired with nothing; any other type defers to
         /// IsCompatibleExt, which also receives null.
         /// </summary>
-        public bool IsCompatible(Negotiable other)
+        public bool IsCompatible(Negotiable other = null)
         {
             return NegotiableType != NegotiableType.FavourRequest || other == null
             ? IsCompatibleExt(other)

@@ -306,7 +306,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics {
         }
 
         private bool IsValid(House house) {
-            return HouseValidator == null || HouseValidator.IsValid(house);
+            return HouseValidator == null || HouseValidator.IsValid(house, null);
         }
 
         private void AddRulingHouse(House house) {

@@ -158,7 +158,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles
         {
             get
             {
-                return RolesDom.GetIconNew(RoleSelector.GetSelectedItem());
+                return RolesDom.GetIcon(RoleSelector.GetSelectedItem());
             }
             // The icon is always derived from RoleSelector, so assignments are discarded.
             protected set

@@ -141,9 +141,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.RomanceSys
         {
           Love loveInterest = this.TargetCharacter.Get<Love>();
           if (loveInterest != null && loveInterest.LovedCharacter == this.Admirer)
-            this.EmotionDom.AddEventEmotion(containingUpdate, "RomancySys.AdmirerEmotion", (Entity) this.TargetCharacter, ResponsibleParty.Solely((Entity) this.Admirer, 1f), 4f);
+            this.EmotionDom.AddEventEmotion(containingUpdate, "RomancySys.AdmirerEmotion", this.TargetCharacter, ResponsibleParty.Solely(this.Admirer, 1f), 4f);
           else if (!this.KinshipDom.IsIncestDistance(this.Admirer, this.TargetCharacter))
-            this.EmotionDom.AddEventEmotion(containingUpdate, "RomancySys.AdmirerEmotion", (Entity) this.TargetCharacter, ResponsibleParty.Solely((Entity) this.Admirer, 1f), 1f);
+            this.EmotionDom.AddEventEmotion(containingUpdate, "RomancySys.AdmirerEmotion", this.TargetCharacter, ResponsibleParty.Solely(this.Admirer, 1f), 1f);
         }
         else
         {
@@ -156,7 +156,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.RomanceSys
             flag = love1 != null && love1.LovedCharacter == this.Admirer;
           }
           if (flag)
-            this.EmotionDom.AddEventEmotion(containingUpdate, "Romance.JealousOfPartnerAttractionEmotion", (Entity) character, ResponsibleParty.Equal((Entity) this.Admirer, (Entity) this.TargetCharacter), 1f);
+            this.EmotionDom.AddEventEmotion(containingUpdate, "Romance.JealousOfPartnerAttractionEmotion", character, ResponsibleParty.Equal(this.Admirer, this.TargetCharacter), 1f);
         }
       }
     }

@@ -116,7 +116,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.RomanceSys
         eventUpdate.AddDescription(((DecisionFactorSum)this.SuggestDecisionWeightList[0]).GetKeyOfLastLowestFactor());
       eventUpdate.IsHidden = true;
       // The proposer feels the refusal, with the asked character solely responsible.
-      this.Game.Domains.Get<EmotionDom>().AddEventEmotion(eventUpdate, "RomanceSys.IllicitRomanceRefusedEmotion", (Entity) character, ResponsibleParty.Solely((Entity) askedCharacter, 1f), 1f);
+      this.Game.Domains.Get<EmotionDom>().AddEventEmotion(eventUpdate, "RomanceSys.IllicitRomanceRefusedEmotion", character, ResponsibleParty.Solely(askedCharacter, 1f), 1f);
       this.Game.Events.CloseUpdate(eventUpdate);
     }
   }

@@ -102,7 +102,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Suggestions
 
 				this.StoryNodeContext.Reset();
 
-				return new SimplePlayerSuggestion(Game, this.TextKey, this.SuggestionIcon.GetIconName(), this.SuggestionIcon.GetColor(), descriptionText, suggestedInfos);
+				return new SimplePlayerSuggestion(Game, this.SuggestionIcon.GetIconName(), this.SuggestionIcon.GetColor(), descriptionText, suggestedInfos);
 			}
 
 			this.StoryNodeContext.Reset();

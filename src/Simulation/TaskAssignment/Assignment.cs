@@ -105,15 +105,36 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
             get { return Factory.IsOngoing; }
         }
 
+        /// <summary>
+        /// Covert assignments are the ones that the target location's security opposes.
+        /// </summary>
+        public bool IsCovert
+        {
+            get { return Factory.IsOpposedByTargetLocationSecurity; }
+        }
+
         public IImage Icon
         {
             get { return Factory.Icon; }
         }
 
+        /// <summary>
+        /// The effectiveness a finite task needs; the factory's by default.
+        /// </summary>
+        public virtual float Duration
+        {
+            get { return Factory.Duration; }
+        }
+
         protected bool IsDurationCostPaid
         {
-            // A finite task is done once accumulated effectiveness reaches the factory's Duration.
-            get { return SunkDurationCost >= Factory.Duration; }
+            // A finite task is done once accumulated effectiveness reaches its Duration.
+            get { return SunkDurationCost >= Duration; }
+        }
+
+        public void ModifySunkDurationCost(int amount)
+        {
+            SunkDurationCost += amount;
         }
 
         /// <summary>
@@ -151,6 +172,13 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
             SunkDurationCost = 0;
 
             Initialize(game);
+        }
+
+        /// <summary>
+        /// Adds the characters this assignment makes important to its house; none by default.
+        /// </summary>
+        public virtual void AppendCharactersIndicatedImportant(IList<Character> characterList)
+        {
         }
 
         public virtual void Initialize(Game game)
@@ -1022,7 +1050,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
             // Duration 30, sunk 12, effectiveness 4 gives ceil(18 / 4) = 5. Effectiveness is at
             // least 1 from the calculation below, so the divisor is never zero when it comes from
             // there.
-            return (int)Math.Ceiling((Factory.Duration - SunkDurationCost) / atEffectiveness);
+            return (int)Math.Ceiling((Duration - SunkDurationCost) / atEffectiveness);
         }
 
         #endregion

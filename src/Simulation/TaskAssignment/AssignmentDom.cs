@@ -134,6 +134,18 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
 			}
 		}
 
+		/// <summary>
+		/// The icon of the first registered factory that makes assignments of this type, or null.
+		/// </summary>
+		public IImage GetIcon(System.Type assignmentType)
+		{
+			for (int i = 0; i < _FactoryList.Count; i++) {
+				if (_FactoryList[i].AssignmentType == assignmentType)
+					return _FactoryList[i].Icon;
+			}
+			return null;
+		}
+
 		public AssignmentFactory GetFactory(string name)
 		{
 			if (!string.IsNullOrEmpty(name)) {

@@ -32,6 +32,15 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
 		[PersistableProperty]
 		public Character TargetCharacter { get; private set; }
 
+		/// <summary>
+		/// The target of the assignment is important to its house.
+		/// </summary>
+		public override void AppendCharactersIndicatedImportant(IList<Character> characterList)
+		{
+			if (TargetCharacter != null)
+				characterList.Add(TargetCharacter);
+		}
+
 		protected AssignmentOnCharacterFactory OnCharacterFactory
 		{
 			get

@@ -33,7 +33,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Balancing.Components
 				{
 					var log = LazyText.Get();
 					// The median value is discarded; only the log text is shown.
-					var med = Game.Domains.Get<PoliticsDom>().PoliticalBase.GetMedianApprovalFromBaseOf(Character, Character, log: log);
+					var med = Game.Domains.Get<PoliticsDom>().PoliticalBase.GetMedianApprovalFromBaseOf(Character, Character, logText: log);
 					return log;
 				});
 
@@ -85,7 +85,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Balancing.Components
 					var log = LazyText.Get();
 					// Note the argument order is swapped from the self view: the target's base is
 					// measured against this character.
-					var med = Game.Domains.Get<PoliticsDom>().PoliticalBase.GetMedianApprovalFromBaseOf(targetCharacter, Character, log: log);
+					var med = Game.Domains.Get<PoliticsDom>().PoliticalBase.GetMedianApprovalFromBaseOf(targetCharacter, Character, logText: log);
 					return log;
 				});
 

@@ -126,7 +126,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.AI
                                     new Sum("May lead to ruler or vassal leader rebellion by actor",
                                         new ThreePointMapClamp(new PoliticalApprovalHeuristic(Game, "DemandTarget", CoreDom.ActorKey), -1, 0, 1, 2, 0, -1),
                                         new ThreePointMapClamp(new PoliticalApprovalHeuristic(Game, "DemandTarget", "DemandTarget"), -1, 0, 1, -1, 0, 2)),
-                                    context => warDom.DeclareWar.CanDeclareWar(context.GetCharacter(CoreDom.ActorKey), context.GetFaction("DemandTarget"), assertExplicitApproval:true),
+                                    context => warDom.DeclareWar.CanDeclareWar(context.GetCharacter(CoreDom.ActorKey), context.GetFaction("DemandTarget")),
                                     new ThreePointMapClamp("May lead to war",
                                         new CalcPWC(Game,
                                             new DomainMilitaryStrength(Game, CoreDom.ActorKey, true),

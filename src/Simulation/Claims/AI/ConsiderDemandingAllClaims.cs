@@ -69,7 +69,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.AI
 									new ThreePointMapClamp(new PoliticalApprovalHeuristic(Game, "DemandTarget", "DemandTarget"), -1, 0, 1, -1, 0, 2)),
 
 								// Could lead to war
-								c => war.DeclareWar.CanDeclareWar(c.GetCharacter("Actor"), c.GetFaction("DemandTarget"), forClaim: true),
+								c => war.DeclareWar.CanDeclareWar(c.GetCharacter("Actor"), c.GetFaction("DemandTarget")),
 								new ThreePointMapClamp("May lead to war",
 									new CalcPWC(game, new DomainMilitaryStrength(game, "Actor", true), new DomainMilitaryStrength(game, "DemandTarget", true)), 0, 0.5f, 1, 3, 1, -1),
 								c => c.GetFaction("Actor").Get<FactionWars>().IsExplicitlyAtWarWith(c.GetFaction("DemandTarget")),

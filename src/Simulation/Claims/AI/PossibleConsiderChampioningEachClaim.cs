@@ -100,7 +100,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.AI {
 				: base(game, null, new ActionNode(game, perPermutationUtility, c => new ChampionAction(
 					game: game,
 					actor: c.GetCharacter("Actor"),
-					demandTarget: c.GetCharacter("Actor"),
+					targetCharacter: c.GetCharacter("Actor"),
 					claim: (Claim)c["Claim"]
 				)))
 			{
@@ -113,7 +113,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.AI {
 				this.ChildList[0] = new ActionNode(this.Game, perPermutationUtility, c => new ChampionAction(
 					game: this.Game,
 					actor: c.GetCharacter("Actor"),
-					demandTarget: c.GetCharacter("Actor"),
+					targetCharacter: c.GetCharacter("Actor"),
 					claim: (Claim)c["Claim"]
 				));
 			}
@@ -160,7 +160,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.AI {
 				: base(game, null, new ActionIfPossibleNode(game, perPermutationUtility, c => new ChampionAction(
 					game: game,
 					actor: c.GetCharacter("Actor"),
-					demandTarget: c.GetCharacter("DemandTarget"),
+					targetCharacter: c.GetCharacter("DemandTarget"),
 					claim: (Claim)c["Claim"]
 				)))
 			{
@@ -170,7 +170,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.AI {
 				this.ChildList[0] = new ActionIfPossibleNode(this.Game, perPermutationUtility, c => new ChampionAction(
 					game: this.Game,
 					actor: c.GetCharacter("Actor"),
-					demandTarget: c.GetCharacter("DemandTarget"),
+					targetCharacter: c.GetCharacter("DemandTarget"),
 					claim: (Claim)c["Claim"]
 				));
 			}

@@ -139,7 +139,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.AI
                 : base(game, null,
                     new ActionIfPossibleNode(game, perPermutationUtility,
                         c => new DemandAction(game, c.GetCharacter(CoreDom.ActorKey),
-                                c.GetCharacter("DemandTarget"), (Claim)c["Claim"], willingDemand:false)))
+                                c.GetCharacter("DemandTarget"), (Claim)c["Claim"], needsDisambiguation: false)))
             {
             }
 
@@ -152,7 +152,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.AI
             {
                 ChildList[0] = new ActionIfPossibleNode(Game, perPermutationUtility,
                         c => new DemandAction(Game, c.GetCharacter(CoreDom.ActorKey),
-                                c.GetCharacter("DemandTarget"), (Claim)c["Claim"], willingDemand: false));
+                                c.GetCharacter("DemandTarget"), (Claim)c["Claim"], needsDisambiguation: false));
             }
         }
     }

@@ -40,9 +40,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.Actions
 
 		public override void Do()
 		{
-			// forceOptimal is set so the demand is settled the way the domain treats as best, with
-			// no weighing of its own here.
-			Game.Domains.Get<ClaimsDom>().PressClaimDemand.ConsiderWarDemand(Actor, TargetFaction, forceOptimal: true);
+			// canRefuse is off, so the demand is accepted with no weighing of its own here.
+			Game.Domains.Get<ClaimsDom>().PressClaimDemand.ConsiderWarDemand(Actor, TargetFaction, canRefuse: false);
 		}
 	}
 }

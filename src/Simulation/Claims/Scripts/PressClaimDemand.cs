@@ -549,7 +549,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.Scripts
             else
             {
                 // A non-ruler's whole house rises up in its system.
-                PoliticsDom.SystemRebellion.Do(demandingCharacter.House, blamedCharacter, claim, demandOutcomes);
+                PoliticsDom.SystemRebellion.Do(demandingCharacter.House, blamedCharacter, claim, demandOutcomes, false);
             }
         }
 

@@ -64,7 +64,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Buildup {
         /// After the attacker launches, the defender gets this many more turns before its loop
         /// stops.
         /// </summary>
-        private const int MaxDefenderActionsAfterLaunch = 4;
+        internal static int MaxDefenderActionsAfterLaunch = 4;
 
         private CombatDom CombatDom;
         private RelationshipsDom RelationshipsDom;

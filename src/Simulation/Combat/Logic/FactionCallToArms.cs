@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using Telmetra.StarDynasties.Engine.Evaluator;
+using Telmetra.StarDynasties.Engine.Simulation.Military;
+using Telmetra.StarDynasties.Engine.Simulation.Military.Components;
 using Telmetra.StarDynasties.Engine.Utility;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Logic
@@ -249,6 +251,17 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Logic
 			RefusedCallCrime.TriggerMoralActs(update, vassal, vassalFleetLeader, null);
 			this.Game.Events.CloseUpdate(update);
 		}
+		/// <summary>
+		/// The strength the fleet would gain if every callable ruling house answered the call.
+		/// </summary>
+		public static FleetStrength GetAdditionalStrengthIfAllAnswerCall(CombatPlanForSide plan)
+		{
+			FleetStrength result = FleetStrength.Zero;
+			foreach (House house in GetCallableRulingHouses(plan.Fleet.FleetLeadingHouse.GetFaction(), plan))
+				result += house.Get<HouseMilitary>().Strength;
+			return result;
+		}
+
 		/// <summary>
 		/// Get the houses that can be called.
 		/// </summary>

@@ -92,8 +92,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Logic
                 {
                     FleetStrength mercFleetSize = new FleetStrength(purchasedUnits / MercenaryCostPerUnit);
                     // The change in the estimated chance of winning that these mercenaries bring.
-                    float impactOnBattle = Combat.CombatResolution.CombatPrediction.EstimateProbWinCombat(totalStrength + mercFleetSize, oppTotalStrength)
-                        - Combat.CombatResolution.CombatPrediction.EstimateProbWinCombat(totalStrength, oppTotalStrength);
+                    float impactOnBattle = Simulation.Combat.CombatResolution.CombatPrediction.EstimateProbWinCombat(totalStrength + mercFleetSize, oppTotalStrength)
+                        - Simulation.Combat.CombatResolution.CombatPrediction.EstimateProbWinCombat(totalStrength, oppTotalStrength);
                     
                     list.Add(HireMercenariesDecisionAcceptWeight);
                     choices.Add(new DecisionChoice(Game, "Combat.HireMercenaries.AcceptChoice", () => HireMercenaries(plan, mercFleetSize), 

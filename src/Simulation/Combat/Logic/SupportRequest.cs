@@ -169,7 +169,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Logic
                 {
                     Character = character,
                     FleetLeaderIsMaster = this.CoreDom.Traversal.IsMaster(plan.Fleet.FleetLeadingHouse, character.House),
-                    PredictedMoralActOutcomeListIfTrade = this.SupportMoralActFactory.GetOutcomesIfSupport(character, plan, trade: false, isAlly: true).ToList(),
+                    PredictedMoralActOutcomeListIfTrade = this.SupportMoralActFactory.GetOutcomesIfSupport(character, plan, getFavour: false, getWarAsWell: true).ToList(),
                     PredictedMoralActOutcomeListIfAcceptDelta = this.SupportMoralActFactory.GetFavourOutcomesOnlyOnSupport(character, plan).ToList(),
                     PredictedMoralActOutcomeListIfRefuse = this.SupportMoralActFactory.GetOutcomesIfRefuse(character, plan).ToList(),
                     AdditionalStrength = possibleAdditionalStrength,
@@ -254,7 +254,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Logic
 
             // A gift counts as a different support act than a trade, so the context decides which
             // moral acts fire.
-            MoralityDom.TriggerMoralActs(update, SupportMoralActFactory.GetMoralActsIfSupport(supporter.Character, plan, context == GiveContext.Gift));
+            MoralityDom.TriggerMoralActs(update, SupportMoralActFactory.GetMoralActsIfSupport(supporter.Character, plan, context == GiveContext.Gift, true));
 
             // Both fleet leaders receive an emotion about the supporter. Its strength scales with
             // the supporter's predicted PWC change.
@@ -353,6 +353,40 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Logic
                     yield return opponentHouse.GetFaction();
                 }
             }
+        }
+
+        /// <summary>
+        /// The candidate weighs the request with SupportDecisionWeightsList, one weight per choice:
+        /// accepting as a trade, or refusing. A candidate whose house cannot join the fleet cannot
+        /// support at all.
+        /// </summary>
+        public void AskForSupportSpecific(CombatPlanForSide plan, PossibleSupporter supporter)
+        {
+            plan.AlreadyAskedList.Add(supporter.Character.House);
+            if (!plan.Fleet.CanAddAsParticipant(supporter.Character.House))
+            {
+                CannotSupport(plan, supporter);
+                return;
+            }
+
+            EventUpdate update = Game.Events.OpenUpdate("Combat.SupportRequestUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
+            update.SetLocation(plan.Fleet.Location, "StarSystem");
+            update.AddRelatedCharacter(supporter.Character, MinimumImportance.High, "Character");
+            update.AddRelatedCharacter(plan.Fleet.FleetLeader, MinimumImportance.High, "AskingCharacter");
+            update.SetParameter("EnemyCharacter", plan.OpponentFleet.FleetLeader);
+
+            Decision decision = new Decision(supporter.Character, SupportDecisionWeightsList, new RefList
+            {
+                { "AskingCharacter", plan.Fleet.FleetLeader },
+                { "EnemyCharacter", plan.OpponentFleet.FleetLeader },
+                { "Plan", plan },
+                { "RefusedMoralActList", supporter.PredictedMoralActOutcomeListIfRefuse }
+            });
+            decision.AddChoice(new DecisionChoice(Game, "Combat.SupportRequest.AcceptChoice", () => AcceptToSupport(plan, supporter, GiveContext.Trade),
+                new DecisionChoice.Config { MoralActOutcomes = supporter.PredictedMoralActOutcomeListIfTrade }));
+            decision.AddChoice(new DecisionChoice(Game, "Combat.SupportRequest.RefuseChoice", () => RefuseToSupport(plan, supporter),
+                new DecisionChoice.Config { MoralActOutcomes = supporter.PredictedMoralActOutcomeListIfRefuse }));
+            Game.Events.CloseAsDecision(update, decision);
         }
 
         /// <summary>

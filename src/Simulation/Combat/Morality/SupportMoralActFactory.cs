@@ -1,3 +1,4 @@
+using Telmetra.StarDynasties.Engine.Memory;
 using System.Collections.Generic;
 using System.Linq;
 using log4net;
@@ -80,6 +81,14 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Morality
                 }
             }
             return list;
+        }
+
+        /// <summary>
+        /// The acts depend on a combat plan, so a plain actor and target give none.
+        /// </summary>
+        public override IEnumerable<MoralAct> GetMoralActs(Character actor, Character targetCharacter, Dictionary<string, object> parameterDictionary = null)
+        {
+            return MemoryHelper.EmptyList<MoralAct>();
         }
 
         public IList<MoralAct> GetMoralActsIfSupport(Character currentPetitionedHead, CombatPlanForSide plan, bool getFavour, bool getWarAsWell) {

@@ -448,7 +448,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Negotiation
             }   
             else
             {
-                return this.CombatDom.CalcProbWinContest(defenderStrength.Total, attackerStrength.Total);
+                return CombatDom.CalcProbWinContest(defenderStrength.Total, attackerStrength.Total);
             }
         }
 
@@ -472,7 +472,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Negotiation
             }
             else
             {
-                return this.CombatDom.CalcProbWinContest(defenderStrength.Total, attackerStrength.Total);
+                return CombatDom.CalcProbWinContest(defenderStrength.Total, attackerStrength.Total);
             }
         }
     }

@@ -279,6 +279,16 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core.Components
             StartTime = Game.Galaxy.CurrentTime;
         }
 
+        /// <summary>
+        /// Awards the reigns and opens the victory decision at once, as reaching the victory
+        /// threshold does.
+        /// </summary>
+        public void WinTheGame()
+        {
+            PrepForUpdate();
+            VictoryUpdateDecision();
+        }
+
         private void Game_GameStarting(object sender, GameStartingEventArgs e)
         {
             StartTime = Game.Galaxy.CurrentTime;

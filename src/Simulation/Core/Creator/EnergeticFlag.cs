@@ -22,7 +22,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core.Creator {
 
 		public static EnergeticFlag Get(Game game, Character character) {
 			var flag = Get<EnergeticFlag>(() => new EnergeticFlag());
-			flag.InitializeEntityFlagBase(game);
+			flag.InitializeEntityFlagBase(game, null);
 			// The effect is bound to the character passed in; the flag must be added to that same
 			// character.
 			flag.AddFlagEffect(ActionPointsModifierFlagEffectOnCharacter.Get(game, FixedEffectConfig, character));

@@ -119,9 +119,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core.Creator
                 // house and made its legal head.
                 if (generateCharacter != null)
                 {
-                    CoreDom.EdgeChanges.ChangeHouseOfCharacter(generateCharacter, SpawnedHouse);
+                    CoreDom.EdgeChanges.ChangeHouseOfCharacter(generateCharacter, SpawnedHouse, null);
                     CoreDom.EdgeChanges.ChangeHostingHouse(generateCharacter, SpawnedHouse);
-                    PoliticsDom.Head.SetLegalHead(generateCharacter, SpawnedHouse);
+                    PoliticsDom.Head.SetLegalHead(generateCharacter, SpawnedHouse, null);
                 }
 
                 // Set only after the spawn and reassignment steps, so an exception above leaves

@@ -37,7 +37,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core.Difficulty {
 		public override LazyText GetDescription() {
 			// Shows the amount as a percentage: 0.1 gives "+10", -0.1 gives "-10"; zero gets no
 			// sign.
-			return LazyText.Get("<cv>" + (Config.Amount > 0 ? "+" : "") + (Config.Amount * 100).ToString("n0") + "</cv> to ", Entity.GetCurrentHead(), "'s general opinion");
+			return LazyText.Get("<cv>" + (Config.Amount > 0 ? "+" : "") + (Config.Amount * 100).ToString("n0") + "</cv> to ", (Entity as House).GetCurrentHead(), "'s general opinion");
 		}
 
 		public override bool IsApplicableTo(Character sourceCharacter, Character targetCharacter) {

@@ -203,7 +203,7 @@ internal class SwapAmbassadorEvent
     // Each following child event replaces rather than nests under this update; the edge is set
     // again before each call because it applies only to the next child.
     this.Game.Events.SetNextChildEdge(StoryAbstraction.Replace);
-    this.DiplomacyDom.AmbassadorReturned(currentAmbassador, (House) null);
+    this.DiplomacyDom.AmbassadorReturned(currentAmbassador, (Character) null);
     this.Game.Events.SetNextChildEdge(StoryAbstraction.Replace);
     this.DiplomacyDom.SendAmbassadorEvent.SendAmbassadorAccepted(newAmbassador, targetHouse);
     this.Game.Events.CloseUpdate(update1);

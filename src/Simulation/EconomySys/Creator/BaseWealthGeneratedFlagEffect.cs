@@ -68,7 +68,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.EconomySys.Creator
 				Engine.EconomySys.StarEconomy starEconomy = Entity.Get<Engine.EconomySys.StarEconomy>();
 				if (starEconomy != null)
 				{
-					starEconomy.RecalculateBaseWealthGenerated(null);
+					starEconomy.RecalculateBaseWealthGenerated();
 				}
 			}
 		}

@@ -64,7 +64,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.EconomySys.Creator
 				Engine.EconomySys.StarEconomy starEconomy = localSystem.Get<Engine.EconomySys.StarEconomy>();
 				if (starEconomy != null)
 				{
-					starEconomy.RecalculateBaseWealthGenerated(null);
+					starEconomy.RecalculateBaseWealthGenerated();
 				}
 			}
 		}

@@ -43,8 +43,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Gatherings.Creator
             AddFixedChild(CanBackOut = new StoryBoolNode("Can Back Out"
                 , "If set, the head of the hosting house can refuse to host the gathering"
                 , false));
-            // A blank location is passed on as is; the help text says the gathering then falls
-            // back to the hosting house's home system.
+            // Kept for packs that set it, but not used: a gathering is always held on the hosting
+            // house's home system.
             AddFixedChild(LocationLink = new Link<StarSystem>("Location", "Leave blank to have the gathering on the hosting house's home system", true));
         }
 
@@ -84,7 +84,6 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Gatherings.Creator
                     , honored
                     , Context.GetValue()
                     , CanBackOut.IsChecked
-                    , LocationLink.Get()
                 );
             }
         }

@@ -115,7 +115,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Gatherings.Logic {
         /// </summary>
         private void RefuseInvite(Gathering gathering, House house) {
             var head = house.GetCurrentHead();
-            var update = Game.Events.OpenUpdate("Gatherings.RefusedInviteUpdate", linger: StoryAbstraction.TightDependent);
+            var update = Game.Events.OpenUpdate("Gatherings.RefusedInviteUpdate", defaultChildAbstraction: StoryAbstraction.TightDependent);
             update.SetLocation(gathering.HostingHouse.HomeSystem);
             update.AddRelatedCharacter(head, MinimumImportance.Highest, "Ruler");
             update.AddRelatedCharacter(gathering.Host, MinimumImportance.Highest, "Host");

@@ -285,13 +285,13 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Marriage.Negotiation
                 {
                     // The house that gains a member gains comfort: 1 plus each dependent who moves
                     // with them, e.g. 2 dependents gives +3.
-                    ChildrenDom.HouseComfortUtilityFactor.AddTo(factorList, 1f + PoliticsDom.House.GetChangeHouseDependents(notmove, notmove.House).Count());
+                    ChildrenDom.HouseComfortUtilityFactor.AddTo(factorList, 1 + PoliticsDom.House.GetChangeHouseDependents(notmove, notmove.House).Count());
                 }
                 else if (character.House == notmove.House && character.IsCurrent())
                 {
                     // The house that loses a member loses the same amount, and house scores are
                     // judged with the move masked in.
-                    ChildrenDom.HouseComfortUtilityFactor.AddTo(factorList, -1f * (1f + PoliticsDom.House.GetChangeHouseDependents(notmove, notmove.House).Count()));
+                    ChildrenDom.HouseComfortUtilityFactor.AddTo(factorList, -1 * (1 + PoliticsDom.House.GetChangeHouseDependents(notmove, notmove.House).Count()));
                     CoreDom.MaskedEdgeChanges.ChangeHouseOfCharacter(notmove, moves.House);
                     RolesDom.HouseScoresUtilityFactor.AddTo(factorList, notmove, false);
                 }

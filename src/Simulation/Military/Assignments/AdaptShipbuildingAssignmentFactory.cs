@@ -46,9 +46,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Military.Assignments
 		{
 			// This method checks the player character's master, while AppendUnassignedPlayer
 			// checks the player house's master.
-			if (Game.PlayerCharacter.GetMaster() == null) // only when the player has no master
+			if (Game.Domains.Get<Core.CoreDom>().Traversal.GetMaster(Game.PlayerCharacter) == null) // only when the player has no master
 			{
-				using (PooledList<StarSystem> systems = Game.PlayerHouse.GetDomain().GetSystems())
+				using (PooledList<StarSystem> systems = Game.Domains.Get<Core.CoreDom>().Traversal.GetSystems(Game.PlayerHouse.GetDomain()))
 				{
 					for (int i = 0; i < systems.Count; ++i)
 					{
@@ -67,7 +67,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Military.Assignments
 
 		public override void AppendUnassignedPlayer(Entity target, IList<Assignment> list)
 		{
-			if (Game.PlayerHouse.GetMaster() == null) // only when the player house has no master
+			if (Game.Domains.Get<Core.CoreDom>().Traversal.GetMaster(Game.PlayerHouse) == null) // only when the player house has no master
 			{
 				StarSystem system = target as StarSystem;
 				if (system != null && system.IsPopulated())
@@ -88,7 +88,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Military.Assignments
 		public override void AppendPlayerActions(Entity target, IList<ICharacterAction> list)
 		{
 			StarSystem system = target as StarSystem;
-			if ((system != null && system.IsPopulated()) && Game.PlayerHouse.IsMemberOfDomainOf(system))
+			if ((system != null && system.IsPopulated()) && Game.Domains.Get<Core.CoreDom>().Traversal.IsMemberOfDomainOf(Game.PlayerHouse, system))
 			{
 				list.Add(new AdaptShipbuildingPlayerAction(Game, this, system));
 			}

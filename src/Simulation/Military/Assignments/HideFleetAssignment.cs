@@ -64,7 +64,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Military.Assignments
         {
             // While the up-front cost is still being paid, the text says the effect starts next
             // turn, matching GetAmount, which returns 0 until SunkDurationCost reaches 0.
-            if (State != AssignmentState.Sunk && (SunkDurationCost != 0))
+            if (SunkDurationCost == 0)
                 text.AppendInverseColorCodedSigned(HideFleetFlagEffect.CalculateBonus(atEffectiveness), 0, "%").Append(" Chance of Losing Surprise when ", TargetSystem, " joins your fleet");
             else
                 text.Append("From the next turn: ").AppendInverseColorCodedSigned(HideFleetFlagEffect.CalculateBonus(atEffectiveness), 0, "%").Append(" Chance of Losing Surprise when ", TargetSystem, " joins your fleet");
@@ -88,7 +88,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Military.Assignments
             // masters.
             if (House != TargetSystem.RulingHouse)
             {
-                if (!House.IsDirectOrIndirectMaster(TargetSystem.RulingHouse))
+                if (!Game.Domains.Get<Core.CoreDom>().Traversal.IsDirectOrIndirectMaster(House, TargetSystem.RulingHouse))
                 {
                     if (invalidReason != null)
                         invalidReason.Append(TargetSystem, " is not part of ", House, "'s territory");
@@ -178,7 +178,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Military.Assignments
                                 {
                                     // Each nearby system at war overwrites the value, so the last
                                     // match in the list decides the result, not the largest.
-                                    PWC = ExtraMath.LinearMap(combatInfo.GetAttack(targetProximity.NearbySystemList[i]).PWC, 0, .5f, 1, 0, .5f);
+                                    PWC = ExtraMath.LinearMap(combatInfo.GetAttack(targetProximity.NearbySystemList[i]).PWC, 0, .5f, 1, 0, .5f, 1);
                                 }
                             }
                         }

@@ -33,7 +33,7 @@ class HouseMilitary : HouseComponent, IPersistable
     var delta = strength - Strength;
     // Deltas that round to zero set the value but add no change record.
     if(delta.Rounded() != FleetStrength.Zero)
-      Game.Events.AddChangeRecord("Military.ModifyHouseStrengthRevisedRecord", delta.AsNonDefaultText(includeSign: true), House);
+      Game.Events.AddChangeRecord("Military.ModifyHouseStrengthRevisedRecord", delta.AsNonDefaultText(signed: true), House);
     Strength = strength;
   }
 

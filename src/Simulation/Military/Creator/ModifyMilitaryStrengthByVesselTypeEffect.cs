@@ -64,7 +64,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Military.Creator
 			Vessel vessel = this.VesselSelector.GetSelectedItem();
 			float amount = this.Amount.GetValue();
 
-			return new FleetStrength(vessel == Vessel.MilitaryShip ? amount : 0.0f, vessel == Vessel.Interceptor ? amount : 0.0f, vessel == Vessel.Frigate ? amount : 0.0f);
+			return new FleetStrength(vessel == Vessel.Bomber ? amount : 0.0f, vessel == Vessel.Interceptor ? amount : 0.0f, vessel == Vessel.Frigate ? amount : 0.0f);
 		}
 
 		public override string GetDescriptionScript()

@@ -109,7 +109,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality.Charging {
 					decision.AddChoice(new DecisionChoice(game, "MoralitySys.Charging.PlayerReactToCharge.DeclareWarChoice", () => warDom.DeclareWar.Do(pc.GetFaction(), criminal.GetFaction()), new DecisionChoice.Config {
 						ParameterDictionary = eventToUse.GetParameterDictionary(),
 						Cost = DeclareWarAction.FixedCost,
-						MoralActOutcomes = warDom.DeclareWarCrime.GetOutcomes(pc.GetFaction(), criminal.GetFaction())
+						MoralActOutcomes = warDom.DeclareWarCrime.GetOutcomes(pc.GetFaction(), criminal.GetFaction(), null, null)
 					}));
 				}
 
@@ -150,7 +150,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality.Charging {
 				}
 
 				if (viablePunishments.NerveWhip) {
-					decision.AddChoice(new DecisionChoice(game, "MoralitySys.Charging.PlayerReactToCharge.NerveWhipChoice", () => punishmentDom.TortureCharacter.DoTorture(pc, criminal, isPublic: true), new DecisionChoice.Config {
+					decision.AddChoice(new DecisionChoice(game, "MoralitySys.Charging.PlayerReactToCharge.NerveWhipChoice", () => punishmentDom.TortureCharacter.Do(pc, criminal), new DecisionChoice.Config {
 						ParameterDictionary = eventToUse.GetParameterDictionary(),
 						Cost = TortureAction.FixedCost,
 						MoralActOutcomes = punishmentDom.TortureCharacter.TortureCrime.GetOutcomes(pc, criminal)
@@ -203,9 +203,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality.Charging {
 						if (coreDom.Traversal.IsMaster(executor, criminal)) {
 							levyFine = levyLargeFine = punishmentDom.LevyFine.CanLevyFine(executor, criminal);
 							if (criminal.IsLeader()) {
-								depose = politicsDom.DeposeLeader.CanDeposeLeader(executor, criminal.GetFaction()) == VisibleValidity.Valid;
+								depose = politicsDom.DeposeLeader.CanDeposeLeader(executor, criminal.GetFaction(), null) == VisibleValidity.Valid;
 							} else {
-								depose = politicsDom.DeposeRuler.CanDeposeRuler(executor, criminal.GetHomeSystem()) == VisibleValidity.Valid;
+								depose = politicsDom.DeposeRuler.CanDeposeRuler(executor, criminal.GetHomeSystem(), null) == VisibleValidity.Valid;
 							}
 						} else if (coreDom.Traversal.IsMaster(criminal, executor)) {
 							if (executor.IsLeader()) {
@@ -214,7 +214,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality.Charging {
 								rebel = politicsDom.RulerRebellion.IsValid(executor);
 							}
 						} else if (criminal.IsLeader()) {
-							declareWar = game.Domains.Get<WarDom>().DeclareWar.CanDeclareWar(executor, criminal.GetFaction(), isSkillCheck: true);
+							declareWar = game.Domains.Get<WarDom>().DeclareWar.CanDeclareWar(executor, criminal.GetFaction());
 						}
 					} else if (executor.House == criminal.House || (criminal.House != null && criminal.House.HomeSystem == executor.House.HomeSystem)) {
 						execute = punishmentDom.ExecuteCharacter.CanExecute(executor, criminal);

@@ -76,7 +76,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Actions
             return Game.Domains.Get<PoliticsDom>().LeaderRebellion.LeaderRebellionCrime.GetMoralActs(Actor,
                                                                                                      Actor.
                                                                                                          GetLegalArchon
-                                                                                                         ());
+                                                                                                         (), null, false);
         }
 
         public override void Do()

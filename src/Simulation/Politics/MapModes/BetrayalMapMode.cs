@@ -34,11 +34,11 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.MapModes
             base
             (
                 game,
-                icon: new SimpleImageRef("icon_revoltvassal"),
-                description: LazyText.Get("Betrayal" + Environment.NewLine + Environment.NewLine + "An indicator of how likely the given ruler is to rebel against their master. You must be aware of both the ruler and their master." + Environment.NewLine + Environment.NewLine + "Note that even loyal vassals may be swayed given the right offer."),
-                useSystem: true,
-                zoomToSystem: true,
-                requiresSpecificVision: false
+                overrideImage: new SimpleImageRef("icon_revoltvassal"),
+                overrideTooltip: LazyText.Get("Betrayal" + Environment.NewLine + Environment.NewLine + "An indicator of how likely the given ruler is to rebel against their master. You must be aware of both the ruler and their master." + Environment.NewLine + Environment.NewLine + "Note that even loyal vassals may be swayed given the right offer."),
+                showStates: true,
+                showCapital: true,
+                showVassalWars: false
             )
         {
             this.CoreDom = Game.Domains.Get<CoreDom>();

@@ -90,7 +90,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Morality
             ma.AddMoralRule(new MoralRule(Game, "Politics.DoNotDeposeMoralRule", strength: -2));
             // The penalty is weighed between the ruler's claim and the replacement's claim; either
             // may be null.
-            ma.AddMoralRule(new ClaimMitigatedMoralRule(Game, strength: -1, claim: legalClaim, otherClaim: replacementClaim));
+            ma.AddMoralRule(new ClaimMitigatedMoralRule(Game, maxMitigatableStrength: -1, defendingClaim: legalClaim, contestingClaim: replacementClaim));
 
             if (justBeenConquered)
             {

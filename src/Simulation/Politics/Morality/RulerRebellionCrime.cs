@@ -56,7 +56,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Morality
                 if (claim.ClaimantController == currentRebellingRuler)
                 {
                     //This is my claim, I can only be forgiven to the extent my legitimacy is deserved
-                    ma.AddMoralRule(new ClaimMitigatedMoralRule(Game, strength: -4, claim: claim));
+                    ma.AddMoralRule(new ClaimMitigatedMoralRule(Game, maxMitigatableStrength: -4, contestingClaim: claim));
                 }
                 else
                 {

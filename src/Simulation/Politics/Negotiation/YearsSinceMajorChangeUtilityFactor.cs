@@ -28,7 +28,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Negotiation
             // faction with no league uses -10 in place of the league tick, so only the capital
             // change counts.
             int ticks = Game.Galaxy.CurrentTime.Tick - System.Math.Max(faction.League_LastModifiedTime == null ? -10 : faction.League_LastModifiedTime.Tick, faction.CapitalSystem_LastModifiedTime.Tick);
-            int yearsSinceChange = TimeDom.TicksToYears(ticks);
+            int yearsSinceChange = (int)TimeDom.TicksToYears(ticks);
 
             // Zero years gives -500 and four or more years gives 0. For example, two years maps to
             // -250, and negative spans clamp to -500.

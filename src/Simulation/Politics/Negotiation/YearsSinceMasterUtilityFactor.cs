@@ -23,7 +23,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Negotiation
         public override float GetValue(Character character)
         {
             // Master is set only by AddTo, so GetValue depends on AddTo having run first.
-            int yearsSinceMaster = character.Get<CharacterMasterHistory>().GetYearsSinceMasterWas(Master);
+            int yearsSinceMaster = (int)character.Get<CharacterMasterHistory>().GetYearsSinceMasterWas(Master);
 
             // Zero years gives -250 and two or more years gives 0. For example, one year since
             // this master maps to -125.

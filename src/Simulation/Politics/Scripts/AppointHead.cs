@@ -195,7 +195,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts {
       Character appointingCharacter,
       StarSystem starSystem,
       House house,
-      IEnumerable<Character> invalidAsAppointees,
+      IEnumerable<Character> invalidAsAppointees = null,
       IEnumerable<Character> additionalCandidates = null,
       IMoralActFactory moralActFactory = null
     ) {
@@ -234,8 +234,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts {
       if (!availableChildrenList.Any()) {
         var characterHouse = appointingCharacter.House;
         CoreDom.NodeChanges.CreateCharacter(
-          age: PersonalDom.AdultAge,
-          maxAge: MarriageEvent.AristocratMaxAge,
+          minAgeInYears: PersonalDom.AdultAge,
+          maxAgeInYears: MarriageEvent.AristocratMaxAge,
           sex: (BiologicalSex?) Game.Random.Next(2),
           null,
           null,
@@ -269,7 +269,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts {
         var moralActList = PoliticsDom.MakeHeadFavour.GetOutcomes(appointingCharacter, availableCandidate);
         if (moralActFactory != null) {
           moralActList =
-            moralActList.Concat(MoralityDom.GetOutcomes(moralActFactory.GetMoralActs(appointingCharacter, availableCandidate)));
+            moralActList.Concat(MoralityDom.GetOutcomes(moralActFactory.GetMoralActs(appointingCharacter, availableCandidate, null)));
         }
         decision.AddChoice(
           new DecisionChoice(
@@ -327,13 +327,12 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts {
           && blamedCharacter != character) {
         PoliticsDom.MakeHeadFavour.TriggerMoralActs(
           update,
-          trespassor: blamedCharacter,
-          victim: character
+          actor: blamedCharacter,
+          targetCharacter: character
         );
       }
 
-      // The house is kept even if it becomes extinct during the transfer.
-      PoliticsDom.House.TransferHouse(house, character, appointingCharacter, deleteHouseIfExtinct: false);
+      PoliticsDom.House.TransferHouse(house, character, appointingCharacter, notLossIfPlayerHouse: false);
 
       // A master who appoints their own subject forgives the subject's trespasses.
       if (CoreDom.Traversal.IsMaster(appointingCharacter, character)) {

@@ -272,7 +272,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
       DecisionChoice choice2 = new DecisionChoice(game2, key2, action2, config3);
       decision3.AddChoice(choice2);
       EventUpdate update = this.Game.Events.OpenUpdate("Politics.ChangeFactionAllegiance.OfferUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
-      update.SetLocation(capitalSystem, (Character) null);
+      update.SetLocation(capitalSystem);
       update.AddRelatedCharacter(currentLeader2, "Leader");
       update.AddRelatedCharacter(currentLeader1, MinimumImportance.PlayerOnly, (string) null);
       update.SetParameter("Faction", (object) faction);
@@ -296,7 +296,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
       Character currentLeader2 = faction.GetCurrentLeader();
       this.Visibility.EnsureAwarenessOf((IEnumerable<Character>) faction.LeaderList, (IEnumerable<Character>) destMasterFaction.LeaderList);
       EventUpdate update = this.Game.Events.OpenUpdate("Politics.ChangeFactionAllegiance.RequestUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
-      update.SetLocation(capitalSystem, (Character) null);
+      update.SetLocation(capitalSystem);
       update.AddRelatedCharacter(currentLeader1, "Leader");
       update.SetParameter("SourceLeague", (object) league1);
       Decision decision = new Decision(currentLeader2, this.RequestDecisionWeightList, new RefList()
@@ -358,7 +358,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
       destMasterFaction.GetLegalLeader();
       Character currentLeader2 = faction.GetCurrentLeader();
       EventUpdate update = this.Game.Events.OpenUpdate("Politics.ChangeFactionAllegiance.AcceptedUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
-      update.SetLocation(capitalSystem, (Character) null);
+      update.SetLocation(capitalSystem);
       update.AddRelatedCharacter(currentLeader2, MinimumImportance.Medium, "Leader");
       update.AddRelatedCharacter(currentArchon, MinimumImportance.Medium, (string) null);
       update.AddRelatedCharacter(currentLeader1, MinimumImportance.Medium, (string) null);
@@ -405,7 +405,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
       Character currentLeader1 = destMasterFaction.GetCurrentLeader();
       Character currentLeader2 = faction.GetCurrentLeader();
       EventUpdate update = this.Game.Events.OpenUpdate("Politics.ChangeFactionAllegiance.OfferRefusedUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
-      update.SetLocation(faction.CapitalSystem, (Character) null);
+      update.SetLocation(faction.CapitalSystem);
       update.AddRelatedCharacter(currentLeader2, "Leader");
       update.AddRelatedCharacter(currentLeader1, "DestLeader");
       update.SetParameter("SourceLeague", (object) currentLeader2.GetLeague());
@@ -425,7 +425,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
       Character currentLeader2 = faction.GetCurrentLeader();
       Character currentArchon = faction.League.GetCurrentArchon();
       EventUpdate update = this.Game.Events.OpenUpdate("Politics.ChangeFactionAllegiance.RequestRefusedUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
-      update.SetLocation(faction.CapitalSystem, (Character) null);
+      update.SetLocation(faction.CapitalSystem);
       update.AddRelatedCharacter(currentLeader2, "Leader");
       update.AddRelatedCharacter(currentLeader1, MinimumImportance.PlayerOnly, (string) null);
       update.SetParameter("OldArchon", (object) currentArchon);

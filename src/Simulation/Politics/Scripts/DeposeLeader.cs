@@ -477,7 +477,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
             // leading claim. Otherwise it rebels without one.
             if (isChampioningReplacementsClaim)
                 PoliticsDom.LeaderRebellion.Rebel(actualLeader,
-                    chosenReplacement.Get<Claims.Components.CharacterClaims>().GetLeadingClaim(faction));
+                    chosenReplacement.Get<Claims.Components.CharacterClaims>().GetLeadingClaim(faction), true);
             else
                 PoliticsDom.LeaderRebellion.Rebel(actualLeader);
             Game.Events.CloseUpdate(update);

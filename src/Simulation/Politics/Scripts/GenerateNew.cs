@@ -63,7 +63,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts {
                 Int32 parentAge  = firstWifeOrNull == null ? (anyHeadAge + 15) : (this.PersonalDom.GetAgeInYears(firstWifeOrNull) - 14);
 
 
-                Character inHeadOrNull = this.CoreDom.NodeChanges.CreateCharacter(anyHeadAge, parentAge, husband: firstWifeOrNull?.Sex == BiologicalSex.Male ? firstWifeOrNull : null, wife: firstWifeOrNull?.Sex == BiologicalSex.Female ? firstWifeOrNull : null, house: house);
+                Character inHeadOrNull = this.CoreDom.NodeChanges.CreateCharacter(anyHeadAge, parentAge, null, father: firstWifeOrNull?.Sex == BiologicalSex.Male ? firstWifeOrNull : null, mother: firstWifeOrNull?.Sex == BiologicalSex.Female ? firstWifeOrNull : null, initialHouse: house);
                 this.CoreDom.EdgeChanges.SetLegalHead(inHeadOrNull);
                 if(newHouseArgs.GenerateFullFamily) {
                     Character formerHeaderOrNull = null;
@@ -83,7 +83,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts {
 
                     // A younger sibling of the head, five years younger, with the same parent and
                     // parent age plus 5.
-                    this.CoreDom.NodeChanges.CreateCharacter(anyHeadAge - 5, parentAge + 5, husband: firstWifeOrNull?.Sex == BiologicalSex.Male ? firstWifeOrNull : null, wife: firstWifeOrNull?.Sex == BiologicalSex.Female ? firstWifeOrNull : null, house: house);
+                    this.CoreDom.NodeChanges.CreateCharacter(anyHeadAge - 5, parentAge + 5, null, father: firstWifeOrNull?.Sex == BiologicalSex.Male ? firstWifeOrNull : null, mother: firstWifeOrNull?.Sex == BiologicalSex.Female ? firstWifeOrNull : null, initialHouse: house);
 
                     // Oldest child is born 15 years after the younger partner, e.g. min(29, 29) -
                     // 15 = 14; the second child is at least one year younger, and none is made if

@@ -7,6 +7,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
     using AI = Telmetra.StarDynasties.Engine.AI;
     using ProximitySys = Telmetra.StarDynasties.Engine.ProximitySys;
     using Actions = Telmetra.StarDynasties.Engine.Actions;
+    using Telmetra.StarDynasties.Engine.Data.Entities;
 
     /// <summary>
     /// Pairs with the claims system. The constructor registers it so master claims can be pressed,
@@ -417,7 +418,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
                     }));
             }
 
-            Game.Events.CloseAsDecision(sourceStory: update, decision: decision);
+            Game.Events.CloseAsDecision(update, decision);
         }
 
         /// <summary>

@@ -66,7 +66,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
             // that faction; otherwise it is made against the house's home system.
             if (vassalHouse.IsLeading())
             {
-                if (masterFaction.Get<FactionWars>().IsConstrainedFromTransferring(vassalHouse.GetFaction()))
+                if (masterFaction.Get<FactionWars>().IsConstrainedFromTransferring(vassalHouse.GetFaction(), null))
                 {
                     if (invalidReason != null)
                         invalidReason.Append(actor, " cannot grant independence to ", vassalHouse.GetFaction(), " because they are related to, or nearby to, an ongoing war");
@@ -75,7 +75,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
             }
             else
             {
-                if (masterFaction.Get<FactionWars>().IsConstrainedFromTransferring(vassalHouse.HomeSystem))
+                if (masterFaction.Get<FactionWars>().IsConstrainedFromTransferring(vassalHouse.HomeSystem, null))
                 {
                     if (invalidReason != null)
                         invalidReason.Append(actor, " cannot grant independence to ", vassalHouse, " because their system is involved in, or nearby to, an ongoing war");

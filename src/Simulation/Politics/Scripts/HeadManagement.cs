@@ -50,8 +50,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
 
             // With no appointer there is no responsible party, so the emotion is blamed on nobody.
             this.EmotionDom.AddEmotion(new HeadRankChangedEmotion(this.Game, update, character,
-                responsibleParties: appointedBy == null ? null : new List<ResponsibleParty> { new ResponsibleParty(appointedBy, 1f) },
-                newHouseType: house.GetHouseType()));
+                responsiblePartyList: appointedBy == null ? null : new List<ResponsibleParty> { new ResponsibleParty(appointedBy, 1f) },
+                fromHouseType: null, toHouseType: house.GetHouseType()));
 
             // The old head is read before SetLegalHead overwrites it.
             var oldHead = house.LegalHead;

@@ -129,8 +129,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
 							leadingHouse.GetCurrentHead(), null),
 						GatheringsDom.ExpectedHousePattern.VassalsAndPoliticallyNearby,
 						characterList,
-						"Coronation",
-						respectAbstractionLevel: true);
+						"Coronation");
 				}
 			}
 		}
@@ -233,7 +232,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
 					PickHomeSystemDecisionWeightList, null);
 				
 				decision.AddChoice(new DecisionChoice(Game, "HouseManagement.PickHomeSystem.ChangeChoice",
-					action: () =>
+					sequence: () =>
 					{
 						EventUpdate choiceUpdate = Game.Events.OpenUpdate(
 							"HouseManagement.PickHomeSystem.ChangeUpdate",
@@ -256,7 +255,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
 							new SuggestedInfo(transferSystem, typeof(SystemClaimsPanel))}
 					}));
 				decision.AddChoice(new DecisionChoice(Game, "HouseManagement.PickHomeSystem.KeepChoice",
-					action: () =>
+					sequence: () =>
 					{
 						CoreDom.EdgeChanges.ChangeHomeSystemOfHouse(transferHouse, headSystem);
 						if (!headSystem.IsCapitalSystem())
@@ -441,6 +440,14 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
 			HouseMergePostEvent.Publish(postArgs);
 			
 			CoreDom.EdgeChanges.ChangeHomeSystemOfHouse(otherHouse, null);
+		}
+
+		/// <summary>
+		/// A living character who heads no house may move to any other house.
+		/// </summary>
+		internal bool CanChangeHouse(Character character, House house)
+		{
+			return character != null && house != null && character.IsAlive() && !character.IsHead() && character.House != house;
 		}
 
 		internal void ChangeHouse(Character character, House house, Character blamedCharacter = null)

@@ -674,7 +674,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
             PoliticsDom.Faction.Merge(
                 targetFaction, 
                 surrenderingFaction, 
-                forced: context == GiveContext.Forced);
+                isCoercive: context == GiveContext.Forced);
 
             // A forced surrender does not forgive past trespasses between the two leaders. A gift
             // does.

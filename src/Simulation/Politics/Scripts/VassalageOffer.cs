@@ -1,4 +1,5 @@
 using Telmetra.StarDynasties.Engine.Actions;
+using Telmetra.StarDynasties.Engine.Data.Entities;
 using Telmetra.StarDynasties.Engine.AI.CalculationTree;
 using Telmetra.StarDynasties.Engine.Claims;
 using Telmetra.StarDynasties.Engine.Evaluator;

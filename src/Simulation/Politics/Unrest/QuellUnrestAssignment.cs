@@ -29,6 +29,15 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Unrest
         /// </summary>
         public StarSystem TargetSystem { get { return House.HomeSystem; } }
 
+        /// <summary>
+        /// The change of unrest on the target system when the assignment completes, as described
+        /// by AppendEffectDescription.
+        /// </summary>
+        public float GetUnrestChangeRate(float atEffectiveness)
+        {
+            return -5.0f;
+        }
+
         protected override IAssignmentUtility GetUtility()
         {
             return (IAssignmentUtility) new QuellUnrestAssignment.QuellUnrestUtility(this);

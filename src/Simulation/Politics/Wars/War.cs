@@ -372,8 +372,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars
                             new ParamedKeyedScript(this.Game, "War.EndWarOccasion", faction, this.GetOpposingFaction(faction)),
                             GatheringsDom.ExpectedHousePattern.Vassals,
                             occurredPeopleList,
-                            "EndWar",
-                            occurredAtHome: true);
+                            "EndWar");
                     }
                     else
                     {

@@ -45,7 +45,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Punishment.AI
                 // drops the candidate.
                 return
                     actor.Location.LocatedCharacterList.Where(
-                        c => PunishmentDom.ExileCharacter.CanExileCharacter(actor, c) == VisibleValidity.Valid);
+                        c => PunishmentDom.ExileCharacter.CanExileCharacter(actor, c, null) == VisibleValidity.Valid);
             }
 
             internal class ExileSpecificSomeone : ActionIfPossibleNode

@@ -21,7 +21,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Punishment.Creator {
         }
 
         public override void Do(EventUpdate update, Decision decision) {
-            PunishmentDom.TortureCharacter.DoTorture(CharacterLink.Get(), UseNormalMorality.IsChecked);
+            PunishmentDom.TortureCharacter.Do(CharacterLink.Get(), UseNormalMorality.IsChecked);
         }
 
         public override string GetDescriptionScript() {
@@ -36,7 +36,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Punishment.Creator {
             if (UseNormalMorality.IsChecked) {
                 var target = CharacterLink.Get();
                 if (PunishmentDom.TortureCharacter.CanTorture(actor, target)) {
-                    outcomeList.AddRange(PunishmentDom.TortureCharacter.HumiliateCrime.GetOutcomes(actor, target, null, null));
+                    outcomeList.AddRange(PunishmentDom.TortureCharacter.HumiliateCrime.GetOutcomes(actor, target, null));
                 }
             }
         }

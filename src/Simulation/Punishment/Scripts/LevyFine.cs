@@ -7,6 +7,7 @@ using Telmetra.StarDynasties.Engine.Simulation.Punishment.Morality;
 using Telmetra.StarDynasties.Engine.Text;
 using System.Collections.Generic;
 using System.Linq;
+using Telmetra.StarDynasties.Engine.Simulation.Kinship;
 using Telmetra.StarDynasties.Engine.Simulation.Morality;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Punishment.Scripts
@@ -27,9 +28,12 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Punishment.Scripts
         /// </summary>
         public static readonly Cost Fine = new Cost(0, 20f);
         private static readonly Cost CounterFine = new Cost(0, -20f);
+        public static readonly Cost LargeFine = new Cost(0, 50f);
+        private static readonly Cost LargeCounterFine = new Cost(0, -50f);
         private readonly EconomyDom EconomyDom;
 
         public LevyFineCrimeMoralActFactory LevyFineCrime { get; private set; }
+        public MoralActFactory LevyLargeFineCrime { get; private set; }
 
         public LevyFine(Game game)
         {
@@ -39,6 +43,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Punishment.Scripts
             CoreDom = this.Game.Domains.Get<CoreDom>();
             EconomyDom = this.Game.Domains.Get<EconomyDom>();
             LevyFineCrime = new LevyFineCrimeMoralActFactory(Game);
+            LevyLargeFineCrime = new SimpleMoralActFactory(Game, "Punishment.LevyLargeFineCrime", MoralActType.Crime,
+                new MoralRuleFactory(Game, "Punishment.LevyLargeFineMoralRule", -2),
+                new KinshipMoralRuleFactory(Game, -1));
         }
 
         /// <summary>
@@ -97,6 +104,19 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Punishment.Scripts
         }
         public void Do(Character currentMaster, Character currentSubject)
         {
+            Levy(currentMaster, currentSubject, Fine, CounterFine, LevyFineCrime);
+        }
+
+        /// <summary>
+        /// The large fine follows the same rules as the fine, for a larger sum and a heavier crime.
+        /// </summary>
+        public void DoLarge(Character currentMaster, Character currentSubject)
+        {
+            Levy(currentMaster, currentSubject, LargeFine, LargeCounterFine, LevyLargeFineCrime);
+        }
+
+        private void Levy(Character currentMaster, Character currentSubject, Cost fine, Cost counterFine, MoralActFactory crime)
+        {
             if (CanLevyFine(currentMaster, currentSubject))
             {
                 if (currentMaster.IsPlayerCharacter() || currentSubject.IsPlayerCharacter())
@@ -112,10 +132,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Punishment.Scripts
                     "Punishment.LeviedFineEmotion",
                     currentSubject,
                     ResponsibleParty.Solely(currentMaster),
-                    Fine.CanPay(currentSubject) ? 1 : 2
+                    fine.CanPay(currentSubject) ? 1 : 2
                 );
 
-                IEnumerable<MoralActOutcome> outcomes = MoralityDom.TriggerMoralActs(update, LevyFineCrime.GetMoralActs(currentMaster, currentSubject, null));
+                IEnumerable<MoralActOutcome> outcomes = MoralityDom.TriggerMoralActs(update, crime.GetMoralActs(currentMaster, currentSubject, null));
                 // The result of this expression is discarded and changes nothing. Both parties are
                 // always added at Highest below.
                 outcomes.Any(o => o.Strength != 0);
@@ -125,8 +145,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Punishment.Scripts
 
                 // Payment comes last, after CanPay was checked above, so the emotion strength and
                 // the deduction use the same starting balance.
-                Fine.Pay(currentSubject);
-                CounterFine.Pay(currentMaster);
+                fine.Pay(currentSubject);
+                counterFine.Pay(currentMaster);
                 Game.Events.CloseUpdate(update);
             }
         }

@@ -28,6 +28,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Punishment.Scripts
         private TutorialDom TutorialDom;
         private EmotionDom EmotionDom;
         public MoralActFactory TortureCrime { get; private set; }
+        public MoralActFactory HumiliateCrime { get; private set; }
 
         public TortureCharacter(Game game)
         {
@@ -52,6 +53,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Punishment.Scripts
             TortureCrime = new SimpleMoralActFactory(Game, "Punishment.TortureCrime", MoralActType.Crime,
                 new MoralRuleFactory(Game, "Punishment.TortureCrimeMoralRule", bonusFunc),
                 new KinshipMoralRuleFactory(Game, bonusFunc, 1));
+            HumiliateCrime = new SimpleMoralActFactory(Game, "Punishment.HumiliateCrime", MoralActType.Crime,
+                new MoralRuleFactory(Game, "Punishment.HumiliateCrimeMoralRule", -1),
+                new KinshipMoralRuleFactory(Game, -1));
         }
 
         internal bool CanBeTorturedByRuler(Character targetCharacter)
@@ -98,6 +102,28 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Punishment.Scripts
                 return VisibleValidity.InvalidHide;
             }
             return VisibleValidity.Valid;
+        }
+
+        /// <summary>
+        /// Shames the target without hurting them; the rules of torture decide who may do it. A
+        /// public humiliation is shown more widely.
+        /// </summary>
+        public void DoHumiliate(Character actor, Character targetCharacter, bool isPublic)
+        {
+            if (CanTorture(actor, targetCharacter))
+            {
+                if (actor.IsPlayerCharacter())
+                {
+                    TutorialDom.EnsureShown<PunishmentTutorial>();
+                }
+                EventUpdate update = Game.Events.OpenUpdate("Punishment.HumiliateUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
+                update.SetLocation(actor.Location);
+                EmotionDom.AddEventEmotion(update, "Punishment.HumiliatedEmotion", targetCharacter, ResponsibleParty.Solely(actor));
+                HumiliateCrime.TriggerMoralActs(update, actor, targetCharacter);
+                update.AddRelatedCharacter(actor, isPublic ? MinimumImportance.Medium : MinimumImportance.High, "Character");
+                update.AddRelatedCharacter(targetCharacter, isPublic ? MinimumImportance.Medium : MinimumImportance.High, "TargetCharacter");
+                Game.Events.CloseUpdate(update);
+            }
         }
 
         public void Do(Character targetCharacter, bool useNormalMorality = true)

@@ -100,13 +100,13 @@ namespace Telmetra.StarDynasties.Engine.Simulation.RomanceSys.Creator
                 update.IsHidden = false;
             }
 
-            // Fidelity is the player's approval of the partner, floored at 0.1; an approval of
+            // The intensity is the player's approval of the partner, floored at 0.1; an approval of
             // -0.5 or 0.05 gives 0.1, and 0.7 stays 0.7.
-            EmotionDom.AddEventEmotion(update           : update, 
-                                       templateName     : "RomanceSys.EndedRomanceEmotion", 
-                                       experiencer      : Game.PlayerCharacter, 
-                                       responsibleParty : ResponsibleParty.Solely(IntimatePartner.Entity, 1f), 
-                                       fidelity         : Math.Max(0.1f, RelationshipsDom.GetApprovalTowards(Game.PlayerCharacter, IntimatePartner.Entity)));
+            EmotionDom.AddEventEmotion(update               : update, 
+                                       emotionName          : "RomanceSys.EndedRomanceEmotion", 
+                                       effectedCharacter    : Game.PlayerCharacter, 
+                                       responsiblePartyList : ResponsibleParty.Solely(IntimatePartner.Entity, 1f), 
+                                       intensityMultiplier  : Math.Max(0.1f, RelationshipsDom.GetApprovalTowards(Game.PlayerCharacter, IntimatePartner.Entity)));
 
             // When the partner ends the relationship, we end the "Started Romance" emotions on both sides: it's potentially awkward
             // that the characters still express the started-regard when the other side has changed their mind.

@@ -301,7 +301,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.SecuritySys.Components
 
                     if (house != null)
                     {
-                        secret.SecurityDiscovery(house);
+                        secret.SecurityDiscovery(house.GetCurrentHead());
                     }
                 }
 

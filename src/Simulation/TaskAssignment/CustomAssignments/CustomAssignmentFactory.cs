@@ -29,6 +29,11 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment.CustomAssignme
             this.IconID = limitedFixedAssignment.IconID;
         }
 
+        public override void AppendEffectDescription(LazyText text, TextContext context)
+        {
+            LimitedFixedAssignment.AppendEffectDescription(text);
+        }
+
         /// <summary>
         /// Left empty, so AI houses are never offered these tasks.
         /// </summary>

@@ -33,6 +33,11 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment.CustomAssignme
             this.IsLocationSensitive = true;
         }
 
+        public override void AppendEffectDescription(LazyText text, TextContext context)
+        {
+            LimitedFixedAssignment.AppendEffectDescription(text, null);
+        }
+
         /// <summary>
         /// Left empty, so AI houses never get these tasks.
         /// </summary>

@@ -1,3 +1,4 @@
+using Telmetra.StarDynasties.Engine.Memory;
 using System.Collections.Generic;
 using System.Linq;
 using log4net;
@@ -115,6 +116,14 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Buildup.JoinRequest
 
 
         /// <summary>
+        /// The acts depend on a combat plan, so a plain actor and target give none.
+        /// </summary>
+        public override IEnumerable<MoralAct> GetMoralActs(Character actor, Character targetCharacter, Dictionary<string, object> parameterDictionary = null)
+        {
+            return MemoryHelper.EmptyList<MoralAct>();
+        }
+
+        /// <summary>
         /// Puts together the favour acts, the crimes against each opposing member and the opposing
         /// leader, and, if asked for, the war declarations. All of them are grouped as a conspiracy
         /// with the fleet leader.
@@ -182,7 +191,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Buildup.JoinRequest
                         moralActs.AddRange(WarDom.DeclareWarCrime.GetMoralActs(
                             currentFaction,
                             faction,
-                            plan.Fleet.FleetLeadingHouse.GetFaction()
+                            plan.Fleet.FleetLeadingHouse.GetFaction(),
+                            null
                         ));
                     }
                 }

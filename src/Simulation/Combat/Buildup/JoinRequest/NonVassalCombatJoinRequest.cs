@@ -475,7 +475,7 @@ internal class NonVassalCombatJoinRequest {
             WarDom.DeclareWar.CanDeclareWar(supportingFaction, targetFaction, false)) {
             // Marks the declaration's event as a loosely linked child of the current story.
             Game.Events.SetNextChildEdge(StoryAbstraction.LeakyDependent);
-            WarDom.DeclareWar.Do(supportingFaction, targetFaction, askingFaction: askingFaction);
+            WarDom.DeclareWar.Do(supportingFaction, targetFaction, factionInSupportOf: askingFaction);
         } else {
             War explicitWar = supportingFaction.Get<FactionWars>().ExplicitWars
                 .FirstOrDefault(w => w.GetOpposingFaction(supportingFaction) == targetFaction);

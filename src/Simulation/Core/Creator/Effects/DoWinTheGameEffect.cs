@@ -6,7 +6,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core.Creator.Effects
     internal class DoWinTheGameEffect : StoryNodeEffect
     {
         /// <summary>
-        /// Ends the game immediately and takes no part of the update or decision into account.
+        /// Opens the victory decision at once and takes no part of the update or decision into
+        /// account.
         /// </summary>
         public override void Do(EventUpdate update, Decision decision)
         {

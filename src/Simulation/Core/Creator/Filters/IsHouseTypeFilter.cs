@@ -26,7 +26,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core.Creator.Filters
 
         public override string GetDescriptionScript()
         {
-            return House.Translate((Engine.HouseType)HouseType.GetSelectedItem());
+            // Uses the enum name, for example "a Duke house".
+            return "a " + HouseType.GetSelectedItem() + " house";
         }
 
         /// <summary>

@@ -51,8 +51,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.SystemRebellion.Crea
       PoliticsDom.SystemRebellion.Do(
         rebelHouse: house,
         blamedCharacter: blamedCharacter,
-        triggeringClaim: null,
-        triggeringTrespasses: null,
+        championedClaim: null,
+        threatenedRebellionOutcomes: null,
         isSurprise: IsSurprise.IsChecked
       );
     }

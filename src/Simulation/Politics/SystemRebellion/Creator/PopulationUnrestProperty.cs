@@ -14,8 +14,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.SystemRebellion.Crea
 
 		public override float GetValue(StarSystem starSystem)
 		{
-			var compo = starSystem.Get<SystemRebellionComponent>();
-			// A system without a rebellion component reads as 0 unrest instead of failing.
+			var compo = starSystem.Get<Unrest.SystemUnrestComponent>();
+			// A system without an unrest component reads as 0 unrest instead of failing.
 			return compo != null ? compo.Unrest : 0;
 		}
 

@@ -162,9 +162,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.AI
                             new LinearMapClamp(new GetValueCalc("Just?", c =>
                                 Morality.UnjustifiedAnnexationCrime.IsUnjustified(
                                     c.GetCharacter("Actor"), c.GetStarSystem("StarSystem"),
-                                    c.GetFaction("Actor"), c.GetFaction("StarSystem")) ? 1f : 0f), 0f, 0f, 1f, 0.8f)
-                            , new CanPayCost(game.Domains.Get<Simulation.Morality.MoralityDom>().Entity.CreateMoralAct(
-                            "InvadingSystem")), new LinearMapClamp(
+                                    c.GetFaction("Actor"), c.GetFaction("StarSystem")) ? 1f : 0f), 0f, 1f, 1f, 0.8f)
+                            , new CanPayCost(Actions.AttackSystemAction.FixedCost), new LinearMapClamp(
                                 new GetValueCalc("ActionPoints",
                                     c => c.GetCharacter("Actor").ActionPoints),
                                     1f, 10f, 0f, 1f),

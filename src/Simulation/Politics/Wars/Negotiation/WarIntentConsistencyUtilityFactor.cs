@@ -13,7 +13,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Negotiation
 	{
 		private War WarThatWillEnd;
 
-		public WarIntentConsistencyUtilityFactor(Game game) : base(game, "Let's let this war run its course", null)
+		public WarIntentConsistencyUtilityFactor(Game game) : base(game, "Let's let this war run its course")
 		{
 		}
 

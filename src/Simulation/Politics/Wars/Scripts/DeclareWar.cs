@@ -170,7 +170,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Scripts
                 targetFaction = rulingClaim.ClaimedSystem.Faction;
             }
 
-            return this.WarDom.DeclareWarCrime.GetMoralActs(actor.GetFaction(), targetFaction, championedClaim: claim);
+            return this.WarDom.DeclareWarCrime.GetMoralActs(actor.GetFaction(), targetFaction, null, claim);
         }
 
         /// <summary>

@@ -108,7 +108,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Scripts
                     Decision decision =
                         new Decision(
                             starSystem.GetCurrentArchon(),
-                            parameters: new RefList() { { "StarSystem", starSystem } });
+                            weightContext: new RefList() { { "StarSystem", starSystem } });
                     // Moral outcomes are judged with the conqueror as the new owner. For each
                     // grant choice they are judged with that vassal as owner, so the consequences
                     // shown match the owner that would result.

@@ -282,7 +282,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Scripts
 				// The conqueror's capital is moved to the defender and made its capital before the
 				// merge. This keeps the merged faction anchored on that system.
 				CoreDom.EdgeChanges.SetCapitalSystem(controllingFaction.CapitalSystem);
-				PoliticsDom.Faction.Merge(defendingFaction, controllingFaction);
+				PoliticsDom.Faction.Merge(defendingFaction, controllingFaction, true);
 				EmotionDom.AddEventEmotion(un, "Politics.Wars.AchievedClaimEmotion", starSystem.GetCurrentLeader(), null, claim.CrimeMitigationStrength / 2);
 				Game.Events.CloseUpdate(un);
 			}

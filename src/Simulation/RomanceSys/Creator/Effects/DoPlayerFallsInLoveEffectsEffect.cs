@@ -27,9 +27,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.RomanceSys.Creator.Effects
                 var love = Game.PlayerCharacter.Get<Love>();
                 if (love != null)
                 {
-                    // False is passed as the last argument here;
-                    // DoPlayerPartnerEndsIllicitRomanceEffectsEffect passes true for its own call.
-                    love.FallInLoveEffects(update, otherCharacter, false);
+                    // No story is triggered, so the falling in love is not told a second time.
+                    love.FallInLove(otherCharacter, false);
                 }
             }
         }

@@ -28,7 +28,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.RomanceSys.Creator.Effects
                 var romance = character.Get<CharacterRomance>().GetRomanceWith(Game.PlayerCharacter);
                 if (romance != null)
                 {
-                    romance.EndRomanceEffects(update, character, true);
+                    // Without replacement events the standard ending runs, not another story.
+                    Game.Domains.Get<RomanceDom>().EndRomance(character, Game.PlayerCharacter, character, true, false);
                 }
             }
         }

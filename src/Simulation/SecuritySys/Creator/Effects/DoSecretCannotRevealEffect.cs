@@ -31,7 +31,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.SecuritySys.Creator.Effects
 
         /// <summary>
         /// Does nothing unless both the secret and the character resolve. The pleased character is
-        /// passed as-is, even when null.
+        /// not used: nothing in the secret records who is pleased.
         /// </summary>
         public override void Do(EventUpdate update, Decision decision)
         {
@@ -43,7 +43,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.SecuritySys.Creator.Effects
 
                 if (character != null)
                 {
-                    secret.TrackAsCannotReveal(character, PleasedCharacterLink.Get());
+                    secret.TrackAsCannotReveal(character);
                 }    
             }
         }

@@ -24,7 +24,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
             EmotionDom = Game.Domains.Get<EmotionDom>();
         }
 
-        internal League CreateNewLeague(Faction masterFaction, Character blamedCharacter = null, bool doUpdate = true)
+        internal League CreateNewLeague(Faction masterFaction, Character blamedCharacter = null, bool doUpdate = false)
         {
             // Captured before the league changes so the update names the leader at the moment of
             // founding.

@@ -1,0 +1,102 @@
+using System.Linq;
+using Telmetra.StarDynasties.Engine;
+using Telmetra.StarDynasties.Engine.ChildrenSys;
+using Telmetra.StarDynasties.Engine.Evaluator;
+using Telmetra.StarDynasties.Engine.Simulation.Core;
+using Telmetra.StarDynasties.Engine.Simulation.Morality;
+using Xunit;
+
+namespace Engine.Tests
+{
+    public class SimulationTests : IClassFixture<SimulationTests.NewGame>
+    {
+        public class NewGame
+        {
+            public readonly Game Game;
+
+            public NewGame()
+            {
+                Main.Start();
+                Main.EnsureCreatorPackLibraryLoaded();
+                Game = new Game(42, Difficulty.Medium, null, false);
+            }
+        }
+
+        private readonly Game Game;
+
+        public SimulationTests(NewGame newGame)
+        {
+            Game = newGame.Game;
+        }
+
+        [Fact]
+        public void GeneratedMapIsConnectedAndItsStepDistancesFollowTheLinks()
+        {
+            var systems = Game.Galaxy.AllStarSystemList;
+            Assert.Equal(314, systems.Count);
+            foreach (var system in systems)
+            {
+                Assert.All(system.LinkedSystemList, linked =>
+                {
+                    Assert.Contains(system, linked.LinkedSystemList);
+                    Assert.Equal(1, system.GetStepDistance(linked));
+                });
+                foreach (var other in systems)
+                {
+                    // Every system has a distance to every other, one more than the nearest link's.
+                    var distance = system.GetStepDistance(other);
+                    Assert.Equal(distance, other.GetStepDistance(system));
+                    if (other == system)
+                        Assert.Equal(0, distance);
+                    else
+                        Assert.Equal(distance - 1, system.LinkedSystemList.Min(linked => linked.GetStepDistance(other)));
+                }
+            }
+        }
+
+        [Fact]
+        public void UpdateRelatedToThePlayerOutranksAnUnrelatedOne()
+        {
+            var playerHouse = Game.Galaxy.HouseList.First(h => h.IsRuling() && h.GetCurrentHead() != null);
+            Game.Domains.Get<CoreDom>().PlayerManagement.SetPlayerHouse(playerHouse);
+            var stranger = Game.Galaxy.CharacterList.First(c => c.IsAlive() && c.House != null && c.House != playerHouse && !c.IsHead()
+                && !Game.Domains.Get<KinshipDom>().AreKinRelated(Game.PlayerCharacter, c));
+
+            var playerUpdate = EventUpdate.Get(Game, "PlayerUpdate", null, StoryAbstraction.LeakyIndependent, ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
+            playerUpdate.AddRelatedCharacter(Game.PlayerCharacter);
+            var strangerUpdate = EventUpdate.Get(Game, "StrangerUpdate", null, StoryAbstraction.LeakyIndependent, ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
+            strangerUpdate.AddRelatedCharacter(stranger);
+
+            Assert.True(playerUpdate.GetImportance() >= EventUpdate.MajorAtImportance);
+            Assert.True(strangerUpdate.GetImportance() < EventUpdate.MajorAtImportance);
+        }
+
+        [Fact]
+        public void UnpermittedChildIsAMinorCrimeAgainstALeadingHouseAndTrivialOtherwise()
+        {
+            var children = Game.Domains.Get<ChildrenDom>();
+            var actor = Game.Galaxy.CharacterList.First(c => c.IsAlive() && c.IsAdult());
+            var leadingHead = Game.Galaxy.HouseList.First(h => h.IsLeading() && h.GetCurrentHead() != null && h != actor.House).GetCurrentHead();
+            var otherHead = Game.Galaxy.HouseList.First(h => !h.IsLeading() && h.GetCurrentHead() != null && h != actor.House).GetCurrentHead();
+
+            var againstLeading = children.UnpermittedChildCrime.GetMoralActs(actor, leadingHead).Single();
+            var againstOther = children.UnpermittedChildCrime.GetMoralActs(actor, otherHead).Single();
+
+            Assert.Equal(MoralActType.Crime, againstLeading.ActType);
+            Assert.Contains(againstLeading.RuleList, r => r.Strength == MoralAmount.Minor);
+            Assert.Contains(againstOther.RuleList, r => r.Strength == MoralAmount.Trivial);
+        }
+
+        [Fact]
+        public void ParentsAreAtKinDistanceTwoAndSpousesAtThreeButNotGeneticKin()
+        {
+            var kinship = Game.Domains.Get<KinshipDom>();
+            var child = Game.Galaxy.CharacterList.First(c => c.Father != null);
+            var married = Game.Galaxy.CharacterList.First(c => c.SpouseList.Count > 0 && c.Father == null && c.SpouseList[0].Father == null);
+
+            Assert.Equal(2, kinship.CalculateKinDistanceBetween(child, child.Father));
+            Assert.Equal(3, kinship.CalculateKinDistanceBetween(married, married.SpouseList[0]));
+            Assert.Equal(KinshipDom.GeneticDistanceUnrelated, kinship.GetGeneticDistanceBetween(married, married.SpouseList[0]));
+        }
+    }
+}

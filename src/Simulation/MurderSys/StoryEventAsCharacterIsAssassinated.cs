@@ -5,6 +5,7 @@ using Telmetra.StarDynasties.Engine.Evaluator;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Simulation.StoryEvents;
 using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment;
+using Telmetra.StarDynasties.Engine.Simulation.TaskAssignment.Creator.Events;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.MurderSys
 {

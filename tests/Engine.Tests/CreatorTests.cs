@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Telmetra.StarDynasties.Engine;
+using Telmetra.StarDynasties.Engine.Creator;
+using Telmetra.StarDynasties.Engine.Creator.Editor;
+using Telmetra.StarDynasties.Engine.Creator.Story.Filter;
+using Telmetra.StarDynasties.Engine.Simulation.OpinionSys.Creator;
+using Xunit;
+
+namespace Engine.Tests
+{
+    /// <summary>
+    /// The content editor and the mod library as the front end calls them.
+    /// </summary>
+    public class CreatorTests
+    {
+        internal static IEnumerable<IEditorNode> Walk(IEditorNode node)
+        {
+            yield return node;
+            var parent = node as IEditorParentNode;
+            if (parent != null)
+                for (int i = 0; i < parent.NumChildren; i++)
+                    foreach (var child in Walk(parent.GetChild(i)))
+                        yield return child;
+        }
+
+        static IEditorStringPropertyNode Title(ICreateable story)
+        {
+            return Walk(story).OfType<IEditorStringPropertyNode>().First(n => n.Name == "Title");
+        }
+
+        [Fact]
+        public void AStoryEventSavedInAPackLoadsBackWithItsText()
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "engine-tests-" + Guid.NewGuid())).FullName;
+            var file = Path.Combine(folder, "Frontier.xml");
+            var pack = CreatorHelper.CreateNew();
+            var type = pack.GetCreateableTypes().First(t => t.Contains("Player Character"));
+            var story = pack.CreateNew(type);
+
+            Assert.Null(Title(story).SetValue("A stranger at the gate"));
+            pack.Save(file);
+            var loaded = CreatorHelper.Load(file);
+
+            Assert.Equal("Frontier", loaded.Name);
+            var again = Assert.Single(loaded.GetCreatables());
+            Assert.Equal(story.CreateableName, again.CreateableName);
+            Assert.Equal("A stranger at the gate", Title(again).GetValue());
+            Assert.Contains("A stranger at the gate", File.ReadAllText(Path.Combine(folder, "Frontier.csv")));
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void AModFolderIsReadByTheLibraryAndDeleted()
+        {
+            var folder = Path.Combine(ModLibrary.RelativeModsPath, "Tests" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "mod.xml"), "<CreatorPackCollection><Name>Frontier Tales</Name><StagingID>tests-frontier</StagingID><SavedOnGameVersion>0.8.1.0</SavedOnGameVersion></CreatorPackCollection>");
+
+            ModLibrary.ReloadLibraryLazy();
+            using (var mods = ModLibrary.GetMods())
+                Assert.Contains(mods, m => m.Name == "Frontier Tales");
+            var mod = ModLibrary.GetMod("tests-frontier");
+            Assert.False(mod.IsMatchingVersion);
+            Assert.True(ModLibrary.GetMod("Core").IsMatchingVersion);
+            var setup = new ModSetup();
+            setup.Add(mod);
+            Assert.True(setup.IsUsingMoreThanCore);
+
+            ModLibrary.DeleteMod(mod);
+            Assert.False(Directory.Exists(folder));
+            using (var mods = ModLibrary.GetMods())
+                Assert.DoesNotContain(mods, m => m.StagingID == "tests-frontier");
+        }
+
+    }
+
+    /// <summary>The rules of the filters a story event's context rests on, on the shared game.</summary>
+    [Collection("Game")]
+    public class CreatorRuleTests
+    {
+        readonly GameFixture Fixture;
+
+        public CreatorRuleTests(GameFixture fixture)
+        {
+            Fixture = fixture;
+        }
+
+        [Fact(Skip = GameFixture.Blocked)]
+        public void ARangeFilterPassesValuesOnBothBoundsAndNoneOutside()
+        {
+            var game = Fixture.Game;
+            var pc = game.PlayerCharacter;
+            var filter = new NumericPropertyBetweenFilter<Character>(new GeneralOpinionProperty());
+            filter.SetRefs(null, game);
+            var range = CreatorTests.Walk(filter).OfType<IEditorNumberPairPropertyNode>().First();
+            var opinion = game.Domains.Get<Telmetra.StarDynasties.Engine.OpinionSys.OpinionDom>().GetGeneralOpinion(pc) * 100;
+
+            range.SetValueX(opinion);
+            range.SetValueY(opinion);
+            Assert.True(filter.PassesFilter(pc));
+            range.SetValueX(opinion + 1);
+            range.SetValueY(opinion + 2);
+            Assert.False(filter.PassesFilter(pc));
+        }
+    }
+}

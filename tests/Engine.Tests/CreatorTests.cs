@@ -88,7 +88,7 @@ namespace Engine.Tests
             Fixture = fixture;
         }
 
-        [Fact(Skip = GameFixture.Blocked)]
+        [Fact]
         public void ARangeFilterPassesValuesOnBothBoundsAndNoneOutside()
         {
             var game = Fixture.Game;

@@ -7,6 +7,8 @@ using Telmetra.StarDynasties.Engine.Simulation.Appearance;
 using Telmetra.StarDynasties.Engine.Utility;
 using Telmetra.StarDynasties.Engine.Views;
 using Xunit;
+// The engine keeps static state (traversers, pools), so two games must not be built at once.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Engine.Tests
 {
@@ -115,13 +117,13 @@ namespace Engine.Tests
         public const int Seed = 7;
         public const string CharacterName = "Ada Vance";
 
-        /// <summary>Why the game tests are skipped for now; drop the Skip once a new game ages in seconds.</summary>
-        public const string Blocked = "Engine too slow: a new game ages 1 year (2 ticks) in over 10 minutes, see the tests report";
-
         readonly Lazy<Player> _Player = new Lazy<Player>(Create);
         readonly Lazy<Player> _Loaded;
         public static float LastProgress;
         public int SavedTurn;
+        public string SavedName;
+        public static string CreatedName;
+        public static BiologicalSex CreatedSex;
 
         public GameFixture()
         {
@@ -150,6 +152,8 @@ namespace Engine.Tests
             Assert.True(created.Wait(TimeSpan.FromMinutes(30)), "No game created");
             var player = new Player(game);
             player.StartAndPlay();
+            CreatedName = game.GalaxyView.PlayerCharacter.GetName();
+            CreatedSex = game.GalaxyView.PlayerCharacter.Sex;
             return player;
         }
 
@@ -167,6 +171,7 @@ namespace Engine.Tests
         {
             Assert.True(Game.CanSave());
             SavedTurn = Game.GalaxyView.Turn;
+            SavedName = Game.GalaxyView.PlayerCharacter.GetName();
             Game.Save(SaveFile);
             Game game = null;
             string failure = null;

@@ -108,10 +108,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.Morality
 
 		/// <summary>
 		/// The defending claim is the claim currently exercised over the same thing as the
-		/// contesting claim. contestingClaim must not be null.
+		/// contesting claim; a missing contesting claim has no defending claim either.
 		/// </summary>
 		public ClaimMitigatedMoralRule(Game game, int maxMitigatableStrength, Claim contestingClaim)
-			: this(game, maxMitigatableStrength, contestingClaim.CurrentExercisedClaim, contestingClaim)
+			: this(game, maxMitigatableStrength, contestingClaim?.CurrentExercisedClaim, contestingClaim)
 		{
 		}
 

@@ -361,7 +361,7 @@ namespace Host
 
         static void NewGame(string[] a)
         {
-            var config = new GameConfig();
+            var config = new GameConfig { CharacterName = "Ada Vance" };
             var portrait = new DynamicPortrait();
             int emblem = 0;
             foreach (var arg in a.Skip(1))

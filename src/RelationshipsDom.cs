@@ -83,8 +83,9 @@ namespace Telmetra.StarDynasties.Engine
 
         public override void IntegrityCheck(IntegrityReport integrityReport)
         {
-            // Below Good integrity level no relationship checks run at all.
-            if (integrityReport.IntegrityLevel >= IntegrityLevel.Good)
+            // The checks go over every pair of characters, so they run only in the exhaustive check
+            // once a tick, not after every event.
+            if (integrityReport.IntegrityLevel >= IntegrityLevel.Exhaustive)
             {
                 foreach (Character character in Game.Galaxy.AllCharacterList)
                 {

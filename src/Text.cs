@@ -280,7 +280,8 @@ namespace Telmetra.StarDynasties.Engine
                         modifiedContext: modifiedContext);
                 }).ToList();
 
-                var prob = next.Select(n => n.Node.Utility.GetValue(n.ModifiedContext))
+                // As in AIDom.MakeDecision, a choice without a weight weighs 1.
+                var prob = next.Select(n => n.Node.Utility == null ? 1f : n.Node.Utility.GetValue(n.ModifiedContext))
                                .ToList();
 
                 var lowValue = prob.Sum();

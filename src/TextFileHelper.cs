@@ -79,7 +79,8 @@ namespace Telmetra.StarDynasties.Engine
             report += Environment.NewLine + "Total Filtered Count: " + filteredCount;
 
             File.WriteAllText("wordcount.txt", report);
-            Process.Start("wordcount.txt");
+            // netstandard runs the file itself unless the shell is asked to open it.
+            Process.Start(new ProcessStartInfo("wordcount.txt") { UseShellExecute = true });
         }
 
         /// <summary>
@@ -240,7 +241,7 @@ namespace Telmetra.StarDynasties.Engine
                 }
 
             File.WriteAllText("similarkeys.txt", report);
-            Process.Start("similarkeys.txt");
+            Process.Start(new ProcessStartInfo("similarkeys.txt") { UseShellExecute = true });
         }
 
         class CloseMatch

@@ -34,7 +34,7 @@ namespace Host
         public void SetActive(bool isActive) { if (!isActive) Print("(hidden)"); }
         public void Release() { }
         protected void Print(string text) { Console.WriteLine(new string(' ', 2 * Depth) + text); }
-        public static string Plain(LazyText text) { return text == null ? "" : Regex.Replace(text.ToString(), "<[^>]*>", ""); }
+        public static string Plain(object text) { return text == null ? "" : Regex.Replace(text.ToString(), "<[^>]*>", ""); }
     }
 
     class ConsoleLabel : ConsoleControl, ILabelController

@@ -89,13 +89,15 @@ namespace Host
                 Console.WriteLine("(no prompt from the engine within " + seconds + " s)");
         }
 
-        static string S(LazyText text) { return ConsoleControl.Plain(text); }
+        static string S(object text) { return ConsoleControl.Plain(text); }
         static int N(string[] a, int i, int def = 0) { return a.Length > i ? int.Parse(a[i]) : def; }
         static string Rest(string[] a, int i) { return string.Join(" ", a.Skip(i)); }
 
         static void Run(string[] a)
         {
             var gv = Game == null ? null : Game.GalaxyView;
+            // A buildup move given while the engine asks none would not be answered.
+            if (new[] { "join", "joininfo", "merccost", "mercs", "retreat", "launch" }.Contains(a[0]) && (Buildup == null || !Buildup.IsWaitingForPlayerAction)) { Console.WriteLine("No buildup move waits"); return; }
             switch (a[0])
             {
                 case "help": Console.WriteLine(Help); break;
@@ -121,8 +123,10 @@ namespace Host
                         Console.WriteLine(i + ": " + S(Actions[i].Title) + " [" + S(Actions[i].Cost) + "]" + (Actions[i].IsValid ? "" : " INVALID: " + S(Actions[i].Tooltip)) + (Actions[i].CanPayCost ? "" : " (cannot pay)"));
                     break;
                 case "do":
-                    var action = Actions[N(a, 1)];
-                    if (!action.IsValid) { Console.WriteLine("Not valid: " + S(action.Tooltip)); break; }
+                    var action = Actions.ElementAtOrDefault(N(a, 1));
+                    if (action == null) { Console.WriteLine("No action " + a[1] + "; 'actions' lists them"); break; }
+                    // The engine runs a queued action that is valid whether or not it can be paid for; the tooltip gives its answer to both.
+                    if (!action.IsValid || !action.CanPayCost) { Console.WriteLine("Not valid: " + S(action.Tooltip)); break; }
                     Resume(() => Game.SetNextPlayerAction(action), 60);
                     break;
                 case "end": Resume(() => Game.EndPlayerTurn()); break;
@@ -154,7 +158,11 @@ namespace Host
                 // 6. story mode
                 case "story": Game.SwitchToStoryMode(); Console.WriteLine("IsInStoryMode = " + Game.IsInStoryMode); break;
                 case "strategy": Game.SwitchToStrategyMode(); Console.WriteLine("IsInStoryMode = " + Game.IsInStoryMode); break;
-                case "storyturn": Resume(() => Game.StartStoryModeTurn()); break;
+                case "storyturn":
+                    // Outside story mode the engine ignores the call and asks nothing.
+                    if (!Game.IsInStoryMode) { Console.WriteLine("Not in story mode; 'story' first"); break; }
+                    Resume(() => Game.StartStoryModeTurn());
+                    break;
                 // 7. combat
                 case "fight":
                     var next = Continue;
@@ -163,12 +171,21 @@ namespace Host
                     else Resume(next);
                     break;
                 case "joininfo":
+                    var mine = Buildup.AttackingFleetView.Leader.IsPlayerCharacter ? Buildup.AttackingFleetView : Buildup.DefendingFleetView;
+                    if (a.Length == 1)
+                    {
+                        using (var homes = mine.GetAllRelevantHomeSystems())
+                            foreach (var s in homes)
+                                Console.WriteLine(s.ID + ": " + s.GetName() + (mine.IsParticipant(s) ? " (participant)" : mine.IsPossibleMember(s) ? " (can join)" : ""));
+                        break;
+                    }
                     using (var text = LazyText.Get())
                     using (var tip = LazyText.Get())
                     {
+                        if (!mine.IsPossibleMember(Sys(a[1]))) { mine.IsPossibleEventualMember(Sys(a[1]), text); Console.WriteLine("Cannot join now. " + S(text)); break; }
                         Buildup.GetJoinText(Sys(a[1]), text, tip);
-                        Buildup.GetDiscoveryPrediction(Sys(a[1]), text.Append(" / "), tip);
-                        Console.WriteLine(S(text));
+                        if (Buildup.HasAttackerSurprise) Buildup.GetDiscoveryPrediction(Sys(a[1]), text.Append(" / "), tip);
+                        Console.WriteLine(S(text) + " (" + S(tip) + ")");
                     }
                     break;
                 case "join": Resume(() => Buildup.JoinRequest(Sys(a[1]))); break;
@@ -176,7 +193,13 @@ namespace Host
                 case "mercs": Resume(() => Buildup.HireMercs(N(a, 1))); break;
                 case "retreat": Resume(() => Buildup.Retreat()); break;
                 case "launch": Resume(() => Buildup.FinishBuildup()); break;
-                case "tactic": var tactic = MyTactics[N(a, 1)]; Resume(() => Round.SelectPlayerTactic(tactic)); break;
+                case "tactic":
+                    // The engine hands out the tactic lists only until one is chosen.
+                    if (MyTactics == null) { Console.WriteLine("No tactic is asked for"); break; }
+                    var tactic = MyTactics[N(a, 1)];
+                    MyTactics = null;
+                    Resume(() => Round.SelectPlayerTactic(tactic));
+                    break;
                 case "predict":
                     if (Combat != null) PrintPrediction(Combat.AttackerFleet, Combat.DefenderFleet);
                     else PrintPrediction(Buildup.AttackingFleetView, Buildup.DefendingFleetView);
@@ -299,7 +322,10 @@ namespace Host
                 case "modsetup":
                     var setup = new ModSetup();
                     foreach (var id in a.Skip(1))
+                    {
+                        if (ModLibrary.GetMod(id) == null) Console.WriteLine("No mod " + id + ": ModSetup.Add leaves it out");
                         setup.Add(ModLibrary.GetMod(id));
+                    }
                     var names = new List<string>();
                     setup.AppendModNames(names);
                     Console.WriteLine("ModSetup: " + string.Join(", ", names) + "; IsValid " + setup.IsValid + ", IsUsingMoreThanCore " + setup.IsUsingMoreThanCore);
@@ -434,7 +460,8 @@ namespace Host
                 Prompt("Choose a star system: " + S(e.Text) + " (" + e.CandidateList.Count + " candidates; 'candidates', 'pick <id>'" + (e.CanCancel ? " or 'pick none'" : "") + ")");
             };
             game.PlayerActionCompleted += (s, e) => Prompt("Action completed, AP left " + game.GalaxyView.PlayerCharacter.ActionPoints);
-            game.GameEnding += (s, e) => Prompt("The game is ending. Score: " + string.Join(", ", game.GalaxyView.GetStats(ProgressStatType.Score)));
+            // Views are locked while the simulation runs this handler.
+            game.GameEnding += (s, e) => Prompt("The game is ending");
             game.IntegrityCheckFailed += (g, r) => Console.WriteLine("[integrity] " + r.IntegrityLevel + " check failed: " + string.Join("; ", r.Failures));
             game.TutorialStateManager.LockUnlocked += l => Console.WriteLine("[tutorial] unlocked " + l);
             game.TutorialStateManager.LockLocked += l => Console.WriteLine("[tutorial] locked " + l);
@@ -444,7 +471,7 @@ namespace Host
             game.GalaxyView.CombatBuildup.CombatBuildupStarted += c =>
             {
                 Buildup = c;
-                c.PlayerActionRequested += () => Prompt("Buildup move: 'join <system>', 'joininfo <system>', 'merccost <n>', 'mercs <n>', " + (c.PlayerCanRetreat ? "'retreat', " : "") + "'launch', 'predict', 'fleets'");
+                c.PlayerActionRequested += () => Prompt("Buildup move: 'join <system>', 'joininfo [system]', 'merccost <n>', 'mercs <n>', " + (c.PlayerCanRetreat ? "'retreat', " : "") + "'launch', 'predict', 'fleets'");
                 c.BuildupEventLogged += e => { Console.WriteLine("[buildup] " + S(e.LogText)); c.BuildupEventLogConsumed(); };
                 c.BuildupEnded += () => { Console.WriteLine("Buildup ended"); Buildup = null; };
                 Continue = c.StartBuildup;
@@ -460,10 +487,10 @@ namespace Host
                     {
                         MyTactics = mine;
                         for (int i = 0; i < mine.Count; i++)
-                            Console.WriteLine(i + ": " + mine[i].GetTitle());
-                        Prompt("Enemy may use " + string.Join(", ", enemy.Select(t => t.GetTitle())) + ". 'tactic <n>'");
+                            Console.WriteLine(i + ": " + S(mine[i].GetTitle()));
+                        Prompt("Enemy may use " + string.Join(", ", enemy.Select(t => S(t.GetTitle()))) + ". 'tactic <n>'");
                     };
-                    r.RoundCompleted += () => { Continue = r.FinishRound; Prompt("Round " + r.RoundNumber + ": " + r.AttackerTactic.GetTitle() + " against " + r.DefenderTactic.GetTitle() + ", " + r.Result + ". 'fight' to go on"); };
+                    r.RoundCompleted += () => { Continue = r.FinishRound; Prompt("Round " + r.RoundNumber + ": " + S(r.AttackerTactic.GetTitle()) + " against " + S(r.DefenderTactic.GetTitle()) + ", " + r.Result + ". 'fight' to go on"); };
                     Continue = c.StartNextRound;
                     Prompt("Round " + r.RoundNumber + " starts. 'fight', 'predict'");
                 };
@@ -658,7 +685,7 @@ namespace Host
  ok | choices | choose <n> | decisionai | candidates | pick <id>|none
  summary | history <entity>                                 the turn summary, the update history
  story | strategy | storyturn                               story mode
- fight | join <system> | joininfo <system> | merccost <n> | mercs <n> | retreat | launch | tactic <n> | predict
+ fight | join <system> | joininfo [system] | merccost <n> | mercs <n> | retreat | launch | tactic <n> | predict
  galaxy | me | chars | char <n> | house [id] | systems | system <id> | factions | faction [id] | league [n]
  secrets | relations [n] | wars | fleets | stats <Score|MilitaryPower|...> | suggestions | mapmodes | map <n>
  panels <entity> | panel <entity> <n>                       entity sub-panels (history, members, ...)

@@ -74,15 +74,16 @@ namespace Engine.Tests
         [Fact]
         public void DecisionFactorSumAddsFactorsAndTellsTheLowestKeyedOne()
         {
-            var sum = new DecisionFactorSum(null, new ConstantValue(-5), "!A", new ConstantValue(1), "!B", new ConstantValue(-0.5f), "!C", new ConstantValue(0.2f));
-            Assert.Equal(-4.3f, sum.GetValue(Context), 4);
+            var sum = new DecisionFactorSum(null, new ConstantValue(5), "!A", new ConstantValue(1), "!B", new ConstantValue(-0.5f), "!C", new ConstantValue(0.2f));
+            Assert.Equal(5.7f, sum.GetValue(Context), 4);
             Assert.Equal("!B", sum.GetKeyOfLastLowestFactor());
 
             var copy = new DecisionFactorSum(sum);
-            copy.AddFactor("!D", new ConstantValue(-2));
-            Assert.Equal(-6.3f, copy.GetValue(Context), 4);
+            copy.AddFactor("!D", new ConstantValue(-8));
+            // The sum is a choice's weight, so it never falls below 0.
+            Assert.Equal(0f, copy.GetValue(Context), 4);
             Assert.Equal("!D", copy.GetKeyOfLastLowestFactor());
-            Assert.Equal(-4.3f, sum.GetValue(Context), 4);
+            Assert.Equal(5.7f, sum.GetValue(Context), 4);
             Assert.Equal("!B", sum.GetKeyOfLastLowestFactor());
         }
 

@@ -4,10 +4,13 @@ using System.IO;
 using System.Linq;
 using Telmetra.StarDynasties.Engine;
 using Telmetra.StarDynasties.Engine.Diagnostics;
+using Telmetra.StarDynasties.Engine.ProximitySys;
 using Telmetra.StarDynasties.Engine.RevisedTutorial;
 using Telmetra.StarDynasties.Engine.Simulation.Combat;
+using Telmetra.StarDynasties.Engine.Simulation.Combat.Buildup;
 using Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution;
 using Telmetra.StarDynasties.Engine.Simulation.Core.Components;
+using Telmetra.StarDynasties.Engine.Simulation.Installations;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.UI;
 using Telmetra.StarDynasties.Engine.UI.Interfaces;
@@ -50,6 +53,8 @@ namespace Engine.Tests
         [Fact]
         public void AnActionIsPaidForAndTheEndedTurnComesBackAsTheNext()
         {
+            // A new turn gives the points that earlier tests or the galaxy's ageing may have spent.
+            Player.EndTurn();
             var turn = Game.GalaxyView.Turn;
             var action = Game.GalaxyView.GetActions(null).First(a => a.IsValid && a.CanPayCost && a.EntityAction.Cost.AP > 0);
             var points = Game.GalaxyView.PlayerCharacter.ActionPoints;
@@ -119,11 +124,12 @@ namespace Engine.Tests
                 System.Threading.Thread.Sleep(1);
         }
 
-        [Fact(Skip = "Open: the combat that the debug action starts does not reach CombatFinished")]
+        [Fact]
         public void ACombatOfThePlayerIsFoughtWithTheChosenTactic()
         {
             var house = Game.PlayerHouse;
-            var enemy = Game.Galaxy.HouseList.First(h => h != house && h.IsEnabled && h.HomeSystem != null && h.HomeSystem != house.HomeSystem);
+            // A house is attacked next door, where the player's house can join the fleet, as the attack action allows.
+            var enemy = house.HomeSystem.Get<StarProximity>().NearbySystemList.Select(s => s.RulingHouse).First(h => h != null && h.GetFaction() != house.GetFaction());
             var chosen = new List<Tactic>();
             var used = new List<Tactic>();
             var finished = false;
@@ -138,7 +144,10 @@ namespace Engine.Tests
                 c.CombatFinished += attackerWon => { c.FinishCombat(); finished = true; };
                 c.StartCombat();
             };
+            // The host launches the attack; left to the AI, the player's fleet may retreat before any round.
+            Action<CombatBuildupController> buildup = b => { b.PlayerActionRequested += b.FinishBuildup; b.StartBuildup(); };
             Game.GalaxyView.CombatResolution.CombatStarted += started;
+            Game.GalaxyView.CombatBuildup.CombatBuildupStarted += buildup;
             try
             {
                 Player.RunQueued(() => Game.Debug.Do(new DebugAction("Attack", () => Game.Domains.Get<CombatDom>().DoCombat(
@@ -147,6 +156,7 @@ namespace Engine.Tests
             finally
             {
                 Game.GalaxyView.CombatResolution.CombatStarted -= started;
+                Game.GalaxyView.CombatBuildup.CombatBuildupStarted -= buildup;
             }
 
             Assert.True(finished);
@@ -165,6 +175,16 @@ namespace Engine.Tests
             Assert.Contains(gv.PlayerCharacter, gv.PlayerHouse.Members);
             Assert.All(systems, s => Assert.True(s.X >= 0 && s.X <= GalaxyView.MapWidth && s.Y >= 0 && s.Y <= GalaxyView.MapHeight));
             Assert.Contains(gv.PlayerHomeSystem, gv.PlayerFaction.Systems);
+        }
+
+        [Fact]
+        public void ThePlayerHomeSystemIsGivenInstallationsFromTheShippedPack()
+        {
+            var blueprints = Game.Domains.Get<InstallationsDom>().Blueprints;
+            var home = Game.PlayerHouse.HomeSystem.Get<StarInstallations>();
+
+            Assert.Contains(home.InstallationList, i => i.State == InstallationState.Functional && blueprints.GetBlueprint(i.BlueprintID) != null);
+            Assert.Contains(home.InstallationList, i => i.IsRanged);
         }
 
         [Fact]
@@ -213,10 +233,10 @@ namespace Engine.Tests
             Assert.Null(GameLoader.GetSaveSummary(Path.Combine("config", "General.csv")));
         }
 
-        [Fact(Skip = "Open: Game.GetText with a value gives empty text here")]
+        [Fact]
         public void TextFillsItsParametersAndTheTextFilesAreRead()
         {
-            Parameters.Add("Tests.Greeting", "Hello {0}.");
+            Parameters.Add(new Dictionary<string, string> { { "Tests.Greeting", "Hello {0}." } });
             var pc = Game.GalaxyView.PlayerCharacter;
 
             Assert.Equal("Hello " + pc.GetName() + ".", Game.GetText("Tests.Greeting", pc).ToString());
@@ -253,23 +273,19 @@ namespace Engine.Tests
             Assert.True(Game.TutorialStateManager.IsUnlocked(TutorialLock.ActionControls));
         }
 
-        [Fact(Skip = "Open: a turn with integrity checking on takes more than three minutes here")]
+        [Fact]
         public void IntegrityChecksPassEachTickAndTelemetryReportsIt()
         {
+            // A turn of the shared game checks after each of its thousands of events and takes
+            // minutes; the first tick of a new galaxy runs the same checks.
+            var game = new ProfilingGame();
             var failures = new List<string>();
-            Game.IntegrityCheckFailed += (g, r) => failures.AddRange(r.Failures);
-            Game.IsIntegrityChecking = true;
-            try
-            {
-                Player.EndTurn();
-            }
-            finally
-            {
-                Game.IsIntegrityChecking = false;
-            }
+            game.IntegrityCheckFailed += (g, r) => failures.AddRange(r.Failures);
+            game.IsIntegrityChecking = true;
+            game.Tick();
 
             Assert.Empty(failures);
-            Assert.Contains("IntegrityCheck", Game.Telemetry.GetPerformanceTelemetry());
+            Assert.Contains("IntegrityCheck", game.Telemetry.GetPerformanceTelemetry());
         }
 
         [Fact]

@@ -2,8 +2,9 @@ using System.Collections.Generic;
 
 namespace Telmetra.StarDynasties.Engine.AI.CalculationTree {
 	/// <summary>
-	/// Sum of decision factors, each but the first under a reason text key. Each evaluation keeps
-	/// the key of the keyed factor that scored lowest, to explain a refusal.
+	/// Sum of decision factors, each but the first under a reason text key, floored at 0 as it is
+	/// a choice's weight. Each evaluation keeps the key of the keyed factor that scored lowest, to
+	/// explain a refusal.
 	/// </summary>
 	class DecisionFactorSum : CalculationNode {
 		/// <summary>
@@ -63,7 +64,7 @@ namespace Telmetra.StarDynasties.Engine.AI.CalculationTree {
 				}
 			}
 			LastLowestKey = lowestKey;
-			return sum;
+			return sum > 0 ? sum : 0;
 		}
 	}
 }

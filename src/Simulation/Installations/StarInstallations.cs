@@ -132,9 +132,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
 
 		void IPreTurnEventHandler.PreTurnEvent()
 		{
-			// A populated system with installations but no functional one collapses. Installations
-			// under repair do not prevent this; a system given none (no blueprints loaded) stays.
-			if (base.StarSystem.IsPopulated() && NumInstallations > 0 && NumFunctionalInstallations == 0)
+			// A populated system with no functional installation collapses. Installations under
+			// repair do not prevent this.
+			if (base.StarSystem.IsPopulated() && NumFunctionalInstallations == 0)
 			{
 				base.Game.Domains.Get<Telmetra.StarDynasties.Engine.EconomySys.EconomyDom>().CollapseEventLogic.Collapse(base.StarSystem);
 			}

@@ -81,6 +81,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.StoryEvents
             Add(ConfigBundles = new ConfigBundleList(Game));
             NamesRepository = new NamesRepository(this);
             Add(CustomEvents = new CustomEvents(Game));
+            AddPlayerActionFactory(new CustomPlayerActionFactory(Game));
 
             // Fills every list registered above from the creator pack library in one pass.
             ReloadInternal();

@@ -252,7 +252,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
 			{
 				// The action's cost is given back at once, so only the assignment itself ends up
 				// charging the player.
-				base.Cost.Refund(this.Game.PlayerCharacter);
+				this.Cost.Refund(this.Game.PlayerCharacter);
 				Assignment assignment = this.GetAssignment();
 				if (assignment != null)
 				{

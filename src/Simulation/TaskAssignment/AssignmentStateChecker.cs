@@ -63,7 +63,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
     protected override IEnumerable<IEntityState> Get( StarSystem starSystem, WorldTime atTime ) {
       if( atTime == null || atTime.IsTheSameAs( Game.Galaxy.CurrentTime ) ) {
         using( PooledList<IEntityState> states = PooledList<IEntityState>.Get() ) {
-          HouseAssignment houseAssignment = Game.PlayerHouse.Get<HouseAssignment>();
+          HouseAssignment houseAssignment = Game.PlayerHouse?.Get<HouseAssignment>();
           if( houseAssignment is not null ) {
             for( int i = 0; i < houseAssignment.ActiveAssignmentList.Count; i++ ) {
               houseAssignment.ActiveAssignmentList[i].AppendStatesOnTarget( starSystem, atTime, states );

@@ -121,6 +121,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Buildup {
 
             PlayerActionRequested = null;
             BuildupEnded = null;
+            BuildupEventLogged = null;
         }
 
 

@@ -1,4 +1,5 @@
 using Telmetra.StarDynasties.Engine.Simulation.Flags;
+using Telmetra.StarDynasties.Engine.Simulation.Installations;
 using Telmetra.StarDynasties.Engine.Simulation.Traits;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Initialisation.Customization
@@ -32,6 +33,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Initialisation.Customization
             homeFlags.RemoveFlag("TerrainMineralRich", true);
             homeFlags.RemoveFlag("TerrainOrbitalStation", true);
             homeFlags.RemoveFlag("TerrainShipyard", true);
+
+            // The home system gets the player's set of installations before the installation
+            // starting traits below add theirs.
+            Game.PlayerHouse.HomeSystem.Get<StarInstallations>().NewGameResetForPlayer();
 
             for (int i = 0; i < config.ChosenStartingTraitList.Count; i++)
             {

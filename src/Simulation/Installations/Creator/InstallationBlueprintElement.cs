@@ -279,7 +279,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations.Creator
 
             // The pattern lists the characters that are not allowed in an ID. The commas inside
             // the brackets are literal, so commas pass the check too.
-            AddFixedChild(IDNode = new StoryStringNode(StringPropertySize.Small, false, "[^a-z,A-Z,0-9,+,\\-,;,_]", "ID"));
+            AddFixedChild(IDNode = new StoryStringNode(StringPropertySize.Small, false, "[^a-z,A-Z,0-9,+,\\-,;,_]", "ID", null));
             AddFixedChild(InstallationNameNode = new StoryStringNode(StringPropertySize.Small, false, "Installation Name"));
             InstallationNameNode.Serialization.Mode = SerializationMode.TextAttribute;
             AddFixedChild(ImageNode = new StoryImageNode("Image", "", "Installation_MainSettlement"));

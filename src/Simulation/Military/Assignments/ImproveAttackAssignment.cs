@@ -142,6 +142,9 @@ internal class ImproveAttackAssignment : AssignmentOnSystem
 			{
 				Character currentHead = Assignment.House.GetCurrentHead();
 				Character currentRuler = Assignment.TargetSystem.GetCurrentRuler();
+				// A target whose ruling house moved away has no ruler to weigh.
+				if (currentRuler == null)
+					return 0f;
 				RelationshipsDom relationshipsDom = Assignment.Game.Domains.Get<RelationshipsDom>();
 				KinshipDom kinshipDom = Assignment.Game.Domains.Get<KinshipDom>();
 				PoliticsDom politicsDom = Assignment.Game.Domains.Get<PoliticsDom>();

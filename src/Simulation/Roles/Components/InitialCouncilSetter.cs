@@ -48,6 +48,17 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.Components
         {
             Character head = rulingHouse.GetCurrentHead();
             RolesDom rolesDom = Game.Domains.Get<RolesDom>();
+            // A council seated while the galaxy aged is vacated first, so no one keeps an old seat
+            // beside the new one.
+            foreach (HouseRole role in RolesDom.GetRoles())
+            {
+                Character councilMember = rolesDom.GetCouncilMember(rulingHouse, role);
+                if (councilMember != null)
+                {
+                    rolesDom.SetRole(councilMember, head, null);
+                    rolesDom.SetCouncilMember(rulingHouse, null, role);
+                }
+            }
             Character spouse = Game.Domains.Get<PersonalDom>().GetSpouse(head);
             // Administration is only a default; it is used only when a spouse exists, and then it
             // is overwritten.

@@ -356,6 +356,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.SecuritySys.Assignments
 				// Calculate #2
 				var me = Assignment.House.GetCurrentHead();
 				var them = Assignment.TargetSystem.GetCurrentRuler();
+				// As in PreTickSpecific, a target that lost its ruling house gives nothing.
+				if (them == null)
+					return 0f;
 				var relDom = Assignment.Game.Domains.Get<RelationshipsDom>();
 				// Approval of -1 gives a factor of 0 and approval of 0 or higher gives 1, with the
 				// curve shaped by the 0.9 parameter. A target ruler who strongly disapproves

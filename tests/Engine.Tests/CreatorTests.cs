@@ -92,11 +92,13 @@ namespace Engine.Tests
         public void ARangeFilterPassesValuesOnBothBoundsAndNoneOutside()
         {
             var game = Fixture.Game;
-            var pc = game.PlayerCharacter;
+            var opinions = game.Domains.Get<Telmetra.StarDynasties.Engine.OpinionSys.OpinionDom>();
+            // A character whose value lies inside the property's range of -100 to 100.
+            var pc = game.Galaxy.AllCharacterList.First(c => System.Math.Abs(opinions.GetGeneralOpinion(c)) < 0.99f);
             var filter = new NumericPropertyBetweenFilter<Character>(new GeneralOpinionProperty());
             filter.SetRefs(null, game);
             var range = CreatorTests.Walk(filter).OfType<IEditorNumberPairPropertyNode>().First();
-            var opinion = game.Domains.Get<Telmetra.StarDynasties.Engine.OpinionSys.OpinionDom>().GetGeneralOpinion(pc) * 100;
+            var opinion = opinions.GetGeneralOpinion(pc) * 100;
 
             range.SetValueX(opinion);
             range.SetValueY(opinion);

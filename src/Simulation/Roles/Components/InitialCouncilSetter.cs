@@ -50,7 +50,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.Components
             RolesDom rolesDom = Game.Domains.Get<RolesDom>();
             // A council seated while the galaxy aged is vacated first, so no one keeps an old seat
             // beside the new one.
-            foreach (HouseRole role in RolesDom.GetRoles())
+            IList<HouseRole> roles = RolesDom.GetRoles();
+            foreach (HouseRole role in roles)
             {
                 Character councilMember = rolesDom.GetCouncilMember(rulingHouse, role);
                 if (councilMember != null)
@@ -69,7 +70,6 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.Components
                 rolesDom.SetRole(spouse, head, spouseRole);
                 rolesDom.SetCouncilMember(rulingHouse, spouse, spouseRole);
             }
-            IList<HouseRole> roles = RolesDom.GetRoles();
             // A working copy, so chosen members can be removed without touching the house list.
             using (PooledList<Character> adultMembers = rulingHouse.LivingMemberList.ToPooledList())
             { 

@@ -12,7 +12,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
   /// </summary>
   [AttachOnEnable(typeof( Character ))]
   [DetachOnDisable]
-  internal class CharacterAssignment : CharacterComponent, IPreTickEventHandler,
+  internal class CharacterAssignment : CharacterComponent, IPersistable, IPreTickEventHandler,
     IEntityEventSubscriber<CharacterHouseChangedEventArgs>, IIdentifiesIfEnabled, IDebugActionFactory
   {
     [PersistableProperty]

@@ -14,7 +14,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
     /// </summary>
     [AttachOnEnable(typeof(House), false)]
     [DetachOnDisable(true)]
-    internal class HouseAssignment : HouseComponent, IIntegrityChecker, IDebugActionFactory
+    internal class HouseAssignment : HouseComponent, IPersistable, IIntegrityChecker, IDebugActionFactory
     {
         [PersistableProperty]
         private IEnumerable<Assignment> ActiveAssignmentList_Persistence

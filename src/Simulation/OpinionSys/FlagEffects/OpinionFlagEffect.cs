@@ -12,7 +12,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.OpinionSys.FlagEffects
     /// Pooled base for opinion effects; ConfigName and Entity are persisted, and Config is looked
     /// up again from the name in Initialize.
     /// </summary>
-    internal abstract class OpinionFlagEffect<TEffectConfig> : DisposablePooledObject, IOpinionFlagEffect
+    internal abstract class OpinionFlagEffect<TEffectConfig> : DisposablePooledObject, IOpinionFlagEffect, IInitializable
         where TEffectConfig : OpinionFlagEffectConfig, new()
     {
         [PersistableField]

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using Telmetra.StarDynasties.Engine.AI.CalculationTree;
 using Xunit;
 
@@ -104,6 +106,33 @@ namespace Engine.Tests
             Assert.True(sigmoid.GetValue(Context) > 0.9f);
             sigmoid.Remove(input);
             Assert.Equal(0.5f, sigmoid.GetValue(Context), 4);
+        }
+    }
+
+    /// <summary>The AI inspection a front end shows, on the shared game.</summary>
+    [Collection("Game")]
+    public class AIInspectionTests
+    {
+        readonly GameFixture Fixture;
+
+        public AIInspectionTests(GameFixture fixture)
+        {
+            Fixture = fixture;
+        }
+
+        [Fact]
+        public void ThePerformanceReportTimesTheNodesOfARulerALeaderAndThePlayer()
+        {
+            var galaxy = Fixture.Game.GalaxyView;
+            var characters = galaxy.VisibleCharacters.ToList();
+            var ruler = characters.First(c => c.IsRuler && !c.IsLeader);
+            var leader = characters.First(c => c.IsLeader && !c.IsPlayerCharacter);
+            foreach (var character in new[] { ruler, leader, galaxy.PlayerCharacter })
+            {
+                var lines = character.GetAIPerformanceReport().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+                Assert.NotEmpty(lines);
+                Assert.All(lines, l => Assert.Matches(@"^\w.*--\w.*:  avg .+ms over \d+ iters", l));
+            }
         }
     }
 }

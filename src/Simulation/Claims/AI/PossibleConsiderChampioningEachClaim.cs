@@ -94,10 +94,12 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.AI {
 			readonly ClaimsDom ClaimsDom;
 
 			/// <summary>
-			/// Pressing directly means the actor is also its own demand target.
+			/// Pressing directly means the actor is also its own demand target. The node's own
+			/// utility is a constant, as the per-permutation utility reads DemandTarget and Loser,
+			/// which only this node's ModifyContext sets.
 			/// </summary>
 			public ConsiderPressingDirectly(Game game, ICalculationNode perPermutationUtility)
-				: base(game, null, new ActionNode(game, perPermutationUtility, c => new ChampionAction(
+				: base(game, new ConstantValue(1), new ActionNode(game, perPermutationUtility, c => new ChampionAction(
 					game: game,
 					actor: c.GetCharacter("Actor"),
 					targetCharacter: c.GetCharacter("Actor"),

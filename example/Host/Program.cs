@@ -460,8 +460,9 @@ namespace Host
                 Prompt("Choose a star system: " + S(e.Text) + " (" + e.CandidateList.Count + " candidates; 'candidates', 'pick <id>'" + (e.CanCancel ? " or 'pick none'" : "") + ")");
             };
             game.PlayerActionCompleted += (s, e) => Prompt("Action completed, AP left " + game.GalaxyView.PlayerCharacter.ActionPoints);
-            // Views are locked while the simulation runs this handler.
-            game.GameEnding += (s, e) => Prompt("The game is ending");
+            // Views are locked while the simulation runs this handler. As a front end leaves an
+            // ended game, the host stops it.
+            game.GameEnding += (s, e) => { game.Stop(); Prompt("The game is ending"); };
             game.IntegrityCheckFailed += (g, r) => Console.WriteLine("[integrity] " + r.IntegrityLevel + " check failed: " + string.Join("; ", r.Failures));
             game.TutorialStateManager.LockUnlocked += l => Console.WriteLine("[tutorial] unlocked " + l);
             game.TutorialStateManager.LockLocked += l => Console.WriteLine("[tutorial] locked " + l);

@@ -204,10 +204,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Negotiation
             using (var responseConsequence = NegotiableConsequence.Get(request))
             using (var requestConsequence = NegotiableConsequence.Get(request))
             {
-                // The demand event is placed at the player's location and uses the threat's
+                // The demand event is placed at the requester's location and uses the threat's
                 // visibilities, because the threat decides how widely the demand is seen.
                 var update = Game.Events.OpenUpdate("Negotiation.DemandUpdate", Evaluator.ContextWhileOpen.Normal, Evaluator.StoryAbstraction.TightDependent);
-                update.SetLocation(Game.PlayerCharacter.Location);
+                update.SetLocation(requester.Location);
                 update.AddRelatedCharacter(requester, threat.ActorVisibility, "Requester");
                 update.AddRelatedCharacter(responder, threat.TargetVisibility, "Responder");
                 update.SetParameter("Request", request);

@@ -114,7 +114,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution
 		/// Persists only the tactic name. The tactic itself is found again by name the first time
 		/// the text is appended after loading.
 		/// </summary>
-		private class PersistableTactic : IPersistableTextAppendable
+		private class PersistableTactic : IPersistableTextAppendable, IInitializable
 		{
 			[PersistableField]
 			private string Name;

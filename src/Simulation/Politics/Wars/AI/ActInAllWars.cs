@@ -190,8 +190,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.AI
                                          else
                                              return 1f;
                                      }),
-                                    0f, 1f, 0f, -1f)
-                            , new LinearMapClamp(new HasTrait<Greedy>(Game, "Actor"), 0f, 1f, -0.5f, 2f)
+                                    0f, 1f, 0f, 1f)
+                            , new LinearMapClamp(new HasTrait<Greedy>(Game, "Actor"), 0f, 1f, 0.5f, 2f)
                             );
                     }
                 }

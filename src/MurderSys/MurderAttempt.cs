@@ -271,5 +271,20 @@ namespace Telmetra.StarDynasties.Engine.MurderSys {
                 MurderDom.AttemptedMurderCrime.TriggerMoralActs(containingUpdate, Killer, Victim);
             }
         }
+
+        //================================================================================================================
+        public override void AppendOutcomes(Character other, List<MoralActOutcome> list) {
+            // The same acts as RevealedExt, all committed by the killer.
+            if (other != Killer)
+                return;
+            MoralActFactory factory = MurderDom.AttemptedMurderCrime;
+            if (!Victim.IsAlive()) {
+                if (Game.Domains.Get<Inheritance.InheritanceDom>().IdentifyHeir(Victim, new List<Character> { Killer }) == null)
+                    factory = WasSuccessful ? MurderDom.MurderShaltNot : MurderDom.AttemptedMurderShaltNot;
+                else if (WasSuccessful)
+                    factory = MurderDom.MurderCrime;
+            }
+            list.AddRange(Morality.GetOutcomes(factory.GetMoralActs(Killer, Victim)));
+        }
     }
 }

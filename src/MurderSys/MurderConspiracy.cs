@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Telmetra.StarDynasties.Engine.Evaluator;
 using Telmetra.StarDynasties.Engine.Persistence;
 using Telmetra.StarDynasties.Engine.SecuritySys;
+using Telmetra.StarDynasties.Engine.Simulation.Morality;
 using Telmetra.StarDynasties.Engine.Simulation.SecuritySys;
 using Telmetra.StarDynasties.Engine.Text;
 
@@ -128,6 +129,18 @@ namespace Telmetra.StarDynasties.Engine.MurderSys {
                 MurderDom.MurderConspiracyCrime.TriggerMoralActs(containingUpdate, MurderAttempt.Killer, MurderAttempt.Victim);
                 MurderDom.MurderConspiracyCrime.TriggerMoralActs(containingUpdate, Instigator, MurderAttempt.Victim);
             }
+        }
+
+        //================================================================================================================
+        public override void AppendOutcomes(Character other, List<MoralActOutcome> list) {
+            // The same acts as RevealedExt, one for each perpetrator.
+            if (other != MurderAttempt.Killer && other != Instigator)
+                return;
+            // A dead victim's heir is the target, and with no heir the victim is, of ShaltNot acts.
+            Character target = MurderAttempt.Victim.IsAlive() ? MurderAttempt.Victim
+                : Game.Domains.Get<Inheritance.InheritanceDom>().IdentifyHeir(MurderAttempt.Victim, new List<Character> { MurderAttempt.Killer, Instigator });
+            MoralActFactory factory = target == null ? MurderDom.MurderConspiracyShaltNot : MurderDom.MurderConspiracyCrime;
+            list.AddRange(Game.Domains.Get<MoralityDom>().GetOutcomes(factory.GetMoralActs(other, target ?? MurderAttempt.Victim)));
         }
     }
 }

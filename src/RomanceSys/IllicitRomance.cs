@@ -289,6 +289,35 @@ namespace Telmetra.StarDynasties.Engine.RomanceSys
         }
 
         /// <summary>
+        /// The same acts as RevealedExt, only those the given partner commits.
+        /// </summary>
+        public override void AppendOutcomes(Character other, List<MoralActOutcome> list)
+        {
+            if (other != FirstPartner && other != SecondPartner)
+            {
+                return;
+            }
+            var partner = other == FirstPartner ? SecondPartner : FirstPartner;
+            var moralActs = new List<MoralAct>(RomanceDom.IllicitRomanceShaltNot.GetMoralActs(other, null));
+            if (Kinship.GetGeneticDistanceBetween(FirstPartner, SecondPartner) < MarriageEvent.MinGeneticDistance)
+            {
+                moralActs.AddRange(RomanceDom.IncestShaltNot.GetMoralActs(other, null));
+            }
+            // The partner's own spouse is wronged as a spouse, the other partner's as a third party.
+            var spouse = Personal.GetSpouse(other);
+            if (spouse != null && spouse != partner)
+            {
+                moralActs.AddRange(RomanceDom.AffairSpouseCrime.GetMoralActs(other, spouse));
+            }
+            var partnerSpouse = Personal.GetSpouse(partner);
+            if (partnerSpouse != null && partnerSpouse != other)
+            {
+                moralActs.AddRange(RomanceDom.AffairThirdPartyCrime.GetMoralActs(other, partnerSpouse));
+            }
+            list.AddRange(MoralityDom.GetOutcomes(moralActs));
+        }
+
+        /// <summary>
         /// A null endingCharacter means the romance ended for both. Otherwise it is the partner who
         /// ended it. Without allowReplacementEvents a player left behind gets the standard update
         /// instead of a story event.

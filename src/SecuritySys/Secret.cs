@@ -11,6 +11,7 @@ using Telmetra.StarDynasties.Engine.RevisedTutorial;
 using Telmetra.StarDynasties.Engine.Simulation.AdvisorTutorial;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Emotion;
+using Telmetra.StarDynasties.Engine.Simulation.Morality;
 using Telmetra.StarDynasties.Engine.Simulation.Relationships;
 using Telmetra.StarDynasties.Engine.Simulation.Roles;
 using Telmetra.StarDynasties.Engine.Simulation.SecuritySys;
@@ -669,6 +670,12 @@ namespace Telmetra.StarDynasties.Engine.SecuritySys
         /// <param name="revealingCharacter"></param>
         /// <param name="containingUpdate"></param>
         protected virtual void RevealedExt(Character revealingCharacter, EventUpdate containingUpdate) { }
+
+        /// <summary>
+        /// Appends the outcomes of the moral acts that revealing this secret would have other
+        /// commit, without triggering them
+        /// </summary>
+        public virtual void AppendOutcomes(Character other, List<MoralActOutcome> list) { }
 
         /// <summary>
         /// Tracks a character as aware without the usual awareness handling

@@ -5,7 +5,11 @@ using System.Linq;
 using Telmetra.StarDynasties.Engine;
 using Telmetra.StarDynasties.Engine.Creator;
 using Telmetra.StarDynasties.Engine.Creator.Editor;
+using Telmetra.StarDynasties.Engine.Creator.Story;
+using Telmetra.StarDynasties.Engine.Creator.Story.Context.Elements;
 using Telmetra.StarDynasties.Engine.Creator.Story.Filter;
+using Telmetra.StarDynasties.Engine.MurderSys;
+using Telmetra.StarDynasties.Engine.SecuritySys;
 using Telmetra.StarDynasties.Engine.Simulation.OpinionSys.Creator;
 using Xunit;
 
@@ -106,6 +110,33 @@ namespace Engine.Tests
             range.SetValueX(opinion + 1);
             range.SetValueY(opinion + 2);
             Assert.False(filter.PassesFilter(pc));
+        }
+
+        [Fact]
+        public void AnHonorConsequenceFilterSeesTheCrimeAMurderAttemptWouldBringItsKiller()
+        {
+            var game = Fixture.Game;
+            var story = CreatorHelper.CreateNew().CreateNew("Story Event Related To Character");
+            var context = (IEditorCollectionNode)((IEditorParentNode)story).GetChild(3);
+            context.AddChild("Secret Matcher");
+            ((IEditorCollectionNode)((IEditorParentNode)context.GetChild(1)).GetChild(3)).AddChild("In Range - Honor Consequence Of Secret");
+            ((Storylet)story).SetRefs((Storylet)story, game);
+            var filter = CreatorTests.Walk(story).OfType<NumericPropertyBetweenFilter<Secret>>().Single();
+            var range = CreatorTests.Walk(filter).OfType<IEditorNumberPairPropertyNode>().First();
+            var killer = game.Galaxy.AllCharacterList.First(c => c.IsAlive() && c.IsAdult());
+            var victim = game.Galaxy.AllCharacterList.First(c => c.IsAlive() && c.House != killer.House);
+            var attempt = new MurderAttempt(game, killer, victim);
+            CreatorTests.Walk(story).OfType<RelatedCharacter>().Single().Entity = killer;
+            // A living victim makes the reveal an attempted-murder crime of the killer's.
+            var tokens = game.Domains.Get<MurderDom>().AttemptedMurderCrime.GetOutcomes(killer, victim).Sum(o => -o.Strength);
+
+            range.SetValueX(tokens);
+            range.SetValueY(tokens);
+            Assert.True(tokens >= 1);
+            Assert.True(filter.PassesFilter(attempt));
+            range.SetValueX(tokens + 1);
+            range.SetValueY(tokens + 1);
+            Assert.False(filter.PassesFilter(attempt));
         }
     }
 }

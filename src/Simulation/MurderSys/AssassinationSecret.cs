@@ -7,6 +7,7 @@ using Telmetra.StarDynasties.Engine.Simulation.Inheritance;
 using Telmetra.StarDynasties.Engine.Simulation.SecuritySys;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using System;
+using Telmetra.StarDynasties.Engine.Simulation.Morality;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.MurderSys
 {
@@ -69,6 +70,14 @@ namespace Telmetra.StarDynasties.Engine.Simulation.MurderSys
             // The full murder crime is judged only when the secret is revealed, not when it is
             // created.
             Game.Domains.Get<MurderDom>().MurderCrime.TriggerMoralActs(containingUpdate, AssassinHead, Victim);
+        }
+
+        public override void AppendOutcomes(Character other, List<MoralActOutcome> list)
+        {
+            if (other == AssassinHead)
+            {
+                list.AddRange(Game.Domains.Get<MoralityDom>().GetOutcomes(Game.Domains.Get<MurderDom>().MurderCrime.GetMoralActs(AssassinHead, Victim)));
+            }
         }
     }
 }

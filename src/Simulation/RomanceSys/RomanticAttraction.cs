@@ -166,6 +166,14 @@ namespace Telmetra.StarDynasties.Engine.Simulation.RomanceSys
       this.RomanceDom.ReactionsOnLoveInterestPublic(revealingCharacter, containingUpdate, this.Admirer, this.TargetCharacter, this.AwareCharacterList);
     }
 
+    public override void AppendOutcomes(Character other, List<Telmetra.StarDynasties.Engine.Simulation.Morality.MoralActOutcome> list)
+    {
+      // As in ReactionsOnLoveInterestPublic, only a loving admirer at incest distance commits an act.
+      Love love = this.Admirer.Get<Love>();
+      if (other == this.Admirer && love != null && love.LovedCharacter == this.TargetCharacter && this.KinshipDom.IsIncestDistance(this.Admirer, this.TargetCharacter))
+        list.AddRange(this.Game.Domains.Get<Telmetra.StarDynasties.Engine.Simulation.Morality.MoralityDom>().GetOutcomes(this.RomanceDom.IncestAttractionShaltNot.GetMoralActs(this.Admirer, this.TargetCharacter)));
+    }
+
     public void StartAttraction(EventUpdate update)
     {
       this.TrackRevealableUpdate(update);

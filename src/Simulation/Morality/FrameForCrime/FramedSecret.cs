@@ -55,5 +55,14 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality.FrameForCrime
             MoralityDom moralityDom = Game.Domains.Get<MoralityDom>();
             moralityDom.TriggerMoralAct(containingUpdate, moralityDom.FrameForCrime.FramedCrime.GetMoralAct(AssigneeHead, Assignee, TargetCharacter));
         }
+
+        public override void AppendOutcomes(Character other, List<MoralActOutcome> list)
+        {
+            if (other == AssigneeHead)
+            {
+                MoralityDom moralityDom = Game.Domains.Get<MoralityDom>();
+                list.AddRange(moralityDom.GetOutcomes(new[] { moralityDom.FrameForCrime.FramedCrime.GetMoralAct(AssigneeHead, Assignee, TargetCharacter) }));
+            }
+        }
     }
 }

@@ -128,6 +128,14 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Unrest
             MoralityDom.TriggerMoralActs(containingUpdate, UnrestDom.CreatedUnrestCrime.GetMoralActs(CreatingHead, CurrentRuler, null));
         }
 
+        public override void AppendOutcomes(Character other, List<Telmetra.StarDynasties.Engine.Simulation.Morality.MoralActOutcome> list)
+        {
+            if (other == CreatingHead)
+            {
+                list.AddRange(MoralityDom.GetOutcomes(UnrestDom.CreatedUnrestCrime.GetMoralActs(CreatingHead, CurrentRuler, null)));
+            }
+        }
+
         private void CurrentRulerBecomesAware(EventUpdate containingUpdate)
         {
             containingUpdate.SetParameter("StarSystem", TargetSystem);

@@ -116,5 +116,13 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Buildup.Surprise
             
             MoralityDom.TriggerMoralActs(containingUpdate, CombatDom.RevisedCombatBuildup.BetraySurprise.Crime.GetMoralActs(Weasel, Betrayed, Opponent));
         }
+
+        public override void AppendOutcomes(Character other, List<MoralActOutcome> list)
+        {
+            if (other == Weasel)
+            {
+                list.AddRange(MoralityDom.GetOutcomes(CombatDom.RevisedCombatBuildup.BetraySurprise.Crime.GetMoralActs(Weasel, Betrayed, Opponent)));
+            }
+        }
     }
 }

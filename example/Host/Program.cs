@@ -98,6 +98,8 @@ namespace Host
             var gv = Game == null ? null : Game.GalaxyView;
             // A buildup move given while the engine asks none would not be answered.
             if (new[] { "join", "joininfo", "merccost", "mercs", "retreat", "launch" }.Contains(a[0]) && (Buildup == null || !Buildup.IsWaitingForPlayerAction)) { Console.WriteLine("No buildup move waits"); return; }
+            if (new[] { "choices", "choose", "decisionai" }.Contains(a[0]) && Decision == null) { Console.WriteLine("No decision waits"); return; }
+            if (new[] { "candidates", "pick" }.Contains(a[0]) && SystemRequest == null) { Console.WriteLine("No star-system request waits"); return; }
             switch (a[0])
             {
                 case "help": Console.WriteLine(Help); break;
@@ -188,9 +190,17 @@ namespace Host
                         Console.WriteLine(S(text) + " (" + S(tip) + ")");
                     }
                     break;
-                case "join": Resume(() => Buildup.JoinRequest(Sys(a[1]))); break;
+                case "join":
+                    // The engine throws at a call or an ask it cannot charge; joining with the player's own house is free.
+                    if (!Buildup.PlayerCanRequest && Sys(a[1]).RulingHouse != gv.PlayerHouse) { Console.WriteLine("Cannot pay for the request, AP left " + gv.PlayerCharacter.ActionPoints); break; }
+                    Resume(() => Buildup.JoinRequest(Sys(a[1])));
+                    break;
                 case "merccost": Console.WriteLine(S(Buildup.GetMercCost(N(a, 1)).GetSummary(gv.PlayerCharacter))); break;
-                case "mercs": Resume(() => Buildup.HireMercs(N(a, 1))); break;
+                case "mercs":
+                    var mercCost = Buildup.GetMercCost(N(a, 1));
+                    if (!mercCost.CanPay(gv.PlayerCharacter)) { Console.WriteLine("Cannot pay " + S(mercCost.GetSummary(gv.PlayerCharacter))); break; }
+                    Resume(() => Buildup.HireMercs(N(a, 1)));
+                    break;
                 case "retreat": Resume(() => Buildup.Retreat()); break;
                 case "launch": Resume(() => Buildup.FinishBuildup()); break;
                 case "tactic":
@@ -201,7 +211,8 @@ namespace Host
                     Resume(() => Round.SelectPlayerTactic(tactic));
                     break;
                 case "predict":
-                    if (Combat != null) PrintPrediction(Combat.AttackerFleet, Combat.DefenderFleet);
+                    if (Combat == null && Buildup == null) Console.WriteLine("No buildup or combat waits");
+                    else if (Combat != null) PrintPrediction(Combat.AttackerFleet, Combat.DefenderFleet);
                     else PrintPrediction(Buildup.AttackingFleetView, Buildup.DefendingFleetView);
                     break;
                 // 8. views and map modes
@@ -332,7 +343,11 @@ namespace Host
                     break;
                 case "pack": RunPack(a); break;
                 // 12. text
-                case "text": Console.WriteLine(S(Game.GetText(a[1], a.ElementAtOrDefault(2), a.ElementAtOrDefault(3)))); break;
+                case "text":
+                    // Game.GetText needs a value; a key without one is parsed through AppendText.
+                    if (a.Length == 2) { var keyText = LazyText.Get(); Game.AppendText(a[1], new Dictionary<string, object>(), keyText); Console.WriteLine(S(keyText)); break; }
+                    Console.WriteLine(S(Game.GetText(a[1], a.ElementAtOrDefault(2), a.ElementAtOrDefault(3))));
+                    break;
                 case "textfiles":
                     int filtered;
                     var pairs = TextFileHelper.GetText("Core", "config/", out filtered);

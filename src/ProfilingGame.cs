@@ -9,6 +9,9 @@ namespace Telmetra.StarDynasties.Engine
 	/// </summary>
 	public class ProfilingGame : Game
 	{
+		// The domains read the creator-pack library when the base constructor wakes them; GameLoader loads it the same way.
+		static ProfilingGame() { Main.EnsureCreatorPackLibraryLoaded(); }
+
 		/// <summary>
 		/// Built with a random seed, medium difficulty, no map check and no tutorial, and it starts
 		/// running at once. Tick advances the simulation by one step when called.

@@ -282,6 +282,8 @@ namespace Engine.Tests
             // A turn of the shared game checks after each of its thousands of events and takes
             // minutes; the first tick of a new galaxy runs the same checks.
             var game = new ProfilingGame();
+            // Even when made before any other game, it has installations from the shipped pack.
+            Assert.Contains(game.Galaxy.AllStarSystemList, s => s.Get<StarInstallations>().InstallationList.Any());
             var failures = new List<string>();
             game.IntegrityCheckFailed += (g, r) => failures.AddRange(r.Failures);
             game.IsIntegrityChecking = true;

@@ -117,7 +117,7 @@ namespace Engine.Tests
         public const int Seed = 7;
         public const string CharacterName = "Ada Vance";
 
-        readonly Lazy<Player> _Player = new Lazy<Player>(Create);
+        readonly Lazy<Player> _Player = new Lazy<Player>(() => Create(Seed));
         readonly Lazy<Player> _Loaded;
         public static float LastProgress;
         public int SavedTurn;
@@ -130,12 +130,13 @@ namespace Engine.Tests
             _Loaded = new Lazy<Player>(SaveAndLoad);
         }
 
-        static Player Create()
+        /// <summary>Creates and starts a game of the given seed; a test that changes a game for good makes its own.</summary>
+        public static Player Create(int seed)
         {
             Main.Start();
             var config = new GameConfig
             {
-                Seed = Seed,
+                Seed = seed,
                 AgeOfGalaxyInYears = 1,
                 CharacterName = CharacterName,
                 PlayerPortrait = new DynamicPortrait { Sex = BiologicalSex.Female },

@@ -306,6 +306,52 @@ namespace Engine.Tests
             Assert.True(loaded.IsEnding);
             Assert.True(game.IsNoLongerWinnable);
         }
+
+        [Fact]
+        public void ALeaderWhoseHouseGoesToAnotherHouseIsDefeatedAndPlaysOnAsTheLeaderChosen()
+        {
+            // In this galaxy the heir of the fourth leader killed rules another system, and the
+            // player's house is merged into the heir's own.
+            var player = GameFixture.Create(11);
+            var game = player.Game;
+            Func<string, DecisionView.ChoiceView> choice = name => player.Pending != Player.Prompt.Decision ? null
+                : player.Decision.GetChoices().FirstOrDefault(c => c.Choice.ActionName == name);
+            try
+            {
+                var deaths = 0;
+                while (choice("Defeat.ContinuePlayingChoice") == null)
+                {
+                    if (player.Pending == Player.Prompt.Turn || player.Pending == Player.Prompt.DebugDone)
+                    {
+                        Assert.True(++deaths <= 4, "No defeat after four deaths");
+                        var kill = game.GalaxyView.PlayerCharacter.GetDebugActions().Single(a => a.Name == "Core: Kill Character");
+                        player.Resume(() => game.Debug.Do(kill));
+                    }
+                    else
+                        player.Answer();
+                }
+
+                Assert.NotNull(choice("Defeat.EndGameChoice"));
+                Assert.False(game.PlayerHouse.IsLeading());
+                player.Decision.SetChoice(choice("Defeat.ContinuePlayingChoice"));
+                player.Resume(game.CurrentUpdateOrDecisionSeen);
+                var leader = choice("Defeat.ChooseNewLeaderSpecificChoice");
+                var leaderName = leader.RelatedCharacters.Single().GetName();
+                player.Decision.SetChoice(leader);
+                player.Resume(game.CurrentUpdateOrDecisionSeen);
+                while (player.Pending != Player.Prompt.DebugDone)
+                    player.Answer();
+
+                Assert.Equal(leaderName, game.GalaxyView.PlayerCharacter.GetName());
+                Assert.True(game.PlayerHouse.IsLeading());
+                player.EndTurn();
+                Assert.False(player.IsEnding);
+            }
+            finally
+            {
+                game.Stop();
+            }
+        }
     }
 
     /// <summary>The host's widgets: every control is one of these; a panel keeps its title.</summary>

@@ -73,7 +73,7 @@ namespace Telmetra.StarDynasties.Engine.Evaluator.Importance.RevisedRules
                                 ? ImportanceLevel.High
                                 : ImportanceLevel.Medium;
                 }
-                else if (head.IsLeader() 
+                else if (head.IsLeader() && playerFaction != null
                       && playerFaction.Get<FactionWars>().IsConsideredAtWarWith(head.GetFaction()))
                 {
                     return ImportanceLevel.Medium;
@@ -149,7 +149,7 @@ namespace Telmetra.StarDynasties.Engine.Evaluator.Importance.RevisedRules
 
                     return;
                 }
-                else if (head.IsLeader() 
+                else if (head.IsLeader() && playerFaction != null
                          && playerFaction.Get<FactionWars>().IsConsideredAtWarWith(targetFaction))
                 {
                     if (head.IsArchon())

@@ -427,9 +427,14 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
 			// affect what is iterated.
 			foreach (Character character in otherHouse.LivingMemberList.ToList())
 			{
-				// Each member's change is marked as replacing the previous story edge.
-				Game.Events.SetNextChildEdge(StoryAbstraction.Replace);
-				ChangeHouse(character, masterHouse, blamedCharacter);
+				// Each member's change is marked as replacing the previous story edge. A dependent
+				// moved along with an earlier member opens no update, and an edge set for it would
+				// go to the next update opened after the merge (the defeat decision's, say).
+				if (character.House != masterHouse)
+				{
+					Game.Events.SetNextChildEdge(StoryAbstraction.Replace);
+					ChangeHouse(character, masterHouse, blamedCharacter);
+				}
 			}
 			
 			// Post-merge events go to both houses and then to the shared event. The home system is

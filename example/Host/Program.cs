@@ -100,6 +100,7 @@ namespace Host
             if (new[] { "join", "joininfo", "merccost", "mercs", "retreat", "launch" }.Contains(a[0]) && (Buildup == null || !Buildup.IsWaitingForPlayerAction)) { Console.WriteLine("No buildup move waits"); return; }
             if (new[] { "choices", "choose", "decisionai" }.Contains(a[0]) && Decision == null) { Console.WriteLine("No decision waits"); return; }
             if (new[] { "candidates", "pick" }.Contains(a[0]) && SystemRequest == null) { Console.WriteLine("No star-system request waits"); return; }
+            if (new[] { "me", "fleets", "text" }.Contains(a[0]) && Game == null) { Console.WriteLine("No game is loaded; 'new' or 'load' first"); return; }
             switch (a[0])
             {
                 case "help": Console.WriteLine(Help); break;
@@ -191,12 +192,16 @@ namespace Host
                     }
                     break;
                 case "join":
+                    // The engine throws at a system that cannot join now; 'joininfo' answers it.
+                    if (!(Buildup.AttackingFleetView.Leader.IsPlayerCharacter ? Buildup.AttackingFleetView : Buildup.DefendingFleetView).IsPossibleMember(Sys(a[1]))) goto case "joininfo";
                     // The engine throws at a call or an ask it cannot charge; joining with the player's own house is free.
                     if (!Buildup.PlayerCanRequest && Sys(a[1]).RulingHouse != gv.PlayerHouse) { Console.WriteLine("Cannot pay for the request, AP left " + gv.PlayerCharacter.ActionPoints); break; }
                     Resume(() => Buildup.JoinRequest(Sys(a[1])));
                     break;
                 case "merccost": Console.WriteLine(S(Buildup.GetMercCost(N(a, 1)).GetSummary(gv.PlayerCharacter))); break;
                 case "mercs":
+                    // The engine throws at a hire of 0 or less units.
+                    if (N(a, 1) < 1) { Console.WriteLine("Cannot hire less than 1 unit"); break; }
                     var mercCost = Buildup.GetMercCost(N(a, 1));
                     if (!mercCost.CanPay(gv.PlayerCharacter)) { Console.WriteLine("Cannot pay " + S(mercCost.GetSummary(gv.PlayerCharacter))); break; }
                     Resume(() => Buildup.HireMercs(N(a, 1)));

@@ -10,7 +10,7 @@ namespace Telmetra.StarDynasties.Engine.DomainComponentModel
     /// Detached when its entity is disabled, so subscribers do not outlive the enabled period.
     /// </summary>
     [DetachOnDisable(true)]
-    internal class EntityEvent<T> : Component, ITrimmable
+    internal class EntityEvent<T> : Component, IPersistable, ITrimmable
     {
         private static ILog Log = LogManager.GetLogger(typeof(EntityEvent<T>));
 
@@ -112,7 +112,7 @@ namespace Telmetra.StarDynasties.Engine.DomainComponentModel
     }
 
     /// <summary>
-    /// Persistable variant; a plain EntityEvent is not saved with its entity.
+    /// Saved with its entity, as every EntityEvent is.
     /// </summary>
     internal class PersistedEntityEvent<T> : EntityEvent<T>, IPersistable
     {

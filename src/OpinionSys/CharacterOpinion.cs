@@ -23,6 +23,7 @@ namespace Telmetra.StarDynasties.Engine.OpinionSys
   [AttachOnCreate(typeof(Character), false)]
   class CharacterOpinion :
     CharacterComponent,
+    IPersistable,
     IPostTickEventHandler,
     ISimulationTriggerHandler,
     ITrimmable,

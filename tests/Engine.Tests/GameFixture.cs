@@ -3,7 +3,9 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Telmetra.StarDynasties.Engine;
+using Telmetra.StarDynasties.Engine.OpinionSys;
 using Telmetra.StarDynasties.Engine.Simulation.Appearance;
+using Telmetra.StarDynasties.Engine.Simulation.Flags;
 using Telmetra.StarDynasties.Engine.Utility;
 using Telmetra.StarDynasties.Engine.Views;
 using Xunit;
@@ -122,6 +124,8 @@ namespace Engine.Tests
         public static float LastProgress;
         public int SavedTurn;
         public string SavedName;
+        public int SavedOpinions;
+        public int SavedFlags;
         public static string CreatedName;
         public static BiologicalSex CreatedSex;
 
@@ -174,6 +178,9 @@ namespace Engine.Tests
             SavedTurn = Game.GalaxyView.Turn;
             SavedName = Game.GalaxyView.PlayerCharacter.GetName();
             Game.Save(SaveFile);
+            // Counted after the save, which trims faded opinions before it writes the game.
+            SavedOpinions = CountOpinions(Game);
+            SavedFlags = CountCharacterFlags(Game);
             Game game = null;
             string failure = null;
             var done = new ManualResetEventSlim(false);
@@ -186,6 +193,17 @@ namespace Engine.Tests
             var player = new Player(game);
             player.StartAndPlay();
             return player;
+        }
+
+        /// <summary>The opinions the characters hold and the flags they carry, which a save must keep.</summary>
+        public static int CountOpinions(Game game)
+        {
+            return game.Galaxy.AllCharacterList.Sum(c => c.Get<CharacterOpinion>()?.OpinionList.Count ?? 0);
+        }
+
+        public static int CountCharacterFlags(Game game)
+        {
+            return game.Galaxy.AllCharacterList.Sum(c => c.Get<EntityFlags>().GetFlagList().Count);
         }
 
         public void Dispose()

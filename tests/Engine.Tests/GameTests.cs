@@ -231,6 +231,9 @@ namespace Engine.Tests
             Assert.Equal(name, loaded.Game.GalaxyView.PlayerCharacter.GetName());
             Assert.Equal(Fixture.SavedTurn, loaded.Game.GalaxyView.Turn);
             Assert.Null(GameLoader.GetSaveSummary(Path.Combine("config", "General.csv")));
+            // Every opinion and character flag comes back.
+            Assert.Equal(Fixture.SavedOpinions, GameFixture.CountOpinions(loaded.Game));
+            Assert.Equal(Fixture.SavedFlags, GameFixture.CountCharacterFlags(loaded.Game));
             // The loaded game plays on: its running assignments and flag effects tick again.
             loaded.EndTurn();
             Assert.Equal(Fixture.SavedTurn + 1, loaded.Game.GalaxyView.Turn);

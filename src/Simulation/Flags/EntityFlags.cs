@@ -37,6 +37,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Flags
     [AttachOnCreate(typeof(Faction), false)]
     [AttachOnCreate(typeof(League), false)]
     internal class EntityFlags : Component,
+        IPersistable,
         IEntityFlagsTracker,
         IPreTurnHandler,
         ISimulationTriggerHandler,

@@ -569,7 +569,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
 
         /// <summary>
         /// The factory is persisted by name, so after loading it is looked up again. A missing
-        /// factory is fatal. Event subscriptions are not persisted and are rebuilt here.
+        /// factory is fatal. Event subscriptions are made again here; Subscribe skips those the
+        /// loaded events kept.
         /// </summary>
         public void RelinkFactoryAfterLoad(Game game)
         {

@@ -6,7 +6,7 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Context
 	/// <summary>
 	/// Pooled snapshot of a variable's name and current value, used when saving context.
 	/// </summary>
-	class SavedMatcherResult<T> : DisposablePooledObject, IVariable<T> 
+	class SavedMatcherResult<T> : DisposablePooledObject, IVariable<T>, IPersistable
 		where T : class
 	{
 		[PersistableField]

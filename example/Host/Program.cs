@@ -92,6 +92,7 @@ namespace Host
         static string S(object text) { return ConsoleControl.Plain(text); }
         static int N(string[] a, int i, int def = 0) { return a.Length > i ? int.Parse(a[i]) : def; }
         static string Rest(string[] a, int i) { return string.Join(" ", a.Skip(i)); }
+        static FleetView PlayerFleet() { return Buildup.AttackingFleetView.Leader.IsPlayerCharacter ? Buildup.AttackingFleetView : Buildup.DefendingFleetView; }
 
         static void Run(string[] a)
         {
@@ -174,7 +175,7 @@ namespace Host
                     else Resume(next);
                     break;
                 case "joininfo":
-                    var mine = Buildup.AttackingFleetView.Leader.IsPlayerCharacter ? Buildup.AttackingFleetView : Buildup.DefendingFleetView;
+                    var mine = PlayerFleet();
                     if (a.Length == 1)
                     {
                         using (var homes = mine.GetAllRelevantHomeSystems())
@@ -193,7 +194,7 @@ namespace Host
                     break;
                 case "join":
                     // The engine throws at a system that cannot join now; 'joininfo' answers it.
-                    if (!(Buildup.AttackingFleetView.Leader.IsPlayerCharacter ? Buildup.AttackingFleetView : Buildup.DefendingFleetView).IsPossibleMember(Sys(a[1]))) goto case "joininfo";
+                    if (!PlayerFleet().IsPossibleMember(Sys(a[1]))) goto case "joininfo";
                     // The engine throws at a call or an ask it cannot charge; joining with the player's own house is free.
                     if (!Buildup.PlayerCanRequest && Sys(a[1]).RulingHouse != gv.PlayerHouse) { Console.WriteLine("Cannot pay for the request, AP left " + gv.PlayerCharacter.ActionPoints); break; }
                     Resume(() => Buildup.JoinRequest(Sys(a[1])));

@@ -178,7 +178,7 @@ namespace Telmetra.StarDynasties.Engine.AI {
             CharacterAI characterAI = actor.Get<CharacterAI>();
             if (characterAI != null) {
                 int actionPointsAtStart = actor.ActionPoints;
-                bool shouldActIgnoringNegotiation = false;
+                bool shouldActIgnoringNegotiation = !doNegotiation;
                 IActionTreeNode curActorAI = null;
                 ICharacterAction bestAction = null;
                 do {
@@ -202,7 +202,7 @@ namespace Telmetra.StarDynasties.Engine.AI {
                         ActionTreeLogger.TrackExecutionStart(actor, curActorAI);
                     }
 
-                    if (doNegotiation) {
+                    if (doNegotiation || shouldActIgnoringNegotiation) {
                         if (!shouldActIgnoringNegotiation) {
                             // Once negotiation says to move on, or negotiation is globally off,
                             // this stays true for the rest of the turn and negotiation is not

@@ -63,8 +63,8 @@ namespace Telmetra.StarDynasties.Engine.AI.ActionTree
         }
 
         /// <summary>
-        /// Success as soon as any element is sure to succeed. An Indeterminate result from any
-        /// element also counts as Success overall. All elements are evaluated with the unscaled
+        /// Success as soon as any element is sure to succeed. Otherwise an Indeterminate result from
+        /// any element makes the result Indeterminate. All elements are evaluated with the unscaled
         /// branchProb.
         /// </summary>
         protected override ExpectedState AnalyzeSpecific(System.Collections.Generic.Dictionary<string, object> context, float branchProb, IList<ICharacterAction> actionList, IList<float> actionProbList)
@@ -82,7 +82,7 @@ namespace Telmetra.StarDynasties.Engine.AI.ActionTree
                     someIndet = true;
             }
 
-            return someIndet ? ExpectedState.Success : ExpectedState.Failure;
+            return someIndet ? ExpectedState.Indeterminate : ExpectedState.Failure;
         }
 
         protected override void AppendAllPossibleSpecific(System.Collections.Generic.Dictionary<string, object> context, IList<ICharacterAction> actionList)

@@ -58,9 +58,11 @@ namespace Telmetra.StarDynasties.Engine.AI.ActionTree
             // Reselect last child if still executing
             if (LastExecutionState == ExecutionState.Executing)
             {
-                // A child still executing is reselected without inverting again; its final result
-                // comes back through this path.
-                return SelectChild(0, "Continuing Execution", context, false, out chosenAction);
+                // A child still executing is reselected; its final result is inverted here as well.
+                ExecutionState continued = SelectChild(0, "Continuing Execution", context, false, out chosenAction);
+                return continued == ExecutionState.Failure ? ExecutionState.Success
+                    : continued == ExecutionState.Success ? ExecutionState.Failure
+                    : ExecutionState.Executing;
             }
 
             ExecutionState result = SelectChild(0, "Executing child", context, false, out chosenAction);

@@ -78,9 +78,9 @@ namespace Telmetra.StarDynasties.Engine.AI.ActionTree
 
             if (undetermined)
             {
-                // If at least one child might succeed and none fails for certain, the selector is
-                // reported as a success.
-                return ExpectedState.Success;
+                // If at least one child might succeed and none succeeds for certain, the selector is
+                // reported as indeterminate.
+                return ExpectedState.Indeterminate;
             }
             else
             {

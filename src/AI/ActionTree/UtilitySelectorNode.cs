@@ -128,8 +128,8 @@ namespace Telmetra.StarDynasties.Engine.AI.ActionTree
             for (int i = 0; i < utility.Count; i++)
             {
                 // Each utility becomes its share of the sum. For example, 1, 3 gives 0.25, 0.75.
-                // If the sum is 0, this divides by zero.
-                probability.Add(utility[i] / sumUtility);
+                // If the sum is 0, every share is 0.
+                probability.Add(sumUtility == 0f ? 0f : utility[i] / sumUtility);
             }
 
             bool successFound = false;

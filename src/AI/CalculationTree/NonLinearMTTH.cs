@@ -51,7 +51,7 @@ namespace Telmetra.StarDynasties.Engine.AI.CalculationTree {
 				}
 			}
 			// The actual formula
-			return (float)Math.Pow((Sign.ValueAsBool ? 1 : -1) * value + 1, Math.Log(PivotMTTH.Value, Pivot.Value + 1));
+			return (float)Math.Pow((Sign.ValueAsBool ? 1 : -1) * value + 1, Math.Log(PivotMTTH.Value, Math.Abs(Pivot.Value) + 1));
 		}
 	}
 }

@@ -147,9 +147,9 @@ namespace Telmetra.StarDynasties.Engine.Appearance
         {
             HueShift = ExtraMath.Clamp(HueShift, HueShift_Min, HueShift_Max);
             DarkContrast = ExtraMath.Clamp(DarkContrast, DarkContrast_Min, DarkContrast_Max);
-            // Clamps ValueShift (base plus the contrast term) into the base's range, so
-            // ValueShiftBase ends up holding that sum.
-            ValueShiftBase = ExtraMath.Clamp(ValueShift, ValueShiftBase_Min, ValueShiftBase_Max);
+            // Clamps the base alone into its range; the contrast term is added only when
+            // ValueShift is read.
+            ValueShiftBase = ExtraMath.Clamp(ValueShiftBase, ValueShiftBase_Min, ValueShiftBase_Max);
         }
     }
 }

@@ -619,11 +619,10 @@ namespace Telmetra.StarDynasties.Engine
                     if (records[i].Snapshot.IsDivorced != isDivorced)
                     {
                         isDivorced = records[i].Snapshot.IsDivorced;
-                        if (isDivorced)
+                        if (isDivorced && spouseList.Count > 0)
                         {
-                            // A switch into divorced drops the most recently added spouse; this
-                            // assumes divorce always ends the latest marriage and that the list
-                            // already holds at least one entry.
+                            // A switch into divorced drops the most recently added spouse, if any;
+                            // this assumes divorce always ends the latest marriage.
                             spouseList.RemoveAt(spouseList.Count - 1);
                         }
                     }

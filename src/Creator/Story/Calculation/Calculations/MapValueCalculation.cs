@@ -76,8 +76,8 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Calculation.Calculations {
                 "largest source value is mapped.", true));
 
             // Starts with the identity mapping 0->0 and 1->1.
-            AddDynamicChild(new MapFromTo());
-            AddDynamicChild(new MapFromTo(1, float.MinValue, float.MaxValue, 1, float.MinValue, float.MaxValue));
+            AddDynamicChild(new MapFromTo() { MapValueCalculation = this });
+            AddDynamicChild(new MapFromTo(1, float.MinValue, float.MaxValue, 1, float.MinValue, float.MaxValue) { MapValueCalculation = this });
         }
 
         public override void AddChild(string nodeType) {
@@ -89,6 +89,15 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Calculation.Calculations {
             }
 
             SortChildren();
+        }
+
+        protected override void OnLoad(CreatorPack creatorPack) {
+            base.OnLoad(creatorPack);
+
+            // Loaded mappings get the back-reference too, so editing their values re-sorts the list.
+            for(int i = 0; i < NumDynamicChildren; i++) {
+                (GetDynamicChild(i) as MapFromTo).MapValueCalculation = this;
+            }
         }
 
         public float GetValue() {
@@ -124,8 +133,14 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Calculation.Calculations {
                 lastMapFromTo = choice;
             }
 
-            // Reached by values above the last source point when not clamped, or with under two
-            // mappings; this returns 0 rather than the extrapolation the help text describes.
+            // Values above the last source point, when not clamped, extend the largest source range.
+            if (NumDynamicChildren > 1) {
+                var prevMapFromTo = GetDynamicChild(NumDynamicChildren - 2) as MapFromTo;
+                return ExtraMath.LinearMap(value, prevMapFromTo.GetValueX(), lastMapFromTo.GetValueX(),
+                    prevMapFromTo.GetValueY(), lastMapFromTo.GetValueY());
+            }
+
+            // With under two mappings there is no range to map through, so this returns 0.
             return 0;
         }
 

@@ -35,7 +35,7 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Context.Elements
 
 		public string GetDescriptionScript()
 		{
-			return Derivation.GetDescriptionScript();
+			return Derivation == null ? string.Empty : Derivation.GetDescriptionScript();
 		}
 	}
 }

@@ -179,6 +179,10 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Context
 
 		public string GetExplanationScript()
 		{
+			if (Variable == null)
+			{
+				return null;
+			}
 			return Variable.GetExplanationScript();
 		}
 

@@ -35,8 +35,8 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Effects
 		{
 			for (int i = 0; i < NumDynamicChildren; ++i )
 			{
-				// Pre-sizing lets UpdateWeights assign by index; a branch added after load would
-				// index past the end.
+				// Pre-sizing lets UpdateWeights assign by index; UpdateWeights also grows the list
+				// for a branch added after load.
 				WeightList.Add(0.0f);
 			}
 		}
@@ -92,6 +92,11 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Effects
 		private float UpdateWeights()
 		{
 			float totalWeight = 0.0f;
+
+			while (WeightList.Count < NumDynamicChildren)
+			{
+				WeightList.Add(0.0f);
+			}
 
 			for (int i = 0; i < NumDynamicChildren; ++i)
 			{

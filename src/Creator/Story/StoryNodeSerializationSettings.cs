@@ -24,16 +24,16 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story
 		private string _BlueprintName;
 
 		/// <summary>
-		/// Characters are stripped from these names rather than escaped. The class lists also let
-		/// commas through.
+		/// Characters are stripped from these names rather than escaped. The class lists let
+		/// letters, digits, underscores and periods through; hyphens are stripped as well.
 		/// </summary>
-		private static Regex ElementFilterBadCharacters = new Regex(@"[^a-z,A-Z,0-9,-,_,\.]", RegexOptions.Compiled);
+		private static Regex ElementFilterBadCharacters = new Regex(@"[^a-zA-Z0-9_\.]", RegexOptions.Compiled);
 		private static Regex TextFilterBadCharacters = new Regex(@"[<>&]", RegexOptions.Compiled);
 		/// <summary>
-		/// This strips leading characters until the name begins with a letter, a comma or an
+		/// This strips leading characters until the name begins with a letter or an
 		/// underscore.
 		/// </summary>
-		private static Regex ElementFilterBadStart = new Regex(@"^[^a-z,A-Z,_]*", RegexOptions.Compiled);
+		private static Regex ElementFilterBadStart = new Regex(@"^[^a-zA-Z_]*", RegexOptions.Compiled);
 		
 
 		

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Telmetra.StarDynasties.Engine.Creator.Editor;
 
 namespace Telmetra.StarDynasties.Engine.Creator.Story
@@ -73,14 +74,15 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story
 		
 		protected override string GetValueAsText()
 		{
-			return Value.ToString();
+			return Value.ToString(CultureInfo.InvariantCulture);
 		}
 		
 		protected override void SetValueFromText(string value)
 		{
 			// Unparseable or missing text falls back to the default and is not range-checked.
-			// Parsing uses the current culture.
-			if (!float.TryParse(value, out Value))
+			// Parsing uses the invariant culture, then the current culture for older text.
+			if (!float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out Value) &&
+				!float.TryParse(value, out Value))
 			{
 				Value = DefaultValue;
 			}

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace Telmetra.StarDynasties.Engine.Creator.Story
 {
@@ -111,9 +112,8 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story
 
         protected override string GetValueAsText()
         {
-            // Uses the current culture's float format. Reading back with float.TryParse depends on
-            // the same culture, and a culture that uses ';' inside numbers would break the split.
-            return X.ToString() + ";" + Y.ToString();
+            // Uses the invariant float format so the text reads back the same under any culture.
+            return X.ToString(CultureInfo.InvariantCulture) + ";" + Y.ToString(CultureInfo.InvariantCulture);
         }
 
         protected override void SetValueFromText(string value)
@@ -128,13 +128,19 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story
                 {
                     // When parsing fails, TryParse writes 0 into X, not the default, so "abc;5"
                     // loads as (0, 5).
-                    float.TryParse(values[0], out X);
+                    if (!float.TryParse(values[0], NumberStyles.Float, CultureInfo.InvariantCulture, out X))
+                    {
+                        float.TryParse(values[0], out X);
+                    }
                 }
 
                 // With only one value, as in "3", Y keeps its default.
                 if (values.Length > 1)
                 {
-                    float.TryParse(values[1], out Y);
+                    if (!float.TryParse(values[1], NumberStyles.Float, CultureInfo.InvariantCulture, out Y))
+                    {
+                        float.TryParse(values[1], out Y);
+                    }
                 }
             }
         }

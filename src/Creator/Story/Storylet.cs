@@ -428,10 +428,11 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story
 				
 			Decision decision = (DecisionConfig == null ? null : DecisionConfig.CreateDecision());
 			// A story whose effects contain a choice but cannot build a decision is abandoned. In
-			// that case the update is never closed and no effects run.
+			// that case the update is closed and no effects run.
 			if (IsDecision && decision == null)
 			{
 				Log.Error("Error in creating decision for storylet '" + Story.StoryName + "', aborting story execution.  This can happen if the actor is not a mandatory character");
+				this.Game.Events.CloseUpdate(update);
 				return;
 			}
 

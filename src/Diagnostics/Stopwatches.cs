@@ -25,14 +25,13 @@ namespace Telmetra.StarDynasties.Engine.Diagnostics
             foreach (var pair in Map)
             {
                 // Averages divide by Measurements, which stays 0 until Stop has been called for
-                // that key. A key that has only been started makes this line throw
-                // DivideByZeroException on decimal.
+                // that key. A key that has only been started is averaged over one measurement.
                 text.Append(Environment.NewLine + pair.Key + ": "
                     + pair.Value.Measurements + " measurements, "
                     + pair.Value.Stopwatch.ElapsedTicks + " total ticks, "
                     + pair.Value.Stopwatch.ElapsedMilliseconds + " total ms, "
-                    + ((decimal)pair.Value.Stopwatch.ElapsedTicks / pair.Value.Measurements).ToString("n1") + " (avg ticks), "
-                    + ((decimal)pair.Value.Stopwatch.ElapsedMilliseconds / pair.Value.Measurements).ToString("n0") + " (avg ms)");
+                    + ((decimal)pair.Value.Stopwatch.ElapsedTicks / Math.Max(pair.Value.Measurements, 1)).ToString("n1") + " (avg ticks), "
+                    + ((decimal)pair.Value.Stopwatch.ElapsedMilliseconds / Math.Max(pair.Value.Measurements, 1)).ToString("n0") + " (avg ms)");
             }
 
             return text;

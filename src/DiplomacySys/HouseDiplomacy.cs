@@ -86,14 +86,17 @@ namespace Telmetra.StarDynasties.Engine.DiplomacySys
         }
 
         /// <summary>
-        /// Only envoys installed here are returned; envoys this house sent out are left as they
-        /// are.
+        /// Envoys installed here are returned, and envoys this house sent out are recalled.
         /// </summary>
         public override void OnDisable()
         {
             // ToList snapshots the values, because AmbassadorReturned is expected to change this
             // dictionary while the loop runs.
             foreach (Character ambassador in AmbassadorsInstalledHere.ToList())
+            {
+                Game.Domains.Get<DiplomacyDom>().AmbassadorReturned(ambassador, null);
+            }
+            foreach (Character ambassador in SentAmbassadors.ToList())
             {
                 Game.Domains.Get<DiplomacyDom>().AmbassadorReturned(ambassador, null);
             }
@@ -221,9 +224,9 @@ namespace Telmetra.StarDynasties.Engine.DiplomacySys
                         }
                     }
 
-                    // result is disposed back to its pool when the using block ends, yet its
-                    // Values are returned from inside it.
-                    return result.Values;
+                    // result is disposed back to its pool when the using block ends, so its
+                    // Values are copied before being returned.
+                    return result.Values.ToList();
                 }
             }
         }

@@ -62,12 +62,13 @@ namespace Telmetra.StarDynasties.Engine.DomainComponentModel
                 Game.EntityEnabled(this);
 
                 // attach set
-                Game.ComponentLibrary.AttachOnEnable(this, ComponentBuffer);
-                // The attach set is in ComponentBuffer, so it is walked directly;
-                // ExecuteSafelyForAll<T>(action) cannot run until the buffer is cleared, since it
-                // treats a non-empty buffer as a recursive call.
-                ExecuteSafelyForAll(ComponentBuffer, (Component c) => c.OnAttach());
-                ComponentBuffer.Clear();
+                List<Component> attachBuffer = ComponentBuffer.Count > 0 ? new List<Component>() : ComponentBuffer;
+                Game.ComponentLibrary.AttachOnEnable(this, attachBuffer);
+                // The attach set is in attachBuffer, so it is walked directly;
+                // ExecuteSafelyForAll<T>(action) should not run until the buffer is cleared, since it
+                // treats a non-empty ComponentBuffer as a nested call.
+                ExecuteSafelyForAll(attachBuffer, (Component c) => c.OnAttach());
+                attachBuffer.Clear();
 
                 // on enable
                 ExecuteSafelyForAll((Component c) =>
@@ -369,14 +370,19 @@ namespace Telmetra.StarDynasties.Engine.DomainComponentModel
         }
 
         /// <summary>
-        /// Shares ComponentBuffer with every caller, so a nested call from inside an action throws
-        /// instead of overwriting the list being walked. The components are copied first so actions
+        /// Shares ComponentBuffer with every caller, so a nested call from inside an action walks a
+        /// separate list instead of overwriting the list being walked. The components are copied first so actions
         /// may add or remove components during the walk.
         /// </summary>
         internal void ExecuteSafelyForAll<T>(Action<T> action) where T : class
         {
             if (ComponentBuffer.Count > 0)
-                throw new Exception("This method cannot be called recursively");
+            {
+                List<Component> nested = new List<Component>();
+                GetAll<T>(nested);
+                ExecuteSafelyForAll(nested, action);
+                return;
+            }
             GetAll<T>(ComponentBuffer);
             ExecuteSafelyForAll(ComponentBuffer, action);
             ComponentBuffer.Clear();

@@ -149,9 +149,8 @@ namespace Telmetra.StarDynasties.Engine.EconomySys
         {
             House house = this.Character.House;
 
-            // House is dereferenced without a null check, so this path assumes the character has a
-            // house whenever it runs.
-            if (house.IsRuling())
+            // A character without a house is handled like a member of a non-ruling house.
+            if (house != null && house.IsRuling())
             {
                 Character currentHead = house.GetCurrentHead();
 
@@ -230,7 +229,7 @@ namespace Telmetra.StarDynasties.Engine.EconomySys
             bool found = false;
 
             House house = this.EffectedCharacter.House;
-            if (house.IsRuling())
+            if (house != null && house.IsRuling())
             {
                 Character currentHead = house.GetCurrentHead();
 
@@ -255,7 +254,7 @@ namespace Telmetra.StarDynasties.Engine.EconomySys
             {
                 this.Finish();
             }
-            else
+            else if (found || !this.IsNoLongerGeneratingAnyApproval())
             {
                 this.Unfinish();
             }

@@ -403,13 +403,14 @@ namespace Telmetra.StarDynasties.Engine.EconomySys {
         /// <summary>
         /// Colony income is the home system's wealth plus an administration bonus on top; for
         /// example 80 generated with a 0.25 fraction gives 20 bonus and 100 colony income.
-        /// HomeSystem is dereferenced without a null check here, unlike the report.
+        /// A missing home system generates no wealth, as in the report.
         /// </summary>
         private void TickColonyIncome() {
-            var home_system_eco         = House.HomeSystem.Get<StarEconomy>();
+            var home_system_eco         = House.HomeSystem?.Get<StarEconomy>();
+            float wealth_generated      = home_system_eco != null ? home_system_eco.WealthGeneratedThisTick : 0;
             ColonyIncomeBonusFractionThisTick = EconomyDom.GetAdminColonyIncomeBonusFraction(House);
-            ColonyIncomeBonusThisTick         = home_system_eco.WealthGeneratedThisTick * ColonyIncomeBonusFractionThisTick;
-            ColonyIncomeThisTick = home_system_eco.WealthGeneratedThisTick + ColonyIncomeBonusThisTick;
+            ColonyIncomeBonusThisTick         = wealth_generated * ColonyIncomeBonusFractionThisTick;
+            ColonyIncomeThisTick = wealth_generated + ColonyIncomeBonusThisTick;
         }
 
         /// <summary>
@@ -440,7 +441,7 @@ namespace Telmetra.StarDynasties.Engine.EconomySys {
         /// </summary>
         private void TickGrossIncome() {
             GrossIncomeBonusFractionThisTick = GetGrossIncomeBonusFromOther();
-            GrossIncomeBonusThisTick         = GrossIncomeThisTick * GrossIncomeBonusFractionThisTick;
+            GrossIncomeBonusThisTick         = BaseGrossIncomeThisTick * GrossIncomeBonusFractionThisTick;
             GrossIncomeThisTick              = BaseGrossIncomeThisTick + GrossIncomeBonusThisTick;
         }
 

@@ -106,14 +106,20 @@ namespace Telmetra.StarDynasties.Engine.Evaluator
                 ParamsPersistenceList.Clear();
 
                 int i = 0;
+                int found = 0;
                 do
                 {
                     object returnedUnused;
-                    // Reading stops at the first missing index, so parameters after a null one are
-                    // not persisted; for example params 0, 1 and 3 persist as just 0 and 1.
-                    if (!Params.TryGetValue(i.ToString(), out returnedUnused))
+                    // Reading stops once every parameter has been added; a missing index is
+                    // persisted as null so later parameters keep their positions.
+                    if (found == Params.Count)
                     {
                         break;
+                    }
+
+                    if (Params.TryGetValue(i.ToString(), out returnedUnused))
+                    {
+                        found++;
                     }
 
                     ParamsPersistenceList.Add(returnedUnused);
@@ -132,7 +138,10 @@ namespace Telmetra.StarDynasties.Engine.Evaluator
                 int i = 0;
                 foreach (var v in value)
                 {
-                    Params[i.ToString()] = v;
+                    if (v != null)
+                    {
+                        Params[i.ToString()] = v;
+                    }
                     i++;
                 }
             }

@@ -49,8 +49,10 @@ namespace Telmetra.StarDynasties.Engine.Evaluator.Importance
 
             // The third-ranked heuristic sets both thresholds, each kept at or above its floor.
             // For example, a third value of 0.45 gives Highest 0.6 and High 0.45.
-            HighestThreshold = Math.Max(MinValidHighestThreshold, PlayerHistoryHeuristicList[2]);
-            HighThreshold = Math.Max(MinValidHighThreshold, PlayerHistoryHeuristicList[2]);
+            // With fewer than three known characters both thresholds sit at their floors.
+            var thirdHeuristic = PlayerHistoryHeuristicList.Count > 2 ? PlayerHistoryHeuristicList[2] : float.MinValue;
+            HighestThreshold = Math.Max(MinValidHighestThreshold, thirdHeuristic);
+            HighThreshold = Math.Max(MinValidHighThreshold, thirdHeuristic);
         }
 
         IEnumerable<DebugGetData> IDebugGetDataFactory.GetDebugGetDatas()

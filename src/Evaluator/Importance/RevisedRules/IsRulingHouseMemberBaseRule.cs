@@ -35,8 +35,8 @@ namespace Telmetra.StarDynasties.Engine.Evaluator.Importance.RevisedRules
             // Close family means a parent, child or spouse of the house's legal head.
             if (head != null 
                 && (head.Father == character || head.Mother == character
-                    || character.Father == head || character.Mother == head || PersonalDom.GetSpouse(character) == head)
-                || RolesDom.IsCouncilMember(character))
+                    || character.Father == head || character.Mother == head || PersonalDom.GetSpouse(character) == head
+                    || RolesDom.IsCouncilMember(character)))
             {
                 if (IsRulerBaseRule.GetImportance(head) >= ImportanceLevel.High)
                 {

@@ -1,6 +1,7 @@
 namespace Telmetra.StarDynasties.Engine {
     using System;
     using System.Collections.Generic;
+    using System.Globalization;
     using System.Linq;
     using Evaluator;
     using Persistence;
@@ -55,9 +56,9 @@ namespace Telmetra.StarDynasties.Engine {
                         intensity *= NegativeIntensityMultiplier;
                     }
                 } else {
-                    // Uses the current culture's number format, and throws on text that cannot be
+                    // Uses the invariant culture's number format, and throws on text that cannot be
                     // parsed.
-                    intensity = float.Parse(intensityParameter) / 100.0f;
+                    intensity = float.Parse(intensityParameter, CultureInfo.InvariantCulture) / 100.0f;
                 }
             }
 

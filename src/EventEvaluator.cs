@@ -102,12 +102,6 @@ namespace Telmetra.StarDynasties.Engine {
 				Log.Error( "Event execution crashed", e );
 			}
 
-			if( IsTraceDebugEnabled && Log.IsDebugEnabled )
-				Log.Debug( "Setting IsEventInProgress to false in Game " + Game.ObjectID );
-			// Cleared before the closing loop, so events queued from this point on are handled by
-			// the drain below rather than waiting on a finished event.
-			IsEventInProgress = false;
-
 			// Closes, in stack order, whatever the sequence left open, so each one still goes
 			// through the visibility and interrupt checks.
 			while( OpenStack.Count > 0 )
@@ -121,6 +115,12 @@ namespace Telmetra.StarDynasties.Engine {
 			ClosedSet.Clear();
 			ShownSet.Clear();
 			ConclusionSet.Clear();
+
+			if( IsTraceDebugEnabled && Log.IsDebugEnabled )
+				Log.Debug( "Setting IsEventInProgress to false in Game " + Game.ObjectID );
+			// Cleared after the closing loop and the per-event sets, so events queued while closing
+			// wait for the drain below rather than mixing into this event.
+			IsEventInProgress = false;
 
 			Game.IntegrityChecker.DoCheck( IntegrityLevel.Good );
 
@@ -267,8 +267,16 @@ namespace Telmetra.StarDynasties.Engine {
 					// copy.
 					decision = Game.AI.GetCopyFilteredToBestChoices( decision );
 				}
-				update.ShownReason = UpdateShownReason.Decision;
-				ShowUpdateOrDecision( update, decision );
+				if( update != null )
+				{
+					update.ShownReason = UpdateShownReason.Decision;
+					ShowUpdateOrDecision( update, decision );
+				}
+				else
+				{
+					// With no update there is nothing to show the decision in, so the AI chooses.
+					decision.SetChoice( Game.AI.MakeDecision( decision ) );
+				}
 			}
 			else
 			{	

@@ -699,11 +699,13 @@ namespace Telmetra.StarDynasties.Engine
             {
                 if (_RelatedCharacterByMinImportanceList.Count < MaxRelatedChars && !_InfoCharacterList.Contains(character))
                 {
+                    bool isRelated = false;
                     for (int i = 0; i < _RelatedCharacterByMinImportanceList.Count; i++)
                         if ((object)_RelatedCharacterByMinImportanceList[i].Character == (object)character)
-                            return;
+                            isRelated = true;
 
-                    _InfoCharacterList.Add(character);
+                    if (!isRelated)
+                        _InfoCharacterList.Add(character);
                 }
             }
 

@@ -259,7 +259,8 @@ namespace Telmetra.StarDynasties.Engine
       {
         return League;
       }
-      return SnapshotCollection.GetAtTime(atTime).League;
+      FactionSnapshot s = SnapshotCollection.GetAtTime(atTime);
+      return s != null ? s.League : null;
     }
 
     internal WorldTime GetLastTimeWhenLeagueWas(League league)

@@ -133,13 +133,12 @@ namespace Telmetra.StarDynasties.Engine
 			// only that specific role.
 			if (eventArgs.IsChangeForSpecificRole)
 			{
-				// Skill changes only mark the cache and send no event. Readers pick up the new
-				// value on their next GetRoleScore call.
-				MarkCacheAsDirty(eventArgs.Role, false);
+				// Skill changes mark the cache and tell listeners the scores changed.
+				MarkCacheAsDirty(eventArgs.Role, true);
 			}
 			else
 			{
-				MarkCacheAsDirty(false);
+				MarkCacheAsDirty(true);
 			}
 		}
 

@@ -403,7 +403,7 @@ namespace Telmetra.StarDynasties.Engine
                 {
                     // Uses the largest portion so that an entry is kept while any responsible
                     // party could still produce visible approval.
-                    float maxPortion = _ResponsiblePartyList.Max(r => r.Portion);
+                    float maxPortion = _ResponsiblePartyList.Count > 0 ? _ResponsiblePartyList.Max(r => r.Portion) : 0f;
                     var tickDelta = Game.Galaxy.CurrentTime.Tick - EndTick;
                     foreach (var referenceApproval in ReferenceApprovalDictionary)
                     {

@@ -138,7 +138,7 @@ namespace Telmetra.StarDynasties.Engine.Marriage {
 					yield return new Suggestions.SimplePlayerSuggestion(
 						this.Game, "icon_unmarriedkin",
 						SuggestionGenerator.IconWarning,
-						LazyText.Get(new ParamedScript(this.Game, "The following related members of your house are not married;" + Environment.NewLine + "{listAsList(0)}", new object[] { unmarried })),
+						LazyText.Get(new ParamedScript(this.Game, "The following related members of your house are not married;" + Environment.NewLine + "{listAsList(0)}", new object[] { unmarried.ToList() })),
 						new SuggestedInfo<FamilyPanel>(this.Game.PlayerCharacter)
 						);
 				}

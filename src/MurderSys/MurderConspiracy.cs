@@ -91,8 +91,9 @@ namespace Telmetra.StarDynasties.Engine.MurderSys {
 
         //================================================================================================================
         protected override void BecomeAwareExt(Character character, EventUpdate containingUpdate) {
-            EmotionDom.AddEventEmotion(containingUpdate, "MurderSys.InstigatedMurderEmotion", MurderAttempt.Victim,
-                                       ResponsibleParty.Equal(Instigator, MurderAttempt.Killer));
+            if (character == MurderAttempt.Victim)
+                EmotionDom.AddEventEmotion(containingUpdate, "MurderSys.InstigatedMurderEmotion", MurderAttempt.Victim,
+                                           ResponsibleParty.Equal(Instigator, MurderAttempt.Killer));
         }
 
         //================================================================================================================

@@ -43,20 +43,24 @@ namespace Telmetra.StarDynasties.Engine.Persistence {
     }
 
     public class
-        PersistableHashSet<T> : HashSet<T>, IPersistable
+        PersistableHashSet<T> : HashSet<T>, IPersistable, IRetrievedHandler
     {
+        IEnumerable<T> _RetrievedValues;
+
         public PersistableHashSet() : base() { }
         public PersistableHashSet(IEnumerable<T> collection) : base(collection) { }
 
         [PersistableProperty]
         private IEnumerable<T> PersistableValueInterface {
             get { return this; }
-            // Items are added as soon as the set is read; items that are persistable objects may
-            // still be empty at that point and are hashed in that state.
-            set {
-                foreach (T v in value)
-                    Add(v);
-            }
+            // Items are kept here and added only after all objects are loaded, so items that are
+            // persistable objects are hashed with their contents read.
+            set { _RetrievedValues = value; }
+        }
+
+        public void OnRetrieved() {
+            foreach (T v in _RetrievedValues)
+                Add(v);
         }
     }
 

@@ -206,11 +206,13 @@ namespace Telmetra.StarDynasties.Engine
 			if (weightList.Count == 0)
 				throw new System.ArgumentOutOfRangeException("weightList", "Cannot identify the weighted outcome of a list containing zero possibilities");
 
-			double e, s = 0;
+			double e, s = 0, m = double.NegativeInfinity;
 			var wl = new List<double>();
 			for (int i = 0; i < weightList.Count; i++)
+				m = Math.Max(m, (double) weightList[i] / t);
+			for (int i = 0; i < weightList.Count; i++)
 			{
-				e = Math.Exp((double) (weightList[i] / t));
+				e = Math.Exp((double) weightList[i] / t - m);
 				s += e;
 				wl.Add(e);
 			}

@@ -50,7 +50,7 @@ namespace Telmetra.StarDynasties.Engine.Reflection
                 throw new ArgumentException("Cannot handle properties on value types");
 
             Get = GetUntypedGetMethod(property);
-            Set = GetUntypedSetMethod(property);
+            Set = property.CanWrite ? GetUntypedSetMethod(property) : null;
         }
     }
 }

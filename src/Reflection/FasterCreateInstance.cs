@@ -14,6 +14,8 @@ namespace Telmetra.StarDynasties.Engine.Reflection
         public FasterCreateInstance(Type type)
         {
             Expression newExp = Expression.New(type);
+            if (type.IsValueType)
+                newExp = Expression.Convert(newExp, typeof(object));
 
             var lambda = Expression.Lambda<Func<object>>(newExp);
 

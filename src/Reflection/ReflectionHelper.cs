@@ -147,12 +147,14 @@ namespace Telmetra.StarDynasties.Engine.Reflection {
             Func<object, object> getDelegate;
             if (!ReflectionHelper.GetFieldDelegateCache.TryGetValue(field, out getDelegate)) {
                 ParameterExpression instance = Expression.Parameter(typeof(object), "instance");
-                // TypeAs yields null for an instance of the wrong type, so the field read then
-                // throws NullReferenceException instead of InvalidCastException.
+                // For reference types, TypeAs yields null for an instance of the wrong type, so the
+                // field read then throws NullReferenceException instead of InvalidCastException.
                 getDelegate = Expression.Lambda<Func<object, object>>(
                     Expression.TypeAs(
                         Expression.Field(
-                            Expression.TypeAs(instance, field.DeclaringType),
+                            field.DeclaringType.IsValueType ?
+                                Expression.Convert(instance, field.DeclaringType) :
+                                Expression.TypeAs(instance, field.DeclaringType),
                             field),
                     typeof(object)),
                     instance).Compile();
@@ -201,7 +203,9 @@ namespace Telmetra.StarDynasties.Engine.Reflection {
             // the expression is built.
             return Expression.Lambda<Action<object>>(
                 Expression.Call(
-                    Expression.TypeAs(instance, method.DeclaringType), 
+                    method.DeclaringType.IsValueType ?
+                        Expression.Convert(instance, method.DeclaringType) :
+                        Expression.TypeAs(instance, method.DeclaringType), 
                     method), 
                 instance).Compile();
         }

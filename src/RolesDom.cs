@@ -528,7 +528,7 @@ namespace Telmetra.StarDynasties.Engine
         {
             if (actor == null || character == null)
                 return VisibleValidity.InvalidHide;
-            if (!actor.IsCurrent() && !actor.IsRuler())
+            if (!actor.IsCurrent() || !actor.IsRuler())
                 return VisibleValidity.InvalidHide;
             if (!character.IsAlive())
                 return VisibleValidity.InvalidHide;

@@ -68,7 +68,7 @@ namespace Telmetra.StarDynasties.Engine.RomanceSys {
 									-1, 0f, 1, 6, -0.25f, 1),
 								new ThreePointMapClamp(new Heuristics.ContactTo(this.Game, "Actor", "AskedCharacter"), 0, 0.5f, 1, 2, 0.5f, 0),
 								new LinearMapClamp(new AdjKinshipFactor(this.Game, "Actor", "AskedCharacter", false), 0, 1, 0, 1.5f),
-								new IfThenElse(context => context.GetCharacter("Actor").Get<Love>().LovedCharacter == context.GetCharacter("AskedCharacter"),
+								new IfThenElse(context => context.GetCharacter("Actor").Get<Love>()?.LovedCharacter == context.GetCharacter("AskedCharacter"),
 									new LinearMapClamp(new AdjKinshipFactor(this.Game, "Actor", "AskedCharacter", true), 0, 1, 0, 1),
 									new LinearMapClamp(new AdjKinshipFactor(this.Game, "Actor", "AskedCharacter", true), 0, 1, 0, 3)),
 								new LinearMapClamp(new HasTrait<RuleBreaker>(this.Game, "Actor"), -1, 1, 0.25f, -0.25f),												// Rule breakers more likely to propose / enter relationships in general

@@ -345,7 +345,7 @@ namespace Telmetra.StarDynasties.Engine.SecuritySys
                     text.Append("This secret has been covered up <v>" + NumCoveredUpTimes.ToString() + "</v> time(s)");
                 }
 
-                if (InactiveHardeningPeriodInTicks != -1 && theNewDifficulty < SecretDiscoveryDifficulty.Never)
+                if (InactiveHardeningPeriodInTicks != -1 && InactiveHardeningPeriodInTicks != 0 && theNewDifficulty < SecretDiscoveryDifficulty.Never)
                 {
                     if (needsNewLines) { text.Append(Environment.NewLine + Environment.NewLine); }
                     needsNewLines = true;

@@ -56,6 +56,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.AdvisorTutorial
 			this.Game.IsShowingTutorial = false;
 			this.Game.Events.ResolveEvent(() =>
 			{
+				this.EnsureListUpdated();
 				for (int i = 0; i < this._TutorialList.Count; i++)
 				{
 					this._TutorialList[i].Do(null);
@@ -66,6 +67,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.AdvisorTutorial
 		internal void Reset()
 		{
 			if (this.Log.IsDebugEnabled) { this.Log.Debug("Disabling features from all tutorials"); }
+			this.EnsureListUpdated();
 			for (int i = 0; i < this._TutorialList.Count; i++)
 			{
 				this._TutorialList[i].Undo();

@@ -111,9 +111,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.ArrestDom
                 outcomeList.Clear();
 
                 // For each prisoner, the outcomes that target that prisoner are gathered into
-                // outcomeList. ExecuteCharacter.Do is handed the full ThreatOutcomes.
+                // outcomeList. ExecuteCharacter.Do is handed only that prisoner's outcomes.
                 for (int i = 0; i < ArrestedCharacterList.Count; i++)
                 {
+                    outcomeList.Clear();
                     for (int j = 0; j < ThreatOutcomes.Count; j++)
                     {
                         if (ThreatOutcomes[j].TargetCharacter == ArrestedCharacterList[i])
@@ -123,7 +124,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.ArrestDom
                     }
                     // DoThreat requires MakeThreat to have run first. Otherwise ThreatOutcomes is
                     // null.
-                    PunishmentDom.ExecuteCharacter.Do(Actor, ArrestedCharacterList[i], ThreatOutcomes);
+                    PunishmentDom.ExecuteCharacter.Do(Actor, ArrestedCharacterList[i], outcomeList);
                 }
             }
         }

@@ -48,7 +48,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.ChildrenSys.Creator.Effects
         {
             return ((CharacterLink.HasValue) && (HouseLink.HasValue))
                 ? Parameters.Format("Prediction.Effect.DoChangeHostingHouse",
-                    "Character", CharacterLink,
+                    "Character", CharacterLink.GetDescriptionScript(),
                     "House", HouseLink.GetDescriptionScript())
                 : null;
         }

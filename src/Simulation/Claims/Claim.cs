@@ -94,7 +94,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims
                 if(ChampionedList == null)
                     return null;
 
-                return ChampionedList.Where(c => !c.AtTime.IsLaterThan(new WorldTime(
+                return ChampionedList.Where(c => c.AtTime.IsLaterThan(new WorldTime(
                     Game.Galaxy.CurrentTime.Tick - TimeDom.YearsToTicks(NumYearsBeforeSameChampion))));
             }
             set

@@ -165,6 +165,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims
 				float utility = 0;
 
 				Faction claimant = Assignment.House.GetFaction();
+				if (claimant == null)
+					return utility;
 
 				if (Assignment.TargetSystem.Faction == claimant)
 				{

@@ -162,10 +162,21 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims
 							// and close to this system.
 							var proximity = starSystem.Get<StarProximity>();
 
-							// This loops until a system with a faction is drawn. It never ends if
-							// no nearby system has a faction, and it fails if the nearby list is
-							// empty.
-							while (targetSystem == null || targetSystem.Faction == null)
+							// This loops until a system with a faction is drawn. If no nearby
+							// system has a faction, the house is placed in this system instead.
+							bool hasFactionSystem = false;
+							for (int n = 0; n < proximity.NearbySystemList.Count; n++)
+							{
+								if (proximity.NearbySystemList[n].Faction != null)
+								{
+									hasFactionSystem = true;
+									break;
+								}
+							}
+
+							if (!hasFactionSystem)
+								targetSystem = starSystem;
+							else while (targetSystem == null || targetSystem.Faction == null)
 								targetSystem = proximity.NearbySystemList[game.Random.Next(proximity.NearbySystemList.Count)];
 						}
 
@@ -329,10 +340,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims
 				// This makes two or three weak claims per faction.
 				int numRandomCharacterClaimsToMake = game.Random.Next(2) + 2;
 
-				for (int i = 0; i < numRandomCharacterClaimsToMake; i++)
+				for (int i = 0; i < numRandomCharacterClaimsToMake && systemList.Count > 0; i++)
 				{
-					// It fails when the list is empty, for example with a single-system faction
-					// and no neighbors. A system can be picked twice.
+					// No claims are made when the list is empty, for example with a single-system
+					// faction and no neighbors. A system can be picked twice.
 					var starSystem = systemList[game.Random.Next(systemList.Count)];
 
 					if (game.Random.NextDouble() < .5)

@@ -120,7 +120,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.Negotiation
 		public float GetPrototypicalUtility(Character character)
 		{
 			float num = 0f;
-			Telmetra.StarDynasties.Engine.Simulation.Claims.Components.FactionClaims factionClaims = character.GetFaction().Get<Telmetra.StarDynasties.Engine.Simulation.Claims.Components.FactionClaims>();
+			Telmetra.StarDynasties.Engine.Simulation.Claims.Components.FactionClaims factionClaims = character.GetFaction()?.Get<Telmetra.StarDynasties.Engine.Simulation.Claims.Components.FactionClaims>();
 			if (factionClaims != null)
 			{
 				foreach (MasterClaim masterAsMasterClaim in factionClaims.MasterAsMasterClaims)

@@ -228,8 +228,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Buildup {
             bool runAttacker = true;
             // The defender moves before the attacker in each round. With attacker surprise the
             // defender never moves, and runDefender stays true but is ignored.
-            while(runAttacker || runDefender) {
-                if(!HasAttackerSurprise) {
+            while(runAttacker || (runDefender && !HasAttackerSurprise)) {
+                if(!HasAttackerSurprise && runDefender) {
                     runDefender = DoForSide(Plan.DefendingPlan);
 
                     if(HasAttackerLaunched) {

@@ -74,7 +74,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Buildup.Surprise
 				var head = house.GetCurrentHead();
 				// The leading house's head never gets a betrayal chance here; every other
 				// requested house's head does.
-				if (plan.Fleet.FleetLeadingHouse != house)
+				if (head != null && plan.Fleet.FleetLeadingHouse != house)
 				{
 					BetrayOpportunity(buildup, plan, head);
 				}

@@ -36,6 +36,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution
             combat.IsPlayerFinishedWithCombat = false;
             combat.LastRoundResult = CombatRoundResult.Inconclusive;
             combat.Result = CombatResultType.NotYetConcluded;
+            combat.InjuryDeathStep.Reset();
             return combat;
         }
 

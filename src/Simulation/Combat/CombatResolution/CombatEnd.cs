@@ -39,7 +39,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution
 
 			Military.Fleet winningFleet, losingFleet;
 			// The attacker/defender variables are swapped when the defender wins, so below they
-			// mean winner/loser. The winning/losing "starting" variables hold ending strengths.
+			// mean winner/loser. The winning/losing "starting" variables hold starting strengths.
 			Military.FleetStrength attackerFleetStartingStrength, defenderFleetStartingStrength, winningFleetStartingStrength, losingFleetStartingStrength;
 			if (combat.Result == CombatResultType.AttackerWins)
 			{
@@ -47,8 +47,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution
 				losingFleet = combat.Plan.DefendingFleet;
 				attackerFleetStartingStrength = combat.AttackerStartingFleetStrength;
 				defenderFleetStartingStrength = combat.DefenderStartingFleetStrength;
-				winningFleetStartingStrength = combat.AttackerEndingFleetStrength;
-				losingFleetStartingStrength = combat.DefenderEndingFleetStrength;
+				winningFleetStartingStrength = combat.AttackerStartingFleetStrength;
+				losingFleetStartingStrength = combat.DefenderStartingFleetStrength;
 			}
 			else
 			{
@@ -56,8 +56,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution
 				losingFleet = combat.Plan.AttackingFleet;
 				attackerFleetStartingStrength = combat.DefenderStartingFleetStrength;
 				defenderFleetStartingStrength = combat.AttackerStartingFleetStrength;
-				winningFleetStartingStrength = combat.DefenderEndingFleetStrength;
-				losingFleetStartingStrength = combat.AttackerEndingFleetStrength;
+				winningFleetStartingStrength = combat.DefenderStartingFleetStrength;
+				losingFleetStartingStrength = combat.AttackerStartingFleetStrength;
 			}
 
 			update.SetParameter("WinningSide", winningFleet.FleetLeadingEntity);

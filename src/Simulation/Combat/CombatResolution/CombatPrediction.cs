@@ -69,7 +69,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution
 				{
 					Log.Debug("Loading combat prediction lookup table...");
 					LookupTable = Deserializer.Retrieve("cptable.dat", 1)[0] as Persistable6Dim<float>;
-					LookupTable.OnRetrieved();
+					LookupTable?.OnRetrieved();
 					Log.Debug("Done.");
 				}
 
@@ -92,17 +92,19 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution
 											LookupTable.Arr[bi, ii, fi, dbi, dii, dfi] = CalcProbWinCombat(attackerStrength, defenderStrength);
 										}
 
-					// This pass overwrites each entry with 1 minus its mirror with the sides
-					// swapped. Because it runs in place, entries rewritten earlier feed later
-					// ones.
+					// This pass sets each entry, other than those where both sides are equal, to
+					// the mean of itself and 1 minus its mirror with the sides swapped. It reads
+					// from a copy taken before the pass, so rewritten entries do not feed later ones.
+					var raw = (float[, , , , ,])LookupTable.Arr.Clone();
 					for (int bi = 0; bi < TableGranularity; bi++)
 						for (int ii = 0; ii < TableGranularity; ii++)
 							for (int fi = 0; fi < TableGranularity; fi++)
 								for (int dbi = 0; dbi < TableGranularity; dbi++)
 									for (int dii = 0; dii < TableGranularity; dii++)
 										for (int dfi = 0; dfi < TableGranularity; dfi++)
-											LookupTable.Arr[bi, ii, fi, dbi, dii, dfi] =
-												1 - LookupTable.Arr[dbi, dii, dfi, bi, ii, fi];
+											if (bi != dbi || ii != dii || fi != dfi)
+												LookupTable.Arr[bi, ii, fi, dbi, dii, dfi] =
+													(raw[bi, ii, fi, dbi, dii, dfi] + 1 - raw[dbi, dii, dfi, bi, ii, fi]) / 2;
 
 					Log.Debug("Done.");
 

@@ -73,9 +73,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution.Round
 							--enemyIndex;
 						}
 					}
-					// The counter is removed after use but index is not stepped back, so the next
-					// effect is skipped.
+					// The counter is removed after use, so the index steps back to check the
+					// effect now in this slot.
 					this.Round.RemoveEffect(isAttacker, index);
+					--index;
 				}
 			}
 

@@ -139,16 +139,16 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution.Round
 			CalculateDamage(Round, false, ref _BaseDefenderDamageRoll, ref _DefenderDamageRoll,
 				_DefenderDamageRollEffectList, _BaseDefenderDamageDealtByType, _DefenderDamageDealtByType,
 				_DefenderDamageDealtEffectList, ref _DefenderDamageDealt);
-			// Each call is given the side's own start strength, while the effects come from that
-			// same side's list. The result is a fraction of that strength.
-			AttackerDirectDamageDealt = CalculateDirectDamage(Round.AttackerStartFleetStrength, Round.AttackerEffectList, _AttackerDirectDamageDealtEffectList);
-			DefenderDirectDamageDealt = CalculateDirectDamage(Round.DefenderStartFleetStrength, Round.DefenderEffectList, _DefenderDirectDamageDealtEffectList);
+			// Each call is given the opposing side's start strength, while the effects come from
+			// the dealing side's list. The result is a fraction of the opposing strength.
+			AttackerDirectDamageDealt = CalculateDirectDamage(Round.DefenderStartFleetStrength, Round.AttackerEffectList, _AttackerDirectDamageDealtEffectList);
+			DefenderDirectDamageDealt = CalculateDirectDamage(Round.AttackerStartFleetStrength, Round.DefenderEffectList, _DefenderDirectDamageDealtEffectList);
 
-			// Direct damage adds onto the opposing side's dealt total, so end strengths and
+			// Direct damage adds onto the dealing side's dealt total, so end strengths and
 			// ApplyDamage include it. This must run after both CalculateDamage calls, because they
 			// reset sumDmg to zero.
-			_AttackerDamageDealt += DefenderDirectDamageDealt;
-			_DefenderDamageDealt += AttackerDirectDamageDealt;
+			_AttackerDamageDealt += AttackerDirectDamageDealt;
+			_DefenderDamageDealt += DefenderDirectDamageDealt;
 
 			// The end strengths are computed here for reporting. The fleets themselves only change
 			// through Round.ApplyDamage below.
@@ -229,9 +229,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution.Round
 					sumDmg += damage;
 				}
 
-				// The rounding-up check is given this side's own fleet strength, not the
-				// opponent's.
-				sumDmg = GetRoundedUpDamageToAvoidTinyRemainingFleet(fleetStrength, sumDmg);
+				// The rounding-up check is given the opponent's fleet strength, since that fleet
+				// takes the damage.
+				sumDmg = GetRoundedUpDamageToAvoidTinyRemainingFleet(oppFleetStrength, sumDmg);
 			}
 		}
 

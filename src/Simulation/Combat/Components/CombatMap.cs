@@ -312,9 +312,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Components
             {
                 if (OwnRecList[i].StarSystem == starSystem)
                 {
-                     // With a house given, only attackers that house is a direct or indirect
-                     // master of are kept.
-                     if (exceptFromVassalsOf == null || CoreDom.Traversal.IsDirectOrIndirectMaster(exceptFromVassalsOf, OwnRecList[i].OpponentFleet.FleetLeadingHouse)) 
+                     // With a house given, attackers that house is a direct or indirect
+                     // master of are left out.
+                     if (exceptFromVassalsOf == null || !CoreDom.Traversal.IsDirectOrIndirectMaster(exceptFromVassalsOf, OwnRecList[i].OpponentFleet.FleetLeadingHouse)) 
                     {
                         float opponentPWC = CombatResolution.CombatPrediction.EstimateProbWinCombat(OwnRecList[i].OpponentFleet.ProjectedStrength, OwnRecList[i].Fleet.ProjectedStrength);
 

@@ -56,9 +56,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Components
             base.IntegrityCheck(report);
 
             if (!this.IsDirty) {
-                // A clean cache must hold one nearby record per owned nearby system, which means
-                // every such record needs both fleets to be non-null.
-                if (NearbyRecList.Count != Faction.Get<FactionProximity>().NearbySystemList.Count(s => s.Faction != null)) {
+                // A clean cache holds at most one nearby record per owned nearby system; records
+                // with a missing fleet, and all records of a master or leaderless faction, are left out.
+                if (NearbyRecList.Count > Faction.Get<FactionProximity>().NearbySystemList.Count(s => s.Faction != null)) {
                     report.AddFailure("Combat Map for " + Faction + " has become invalid because the NearbyRecList count mismatches the number of nearby systems of the faction");
                 }
             }

@@ -55,8 +55,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Creator
 				return;
 
 			House defenderHouse = DefendingHouseLink.Get();
-			// Stops only when the defender is missing; the second condition is then always true.
-			if(defenderHouse == null && defenderHouse != attackerHouse)
+			// Stops when the defender is missing or is the same house as the attacker.
+			if(defenderHouse == null || defenderHouse == attackerHouse)
 				return;
 			
 			StarSystem starSystem = CombatLocationLink.Get();

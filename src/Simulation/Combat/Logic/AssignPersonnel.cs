@@ -85,6 +85,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Logic {
 						update.AddDescription("HouseFleetLeader");
 					}
 					Decision decision = new Decision(houseHead);
+					List<Character> choicePersonnelList = new List<Character>(personnelList);
 					for(int index = 0; index < personnelList.Count; ++index) {
 						Character candidate = personnelList[index];
 						List<Tactic> candidateKnownTactics = new List<Tactic>();
@@ -94,10 +95,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Logic {
 							titleKey = candidateKnownTactics.Count == 0 ? "Combat.Assign.Commander.Leader.Choice.Title" : "Combat.Assign.Commander.Leader.Tactics.Choice.Title";
 						else
 							titleKey = "Combat.Assign.Commander.Choice.Title";
-						// The lambda captures the pooled personnelList, which is disposed when the
-						// using block ends. AssignCharacter removes the chosen candidate from that
-						// list when the choice runs.
-						decision.AddChoice(new DecisionChoice(Game, "Combat.Assign.Commander.Choice", () => AssignCharacter(starSystem, houseData, candidate, isFleetCommander, fleetLeadingHouse.GetCurrentHead(), opponentFleetMaster, personnelList, isSurprise), new DecisionChoice.Config {
+						// The lambda captures a plain copy of personnelList, since the pooled list is
+						// disposed when the using block ends. AssignCharacter removes the chosen
+						// candidate from that copy when the choice runs.
+						decision.AddChoice(new DecisionChoice(Game, "Combat.Assign.Commander.Choice", () => AssignCharacter(starSystem, houseData, candidate, isFleetCommander, fleetLeadingHouse.GetCurrentHead(), opponentFleetMaster, choicePersonnelList, isSurprise), new DecisionChoice.Config {
 							TitleKey = titleKey,
 							ParameterDictionary = new Dictionary<string, object> {
 								{

@@ -23,7 +23,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Negotiation
         private House SupportingHouse;
 
         private static readonly float[] HomeSystemPWCMapFrom = PrototypicalUtility.HomeSystemPWCMapFrom;
-        private static readonly float[] HomeSystemPWCMapTo = PrototypicalUtility.HomeSystemPWCMapFrom;
+        private static readonly float[] HomeSystemPWCMapTo = PrototypicalUtility.HomeSystemPWCMapTo;
 
         public SupportInCombatUtilityFactor(Game game) : base(game, "Support in Combat"){
             CombatDom = Game.Domains.Get<CombatDom>();

@@ -32,7 +32,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Negotiation
                     // small number.
                     TotalFatigueTicks += Game.Galaxy.CurrentTime.Tick - pooledList[index].House.Get<HouseCombat>().LastCallToArmsTick;
                 }
-                TotalFatigueTicks /= pooledList.Count;
+                if (pooledList.Count > 0) {
+                    TotalFatigueTicks /= pooledList.Count;
+                }
             }
             // The comfort input falls as the average gap grows. For example, an average of 2 ticks
             // gives 0, and 12 ticks gives -0.3.

@@ -171,10 +171,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core.Components
                         Main.SteamWrapper.SetStat(SteamStatBoolKey.Funnel_Victory75Percent, true);
 
                     // Awards are handed out right before the decision is shown, so the event text
-                    // lists them. Every tick that reaches this point adds another copy of each
-                    // award until a choice sets IsNoLongerWinnable.
+                    // lists them. IsNoLongerWinnable is set here so this happens only once.
                     if (systemCount >= VictoryThreshold)
                     {
+                        Game.IsNoLongerWinnable = true;
                         Main.SteamWrapper.SetStat(SteamStatBoolKey.Funnel_Victory, true);
                         PrepForUpdate();
                         VictoryUpdateDecision();
@@ -425,7 +425,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core.Components
             eventUpdate.SetParameter("NumYear",
                 (int) TimeDom.TicksToYears(Game.Galaxy.CurrentTime.Tick - StartTime.Tick));
             eventUpdate.SetParameter("NumLegal", ReignList.Count);
-            eventUpdate.SetParameter("Reigns", ReignList);
+            eventUpdate.SetParameter("Reigns", new List<Reign>(ReignList));
 
             var decision = new Decision(Game.PlayerCharacter, DecisionWeightsList, null);
             decision.AddChoice(new DecisionChoice(Game, "Defeat.EndGameChoice", EndGame, null));

@@ -185,14 +185,14 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core
 				// Remove member from the house the character is transfering from (if any)
 				if (oldHouse != null) ((IHouseDataAccess)oldHouse).RemoveMember(character);
 				// Add member to new house
-				((IHouseDataAccess)house).AddMember(character);
+				if (house != null) ((IHouseDataAccess)house).AddMember(character);
 				// Update house membership
 				character.SetHouse(house);
 
 				Log.Info(character + " is now a member of " + (house == null ? "NULL" : house.ToString()) + " (previously " + (oldHouse == null ? "NULL" : oldHouse.ToString()) + ")");
 
 				// Starmap Notification of Change
-				Visibility.CharacterHouseChanged(character, house);
+				if (house != null) Visibility.CharacterHouseChanged(character, house);
 
 				// Event Notification of Change
 				CharacterHouseChangedEventArgs args = new CharacterHouseChangedEventArgs(character, oldHouse, house);
@@ -541,12 +541,12 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core
 				// The located-character list of the target is updated after Location is set,
 				// mirroring the removal from the former system.
 				character.SetLocation(targetLocation);
-				((IStarSystemDataAccess)targetLocation).AddLocatedCharacter(character);
+				if (targetLocation != null) { ((IStarSystemDataAccess)targetLocation).AddLocatedCharacter(character); }
 
 				Log.Info(character + " is now located at " + (targetLocation == null ? "NULL" : targetLocation.ToString()) + " (previously " + (formerLocation == null ? "NULL" : formerLocation.ToString()) + ")");
 
 				// Starmap Notification of Change
-				Visibility.CharacterLocationChanged(character, targetLocation);
+				if (targetLocation != null) { Visibility.CharacterLocationChanged(character, targetLocation); }
 
 				// Event Notification of Change
 				CharacterLocationChangedEventArgs args = new CharacterLocationChangedEventArgs(character, formerLocation, targetLocation);

@@ -107,9 +107,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core
 					AddSystem(targetFaction, starSystem);
 					}
 
-				// Checks the unmasked SystemList, so a faction losing its last system here leaves
-				// its league only if that list was already empty.
-				if (sourceFaction != null && !sourceFaction.SystemList.Any())
+				// Checks the masked system list, so a faction losing its last system here leaves
+				// its league.
+				if (sourceFaction != null && sourceFaction.Get<FactionCore>() != null && !sourceFaction.Get<FactionCore>().MaskedSytemList.Any())
 			{
 					ChangeLeagueOfFaction(sourceFaction, null);
 					}

@@ -695,8 +695,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core {
 		internal House GetArchonHouseAtTime(Data.Entities.League league, WorldTime atTime) {
 
 			Faction faction = league.GetMasterFactionAtTime(atTime);
-			// The master faction is passed on even when null.
-			return GetLeadingHouseAtTime(faction, atTime);
+			// With no master faction at that time there is no archon house.
+			return faction != null ? GetLeadingHouseAtTime(faction, atTime) : null;
 		}
 
 		internal StarSystem GetHomeSystemAtTime(Character character, WorldTime atTime) {

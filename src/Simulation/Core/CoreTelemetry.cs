@@ -62,6 +62,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core
 			var avgRulingHousePopulation = Game.Galaxy.HouseList
 													 .Where(h => h.IsRuling() && !h.IsLeading())
 													 .Select(h => h.LivingMemberList.Count())
+													 .DefaultIfEmpty()
 													 .Average();
 			// Uses AllHouseList rather than HouseList and requires a living member, so houses with
 			// no one alive are left out of both the count and the average.

@@ -103,7 +103,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core.Creator
                     // A fresh head is generated unless a usable legal head was given; a character
                     // who cannot be current head is dropped here, as the Legal Head help text
                     // says.
-                    var generateNew = generateCharacter == null || generateCharacter.IsLegal() || !PoliticsDom.Head.CanBeCurrentHead(generateCharacter);
+                    var generateNew = generateCharacter == null || !PoliticsDom.Head.CanBeCurrentHead(generateCharacter);
                     if (generateNew)
                     {
                         args.GenerateMembersAndHead = GenerateHeadIfNoneSpecifiedNode.IsChecked;

@@ -55,9 +55,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core.Events
             if (eventArgs.NewRulingHouse != null)
             {
                 eventArgs.NewRulingHouse.Get<ActingHeadChangedEvent>().Subscribe(this);
-                // Uses LegalHead as the candidate, unlike ActingLeaderChangedEvent which uses
-                // GetActingHead; TriggerEvent drops it unless it matches GetActingRuler.
-                newActingRuler = eventArgs.NewRulingHouse.LegalHead;
+                // Uses the star system's acting ruler as the candidate, which TriggerEvent
+                // compares with GetActingRuler.
+                newActingRuler = StarSystem.GetActingRuler();
             }
 
             TriggerEvent(newActingRuler);

@@ -140,8 +140,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core.Events
          var prevDomain = targetEvent == null ? (Entity) targetHouse : targetEvent.PrevDomain;
          var newDomain = targetHouse.GetDomain();
 
-         // Nothing publishes unless the type changed; a domain-only change leaves the stored
-         // domain stale, which the integrity check reports.
+         // Nothing publishes unless the type changed; a domain-only change only updates the stored
+         // domain.
          if (prevHouseType != newHouseType)
          {
             if (Log.IsDebugEnabled) Log.Debug("The house type of " + targetHouse + " is now " + newHouseType +
@@ -152,14 +152,21 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core.Events
             // must not keep the instance.
             using (var eventInstance = HouseTypeChangedEventArgs.Get(targetHouse, prevHouseType, newHouseType, prevDomain, newDomain))
             {
-               targetEvent.Publish(eventInstance);
+               if (targetEvent != null) targetEvent.Publish(eventInstance);
                Publish(eventInstance);
                CoreDom.EdgeChanges.HouseTypeChangedEvent.Publish(eventInstance);
             }
 
             // Stored after publishing, so during dispatch the per-house event still holds the old
             // type and domain.
-            targetEvent.PrevHouseType = newHouseType;
+            if (targetEvent != null)
+            {
+               targetEvent.PrevHouseType = newHouseType;
+               targetEvent.PrevDomain = newDomain;
+            }
+         }
+         else if (targetEvent != null)
+         {
             targetEvent.PrevDomain = newDomain;
          }
       }

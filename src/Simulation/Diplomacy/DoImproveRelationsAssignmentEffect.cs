@@ -24,7 +24,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Diplomacy
 
 		protected override string GetDescriptionScriptValidated()
 		{
-			return AssigneeLink.HasValue.ToString() + " is assigned to: Improve Relations with " + this.TargetLink.GetDescriptionScript();
+			return AssigneeLink.GetDescriptionScript() + " is assigned to: Improve Relations with " + this.TargetLink.GetDescriptionScript();
 		}
 	}
 }

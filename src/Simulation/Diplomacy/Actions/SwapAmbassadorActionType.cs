@@ -52,8 +52,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Diplomacy.Actions {
       };
     }
     public override void Do() {
-      // The action cost is refunded and Do is passed applyCost true, which makes every pick free;
-      // so with keeping allowed the action itself ends up costing nothing.
+      // The action cost is refunded and Do is passed applyCost true with keeping allowed, so the
+      // cost is charged only when a new ambassador is picked.
       SwapAmbassadorEvent.StandardCost.Refund(this.Actor);
       this.Game.Domains.Get<DiplomacyDom>().SwapAmbassador.Do(this.Actor, this.TargetCharacter, true, true);
     }

@@ -16,9 +16,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Diplomacy.Creator {
       : base(null, null) {
       this.HelpInfo = "The given ambassador will be swapped (by their house's current head) with \r\nanother character";
       this.AddFixedChild(this.AmbassadorLink = new Link<Character>("Ambassador", false));
-      // Ignored when Can Keep Current is ticked; the cost rule in the swap event charges only when
-      // keeping is allowed and cost is not applied.
-      this.AddFixedChild(this.ApplyCost = new StoryBoolNode("Apply Cost", "If true, the ambassador's head will be charged if the swap the ambassador" + Environment.NewLine + "(Only applicable if 'Can Keep Current' is unticked)", false));
+      // Ignored when Can Keep Current is unticked; the cost rule in the swap event charges only when
+      // keeping is allowed and cost is applied.
+      this.AddFixedChild(this.ApplyCost = new StoryBoolNode("Apply Cost", "If true, the ambassador's head will be charged if the swap the ambassador" + Environment.NewLine + "(Only applicable if 'Can Keep Current' is ticked)", false));
       this.AddFixedChild(this.CanKeepCurrent = new StoryBoolNode("Can Keep Current", "If true, the ambassador's head will also be allowed to keep them in place", false));
     }
     protected override void OnRefsUpdated() {

@@ -123,7 +123,7 @@ internal class SwapAmbassadorEvent
       Character potentialAmbassador = character;
       decision.AddChoice(new DecisionChoice(this.Game, "Diplomacy.SwapAmbassador.PickChoice", () => this.SwapAmbassador(actor, currentAmbassador, house, potentialAmbassador), new DecisionChoice.Config()
       {
-        Cost = applyCost || !canKeepCurrent ? Cost.Free : SwapAmbassadorEvent.StandardCost,
+        Cost = applyCost && canKeepCurrent ? SwapAmbassadorEvent.StandardCost : Cost.Free,
         ParameterDictionary = new Dictionary<string, object>() { { "PotentialAmbassador", (object) potentialAmbassador } },
         RelatedCharacter = potentialAmbassador,
         SuggestedInfoList = new List<SuggestedInfo>()

@@ -37,10 +37,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.DiplomacySys.Creator
         }
         public override string GetDescriptionScript()
         {
-            // This resolves the character and asks the domain about eligibility while building
-            // text, so the description depends on live game state and needs the domain to be
-            // resolved.
-            if (CharacterLink.HasValue && TargetHouseLink.HasValue && DiplomacyDom.CanBeAmbassador(CharacterLink.Get()))
+            // This builds text from the links alone, so the description does not depend on live
+            // game state and does not need the domain to be resolved.
+            if (CharacterLink.HasValue && TargetHouseLink.HasValue)
             {
                 return CharacterLink.GetDescriptionScript() + " is sent as an ambassador to " + TargetHouseLink.GetDescriptionScript();
             }

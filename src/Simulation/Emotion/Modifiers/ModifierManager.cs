@@ -18,11 +18,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Emotion.Modifiers
 	{
 		static readonly ILog Log = LogManager.GetLogger(typeof(ModifierManager));
 		/// <summary>
-		/// The cache is static, so every ModifierManager shares it. A string parsed by one instance
-		/// is not parsed again by another, even if that instance has added different modifiers
-		/// since.
+		/// The cache belongs to this ModifierManager, so a string parsed by another instance is
+		/// parsed again here against this instance's modifiers.
 		/// </summary>
-		static Dictionary<string, XList<ModifierImpact>> MappedModifierImpactStrings = new Dictionary<string, XList<ModifierImpact>>();
+		Dictionary<string, XList<ModifierImpact>> MappedModifierImpactStrings = new Dictionary<string, XList<ModifierImpact>>();
 
 		List<IModifier> ModifierList = new List<IModifier>();
 		Game Game;

@@ -16,12 +16,11 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Flags.Creator {
 	where T : Entity {
 
         /// <summary>
-        /// A visible flag needs a public name; a hidden flag may carry no flag effects, so any
-        /// dynamic child makes it invalid.
+        /// A visible flag needs a public name; a hidden flag needs no public name and may carry
+        /// flag effects.
         /// </summary>
         public override bool IsValid { get { return base.IsValid && ( ( ShowAsState.IsChecked &&
-            !string.IsNullOrEmpty( PublicName.GetValue() ) ) || ( ! ShowAsState.IsChecked &&
-            NumDynamicChildren == 0 ) ); } }
+            !string.IsNullOrEmpty( PublicName.GetValue() ) ) || ! ShowAsState.IsChecked ); } }
 
         public AddFlagStoryNodeEffect( ) : base( null, null ) {
 

@@ -60,10 +60,14 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Gatherings.Logic
         /// </summary>
         public IList<Character> AppendGuests(House house, IList<Character> guestList)
         {
-            // The quota is compared only for equality, and a quota of 0 is never reached, so
-            // houses with no quota can still receive guests.
+            // The quota is compared only for equality, so a quota of 0 returns before any
+            // guest is added.
             int numAdded = 0;
             int numAdditionalGuests = GetNumAdditionalGuest(house);
+            if (numAdditionalGuests == 0)
+            {
+                return guestList;
+            }
 
             // A seated chief is taken without the arrest and location checks the fallback advisor
             // has to pass.

@@ -471,7 +471,11 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Gatherings.Logic
 				// field is that small.
 				while (true)
 				{
-					if (contestList.Count == 1)
+					if (contestList.Count == 0)
+					{
+						return;
+					}
+					else if (contestList.Count == 1)
 					{
 						gathering.ContestResults(
 							true,

@@ -398,8 +398,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Inheritance.Components
 		private void UpdateHighestRankingRulingHouse()
 		{
 			House highestRankingRulingHouse = null;
-			// Starting at Noble means a Noble-or-lower house can only be chosen through the
-			// equal-type branch, and that branch reads from highestRankingRulingHouse.
+			// Starting at Noble means only Noble-or-higher houses can be chosen; the first such
+			// house is taken directly, and later equal-typed ones go through the equal-type branch.
 			HouseType dershipHouseType = HouseType.Noble;
 
 			for (int i = 0; i < _RulingHouseWhereHeirList.Count; i++)
@@ -408,7 +408,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Inheritance.Components
 
 				// Ties on house type go to the house whose domain has more systems. On an exact
 				// tie, the earlier house in the list is kept.
-				if (ht > dershipHouseType)
+				if (ht > dershipHouseType || (ht == dershipHouseType && highestRankingRulingHouse == null))
 				{
 					dershipHouseType = ht;
 					highestRankingRulingHouse = _RulingHouseWhereHeirList[i];

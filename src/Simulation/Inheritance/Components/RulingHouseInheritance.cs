@@ -54,8 +54,14 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Inheritance.Components
 		{
 			if (Heir != null)
 			{
-				Heir.Get<CharacterInheritance>().RemoveHouse(House);
+				Heir.Get<CharacterInheritance>().RemoveHouseWhereHeir(House);
+				Heir = null;
 			}
+			for (int i = 0; i < _NaturalLineOfSuccession.Count; i++)
+			{
+				_NaturalLineOfSuccession[i].Get<CharacterInheritance>().RemoveHouse(House);
+			}
+			_NaturalLineOfSuccession.Clear();
 		}
 
 		#region "Diagnostics"

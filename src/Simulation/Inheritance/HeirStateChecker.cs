@@ -36,12 +36,11 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Inheritance
 		{
 			CharacterInheritance inheritance = character.Get<CharacterInheritance>();
 
-			// This property is dereferenced before the null check below, so the check does not
-			// shield that call.
-			House highestRankingHouse = inheritance.HighestRankingRulingHouseWhereHeir;
-			HouseType highestHouseType = highestRankingHouse.GetHouseType();
+			// The house type is read only once a house where the character is heir has been found.
+			House highestRankingHouse = inheritance != null ? inheritance.HighestRankingRulingHouseWhereHeir : null;
 			if (highestRankingHouse != null)
 			{
+				HouseType highestHouseType = highestRankingHouse.GetHouseType();
 				// True when the character is heir to at least one other house, which selects the
 				// "Multiple" tooltip listing them.
 				if (inheritance.RulingHouseWhereHeirList.Where((h) => h != highestRankingHouse).Any())

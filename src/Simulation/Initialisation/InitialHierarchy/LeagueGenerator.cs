@@ -20,7 +20,7 @@ internal class LeagueGenerator
 {
     /// <summary>
     /// For example, 20 enabled factions give round(13.0) = 13 sovereigns. The loop returns once
-    /// fewer than 13 houses are left.
+    /// 13 houses are left.
     /// </summary>
     private const float TargetRatioSovereign = 0.65f;
     private const float TerritorySizePenaltyMultiplier = 0.015f;
@@ -124,7 +124,7 @@ internal class LeagueGenerator
             MakeMaster(winnerHouse, loserHouse);
             houseList.Remove(loserHouse);
 
-            if (houseList.Count < targetSovereignNum)
+            if (houseList.Count <= targetSovereignNum)
                 return;
             
             // Only the points touching the enlarged winner are rebuilt. Points between other

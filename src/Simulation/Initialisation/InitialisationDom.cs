@@ -135,7 +135,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Initialisation
                 int highIndex = (int)System.Math.Floor(viableFactions.Count * 3f / 5f);
 
                 // The inclusive bound keeps the middle index even when the band is a single entry.
-                for (int i = lowIndex; i <= highIndex; i++)
+                for (int i = lowIndex; i <= highIndex && i < viableFactions.Count; i++)
                 {
                     preferredFactions.Add(viableFactions[i]);
                 }
@@ -144,10 +144,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Initialisation
 
                 // Draws candidates without replacement until one passes every picker or the band
                 // runs out.
-                do
+                while (pickedFaction == null && preferredFactions.Count > 0)
                 {
-                    // Assumes at least one preferred faction; an empty band makes Random.Next(0)
-                    // return zero and indexing fail.
+                    // Only entered while at least one preferred faction remains.
                     pickedFaction = preferredFactions[Game.Random.Next(preferredFactions.Count)];
                     preferredFactions.Remove(pickedFaction);
 
@@ -159,7 +158,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Initialisation
                             break;
                         }
                     }
-                } while (pickedFaction == null && preferredFactions.Count > 0);
+                }
 
                 if (pickedFaction == null)
                 {

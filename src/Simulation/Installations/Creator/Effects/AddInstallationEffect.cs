@@ -66,8 +66,11 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations.Creator.Effects
                 {
                     StarSystemListLink.Get(starSystems);
 
-                    // starSystems[0] assumes at least one linked system; an empty link would fail
-                    // at that index.
+                    // starSystems[0] needs at least one linked system; an empty link gives no
+                    // description.
+                    if (starSystems.Count == 0)
+                        return null;
+
                     return Parameters.Format("Prediction.Effect.AddInstallation",
                         "Installation", blueprint.InstallationName,
                         "StarSystemList", StarSystemListLink.GetDescriptionScript(),

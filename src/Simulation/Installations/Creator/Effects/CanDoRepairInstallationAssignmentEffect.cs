@@ -33,9 +33,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations.Creator.Effects
 
         protected override Assignment GetValidAssignment(House house, StarSystem targetSystem)
         {
-            // The domain test uses the player house, not the house passed in, so only systems in
-            // the player's domain ever yield an assignment.
-            if (targetSystem != null && (CoreDom.Traversal.IsMemberOfDomainOf(Game.PlayerHouse, targetSystem)))
+            // The domain test uses the house passed in, so only systems in
+            // that house's domain ever yield an assignment.
+            if (targetSystem != null && (CoreDom.Traversal.IsMemberOfDomainOf(house, targetSystem)))
             {
                 StarInstallations starInstallations = targetSystem.Get<StarInstallations>();
                 if (starInstallations != null)

@@ -33,9 +33,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations.Creator.Effects
 
         protected override Assignment GetValidAssignment(House house, StarSystem targetSystem)
         {
-            // Domain membership is checked for the player house rather than the house argument, so
-            // targets outside the player's domain yield no assignment.
-            if (targetSystem != null && (CoreDom.Traversal.IsMemberOfDomainOf(Game.PlayerHouse, targetSystem)))
+            // Domain membership is checked for the house argument, so targets outside that house's
+            // domain yield no assignment.
+            if (targetSystem != null && (CoreDom.Traversal.IsMemberOfDomainOf(house, targetSystem)))
             {
                 StarInstallations starInstallations = targetSystem.Get<StarInstallations>();
                 if (starInstallations != null)

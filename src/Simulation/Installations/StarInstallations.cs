@@ -213,7 +213,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
 			{
 				for (int j = 0; j < _InstallationList.Count; j++)
 				{
-					if (!_InstallationList[j].IsRanged && _InstallationList[j].State == InstallationState.InDisrepair)
+					if (_InstallationList[j].Rarity != 0 && !_InstallationList[j].IsRanged && _InstallationList[j].State == InstallationState.InDisrepair)
 					{
 						RemoveInstallation(_InstallationList[j]);
 						// RemoveInstallation shrinks the list, so the index steps back to revisit
@@ -237,7 +237,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
 			{
 				for (int k = 0; k < _InstallationList.Count; k++)
 				{
-					if (_InstallationList[k].IsRanged && _InstallationList[k].State == InstallationState.InDisrepair)
+					if (_InstallationList[k].Rarity != 0 && _InstallationList[k].IsRanged && _InstallationList[k].State == InstallationState.InDisrepair)
 					{
 						RemoveInstallation(_InstallationList[k]);
 						k--;

@@ -60,6 +60,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Kinship
 				contrastColor = new RGBColor(KinshipStateChecker.NormalKinColor, 0.5f);
 			else if (this.KinshipDom.AreDistantKin(character, owner))
 				contrastColor = new RGBColor(KinshipStateChecker.DistantKinColor, 0.5f);
+			else
+				ownerColored = true; // i.e. it's come up blank
 			// When the leader gives no colour but the owner does, the owner's kin colour fills the
 			// main colour too.
 			if (leaderColored && !ownerColored)

@@ -105,11 +105,13 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Kinship
 			var telemetryLazyText = LazyText.Get(
 				"List of all Verbalizable Kin Types: ",
 				Environment.NewLine);
-			// Starts at distance 2, and the indexer throws if no pair occurred at some distance up
-			// to NormalKinAtDistanceLE.
+			// Starts at distance 2, and skips any distance up to NormalKinAtDistanceLE at which
+			// no pair occurred.
 			for (int i = 2; i <= KinshipDom.NormalKinAtDistanceLE; i++)
 			{
-				var termSet = telemetryMap[i];
+				HashSet<string> termSet;
+				if (!telemetryMap.TryGetValue(i, out termSet))
+					continue;
 				telemetryLazyText.Append(Environment.NewLine, "Distance = ", null).Append(i);
 
 				foreach (var term in termSet.OrderBy(t => t))

@@ -39,9 +39,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Kinship.Negotiation
         /// </summary>
         public override float GetValue(Character character)
         {
-            // The masked sum honours SubKinList but the prototypical sum always covers every known
-            // character, so with a sub-list the two totals are taken over different sets.
-            return GetUtilityMasked(character) - GetPrototypicalUtility(character);
+            // Both the masked and the unmasked sums honour SubKinList, so the two totals are
+            // taken over the same set.
+            return GetUtilityMasked(character) - GetUtilityUnmasked(character);
         }
 
         #endregion

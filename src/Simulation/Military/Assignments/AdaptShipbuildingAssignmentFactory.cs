@@ -151,6 +151,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Military.Assignments
 				// Opens a player decision and returns the chosen assignment, which is null if no
 				// choice was made.
 				AdaptShipbuildingAssignment bestAssignment = Factory.ChooseVesselType(TargetSystem);
+				if (bestAssignment == null)
+					return;
 				var subAction = new AssignmentPlayerAction(Game, bestAssignment);
 				subAction.Cost.Pay(subAction.Actor);
 				subAction.Do();

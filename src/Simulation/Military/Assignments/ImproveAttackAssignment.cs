@@ -129,7 +129,7 @@ internal class ImproveAttackAssignment : AssignmentOnSystem
 						{
 							// A heuristic of -1 maps to 1 and 1 maps to 0, so a lower heuristic
 							// gives a higher utility.
-							utility = ExtraMath.LinearMap(politicsMap.GetHeuristic(faction), -1f, 1f, 1f, 0f);
+							utility = ExtraMath.LinearMap(politicsMap.GetHeuristic(Assignment.TargetSystem.Faction), -1f, 1f, 1f, 0f);
 							CombatMap.CombatPrediction attack = combatMap.GetAttack(Assignment.TargetSystem);
 							// Scales by the predicted change in win chance when own strength grows
 							// by half, which matches the 50 percent maximum bonus.

@@ -135,6 +135,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Military.Creator
       /// </summary>
       public void Initialize(Game game)
       {
+        this.Game = game;
         this.Config = Parameters.GetConfig(this.ConfigName) as EffectConfig;
       }
     }

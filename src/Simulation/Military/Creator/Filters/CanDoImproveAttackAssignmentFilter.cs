@@ -33,13 +33,13 @@ class CanDoImproveAttackAssignmentFilter : CanDoAssignmentFilter<ImproveAttackAs
   }
 
   /// <summary>
-  /// The domain test here uses the player's house, not the assigned house: any populated system
-  /// outside the player's domain qualifies.
+  /// The domain test here uses the assigned house: any populated system outside that house's
+  /// domain qualifies.
   /// </summary>
   protected override Assignment GetValidAssignment(House house, StarSystem targetSystem)
   {
-    // Game.PlayerHouse is read directly, so this filter needs a game with a player house.
-    if (targetSystem != null && targetSystem.IsPopulated() && !CoreDom.Traversal.IsMemberOfDomainOf(Game.PlayerHouse, targetSystem))
+    // The assigned house is used for the domain test.
+    if (targetSystem != null && targetSystem.IsPopulated() && !CoreDom.Traversal.IsMemberOfDomainOf(house, targetSystem))
     {
       return ImproveAttackAssignment.Get(Game, Factory, house, targetSystem);
     }

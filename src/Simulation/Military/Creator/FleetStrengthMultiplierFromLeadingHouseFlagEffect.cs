@@ -86,6 +86,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Military.Creator
 
       public void Initialize(Game game)
       {
+        this.Game = game;
         // Leaves Config null if the name does not resolve to this config type.
         this.Config = Parameters.GetConfig(this.ConfigName) as EffectConfig;
       }

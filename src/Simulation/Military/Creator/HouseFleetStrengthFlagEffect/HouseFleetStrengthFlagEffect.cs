@@ -125,6 +125,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Military.Creator.HouseFleetSt
 
       public void Initialize(Game game)
       {
+        this.Game = game;
         // A name that does not resolve to this config type leaves Config null.
         this.Config = Parameters.GetConfig(this.ConfigName) as EffectConfig;
       }

@@ -70,6 +70,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Military.Creator.HouseFleetSt
 			}
 			public void				Initialize(Game game)
 			{
+				this.Game = game;
 				this.Config = Parameters.GetConfig(this.ConfigName) as EffectConfig;
 			}
 			#endregion

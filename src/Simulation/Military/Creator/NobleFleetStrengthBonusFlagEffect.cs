@@ -112,6 +112,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Military.Creator
       public void Initialize(Game game)
       {
         // A failed lookup, or a config of a different type, leaves Config null.
+        this.Game = game;
         this.Config = Parameters.GetConfig(this.ConfigName) as EffectConfig;
       }
     }

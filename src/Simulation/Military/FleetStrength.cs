@@ -139,14 +139,14 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Military
 		}
 
 		/// <summary>
-		/// Requires all three classes to reach 0.5, so a value like (10, 0, 0) counts as false even
-		/// though it rounds to a nonzero total.
+		/// True when any class reaches 0.5, so a value like (10, 0, 0) counts as true because
+		/// it rounds to a nonzero total.
 		/// </summary>
 		public bool IsNonZeroRounded
 		{
 			get
 			{
-				return B >= 0.5f && I >= 0.5f && F >= 0.5f;
+				return B >= 0.5f || I >= 0.5f || F >= 0.5f;
 			}
 		}
 

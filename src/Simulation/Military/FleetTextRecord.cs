@@ -248,7 +248,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Military
 			{
 				if (visDom.IsVisible(allyHouseList[i].Head))
 				{
-					text.Append(Environment.NewLine).AppendNeutral("+").AppendNeutral(allyHouseList[i].Strength).Append(" ", allyHouseList[i].Head);
+					text.Append(Environment.NewLine).AppendNeutral("+").AppendNeutral(allyHouseList[i].SumStrength).Append(" ", allyHouseList[i].Head);
 				}
 				else
 				{

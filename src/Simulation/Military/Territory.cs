@@ -391,10 +391,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Military
                 var resultList = PooledList<House>.Get(physInRange.Count);
                 for(int i=0; i<physInRange.Count; i++)
                 {
-                    // When includeInvalid is false, HouseValidator must be non-null. Unlike
-                    // IsValid, this line does not check for null. A system may appear with its
-                    // ruling house even if the same house rules several systems.
-                    if (includeInvalid || HouseValidator.IsValid(physInRange[i].RulingHouse, null))
+                    // A null HouseValidator accepts every house here, as in IsValid. A system may
+                    // appear with its ruling house even if the same house rules several systems.
+                    if (includeInvalid || HouseValidator == null || HouseValidator.IsValid(physInRange[i].RulingHouse, null))
                         resultList.Add(physInRange[i].RulingHouse);
                 }
                 // The exclusion set is released here, before return, because the result list no

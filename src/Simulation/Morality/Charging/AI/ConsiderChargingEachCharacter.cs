@@ -59,7 +59,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality.Charging.AI
                 // Only rulers hold house charges; the sum of charges their house is responsible
                 // for against this target is capped at the personal crime strength, e.g. crimes
                 // 1.5 and charges 3 give 1.5.
-                float ChargeStrength = actor.House.Get<Charging.Components.HouseCharging>().ChargeResponsibleForList.Where(c => c.Criminal == target).Sum(c => c.Strength);
+                var houseCharging = actor.House.Get<Charging.Components.HouseCharging>();
+                float ChargeStrength = houseCharging == null ? 0f : houseCharging.ChargeResponsibleForList.Where(c => c.Criminal == target).Sum(c => c.Strength);
                 context["ChargeStrength"] = Math.Min(strength, ChargeStrength);
             }
             else

@@ -335,8 +335,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality.Charging {
             ResponsibleHouse.Get<HouseCharging>().RemoveJusticeCharge(this);
         }
         /// <summary>
-        /// Despite the name, the character lists still move the charge into their archive; only the
-        /// house list drops it outright.
+        /// Drops the charge from the character and house lists without archiving it.
         /// </summary>
         public void RemoveInternalWithoutArchiving() {
             Victim.Get<CharacterCharging>().RemoveJusticeCharge(this);

@@ -188,7 +188,6 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality.Charging.Components 
         }
         public void RemoveJusticeCharge(JusticeCharge charge) {
             if (Remove(charge)) {
-                ArchivedJusticeChargeList.Add(charge);
                 using (CharacterChargeRemovedEventArgs eventArgs = CharacterChargeRemovedEventArgs.Get(Character, charge, false)) {
                     ChargingDom.ChargeRemoved.Publish(eventArgs);
                 }

@@ -62,13 +62,17 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality.Creator
         }
 
         /// <summary>
-        /// Consumes acts that were generated beforehand. If GenerateMoralActs was not called first,
-        /// the list is empty and nothing is added.
+        /// Outcomes are predicted only when the asked actor is this effect's actor, as in
+        /// DoMoralActEffect. Nothing is added if either the actor or the target is unset.
         /// </summary>
         public void GetOutcomes(Character actor, List<MoralActOutcome> outcomeList)
         {
-            outcomeList.AddRange(MoralityDom.GetOutcomes(MoralActList));
-            MoralActList.Clear();
+            if (Actor.Get() == actor)
+            {
+                GenerateMoralActs();
+                outcomeList.AddRange(MoralityDom.GetOutcomes(MoralActList));
+                MoralActList.Clear();
+            }
         }
 
         /// <summary>

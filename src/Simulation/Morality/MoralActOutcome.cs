@@ -203,7 +203,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality
                     // If both characters are dead, both checks run on the same debt.
                     if (!ResultingDebt.Actor.IsAlive())
                     {
-                        Character inheritor = Game.Domains.Get<InheritanceDom>().IdentifyHeir(ResultingDebt.Actor);
+                        Character inheritor = Game.Domains.Get<InheritanceDom>().IdentifyHeir(ResultingDebt.Actor, (new List<Character> { ResultingDebt.TargetCharacter }));
                         if (inheritor != null)
                             ResultingDebt.Transfer(ResultingDebt.Actor, inheritor, 1);
                         else

@@ -169,7 +169,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality.Negotiation
                             value += MoralityDom.OwedFavourUtilityFactor.GetUtilityFrom(character, targetCharacter, strength);
                     }
                 }
-                else if (actor == targetCharacter)
+                else if (character == targetCharacter)
                 {
                     if (strength < 0)
                     {

@@ -105,11 +105,15 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality {
 					if(this.TargetCharacter != destinationCharacter) {
 						this.Actor = destinationCharacter;
 						wasTransferred = true;
+					} else {
+						destinationCharacter.Get<CharacterSocialDebt>().RemoveDebt(this);
 					}
 				} else {
 					if(this.Actor != destinationCharacter) {
 						this.TargetCharacter = destinationCharacter;
 						wasTransferred = true;
+					} else {
+						destinationCharacter.Get<CharacterSocialDebt>().RemoveDebt(this);
 					}
 				}
 			}

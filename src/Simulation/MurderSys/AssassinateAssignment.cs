@@ -171,7 +171,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.MurderSys
 					{
 						Faction faction = inheritance.HighestRankingRulingHouseWhereHeir.GetFaction();
 						
-						utility = Assignment.House.GetFaction().Get<FactionPoliticsMap>().GetHeuristic( Assignment.TargetCharacter.GetFaction() )
+						utility = Assignment.House.GetFaction().Get<FactionPoliticsMap>().GetHeuristic( faction )
 							.LinearMapClamp( -1f, 0f, 0.5f, 0f );
 						utility *= relationshipsDom.GetAdjApprovalTowards( currentHead, Assignment.TargetCharacter )
 							.LinearMapClamp( -1f, 1f, 1f, 0f );

@@ -508,11 +508,12 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Negotiation
             else
             {
                 // A non-current actor treats living members of their house as competitors, apart
-                // from the current head. The actor is not removed here, so the list may include
+                // from the current head. The actor is removed as well, so the list never includes
                 // the actor.
                 MemoryHelper.AddFromList(this.Responders, this.Actor.House.LivingMemberList);
 
                 this.Responders.Remove(this.Actor.House.GetCurrentHead());
+                this.Responders.Remove(this.Actor);
             }
         }
 

@@ -123,9 +123,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Negotiation.Utility {
             // e.g. x=20, match=20 gives 20*log2(2)=20.
             if (x > 0)
                 return (float)(matchValue * System.Math.Log((x / matchValue) + 1.0f) / System.Math.Log(2.0f));
-            // For a negative matchValue, such as SecretMatch, a negative x takes this branch and 1
-            // - x/matchValue stays above 1 for any negative x.
-            return (float)(matchValue * -1 * LossMultiplier * System.Math.Log((1.0f - (x / matchValue))) / System.Math.Log(2.0f));
+            // For a negative matchValue, such as SecretMatch, its magnitude is used, so a negative x
+            // takes this branch and 1 - x/|matchValue| stays above 1 for any negative x.
+            return (float)(System.Math.Abs(matchValue) * -1 * LossMultiplier * System.Math.Log((1.0f - (x / System.Math.Abs(matchValue)))) / System.Math.Log(2.0f));
         }
 
         readonly Game Game;
@@ -200,8 +200,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Negotiation.Utility {
             value += PoliticsDom.MasterRelationshipUtilityFactor.GetPrototypicalUtility(character);
 
             if (character.IsCurrent()) {
-                // This call's result is never added to value.
-                InheritanceDom.NumberOfHeirsUtilityFactor.GetPrototypicalUtility(character);
+                // The number of heirs adds its share to value.
+                value += InheritanceDom.NumberOfHeirsUtilityFactor.GetPrototypicalUtility(character);
                 if (character.IsRuler()) {
                     House ruler_H = character.House;
                     value += RolesDom.HouseScoresUtilityFactor.GetPrototypicalUtility(character);

@@ -14,7 +14,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.OpinionSys
       : base("Opinion.HistoricalAltruism.StartingTrait", 5)
     {
       // The altruism and cruelty starting traits exclude each other.
-      AddIncompatibleType(typeof(HistoricalCrueltyStartingTraitFlag));
+      AddIncompatibleType(typeof(HistoricalCrueltyStartingTrait));
     }
 
     /// <summary>

@@ -120,12 +120,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.OpinionSys
 			Game = null;
 			EmotionDom = null;
 			Update = null;
-			// The list is cleared and not nulled, so a reused instance keeps an empty, non-null
-			// list. Parsing does not rerun for it.
-			if (_ModifierImpactList != null)
-			{
-				_ModifierImpactList.Clear();
-			}
+			// The list is the ModifierManager's cached one, so it is dropped, not cleared; a
+			// reused instance parses its modifiers again on first access.
+			_ModifierImpactList = null;
 		}
 
 		public void Initialize(Game game)

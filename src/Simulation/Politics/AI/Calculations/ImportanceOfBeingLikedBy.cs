@@ -30,7 +30,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.AI.Calculations
                                        new ConstantValue(0.5f),
                                        new IfThenElse("Leader of a Faction",
                                                       c => c.GetCharacter(TargetCharacterMKey).IsLeader(),
-                                                      new LinearMapClamp(new PoliticalStanceCalc(Game, "Actor", TargetCharacterMKey), 0, 1, 0, 1))));
+                                                      new LinearMapClamp(new PoliticalStanceCalc(game, "Actor", TargetCharacterMKey), 0, 1, 0, 1))));
       // Added on top of the first term whenever the target is an important member of the actor's
       // house.
       this.AddChildNode(new IfThenElse("Important in my house",

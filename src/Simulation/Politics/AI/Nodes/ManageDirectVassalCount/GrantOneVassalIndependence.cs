@@ -109,7 +109,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.AI.Nodes.ManageDirec
         Utility = new Square(new Multiply(
           new ThreePointMapClamp(new AdjSumMutualApprovals(Game, "Actor", "TargetHouse"), -2, 0, 2, 2, 1, 0),
           new LinearMapClamp(new AdjKinshipFactor(Game, "Actor", "TargetHouse", false), 0, 0.85f, 1, 0.15f),
-          new IfThenElse(c => c.GetHouse("TargetHouse").IsLeading(),
+          new IfThenElse(c => !c.GetHouse("TargetHouse").IsLeading(),
               new Multiply("Ruling House",
                            new ThreePointMapClamp(new Simulation.EconomySys.AI.Calculations.InfrastructureLevelCalc(game, "TargetHouse"), 1, 5, 10, 1.5f, 1, 0.5f),
                            new ThreePointMapClamp(new StepDistanceCalc("TargetHouse", "Actor"), 1, 4, 8, 0, 1, 2)),

@@ -37,7 +37,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Actions
 		{
 			// Also offered when the house asked about is the player house's master, so the action
 			// can be reached from the overlord's house.
-			if ((Game.PlayerCharacter.House == house && Game.PlayerCharacter.GetFaction().IsVassalFaction()) || CoreDom.Traversal.GetMaster(Game.PlayerHouse) == house)
+			if ((Game.PlayerCharacter.House == house || CoreDom.Traversal.GetMaster(Game.PlayerHouse) == house) && Game.PlayerCharacter.GetFaction().IsVassalFaction())
 			{
 				yield return new LeaderRebellionAction(Game, Game.PlayerCharacter);
 			}

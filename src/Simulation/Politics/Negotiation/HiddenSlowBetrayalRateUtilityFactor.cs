@@ -40,7 +40,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Negotiation
 				}
 
 				var characterComponent = character.Get<CharacterPolitics>();
-				if (characterComponent != null && characterComponent.LastChangedAllegianceTick >= Game.Galaxy.CurrentTime.Tick + 1)
+				if (characterComponent != null && characterComponent.LastChangedAllegianceTick >= Game.Galaxy.CurrentTime.Tick)
 					return -1000;
 			}
 			return 0;

@@ -144,9 +144,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Negotiation.Negotiab
 				// When the target is acting for a house, the house's legal head is treated as the
 				// wronged party.
 				Character doer = TargetCharacter.IsActing ( ) ? TargetCharacter.House.LegalHead : TargetCharacter ;
-				// The choice between the leader and ruler crimes is made on the actor's role, not
-				// the target's as in DoThreat.
-				if ( Actor.IsLeader ( ) )
+				// The choice between the leader and ruler crimes is made on the target's role, as
+				// in DoThreat.
+				if ( TargetCharacter.IsLeader ( ) )
 				{
 					ThreatActs = PoliticsDom.DeposeLeader.DeposedLeaderCrime.GetMoralActs ( Actor , doer , null , false , true ) ;
 				}

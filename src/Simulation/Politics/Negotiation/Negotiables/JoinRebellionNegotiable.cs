@@ -140,7 +140,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Negotiation.Negotiab
             Faction targetFaction = TargetCharacter.GetFaction();
             Faction masterFaction = targetFaction.League.MasterFaction;
             Character currentLeaderInMasterFaction = masterFaction.GetCurrentLeader();
-            Character legitRulerOfFaction = masterFaction.GetLegalLeader();
+            Character legitRulerOfFaction = currentFaction.GetLegalArchon();
 
             // While weighing acceptance the actor counts as a sure rebel, and is removed at once
             // so the shared list holds only what the caller gave.

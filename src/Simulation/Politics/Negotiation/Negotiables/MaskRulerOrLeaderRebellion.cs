@@ -125,8 +125,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Negotiation.Negotiab
                     if (sureLoyalists != null && sureLoyalists.Contains(leader))
                         continue;
 
-                    // socialDebts is never cleared inside the loop, so each leader's total also
-                    // includes debts added for earlier leaders.
+                    // socialDebts is cleared for each leader, so each total only counts that
+                    // leader's own debts.
+                    socialDebts.Clear();
                     MoralityDom.AppendCrimesThatCanBePunished(leader, master, socialDebts);
 
                     int socialDebtTotalStrength = 0;
@@ -181,6 +182,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Negotiation.Negotiab
                     if (sureLoyalists != null && sureLoyalists.Contains(ruler))
                         continue;
 
+                    socialDebts.Clear();
                     MoralityDom.AppendCrimesThatCanBePunished(ruler, master, socialDebts);
 
                     int socialDebtTotalStrength = 0;

@@ -39,13 +39,13 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Negotiation
         }
 
         /// <summary>
-        /// Delta is stored on the shared instance. A later AddTo replaces it for every earlier list
-        /// entry.
+        /// Each AddTo adds a copy that keeps its own delta, so a later AddTo does not change earlier
+        /// list entries.
         /// </summary>
         public void AddTo(IList<IUtilityFactor> factorList, float delta)
         {
             Delta = delta;
-            factorList.Add(this);
+            factorList.Add((PoliticalComfortUtilityFactor)MemberwiseClone());
         }
 
         public float GetValue(Character character, float delta)

@@ -66,13 +66,17 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Negotiation
             // Excess over the limit as a fraction. For example, 15 vassals against a limit of 10
             // give 15/10 - 1 = 0.5. The result is clamped to 0 through 1, and a limit of 0 makes
             // the division infinite, which clamps to 1.
-            return Math.Min(1, Math.Max(0, GetNumVassalsMasked(faction) / (float)GetVassalLimitMasked(faction) - 1));
+            int numVassals = GetNumVassalsMasked(faction);
+            if (numVassals <= 0) return 0;
+            return Math.Min(1, Math.Max(0, numVassals / (float)GetVassalLimitMasked(faction) - 1));
         }
 
         public float GetIncomePenaltyUnmasked(Character leader)
         {
             Faction faction = leader.GetFaction();
-            return Math.Min(1, Math.Max(0, GetNumVassalsUnmasked(faction) / (float)GetVassalLimitUnmasked(faction) - 1));
+            int numVassals = GetNumVassalsUnmasked(faction);
+            if (numVassals <= 0) return 0;
+            return Math.Min(1, Math.Max(0, numVassals / (float)GetVassalLimitUnmasked(faction) - 1));
         }
 
         #endregion

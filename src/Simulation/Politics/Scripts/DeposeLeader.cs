@@ -245,10 +245,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
                     moralActOutcomeList.Clear();
                 }
             }
-            // The create-replacement choice is added only when the decision holds exactly one
-            // choice. With back-off allowed, that means the refuse choice alone and no candidate.
-            // Without back-off, it means exactly one candidate was found.
-            if (decision.NumChoices == 1)
+            // The create-replacement choice is added only when no candidate was found. With
+            // back-off allowed, that means the refuse choice alone. Without back-off, it means the
+            // decision holds no choice yet.
+            if (decision.NumChoices == (canBackOff ? 1 : 0))
             {
                 decision.AddChoice(new DecisionChoice(Game, "Politics.Depose.CreateReplacementChoice", () =>
                 {

@@ -334,10 +334,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
                     }));
                 }
 
-                // The create-replacement choice is added only when exactly one choice exists. With
-                // canBackOff true that means no candidate was found; with canBackOff false it
-                // means exactly one candidate was added.
-                if (decision.NumChoices == 1)
+                // The create-replacement choice is added only when no candidate was found, that is
+                // when the back-off choice is the only one, or no choice exists when backing off
+                // is disallowed.
+                if (decision.NumChoices == (canBackOff ? 1 : 0))
                 {
                     // depose and create new ruler
                     decision.AddChoice(new DecisionChoice(Game, "Politics.Depose.CreateReplacementChoice", () =>

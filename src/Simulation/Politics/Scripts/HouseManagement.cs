@@ -196,8 +196,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
 					{
 						oldNumSystems = headFaction.SystemList.Count();
 						PoliticsDom.Faction.Merge(transferFaction, headFaction, false);
-						// The count is read from headFaction in both branches.
-						newNumSystems = headFaction.SystemList.Count();
+						// The count is read from transferFaction, which survives this merge.
+						newNumSystems = transferFaction.SystemList.Count();
 						headHouse.CopyNameAndFlagFrom(transferHouse);
 						CoreDom.EdgeChanges.SetCapitalSystem(headSystem);
 					}

@@ -65,7 +65,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
 
             // Combat runs while the header is open, so support requests and surprise-lost updates
             // nest under it.
-            var combatResult = DoRaidCombat(raidingCurrentRuler, victimCurrentRuler);
+            var combatResult = DoRaidCombat(raidingCurrentRuler, victimCurrentRuler, targetSystem);
 
             if (combatResult.WasAttackerWinner)
             {
@@ -136,7 +136,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
             Game.Events.CloseUpdate(update);
         }
 
-        CombatResult DoRaidCombat(Character raidingCurrentRuler, Character victimCurrentRuler)
+        CombatResult DoRaidCombat(Character raidingCurrentRuler, Character victimCurrentRuler, StarSystem targetSystem)
         {
             var context = new CombatContext(Game);
 
@@ -168,9 +168,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
             // Keeps a raid from transferring the system even when the attacker wins.
             context.DoesVictorTakeSystem = false;
 
-            // The lambda captures both rulers, so it uses their house and location at the time
-            // combat calls it.
-            context.SurpriseLost = () => SurpriseLost(raidingCurrentRuler.House, victimCurrentRuler.Location);
+            // The lambda captures the raiding ruler, so it uses their house at the time combat
+            // calls it, and the raided system passed to Do.
+            context.SurpriseLost = () => SurpriseLost(raidingCurrentRuler.House, targetSystem);
 
             return CombatDom.DoCombat(context);
         }

@@ -193,7 +193,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
 					decision.AddChoice (new DecisionChoice (Game, "Politics.RulerRebellion.JoinChoice", delegate {
 						houseJoins = true;
 					}, new DecisionChoice.Config {
-						MoralActOutcomes = Morality.GetOutcomes (PoliticsDom.ChangeAllegiance.ChangedAllegianceCrime.GetMoralActs (head, oldLeader, PredictRebelFaction(otherRulerList[0].HomeSystem, championedClaim), rebelHouse.HeadList))
+						MoralActOutcomes = Morality.GetOutcomes (PoliticsDom.ChangeAllegiance.ChangedAllegianceCrime.GetMoralActs (head, oldLeader, PredictRebelFaction(rebelHouse.HomeSystem, championedClaim), rebelHouse.HeadList))
 					}));
 					//do not join
 					decision.AddChoice (new DecisionChoice (Game, "Politics.RulerRebellion.RefuseChoice", delegate {

@@ -40,7 +40,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.SystemRebellion
             }
 
             SetTitle(TitleText);
-            UIRect listRect = new UIRect(0, 0, DrawArea.Width + 26,
+            UIRect listRect = new UIRect(0, 1 + HeaderListSpacing + RiskLabelHeight, DrawArea.Width + 26,
                                          DrawArea.Height - 1 - HeaderListSpacing - RiskLabelHeight);
             UISize cellSize = new UISize(DrawArea.Width + 6, FactorItem.CellHeight);
             AddImage(new UIRect(0, listRect.Top, listRect.Width - 20, 1))
@@ -49,7 +49,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.SystemRebellion
             AddList(FactorListControl, listRect, ListCellSpacing);
 
             // we wanna show the risk over the list
-            var riskLabelRect = new UIRect(0, listRect.Top + 1 + HeaderListSpacing, DrawArea.Width,
+            var riskLabelRect = new UIRect(0, listRect.Top - 1 - HeaderListSpacing - RiskLabelHeight, DrawArea.Width,
                                            RiskLabelHeight);
             RiskLabel = AddLabel(riskLabelRect, TextType.RevisedMedium, TextAdjustment.Center);
         }

@@ -109,7 +109,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Unrest
 
                         var opinionDom = Assignment.Game.Domains.Get<OpinionDom>();
                         // General opinion of -1 keeps the full utility and 0 or higher zeroes it.
-                        utility *= opinionDom.GetGeneralOpinion(targetSystemRuler).LinearMapClamp(-1, 0, 0, 1); // How the current system ruler feels about us
+                        utility *= opinionDom.GetGeneralOpinion(targetSystemRuler).LinearMapClamp(-1, 0, 1, 0); // How the current system ruler feels about us
                     }
                 }
                 else

@@ -7,6 +7,7 @@ using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Utility;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.OpinionSys
@@ -90,7 +91,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.OpinionSys
 			}
 			else
 			{
-				intensity = float.Parse(param);
+				intensity = float.Parse(param, CultureInfo.InvariantCulture);
 			}
 			return intensity * intensityMultiplier;
 		}

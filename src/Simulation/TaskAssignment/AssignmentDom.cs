@@ -115,7 +115,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
 						Game,
 						"people",
 						SuggestionGenerator.IconWarning,
-						LazyText.Get(new ParamedScript(Game,@"The following members of your house have not been given an assignment;" + Environment.NewLine + @"{listAsList(0)}" + Environment.NewLine + Environment.NewLine + @"Note that council members can also be given assignments", assigneeList)),
+						LazyText.Get(new ParamedScript(Game,@"The following members of your house have not been given an assignment;" + Environment.NewLine + @"{listAsList(0)}" + Environment.NewLine + Environment.NewLine + @"Note that council members can also be given assignments", new List<Character>(assigneeList))),
 						new SuggestedInfo<RevisedMembersPanel>(Game.PlayerHouse)
 						);
 				}

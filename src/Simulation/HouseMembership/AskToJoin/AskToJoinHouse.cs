@@ -73,7 +73,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.HouseMembership.AskToJoin
                     yield return new SimplePlayerSuggestion(Game,
                                             "icon_kinclose",
                                             SuggestionGenerator.IconInfo,
-                                            LazyText.Get(new ParamedScript(Game, "We could ask the following blood relatives to join our house;" + Environment.NewLine + "{listAsList(0)}", validKin)));
+                                            LazyText.Get(new ParamedScript(Game, "We could ask the following blood relatives to join our house;" + Environment.NewLine + "{listAsList(0)}", new List<Character>(validKin))));
             }
         }
 

@@ -370,7 +370,7 @@ namespace Telmetra.StarDynasties.Engine.SecuritySys
                     }
                 }
 
-                if (InactiveNonExpiredPeriodInTicks != -1)
+                if (InactiveNonExpiredPeriodInTicks != -1 && InactiveNonExpiredPeriodInTicks != 0)
                 {
                     if (needsNewLines) { text.Append(Environment.NewLine + Environment.NewLine); }
                     needsNewLines = true;

@@ -1,6 +1,7 @@
 using log4net;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -257,8 +258,8 @@ namespace Telmetra.StarDynasties.Engine
             int convertedReturnValue;
             try
             {
-                // int.Parse, double.Parse and float.Parse use the current culture, so decimal
-                // separators in the files depend on the machine locale.
+                // int.Parse uses the current culture; GetDouble and GetFloat parse with the
+                // invariant culture, so decimal points in the files do not depend on the locale.
                 convertedReturnValue = int.Parse(returnValue);
             }
             catch
@@ -327,7 +328,7 @@ namespace Telmetra.StarDynasties.Engine
             double convertedReturnValue;
             try
             {
-                convertedReturnValue = double.Parse(returnValue);
+                convertedReturnValue = double.Parse(returnValue, CultureInfo.InvariantCulture);
             }
             catch
             {
@@ -349,7 +350,7 @@ namespace Telmetra.StarDynasties.Engine
             float convertedReturnValue;
             try
             {
-                convertedReturnValue = float.Parse(returnValue);
+                convertedReturnValue = float.Parse(returnValue, CultureInfo.InvariantCulture);
             }
             catch
             {

@@ -72,7 +72,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Components
                 // RegenerateCache adds one nearby record per owned nearby system at most, so more
                 // records than owned systems means the cache is stale; fewer can also occur when a
                 // fleet could not be built.
-                if (this.NearbyRecList.Count !=
+                if (this.NearbyRecList.Count >
                     this.League.Get<LeagueProximity>()
                         .NearbySystemList.Count(s => s.Faction != null))
                 {

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution.TacticEffects
 {
@@ -31,7 +32,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution.Tacti
 			if (paramList.Count == 0)
 				value = 0f;
 			else
-				float.TryParse(paramList[0], out value);
+				float.TryParse(paramList[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value);
 			return new CommanderDeathTacticEffect(Game, tactic, effectType, value);
 		}
 	}

@@ -1,6 +1,7 @@
 using Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution.Round;
 using Telmetra.StarDynasties.Engine.Simulation.Military;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution.TacticEffects
 {
@@ -45,7 +46,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution.Tacti
 			if (paramList.Count < 1)
 				percentToFraction = 0f;
 			else
-				float.TryParse(paramList[0], out percentToFraction);
+				float.TryParse(paramList[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out percentToFraction);
 			// Defaults to Bomber when the type is missing; an unparsable name also leaves Bomber
 			// in place.
 			Vessel vesselType = Vessel.Bomber;

@@ -1,6 +1,7 @@
 using Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution.Round;
 using Telmetra.StarDynasties.Engine.Simulation.Military;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution.TacticEffects
 {
@@ -46,7 +47,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution.Tacti
 			if (paramList.Count == 0)
 				value = 0f;
 			else
-				float.TryParse(paramList[0], out value);
+				float.TryParse(paramList[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value);
 			return new DamageDealtModifierTacticEffect(Game, tactic, effectType, value);
 		}
 	}

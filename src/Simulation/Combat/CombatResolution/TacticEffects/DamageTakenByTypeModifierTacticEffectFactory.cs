@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Telmetra.StarDynasties.Engine.Simulation.Military;
 
@@ -27,7 +28,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution.Tacti
 			{
 				// A failed parse leaves v at 0, so a bad entry yields an effect that changes
 				// nothing.
-				Single.TryParse(paramList[0], out v);
+				Single.TryParse(paramList[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out v);
 			}
 
 			Vessel vType = Vessel.Bomber;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution.TacticEffects
 {
@@ -22,7 +23,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution.Tacti
 			}
 			else
 			{
-				Single.TryParse(paramList[0], out v);
+				Single.TryParse(paramList[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out v);
 			}
 			return new RecoveryRateTacticEffect(Game, tactic, effectType, v);
 		}

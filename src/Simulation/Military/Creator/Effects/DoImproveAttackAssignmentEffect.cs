@@ -32,13 +32,12 @@ class DoImproveAttackAssignmentEffect : DoAssignmentEffect<ImproveAttackAssignme
   }
 
   /// <summary>
-  /// As in the matching filter, the target must lie outside the player's domain, whichever house is
-  /// assigned.
+  /// As in the matching filter, the target must lie outside the assigned house's domain.
   /// </summary>
   protected override Assignment GetValidAssignment(House house, StarSystem targetSystem)
   {
-    // Game.PlayerHouse is read directly, so a game with a player house is required.
-    if (targetSystem != null && targetSystem.IsPopulated() && !CoreDom.Traversal.IsMemberOfDomainOf(Game.PlayerHouse, targetSystem))
+    // The assigned house is used for the domain test.
+    if (targetSystem != null && targetSystem.IsPopulated() && !CoreDom.Traversal.IsMemberOfDomainOf(house, targetSystem))
     {
       return ImproveAttackAssignment.Get(Game, Factory, house, targetSystem);
     }

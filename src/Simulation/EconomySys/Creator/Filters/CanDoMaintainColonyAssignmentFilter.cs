@@ -5,7 +5,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.EconomySys.Creator.Filters
 {
     #region Ordered by alphabetical order of the class name
     /// <summary>
-    /// Filter for Improve Infrastructure, limited to systems in the player house's domain.
+    /// Filter for Improve Infrastructure, limited to systems in the assigned house's domain.
     /// </summary>
     internal class CanDoMaintainColonyAssignmentFilter : CanDoAssignmentFilter<MaintainColonyAssignmentFactory, StarSystem>
     {
@@ -19,9 +19,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.EconomySys.Creator.Filters
 
         protected override Telmetra.StarDynasties.Engine.Simulation.TaskAssignment.Assignment GetValidAssignment(House house, StarSystem targetSystem)
         {
-            // Checks membership against Game.PlayerHouse, not the assigned house. Needs CoreDom to
-            // be set.
-            if (targetSystem != null && CoreDom.Traversal.IsMemberOfDomainOf(Game.PlayerHouse, targetSystem))
+            // Checks membership against the assigned house. Needs CoreDom to be set.
+            if (targetSystem != null && CoreDom.Traversal.IsMemberOfDomainOf(house, targetSystem))
             {
                 return MaintainColonyAssignment.Get(Game, Factory, house, targetSystem);
             }

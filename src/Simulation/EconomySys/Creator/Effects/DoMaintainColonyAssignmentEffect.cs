@@ -5,7 +5,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.EconomySys.Creator.Effects
 {
     #region Ordered by alphabetical order of the class name
     /// <summary>
-    /// Assigns Improve Infrastructure only at systems in the player house's domain.
+    /// Assigns Improve Infrastructure only at systems in the assigned house's domain.
     /// </summary>
     internal class DoMaintainColonyAssignmentEffect : DoAssignmentEffect<MaintainColonyAssignmentFactory, StarSystem>
     {
@@ -19,9 +19,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.EconomySys.Creator.Effects
 
         protected override Telmetra.StarDynasties.Engine.Simulation.TaskAssignment.Assignment GetValidAssignment(House house, StarSystem targetSystem)
         {
-            // Same test as CanDoMaintainColonyAssignmentFilter; the player house's domain is
-            // checked, not the assignee's.
-            if (targetSystem != null && CoreDom.Traversal.IsMemberOfDomainOf(Game.PlayerHouse, targetSystem))
+            // Same test as CanDoMaintainColonyAssignmentFilter; the assigned house's domain is
+            // checked.
+            if (targetSystem != null && CoreDom.Traversal.IsMemberOfDomainOf(house, targetSystem))
             {
                 return MaintainColonyAssignment.Get(Game, Factory, house, targetSystem);
             }

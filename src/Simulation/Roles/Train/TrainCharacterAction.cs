@@ -54,6 +54,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.Train
 			// The house member and skill are chosen here, which is why the description cannot
 			// state the exact effect up front.
 			var assignment = RolesDom.TrainAssignmentFactory.ChooseRolePlayer(TargetCharacter);
+			if (assignment == null)
+				return;
 			var assignmentActor = new AssignmentPlayerAction(Game, assignment);
 			assignmentActor.Cost.Pay(assignmentActor.Actor);
 			assignmentActor.Do();

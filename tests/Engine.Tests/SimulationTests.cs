@@ -3,6 +3,7 @@ using Telmetra.StarDynasties.Engine;
 using Telmetra.StarDynasties.Engine.ChildrenSys;
 using Telmetra.StarDynasties.Engine.Evaluator;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
+using Telmetra.StarDynasties.Engine.Simulation.Military;
 using Telmetra.StarDynasties.Engine.Simulation.Morality;
 using Xunit;
 
@@ -97,6 +98,13 @@ namespace Engine.Tests
             Assert.Equal(2, kinship.CalculateKinDistanceBetween(child, child.Father));
             Assert.Equal(3, kinship.CalculateKinDistanceBetween(married, married.SpouseList[0]));
             Assert.Equal(KinshipDom.GeneticDistanceUnrelated, kinship.GetGeneticDistanceBetween(married, married.SpouseList[0]));
+        }
+
+        [Fact]
+        public void AFleetOfOneShipClassIsNotCountedAsNoFleet()
+        {
+            Assert.True(new FleetStrength(10, 0, 0).IsNonZeroRounded);
+            Assert.False(new FleetStrength(0.4f, 0.4f, 0.4f).IsNonZeroRounded);
         }
     }
 }

@@ -7,6 +7,7 @@ using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.Utility;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 namespace Telmetra.StarDynasties.Engine.Simulation.OpinionSys
@@ -90,7 +91,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.OpinionSys
 			}
 			else
 			{
-				intensity = float.Parse(param);
+				intensity = float.Parse(param, CultureInfo.InvariantCulture);
 			}
 			return intensity * intensityMultiplier;
 		}
@@ -120,12 +121,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.OpinionSys
 			Game = null;
 			EmotionDom = null;
 			Update = null;
-			// The list is cleared and not nulled, so a reused instance keeps an empty, non-null
-			// list. Parsing does not rerun for it.
-			if (_ModifierImpactList != null)
-			{
-				_ModifierImpactList.Clear();
-			}
+			// The list is the ModifierManager's cached one, so it is dropped, not cleared; a
+			// reused instance parses its modifiers again on first access.
+			_ModifierImpactList = null;
 		}
 
 		public void Initialize(Game game)

@@ -259,7 +259,8 @@ namespace Telmetra.StarDynasties.Engine {
 				CloseDecisionUpdate( update, showBeyondActor, IsPlayerDecision );
 			}
 
-			if( IsPlayerDecision )
+			// A player decision with no update has nothing to be shown in, so the AI takes it below.
+			if( IsPlayerDecision && update != null )
 			{
 				if( Game.IsInStoryMode )
 				{	
@@ -267,16 +268,8 @@ namespace Telmetra.StarDynasties.Engine {
 					// copy.
 					decision = Game.AI.GetCopyFilteredToBestChoices( decision );
 				}
-				if( update != null )
-				{
-					update.ShownReason = UpdateShownReason.Decision;
-					ShowUpdateOrDecision( update, decision );
-				}
-				else
-				{
-					// With no update there is nothing to show the decision in, so the AI chooses.
-					decision.SetChoice( Game.AI.MakeDecision( decision ) );
-				}
+				update.ShownReason = UpdateShownReason.Decision;
+				ShowUpdateOrDecision( update, decision );
 			}
 			else
 			{	

@@ -95,7 +95,10 @@ namespace Telmetra.StarDynasties.Engine.AI
         {
             var node = calcStack.Last();
             Measure(actionStack, calcStack, context);
-            foreach (var child in node.GetChildren())
+            // Of a condition, only the branch that this context reaches is measured; the other
+            // may need keys that the context lacks.
+            var ifThenElse = node as IfThenElse;
+            foreach (var child in ifThenElse != null ? ifThenElse.GetChosenChild(context).Yield() : node.GetChildren())
             {
                 MeasureEachNode(actionStack, calcStack.Concat(child.Yield()), context);
             }

@@ -125,8 +125,10 @@ namespace Engine.Tests
         {
             var galaxy = Fixture.Game.GalaxyView;
             var characters = galaxy.VisibleCharacters.ToList();
-            var ruler = characters.First(c => c.IsRuler && !c.IsLeader);
-            var leader = characters.First(c => c.IsLeader && !c.IsPlayerCharacter);
+            // An unmarried ruler and a leader with no archon: branches for a spouse or an archon
+            // that they never reach are not measured.
+            var ruler = characters.First(c => c.IsRuler && !c.IsLeader && !c.IsMarried);
+            var leader = characters.First(c => c.IsLeader && !c.IsPlayerCharacter && c.League == null);
             foreach (var character in new[] { ruler, leader, galaxy.PlayerCharacter })
             {
                 var lines = character.GetAIPerformanceReport().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);

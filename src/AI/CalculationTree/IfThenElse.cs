@@ -17,7 +17,14 @@ namespace Telmetra.StarDynasties.Engine.AI.CalculationTree {
 		public IfThenElse(GetBooleanDelegateDef condition, ICalculationNode thenNode, ICalculationNode elseNode = null) : this(null, condition, thenNode, elseNode) { }
 
 		public override float GetValue(Dictionary<string, object> context) {
-			return Condition(context) ? ChildList[0].GetValue(context) : ChildList[1].GetValue(context);
+			return GetChosenChild(context).GetValue(context);
+		}
+
+		/// <summary>
+		/// The child whose value is returned in this context.
+		/// </summary>
+		internal ICalculationNode GetChosenChild(Dictionary<string, object> context) {
+			return Condition(context) ? ChildList[0] : ChildList[1];
 		}
 	}
 }

@@ -50,8 +50,9 @@ internal class ConsiderDivorcingSpouse : SelectorNode {
 				                                                                                                  	ChildrenDom childrenDom = Game.Domains.Get<ChildrenDom>();
 				                                                                                                  	// Applies only while the actor still has more than
 				                                                                                                  	// two fertile years and the spouse has five or
-				                                                                                                  	// fewer.
-				                                                                                                  	if (childrenDom.CalcPersonalFertilityYears(actor) > 2 &&
+				                                                                                                  	// fewer. With no spouse, as when the AI tree is
+				                                                                                                  	// inspected for an unmarried actor, it gives 0.
+				                                                                                                  	if (spouse != null && childrenDom.CalcPersonalFertilityYears(actor) > 2 &&
 				                                                                                                  	    childrenDom.CalcPersonalFertilityYears(spouse) <= 5) {
 				                                                                                                  		CharacterTraits actorTraits = actor.Get<CharacterTraits>();
 				                                                                                                  		float traitMult = actorTraits.Is<Tribal>() ? 1.5f : (actorTraits.Is<Individualistic>() ? .67f : 1f);

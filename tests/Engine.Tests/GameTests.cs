@@ -315,9 +315,9 @@ namespace Engine.Tests
         [Fact]
         public void ALeaderWhoseHouseGoesToAnotherHouseIsDefeatedAndPlaysOnAsTheLeaderChosen()
         {
-            // In this galaxy the heir of the fourth leader killed rules another system, and the
-            // player's house is merged into the heir's own.
-            var player = GameFixture.Create(11);
+            // In this galaxy the death of the fourth leader killed changes the home system of the
+            // player's house, which then no longer leads.
+            var player = GameFixture.Create(8);
             var game = player.Game;
             Func<string, DecisionView.ChoiceView> choice = name => player.Pending != Player.Prompt.Decision ? null
                 : player.Decision.GetChoices().FirstOrDefault(c => c.Choice.ActionName == name);

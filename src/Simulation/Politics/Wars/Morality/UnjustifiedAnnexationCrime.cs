@@ -73,7 +73,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Morality {
 			
 			// Check to see if the actor had a valid casus belli based on claiming the system
 			var acceptedWar = actorFaction.Get<FactionWars>().ExplicitWars
-				.FirstOrDefault( w => w.ChampionedClaim != null );
+				.FirstOrDefault( w => w.ChampionedClaim is IClaimOnFaction warClaim
+					&& warClaim.ClaimedFaction == losingFaction );
 			
 			// A claim on the losing faction justifies keeping the system only when the actor's own
 			// faction keeps it.

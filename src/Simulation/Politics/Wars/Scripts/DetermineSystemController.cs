@@ -124,11 +124,12 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Scripts
             update.AddRelatedCharacter(starSystem.GetCurrentArchon(), MinimumImportance.Medium, "Archon");
             update.AddRelatedCharacter(defeatedLeader, MinimumImportance.High);
 
+            Faction vassalFaction = starSystem.Faction;
             this.CoreDom.EdgeChanges.ChangeFactionOfStarSystem(starSystem, league.MasterFaction);
             
-            // After the transfer, starSystem.Faction is the master faction, so its leaders lose
-            // gain emotions that were only about this system.
-            foreach(Character appointee in starSystem.Faction.LeaderList)
+            // After the transfer, starSystem.Faction is the master faction, so the vassal faction
+            // read beforehand is used; its leaders lose gain emotions that were only about this system.
+            foreach(Character appointee in vassalFaction.LeaderList)
             {
                 this.EmotionDom.EndEmotion(appointee, (Politics.Emotions.SystemGainedEmotion e) => { return e.GainedSystems.Count() == 1 && e.GainedSystems.Contains(starSystem); });
             }

@@ -93,7 +93,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Scripts
             // Only master factions are offered the choice. Other factions always keep the system.
             if (starSystem.Faction.IsMasterFaction())
             {
-                Character decidingLeader = starSystem.GetCurrentLeader();
+                Character decidingLeader = starSystem.GetCurrentArchon();
                 // The query excludes the conqueror and other leagues. It is lazy and is enumerated
                 // twice, once by Any and once by the loop.
                 IEnumerable<Faction> possibleVassalFactions =

@@ -73,9 +73,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars
         public War ParentWar { get; private set; }
 
         /// <summary>
-        /// True when there is no parent war.
+        /// True when there is a parent war.
         /// </summary>
-        public bool IsSubsidiary => this.ParentWar == null;
+        public bool IsSubsidiary => this.ParentWar != null;
 
         public IList<StarSystem> AttackerGainedList => _AttackerGainedList.AsReadOnlyReuse();
         public IList<StarSystem> DefenderGainedList => _DefenderGainedList.AsReadOnlyReuse();

@@ -35,8 +35,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Punishment
 
             // Enabled
             Game.Domains.Get<ChargingDom>().AddPlayerActionFactory(new RequestJusticePlayerActionFactory(Game));
-            // OfferJustice is added here but DisableFeatures only removes RequestJustice, so
-            // disabling leaves the offer action in place.
+            // OfferJustice is added here and DisableFeatures removes it along with RequestJustice.
             Game.Domains.Get<ChargingDom>().AddPlayerActionFactory(new OfferJusticePlayerActionFactory(Game));
 
             // Members and ruling members consider charging as members, while noble, ruler and
@@ -76,6 +75,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Punishment
 
             // Disabled
             Game.Domains.Get<ChargingDom>().RemovePlayerActionFactory<RequestJusticePlayerActionFactory>();
+            Game.Domains.Get<ChargingDom>().RemovePlayerActionFactory<OfferJusticePlayerActionFactory>();
 
             Game.AI.MemberAI.Remove<ConsiderChargingSomeoneAsMember>();
             Game.AI.RulingMemberAI.Remove<ConsiderChargingSomeoneAsMember>();

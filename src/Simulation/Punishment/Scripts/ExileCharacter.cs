@@ -209,8 +209,12 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Punishment.Scripts
                         break;
                     }
                 }
-                // If no system supplies a house with room, houses is empty and Next(0) gives 0.
-                // Indexing the list then throws.
+                // If no system supplies a house with room, houses is empty and the exile stays in
+                // their current house.
+                if (houses.Count == 0)
+                {
+                    return;
+                }
                 house = houses[Game.Random.Next(houses.Count)];
             }
             EventUpdate update = Game.Events.OpenUpdate("Punishment.ExileFoundRefugeUpdate", StoryAbstraction.LeakyDependent, ContextWhileOpen.Normal, StoryAbstraction.TightDependent);

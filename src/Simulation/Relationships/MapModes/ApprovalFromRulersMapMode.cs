@@ -47,8 +47,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Relationships.MapModes
 			var focusCharacter = focus == null ? Game.PlayerCharacter : focus.GetCharacter();
 			if (focusCharacter == null || !focusCharacter.IsVisible())
 				focusCharacter = Game.PlayerCharacter;
-			// systemWithLeader is not null-checked here, unlike in GetColors.
+			// systemWithLeader is null-checked here, as in GetColors.
 			var systemWithLeader = PoliticsDom.GetNearestStarSystemIfEmpty(starSystem);
+			if (systemWithLeader == null)
+				return null;
 			if (systemWithLeader.GetCurrentRuler() == focusCharacter)
 			{
 				if (focusCharacter == Game.PlayerCharacter)

@@ -67,8 +67,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Relationships.MapModes
 			var focusCharacter = focus == null ? Game.PlayerCharacter : focus.GetCharacter();
 			if (focusCharacter == null || !focusCharacter.IsVisible())
 				focusCharacter = Game.PlayerCharacter;
-			// systemWithLeader is not null-checked before GetCurrentRuler.
+			// systemWithLeader is null-checked before GetCurrentRuler.
 			var systemWithLeader = PoliticsDom.GetNearestStarSystemIfEmpty(starSystem);
+			if (systemWithLeader == null)
+				return null;
 			var leader = systemWithLeader.GetCurrentRuler();
 			// The self case is answered before the visibility check, so it shows even for systems
 			// that are not visible.

@@ -243,7 +243,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.AI
                 class SwapCharacter : ActionIfPossibleNode {
 
                     public SwapCharacter(Game game) : base(game, c => new ChangeOrAppointCouncilMemberNPCAction(game, c.GetCharacter("Actor"), c.GetCharacter("Member"),
-                                                                                                         (HouseRole) c["MemberRole"])) {
+                                                                                                         (HouseRole) c["SwapRole"])) {
                         // The member's fit for the target seat maps ratio 0.5 to 2 and 1 to 0.
                         // When a holder would be displaced, the same mapping is applied to the
                         // holder's ratio in both seats, plus how recently they were changed. A

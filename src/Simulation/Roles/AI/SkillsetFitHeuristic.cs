@@ -54,12 +54,12 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.AI
 				}
 			}
 
-			// Roles are sorted ascending by house score, so the weakest role gets rank 0 and the
-			// strongest gets the highest rank.
+			// Roles are sorted descending by house score, so the strongest role gets rank 0 and the
+			// weakest gets the highest rank.
 			int bestRoleRank = Enum.GetValues(typeof(HouseRole))
 					.OfType<HouseRole>()
 					.Select(r => new { Role = r, Score = house.Get<HouseAreaScores>().GetRoleScore(r, exceptionList) })
-					.OrderBy(a => a.Score)
+					.OrderByDescending(a => a.Score)
 					.ToList()
 					.FindIndex(a => a.Role == bestRole);
 

@@ -116,7 +116,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles
 
         public override IFlagEffect Get(StarSystem starSystem)
         {
-            return HouseScoreBonusOnSystemFlagEffect.Get(Game, TextKey, starSystem);
+            return AllHouseScoresBonusOnSystemFlagEffect.Get(Game, TextKey, starSystem);
         }
 
         #endregion

@@ -43,6 +43,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.Components
             House.Get<CharacterHouseChangedPreEvent>().Subscribe(this);
             House.Get<LegalHeadChangedEvent>().Subscribe(this);
             House.Get<ActingHeadChangedEvent>().Subscribe(this);
+            House.Get<CouncilMemberChangedEvent>().Subscribe(this);
             // Only living members get death subscriptions; newcomers are added on house change.
             foreach (Character character in House.LivingMemberList)
             {

@@ -32,17 +32,16 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.Negotiation
 
         /// <summary>
         /// Returns the masked score minus the unmasked score. Only the SoleCharacter branch checks
-        /// IsEnabled. In the all-members branch the masked path does not exclude arrested members,
-        /// while the unmasked path does.
+        /// IsEnabled. In the all-members branch both paths exclude arrested members.
         /// </summary>
         public override float GetValue(Character character)
         {
             float num = 0f;
             House house = CoreDom.MaskedTraversal.GetHouse(character);
-            if (SoleCharacter != null && SoleCharacter.IsEnabled)
+            if (SoleCharacter != null)
             {
                 House house2 = CoreDom.MaskedTraversal.GetHouse(SoleCharacter);
-                if (house == house2 && (SpecificCharacterIgnoreArrest || !SoleCharacter.Get<CharacterArrest>().IsUnderArrestMasked.Value))
+                if (SoleCharacter.IsEnabled && house == house2 && (SpecificCharacterIgnoreArrest || !SoleCharacter.Get<CharacterArrest>().IsUnderArrestMasked.Value))
                 {
                     num = GetUtility(SoleCharacter);
                 }
@@ -53,9 +52,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.Negotiation
                 {
                     if (CoreDom.MaskedTraversal.GetHouse(SpecificCharacterList[i]) == house && (SpecificCharacterIgnoreArrest || !SpecificCharacterList[i].Get<CharacterArrest>().IsUnderArrestMasked.Value))
                     {
-                        // This uses assignment, not addition, so only the last matching character
-                        // in the list counts. The unmasked path below behaves the same way.
-                        num = GetUtility(SpecificCharacterList[i]);
+                        // This uses addition, so every matching character in the list counts.
+                        // The unmasked path below behaves the same way.
+                        num += GetUtility(SpecificCharacterList[i]);
                     }
                 }
             }
@@ -64,7 +63,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.Negotiation
                 IList<Character> livingMembers = CoreDom.MaskedTraversal.GetLivingMembers(house);
                 for (int j = 0; j < livingMembers.Count; j++)
                 {
-                    num += GetUtility(livingMembers[j]);
+                    if (!livingMembers[j].Get<CharacterArrest>().IsUnderArrestMasked.Value)
+                    {
+                        num += GetUtility(livingMembers[j]);
+                    }
                 }
             }
             return num - GetValueUnmasked(character);
@@ -198,7 +200,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.Negotiation
                 {
                     if (SpecificCharacterList[i].House == character.House && (SpecificCharacterIgnoreArrest || !SpecificCharacterList[i].Get<CharacterArrest>().IsUnderArrest))
                     {
-                        num = GetUtility(SpecificCharacterList[i]);
+                        num += GetUtility(SpecificCharacterList[i]);
                     }
                 }
             }

@@ -129,9 +129,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.SecuritySys.Assignments
 			if (SecurityDom.CoverUp.CanBeCoveredUp(Secret, null) != VisibleValidity.Valid)
 				return false;
 
-			// CalculateEffectiveness is compared with a value from 0 to 1, so each tick has that
-			// probability of success.
-			if (Game.Random.NextDouble() < CalculateEffectiveness(null))
+			// CalculateEffectiveness is a percent from 1 to 100, so it is scaled to a probability
+			// of success for each tick.
+			if (Game.Random.NextDouble() < CalculateEffectiveness(null) / 100)
 			{
 				EventUpdate update = Game.Events.OpenUpdate("Security.CoverUpUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
 				update.SetLocation(Assignee.Location);

@@ -96,7 +96,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.SecuritySys.Assignments
 				eventUpdate.AddRelatedCharacter(TargetCharacter, "TargetCharacter");
 				var decision = new Decision(Actor, null);
 				CharacterSecrets characterSecrets = Actor.Get<CharacterSecrets>();
-				for (int i = 0; i < characterSecrets.SecretList.Count; i++)
+				for (int i = 0; characterSecrets != null && i < characterSecrets.SecretList.Count; i++)
 				{
 					Secret secret = characterSecrets.SecretList[i];
 					// Only secrets that are Valid right now become choices.

@@ -69,11 +69,11 @@ namespace Telmetra.StarDynasties.Engine.Simulation.SecuritySys.Creator.Effects
                 for (int i = 0; i < possibleSecrets.Count; i++)
                 {
                     // Drops secrets that can never be discovered, that the discoverer already
-                    // knows, whose reference is not an exact match, or that lack any of the
-                    // additional perpetrators.
+                    // knows, whose reference is not an exact match for a requested reference, or
+                    // that lack any of the additional perpetrators.
                     if (possibleSecrets[i].EffectiveDiscoveryDifficulty == SecretDiscoveryDifficulty.Never
                      || possibleSecrets[i].AwareCharacterList.Contains(discoveringCharacter)
-                     || possibleSecrets[i].Reference != SecretReference.GetValue()
+                     || (!string.IsNullOrEmpty(SecretReference.GetValue()) && possibleSecrets[i].Reference != SecretReference.GetValue())
                      || !possibleSecrets[i].PerpetratorList.ContainsAll(AdditionalPerpetratorList))
                     {
                         if (IsTraceDebugEnabled && Log.IsDebugEnabled)

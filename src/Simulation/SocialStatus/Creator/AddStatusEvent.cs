@@ -73,8 +73,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.SocialStatus.Creator
         public void GetSocialStatusEvents(Character actor, List<SocialStatusEvent> eventList)
         {
             Character character = CharacterLink.Get();
-            // Unlike Do, there is no null or IsEnabled check before the character is used.
-            if (character.IsPlayerCharacter())
+            // Unlike Do, there is no IsEnabled check before the character is used.
+            if (character != null && character.IsPlayerCharacter())
             {
                 eventList.Add(SocialStatusEvent.Get(Game, TextKey, null, character, (int)Math.Round(Strength.GetValue())));
             }

@@ -232,11 +232,12 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment {
                 if (top.Action == Candidate.ActionType.Trigger) {
                     if (!topMent.GetCost().CanPay(leader)) break;
 
-                    // The assignee and mode are set on the assignment before the plan check, so
-                    // they are applied in plan mode as well.
-                    topMent.SetAssignee(top.Assignee);
-                    if (top.AssigneeLocation != AssigneeLocation.Undefined)
-                        topMent.SetAssigneeLocation(top.AssigneeLocation);
+                    // The assignee and mode are set on the assignment only when not planning.
+                    if (showPlan == null) {
+                        topMent.SetAssignee(top.Assignee);
+                        if (top.AssigneeLocation != AssigneeLocation.Undefined)
+                            topMent.SetAssigneeLocation(top.AssigneeLocation);
+                    }
 
                     if (showPlan != null)
                         showPlan.Append(Environment.NewLine + "Trigger ", topMent, " (", top.Assignee, ", ", top.AssigneeLocation, "), utility = " + top.Utility.ToString("n2"));

@@ -30,7 +30,13 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment.Creator.Effect
 		/// </summary>
 		public override void Do(EventUpdate update, Decision decision)
 		{
-			this.AssignmentLink.Get().ModifySunkDurationCost(-(int)this.Amount.GetValue());
+			Assignment assignment = this.AssignmentLink.Get();
+			if (assignment == null)
+			{
+				return;
+			}
+
+			assignment.ModifySunkDurationCost(-(int)this.Amount.GetValue());
 		}
 
 		public override string GetDescriptionScript()

@@ -23,7 +23,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment.CustomAssignme
         }
 
         public CustomAssignmentOnCharacterFactory(Game game, LimitedFixedAssignmentOnCharacter limitedFixedAssignment)
-            : base(game, limitedFixedAssignment.TextKey, limitedFixedAssignment.RelatedSkill, typeof(CustomAssignmentOnSystem), "CustomAssignment")
+            : base(game, limitedFixedAssignment.TextKey, limitedFixedAssignment.RelatedSkill, typeof(CustomAssignmentOnCharacter), "CustomAssignment")
         {
             LimitedFixedAssignment = limitedFixedAssignment;
             MinimumHouseType = HouseType.Leading;

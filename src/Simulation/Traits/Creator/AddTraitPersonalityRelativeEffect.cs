@@ -141,15 +141,19 @@ trait.";
 
             if (this.TraitList.Count > 0)
             {
-                // Next(Count - 1) picks an index from 0 to Count - 2. With three candidates, for
-                // example, only indexes 0 and 1 can come up. With one candidate, Next(0) returns
-                // 0.
-                var newTrait = this.TraitList[Game.Random.Next(this.TraitList.Count - 1)];
+                // Next(Count) picks an index from 0 to Count - 1, so every candidate can come up.
+                var newTrait = this.TraitList[Game.Random.Next(this.TraitList.Count)];
 
-                // When flipping, the trait is simply added. Otherwise, holding the same trait type
-                // removes it, and lacking it adds it.
+                // When flipping, the trait is added, a second time if the first add only cancels
+                // an opposite trait. Otherwise, holding the same trait type removes it, and lacking
+                // it adds it.
                 if (FlipOpposedPersonality.IsChecked)
                 {
+                    if (currentTraits.IsOpposedTo(newTrait))
+                    {
+                        currentTraits.Add(newTrait);
+                    }
+
                     currentTraits.Add(newTrait);
                 }
                 else if (currentTraits.Is(newTrait.GetType()))

@@ -60,9 +60,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Visibility.Rules
 
         void IEntityEventSubscriber<LegalHeadChangedEventArgs>.HandleEvent(Entity entity, LegalHeadChangedEventArgs eventArgs)
         {
-            if (eventArgs.NewLegalHead != null)
+            if (eventArgs.NewLegalHead != null && eventArgs.House.HomeSystem != null)
             {
-                // Relies on the house having a home system; a null HomeSystem would throw here.
+                // A house without a home system has no nearby systems, so it is skipped above.
                 var systems = eventArgs.House.HomeSystem.Get<StarProximity>().NearbySystemList;
                 for (int ct = 0; ct < systems.Count; ct++)
                 {
@@ -81,7 +81,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Visibility.Rules
 
         void IEntityEventSubscriber<ActingHeadChangedEventArgs>.HandleEvent(Entity entity, ActingHeadChangedEventArgs eventArgs)
         {
-            if (eventArgs.NewActingHead != null)
+            if (eventArgs.NewActingHead != null && eventArgs.House.HomeSystem != null)
             {
                 var systems = eventArgs.House.HomeSystem.Get<StarProximity>().NearbySystemList;
                 for (int ct = 0; ct < systems.Count; ct++)

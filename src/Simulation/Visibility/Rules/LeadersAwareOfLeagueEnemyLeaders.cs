@@ -64,7 +64,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Visibility.Rules
         {
             // Null leader or a faction outside any league means there is nothing to learn, so the
             // event is ignored.
-            if (eventArgs.NewLegalLeader != null && eventArgs.Faction.League != null)
+            if (eventArgs.NewLegalLeader != null && eventArgs.Faction.League != null
+                && eventArgs.Faction.League.MasterFaction != null)
             {
                 League league = eventArgs.Faction.League;
                 this.VisibilityDom.EnsureAwarenessOf(eventArgs.NewLegalLeader,
@@ -78,7 +79,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Visibility.Rules
         /// </summary>
         public void HandleEvent(Entity entity, ActingLeaderChangedEventArgs eventArgs)
         {
-            if (eventArgs.NewActingLeader != null && eventArgs.Faction.League != null)
+            if (eventArgs.NewActingLeader != null && eventArgs.Faction.League != null
+                && eventArgs.Faction.League.MasterFaction != null)
             {
                 League league = eventArgs.Faction.League;
                 this.VisibilityDom.EnsureAwarenessOf(eventArgs.NewActingLeader,

@@ -101,7 +101,7 @@ namespace Telmetra.StarDynasties.Engine
 					// snapshot is later, the start stays -1 and nothing matches.
 					startIndex = -1;
 					for (int i = SnapshotList.Count - 1; i >= 0; i--)
-						if (!searchBackwardsFrom.IsLaterThan(SnapshotList[i].Timestamp))
+						if (!SnapshotList[i].Timestamp.IsLaterThan(searchBackwardsFrom))
 						{
 							startIndex = i;
 							break;
@@ -126,7 +126,7 @@ namespace Telmetra.StarDynasties.Engine
 				{
 					startIndex = -1;
 					for (int i = SnapshotList.Count - 1; i >= 0; i--)
-						if (!searchBackwardsFrom.IsLaterThan(SnapshotList[i].Timestamp))
+						if (!SnapshotList[i].Timestamp.IsLaterThan(searchBackwardsFrom))
 						{
 							startIndex = i;
 							break;

@@ -586,7 +586,8 @@ namespace Telmetra.StarDynasties.Engine
             Sequence = () =>
             {
                 preSequence();
-                postSequence();
+                if (postSequence != null)
+                    postSequence();
             };
         }
 

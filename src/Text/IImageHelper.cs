@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Telmetra.StarDynasties.Engine.Memory;
 using Telmetra.StarDynasties.Engine.Utility;
 
@@ -18,11 +19,11 @@ namespace Telmetra.StarDynasties.Engine.Text
             // The default values skip their tags entirely, so a plain icon is just the color and
             // sprite pair.
             if (vOffset != 0f) {
-                output = $"<voffset={vOffset}em>";
+                output = $"<voffset={vOffset.ToString(CultureInfo.InvariantCulture)}em>";
             }
 
             if (size != 1f) {
-                output += $"<size={size*100f}%>";
+                output += $"<size={(size*100f).ToString(CultureInfo.InvariantCulture)}%>";
             }
 
             output += $"<color={color.ToString()}><sprite name=\"{id}\" tint=1></color>";

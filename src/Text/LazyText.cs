@@ -23,7 +23,7 @@ namespace Telmetra.StarDynasties.Engine.Text
             get {
                 // The cached empty instance is replaced whenever someone has appended to it or
                 // disposed it. That way callers always get one that is empty and live.
-                if (!_Empty.IsEmpty || _Empty.IsInPool) {
+                if (_Empty.IsInPool || !_Empty.IsEmpty) {
                     _Empty = Get();
                 }
 
@@ -459,9 +459,9 @@ namespace Telmetra.StarDynasties.Engine.Text
                     CurrentTextElement.UpperFirst();
                 }
             } else if (TextElementList.Count > 0) {
-                // Reads the first character directly, so this needs the first element's text to be
-                // non-empty.
-                if (!Char.IsUpper(TextElementList[0].Text[0])) {
+                // Reads the first character directly, so a first element with empty text is left
+                // as it is.
+                if (TextElementList[0].Text.Length > 0 && !Char.IsUpper(TextElementList[0].Text[0])) {
                     var oldItem = TextElementList[0] as PooledTextElement;
                     var newItem = PooledTextElement.Get(TextElementList[0].Text.UpperFirst(),
                         TextElementList[0].Image, TextElementList[0].ContextObject, TextElementList[0].SubText);
@@ -489,7 +489,7 @@ namespace Telmetra.StarDynasties.Engine.Text
                     CurrentTextElement.LowerFirst();
                 }
             } else if (TextElementList.Count > 0) {
-                if (!Char.IsLower(TextElementList[0].Text[0])) {
+                if (TextElementList[0].Text.Length > 0 && !Char.IsLower(TextElementList[0].Text[0])) {
                     var oldItem = TextElementList[0] as PooledTextElement;
                     var newItem = PooledTextElement.Get(TextElementList[0].Text.LowerFirst(),
                         TextElementList[0].Image, TextElementList[0].ContextObject, TextElementList[0].SubText);

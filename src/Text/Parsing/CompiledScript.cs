@@ -154,7 +154,8 @@ namespace Telmetra.StarDynasties.Engine.Text.Parsing {
         private Expression Build(string tokenString) {
             Expression expression = new Expression();
             tokenString = tokenString.Trim();
-            int argListStart = tokenString.IndexOf('(');
+            bool isQuotedLiteral = tokenString.Length >= 2 && tokenString[0] == '\"' && tokenString[tokenString.Length - 1] == '\"';
+            int argListStart = isQuotedLiteral ? -1 : tokenString.IndexOf('(');
             if (argListStart == -1) {
                 expression.FunctionDelegate = ParsingManager.GetDelegate(tokenString);
                 if (expression.FunctionDelegate == null) {

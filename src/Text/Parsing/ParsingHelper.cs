@@ -513,7 +513,7 @@ namespace Telmetra.StarDynasties.Engine.Text.Parsing {
             // A non-entity gets a tooltip showing its ToString text instead of an entity view.
             Entity entity = obj as Entity;
             if (entity == null) {
-                return tt(text, obj.ToString());
+                return obj == null ? NullParameterErrMsg : tt(text, obj.ToString());
             }
             return PooledTextElement.Get(text, Game.ViewManager.GetEntityView(entity));
         }

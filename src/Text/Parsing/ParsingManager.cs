@@ -65,10 +65,13 @@ namespace Telmetra.StarDynasties.Engine.Text.Parsing
 
 			CompiledScript parser;
 			// The compiled script is built once per distinct text and reused by later calls.
-			if (CompiledScriptMap.TryGetValue(script, out parser) == false)
+			lock (ThreadLock)
 			{
-				parser = new CompiledScript(this, script);
-				CompiledScriptMap[script] = parser;
+				if (CompiledScriptMap.TryGetValue(script, out parser) == false)
+				{
+					parser = new CompiledScript(this, script);
+					CompiledScriptMap[script] = parser;
+				}
 			}
 
 			AppendParsedSafe(parser, text, parameterDictionary, context);
@@ -148,18 +151,21 @@ namespace Telmetra.StarDynasties.Engine.Text.Parsing
 
 			// The flag is reset before clearing, so only the first lookup after a reload pays for
 			// rebuilding.
-			if (FlushKeyParserMapBeforeNextUse)
-			{
-				FlushKeyParserMapBeforeNextUse = false;
-				KeyCompiledScriptMap.Clear();
-			}
-
 			CompiledScript parser;
-			if (KeyCompiledScriptMap.TryGetValue(scriptKey, out parser) == false)
+			lock (ThreadLock)
 			{
-				// A key with no string gets a script compiled from null rather than an error here.
-				parser = new CompiledScript(this, Parameters.GetString(scriptKey, null));
-				KeyCompiledScriptMap[scriptKey] = parser;
+				if (FlushKeyParserMapBeforeNextUse)
+				{
+					FlushKeyParserMapBeforeNextUse = false;
+					KeyCompiledScriptMap.Clear();
+				}
+
+				if (KeyCompiledScriptMap.TryGetValue(scriptKey, out parser) == false)
+				{
+					// A key with no string gets a script compiled from null rather than an error here.
+					parser = new CompiledScript(this, Parameters.GetString(scriptKey, null));
+					KeyCompiledScriptMap[scriptKey] = parser;
+				}
 			}
 
 			AppendParsedSafe(parser, text, parameterDictionary, context);

@@ -10,7 +10,7 @@ namespace Telmetra.StarDynasties.Engine.UI
         /// <summary>
         /// Offsets in left, top, right, bottom order, with a taller top edge.
         /// </summary>
-        public static readonly UIRectOffset WrapOffset = new UIRectOffset(2, 2, 20, 2);
+        public static readonly UIRectOffset WrapOffset = new UIRectOffset(2, 20, 2, 2);
 
         internal ScrollablePanelSubController(Game game, IPanelSubController parent, IScrollablePanelController controller)
             : base(game, parent, controller)

@@ -305,13 +305,13 @@ namespace Telmetra.StarDynasties.Engine.Utility
         /// <param name="rng">The seeded RNG to use.</param>
         public static void Shuffle<T>(this IList<T> list, Random rng)
         {
-            // The loop picks r from the whole list on every pass, not from i onward. That is not
-            // the Fisher-Yates bounds, so the permutations are not equally likely.
+            // The loop picks r from i onward on every pass, following the Fisher-Yates bounds, so
+            // the permutations are equally likely.
             if (list.Count > 1)
             {
                 for (var i = 0; i < list.Count; ++i)
                 {
-                    var r = rng.Next(list.Count);
+                    var r = rng.Next(i, list.Count);
                     var swap = list[r];
                     list[r] = list[i];
                     list[i] = swap;

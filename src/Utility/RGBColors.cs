@@ -114,8 +114,8 @@ namespace Telmetra.StarDynasties.Engine.Utility
 		{
 			// Clamp input values to [0,1]range
 			hue = ExtraMath.Repeat(hue, 1.0f);
-			saturation = ExtraMath.Repeat(saturation, 1.0f);
-			value = ExtraMath.Repeat(value, 1.0f);
+			saturation = Math.Max(0, Math.Min(1, saturation));
+			value = Math.Max(0, Math.Min(1, value));
 			// Hue is kept inside [0.001, 0.999] so that hueMod stays below 6 and the sector index
 			// stays in 0..5.
 			if (hue > 0.999f) hue = 0.999f;

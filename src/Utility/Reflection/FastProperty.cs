@@ -43,7 +43,7 @@ namespace Telmetra.StarDynasties.Engine.Utility.Reflection
         {
             var instance = Expression.Parameter(typeof(object), "instance");
             var value = Expression.Parameter(typeof(object), "value");
-            var instanceCast = (!Property.DeclaringType.IsValueType) ? Expression.TypeAs(instance, Property.DeclaringType) : Expression.Convert(instance, Property.DeclaringType);
+            var instanceCast = (!Property.DeclaringType.IsValueType) ? Expression.TypeAs(instance, Property.DeclaringType) : Expression.Unbox(instance, Property.DeclaringType);
             // A value of the wrong reference type is passed to the setter as null. A null value
             // for a value-typed property fails at the unboxing.
             var valueCast = (!Property.PropertyType.IsValueType) ? Expression.TypeAs(value, Property.PropertyType) : Expression.Convert(value, Property.PropertyType);
@@ -90,7 +90,7 @@ namespace Telmetra.StarDynasties.Engine.Utility.Reflection
         {
             var instance = Expression.Parameter(typeof(object), "instance");
             var value = Expression.Parameter(typeof(TPropType), "value");
-            var instanceCast = (!Property.DeclaringType.IsValueType) ? Expression.TypeAs(instance, Property.DeclaringType) : Expression.Convert(instance, Property.DeclaringType);
+            var instanceCast = (!Property.DeclaringType.IsValueType) ? Expression.TypeAs(instance, Property.DeclaringType) : Expression.Unbox(instance, Property.DeclaringType);
             SetDelegate = Expression.Lambda<Action<object, TPropType>>(Expression.Call(instanceCast, Property.GetSetMethod(), value), new ParameterExpression[] { instance, value }).Compile();
         }
 

@@ -140,12 +140,13 @@ namespace Telmetra.StarDynasties.Engine.Utility
         /// <returns>True if the two triples contain equal values, false otherwise.</returns>
         public override bool Equals(object obj)
         {
-            // The cast throws InvalidCastException for other types and does not handle a null obj.
-            // A null Item1, Item2 or Item3 on this instance throws NullReferenceException.
-            var o = (Triple<T1, T2, T3>) obj;
-            return Item1.Equals(o.Item1) &&
-                   Item2.Equals(o.Item2) &&
-                   Item3.Equals(o.Item3);
+            // Other types and a null obj compare as not equal.
+            // Null items compare equal only to null items.
+            var o = obj as Triple<T1, T2, T3>;
+            if (o == null) return false;
+            return object.Equals(Item1, o.Item1) &&
+                   object.Equals(Item2, o.Item2) &&
+                   object.Equals(Item3, o.Item3);
         }
 
         /// <summary>
@@ -249,13 +250,14 @@ namespace Telmetra.StarDynasties.Engine.Utility
         /// <returns>True if this object is equal to the provided one, false otherwise.</returns>
         public override bool Equals(object obj)
         {
-            // Same rules as Triple.Equals: a wrong type or a null argument throws, and null items
-            // on this side throw.
-            var o = (Quad<T1, T2, T3, T4>) obj;
-            return Item1.Equals(o.Item1) &&
-                   Item2.Equals(o.Item2) &&
-                   Item3.Equals(o.Item3) &&
-                   Item4.Equals(o.Item4);
+            // Same rules as Triple.Equals: a wrong type or a null argument is not equal, and null
+            // items compare equal only to null items.
+            var o = obj as Quad<T1, T2, T3, T4>;
+            if (o == null) return false;
+            return object.Equals(Item1, o.Item1) &&
+                   object.Equals(Item2, o.Item2) &&
+                   object.Equals(Item3, o.Item3) &&
+                   object.Equals(Item4, o.Item4);
         }
 
         /// <summary>
@@ -371,12 +373,13 @@ namespace Telmetra.StarDynasties.Engine.Utility
         public override bool Equals(object obj)
         {
             // Same casting and null behavior as the other Equals overrides.
-            var o = (Quintuple<T1, T2, T3, T4, T5>) obj;
-            return Item1.Equals(o.Item1) &&
-                   Item2.Equals(o.Item2) &&
-                   Item3.Equals(o.Item3) &&
-                   Item4.Equals(o.Item4) &&
-                   Item5.Equals(o.Item5);
+            var o = obj as Quintuple<T1, T2, T3, T4, T5>;
+            if (o == null) return false;
+            return object.Equals(Item1, o.Item1) &&
+                   object.Equals(Item2, o.Item2) &&
+                   object.Equals(Item3, o.Item3) &&
+                   object.Equals(Item4, o.Item4) &&
+                   object.Equals(Item5, o.Item5);
         }
 
         /// <summary>

@@ -705,8 +705,11 @@ namespace Telmetra.StarDynasties.Engine
                     if (playerRelationships[i].TargetCharacter.IsRuler())
                         EnsureAwarenessOf(playerRelationships[i].TargetCharacter.GetHomeSystem());
                 }
-                EnsureAwarenessOf(Game.PlayerCharacter.GetFaction().Get<FactionProximity>().NearbySystemList);
-                EnsureAwarenessOf(Game.PlayerCharacter.GetFaction().Get<FactionProximity>().NearbyFactionList.SelectMany(f => f.SystemList));
+                var playerFaction = Game.PlayerCharacter.GetFaction();
+                if (playerFaction != null) {
+                    EnsureAwarenessOf(playerFaction.Get<FactionProximity>().NearbySystemList);
+                    EnsureAwarenessOf(playerFaction.Get<FactionProximity>().NearbyFactionList.SelectMany(f => f.SystemList));
+                }
             }
 
             // Rules run after the structural passes so they see their results.
@@ -762,7 +765,7 @@ namespace Telmetra.StarDynasties.Engine
                 EnsureAwarenessOf(eventArgs.StarSystem.ResidentHouseList.SelectMany(h => h.HeadList), eventArgs.NewFaction.LeaderList);
 
                 // If the player is in the same faction, or in a faction nearby to the faction containing the new system, then the player must have awareness of the system.
-                var playerFaction = Game.PlayerCharacter.GetFaction();
+                var playerFaction = Game.PlayerCharacter != null ? Game.PlayerCharacter.GetFaction() : null;
                 if (playerFaction != null) {
                     // A system joining the player's faction reveals all systems of the factions
                     // near it. A system joining a faction near the player reveals only that

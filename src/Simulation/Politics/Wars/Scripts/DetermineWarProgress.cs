@@ -44,11 +44,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Scripts
 			var claimingFaction = starSystem.Faction;
 			var warWithDefender = claimingFaction.Get<FactionWars>().GetExplicitWarWith(defendingFaction);
 			warWithDefender?.TrackGainedSystem(claimingFaction, starSystem);
-			// The claim comes from the first explicit war that champions one, which need not be
-			// the war with the defending faction. It is used only if it relates to control of this
-			// system, so claim stays null otherwise.
-			var war = claimingFaction.Get<FactionWars>().ExplicitWars.FirstOrDefault(w => w.ChampionedClaim != null);
-			var claim = war != null && war.ChampionedClaim.RelatesToControlOf(starSystem) ? war.ChampionedClaim : null;
+			// The claim comes from the first explicit war whose championed claim relates to control
+			// of this system; claim stays null when there is none.
+			var war = claimingFaction.Get<FactionWars>().ExplicitWars.FirstOrDefault(w => w.ChampionedClaim != null && w.ChampionedClaim.RelatesToControlOf(starSystem));
+			var claim = war?.ChampionedClaim;
 			if (Log.IsDebugEnabled && war != null) Log.Debug("Determining progress of war (" + war + ") with claim (" + claim + ")");
 
 			// War end is handled before any claim. The capital's capture closes the war first, and

@@ -70,23 +70,16 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Scripts
             Character currentLegalRuler = starSystem.GetLegalRuler();
             bool mustUseDefender = false;
 
-            // Only wars this faction started with a championed claim count, and only the first one
-            // found.
+            // Only wars this faction started count, and only the first whose character claim binds
+            // this system.
             War warPressingClaim =
-                ruledFaction.Get<FactionWars>().ExplicitWars.FirstOrDefault(w => w.AttackingFaction == ruledFaction && w.ChampionedClaim != null);
+                ruledFaction.Get<FactionWars>().ExplicitWars.FirstOrDefault(w => w.AttackingFaction == ruledFaction
+                    && w.ChampionedClaim is CharacterClaim pressedClaim && MustInstallClaimantAsRulerOnCapture(pressedClaim, starSystem, defendingFaction));
             CharacterClaim characterClaimPressedDuringWar = null;
             if (warPressingClaim != null)
             {
                 characterClaimPressedDuringWar = warPressingClaim.ChampionedClaim as CharacterClaim;
-                // Drop the war when its claim is not a character claim or does not bind this
-                // system. No pledge then applies.
-                if (characterClaimPressedDuringWar == null || !MustInstallClaimantAsRulerOnCapture(characterClaimPressedDuringWar,
-                    starSystem,
-                    defendingFaction))
-                {
-                    warPressingClaim = null;
-                }
-                else if (currentLeader.IsActing())
+                if (currentLeader.IsActing())
                 {
                     // When the claim binds and the current leader IsActing, the current leader is
                     // installed directly with no decision.

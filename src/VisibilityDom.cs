@@ -589,20 +589,22 @@ namespace Telmetra.StarDynasties.Engine
 
         /// <summary>
         /// Two passes: the systems near the player faction, then every system of each nearby
-        /// faction. Both are no-ops without a player character.
+        /// faction. Both are no-ops without a player character or player faction.
         /// </summary>
         internal void EnsureCorrectPlayerFactionSystemVisibility()
         {
             if (Game.PlayerCharacter != null) {
                 // All systems in the player factions nearby systems must be known.
                 var playerFaction = Game.PlayerCharacter.GetFaction();
-                EnsureAwarenessOf(playerFaction.Get<FactionProximity>().NearbySystemList);
+                if (playerFaction != null)
+                    EnsureAwarenessOf(playerFaction.Get<FactionProximity>().NearbySystemList);
             }
 
             if (Game.PlayerCharacter != null) {
                 // All systems in the player factions nearby factions must be visible.
                 var playerFaction = Game.PlayerCharacter.GetFaction();
-                EnsureAwarenessOf(playerFaction.Get<FactionProximity>().NearbyFactionList.SelectMany(f => f.SystemList));
+                if (playerFaction != null)
+                    EnsureAwarenessOf(playerFaction.Get<FactionProximity>().NearbyFactionList.SelectMany(f => f.SystemList));
             }
         }
 

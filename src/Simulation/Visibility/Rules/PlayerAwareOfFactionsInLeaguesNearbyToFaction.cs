@@ -30,7 +30,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Visibility.Rules
 
         public override void EnsureCorrect()
         {
-            if (this.Game.PlayerCharacter != null)
+            if (this.Game.PlayerCharacter != null && this.Game.PlayerCharacter.GetFaction() != null)
             {
                 // Leagues are deduplicated before expanding, so a league reached through several
                 // nearby factions is listed once. The player's own league is excluded here.

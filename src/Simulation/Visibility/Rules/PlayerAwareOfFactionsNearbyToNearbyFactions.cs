@@ -28,7 +28,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Visibility.Rules
 
         public override void EnsureCorrect()
         {
-            if (this.Game.PlayerCharacter != null)
+            if (this.Game.PlayerCharacter != null && this.Game.PlayerCharacter.GetFaction() != null)
             {
                 // Distinct removes factions reached through more than one neighbour. The list can
                 // include the player's own faction and its direct neighbours.

@@ -707,11 +707,7 @@ namespace Telmetra.StarDynasties.Engine
                     if (playerRelationships[i].TargetCharacter.IsRuler())
                         EnsureAwarenessOf(playerRelationships[i].TargetCharacter.GetHomeSystem());
                 }
-                var playerFaction = Game.PlayerCharacter.GetFaction();
-                if (playerFaction != null) {
-                    EnsureAwarenessOf(playerFaction.Get<FactionProximity>().NearbySystemList);
-                    EnsureAwarenessOf(playerFaction.Get<FactionProximity>().NearbyFactionList.SelectMany(f => f.SystemList));
-                }
+                EnsureCorrectPlayerFactionSystemVisibility();
             }
 
             // Rules run after the structural passes so they see their results.

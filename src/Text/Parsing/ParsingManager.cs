@@ -149,11 +149,11 @@ namespace Telmetra.StarDynasties.Engine.Text.Parsing
 				text = LazyText.Get();
 			}
 
-			// The flag is reset before clearing, so only the first lookup after a reload pays for
-			// rebuilding.
 			CompiledScript parser;
 			lock (ThreadLock)
 			{
+				// The flag is reset before clearing, so only the first lookup after a reload pays for
+				// rebuilding.
 				if (FlushKeyParserMapBeforeNextUse)
 				{
 					FlushKeyParserMapBeforeNextUse = false;

@@ -1,58 +1,56 @@
 using System;
+using System.Collections.Concurrent;
 using System.Linq.Expressions;
 using System.Reflection;
 
 namespace Telmetra.StarDynasties.Engine.Reflection
 {
     /// <summary>
-    /// Property type and declaring type must match the type arguments exactly, and both a public
-    /// getter and setter must exist or building the delegates fails.
+    /// Untyped accessors built through generic helpers called by reflection once per property; the
+    /// casts throw on a wrong target or value type.
     /// </summary>
-    internal class FastProperty<TObjType, TPropType>
+    internal class FastProperty
     {
-        private Func<TObjType, TPropType> GetDelegate;
-        private Action<TObjType, TPropType> SetDelegate;
+        #region Static
+        private static Func<object, object> GetUntypedGetMethod(PropertyInfo property)
+        {
+            return (Func<object, object>)typeof(FastProperty).GetMethod("ConvertGetToUntyped", BindingFlags.Static | BindingFlags.NonPublic).MakeGenericMethod(property.DeclaringType, property.PropertyType).Invoke(null, new object[] { property });
+        }
+
+        private static Func<object, object> ConvertGetToUntyped<TTarget, TReturn>(PropertyInfo property) where TTarget : class
+        {
+            // The true flag lets non-public getters and setters be bound.
+            Func<TTarget, TReturn> func = (Func<TTarget, TReturn>)Delegate.CreateDelegate(typeof(Func<TTarget, TReturn>), property.GetGetMethod(true));
+            return new Func<object, object>((target) => func.Invoke((TTarget)target));
+        }
+
+        private static Action<object, object> GetUntypedSetMethod(PropertyInfo property)
+        {
+            return (Action<object, object>)typeof(FastProperty).GetMethod("ConvertSetToUntyped", BindingFlags.Static | BindingFlags.NonPublic).MakeGenericMethod(property.DeclaringType, property.PropertyType).Invoke(null, new object[] { property });
+        }
+
+        private static Action<object, object> ConvertSetToUntyped<TTarget, TParam>(PropertyInfo property) where TTarget : class
+        {
+            Action<TTarget, TParam> proc = (Action<TTarget, TParam>)Delegate.CreateDelegate(typeof(Action<TTarget, TParam>), property.GetSetMethod(true));
+            return new Action<object, object>((target, param) => proc.Invoke((TTarget)target, (TParam)param));
+        }
+        #endregion Static
+
         public PropertyInfo Property { get; private set; }
+        public Func<object, object> Get { get; private set; }
+        public Action<object, object> Set { get; private set; }
 
         public FastProperty(PropertyInfo property)
         {
             Property = property;
 
-            if (Property.PropertyType != typeof(TPropType))
-                throw new ArgumentException("Property type does not match generic type parameter TPropType");
+            // Value types are refused because the helpers require TTarget to be a class, and
+            // unboxing would write to a copy.
+            if (Property.DeclaringType.IsValueType)
+                throw new ArgumentException("Cannot handle properties on value types");
 
-            if (Property.DeclaringType != typeof(TObjType))
-                throw new ArgumentException("Property declaring type does not match generic type parameter TObjType");
-
-            InitializeGet();
-
-            InitializeSet();
-        }
-
-        private void InitializeGet()
-        {
-            ParameterExpression obj = Expression.Parameter(typeof(TObjType), "instance");
-            // GetGetMethod without true sees only public getters.
-            Expression propExp = Expression.Call(obj, Property.GetGetMethod());
-            GetDelegate = Expression.Lambda<Func<TObjType, TPropType>>(propExp, obj).Compile();
-        }
-
-        private void InitializeSet()
-        {
-            ParameterExpression obj = Expression.Parameter(typeof(TObjType), "instance");
-            ParameterExpression param = Expression.Parameter(typeof(TPropType), "value");
-            Expression setExp = Expression.Call(obj, Property.GetSetMethod(), param);
-            SetDelegate = Expression.Lambda<Action<TObjType, TPropType>>(setExp, obj, param).Compile();
-        }
-
-        public TPropType Get(TObjType instance)
-        {
-            return GetDelegate(instance);
-        }
-
-        public void Set(TObjType instance, TPropType value)
-        {
-            SetDelegate(instance, value);
+            Get = GetUntypedGetMethod(property);
+            Set = property.CanWrite ? GetUntypedSetMethod(property) : null;
         }
     }
 }

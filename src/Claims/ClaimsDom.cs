@@ -322,14 +322,14 @@ namespace Telmetra.StarDynasties.Engine.Claims
                         }
                     }
 
-                    var text5 = LazyText.Get("You can expand your empire by pressing or championing the following claim(s); ");
+                    var suggestionText = LazyText.Get("You can expand your empire by pressing or championing the following claim(s); ");
 
                     // Each claim goes on its own " - " line after the heading; the text is built
                     // before the count is checked, and is dropped when the list is empty.
                     for (var i = 0; i < this.ClaimList.Count; i++)
                     {
-                        text5.Append(Environment.NewLine + " - ");
-                        this.ClaimList[i].AppendToSentenceEnding(text5, TextContext.Default);
+                        suggestionText.Append(Environment.NewLine + " - ");
+                        this.ClaimList[i].AppendToSentenceEnding(suggestionText, TextContext.Default);
                     }
 
                     // A single claim with a known exerciser gets a target link; otherwise the list
@@ -340,7 +340,7 @@ namespace Telmetra.StarDynasties.Engine.Claims
                             this.Game,
                             "treasure-map",
                             SuggestionGenerator.IconInfo,
-                            text5,
+                            suggestionText,
                             new SuggestedInfo(this.ClaimList[0].CurrentExerciser));
                     }
                     else if (this.ClaimList.Count >= 1)
@@ -349,7 +349,7 @@ namespace Telmetra.StarDynasties.Engine.Claims
                             this.Game,
                             "treasure-map",
                             SuggestionGenerator.IconInfo,
-                            text5);
+                            suggestionText);
                     }
                 }
                 finally

@@ -492,11 +492,11 @@ namespace Telmetra.StarDynasties.Engine.ChildrenSys
                     {
                         for (int m = 0; m < effects.Count; m++)
                         {
-                            BadChildbirthProbFlagEffectOnCharacter item2 = effects[m];
+                            BadChildbirthProbFlagEffectOnCharacter effect = effects[m];
                             // Flag amounts are whole percentages, so dividing by 100 turns an
                             // amount of 5 into 0.05. This adds on top of the house base and the
                             // sickly increment.
-                            prob += item2.GetAmount() / 100f;
+                            prob += effect.GetAmount() / 100f;
                         }
                     }
                 }
@@ -528,8 +528,8 @@ namespace Telmetra.StarDynasties.Engine.ChildrenSys
                         {
                             for (int m = 0; m < effects.Count; m++)
                             {
-                                BadChildbirthProbFlagEffectOnHouse item2 = effects[m];
-                                prob += item2.Config.Amount / 100f;
+                                BadChildbirthProbFlagEffectOnHouse effect = effects[m];
+                                prob += effect.Config.Amount / 100f;
                             }
                         }
                     }

@@ -17,11 +17,11 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Context {
         /// </summary>
         private static string GetNextUniqueName(StoryletBase story, string defaultName) {
             var allVariableNames = story.Context.GetAllVariableNames();
-            int num = 0;
+            int suffix = 0;
             string name = defaultName;
             while (allVariableNames.Contains(name)) {
-                num++;
-                name = defaultName + num;
+                suffix++;
+                name = defaultName + suffix;
             }
 
             return name;

@@ -88,12 +88,12 @@ namespace Telmetra.StarDynasties.Engine.Data.Entities
         /// </summary>
         public static int GetNumSystems(this League league)
         {
-            int num = 0;
+            int systemCount = 0;
             for (int i = 0; i < league.FactionList.Count; i++)
             {
-                num += league.FactionList[i].SystemList.Count;
+                systemCount += league.FactionList[i].SystemList.Count;
             }
-            return num;
+            return systemCount;
         }
 
         public static Memory.Collections.PooledList<StarSystem> GetSystems(this League league)

@@ -167,10 +167,10 @@ namespace Telmetra.StarDynasties.Engine.Appearance
         /// <summary>
         /// Gives both sexes the same count for elements that do not differ by sex.
         /// </summary>
-        private static void SetVariants(AppearanceElementType appearanceElement, int num)
+        private static void SetVariants(AppearanceElementType appearanceElement, int count)
         {
-            VariantCountMap[BiologicalSex.Male][appearanceElement] = num;
-            VariantCountMap[BiologicalSex.Female][appearanceElement] = num;
+            VariantCountMap[BiologicalSex.Male][appearanceElement] = count;
+            VariantCountMap[BiologicalSex.Female][appearanceElement] = count;
         }
 
     }

@@ -114,7 +114,7 @@ namespace Telmetra.StarDynasties.Engine.EconomySys
         {
             Dictionary<string, object> dictionary = base.GetTextParameterDictionary();
             // TaxRate is the faction rate as a percentage, so a rate of 0.15 shows as 15.
-            dictionary["TaxLevel"] = (object)TaxLevel;
+            dictionary["TaxLevel"] = TaxLevel;
 
             float taxRate = this.Game.Domains.Get<EconomyDom>().GetTaxRate(TaxLevel.Value) * 100f;
             dictionary["TaxRate"] = taxRate;

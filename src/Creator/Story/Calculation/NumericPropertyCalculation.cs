@@ -82,8 +82,7 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Calculation {
                 return 0;
             }
 
-            var value = Property.GetValue(context);
-            return value;
+            return Property.GetValue(context);
         }
     }
 

@@ -30,10 +30,10 @@ namespace Telmetra.StarDynasties.Engine.AI.CalculationTree
             for ( int i = 0; i < Keys.Length; i++ )
             {
                 // Every name in Keys must be present in the context, or the indexer throws.
-                object obj = context[Keys[i]];
-                if ( obj != null )
+                object contextValue = context[Keys[i]];
+                if ( contextValue != null )
                 {
-                    key = key * 23 + obj.GetHashCode();
+                    key = key * 23 + contextValue.GetHashCode();
                 }
             }
 

@@ -56,9 +56,9 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Calculation {
     /// value of 5 gives 3 and a value of 6 gives 1. A missing entity also gives 1.
     /// </summary>
     public override float GetValue() {
-      T val = Link.Get();
-      if (val != null) {
-        float value = Property.GetValue(val);
+      T entity = Link.Get();
+      if (entity != null) {
+        float value = Property.GetValue(entity);
         if (value >= Between.GetValueX() && value <= Between.GetValueY())
           return Multiplier.GetValue();
       }

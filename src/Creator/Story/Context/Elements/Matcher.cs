@@ -280,9 +280,9 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Context.Elements
             SumWeights = 0;
             for (int index = 0; index < valueList.Count; index++)
             {
-                float val = Math.Max(0, GetWeight(valueList[index]));
-                WeightList.Add(val);
-                SumWeights += val;
+                float weight = Math.Max(0, GetWeight(valueList[index]));
+                WeightList.Add(weight);
+                SumWeights += weight;
             }
         }
 
@@ -297,18 +297,18 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Context.Elements
             // Example with weights [0.2, 1.0, 0.6] and a sum of 1.8. A draw of 0.5 gives 0.9. The
             // first step fails because 0.9 is not below 0.2, leaving 0.7, which is below 1.0, so
             // index 1 is chosen. The sum then drops to 0.8 and the weights become [0.2, 0.6].
-            float val = Game.Random.NextFloat() * SumWeights;
+            float draw = Game.Random.NextFloat() * SumWeights;
             // The loop never tests the last entry: any remainder left over, including one caused
             // by float rounding, falls to the last index.
             int index = WeightList.Count - 1;
             for (int listIndex = 0; listIndex < WeightList.Count - 1; listIndex++)
             {
-                if (val < WeightList[listIndex])
+                if (draw < WeightList[listIndex])
                 {
                     index = listIndex;
                     break;
                 }
-                val -= WeightList[listIndex];
+                draw -= WeightList[listIndex];
             }
             // Clamped at 0 so that rounding cannot make the remaining sum negative and turn later
             // draws negative.

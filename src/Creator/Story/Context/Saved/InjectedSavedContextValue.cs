@@ -14,10 +14,10 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Context.Saved
 		public static InjectedSavedContextValue<T> Get(string variableName, T variableValue)
 		{
 			// Instances come from the pool, so both properties are always reassigned here.
-			var obj = Get(() => new InjectedSavedContextValue<T>());
-			obj.VariableName = variableName;
-			obj.VariableValue = variableValue;
-			return obj;
+			var injected = Get(() => new InjectedSavedContextValue<T>());
+			injected.VariableName = variableName;
+			injected.VariableValue = variableValue;
+			return injected;
 		}
 		#endregion
 

@@ -16,11 +16,11 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Context.Saved
 		#region Factory
 		public static SavedListMatcherResult<T> Get(IVariable<IList<T>> variableReference)
 		{
-			var obj = Get(() => new SavedListMatcherResult<T>());
-			obj.VariableName = variableReference.VariableName;
+			var result = Get(() => new SavedListMatcherResult<T>());
+			result.VariableName = variableReference.VariableName;
 			// Copies the elements, so later changes to the source list do not reach the snapshot.
-			obj.MatchedElementList.AddRange(variableReference.Get());
-			return obj;
+			result.MatchedElementList.AddRange(variableReference.Get());
+			return result;
 		}
 		#endregion
 

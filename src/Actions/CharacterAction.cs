@@ -90,7 +90,7 @@ namespace Telmetra.StarDynasties.Engine.Actions
         {
             // Must agree with Equals: only type and actor feed the hash, and subclasses fold in
             // their target only when it is not null.
-            return (unchecked(17 * 23) + this.GetType().GetHashCode()) * 23 + this.Actor.GetHashCode();
+            return (17 * 23 + this.GetType().GetHashCode()) * 23 + this.Actor.GetHashCode();
         }
 
         public void Initialize(Game game)

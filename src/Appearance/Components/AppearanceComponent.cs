@@ -269,7 +269,7 @@ namespace Telmetra.StarDynasties.Engine.Appearance.Components
         public void CopyFrom(IPortrait portrait)
         {
             // Even portrait IDs face right and odd ones face left.
-            Direction = (LookDirection)((portrait.ID % 2 == 0) ? (int)LookDirection.Right : (int)LookDirection.Left);
+            Direction = (portrait.ID % 2 == 0) ? LookDirection.Right : LookDirection.Left;
             SkinData.CopyFrom(portrait);
             HairData.CopyFrom(portrait);
             FacialFeatureData.CopyFrom(portrait);

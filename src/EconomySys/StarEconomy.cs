@@ -106,12 +106,12 @@ namespace Telmetra.StarDynasties.Engine.EconomySys
             IncomeAtLevel.Add(0f);
             //Level1
             _CostToUpgradeToLevel.Add(0f);
-            IncomeAtLevel.Add(5f);
+            IncomeAtLevel.Add(BaseWealthGeneratedAtLevel1);
 
             _CostToUpgradeToLevel.Add(CostToUpgradeToLevel2);
             // Income rises by 0.5 per level from 5 at level 1: level 2 gives 5.5, level 10 gives
             // 9.5.
-            IncomeAtLevel.Add(IncomeAtLevel[IncomeAtLevel.Count - 1] + 0.5f);
+            IncomeAtLevel.Add(IncomeAtLevel[IncomeAtLevel.Count - 1] + BaseWealthGeneratedIncrementPerLevel);
             // The tables end at level 102, and both lists keep the same length. Reading a level
             // above the last entry or below zero throws, because no indexer here clamps.
             for (int i = 0; i < 100; i++)
@@ -120,7 +120,7 @@ namespace Telmetra.StarDynasties.Engine.EconomySys
                 // level 3 costs round(40 * 1.15) = 46, level 4 costs round(46 * 1.15) = 53.
                 // Rounding at each step compounds, so later costs drift from 40 * 1.15^n.
                 _CostToUpgradeToLevel.Add((float)Math.Round(_CostToUpgradeToLevel[_CostToUpgradeToLevel.Count - 1] * CostToUpgradeMultiplierPerLevel));
-                IncomeAtLevel.Add(IncomeAtLevel[IncomeAtLevel.Count - 1] + 0.5f);
+                IncomeAtLevel.Add(IncomeAtLevel[IncomeAtLevel.Count - 1] + BaseWealthGeneratedIncrementPerLevel);
             }
 
             CostToUpgradeToLevel = _CostToUpgradeToLevel.AsReadOnly();

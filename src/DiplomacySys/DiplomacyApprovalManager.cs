@@ -75,8 +75,7 @@ namespace Telmetra.StarDynasties.Engine.DiplomacySys
             {
                 if (r == HouseRole.Diplomacy)
                 {
-                    // The hard-coded 3 shown here should match HouseIsMasterMultiplier.
-                    return "<cv>+" + (s * HouseDiplomacyScoreMultiplier * 100).ToString("n0") + "</cv> Public Opinion of Head (x<v>" + 3 + "</v> to direct vassals)";
+                    return "<cv>+" + (s * HouseDiplomacyScoreMultiplier * 100).ToString("n0") + "</cv> Public Opinion of Head (x<v>" + HouseIsMasterMultiplier + "</v> to direct vassals)";
                 }
                 return null;
             });

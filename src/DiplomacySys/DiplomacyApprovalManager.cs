@@ -53,11 +53,11 @@ namespace Telmetra.StarDynasties.Engine.DiplomacySys
         static DiplomacyApprovalManager()
         {
             ContactLevelMapping = new float[Enum.GetValues(typeof(ContactLevel)).Length];
-            ContactLevelMapping[4] = 1;
-            ContactLevelMapping[3] = 0.75f;
-            ContactLevelMapping[2] = 0.5f;
-            ContactLevelMapping[1] = 0.25f;
-            ContactLevelMapping[0] = 0;
+            ContactLevelMapping[(int)ContactLevel.Highest] = 1;
+            ContactLevelMapping[(int)ContactLevel.High] = 0.75f;
+            ContactLevelMapping[(int)ContactLevel.Medium] = 0.5f;
+            ContactLevelMapping[(int)ContactLevel.Low] = 0.25f;
+            ContactLevelMapping[(int)ContactLevel.Lowest] = 0;
         }
 
         public DiplomacyApprovalManager(Game game)

@@ -392,11 +392,11 @@ namespace Telmetra.StarDynasties.Engine.Claims
 
             // Each claim is compared pairwise. For example, 3 claims against 4 gives up to 12
             // IsCompetingClaim calls, stopping at the first match.
-            foreach (var claim1 in claims.AllClaimList)
+            foreach (var claim in claims.AllClaimList)
             {
                 foreach (var targetClaim in targetClaims.AllClaimList)
                 {
-                    if (claim1.IsCompetingClaim(targetClaim))
+                    if (claim.IsCompetingClaim(targetClaim))
                     {
                         return true;
                     }

@@ -53,14 +53,14 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Calculation {
 
             // A property with its own settings has them re-parented as fixed children here, so
             // they are edited and serialized under this node.
-            var property2 = Property as StoryParentNode;
-            if (property2 != null) {
-                if (property2 is IEditorCollectionNode) {
+            var parentProperty = Property as StoryParentNode;
+            if (parentProperty != null) {
+                if (parentProperty is IEditorCollectionNode) {
                     throw new Exception("Collection filters not supported");
                 }
 
-                for (int i = 0; i < property2.NumChildren; i++) {
-                    AddFixedChild(property2.GetChild(i) as StoryNode);
+                for (int i = 0; i < parentProperty.NumChildren; i++) {
+                    AddFixedChild(parentProperty.GetChild(i) as StoryNode);
                 }
             }
         }

@@ -41,21 +41,21 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Context
 
 		public override DropdownState GetState()
 		{
-			var fonds = Story.Context.GetNonListVariablesUntyped();
-			var fondNames = fonds.Select(f => f.VariableName).ToList();
-			int index = fonds.IndexOf(Variable);
+			var variableList = Story.Context.GetNonListVariablesUntyped();
+			var variableNames = variableList.Select(f => f.VariableName).ToList();
+			int index = variableList.IndexOf(Variable);
 
 			// With CanBeEmpty, slot 0 is "None" and every variable shifts down by one; an unknown
 			// variable (IndexOf gives -1) becomes 0, which is turned back to -1 so nothing is
 			// shown as selected.
 			if (CanBeEmpty)
 			{
-				fondNames.Insert(0, "None");
+				variableNames.Insert(0, "None");
 				index++;
 				if (index == 0) index = -1;
 			}
 
-			return new DropdownState(fondNames.ToArray(), index);
+			return new DropdownState(variableNames.ToArray(), index);
 		}
 
 		public override void SetSelectedIndex(int index)
@@ -64,11 +64,11 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Context
 			// variable.
 			if (CanBeEmpty) index--;
 
-			var fonds = Story.Context.GetNonListVariablesUntyped();
-			if (index < 0 || index >= fonds.Count)
+			var variableList = Story.Context.GetNonListVariablesUntyped();
+			if (index < 0 || index >= variableList.Count)
 				Variable = null;
 			else
-				Variable = fonds[index];
+				Variable = variableList[index];
 		}
 
 		protected override void OnRefsUpdated()
@@ -77,8 +77,8 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Context
 			// stay empty.
 			if (LoadedVariableName == null)
 			{
-				var fonds = Story.Context.GetNonListVariablesUntyped();
-				Variable = CanBeEmpty || fonds.Count == 0 ? null : fonds[0];
+				var variableList = Story.Context.GetNonListVariablesUntyped();
+				Variable = CanBeEmpty || variableList.Count == 0 ? null : variableList[0];
 			}
 			else
 				Variable = Story.Context.GetVariableUntyped(LoadedVariableName);

@@ -305,19 +305,19 @@ namespace Telmetra.StarDynasties.Engine.ChildrenSys
             if (House == eventArgs.MasterHouse)
             {
                 int originalMemberCount = eventArgs.MasterHouse.LivingMemberList.Count();
-                int otherMasterMemberCount = eventArgs.OtherHouse.LivingMemberList.Count();
+                int otherMemberCount = eventArgs.OtherHouse.LivingMemberList.Count();
                 HouseChildrenComponent otherClassOfHcc = eventArgs.OtherHouse.Get<HouseChildrenComponent>();
-                int limit1 = GetFairPopulationLimit();
-                int limit2 = otherClassOfHcc.GetFairPopulationLimit();
+                int masterLimit = GetFairPopulationLimit();
+                int otherLimit = otherClassOfHcc.GetFairPopulationLimit();
                 // The merged limit keeps each house's members only up to that house's own limit,
                 // and it never drops below the master's limit. For example, a limit of 10 with 8
                 // members plus a limit of 6 with 9 members gives max(10, 8 + 6) = 14.
-                PostMergeFairPopulationLimit = Math.Max(limit1,
-                    Math.Min(limit1, originalMemberCount) + Math.Min(limit2, otherMasterMemberCount));
+                PostMergeFairPopulationLimit = Math.Max(masterLimit,
+                    Math.Min(masterLimit, originalMemberCount) + Math.Min(otherLimit, otherMemberCount));
                 // Until the post-merge event, the limit is raised to the combined member count.
                 // This keeps members moving in during the merge from exceeding it and triggering
                 // the overflow event.
-                FairPopulationLimit = originalMemberCount + otherMasterMemberCount;
+                FairPopulationLimit = originalMemberCount + otherMemberCount;
             }
         }
 

@@ -14,7 +14,7 @@ namespace Telmetra.StarDynasties.Engine.AI.CalculationTree
         /// </summary>
         public override float GetValue( System.Collections.Generic.Dictionary<string, object> context )
         {
-            return ( float ) Math.Abs( BaseCalculation.GetValue( context ) );
+            return Math.Abs( BaseCalculation.GetValue( context ) );
         }
     }
 }

@@ -65,19 +65,19 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Effects
         public static string Bullet(string text)
         {
             if (string.IsNullOrEmpty(text)) return null;
-            string sb = null;
+            string bulletedText = null;
             var lines = text.Split(SplitByNewLineArr, StringSplitOptions.None);
             for (int i = 0; i < lines.Length; i++)
             {
                 // Empty lines are kept as they are and get no dash, so blank spacing survives.
-                if (i != 0) sb += Environment.NewLine;
+                if (i != 0) bulletedText += Environment.NewLine;
                 //Don't prefix line if we are already prefixed or indented.
                 if ((!string.IsNullOrEmpty(lines[i]) && !lines[i].StartsWith("- ")) &&
                     !ExistingIndentRegex.IsMatch(lines[i]))
-                    sb += "- ";
-                sb += lines[i];
+                    bulletedText += "- ";
+                bulletedText += lines[i];
             }
-            return sb;
+            return bulletedText;
         }
 
         /// <summary>

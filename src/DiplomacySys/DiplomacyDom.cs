@@ -85,10 +85,10 @@ namespace Telmetra.StarDynasties.Engine.DiplomacySys
 
         internal House GetInstalledHouse(Character ambassador)
         {
-            House installedHouse = ambassador.House;
-            if (installedHouse == null)
+            House sendingHouse = ambassador.House;
+            if (sendingHouse == null)
                 return null;
-            return installedHouse.Get<HouseDiplomacy>().GetHouseAmbassadorSentTo(ambassador);
+            return sendingHouse.Get<HouseDiplomacy>().GetHouseAmbassadorSentTo(ambassador);
         }
 
         /// <summary>

@@ -45,7 +45,7 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Effects.Decisions
 	
 		public LazyText GetName(Dictionary<string, object> context)
 		{
-			return LazyText.Get("AI Calculation Wrapper for Story Calculation", null, null, null, null, null, null, null, null);
+			return LazyText.Get("AI Calculation Wrapper for Story Calculation");
 		}
 	
 		/// <summary>

@@ -53,8 +53,7 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story.Effects.Decisions
 		/// </summary>
 		public float GetValue(Dictionary<string, object> context)
 		{
-			float value = GetValue();
-			return System.Math.Max(0f, value);
+			return System.Math.Max(0f, GetValue());
 		}
 	}
 }

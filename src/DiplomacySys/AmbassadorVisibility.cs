@@ -14,7 +14,7 @@ namespace Telmetra.StarDynasties.Engine.DiplomacySys
     [DetachOnDisable(true)]
     internal class AmbassadorVisibility : CharacterComponent, IPersistable, IPreTurnEventHandler, ISimulationTriggerHandler, IIdentifiesIfEnabled, IEntityEventSubscriber<CharacterVisibilityEventArgs>, IEntityEventSubscriber<LegalHeadChangedEventArgs>, IEntityEventSubscriber<ActingHeadChangedEventArgs>
     {
-        private static readonly float ProbAmbassadorDrivenVisibilityBleed = Parameters.GetFloat("DiplomacySys.ProbAmbassadorDrivenVisibilityBleed", null);
+        private static readonly float ProbAmbassadorDrivenVisibilityBleed = Parameters.GetFloat("DiplomacySys.ProbAmbassadorDrivenVisibilityBleed");
 
         private DiplomacyDom Diplomacy;
         private VisibilityDom Visibility;

@@ -15,7 +15,7 @@ namespace Telmetra.StarDynasties.Engine.EconomySys
 		/// <summary>
 		/// Read once per process from the parameters and shared by all instances.
 		/// </summary>
-		private static readonly float RebuildEconomySizeFraction = Parameters.GetFloat("EconomySys.RebuildEconomySizeFraction", null);
+		private static readonly float RebuildEconomySizeFraction = Parameters.GetFloat("EconomySys.RebuildEconomySizeFraction");
 		private readonly Game Game;
 		private readonly MapDom Map;
 		private PoliticsDom PoliticsDom;

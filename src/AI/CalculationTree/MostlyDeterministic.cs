@@ -13,8 +13,8 @@ namespace Telmetra.StarDynasties.Engine.AI.CalculationTree {
 		CalcParam MaxMTTH, ZeroAt;
 
 		public MostlyDeterministic(string name, float zeroAt, float maxMTTH, params ICalculationNode[] childList) : base(name, childList) {
-			Error.Assert(zeroAt > 0, null);
-			Error.Assert(maxMTTH >= 1, null);
+			Error.Assert(zeroAt > 0);
+			Error.Assert(maxMTTH >= 1);
 			Error.Assert(childList.Length > 0);
 
 			MaxMTTH = new CalcParam("Max MTTH");

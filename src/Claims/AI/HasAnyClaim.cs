@@ -21,7 +21,7 @@ namespace Telmetra.StarDynasties.Engine.Claims.AI
         public HasAnyClaim(Game game, string claimantMKey)
             : base(claimantMKey + " has any claim (0=false, 1=true)")
         {
-            Error.Assert(claimantMKey != null, null);            
+            Error.Assert(claimantMKey != null);            
             this.Claims = game.Domains.Get<ClaimsDom>();
             this.ClaimantMKey = claimantMKey;
         }

@@ -22,8 +22,8 @@ namespace Telmetra.StarDynasties.Engine.Claims.AI
         public HasCompetingClaim(Game game, string actorMKey, string claimantMKey)
             : base(claimantMKey + " has any claim that competes with " + actorMKey + " for their domain (0=false, 1=true)")
         {
-            Error.Assert(actorMKey != null, null);
-            Error.Assert(claimantMKey != null, null);            
+            Error.Assert(actorMKey != null);
+            Error.Assert(claimantMKey != null);            
             this.Claims = game.Domains.Get<ClaimsDom>();
             this.ActorMKey = actorMKey;
             this.ClaimantMKey = claimantMKey;

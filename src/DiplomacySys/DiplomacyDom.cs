@@ -146,13 +146,13 @@ namespace Telmetra.StarDynasties.Engine.DiplomacySys
             House oldHouse = newHouse.Get<HouseDiplomacy>().GetHouseAmbassadorSentTo(ambassador);
             Character hostingHead = oldHouse.GetCurrentHead();
             EventUpdate eventUpdate = Game.Events.OpenUpdate("DiplomacySys.ReturnedAmbassadorUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
-            eventUpdate.SetLocation(newHouse.HomeSystem, null);
+            eventUpdate.SetLocation(newHouse.HomeSystem);
             eventUpdate.AddRelatedCharacter(ambassador, MinimumImportance.High, "Ambassador");
             eventUpdate.AddRelatedCharacter(hostingHead, MinimumImportance.PlayerOnly, "TargetRuler");
             eventUpdate.AddRelatedCharacter(sendingHead, MinimumImportance.PlayerOnly, "SendingHead");
             eventUpdate.SetParameter("TargetSystem", ambassador.Location);
             if(hostingHeadBlamedCharacter != null)
-                eventUpdate.AddRelatedCharacter(hostingHeadBlamedCharacter, MinimumImportance.PlayerOnly, null);
+                eventUpdate.AddRelatedCharacter(hostingHeadBlamedCharacter, MinimumImportance.PlayerOnly);
 
             // Passing null clears the slot on both sides, which is what later allows
             // CanSendAmbassador to accept this pair again.
@@ -187,7 +187,7 @@ namespace Telmetra.StarDynasties.Engine.DiplomacySys
                 return;
             Character hostingHead = oldHouse.GetCurrentHead();
             EventUpdate eventUpdate = Game.Events.OpenUpdate("DiplomacySys.RecalledAmbassadorUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
-            eventUpdate.SetLocation(newHouse.HomeSystem, null);
+            eventUpdate.SetLocation(newHouse.HomeSystem);
             eventUpdate.AddRelatedCharacter(ambassador, MinimumImportance.Lowest, "Ambassador");
             eventUpdate.AddRelatedCharacter(hostingHead, MinimumImportance.High, "TargetRuler");
             eventUpdate.AddRelatedCharacter(sendingHead, MinimumImportance.High, "SendingHead");

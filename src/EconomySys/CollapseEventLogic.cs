@@ -62,9 +62,9 @@ namespace Telmetra.StarDynasties.Engine.EconomySys
 
 			var update = Game.Events.OpenUpdate("EconomySys.EconomicCollapseUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
 			update.SetLocation(starSystem);
-			update.AddRelatedCharacter(house.LegalHead, MinimumImportance.Medium, null);
-			update.AddRelatedCharacter(head, MinimumImportance.Medium, null);
-			update.AddRelatedCharacter(leader, MinimumImportance.Medium, null);
+			update.AddRelatedCharacter(house.LegalHead, MinimumImportance.Medium);
+			update.AddRelatedCharacter(head, MinimumImportance.Medium);
+			update.AddRelatedCharacter(leader, MinimumImportance.Medium);
 			update.SetParameter("StarSystem", starSystem);
 			update.SetParameter("EscapedHouses", new PersistableList<House>(starSystem.ResidentHouseList));
 
@@ -214,8 +214,8 @@ namespace Telmetra.StarDynasties.Engine.EconomySys
 
 			var update = Game.Events.OpenUpdate("EconomySys.EconomicCollapseNewLeaderUpdate", StoryAbstraction.LeakyDependent, ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
 			update.SetLocation(system);
-			update.AddRelatedCharacter(newLeader, MinimumImportance.Low, null);
-			update.AddRelatedCharacter(OldLeader, MinimumImportance.Low, null);
+			update.AddRelatedCharacter(newLeader, MinimumImportance.Low);
+			update.AddRelatedCharacter(OldLeader, MinimumImportance.Low);
 			update.SetParameter("Character", newLeader);
 
 			// After becoming Leading House:
@@ -242,8 +242,8 @@ namespace Telmetra.StarDynasties.Engine.EconomySys
 
 			var update = Game.Events.OpenUpdate("EconomySys.EconomicCollapseNewArchonUpdate", StoryAbstraction.LeakyDependent, ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
 			update.SetLocation(system);
-			update.AddRelatedCharacter(newLeader, MinimumImportance.Low, null);
-			update.AddRelatedCharacter(OldLeader, MinimumImportance.Low, null);
+			update.AddRelatedCharacter(newLeader, MinimumImportance.Low);
+			update.AddRelatedCharacter(OldLeader, MinimumImportance.Low);
 			update.SetParameter("Character", newLeader);
 
 

@@ -39,7 +39,7 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story
 
         protected override string GetDisplayName(T item)
         {
-            return ExtraText.AddSpacesToSentence(item.ToString(), true);
+            return item.ToString().AddSpacesToSentence();
         }
 
         protected override string GetValueAsText()

@@ -41,7 +41,7 @@ namespace Telmetra.StarDynasties.Engine.Creator.Story
                 return "    ";
             }
 
-            return ExtraText.AddSpacesToSentence(item.ToString(), true);
+            return item.ToString().AddSpacesToSentence();
         }
 
         protected override string GetValueAsText()

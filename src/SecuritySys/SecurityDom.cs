@@ -31,24 +31,24 @@ internal class SecurityDom : Domain
 		// Starts as the chance that nobody discovers the secret; each independent source
 		// multiplies in its own miss chance. Two sources at 0.1 and 0.2 give 0.9 * 0.8 = 0.72, so
 		// discovery is 0.28.
-		float num = 1f;
+		float missProb = 1f;
 		// The scratch lists are reused across calls, so this method is not reentrant and must not
 		// run on two threads at once.
 		secret.CalculateProbabilityThatSomeoneBecomesAware(ScratchFloatList);
 		for (int i = 0; i < ScratchFloatList.Count; i++)
 		{
-			num *= 1f - ScratchFloatList[i];
+			missProb *= 1f - ScratchFloatList[i];
 		}
 		// This overwrites the per-individual values in ScratchFloatList, so the first loop must
 		// finish before this call.
 		secret.CalculateProbabilitiesOfInvestigatingHouses(ScratchHouseList, ScratchFloatList);
 		for (int j = 0; j < ScratchFloatList.Count; j++)
 		{
-			num *= 1f - ScratchFloatList[j];
+			missProb *= 1f - ScratchFloatList[j];
 		}
 		// With no aware characters and no investigating houses, the product stays 1 and the result
 		// is 0.
-		return 1f - num;
+		return 1f - missProb;
 	}
 
 
@@ -366,12 +366,12 @@ internal class SecurityDom : Domain
 		float quadratic = discovererToPerpetrator.GetContactLevel().ToQuadratic();
 		if (quadratic > 0f)
 		{
-			float num = IndividualDiscoveryMTTHByDifficulty[(int)discoveryDifficulty];
-			if (num > 0f)
+			float mtthYears = IndividualDiscoveryMTTHByDifficulty[(int)discoveryDifficulty];
+			if (mtthYears > 0f)
 			{
 				// FromMTTH converts the mean time into a per-tick chance, which is then scaled by
 				// contact strength.
-				return Probability.FromMTTH(TimeDom.YearsToTicks(num)) * quadratic;
+				return Probability.FromMTTH(TimeDom.YearsToTicks(mtthYears)) * quadratic;
 			}
 		}
 		return 0f;
@@ -379,38 +379,38 @@ internal class SecurityDom : Domain
 
 	public float GetProbabilityOfDiscoveringSecret(House house, IList<Character> nonParticipatingCharacters, SecretDiscoveryDifficulty discoveryDifficulty)
 	{
-		float num = GetProbabilityOfDiscoveringSecretMultiplier(house, nonParticipatingCharacters);
+		float multiplier = GetProbabilityOfDiscoveringSecretMultiplier(house, nonParticipatingCharacters);
 		// Difficulty is cast to an index directly, so any value at or above the array length
 		// throws.
-		float num2 = HouseDiscoveryMTTHByDifficulty[(int)discoveryDifficulty];
-		if (num2 > 0f)
+		float mtthYears = HouseDiscoveryMTTHByDifficulty[(int)discoveryDifficulty];
+		if (mtthYears > 0f)
 		{
-			float num3 = num * Probability.FromMTTH(TimeDom.YearsToTicks(num2));
-			return num3;
+			float probability = multiplier * Probability.FromMTTH(TimeDom.YearsToTicks(mtthYears));
+			return probability;
 		}
 		return 0f;
 	}
 
 	public float GetProbabilityOfDiscoveringSecret(Character investigator, SecretDiscoveryDifficulty discoveryDifficulty)
 	{
-		float num = GetProbabilityOfDiscoveringSecretMultiplier(investigator);
-		float num2 = HouseDiscoveryMTTHByDifficulty[(int)discoveryDifficulty];
-		if (num2 > 0f)
+		float multiplier = GetProbabilityOfDiscoveringSecretMultiplier(investigator);
+		float mtthYears = HouseDiscoveryMTTHByDifficulty[(int)discoveryDifficulty];
+		if (mtthYears > 0f)
 		{
-			float num3 = num * Probability.FromMTTH(TimeDom.YearsToTicks(num2));
-			return num3;
+			float probability = multiplier * Probability.FromMTTH(TimeDom.YearsToTicks(mtthYears));
+			return probability;
 		}
 		return 0f;
 	}
 
 	public float GetProbabilityOfDiscoveringSecret(Character investigator, House targetHouse, SecretDiscoveryDifficulty discoveryDifficulty)
 	{
-		float num = GetProbabilityOfDiscoveringSecretMultiplier(investigator, targetHouse);
-		float num2 = HouseDiscoveryMTTHByDifficulty[(int)discoveryDifficulty];
-		if (num2 > 0f)
+		float multiplier = GetProbabilityOfDiscoveringSecretMultiplier(investigator, targetHouse);
+		float mtthYears = HouseDiscoveryMTTHByDifficulty[(int)discoveryDifficulty];
+		if (mtthYears > 0f)
 		{
-			float num3 = num * Probability.FromMTTH(TimeDom.YearsToTicks(num2));
-			return num3;
+			float probability = multiplier * Probability.FromMTTH(TimeDom.YearsToTicks(mtthYears));
+			return probability;
 		}
 		return 0f;
 	}

@@ -385,8 +385,7 @@ internal class SecurityDom : Domain
 		float mtthYears = HouseDiscoveryMTTHByDifficulty[(int)discoveryDifficulty];
 		if (mtthYears > 0f)
 		{
-			float probability = multiplier * Probability.FromMTTH(TimeDom.YearsToTicks(mtthYears));
-			return probability;
+			return multiplier * Probability.FromMTTH(TimeDom.YearsToTicks(mtthYears));
 		}
 		return 0f;
 	}
@@ -397,8 +396,7 @@ internal class SecurityDom : Domain
 		float mtthYears = HouseDiscoveryMTTHByDifficulty[(int)discoveryDifficulty];
 		if (mtthYears > 0f)
 		{
-			float probability = multiplier * Probability.FromMTTH(TimeDom.YearsToTicks(mtthYears));
-			return probability;
+			return multiplier * Probability.FromMTTH(TimeDom.YearsToTicks(mtthYears));
 		}
 		return 0f;
 	}
@@ -409,8 +407,7 @@ internal class SecurityDom : Domain
 		float mtthYears = HouseDiscoveryMTTHByDifficulty[(int)discoveryDifficulty];
 		if (mtthYears > 0f)
 		{
-			float probability = multiplier * Probability.FromMTTH(TimeDom.YearsToTicks(mtthYears));
-			return probability;
+			return multiplier * Probability.FromMTTH(TimeDom.YearsToTicks(mtthYears));
 		}
 		return 0f;
 	}

@@ -52,27 +52,27 @@ namespace Telmetra.StarDynasties.Engine.Evaluator
             //  parameters passed in...update the below code.
             if (param0 != null)
             {
-                newRecord.Params[(0).ToString()] = param0;
+                newRecord.Params["0"] = param0;
             }
 
             if (param1 != null)
             {
-                newRecord.Params[(1).ToString()] = param1;
+                newRecord.Params["1"] = param1;
             }
 
             if (param2 != null)
             {
-                newRecord.Params[(2).ToString()] = param2;
+                newRecord.Params["2"] = param2;
             }
 
             if (param3 != null)
             {
-                newRecord.Params[(3).ToString()] = param3;
+                newRecord.Params["3"] = param3;
             }
 
             if (param4 != null)
             {
-                newRecord.Params[(4).ToString()] = param4;
+                newRecord.Params["4"] = param4;
             }
 
             return newRecord;

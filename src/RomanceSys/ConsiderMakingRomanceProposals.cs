@@ -52,10 +52,10 @@ namespace Telmetra.StarDynasties.Engine.RomanceSys {
 									Character actor = c.GetCharacter("Actor");
 									if(actor == null) return false;
 
-									Character obj = c.GetCharacter("AskedCharacter");
-									if(obj == null) return false;
+									Character askedCharacter = c.GetCharacter("AskedCharacter");
+									if(askedCharacter == null) return false;
 
-									Love loveObj = obj.Get<Love>();
+									Love loveObj = askedCharacter.Get<Love>();
 									if(loveObj == null) return false;
 
 									return (loveObj.LovedCharacter == actor && loveObj.IsAwareOfLoveInterest(actor));

@@ -133,10 +133,10 @@ namespace Telmetra.StarDynasties.Engine
             }
 
             Log.Info(starSystem + " has been repopulated");
-            var args2 = new StarSystemRepopulatedArgs(starSystem, faction);
+            var repopulatedArgs = new StarSystemRepopulatedArgs(starSystem, faction);
             // Trigger StarSystemRepopulatedEvent on the star system and on the domain
-            starSystem.Get<StarSystemRepopulatedEvent>().Publish(args2);
-            StarSystemRepopulatedEvent.Publish(args2);
+            starSystem.Get<StarSystemRepopulatedEvent>().Publish(repopulatedArgs);
+            StarSystemRepopulatedEvent.Publish(repopulatedArgs);
         }
 
         /// <summary>

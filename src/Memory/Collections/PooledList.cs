@@ -706,14 +706,14 @@ namespace Telmetra.StarDynasties.Engine.Memory.Collections
 
             // A count of 0, for sources that are not collections, still yields a MinCapacity
             // buffer, and the list grows through the pool as items arrive.
-            PooledList<T> toReturn2 = PooledList<T>.Get(count);
+            PooledList<T> result = PooledList<T>.Get(count);
 
             foreach (var item in source)
             {
-                toReturn2.Add(item);
+                result.Add(item);
             }
 
-            return toReturn2;
+            return result;
         }
     }
 }

@@ -376,15 +376,15 @@ namespace Telmetra.StarDynasties.Engine.Memory{public class TextBuilder : IDispo
 
                 // Scales the fraction to an integer with maxDecimalPlaces digits. For example,
                 // 0.05 with 5 places gives 5000, padded to "05000".
-                double value2 = Math.Abs(dv - intPart);
+                double fraction = Math.Abs(dv - intPart);
                 int padDigitCount = maxDecimalPlaces;
                 while (maxDecimalPlaces > 0)
                 {
-                    value2 = value2 * 10.0d;
+                    fraction = fraction * 10.0d;
                     --maxDecimalPlaces;
                 }
 
-                Append((int)Math.Round(value2), padDigitCount);
+                Append((int)Math.Round(fraction), padDigitCount);
 
                 // Trims trailing zeros, then a bare '.'. For example, "3.50000" becomes "3.5", and
                 // "3.00000" becomes "3". The '.' always stops the zero scan.

@@ -36,10 +36,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Balancing
 				// Mean years between system changes; zero changes gives 0 instead of dividing by
 				// zero, e.g. 1000 ticks over 4 changes is the years of 250 ticks.
 				float mtth = TimeDom.TicksToYears(stab.NumSystemChange == 0 ? 0f : (float)ticksActive / stab.NumSystemChange);
-				float mtth2 = TimeDom.TicksToYears(stab.NumLeagueChange == 0 ? 0f : (float)ticksActive / stab.NumLeagueChange);
+				float leagueMtth = TimeDom.TicksToYears(stab.NumLeagueChange == 0 ? 0f : (float)ticksActive / stab.NumLeagueChange);
 				sb.AppendLine(faction.ToString() + ", " +
 					years.ToString() + ", " + stab.NumSystemChange.ToString() + ", " + mtth.ToString("n1") + ", " + 
-					stab.NumLeagueChange.ToString() + ", " + mtth2.ToString("n1") + ", " + faction.IsEnabled.ToString());
+					stab.NumLeagueChange.ToString() + ", " + leagueMtth.ToString("n1") + ", " + faction.IsEnabled.ToString());
 			}
 
 			string path = "tmp/factionstability.csv";

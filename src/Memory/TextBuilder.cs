@@ -129,9 +129,8 @@ namespace Telmetra.StarDynasties.Engine.Memory{public class TextBuilder : IDispo
             }
             else
             {
-                StringBuilder sb2 = pool[i];
+                sb = pool[i];
                 pool.RemoveAt(i);
-                sb = sb2;
             }
 
             return sb;

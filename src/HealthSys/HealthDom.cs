@@ -49,7 +49,7 @@ namespace Telmetra.StarDynasties.Engine.HealthSys
                 return 0f;
             // Average Technology score per living member; a house with no living members divides
             // by zero.
-            return (float)house.Get<HouseAreaScores>().GetRoleScore(HouseRole.Technology) / house.LivingMemberList.Count();
+            return house.Get<HouseAreaScores>().GetRoleScore(HouseRole.Technology) / house.LivingMemberList.Count();
         }
 
 		private const float BecomeIll_HouseScoreMin = 0;

@@ -28,7 +28,7 @@ namespace Telmetra.StarDynasties.Engine
 
             foreach (HouseRole role in RolesDom.GetRoles())
             {
-                max = (float)System.Math.Max(max, house.Get<HouseAreaScores>().GetRoleScore(role));
+                max = System.Math.Max(max, house.Get<HouseAreaScores>().GetRoleScore(role));
             }
 
             HouseRole considered = (HouseRole)context[RoleKey];

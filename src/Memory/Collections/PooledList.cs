@@ -124,11 +124,11 @@ namespace Telmetra.StarDynasties.Engine.Memory.Collections
             CapacityToSubPool = new List<int>();
             // One sub pool per power of two from 2^2 up to 2^20, each entry a stack of spare
             // buffers of exactly that capacity.
-            ListSubPoolList = new List<List<List<T>>>((int)MaxCapacityIs2ToPowerOf - 1);
+            ListSubPoolList = new List<List<List<T>>>(MaxCapacityIs2ToPowerOf - 1);
             MaxRetainedInSubPool = new List<int>();
 
             // Initialize 0 (just lists.  i.e. not used)
-            int maxToRetain = CalculateMaxToRetain((int)MinCapacityIs2ToPowerOf);
+            int maxToRetain = CalculateMaxToRetain(MinCapacityIs2ToPowerOf);
             ListSubPoolList.Add(new List<List<T>>(maxToRetain));
             MaxRetainedInSubPool.Add(maxToRetain);
 

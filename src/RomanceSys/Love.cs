@@ -789,7 +789,7 @@ namespace Telmetra.StarDynasties.Engine.RomanceSys
 
 			// Lower skill in the loved one shortens the time. A skill of 0 gives ×0.75 and a skill
 			// of 99 gives ×1.0.
-			MTTHYears *= ExtraMath.LinearMapClamp((float)lovedCharBestSkillLevel, 0.0f, 99.0f, 0.75f, 1.0f);
+			MTTHYears *= ExtraMath.LinearMapClamp(lovedCharBestSkillLevel, 0.0f, 99.0f, 0.75f, 1.0f);
 
 			return MTTHYears;
 		}

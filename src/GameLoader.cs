@@ -59,9 +59,7 @@ namespace Telmetra.StarDynasties.Engine {
 
 			try {
 				//force check for malformed file etc
-				SavedGameSummary ret = Deserializer.Retrieve(filename, (int)Game.PersistAttributeGroups.GameSummary)[0] as SavedGameSummary;
-
-				return ret;
+				return Deserializer.Retrieve(filename, (int)Game.PersistAttributeGroups.GameSummary)[0] as SavedGameSummary;
 			} catch {
 				return null;
 			}

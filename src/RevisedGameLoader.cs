@@ -91,8 +91,7 @@ namespace Telmetra.StarDynasties.Engine {
 
             //force check for malformed file etc
             try {
-                GameLoader.SavedGameSummary ret = Deserializer.Retrieve(filename, (int)Game.PersistAttributeGroups.GameSummary)[0] as GameLoader.SavedGameSummary;
-                return ret;
+                return Deserializer.Retrieve(filename, (int)Game.PersistAttributeGroups.GameSummary)[0] as GameLoader.SavedGameSummary;
             } catch {
                 return null;
             }

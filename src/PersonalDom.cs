@@ -194,12 +194,12 @@ namespace Telmetra.StarDynasties.Engine
 
         internal bool IsSexuallyAttractedTo(Character character, Character targetCharacter)
         {
-            var bi = character.Get<EntityTraits>();
+            var traits = character.Get<EntityTraits>();
             // Bisexual is attracted to either sex; otherwise Gay decides whether the same or the
             // opposite sex attracts.
-            return bi.Is<Bisexual>()
-                   || (character.Sex != targetCharacter.Sex && !bi.Is<Gay>())
-                   || (character.Sex == targetCharacter.Sex && bi.Is<Gay>());
+            return traits.Is<Bisexual>()
+                   || (character.Sex != targetCharacter.Sex && !traits.Is<Gay>())
+                   || (character.Sex == targetCharacter.Sex && traits.Is<Gay>());
         }
 
         public bool IsMarried(Character character)

@@ -670,7 +670,7 @@ namespace Telmetra.StarDynasties.Engine.RomanceSys
 
 			// A skill of 0 gives ×1.0 and a skill of 99 gives ×0.75. For example, a skill of 49.5
 			// gives about ×0.875.
-			MTTHYears *= ExtraMath.LinearMapClamp(targetBestSkillLevel, 0.0f, 99.0f, 1.0f, 0.75f);
+			MTTHYears *= ExtraMath.LinearMapClamp(targetBestSkillLevel, 0.0f, RolesDom.MaxSkillLevel, 1.0f, 0.75f);
 
 			int geneticDistance = KinshipDom.GetGeneticDistanceBetween(Character, target);
 
@@ -789,7 +789,7 @@ namespace Telmetra.StarDynasties.Engine.RomanceSys
 
 			// Lower skill in the loved one shortens the time. A skill of 0 gives ×0.75 and a skill
 			// of 99 gives ×1.0.
-			MTTHYears *= ExtraMath.LinearMapClamp(lovedCharBestSkillLevel, 0.0f, 99.0f, 0.75f, 1.0f);
+			MTTHYears *= ExtraMath.LinearMapClamp(lovedCharBestSkillLevel, 0.0f, RolesDom.MaxSkillLevel, 0.75f, 1.0f);
 
 			return MTTHYears;
 		}

@@ -105,7 +105,7 @@ internal class SecurityDom : Domain
 	/// </summary>
 	public static float CalculateEffectivenessMultiplierFromOpposedSecurity(float houseSecurityScore)
 	{
-		return 1f + ExtraMath.LinearMapClamp(houseSecurityScore, 0f, 250f, 0f, -0.5f);
+		return 1f + ExtraMath.LinearMapClamp(houseSecurityScore, 0f, 250f, 0f, OpposingScoreMaxModifier);
 	}
 
 	static SecurityDom()

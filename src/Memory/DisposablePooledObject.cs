@@ -98,7 +98,7 @@ namespace Telmetra.StarDynasties.Engine.Memory
         /// Only the first call for a given T sets the create delegate and the pool size. Later
         /// arguments are ignored.
         /// </summary>
-        protected static T Get<T>(Func<T> createDelegate, int maxPoolSize = 128) where T : DisposablePooledObject
+        protected static T Get<T>(Func<T> createDelegate, int maxPoolSize = Pool<T>.DefaultMaxPoolSize) where T : DisposablePooledObject
         {
             return Pool<T>.Get(createDelegate, maxPoolSize);
         }

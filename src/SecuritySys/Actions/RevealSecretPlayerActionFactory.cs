@@ -23,9 +23,9 @@ internal class RevealSecretPlayerActionFactory : PlayerActionFactory
 	public override IEnumerable<ICharacterAction> GetActions(Character character)
 	{
 		// Limits the choices to secrets where the given character is a perpetrator.
-		foreach (Secret item in Game.PlayerCharacter.Get<CharacterSecrets>().KnownSecretList.Where((Secret s) => s.PerpetratorList.Contains(character)))
+		foreach (Secret knownSecret in Game.PlayerCharacter.Get<CharacterSecrets>().KnownSecretList.Where((Secret s) => s.PerpetratorList.Contains(character)))
 		{
-			yield return new RevealSecretAction(Game, Game.PlayerCharacter, item);
+			yield return new RevealSecretAction(Game, Game.PlayerCharacter, knownSecret);
 		}
 	}
 

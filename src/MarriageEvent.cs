@@ -644,8 +644,8 @@ namespace Telmetra.StarDynasties.Engine {
       }
       // A close relative who leads a multi-system faction adds 1, but only if that relative is not
       // also close kin of the other spouse.
-      foreach (Character current in this.KinshipDom.GetAllGeneticallyRelatedCharacters(spouse, KinshipDom.CloseKinAtDistanceLE)){
-        if (current.IsLeader() && !this.KinshipDom.AreCloseGeneticKin(current, otherSpouse) && current.GetFaction().SystemList.Count > 1) {
+      foreach (Character relative in this.KinshipDom.GetAllGeneticallyRelatedCharacters(spouse, KinshipDom.CloseKinAtDistanceLE)){
+        if (relative.IsLeader() && !this.KinshipDom.AreCloseGeneticKin(relative, otherSpouse) && relative.GetFaction().SystemList.Count > 1) {
           return 1;
         }
       }

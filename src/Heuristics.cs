@@ -592,13 +592,13 @@ namespace Telmetra.StarDynasties.Engine {
       public override float GetValue(Context context) {
 
         House house = null;
-        object obj = context[Key];
+        object entity = context[Key];
 
         // The key may name a house, a faction (whose leading house is used) or a character (whose
         // house is used), tried in that order.
-        house = obj as House;
+        house = entity as House;
         if(house is null) {
-          var faction = obj as Faction;
+          var faction = entity as Faction;
           if(faction is not null) { 
             house = faction.GetLeadingHouse(); 
           }
@@ -606,7 +606,7 @@ namespace Telmetra.StarDynasties.Engine {
 
         // When the object is none of the three, the cast gives null and this line throws before
         // the assert is reached.
-        if(house is null) { house = (obj as Character).House; }
+        if(house is null) { house = (entity as Character).House; }
         Error.Assert(house != null, "Could not identify house from key '" + Key + "'");          
 
         return StateAnalysis.CalcStrengthByType(Military, house, UseMidStrength);

@@ -26,8 +26,7 @@ namespace Telmetra.StarDynasties.Engine.RomanceSys.Actions
             // list yields no actions.
             foreach (var character in Game.PlayerCharacter.KnownCharacterList)
             {
-                ICharacterAction action = new SuggestIllicitRomanceAction(this.Game,Game.PlayerCharacter, character);
-                yield return action;
+                yield return new SuggestIllicitRomanceAction(this.Game,Game.PlayerCharacter, character);
             }
         }
 
@@ -35,8 +34,7 @@ namespace Telmetra.StarDynasties.Engine.RomanceSys.Actions
         {
 
             // Yields exactly one action, for the given character only.
-            ICharacterAction action = new SuggestIllicitRomanceAction(this.Game,Game.PlayerCharacter, character);
-            yield return action;
+            yield return new SuggestIllicitRomanceAction(this.Game,Game.PlayerCharacter, character);
         }
     }
 }

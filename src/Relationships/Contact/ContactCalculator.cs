@@ -213,7 +213,7 @@ namespace Telmetra.StarDynasties.Engine.Relationships.Contact
             // Applied last so it also cancels a step gained from love or romance; clamped at zero
             // so it never goes below the lowest enum value.
             if (!targetCharacter.IsAwareOf(character)) //If they don't know me
-                minContact = (ContactLevel)Math.Max(0, (int)minContact - 1); //bad contact
+                minContact = (ContactLevel)Math.Max((int)ContactLevel.Lowest, (int)minContact - 1); //bad contact
 
             return minContact;
         }
@@ -245,7 +245,7 @@ namespace Telmetra.StarDynasties.Engine.Relationships.Contact
                 // A missing faction on either side costs two steps, the same as being far apart
                 // with no league link; High becomes Low.
                 if (faction == null || targetFaction == null)
-                    minContact = (ContactLevel)Math.Max(0, (int)minContact - 2);
+                    minContact = (ContactLevel)Math.Max((int)ContactLevel.Lowest, (int)minContact - 2);
                 else if (faction != targetFaction)
                 {
                     //Penalty if they belong to diff factions with diff proximity
@@ -269,9 +269,9 @@ namespace Telmetra.StarDynasties.Engine.Relationships.Contact
                         if (faction.League == null || faction.League != targetFaction.League) //no penalty for being in the same league
                         {
                             if (faction.League != null && houseProximity.IsNearbyTo(faction.League))
-                                minContact = (ContactLevel)Math.Max(0, (int)minContact - 1); //reduce contact by extra one level if they are far away but the other person is a member of a league/respects it
+                                minContact = (ContactLevel)Math.Max((int)ContactLevel.Lowest, (int)minContact - 1); //reduce contact by extra one level if they are far away but the other person is a member of a league/respects it
                             else
-                                minContact = (ContactLevel)Math.Max(0, (int)minContact - 2); //reduce contact by extra two levels if they are far away
+                                minContact = (ContactLevel)Math.Max((int)ContactLevel.Lowest, (int)minContact - 2); //reduce contact by extra two levels if they are far away
                         }
                     }
                 }
@@ -320,7 +320,7 @@ namespace Telmetra.StarDynasties.Engine.Relationships.Contact
                 if (!character.IsHead() && !Roles.IsCouncilMember(character))
                 {
                     if (character.House.LegalHead == null || !Kinship.AreCloseKin(character, character.House.LegalHead))
-                        contactLevel = (ContactLevel)Math.Max(0, (int)contactLevel - 1);
+                        contactLevel = (ContactLevel)Math.Max((int)ContactLevel.Lowest, (int)contactLevel - 1);
                 }
 
                 // A non-head target loses one step when hosted by the observer's house or when a
@@ -329,13 +329,13 @@ namespace Telmetra.StarDynasties.Engine.Relationships.Contact
                 if (!targetCharacter.IsHead())
                 {
                     if (targetCharacter.Get<Simulation.Core.CharacterCore>().HostingHouse == character.House)
-                        contactLevel = (ContactLevel)Math.Max(0, (int)contactLevel - 1);
+                        contactLevel = (ContactLevel)Math.Max((int)ContactLevel.Lowest, (int)contactLevel - 1);
                     else
                     {
                         if (targetCharacter.House.LegalHead != null && (targetCharacter.Mother == targetCharacter.House.LegalHead || targetCharacter.Father == targetCharacter.House.LegalHead || Personal.GetSpouse(targetCharacter) == targetCharacter.House.LegalHead))
-                            contactLevel = (ContactLevel)Math.Max(0, (int)contactLevel - 1);
+                            contactLevel = (ContactLevel)Math.Max((int)ContactLevel.Lowest, (int)contactLevel - 1);
                         else
-                            contactLevel = (ContactLevel)Math.Max(0, (int)contactLevel - 2);
+                            contactLevel = (ContactLevel)Math.Max((int)ContactLevel.Lowest, (int)contactLevel - 2);
                     }
                 }
                 else

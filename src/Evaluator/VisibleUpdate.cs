@@ -478,7 +478,7 @@ namespace Telmetra.StarDynasties.Engine.Evaluator
                     // The character's minimum importance is shifted by the global modifier and
                     // clamped to 1..5. For example, minimum 5 with modifier +1 stays 5, and
                     // minimum 1 with -1 stays 1.
-                    int mod = Math.Max(1, Math.Min(5, (int) Update.RelatedCharacterByMinImportanceList[i].MinimumImportance + overallImportanceModifier));
+                    int mod = Math.Max((int)MinimumImportance.Highest, Math.Min((int)MinimumImportance.Lowest, (int) Update.RelatedCharacterByMinImportanceList[i].MinimumImportance + overallImportanceModifier));
                     string impText = ImportanceCalculator.MapToText((MinimumImportance) mod);
                     // The result is SUCCESS when the clamped minimum plus the character's
                     // importance level reaches MajorAtImportance.
@@ -539,7 +539,7 @@ namespace Telmetra.StarDynasties.Engine.Evaluator
                         ImportanceLevel importanceLevel = Game.Events.ImportanceCalculator.Calculate(character);
                         text.Append(Parameters.GetString("UpdateShownReason.Importance.CharHeader"));
                         Game.Events.ImportanceCalculator.AppendExplanation(text, character, true);
-                        int mod = Math.Max(1, Math.Min(5, (int) Update.RelatedCharacterByMinImportanceList[i].MinimumImportance + overallImportanceModifier));
+                        int mod = Math.Max((int)MinimumImportance.Highest, Math.Min((int)MinimumImportance.Lowest, (int) Update.RelatedCharacterByMinImportanceList[i].MinimumImportance + overallImportanceModifier));
                         string impText = ImportanceCalculator.MapToText((MinimumImportance) mod);
                         string result = (mod + (int) importanceLevel) >= EventUpdate.MajorAtImportance ? "<pv>SUCCESS</pv>" : "<nv>FAIL</nv>";
                         text.Append(Game.GetText("UpdateShownReason.Importance.MinimumLine", (object)impText, result));

@@ -86,7 +86,7 @@ namespace Telmetra.StarDynasties.Engine.Evaluator.Importance
                     importanceList.Add(MaxImportance);
                     continue;
                 }
-                var mod = Math.Max(1, Math.Min(5, (int)update.RelatedCharacterByMinImportanceList[i].MinimumImportance + overallImportanceModifier));
+                var mod = Math.Max((int)MinimumImportance.Highest, Math.Min((int)MinimumImportance.Lowest, (int)update.RelatedCharacterByMinImportanceList[i].MinimumImportance + overallImportanceModifier));
                 importanceList.Add(mod + (int)Calculate(character));
             }
             if (importanceList.Count == 0)

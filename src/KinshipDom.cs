@@ -370,17 +370,17 @@ namespace Telmetra.StarDynasties.Engine
         /// </summary>
         internal void SetDistancesOnCreate(CharacterRelationship relationship)
         {
-            int geneticDistance = int.MaxValue;
-            int kinDistance = int.MaxValue;
+            int geneticDistance = GeneticDistanceNotCalculated;
+            int kinDistance = KinDistanceNotCalculated;
             var otherRelationship = relationship.TargetCharacter.GetRelationship(relationship.SourceCharacter);
             if (otherRelationship != null)
             {
                 geneticDistance = otherRelationship.GeneticDistance;
                 kinDistance = otherRelationship.KinDistance;
             }
-            if (geneticDistance == int.MaxValue)
+            if (geneticDistance == GeneticDistanceNotCalculated)
                 geneticDistance = this.CalculateGeneticDistance(relationship.SourceCharacter, relationship.TargetCharacter);
-            if (kinDistance == int.MaxValue)
+            if (kinDistance == KinDistanceNotCalculated)
                 kinDistance = this.CalculateKinDistanceBetween(relationship.SourceCharacter, relationship.TargetCharacter);
             relationship.GeneticDistance = geneticDistance;
             relationship.KinDistance = kinDistance;

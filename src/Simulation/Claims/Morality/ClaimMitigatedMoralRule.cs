@@ -72,16 +72,16 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.Morality
 		{
 			// Delta = contesting strength - defending strength. A missing claim adds nothing to
 			// the delta.
-			int num = 0;
+			int claimDelta = 0;
 			if (defendingClaim != null)
 			{
-				num -= (int)defendingClaim.Strength;
+				claimDelta -= (int)defendingClaim.Strength;
 			}
 			if (contestingClaim != null)
 			{
-				num += (int)contestingClaim.Strength;
+				claimDelta += (int)contestingClaim.Strength;
 			}
-			switch (num)
+			switch (claimDelta)
 			{
 			case -2:
 				Name = "Claims.NoClaimMitigationRule";
@@ -103,7 +103,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.Morality
 			}
 			// Strength 3 with delta 1 reads column 1, giving 2, so the rule strength becomes -2.
 			// The sign is always the opposite of the input strength.
-			Strength = MitigateBasedOnClaimDelta(maxMitigatableStrength, num);
+			Strength = MitigateBasedOnClaimDelta(maxMitigatableStrength, claimDelta);
 		}
 
 		/// <summary>
@@ -117,12 +117,12 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.Morality
 
 		private int MitigateBasedOnClaimDelta(int strength, int claimDelta)
 		{
-			int num = Math.Abs(strength);
+			int absoluteStrength = Math.Abs(strength);
 			// Only base strengths with an absolute value of 8 or less fit the table. Anything
 			// larger throws.
-			if (num < 9)
+			if (absoluteStrength < 9)
 			{
-				return ReductionLookupTable[num, 2 - claimDelta] * Math.Sign(strength) * -1;
+				return ReductionLookupTable[absoluteStrength, 2 - claimDelta] * Math.Sign(strength) * -1;
 			}
 			throw new ArgumentOutOfRangeException("strength");
 		}

@@ -39,7 +39,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.Negotiation
 		{
 			// Direction state: 0 means no change, -1 means every changed claim weakened, 1 means
 			// every changed claim strengthened, -2 means mixed directions.
-			int num = 0;
+			int direction = 0;
 			using (PooledList<Faction> pooledList = PooledList<Faction>.Get(32))
 			{
 				Faction faction = CoreDom.MaskedTraversal.GetFaction(character);
@@ -65,26 +65,26 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.Negotiation
 							{
 								// A weakening after any strengthening makes the state mixed, and a
 								// mixed state stays mixed.
-								num = ((num == 0 || num == -1) ? (-1) : (-2));
+								direction = ((direction == 0 || direction == -1) ? (-1) : (-2));
 							}
 							else if (masterAsMasterClaimStrength < masterAsMasterClaimStrengthMasked)
 							{
-								num = ((num == 0 || num == 1) ? 1 : (-2));
+								direction = ((direction == 0 || direction == 1) ? 1 : (-2));
 							}
 						}
 					}
 				}
 				// With a single direction, the changed factions are listed. With mixed directions,
 				// only the faction is named.
-				if (num == -1)
+				if (direction == -1)
 				{
 					text.Append("Weakened master claim" + ((pooledList.Count == 1) ? "" : "s") + " to ").AppendCoordinateStructure(pooledList, "and", ",");
 				}
-				else if (num == 1)
+				else if (direction == 1)
 				{
 					text.Append("Strengthened master claim" + ((pooledList.Count == 1) ? "" : "s") + " to ").AppendCoordinateStructure(pooledList, "and", ",");
 				}
-				else if (num == -2)
+				else if (direction == -2)
 				{
 					text.Append("Changes to master claims of ", faction, null, null, null, null, null, null, null);
 				}
@@ -98,7 +98,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.Negotiation
 		/// </summary>
 		public override float GetValue(Character character)
 		{
-			float num = 0f;
+			float value = 0f;
 			Faction faction = CoreDom.MaskedTraversal.GetFaction(character);
 			if (faction != null)
 			{
@@ -107,11 +107,11 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.Negotiation
 				{
 					for (int i = 0; i < factionClaims.MaskedMasterClaimList.Count; i++)
 					{
-						num += (float)factionClaims.MaskedMasterClaimList[i].Strength * 15f;
+						value += (float)factionClaims.MaskedMasterClaimList[i].Strength * 15f;
 					}
 				}
 			}
-			return num - GetPrototypicalUtility(character);
+			return value - GetPrototypicalUtility(character);
 		}
 
 		/// <summary>
@@ -119,16 +119,16 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.Negotiation
 		/// </summary>
 		public float GetPrototypicalUtility(Character character)
 		{
-			float num = 0f;
+			float value = 0f;
 			Telmetra.StarDynasties.Engine.Simulation.Claims.Components.FactionClaims factionClaims = character.GetFaction()?.Get<Telmetra.StarDynasties.Engine.Simulation.Claims.Components.FactionClaims>();
 			if (factionClaims != null)
 			{
 				foreach (MasterClaim masterAsMasterClaim in factionClaims.MasterAsMasterClaims)
 				{
-					num += (float)masterAsMasterClaim.Strength * 15f;
+					value += (float)masterAsMasterClaim.Strength * 15f;
 				}
 			}
-			return num;
+			return value;
 		}
 	}
 }

@@ -107,7 +107,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.Negotiation
 				{
 					for (int i = 0; i < factionClaims.MaskedMasterClaimList.Count; i++)
 					{
-						value += (float)factionClaims.MaskedMasterClaimList[i].Strength * 15f;
+						value += (float)factionClaims.MaskedMasterClaimList[i].Strength * ValueOfMasterClaimStep;
 					}
 				}
 			}
@@ -125,7 +125,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.Negotiation
 			{
 				foreach (MasterClaim masterAsMasterClaim in factionClaims.MasterAsMasterClaims)
 				{
-					value += (float)masterAsMasterClaim.Strength * 15f;
+					value += (float)masterAsMasterClaim.Strength * ValueOfMasterClaimStep;
 				}
 			}
 			return value;

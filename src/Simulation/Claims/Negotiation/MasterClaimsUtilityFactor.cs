@@ -54,7 +54,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.Negotiation
 							ClaimStrength masterAsMasterClaimStrengthMasked = factionClaims.GetMasterAsMasterClaimStrengthMasked(factionClaims.MaskedMasterClaimList[i].Claimed as Faction);
 							if (IsTraceDebugEnabled && Log.IsDebugEnabled)
 							{
-								Log.Debug((object)("Master Claim on " + factionClaims.MaskedMasterClaimList[i].Claimed?.ToString() + " (" + masterAsMasterClaimStrength + " -> " + masterAsMasterClaimStrengthMasked + ")"));
+								Log.Debug("Master Claim on " + factionClaims.MaskedMasterClaimList[i].Claimed?.ToString() + " (" + masterAsMasterClaimStrength + " -> " + masterAsMasterClaimStrengthMasked + ")");
 							}
 							// Only claims whose strength differs are listed in the name.
 							if (masterAsMasterClaimStrength != masterAsMasterClaimStrengthMasked)

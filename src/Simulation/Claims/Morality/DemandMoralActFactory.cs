@@ -60,13 +60,13 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.Morality
 							}
 							return PoliticsDom.LeaderRebellion.ForcedLeaderRebellionCrime.GetMoralActs(demandingCharacter, legalHead, claim, true);
 						}
-						Faction faction = demandingCharacter.GetFaction();
-						Faction faction2 = refusingCharacter.GetFaction();
+						Faction demandingFaction = demandingCharacter.GetFaction();
+						Faction refusingFaction = refusingCharacter.GetFaction();
 						// Factions already at war produce no new war declaration and fall through
 						// to an empty result.
-						if (!WarDom.AreAtWar(faction, faction2))
+						if (!WarDom.AreAtWar(demandingFaction, refusingFaction))
 						{
-							return WarDom.DeclareWarCrime.GetMoralActs(faction, faction2, null, claim, true);
+							return WarDom.DeclareWarCrime.GetMoralActs(demandingFaction, refusingFaction, null, claim, true);
 						}
 					}
 					else

@@ -322,17 +322,17 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution.Round
 				// A tactic may be offered once, or twice when the commander is the Military
 				// council member. Offers already in the list and uses earlier in this combat both
 				// count towards that limit.
-				int val = 1;
+				int maxUsed = 1;
 				Character characterCouncilPosition = ((IHouseDataAccess)plan.Fleet.FleetLeadingHouse).GetCouncilMember(HouseRole.Military);
 				if (plan.Fleet.Commander == characterCouncilPosition)
 				{
-					val += 1;
+					maxUsed += 1;
 				}
 				if (characterCouncilPosition != null)
 				{
-					AddTactics(plan, characterCouncilPosition, list, val);
+					AddTactics(plan, characterCouncilPosition, list, maxUsed);
 				}
-				AddTactics(plan, plan.Fleet.Commander, list, val);
+				AddTactics(plan, plan.Fleet.Commander, list, maxUsed);
 			}
 			return list;
 		}
@@ -346,28 +346,28 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution.Round
 				{
 					for (int i = 0; i < knownTactics.Count; i++)
 					{
-						bool flag = plan.IsAttacker;
-						if (!flag)
+						bool isUsable = plan.IsAttacker;
+						if (!isUsable)
 						{
 							// On the defending side, tactics carrying OnlyIfAttackerTacticEffect
 							// are left out.
-							flag = !knownTactics[i].EffectList.Contains<ITacticEffect, OnlyIfAttackerTacticEffect>();
+							isUsable = !knownTactics[i].EffectList.Contains<ITacticEffect, OnlyIfAttackerTacticEffect>();
 						}
-						if (flag)
+						if (isUsable)
 						{
 							// Example with maxUsed 2: a tactic used once this combat and already
-							// listed once gives num = 2, so it is not added again.
-							int num = Combat.GetNumTimesUsed(plan.IsAttacker, knownTactics[i]);
+							// listed once gives timesCounted = 2, so it is not added again.
+							int timesCounted = Combat.GetNumTimesUsed(plan.IsAttacker, knownTactics[i]);
 							int j = 0;
 							while (j < list.Count)
 							{
 								if (list[j] == knownTactics[i])
 								{
-									num++;
+									timesCounted++;
 								}
 								j++;
 							}
-							if (num < maxUsed)
+							if (timesCounted < maxUsed)
 							{
 								list.Add(knownTactics[i]);
 							}
@@ -388,24 +388,24 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution.Round
 			{
 				for (int i = 0; i < tacticList.Count; i++)
 				{
-					float val = 0f;
+					float score = 0f;
 					for (int j = 0; j < enemyTacticList.Count; j++)
 					{
-						float num = Utility.GetUtility(isAttacker, tacticList[i], enemyTacticList[j]);
+						float matchupUtility = Utility.GetUtility(isAttacker, tacticList[i], enemyTacticList[j]);
 						if (favourNonStandard && CombatDom.RevisedCombatResolution.StandardTacticList.Contains(tacticList[i]))
 						{
 							// In the tutorial case, a flat 50 is subtracted from each standard
 							// tactic's per-matchup utility.
-							num -= 50f;
+							matchupUtility -= 50f;
 						}
 						if (IsLoggingAI && Log.IsDebugEnabled)
 						{
-							Log.Debug("Utility of playing " + tacticList[i].Name + " when opponent plays " + enemyTacticList[j].Name + ": " + num +
+							Log.Debug("Utility of playing " + tacticList[i].Name + " when opponent plays " + enemyTacticList[j].Name + ": " + matchupUtility +
 									  " (favourNonStandard: " + favourNonStandard + ")");
 						}
-						val += num;
+						score += matchupUtility;
 					}
-					values.Add(val /= enemyTacticList.Count);
+					values.Add(score /= enemyTacticList.Count);
 				}
 				Sorting.QuickSort<float, Tactic>(values, tacticList);
 				if (IsLoggingAI && Log.IsDebugEnabled)

@@ -257,16 +257,16 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution
         /// </summary>
         internal int GetNumTimesUsed(bool isAttacker, Tactic tactic)
         {
-            var num = 0;
+            var timesUsed = 0;
             var list = isAttacker ? this.AttackerTacticsUsedList : this.DefenderTacticsUsedList;
             for (var i = 0; i < list.Count; i++)
             {
                 if (list[i] == tactic)
                 {
-                    num++;
+                    timesUsed++;
                 }
             }
-            return num;
+            return timesUsed;
         }
 
         internal void TrackUsed(bool isAttacker, Tactic tactic)

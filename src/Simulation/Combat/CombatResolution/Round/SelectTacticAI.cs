@@ -25,20 +25,20 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution.Round
 		public Tactic Select(CombatPlanForSide plan, IList<Tactic> tacticList)
 		{
 			Tactic tactic;
-			bool flag;
+			bool isRetreat;
 			do
 			{
 				tactic = tacticList[Game.Random.Next(tacticList.Count)];
-				flag = false;
+				isRetreat = false;
 				for (int i = 0; i < tactic.EffectList.Count; i++)
 				{
 					if (tactic.EffectList[i] is RetreatTacticEffect)
 					{
-						flag = true;
+						isRetreat = true;
 					}
 				}
 			}
-			while (flag);
+			while (isRetreat);
 			return tactic;
 		}
 	}

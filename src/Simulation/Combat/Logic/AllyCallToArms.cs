@@ -19,10 +19,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Logic {
         public void CallToArmsToAllySubjects(CombatPlanForSide plan){
             // Each successful call can add houses to MemberHouseList. The loop breaks out of the
             // foreach so the changed list is not enumerated, then rescans it.
-            var flag = true;
-            while (flag)
+            var rescan = true;
+            while (rescan)
             {
-                flag = false;
+                rescan = false;
                 foreach (var house in plan.Fleet.MemberHouseList)
                 {
                     if (house.IsArchon())
@@ -37,7 +37,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Logic {
                                 // archon is skipped too, and the scan moves to the next house.
                                 continue;
                             }
-                            flag = LeagueCallToArms.Do(house, plan);
+                            rescan = LeagueCallToArms.Do(house, plan);
                             // The loop stops once a call returns false, even if later houses could
                             // still issue a call.
                             break;
@@ -45,7 +45,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Logic {
                     }
                     if (FactionCallToArms.CanIssue(house.GetFaction(), plan))
                     {
-                        flag = FactionCallToArms.Do(house, plan);
+                        rescan = FactionCallToArms.Do(house, plan);
                         break;
                     }
                 }

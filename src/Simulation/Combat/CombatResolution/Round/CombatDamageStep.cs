@@ -276,9 +276,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution.Round
 			// share) of the opposing fleet. Example: 10 battleships, roll 0.3, frigate multiplier
 			// 2.0 and frigate ratio 0.5 give f = 10 * 0.3 * 2.0 * 0.5 = 3. A target class with
 			// zero strength takes no damage, so damage is not spread onto an empty class.
-			float b = (oppFleetStrength.B == 0)  ? 0 : fleetStrength[attackingType] * damageRoll * TypeOnTypeDamageMultiplier[(int)attackingType, 0] * oppFleetStrength.RatioB;
-			float i = (oppFleetStrength.I == 0)  ? 0 : fleetStrength[attackingType] * damageRoll * TypeOnTypeDamageMultiplier[(int)attackingType, 1] * oppFleetStrength.RatioI;
-			float f = (oppFleetStrength.F == 0)  ? 0 : fleetStrength[attackingType] * damageRoll * TypeOnTypeDamageMultiplier[(int)attackingType, 2] * oppFleetStrength.RatioF;
+			float b = (oppFleetStrength.B == 0)  ? 0 : fleetStrength[attackingType] * damageRoll * TypeOnTypeDamageMultiplier[(int)attackingType, (int)Vessel.Bomber] * oppFleetStrength.RatioB;
+			float i = (oppFleetStrength.I == 0)  ? 0 : fleetStrength[attackingType] * damageRoll * TypeOnTypeDamageMultiplier[(int)attackingType, (int)Vessel.Interceptor] * oppFleetStrength.RatioI;
+			float f = (oppFleetStrength.F == 0)  ? 0 : fleetStrength[attackingType] * damageRoll * TypeOnTypeDamageMultiplier[(int)attackingType, (int)Vessel.Frigate] * oppFleetStrength.RatioF;
 
 			return new FleetStrength(b, i, f);
 		}

@@ -209,10 +209,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution.Round
 			SumUtility = 0;
 			for (int i = 1; i <= RollSamples; i++)
 			{
-				NextAttackerRoll = (int)Math.Round(i * 50 / (float)(RollSamples + 1));
+				NextAttackerRoll = (int)Math.Round(i * CombatDamageStep.DamageRollRange / (float)(RollSamples + 1));
 				for (int j = 1; j <= RollSamples; j++)
 				{
-					NextDefenderRoll = (int)Math.Round(j * 50 / (float)(RollSamples + 1));
+					NextDefenderRoll = (int)Math.Round(j * CombatDamageStep.DamageRollRange / (float)(RollSamples + 1));
 					Simulate();
 				}
 			}

@@ -29,7 +29,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.Panels
 			SetTitle( TitleText );
 
 			var columnRect = new UIRect( 0, 0, DrawArea.Width + 26, DrawArea.Height - 1 );
-			var cellSize = new UISize( DrawArea.Width + 6, 44 );
+			var cellSize = new UISize( DrawArea.Width + 6, ClaimListControl.CellHeight );
 
 			AddImage( new UIRect( 0, columnRect.Top, columnRect.Width - 20, 1 ) ).SetColor( ColorLibrary.Seperator );
 

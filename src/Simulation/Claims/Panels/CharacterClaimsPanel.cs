@@ -199,7 +199,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.Panels
 				// The label fills whatever width is left between the card and the right-hand info
 				// icon.
 				var labelWidth = Size.Width - CardRect.Width - Spacing*2 - IconSize.Width;
-				var labelRect = new UIRect( CardRect.Right + 4, 0, labelWidth, CellHeight );
+				var labelRect = new UIRect( CardRect.Right + Spacing, 0, labelWidth, CellHeight );
 				AddImage( labelRect ).SetColor( ColorLibrary.TextBox );
 
 				Label = AddLabel( labelRect, TextType.RevisedDefault, TextAdjustment.Left );

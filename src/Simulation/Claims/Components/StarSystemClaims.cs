@@ -129,16 +129,16 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.Components {
 		/// gives max(25-20, 10-4) = 6.
 		/// </summary>
 		public float GetYearsToStrengthenRulingClaim() {
-			House rulingFaction = this.StarSystem.RulingHouse;
-			if (rulingFaction == null) return -1;
-			Character rulingCharacter = rulingFaction.LegalHead;
+			House rulingHouse = this.StarSystem.RulingHouse;
+			if (rulingHouse == null) return -1;
+			Character rulingCharacter = rulingHouse.LegalHead;
 			if (rulingCharacter == null) return -1;
 
 			ClaimStrength claimStrength = this.GetRulingClaimStrength(rulingCharacter);
 			if(claimStrength == ClaimStrength.Strong) return 0;
 
 			float yearsHouseOwned = TimeDom.TicksToYears(this.Game.Galaxy.CurrentTime.Tick - this.StarSystem.RulingHouse_LastModifiedTime.Tick);
-			float yearsHeadOwned = TimeDom.TicksToYears(this.Game.Galaxy.CurrentTime.Tick - rulingFaction.LegalHead_LastModifiedTime.Tick);
+			float yearsHeadOwned = TimeDom.TicksToYears(this.Game.Galaxy.CurrentTime.Tick - rulingHouse.LegalHead_LastModifiedTime.Tick);
 
 			if(claimStrength == ClaimStrength.None) {
 				return Math.Max(0, Math.Max(YearsToStrengthenFactionClaim - yearsHouseOwned, YearsToStrengthenHeadClaim - yearsHeadOwned));

@@ -48,7 +48,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.AI
 
         public override float GetValue(System.Collections.Generic.Dictionary<string, object> context) {
             Faction attacker = context.GetFaction("Actor");
-            StarSystem story = context.GetStarSystem(StarMKey);
+            StarSystem star = context.GetStarSystem(StarMKey);
             CombatMap pc;
 
             if (attacker.IsMasterFaction()) {
@@ -59,7 +59,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.AI
 
             // A prediction with no star system means no matching record exists, so 0 is returned
             // instead of its PWC.
-            CombatMap.CombatPrediction attack = pc.GetAttack(story);
+            CombatMap.CombatPrediction attack = pc.GetAttack(star);
             if (attack.StarSystem == null) {
                 return 0.0f;
             } else {

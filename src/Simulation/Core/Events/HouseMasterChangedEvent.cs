@@ -252,24 +252,24 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core.Events
                 // one. Get throws on a null house, so a null side is skipped.
                 if (PrevMasterHouse != null)
                 {
-                    using (HouseSubjectChangedEventArgs eventArgsX = HouseSubjectChangedEventArgs.
+                    using (HouseSubjectChangedEventArgs subjectEventArgs = HouseSubjectChangedEventArgs.
                         Get(PrevMasterHouse, house, HouseSubjectChangedEventArgs.ChangeType.NoLongerSubject))
                     {
                         // The subject event attaches only to enabled houses, so Get may return
                         // null.
                         HouseSubjectChangedEvent subjectEvent = PrevMasterHouse.Get<HouseSubjectChangedEvent>();
                         if (subjectEvent != null)
-                            subjectEvent.Publish(eventArgsX);
+                            subjectEvent.Publish(subjectEventArgs);
                     }
                 }
                 if (newMasterHouse != null)
                 {
-                    using (HouseSubjectChangedEventArgs eventArgsX = HouseSubjectChangedEventArgs.
+                    using (HouseSubjectChangedEventArgs subjectEventArgs = HouseSubjectChangedEventArgs.
                         Get(newMasterHouse, house, HouseSubjectChangedEventArgs.ChangeType.BecomeSubject))
                     {
                         HouseSubjectChangedEvent subjectEvent = newMasterHouse.Get<HouseSubjectChangedEvent>();
                         if (subjectEvent != null)
-                            subjectEvent.Publish(eventArgsX);
+                            subjectEvent.Publish(subjectEventArgs);
                     }
                 }
 

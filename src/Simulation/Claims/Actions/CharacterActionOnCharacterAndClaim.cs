@@ -17,9 +17,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.Actions {
         /// </summary>
         protected string ClaimAsAppendedText {
             get {
-                using (var x = LazyText.Get()) {
-                    this.Claim.AppendTo(x, new TextContext(true, Game.Galaxy.CurrentTime));
-                    return x.ToString();
+                using (var text = LazyText.Get()) {
+                    this.Claim.AppendTo(text, new TextContext(true, Game.Galaxy.CurrentTime));
+                    return text.ToString();
                 }
             }
         }

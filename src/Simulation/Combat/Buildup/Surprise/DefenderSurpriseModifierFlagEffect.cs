@@ -15,16 +15,16 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Buildup.Surprise
 		{
 			// Instances come from a pool, so every field must be set through Initialize rather
 			// than the constructor.
-			var item = DisposablePooledObject.Get(() => new DefenderSurpriseModifierFlagEffect(), 128);
-			item.InitializeDefenderSurpriseModifierFlagEffect(game, configName, house, targetSystem);
-			return item;
+			var effect = DisposablePooledObject.Get(() => new DefenderSurpriseModifierFlagEffect(), 128);
+			effect.InitializeDefenderSurpriseModifierFlagEffect(game, configName, house, targetSystem);
+			return effect;
 		}
 
 		public static DefenderSurpriseModifierFlagEffect Get(Game game, EffectConfig config, House house, StarSystem targetSystem)
 		{
-			var item = DisposablePooledObject.Get(() => new DefenderSurpriseModifierFlagEffect(), 128);
-			item.InitializeDefenderSurpriseModifierFlagEffect(game, config, house, targetSystem);
-			return item;
+			var effect = DisposablePooledObject.Get(() => new DefenderSurpriseModifierFlagEffect(), 128);
+			effect.InitializeDefenderSurpriseModifierFlagEffect(game, config, house, targetSystem);
+			return effect;
 		}
 
 		protected DefenderSurpriseModifierFlagEffect()

@@ -28,13 +28,12 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.AI
     class ConsiderChampioningAllClaims : PossibleConsiderChampioningEachClaim<Claim>
     {
         /// <summary>
-        /// The node's own MTTH is passed to the base as the literal 5f below, so changing this
-        /// constant alone has no effect.
+        /// Base mean time to happen for this node, passed to the base class.
         /// </summary>
         private const float NodeMTTHInYears = 5f;
 
         public ConsiderChampioningAllClaims(Game game)
-            : base(game, 5f, null)
+            : base(game, NodeMTTHInYears, null)
         {
             var claimsDom = Game.Domains.Get<ClaimsDom>();
             var coreDom = Game.Domains.Get<CoreDom>();

@@ -71,10 +71,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core
 			if (HostingHouse != null)
 			{
 				// The house may lack a HouseCore, so the lookup result is checked before use.
-				HouseCore hostingHouse = HostingHouse.Get<HouseCore>();
-				if (hostingHouse != null)
+				HouseCore hostingHouseCore = HostingHouse.Get<HouseCore>();
+				if (hostingHouseCore != null)
 				{
-					hostingHouse.RemoveHostedCharacter(Character);
+					hostingHouseCore.RemoveHostedCharacter(Character);
 				}
 			}
 

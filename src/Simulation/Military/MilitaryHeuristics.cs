@@ -72,12 +72,12 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Military
                             if (factionList[index] != excludeHouseEntity)
                             {
                                 var systemList = factionList[index].SystemList;
-                                for (var index1 = 0; index1 < systemList.Count; ++index1)
+                                for (var systemIndex = 0; systemIndex < systemList.Count; ++systemIndex)
                                 {
                                     // Each system is compared with the excluded house's domain
                                     // object as well as each faction.
-                                    if (systemList[index1] != excludeHouseEntity)
-                                        pooledList.Add(systemList[index1]);
+                                    if (systemList[systemIndex] != excludeHouseEntity)
+                                        pooledList.Add(systemList[systemIndex]);
                                 }
                             }
                         }

@@ -182,8 +182,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality.Charging {
                 // These are the crimes the executor still counts as punishable. If the executor
                 // shares the blame, this sum can drop below the minimum even when the victim's own
                 // sum passes.
-                using (PooledList<SocialDebt> crimes2 = MoralityDom.GetCrimesThatCanBePunished(criminal, victim, executor)) {
-                    for (int i = 0; i < crimes2.Count; i++) executorCrimeStrength += crimes2[i].Strength;
+                using (PooledList<SocialDebt> executorCrimes = MoralityDom.GetCrimesThatCanBePunished(criminal, victim, executor)) {
+                    for (int i = 0; i < executorCrimes.Count; i++) executorCrimeStrength += executorCrimes[i].Strength;
                 }
                 if (Math.Abs(executorCrimeStrength) < GetMinCrimeStrengthForCharging(victim, executor)) {
                     if (invalidReason != null) invalidReason.Append(victim, " cannot request justice from ", executor, " because they are implicated in ", criminal, "'s crimes");
@@ -221,13 +221,13 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality.Charging {
             if (!executor.IsCurrent()) return VisibleValidity.InvalidHide;
             if (!executor.IsAwareOf(victim) || !executor.IsAwareOf(criminal)) return VisibleValidity.InvalidHide;
 
-            using (PooledList<SocialDebt> crimes1 = MoralityDom.GetCrimesThatCanBePunished(criminal, victim)) {
-                if (crimes1.Count == 0) return VisibleValidity.InvalidHide;
+            using (PooledList<SocialDebt> victimCrimes = MoralityDom.GetCrimesThatCanBePunished(criminal, victim)) {
+                if (victimCrimes.Count == 0) return VisibleValidity.InvalidHide;
                 House responsibleHouse = GetHouseToCharge(victim, criminal);
                 if (responsibleHouse != executor.House) return VisibleValidity.InvalidHide;
                 
-                using (PooledList<SocialDebt> crimes2 = MoralityDom.GetCrimesThatCanBePunished(criminal, victim, executor)) {
-                    if (crimes2.Count == 0) return VisibleValidity.InvalidHide;
+                using (PooledList<SocialDebt> executorCrimes = MoralityDom.GetCrimesThatCanBePunished(criminal, victim, executor)) {
+                    if (executorCrimes.Count == 0) return VisibleValidity.InvalidHide;
                     CharacterCharging charging = victim.Get<CharacterCharging>();
                     if (charging.AllRelatedCharges.Any(c => c.Criminal == criminal && c.Victim == victim)) return VisibleValidity.InvalidHide;
                     if (charging.ArchivedCharges.Any(c => c.Criminal == criminal && c.Victim == victim && c.ResponsibleHouse == responsibleHouse && c.CreatedTime.Tick > Game.Galaxy.CurrentTime.Tick - TimeDom.YearsToTicks(TimeBeforeAbleToReRequestJusticeInYears))) {
@@ -235,16 +235,16 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality.Charging {
                         return VisibleValidity.InvalidShow;
                     }
 
-                    int crimeStrength = 0;
-                    for (int i = 0; i < crimes1.Count; i++) crimeStrength += crimes1[i].Strength;
-                    if (Math.Abs(crimeStrength) < GetMinCrimeStrengthForCharging(victim, executor)) {
+                    int victimCrimeStrength = 0;
+                    for (int i = 0; i < victimCrimes.Count; i++) victimCrimeStrength += victimCrimes[i].Strength;
+                    if (Math.Abs(victimCrimeStrength) < GetMinCrimeStrengthForCharging(victim, executor)) {
                         if (invalidReason != null) invalidReason.Append(executor, " cannot offer justice to ", victim, " because ", criminal, "'s crimes are not severe enough");
                         return VisibleValidity.InvalidShow;
                     }
 
-                    int crimeStrength2 = 0;
-                    for (int i = 0; i < crimes2.Count; i++) crimeStrength2 += crimes2[i].Strength;
-                    if (Math.Abs(crimeStrength2) < GetMinCrimeStrengthForCharging(victim, executor)) {
+                    int executorCrimeStrength = 0;
+                    for (int i = 0; i < executorCrimes.Count; i++) executorCrimeStrength += executorCrimes[i].Strength;
+                    if (Math.Abs(executorCrimeStrength) < GetMinCrimeStrengthForCharging(victim, executor)) {
                         if (invalidReason != null) invalidReason.Append(executor, " cannot offer justice to ", victim, " because they are implicated in ", criminal, "'s crimes");
                         return VisibleValidity.InvalidShow;
                     }
@@ -272,8 +272,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality.Charging {
             }
             Character executor = responsibleHouse.GetCurrentHead();
             int executorCrimeStrength = 0;
-            using (PooledList<SocialDebt> crimes2 = MoralityDom.GetCrimesThatCanBePunished(criminal, victim, executor)) {
-                for (int i = 0; i < crimes2.Count; i++) executorCrimeStrength += crimes2[i].Strength;
+            using (PooledList<SocialDebt> executorCrimes = MoralityDom.GetCrimesThatCanBePunished(criminal, victim, executor)) {
+                for (int i = 0; i < executorCrimes.Count; i++) executorCrimeStrength += executorCrimes[i].Strength;
             }
             if (Math.Abs(executorCrimeStrength) < GetMinCrimeStrengthForCharging(victim, executor)) {
                 return false;

@@ -105,15 +105,15 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics
 				return;
 			}
 
-			House house2 = faction.GetLeadingHouse();
-			if (house2 == null)
+			House leadingHouse = faction.GetLeadingHouse();
+			if (leadingHouse == null)
 			{
 				color = contrastColor = RGBColors.Transparent;
 				return;
 			}
 			// The system is hidden only when the leading house, the faction and its league (if
 			// any) are all invisible. Any one of them being visible is enough to tint it.
-			if (!VisibilityDom.IsVisible(house2) && !VisibilityDom.IsVisible(faction) && (faction.League == null || !VisibilityDom.IsVisible(faction.League)))
+			if (!VisibilityDom.IsVisible(leadingHouse) && !VisibilityDom.IsVisible(faction) && (faction.League == null || !VisibilityDom.IsVisible(faction.League)))
 			{
 				color = contrastColor = RGBColors.Transparent;
 				return;
@@ -121,7 +121,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics
 
 			// Master factions get a stronger fill: 0.1 * 1.35 = 0.135 alpha, against 0.1 for
 			// everyone else.
-			color = new RGBColor(house2.Flag.PrimaryColor, RegionFillAlpha * (faction.IsMasterFaction() ? LeagueAlphaMultiplier : 1));
+			color = new RGBColor(leadingHouse.Flag.PrimaryColor, RegionFillAlpha * (faction.IsMasterFaction() ? LeagueAlphaMultiplier : 1));
 			contrastColor = RGBColors.Transparent;
 			if (ShowVassalWars)
 			{
@@ -173,7 +173,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics
 				// faction's own colour at base alpha, so no league stripe shows.
 				if (masterHouse == null)
 				{
-					contrastColor = new RGBColor(house2.Flag.PrimaryColor, RegionFillAlpha);
+					contrastColor = new RGBColor(leadingHouse.Flag.PrimaryColor, RegionFillAlpha);
 					return;
 				}
 

@@ -124,10 +124,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Negotiation.Negotiab
             // faction; otherwise the player offers it to each nearby non-vassal faction.
             if(target != Game.PlayerCharacter)
             {
-                var faction2 = Game.PlayerCharacter.GetFaction();
+                var playerFaction = Game.PlayerCharacter.GetFaction();
 
                 // Ask this faction's archon to hand it over to the player's faction
-                if (PoliticsDom.GiveVassal.CanGiveAwayTo(target, faction, faction2, null, false) != VisibleValidity.Valid)
+                if (PoliticsDom.GiveVassal.CanGiveAwayTo(target, faction, playerFaction, null, false) != VisibleValidity.Valid)
                     return;
 
                 requestList.Add(GiveVassalNegotiable.Get(Game, target, Game.PlayerCharacter, NegotiableType.Request, faction));

@@ -13,12 +13,12 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality.Charging
         /// </summary>
         public static CharacterChargeMadeEventArgs Get(Character character, JusticeCharge charge)
         {
-            CharacterChargeMadeEventArgs obj = Get<CharacterChargeMadeEventArgs>(delegate() { return new CharacterChargeMadeEventArgs(); }, 128);
+            CharacterChargeMadeEventArgs eventArgs = Get<CharacterChargeMadeEventArgs>(delegate() { return new CharacterChargeMadeEventArgs(); }, 128);
 
-            obj.Character = character;
-            obj.Charge = charge;
+            eventArgs.Character = character;
+            eventArgs.Charge = charge;
 
-            return obj;
+            return eventArgs;
         }
 
         public Character Character { get; private set; }

@@ -13,13 +13,13 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality.Charging
         /// </summary>
         public static CharacterChargeRemovedEventArgs Get(Character character, JusticeCharge charge, bool isExpiry)
         {
-            CharacterChargeRemovedEventArgs obj = Get<CharacterChargeRemovedEventArgs>(delegate() { return new CharacterChargeRemovedEventArgs(); }, 128);
+            CharacterChargeRemovedEventArgs eventArgs = Get<CharacterChargeRemovedEventArgs>(delegate() { return new CharacterChargeRemovedEventArgs(); }, 128);
 
-            obj.Character = character;
-            obj.Charge = charge;
-            obj.IsExpiry = isExpiry;
+            eventArgs.Character = character;
+            eventArgs.Charge = charge;
+            eventArgs.IsExpiry = isExpiry;
 
-            return obj;
+            return eventArgs;
         }
 
         public Character Character { get; private set; }

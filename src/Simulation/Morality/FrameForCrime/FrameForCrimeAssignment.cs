@@ -138,13 +138,13 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality.FrameForCrime
         {
             // Instances come from a pool of up to 128 entries. Any per-use state must be set in
             // InitializeAssignmentOnCharacter and cleared in OnRelease.
-            var obj =
+            var assignment =
                 DisposablePooledObject.Get<FrameForCrimeAssignment>(() =>
                 {
                     return new FrameForCrimeAssignment();
                 }, 128);
-            obj.InitializeAssignmentOnCharacter(game, "Morality.FrameForCrimeAssignment", factory, house, targetCharacter);
-            return obj;
+            assignment.InitializeAssignmentOnCharacter(game, "Morality.FrameForCrimeAssignment", factory, house, targetCharacter);
+            return assignment;
         }
 
         private FrameForCrimeAssignment()

@@ -591,14 +591,14 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Negotiation
 						// with the same label show as a single line with their summed value.
 						for (int i = 0; i < textList.Count; i++)
 						{
-							string temp = textList[i].ToString();
-							stringList.Add(temp);
+							string label = textList[i].ToString();
+							stringList.Add(label);
 							// The inner loop stops at Count - 1, so a label is never compared with
 							// its own just-added copy. Only the first earlier match counts,
 							// because each removal keeps every label before i unique.
 							for (int j = 0; j < stringList.Count - 1; j++)
 							{
-								if (stringList[j] == temp)
+								if (stringList[j] == label)
 								{
 									// Same factor name seen twice, e.g. "Greed" at index 1 with 3
 									// and at index 4 with -5: index 1 becomes -2 and index 4 is

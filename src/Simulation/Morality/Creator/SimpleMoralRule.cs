@@ -43,10 +43,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality.Creator
             // from crimes (negative), matching the debug rules below.
             AddFixedChild(StrengthNode = new StoryNumberNode("Strength", 0.0f, -10f, 10.0f));
 
-            string desc2 = "This will be shown within the list of opinions that other characters have of the\r\n"
+            string opinionDesc = "This will be shown within the list of opinions that other characters have of the\r\n"
                 + "actor committing the moral act.  It is only relevant for moral rules that complement\r\n"
                 + "the act type, not mitigated factors.";
-            AddFixedChild(OpinionDescription = new StoryStringNode(StringPropertySize.Small, true, null, "Opinion Description", desc2, null));
+            AddFixedChild(OpinionDescription = new StoryStringNode(StringPropertySize.Small, true, null, "Opinion Description", opinionDesc, null));
             OpinionDescription.Serialization.Mode = SerializationMode.TextAttribute;
 
             // The pattern lists characters outside letters, '+', '-', ';' and ','; the string node

@@ -58,8 +58,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Actions
         public override VisibleValidity GetValidityExt(LazyText invalidReason)
         {
             // Both the validity result and any filled reason come straight from the domain check.
-            VisibleValidity vv = Game.Domains.Get<PoliticsDom>().FormVassal.CanFormNewVassal(Actor, TargetSystem, invalidReason);
-            return vv;
+            return Game.Domains.Get<PoliticsDom>().FormVassal.CanFormNewVassal(Actor, TargetSystem, invalidReason);
         }
 
         public override IEnumerable<SuggestedInfo> GetSuggestedInfo()

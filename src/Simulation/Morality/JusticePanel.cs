@@ -569,7 +569,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality
             /// The card height is 60% of the 72-pixel cell, rounded up: ceil(43.2) = 44. The width
             /// adds 16/128 of that height, giving 44 + 5.5 = 49.5.
             /// </summary>
-            private static readonly float CardHeight = (float)Math.Ceiling(72 * 0.6f);
+            private static readonly float CardHeight = (float)Math.Ceiling(ReciprocalActListViewItem.CellHeight * 0.6f);
             private static readonly UISize CardSize = new UISize(CardHeight + CardHeight * 16f / 128f, CardHeight);
             /// <summary>
             /// The first card sits at the bottom-left (y = 72 - 44 = 28). The second starts at x =

@@ -159,14 +159,14 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.AI.Nodes
                                                  // demand matches the system's current owner, so a
                                                  // system that has changed hands since the demand no
                                                  // longer counts.
-                                                 DemandSurrenderAction demand1Action = a as DemandSurrenderAction;
-                                                 if (demand1Action != null && demand1Action.TargetFaction == targetFaction) return true;
-                                                 DemandVassalageAction demand2Action = a as DemandVassalageAction;
-                                                 if (demand2Action != null && demand2Action.TargetFaction == targetFaction) return true;
-                                                 DemandVassalAction demand3Action = a as DemandVassalAction;
-                                                 if (demand3Action != null && demand3Action.TargetFaction.GetMasterFaction() == targetFaction) return true;
-                                                 DemandSystemAction demand4Action = a as DemandSystemAction;
-                                                 if (demand4Action != null && demand4Action.TargetSystem.Faction == targetFaction) return true;
+                                                 DemandSurrenderAction surrenderDemand = a as DemandSurrenderAction;
+                                                 if (surrenderDemand != null && surrenderDemand.TargetFaction == targetFaction) return true;
+                                                 DemandVassalageAction vassalageDemand = a as DemandVassalageAction;
+                                                 if (vassalageDemand != null && vassalageDemand.TargetFaction == targetFaction) return true;
+                                                 DemandVassalAction vassalDemand = a as DemandVassalAction;
+                                                 if (vassalDemand != null && vassalDemand.TargetFaction.GetMasterFaction() == targetFaction) return true;
+                                                 DemandSystemAction systemDemand = a as DemandSystemAction;
+                                                 if (systemDemand != null && systemDemand.TargetSystem.Faction == targetFaction) return true;
                                                  return false;
                                              });
                                  }),

@@ -156,7 +156,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality
 										{
 											// Only crime and thou-shalt rules give an instant
 											// opinion effect here; favour rules do not.
-											OpinionDom.AddOpinion( update, outcome.Actor, (IOpinionSource)rule );
+											OpinionDom.AddOpinion( update, outcome.Actor, rule );
 										}
 									}
 								}

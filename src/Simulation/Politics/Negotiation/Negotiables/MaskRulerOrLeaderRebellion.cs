@@ -111,14 +111,14 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Negotiation.Negotiab
             {
                 for (int i = 0; i < league.FactionList.Count; i++)
                 {
-                    Faction rolledZero = league.FactionList[i];
-                    if (rolledZero == subjectsFaction || rolledZero.IsMasterFaction())
+                    Faction leagueFaction = league.FactionList[i];
+                    if (leagueFaction == subjectsFaction || leagueFaction.IsMasterFaction())
                         continue;
-                    Character leader = rolledZero.GetCurrentLeader();
+                    Character leader = leagueFaction.GetCurrentLeader();
 
                     if (sureRebels != null && sureRebels.Contains(leader))
                     {
-                        additionalRebellingFactions.Add(rolledZero);
+                        additionalRebellingFactions.Add(leagueFaction);
                         continue;
                     }
 
@@ -145,7 +145,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Negotiation.Negotiab
                     //
                     // Make a 'guesstimate' to allow this mask to converge
                     if (RelationshipsDom.GetApprovalTowards(leader, subject) + KinshipDom.CalculateKinshipFactor(leader, subject) > intentionEstimate)
-                        additionalRebellingFactions.Add(rolledZero);
+                        additionalRebellingFactions.Add(leagueFaction);
                 }
             }
 

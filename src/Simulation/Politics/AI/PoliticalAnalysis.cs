@@ -64,20 +64,20 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.AI
                 .Where(x => x != faction))
             {
 
-                var isFriendToEnemy = factionPoliticsMap.GetFriendFoeScore(politicalConnection);
+                var friendFoeScore = factionPoliticsMap.GetFriendFoeScore(politicalConnection);
                 // A hostile faction near the capital counts double, capped at -1: a score of -0.4
                 // becomes -0.8, and -0.7 becomes -1.
-                if (isFriendToEnemy < 0 
+                if (friendFoeScore < 0 
                     && capitalProximity.NearbyFactionList.Contains(politicalConnection))
-                    isFriendToEnemy = System.Math.Max(-1, isFriendToEnemy*2);
+                    friendFoeScore = System.Math.Max(-1, friendFoeScore*2);
 
                 var strength = StateAnalysis.CalcStrength(MilitaryDom, politicalConnection, true);
                 // Factions not near the faction count at 35% weight.
                 var nearbyMod = factionProximity.NearbyFactionList.Contains(politicalConnection) ? 1f : 0.35f;
-                if (isFriendToEnemy < 0)
-                    enemyTotalScore += isFriendToEnemy*strength * nearbyMod  *  -1;
+                if (friendFoeScore < 0)
+                    enemyTotalScore += friendFoeScore*strength * nearbyMod  *  -1;
                 else
-                    myTotalScore += isFriendToEnemy*strength *nearbyMod;
+                    myTotalScore += friendFoeScore*strength *nearbyMod;
             }
             // The faction's own strength is always added, so the denominator is zero only when
             // every strength is zero. Example: my 30 against enemy 10 gives 2*30/40-1 = 0.5.

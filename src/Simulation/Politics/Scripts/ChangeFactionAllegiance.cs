@@ -227,7 +227,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
       dictionary.Add("SourceLeague", (object) league1);
       dictionary.Add("DestinationFaction", (object) destMasterFaction);
       dictionary.Add("Faction", (object) faction);
-      Decision decision1 = new Decision(currentLeader1, this.ChangeAllegianceOfferWeightList, new RefList()
+      Decision decision = new Decision(currentLeader1, this.ChangeAllegianceOfferWeightList, new RefList()
       {
         {
           "OldArchon",
@@ -238,39 +238,27 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
           (Entity)currentLeader2
         }
       });
-      Decision decision2 = decision1;
-      Game game1 = this.Game;
-      string key1 = "Politics.ChangeFactionAllegianceOffer.AcceptChoice";
-      Action action1 = (Action) (() => this.ChangeAllegiance(currentLeader2, currentLeader1));
-      DecisionChoice.Config config1 = new DecisionChoice.Config();
-      config1.ParameterDictionary = dictionary;
-      config1.MoralActOutcomes = this.MoralityDom.GetOutcomes(this.ChangedAllegianceAcceptedCrime.GetMoralActs(currentLeader1, legalArchon, faction, false));
-      DecisionChoice.Config config2 = config1;
-      List<SuggestedInfo> suggestedInfoList1 = new List<SuggestedInfo>();
-      suggestedInfoList1.Add(new SuggestedInfo((Entity) faction, new Type[0]));
-      suggestedInfoList1.Add(new SuggestedInfo((Entity) league1, new Type[1]
+      DecisionChoice.Config acceptConfig = new DecisionChoice.Config();
+      acceptConfig.ParameterDictionary = dictionary;
+      acceptConfig.MoralActOutcomes = this.MoralityDom.GetOutcomes(this.ChangedAllegianceAcceptedCrime.GetMoralActs(currentLeader1, legalArchon, faction, false));
+      List<SuggestedInfo> acceptSuggestedInfoList = new List<SuggestedInfo>();
+      acceptSuggestedInfoList.Add(new SuggestedInfo((Entity) faction, new Type[0]));
+      acceptSuggestedInfoList.Add(new SuggestedInfo((Entity) league1, new Type[1]
       {
         typeof (VassalFactionsPanel)
       }));
-      config2.SuggestedInfoList = suggestedInfoList1;
-      DecisionChoice choice1 = new DecisionChoice(game1, key1, action1, config2);
-      decision2.AddChoice(choice1);
-      Decision decision3 = decision1;
-      Game game2 = this.Game;
-      string key2 = "Politics.ChangeFactionAllegianceOffer.RefuseChoice";
-      Action action2 = (Action) (() => this.ChangeAllegianceOfferRefused(faction, destMasterFaction));
-      DecisionChoice.Config config3 = new DecisionChoice.Config();
-      DecisionChoice.Config config4 = config3;
-      List<SuggestedInfo> suggestedInfoList2 = new List<SuggestedInfo>();
-      suggestedInfoList2.Add(new SuggestedInfo((Entity) faction, new Type[0]));
-      suggestedInfoList2.Add(new SuggestedInfo((Entity) league1, new Type[1]
+      acceptConfig.SuggestedInfoList = acceptSuggestedInfoList;
+      decision.AddChoice(new DecisionChoice(this.Game, "Politics.ChangeFactionAllegianceOffer.AcceptChoice", (Action) (() => this.ChangeAllegiance(currentLeader2, currentLeader1)), acceptConfig));
+      DecisionChoice.Config refuseConfig = new DecisionChoice.Config();
+      List<SuggestedInfo> refuseSuggestedInfoList = new List<SuggestedInfo>();
+      refuseSuggestedInfoList.Add(new SuggestedInfo((Entity) faction, new Type[0]));
+      refuseSuggestedInfoList.Add(new SuggestedInfo((Entity) league1, new Type[1]
       {
         typeof (VassalFactionsPanel)
       }));
-      config4.SuggestedInfoList = suggestedInfoList2;
-      config3.TitleKey = "General.RefuseOffer";
-      DecisionChoice choice2 = new DecisionChoice(game2, key2, action2, config3);
-      decision3.AddChoice(choice2);
+      refuseConfig.SuggestedInfoList = refuseSuggestedInfoList;
+      refuseConfig.TitleKey = "General.RefuseOffer";
+      decision.AddChoice(new DecisionChoice(this.Game, "Politics.ChangeFactionAllegianceOffer.RefuseChoice", (Action) (() => this.ChangeAllegianceOfferRefused(faction, destMasterFaction)), refuseConfig));
       EventUpdate update = this.Game.Events.OpenUpdate("Politics.ChangeFactionAllegiance.OfferUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
       update.SetLocation(capitalSystem);
       update.AddRelatedCharacter(currentLeader2, "Leader");
@@ -278,7 +266,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
       update.SetParameter("Faction", (object) faction);
       update.SetParameter("SourceLeague", (object) league1);
       update.SetParameter("DestinationFaction", (object) destMasterFaction);
-      this.Game.Events.CloseAsDecision(update, decision1, false);
+      this.Game.Events.CloseAsDecision(update, decision, false);
     }
 
     /// <summary>

@@ -214,20 +214,20 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
       if (!this.CanOfferChangeAllegiance(faction.GetCurrentLeader(), destMasterFaction))
         return;
       StarSystem capitalSystem = faction.CapitalSystem;
-      League league1 = faction.League;
-      Character currentArchon = league1.GetCurrentArchon();
-      Character legalArchon = league1.GetLegalArchon();
-      Character currentLeader1 = destMasterFaction.GetCurrentLeader();
-      Character currentLeader2 = faction.GetCurrentLeader();
+      League sourceLeague = faction.League;
+      Character currentArchon = sourceLeague.GetCurrentArchon();
+      Character legalArchon = sourceLeague.GetLegalArchon();
+      Character destLeader = destMasterFaction.GetCurrentLeader();
+      Character factionLeader = faction.GetCurrentLeader();
       // The destination leaders must know the offering faction's leaders before they see the
       // decision.
       this.Visibility.EnsureAwarenessOf((IEnumerable<Character>) destMasterFaction.LeaderList, (IEnumerable<Character>) faction.LeaderList);
       Dictionary<string, object> dictionary = new Dictionary<string, object>();
-      dictionary.Add("OfferingCharacter", (object) currentLeader2);
-      dictionary.Add("SourceLeague", (object) league1);
+      dictionary.Add("OfferingCharacter", (object) factionLeader);
+      dictionary.Add("SourceLeague", (object) sourceLeague);
       dictionary.Add("DestinationFaction", (object) destMasterFaction);
       dictionary.Add("Faction", (object) faction);
-      Decision decision = new Decision(currentLeader1, this.ChangeAllegianceOfferWeightList, new RefList()
+      Decision decision = new Decision(destLeader, this.ChangeAllegianceOfferWeightList, new RefList()
       {
         {
           "OldArchon",
@@ -235,24 +235,24 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
         },
         {
           "Leader",
-          (Entity)currentLeader2
+          (Entity)factionLeader
         }
       });
       DecisionChoice.Config acceptConfig = new DecisionChoice.Config();
       acceptConfig.ParameterDictionary = dictionary;
-      acceptConfig.MoralActOutcomes = this.MoralityDom.GetOutcomes(this.ChangedAllegianceAcceptedCrime.GetMoralActs(currentLeader1, legalArchon, faction, false));
+      acceptConfig.MoralActOutcomes = this.MoralityDom.GetOutcomes(this.ChangedAllegianceAcceptedCrime.GetMoralActs(destLeader, legalArchon, faction, false));
       List<SuggestedInfo> acceptSuggestedInfoList = new List<SuggestedInfo>();
       acceptSuggestedInfoList.Add(new SuggestedInfo((Entity) faction, new Type[0]));
-      acceptSuggestedInfoList.Add(new SuggestedInfo((Entity) league1, new Type[1]
+      acceptSuggestedInfoList.Add(new SuggestedInfo((Entity) sourceLeague, new Type[1]
       {
         typeof (VassalFactionsPanel)
       }));
       acceptConfig.SuggestedInfoList = acceptSuggestedInfoList;
-      decision.AddChoice(new DecisionChoice(this.Game, "Politics.ChangeFactionAllegianceOffer.AcceptChoice", (Action) (() => this.ChangeAllegiance(currentLeader2, currentLeader1)), acceptConfig));
+      decision.AddChoice(new DecisionChoice(this.Game, "Politics.ChangeFactionAllegianceOffer.AcceptChoice", (Action) (() => this.ChangeAllegiance(factionLeader, destLeader)), acceptConfig));
       DecisionChoice.Config refuseConfig = new DecisionChoice.Config();
       List<SuggestedInfo> refuseSuggestedInfoList = new List<SuggestedInfo>();
       refuseSuggestedInfoList.Add(new SuggestedInfo((Entity) faction, new Type[0]));
-      refuseSuggestedInfoList.Add(new SuggestedInfo((Entity) league1, new Type[1]
+      refuseSuggestedInfoList.Add(new SuggestedInfo((Entity) sourceLeague, new Type[1]
       {
         typeof (VassalFactionsPanel)
       }));
@@ -261,10 +261,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
       decision.AddChoice(new DecisionChoice(this.Game, "Politics.ChangeFactionAllegianceOffer.RefuseChoice", (Action) (() => this.ChangeAllegianceOfferRefused(faction, destMasterFaction)), refuseConfig));
       EventUpdate update = this.Game.Events.OpenUpdate("Politics.ChangeFactionAllegiance.OfferUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
       update.SetLocation(capitalSystem);
-      update.AddRelatedCharacter(currentLeader2, "Leader");
-      update.AddRelatedCharacter(currentLeader1, MinimumImportance.PlayerOnly, (string) null);
+      update.AddRelatedCharacter(factionLeader, "Leader");
+      update.AddRelatedCharacter(destLeader, MinimumImportance.PlayerOnly, (string) null);
       update.SetParameter("Faction", (object) faction);
-      update.SetParameter("SourceLeague", (object) league1);
+      update.SetParameter("SourceLeague", (object) sourceLeague);
       update.SetParameter("DestinationFaction", (object) destMasterFaction);
       this.Game.Events.CloseAsDecision(update, decision, false);
     }
@@ -276,18 +276,18 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
     public void ChangeAllegianceRequest(Faction faction, Faction destMasterFaction)
     {
       StarSystem capitalSystem = faction.CapitalSystem;
-      League league1 = faction.League;
-      Character currentArchon = league1.GetCurrentArchon();
-      Character legalArchon = league1.GetLegalArchon();
-      Character currentLeader1 = destMasterFaction.GetCurrentLeader();
+      League sourceLeague = faction.League;
+      Character currentArchon = sourceLeague.GetCurrentArchon();
+      Character legalArchon = sourceLeague.GetLegalArchon();
+      Character destLeader = destMasterFaction.GetCurrentLeader();
       Character legalLeader = destMasterFaction.GetLegalLeader();
-      Character currentLeader2 = faction.GetCurrentLeader();
+      Character factionLeader = faction.GetCurrentLeader();
       this.Visibility.EnsureAwarenessOf((IEnumerable<Character>) faction.LeaderList, (IEnumerable<Character>) destMasterFaction.LeaderList);
       EventUpdate update = this.Game.Events.OpenUpdate("Politics.ChangeFactionAllegiance.RequestUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
       update.SetLocation(capitalSystem);
-      update.AddRelatedCharacter(currentLeader1, "Leader");
-      update.SetParameter("SourceLeague", (object) league1);
-      Decision decision = new Decision(currentLeader2, this.RequestDecisionWeightList, new RefList()
+      update.AddRelatedCharacter(destLeader, "Leader");
+      update.SetParameter("SourceLeague", (object) sourceLeague);
+      Decision decision = new Decision(factionLeader, this.RequestDecisionWeightList, new RefList()
       {
         {
           "OldArchon",
@@ -295,25 +295,25 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
         },
         {
           "NewArchon",
-          (Entity)currentLeader1
+          (Entity)destLeader
         }
       });
       // Acceptance moves the vassal to the legal leader's faction, not the current leader's. The
       // decision itself goes to the vassal's leader.
-      decision.AddChoice(new DecisionChoice(this.Game, "Politics.ChangeFactionAllegianceRequest.AcceptChoice", (Action) (() => this.ChangeAllegiance(currentLeader2, legalLeader)), new DecisionChoice.Config()
+      decision.AddChoice(new DecisionChoice(this.Game, "Politics.ChangeFactionAllegianceRequest.AcceptChoice", (Action) (() => this.ChangeAllegiance(factionLeader, legalLeader)), new DecisionChoice.Config()
       {
         ParameterDictionary = new Dictionary<string, object>()
         {
           {
             "OfferingCharacter",
-            (object) currentLeader1
+            (object) destLeader
           },
           {
             "SourceLeague",
-            (object) league1
+            (object) sourceLeague
           }
         },
-        MoralActOutcomes = this.MoralityDom.GetOutcomes(this.ChangedAllegianceCrime.GetMoralActs(currentLeader2, legalArchon, destMasterFaction))
+        MoralActOutcomes = this.MoralityDom.GetOutcomes(this.ChangedAllegianceCrime.GetMoralActs(factionLeader, legalArchon, destMasterFaction))
       }));
       decision.AddChoice(new DecisionChoice(this.Game, "Politics.ChangeFactionAllegianceRequest.RefuseChoice", (Action) (() => this.ChangeAllegianceRequestRefused(faction, destMasterFaction)), new DecisionChoice.Config()
       {
@@ -334,24 +334,24 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
       bool isLeadingLeaderRebellion = false)
     {
       StarSystem capitalSystem = faction.CapitalSystem;
-      League league1 = faction.League;
+      League sourceLeague = faction.League;
       // masterFaction is captured before the league can be disbanded. The lost emotions later go
       // to its leaders even if the league no longer exists.
-      Faction masterFaction = league1.MasterFaction;
+      Faction masterFaction = sourceLeague.MasterFaction;
       // The archon and legal archon are read before the move, so the moral acts and status loss
       // are charged against the league the faction is leaving.
-      Character currentArchon = league1.GetCurrentArchon();
-      Character legalArchon = league1.GetLegalArchon();
-      Character currentLeader1 = destMasterFaction.GetCurrentLeader();
+      Character currentArchon = sourceLeague.GetCurrentArchon();
+      Character legalArchon = sourceLeague.GetLegalArchon();
+      Character destLeader = destMasterFaction.GetCurrentLeader();
       destMasterFaction.GetLegalLeader();
-      Character currentLeader2 = faction.GetCurrentLeader();
+      Character factionLeader = faction.GetCurrentLeader();
       EventUpdate update = this.Game.Events.OpenUpdate("Politics.ChangeFactionAllegiance.AcceptedUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
       update.SetLocation(capitalSystem);
-      update.AddRelatedCharacter(currentLeader2, MinimumImportance.Medium, "Leader");
+      update.AddRelatedCharacter(factionLeader, MinimumImportance.Medium, "Leader");
       update.AddRelatedCharacter(currentArchon, MinimumImportance.Medium, (string) null);
-      update.AddRelatedCharacter(currentLeader1, MinimumImportance.Medium, (string) null);
+      update.AddRelatedCharacter(destLeader, MinimumImportance.Medium, (string) null);
       update.SetParameter("Faction", (object) faction);
-      update.SetParameter("SourceLeague", (object) league1);
+      update.SetParameter("SourceLeague", (object) sourceLeague);
       update.SetParameter("DestinationLeague", (object) destMasterFaction);
       // A destination master without a league gets one created first, because the faction is then
       // moved into destMasterFaction.League and that value must not be null.
@@ -361,72 +361,72 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
       // masterFaction.League to detect whether the old league still exists, so the order matters.
       this.PoliticsDom.League.DisbandLeagueIfOneOrNoVassal(faction.League);
       this.CoreDom.EdgeChanges.ChangeLeagueOfFaction(faction, destMasterFaction.League, true);
-      this.PoliticsDom.ChangeMasterSubject.ForgiveTrespasses(currentLeader1, currentLeader2);
+      this.PoliticsDom.ChangeMasterSubject.ForgiveTrespasses(destLeader, factionLeader);
       // DestinationLeague was first set to the master faction. It is overwritten here because the
       // league may only have come into existence a few lines above.
       update.SetParameter("DestinationLeague", (object) destMasterFaction.League);
-      this.MoralityDom.TriggerMoralActs(update, this.ChangedAllegianceCrime.GetMoralActs(currentLeader2, legalArchon, destMasterFaction), false);
+      this.MoralityDom.TriggerMoralActs(update, this.ChangedAllegianceCrime.GetMoralActs(factionLeader, legalArchon, destMasterFaction), false);
       // The Any call only enumerates the outcomes, and its boolean result is discarded. If
       // TriggerMoralActs yields lazily, removing the call could stop the accepted-crime acts from
       // firing.
-      this.MoralityDom.TriggerMoralActs(update, this.ChangedAllegianceAcceptedCrime.GetMoralActs(currentLeader1, legalArchon, faction, isLeadingLeaderRebellion), false).Any<MoralActOutcome>((Func<MoralActOutcome, bool>) (o => o.ResultingDebt != null));
+      this.MoralityDom.TriggerMoralActs(update, this.ChangedAllegianceAcceptedCrime.GetMoralActs(destLeader, legalArchon, faction, isLeadingLeaderRebellion), false).Any<MoralActOutcome>((Func<MoralActOutcome, bool>) (o => o.ResultingDebt != null));
       // Territory sizes are counted after the move, so the old league total excludes the departing
       // faction and the new league total is taken without it. If the old master's league was
       // disbanded, only the master's own systems are counted.
-      int num1 = masterFaction.League != null ? league1.FactionList.Sum<Faction>((Func<Faction, int>) (f => f.SystemList.Count<StarSystem>())) : masterFaction.SystemList.Count<StarSystem>();
+      int oldLeagueSystemCount = masterFaction.League != null ? sourceLeague.FactionList.Sum<Faction>((Func<Faction, int>) (f => f.SystemList.Count<StarSystem>())) : masterFaction.SystemList.Count<StarSystem>();
       // The faction is filtered out explicitly because it is already in the destination league at
       // this point. For example, if the destination league holds 8 systems plus the mover's 3,
-      // num2 is 8 and the gained emotion runs from 8 to 11.
-      int num2 = destMasterFaction.League.FactionList.Where<Faction>((Func<Faction, bool>) (f => f != faction)).Sum<Faction>((Func<Faction, int>) (f => f.SystemList.Count<StarSystem>()));
+      // newLeagueSystemCount is 8 and the gained emotion runs from 8 to 11.
+      int newLeagueSystemCount = destMasterFaction.League.FactionList.Where<Faction>((Func<Faction, bool>) (f => f != faction)).Sum<Faction>((Func<Faction, int>) (f => f.SystemList.Count<StarSystem>()));
       int count = faction.SystemList.Count<StarSystem>();
       foreach (Character leader in destMasterFaction.LeaderList)
-        this.Emotion.AddEmotion(new FactionGainedEmotion(this.Game, update, leader, ResponsibleParty.Solely(currentLeader2, 0.5f), num2, num2 + count));
-      this.SocialStatusDom.AddEvent("Politics.FactionGainedStatusEvent", update, currentLeader1);
+        this.Emotion.AddEmotion(new FactionGainedEmotion(this.Game, update, leader, ResponsibleParty.Solely(factionLeader, 0.5f), newLeagueSystemCount, newLeagueSystemCount + count));
+      this.SocialStatusDom.AddEvent("Politics.FactionGainedStatusEvent", update, destLeader);
       foreach (Character leader in masterFaction.LeaderList)
-        this.Emotion.AddEmotion(new FactionLostEmotion(this.Game, update, leader, ResponsibleParty.Equal(currentLeader1, currentLeader2), num1 + count, num1));
+        this.Emotion.AddEmotion(new FactionLostEmotion(this.Game, update, leader, ResponsibleParty.Equal(destLeader, factionLeader), oldLeagueSystemCount + count, oldLeagueSystemCount));
       this.SocialStatusDom.AddEvent("Politics.FactionLostStatusEvent", update, currentArchon);
       this.Game.Events.CloseUpdate(update);
     }
 
     private void ChangeAllegianceOfferRefused(Faction faction, Faction destMasterFaction)
     {
-      Character currentLeader1 = destMasterFaction.GetCurrentLeader();
-      Character currentLeader2 = faction.GetCurrentLeader();
+      Character destLeader = destMasterFaction.GetCurrentLeader();
+      Character factionLeader = faction.GetCurrentLeader();
       EventUpdate update = this.Game.Events.OpenUpdate("Politics.ChangeFactionAllegiance.OfferRefusedUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
       update.SetLocation(faction.CapitalSystem);
-      update.AddRelatedCharacter(currentLeader2, "Leader");
-      update.AddRelatedCharacter(currentLeader1, "DestLeader");
-      update.SetParameter("SourceLeague", (object) currentLeader2.GetLeague());
+      update.AddRelatedCharacter(factionLeader, "Leader");
+      update.AddRelatedCharacter(destLeader, "DestLeader");
+      update.SetParameter("SourceLeague", (object) factionLeader.GetLeague());
       // Refusals are hidden updates that exist only to carry the resentment emotion of the spurned
       // leaders.
       update.IsHidden = true;
       this.Emotion.AddEventEmotion(update, "ChangeAllegianceOfferRefusedEmotion", (IEnumerable<Character>) faction.LeaderList, new List<ResponsibleParty>()
       {
-        new ResponsibleParty(currentLeader1, 1f)
+        new ResponsibleParty(destLeader, 1f)
       }, 1f);
       this.Game.Events.CloseUpdate(update);
     }
 
     private void ChangeAllegianceRequestRefused(Faction faction, Faction destMasterFaction)
     {
-      Character currentLeader1 = destMasterFaction.GetCurrentLeader();
-      Character currentLeader2 = faction.GetCurrentLeader();
+      Character destLeader = destMasterFaction.GetCurrentLeader();
+      Character factionLeader = faction.GetCurrentLeader();
       Character currentArchon = faction.League.GetCurrentArchon();
       EventUpdate update = this.Game.Events.OpenUpdate("Politics.ChangeFactionAllegiance.RequestRefusedUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
       update.SetLocation(faction.CapitalSystem);
-      update.AddRelatedCharacter(currentLeader2, "Leader");
-      update.AddRelatedCharacter(currentLeader1, MinimumImportance.PlayerOnly, (string) null);
+      update.AddRelatedCharacter(factionLeader, "Leader");
+      update.AddRelatedCharacter(destLeader, MinimumImportance.PlayerOnly, (string) null);
       update.SetParameter("OldArchon", (object) currentArchon);
-      update.SetParameter("SourceLeague", (object) currentLeader2.GetFaction());
-      update.SetParameter("DestinationFaction", (object) currentLeader1.GetFaction());
+      update.SetParameter("SourceLeague", (object) factionLeader.GetFaction());
+      update.SetParameter("DestinationFaction", (object) destLeader.GetFaction());
       // The lowest-weighted reason is read from the shared request weight list. That only reflects
       // this refusal if no other decision has evaluated that node since this one.
-      if (currentLeader1.IsPlayerCharacter())
+      if (destLeader.IsPlayerCharacter())
         update.AddDescription(((DecisionFactorSum) this.RequestDecisionWeightList[0]).GetKeyOfLastLowestFactor());
       update.IsHidden = true;
       this.Emotion.AddEventEmotion(update, "ChangeAllegianceRequestRefusedEmotion", (IEnumerable<Character>) destMasterFaction.LeaderList, new List<ResponsibleParty>()
       {
-        new ResponsibleParty(currentLeader2, 1f)
+        new ResponsibleParty(factionLeader, 1f)
       }, 1f);
       this.Game.Events.CloseUpdate(update);
     }

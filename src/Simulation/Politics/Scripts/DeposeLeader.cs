@@ -182,10 +182,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
             // charges Cost.AP_Large again, so the points are only spent once a replacement is
             // actually picked.
             Cost.Refund(actor);//give back points temporarily while we wait for input
-            var event1 = Game.Events.OpenUpdate("Politics.Depose.ChooseReplacementDecisionUpdate", 
+            var update = Game.Events.OpenUpdate("Politics.Depose.ChooseReplacementDecisionUpdate", 
                 ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
-            event1.SetLocation(faction.CapitalSystem);
-            event1.AddRelatedCharacter(currentLeader, "TargetCharacter");
+            update.SetLocation(faction.CapitalSystem);
+            update.AddRelatedCharacter(currentLeader, "TargetCharacter");
             var decision = new Decision(actor,null, new RefList { { "Faction", faction } });
             if (canBackOff)
             {
@@ -265,7 +265,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
                     WeightCalculation = CreateHeadChoiceWeightCalculation
                 }));
             }
-            Game.Events.CloseAsDecision(event1, decision, false);
+            Game.Events.CloseAsDecision(update, decision, false);
         }
 
         public void InstallLeader(Faction faction, Character replacement, Character blamedCharacter,
@@ -354,18 +354,18 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
                 ContextWhileOpen.DoesntProvideContext, StoryAbstraction.TightDependent);
             decisionIntro.SetLocation(faction.CapitalSystem);
             decisionIntro.SetParameter("Leader", actor);
-            var event1 = Game.Events.OpenUpdate("Politics.DeposeLeader.ReactionUpdate",
+            var update = Game.Events.OpenUpdate("Politics.DeposeLeader.ReactionUpdate",
                 ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
-            event1.SetLocation(faction.CapitalSystem);
-            event1.AddRelatedCharacter(currentArchon, MinimumImportance.High, "Archon");
-            event1.AddRelatedCharacter(actor, MinimumImportance.Medium, "Leader");
-            event1.AddRelatedCharacter(chosenReplacement, MinimumImportance.Medium, "Replacement");
-            event1.SetParameter("Faction", faction);
+            update.SetLocation(faction.CapitalSystem);
+            update.AddRelatedCharacter(currentArchon, MinimumImportance.High, "Archon");
+            update.AddRelatedCharacter(actor, MinimumImportance.Medium, "Leader");
+            update.AddRelatedCharacter(chosenReplacement, MinimumImportance.Medium, "Replacement");
+            update.SetParameter("Faction", faction);
             //Emotions and opinions about the choice
-            EmotionDom.AddEventEmotion(event1, "Politics.DeposeLeader.DeposeEmotion", faction.LeaderList, ResponsibleParty.Solely(currentArchon, 1f), 1);
-            EmotionDom.AddEventEmotion(event1, "Politics.DeposeLeader.ChosenReplacementEmotion",
+            EmotionDom.AddEventEmotion(update, "Politics.DeposeLeader.DeposeEmotion", faction.LeaderList, ResponsibleParty.Solely(currentArchon, 1f), 1);
+            EmotionDom.AddEventEmotion(update, "Politics.DeposeLeader.ChosenReplacementEmotion",
                 chosenReplacement, ResponsibleParty.Solely(currentArchon, 1f), 1);
-            SocialStatusDom.AddEvent("Politics.DeposeLeader.ChosenReplacementStatusEvent", event1, chosenReplacement);
+            SocialStatusDom.AddEvent("Politics.DeposeLeader.ChosenReplacementStatusEvent", update, chosenReplacement);
 
             var decision = new Decision(actor, null, new RefList { { "Archon", currentArchon } });
 
@@ -414,7 +414,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
             // The reaction decision is closed before the intro update. Its presentation is then
             // copied up so the header shows the outcome, and only after that is the intro closed;
             // changing this order would leave the header without content.
-            Game.Events.CloseAsDecision(event1, decision, true);
+            Game.Events.CloseAsDecision(update, decision, true);
             Game.Events.CopyPresentationFromLastChild();
             Game.Events.CloseUpdate(decisionIntro);
         }
@@ -547,10 +547,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
         /// </summary>
         bool Claims.IClaimPressingActionFactory.CanPressDirectly(Character actor, Claims.Claim claim)
         {
-            var claim2 = claim as Claims.LeadingClaim;
-            return claim2 != null && actor.IsArchon() && actor.IsCurrent() &&
-                actor.GetLeague() == claim2.ClaimedFaction.League && !claim2.ClaimedFaction.IsMasterFaction() &&
-                !claim2.ClaimantController.IsLeader();
+            var leadingClaim = claim as Claims.LeadingClaim;
+            return leadingClaim != null && actor.IsArchon() && actor.IsCurrent() &&
+                actor.GetLeague() == leadingClaim.ClaimedFaction.League && !leadingClaim.ClaimedFaction.IsMasterFaction() &&
+                !leadingClaim.ClaimantController.IsLeader();
         }
 
         /// <summary>

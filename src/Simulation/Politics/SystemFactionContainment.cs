@@ -156,15 +156,15 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics
                     {
                         // Reached only after a populated system has set containingFaction, since
                         // the first populated neighbour always passes the strict less-than test.
-                        var league1 = containingFaction.League;
-                        var league2 = nearbySystem.GetLeague();
+                        var containingLeague = containingFaction.League;
+                        var nearbyLeague = nearbySystem.GetLeague();
                         // A null league never matches, so two factions outside any league that tie
                         // always contest the system.
-                        if (league1 == null || league1 != league2)
+                        if (containingLeague == null || containingLeague != nearbyLeague)
                         {
                             contested = true;
                         }
-                        else if (league1 != null && source.ID > nearbySystem.ID)
+                        else if (containingLeague != null && source.ID > nearbySystem.ID)
                         {
                             // within the same league, favor the lowest ID system
                             source = nearbySystem;

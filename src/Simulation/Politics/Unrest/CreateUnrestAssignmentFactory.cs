@@ -47,38 +47,36 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Unrest
             // AI candidates: every system of the house's domain except its home, plus nearby
             // populated systems and the capitals of nearby factions and leagues.
             Entity entity = house.GetDomain();
-            using (PooledList<StarSystem> pooledList1 = CoreDom.Traversal.GetSystems(entity))
+            using (PooledList<StarSystem> candidateSystemList = CoreDom.Traversal.GetSystems(entity))
             {
                 // The house never stirs unrest at its own home system, so it is dropped first.
-                pooledList1.Remove(house.HomeSystem);
+                candidateSystemList.Remove(house.HomeSystem);
                 IProximityChecker proximityChecker = entity.Get<IProximityChecker>();
                 for (int index = 0; index < proximityChecker.NearbySystemList.Count; ++index)
                 {
                     // Nearby systems are added without a Contains check, so a system already taken
                     // from the domain can appear twice and yield two assignments.
                     if (proximityChecker.NearbySystemList[index].IsPopulated())
-                        pooledList1.Add(proximityChecker.NearbySystemList[index]);
+                        candidateSystemList.Add(proximityChecker.NearbySystemList[index]);
                 }
                 for (int index = 0; index < proximityChecker.NearbyFactionList.Count; ++index)
                 {
-                    PooledList<StarSystem> pooledList2 = pooledList1;
                     StarSystem starSystem = proximityChecker.NearbyFactionList[index].CapitalSystem;
                     // Factions or leagues without a capital are skipped, and capitals already
                     // listed are not added again.
-                    if (starSystem != null && !pooledList2.Contains(starSystem))
-                        pooledList2.Add(starSystem);
+                    if (starSystem != null && !candidateSystemList.Contains(starSystem))
+                        candidateSystemList.Add(starSystem);
                 }
                 for (int index = 0; index < proximityChecker.NearbyLeagueList.Count; ++index)
                 {
-                    PooledList<StarSystem> pooledList2 = pooledList1;
                     // Assumes every nearby league has a master faction; only the capital is
                     // checked for null.
                     StarSystem starSystem = proximityChecker.NearbyLeagueList[index].MasterFaction.CapitalSystem;
-                    if (starSystem != null && !pooledList2.Contains(starSystem))
-                        pooledList2.Add(starSystem);
+                    if (starSystem != null && !candidateSystemList.Contains(starSystem))
+                        candidateSystemList.Add(starSystem);
                 }
-                for (int index = 0; index < pooledList1.Count; ++index)
-                    list.Add((Assignment) CreateUnrestAssignment.Get(this.Game, this, house, pooledList1[index]));
+                for (int index = 0; index < candidateSystemList.Count; ++index)
+                    list.Add((Assignment) CreateUnrestAssignment.Get(this.Game, this, house, candidateSystemList[index]));
             }
         }
 

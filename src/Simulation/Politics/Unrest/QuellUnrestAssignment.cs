@@ -64,9 +64,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Unrest
         {
             // The base checks run first, and the unrest-specific rule is applied only when they
             // pass.
-            VisibleValidity visibleValidity1 = base.IsValid(invalidReason);
-            if (visibleValidity1 != VisibleValidity.Valid)
-                return visibleValidity1;
+            VisibleValidity baseValidity = base.IsValid(invalidReason);
+            if (baseValidity != VisibleValidity.Valid)
+                return baseValidity;
             UnrestDom unrestDom = this.Game.Domains.Get<UnrestDom>();
             // Uses the same rule as the direct suppress action, applied to the current head and
             // the home system.

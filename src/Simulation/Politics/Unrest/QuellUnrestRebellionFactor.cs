@@ -29,32 +29,32 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Unrest
 		{
 			// Each contribution is the change rate times 0.01, so rates of -4 and -6 give a total
 			// of -0.1.
-			float num = 0f;
-			QuellUnrestAssignment assignment = GetAssignment(starSystem.RulingHouse, starSystem);
-			if (assignment != null)
+			float probability = 0f;
+			QuellUnrestAssignment rulingHouseAssignment = GetAssignment(starSystem.RulingHouse, starSystem);
+			if (rulingHouseAssignment != null)
 			{
-				num += assignment.GetUnrestChangeRate(assignment.CalculateEffectiveness(null, "")) * 0.01f;
+				probability += rulingHouseAssignment.GetUnrestChangeRate(rulingHouseAssignment.CalculateEffectiveness(null, "")) * 0.01f;
 			}
 			// The leading house is skipped for a capital system, which presumably avoids counting
 			// the ruling house twice.
 			if (!starSystem.IsCapitalSystem())
 			{
-				QuellUnrestAssignment assignment2 = GetAssignment(starSystem.Faction.GetLeadingHouse(), starSystem);
-				if (assignment2 != null)
+				QuellUnrestAssignment leadingHouseAssignment = GetAssignment(starSystem.Faction.GetLeadingHouse(), starSystem);
+				if (leadingHouseAssignment != null)
 				{
-					num += assignment2.GetUnrestChangeRate(assignment2.CalculateEffectiveness(null, "")) * 0.01f;
+					probability += leadingHouseAssignment.GetUnrestChangeRate(leadingHouseAssignment.CalculateEffectiveness(null, "")) * 0.01f;
 				}
 			}
 			// The archon house counts only when the faction is not the master faction.
 			if (!starSystem.Faction.IsMasterFaction())
 			{
-				QuellUnrestAssignment assignment3 = GetAssignment(starSystem.Faction.GetArchonHouse(), starSystem);
-				if (assignment3 != null)
+				QuellUnrestAssignment archonHouseAssignment = GetAssignment(starSystem.Faction.GetArchonHouse(), starSystem);
+				if (archonHouseAssignment != null)
 				{
-					num += assignment3.GetUnrestChangeRate(assignment3.CalculateEffectiveness(null, "")) * 0.01f;
+					probability += archonHouseAssignment.GetUnrestChangeRate(archonHouseAssignment.CalculateEffectiveness(null, "")) * 0.01f;
 				}
 			}
-			return num;
+			return probability;
 		}
 
 		/// <summary>

@@ -32,18 +32,18 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Morality {
 
 		public override IEnumerable<MoralAct> GetMoralActs( Character actor, Character targetCharacter,
 			Dictionary<string, object> parameterDictionary ) {
-			object parameter = null;
-			parameterDictionary?.TryGetValue( "SupportedFaction", out parameter );
-			Faction supportedFaction = parameter as Faction;
-			object parameter2 = null;
-			parameterDictionary?.TryGetValue( "Claim", out parameter2 );
-			Claim claim = parameter2 as Claim;
+			object supportedFactionValue = null;
+			parameterDictionary?.TryGetValue( "SupportedFaction", out supportedFactionValue );
+			Faction supportedFaction = supportedFactionValue as Faction;
+			object claimValue = null;
+			parameterDictionary?.TryGetValue( "Claim", out claimValue );
+			Claim claim = claimValue as Claim;
 
-			object parameter3 = null;
-			parameterDictionary?.TryGetValue( "IsThreat", out parameter3 );
+			object isThreatValue = null;
+			parameterDictionary?.TryGetValue( "IsThreat", out isThreatValue );
 			// A missing or null "IsThreat" entry counts as an actual declaration; a non-bool value
 			// throws on the unboxing cast.
-			bool isThreat = parameter3 != null && (bool)parameter3;
+			bool isThreat = isThreatValue != null && (bool)isThreatValue;
 
 			Faction declaringFaction = actor.GetFaction();
 			Faction defendingFaction = targetCharacter.GetFaction();

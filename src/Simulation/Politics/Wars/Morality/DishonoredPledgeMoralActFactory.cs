@@ -13,13 +13,13 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Morality {
 
 		public override IEnumerable<MoralAct> GetMoralActs( Character actor, Character targetCharacter,
 			Dictionary<string, object> parameterDictionary ) {
-			object parameter = null;
-			parameterDictionary?.TryGetValue( "ChampionedClaim", out parameter );
-			Claim championedClaim = parameter as Claim;
+			object championedClaimValue = null;
+			parameterDictionary?.TryGetValue( "ChampionedClaim", out championedClaimValue );
+			Claim championedClaim = championedClaimValue as Claim;
 
-			object parameter2 = null;
-			parameterDictionary?.TryGetValue( "InstalledRuler", out parameter2 );
-			Character installedRuler = parameter2 as Character;
+			object installedRulerValue = null;
+			parameterDictionary?.TryGetValue( "InstalledRuler", out installedRulerValue );
+			Character installedRuler = installedRulerValue as Character;
 
 			return this.GetMoralActs( actor, targetCharacter, championedClaim, installedRuler );
 		}

@@ -44,17 +44,17 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Morality {
 
 		public override IEnumerable<MoralAct> GetMoralActs( Character actor, Character targetCharacter,
 			Dictionary<string, object> parameterDictionary ) {
-			object parameter = null;
-			parameterDictionary?.TryGetValue( "StarSystem", out parameter );
-			StarSystem starSystem = parameter as StarSystem;
+			object starSystemValue = null;
+			parameterDictionary?.TryGetValue( "StarSystem", out starSystemValue );
+			StarSystem starSystem = starSystemValue as StarSystem;
 
-			object parameter2 = null;
-			parameterDictionary?.TryGetValue( "KeepingFaction", out parameter2 );
-			Faction keepingFaction = parameter2 as Faction;
+			object keepingFactionValue = null;
+			parameterDictionary?.TryGetValue( "KeepingFaction", out keepingFactionValue );
+			Faction keepingFaction = keepingFactionValue as Faction;
 
-			object parameter3 = null;
-			parameterDictionary?.TryGetValue( "LosingFaction", out parameter3 );
-			Faction losingFaction = parameter3 as Faction;
+			object losingFactionValue = null;
+			parameterDictionary?.TryGetValue( "LosingFaction", out losingFactionValue );
+			Faction losingFaction = losingFactionValue as Faction;
 
 			return this.GetMoralActs( actor, starSystem, keepingFaction, losingFaction );
 		}

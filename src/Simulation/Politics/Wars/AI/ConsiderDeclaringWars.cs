@@ -41,11 +41,11 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.AI
             if (actor.IsArchon())
             {
                 var leagueProx = actor.GetLeague().Get<LeagueProximity>();
-                var leaders1 = leagueProx.NearbyFactionList.Where(
+                var factionLeaders = leagueProx.NearbyFactionList.Where(
                     f => !f.IsMasterFaction() && WarDom.DeclareWar.CanDeclareWar(actor, f)).Select(f => f.GetCurrentLeader());
-                var leaders2 = leagueProx.NearbyLeagueList.Where(
+                var leagueArchons = leagueProx.NearbyLeagueList.Where(
                     l => WarDom.DeclareWar.CanDeclareWar(actor, l.MasterFaction)).Select(l => l.GetCurrentArchon());
-                return leaders1.Concat(leaders2);
+                return factionLeaders.Concat(leagueArchons);
             }
             else
             {

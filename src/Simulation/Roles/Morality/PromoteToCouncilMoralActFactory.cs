@@ -38,12 +38,12 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.Morality
             // acts apply.
             if (!overrideMemberRole.HasValue)
             {
-                HouseRole? role2 = RolesDom.GetRole(member);
-                if (!role2.HasValue)
+                HouseRole? memberRole = RolesDom.GetRole(member);
+                if (!memberRole.HasValue)
                 {
                     return list;
                 }
-                role = role2.Value;
+                role = memberRole.Value;
             }
             else
             {

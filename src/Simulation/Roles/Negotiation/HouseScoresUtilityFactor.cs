@@ -36,14 +36,14 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.Negotiation
         /// </summary>
         public override float GetValue(Character character)
         {
-            float num = 0f;
+            float maskedUtility = 0f;
             House house = CoreDom.MaskedTraversal.GetHouse(character);
             if (SoleCharacter != null)
             {
-                House house2 = CoreDom.MaskedTraversal.GetHouse(SoleCharacter);
-                if (SoleCharacter.IsEnabled && house == house2 && (SpecificCharacterIgnoreArrest || !SoleCharacter.Get<CharacterArrest>().IsUnderArrestMasked.Value))
+                House soleCharacterHouse = CoreDom.MaskedTraversal.GetHouse(SoleCharacter);
+                if (SoleCharacter.IsEnabled && house == soleCharacterHouse && (SpecificCharacterIgnoreArrest || !SoleCharacter.Get<CharacterArrest>().IsUnderArrestMasked.Value))
                 {
-                    num = GetUtility(SoleCharacter);
+                    maskedUtility = GetUtility(SoleCharacter);
                 }
             }
             else if (SpecificCharacterList.Count > 0)
@@ -54,7 +54,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.Negotiation
                     {
                         // This uses addition, so every matching character in the list counts.
                         // The unmasked path below behaves the same way.
-                        num += GetUtility(SpecificCharacterList[i]);
+                        maskedUtility += GetUtility(SpecificCharacterList[i]);
                     }
                 }
             }
@@ -65,11 +65,11 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.Negotiation
                 {
                     if (!livingMembers[j].Get<CharacterArrest>().IsUnderArrestMasked.Value)
                     {
-                        num += GetUtility(livingMembers[j]);
+                        maskedUtility += GetUtility(livingMembers[j]);
                     }
                 }
             }
-            return num - GetValueUnmasked(character);
+            return maskedUtility - GetValueUnmasked(character);
         }
 
         /// <summary>
@@ -141,16 +141,16 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.Negotiation
         /// </summary>
         public float GetPrototypicalUtility(Character character)
         {
-            float num = 0f;
+            float utility = 0f;
             IList<Character> livingMembers = character.House.LivingMemberList;
             for (int i = 0; i < livingMembers.Count; i++)
             {
                 if (!livingMembers[i].Get<CharacterArrest>().IsUnderArrest)
                 {
-                    num += GetUtility(livingMembers[i]);
+                    utility += GetUtility(livingMembers[i]);
                 }
             }
-            return num;
+            return utility;
         }
 
         /// <summary>
@@ -159,26 +159,26 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.Negotiation
         /// </summary>
         public float GetSimpleScoreMasked(House house, HouseRole role)
         {
-            float num = 0f;
-            num += CoreDom.MaskedTraversal.GetCurrentHead(house).Get<CharacterRoles>().GetSkillLevel(role);
+            float score = 0f;
+            score += CoreDom.MaskedTraversal.GetCurrentHead(house).Get<CharacterRoles>().GetSkillLevel(role);
             Character councilMember = RolesDom.GetCouncilMember(house, role);
             if (councilMember != null && CoreDom.MaskedTraversal.GetHouse(councilMember) == house)
             {
-                num += councilMember.Get<CharacterRoles>().GetSkillLevel(role);
+                score += councilMember.Get<CharacterRoles>().GetSkillLevel(role);
             }
-            return num;
+            return score;
         }
 
         public float GetSimpleScore(House house, HouseRole role)
         {
-            float num = 0f;
-            num += house.GetCurrentHead().Get<CharacterRoles>().GetSkillLevel(role);
+            float score = 0f;
+            score += house.GetCurrentHead().Get<CharacterRoles>().GetSkillLevel(role);
             Character councilMember = RolesDom.GetCouncilMember(house, role);
             if (councilMember != null)
             {
-                num += councilMember.Get<CharacterRoles>().GetSkillLevel(role);
+                score += councilMember.Get<CharacterRoles>().GetSkillLevel(role);
             }
-            return num;
+            return score;
         }
 
         /// <summary>
@@ -186,12 +186,12 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.Negotiation
         /// </summary>
         private float GetValueUnmasked(Character character)
         {
-            float num = 0f;
+            float utility = 0f;
             if (SoleCharacter != null)
             {
                 if (SoleCharacter.IsEnabled && SoleCharacter.House == character.House && (SpecificCharacterIgnoreArrest || !SoleCharacter.Get<CharacterArrest>().IsUnderArrest))
                 {
-                    num = GetUtility(SoleCharacter);
+                    utility = GetUtility(SoleCharacter);
                 }
             }
             else if (SpecificCharacterList.Count > 0)
@@ -200,7 +200,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.Negotiation
                 {
                     if (SpecificCharacterList[i].House == character.House && (SpecificCharacterIgnoreArrest || !SpecificCharacterList[i].Get<CharacterArrest>().IsUnderArrest))
                     {
-                        num += GetUtility(SpecificCharacterList[i]);
+                        utility += GetUtility(SpecificCharacterList[i]);
                     }
                 }
             }
@@ -211,11 +211,11 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.Negotiation
                 {
                     if (!livingMemberList[j].Get<CharacterArrest>().IsUnderArrest)
                     {
-                        num += GetUtility(livingMemberList[j]);
+                        utility += GetUtility(livingMemberList[j]);
                     }
                 }
             }
-            return num;
+            return utility;
         }
 
         /// <summary>
@@ -225,27 +225,27 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.Negotiation
         /// </summary>
         private float GetUtility(Character member)
         {
-            float num;
+            float standingMultiplier;
             if (member.IsCurrent())
             {
-                num = HouseAreaScores.HeadRoleScoreMultiplier;
+                standingMultiplier = HouseAreaScores.HeadRoleScoreMultiplier;
             }
             else if (RolesDom.IsCouncilMember(member))
             {
-                num = HouseAreaScores.RelatedCouncillorRoleScoreMultiplier;
+                standingMultiplier = HouseAreaScores.RelatedCouncillorRoleScoreMultiplier;
             }
             else
             {
-                num = HouseAreaScores.RelatedWorkerRoleScoreMultiplier;
+                standingMultiplier = HouseAreaScores.RelatedWorkerRoleScoreMultiplier;
             }
-            float num2 = 0f;
+            float skillTotal = 0f;
             IList<HouseRole> roles = Engine.RolesDom.GetRoles();
             CharacterRoles characterRoles = member.Get<CharacterRoles>();
             for (int i = 0; i < roles.Count; i++)
             {
-                num2 += characterRoles.GetSkillLevel(roles[i]);
+                skillTotal += characterRoles.GetSkillLevel(roles[i]);
             }
-            return num2 * num * ScoreMultiplier;
+            return skillTotal * standingMultiplier * ScoreMultiplier;
         }
     }
 }

@@ -152,27 +152,27 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.Scripts
                     }));
                 }
             }
-            using (PooledList<Character> pooledList = PooledList<Character>.Get(Game.PlayerHouse.LivingMemberList.Count))
-            using (PooledList<float> pooledList2 = PooledList<float>.Get(pooledList.Count))
+            using (PooledList<Character> candidateList = PooledList<Character>.Get(Game.PlayerHouse.LivingMemberList.Count))
+            using (PooledList<float> skillLevelList = PooledList<float>.Get(candidateList.Count))
             {
                 for (int i = 0; i < Game.PlayerHouse.LivingMemberList.Count; i++)
                 {
                     Character character = Game.PlayerHouse.LivingMemberList[i];
                     if (CanBeAssignedToCouncilForRole(character, role))
                     {
-                        pooledList.Add(character);
-                        pooledList2.Add(character.Get<CharacterRoles>().GetSkillLevel(role));
+                        candidateList.Add(character);
+                        skillLevelList.Add(character.Get<CharacterRoles>().GetSkillLevel(role));
                     }
                 }
                 // Sorts the skill list ascending and permutes the character list in step, so index
                 // j still pairs a character with their own skill. Reversing both lists gives a
                 // descending order.
-                Sorting.QuickSort(pooledList2, pooledList);
-                MemoryHelper.ReverseList(pooledList2);
-                MemoryHelper.ReverseList(pooledList);
-                for (int j = 0; j < pooledList.Count; j++)
+                Sorting.QuickSort(skillLevelList, candidateList);
+                MemoryHelper.ReverseList(skillLevelList);
+                MemoryHelper.ReverseList(candidateList);
+                for (int j = 0; j < candidateList.Count; j++)
                 {
-                    Character member = pooledList[j];
+                    Character member = candidateList[j];
                     // Outsiders get an appoint or replace choice that carries moral outcomes.
                     // Existing councillors get a move or swap choice without moral outcomes, since
                     // nobody is fired.
@@ -195,7 +195,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.Scripts
                                     { "Character", member },
                                     {
                                         "Skill",
-                                        (int)Math.Round(pooledList2[j])
+                                        (int)Math.Round(skillLevelList[j])
                                     }
                                 }
                             }));
@@ -216,7 +216,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.Scripts
                                     { "PrevCharacter", councilMember },
                                     {
                                         "Skill",
-                                        (int)Math.Round(pooledList2[j])
+                                        (int)Math.Round(skillLevelList[j])
                                     }
                                 }
                             }));
@@ -236,7 +236,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.Scripts
                                 { "Character", member },
                                 {
                                     "Skill",
-                                    (int)Math.Round(pooledList2[j])
+                                    (int)Math.Round(skillLevelList[j])
                                 }
                             }
                         }));
@@ -256,7 +256,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.Scripts
                                 { "OtherCouncilMember", councilMember },
                                 {
                                     "Skill",
-                                    (int)Math.Round(pooledList2[j])
+                                    (int)Math.Round(skillLevelList[j])
                                 }
                             }
                         }));
@@ -355,37 +355,37 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.Scripts
         private void MoveOrSwap(Character councilMember, HouseRole role)
         {
             House house = councilMember.House;
-            HouseRole role2 = RolesDom.GetRole(councilMember).Value;
-            Character councilMember2 = RolesDom.GetCouncilMember(house, role);
+            HouseRole oldRole = RolesDom.GetRole(councilMember).Value;
+            Character occupant = RolesDom.GetCouncilMember(house, role);
             Character currentHead = house.GetCurrentHead();
             // The event name distinguishes a plain move from a swap, and swap events also carry
             // the other character and their new role.
-            EventUpdate eventUpdate = Game.Events.OpenUpdate((councilMember2 == null) ? "CouncilMemberRoleChangedUpdate" : "CouncilMemberRoleSwappedUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
+            EventUpdate eventUpdate = Game.Events.OpenUpdate((occupant == null) ? "CouncilMemberRoleChangedUpdate" : "CouncilMemberRoleSwappedUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
             eventUpdate.SetLocation(house.HomeSystem);
             eventUpdate.AddRelatedCharacter(councilMember, MinimumImportance.High, "Character");
-            if (councilMember2 != null)
+            if (occupant != null)
             {
-                eventUpdate.AddRelatedCharacter(councilMember2, MinimumImportance.PlayerOnly);
+                eventUpdate.AddRelatedCharacter(occupant, MinimumImportance.PlayerOnly);
             }
             eventUpdate.AddRelatedCharacter(currentHead, MinimumImportance.PlayerOnly);
             eventUpdate.SetParameter("Role", role);
-            if (councilMember2 != null)
+            if (occupant != null)
             {
-                eventUpdate.SetParameter("SwappedChar", councilMember2);
-                eventUpdate.SetParameter("SwappedRole", role2);
+                eventUpdate.SetParameter("SwappedChar", occupant);
+                eventUpdate.SetParameter("SwappedRole", oldRole);
             }
             // The mover is written into the new seat first, so that the old seat can then be
             // overwritten by either null or the swapped member.
             RolesDom.SetRole(councilMember, currentHead, role);
             RolesDom.SetCouncilMember(house, councilMember, role);
-            if (councilMember2 == null)
+            if (occupant == null)
             {
-                RolesDom.SetCouncilMember(house, null, role2);
+                RolesDom.SetCouncilMember(house, null, oldRole);
             }
             else
             {
-                RolesDom.SetRole(councilMember2, currentHead, role2);
-                RolesDom.SetCouncilMember(house, councilMember2, role2);
+                RolesDom.SetRole(occupant, currentHead, oldRole);
+                RolesDom.SetCouncilMember(house, occupant, oldRole);
             }
             Game.Events.CloseUpdate(eventUpdate);
         }

@@ -149,13 +149,13 @@ namespace Telmetra.StarDynasties.Engine.Simulation.RomanceSys
         {
           // A spouse, a romantic partner, or someone who loves the admirer becomes jealous, with
           // the blame split equally between the pair.
-          bool flag = character == this.Personal.GetSpouse(this.Admirer) || this.RomanceDom.AreRomanticPartners(this.Admirer, character);
-          if (!flag)
+          bool isJealous = character == this.Personal.GetSpouse(this.Admirer) || this.RomanceDom.AreRomanticPartners(this.Admirer, character);
+          if (!isJealous)
           {
-            Love love1 = character.Get<Love>();
-            flag = love1 != null && love1.LovedCharacter == this.Admirer;
+            Love characterLove = character.Get<Love>();
+            isJealous = characterLove != null && characterLove.LovedCharacter == this.Admirer;
           }
-          if (flag)
+          if (isJealous)
             this.EmotionDom.AddEventEmotion(containingUpdate, "Romance.JealousOfPartnerAttractionEmotion", character, ResponsibleParty.Equal(this.Admirer, this.TargetCharacter), 1f);
         }
       }

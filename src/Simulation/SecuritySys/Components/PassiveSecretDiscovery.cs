@@ -182,18 +182,18 @@ namespace Telmetra.StarDynasties.Engine.Simulation.SecuritySys.Components
                         {
                             // The characters share whatever the houses before them left over. With
                             // house weights summing to 600 at Easy: 400/1000*0.16*100 = 6.4.
-                            float probability2 = (float) (SumWeights - sumWeights)/SumWeights*probability*100f;
+                            float characterProb = (float) (SumWeights - sumWeights)/SumWeights*probability*100f;
 
                             if (secret.PerpetratorList.Count == 1)
                             {
                                 game.ParsingManager.AppendParsedTextByKey("Security.Secret.ChanceTextTooltip.Line.Character.SinglePerp",
-                                        "Prob", probability2.ToString("n1"), 
+                                        "Prob", characterProb.ToString("n1"), 
                                         "Perp", secret.PerpetratorList[0], tooltipText);
                             }
                             else
                             {
                                 game.ParsingManager.AppendParsedTextByKey("Security.Secret.ChanceTextTooltip.Line.Character.PerpList",
-                                            "Prob", probability2.ToString("n1"),
+                                            "Prob", characterProb.ToString("n1"),
                                             "PerpList", secret.PerpetratorList, tooltipText);
                             }
 
@@ -368,15 +368,15 @@ namespace Telmetra.StarDynasties.Engine.Simulation.SecuritySys.Components
                     // Marks where character weights begin, so that only those weights are
                     // rescaled.
                     int index = weightList.Count;
-                    float weightSum2 = AddCharacterWeights(secret, entityList, entitySet, weightList);
+                    float characterWeightSum = AddCharacterWeights(secret, entityList, entitySet, weightList);
 
                     // Normalize the character weights
 
-                    if (weightSum2 > 0f)
+                    if (characterWeightSum > 0f)
                     {
                         // Example: houses sum to 600 and contacts sum to 2, so the factor is 400/2
                         // = 200 and the contacts then total 400.
-                        float normalizationFactor = (SumWeights-sumWeights) / weightSum2;
+                        float normalizationFactor = (SumWeights-sumWeights) / characterWeightSum;
 
                         for (int index2 = index; index2 < weightList.Count; index2++)
                         {

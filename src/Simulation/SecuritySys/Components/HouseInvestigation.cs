@@ -430,13 +430,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.SecuritySys.Components
 
 				foreach (Character member in House.LivingMemberList.Where(m => CanBeInvestigator(m) && m != subject))
 				{
-					// Local copy used by the lambda below.
-					Character member1 = member;
-
 					// A member already on another investigation gets the "busy" choice variant.
 					// Picking them moves them to this subject, because StartInvestigation ends
 					// their old one.
-					Investigation otherInvestigation = InvestigationList.FirstOrDefault(i => i.Investigator == member1);
+					Investigation otherInvestigation = InvestigationList.FirstOrDefault(i => i.Investigator == member);
 
 					Dictionary<string, object> localParam = new Dictionary<string, object>
 					{

@@ -182,7 +182,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.SecuritySys.Components
                         {
                             // The characters share whatever the houses before them left over. With
                             // house weights summing to 600 at Easy: 400/1000*0.16*100 = 6.4.
-                            float characterProb = (float) (SumWeights - sumWeights)/SumWeights*probability*100f;
+                            float characterProb = (SumWeights - sumWeights)/SumWeights*probability*100f;
 
                             if (secret.PerpetratorList.Count == 1)
                             {

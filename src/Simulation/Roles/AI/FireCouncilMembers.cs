@@ -51,7 +51,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.AI
                                                                                               "TargetMember"),
                                                                         -1,
                                                                         1,
-                                                                        -(float) 0.5, (float) 1.5),
+                                                                        -0.5f, 1.5f),
                                                           new LinearMapClamp(new FactorPoliticalComfortHeuristic(Game,
                                                                                         new AdjMoralStrength(Game,
                                                                                                              rolesDom.FiredFromCouncilCrime,

@@ -70,7 +70,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.AI
                     // from 1 to 2, so an empty seat with full need scores 2 against 0.5 for a
                     // filled seat with none.
                     Utility = new Multiply(
-                        new GetValueCalc("Council Member in Role", c => RolesDom.GetCouncilMember(c.GetHouse("Actor"), (HouseRole) c["Role"]) == null ? 1 : (float)0.5),
+                        new GetValueCalc("Council Member in Role", c => RolesDom.GetCouncilMember(c.GetHouse("Actor"), (HouseRole) c["Role"]) == null ? 1 : 0.5f),
                         //So empty seats are twice as desirable as filled seats.
                         new LinearMap(new HouseRoleNeedForBalance(Game, "Actor", "Role"),0,1,1,2)
                     );
@@ -98,7 +98,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.AI
                                                                                                   "Actor",
                                                                                                   "CurrentCouncilMember",
                                                                                                   false),
-                                                                                 0, (float) 0.85, 1, (float) 1.5),
+                                                                                 0, 0.85f, 1, 1.5f),
                                                                          new Sum( 1.5f,
                                                                                   new Multiply(
                                                                                           -2,
@@ -146,7 +146,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.AI
                                         -2, 0, 2, 0, 1, 2),
                                 new LinearMap(
                                         new AdjKinshipFactor(Game, "Actor", "Member", false),
-                                        0, (float) 0.85, 1, (float) 1.5)));
+                                        0, 0.85f, 1, 1.5f)));
                     }
                 }
             }
@@ -204,7 +204,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.AI
                                                                                                 BestSkillLevelHeuristic(
                                                                                                         Game,
                                                                                                         "Member")
-                                                                                                ), (float) 0.5, 1, 0, 2),
+                                                                                                ), 0.5f, 1, 0, 2),
                                                                  new LinearMapClamp(
                                                                                    new Heuristics.YearsSinceLastAction(
                                                                                                 c => new ChangeOrAppointCouncilMemberNPCAction(Game,
@@ -260,7 +260,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Roles.AI
                                                                                                 BestSkillLevelHeuristic(
                                                                                                         Game,
                                                                                                         "Member")
-                                                                                                ), (float) 0.5, 1, 2, 0),
+                                                                                                ), 0.5f, 1, 2, 0),
                                                                           new IfThenElse("If Considering Swap",
                                                                                          c => c["SwapMember"] != null,
                                                                                          new Sum( "Swap with another Council Member",

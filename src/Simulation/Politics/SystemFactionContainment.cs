@@ -66,7 +66,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics
             // all systems that border them
             // (we don't bother following the chain because containment is determined by the distance, not the path of systems)
 
-            using (var siblingList = PooledList<StarSystem>.Get(314))
+            using (var siblingList = PooledList<StarSystem>.Get(MapDom.NumSystems))
             {
                 for (int i = 0; i < eventArgs.Faction.SystemList.Count; ++i)
                 {

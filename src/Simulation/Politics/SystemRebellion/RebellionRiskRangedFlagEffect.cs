@@ -65,7 +65,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.SystemRebellion
 			{
 				MapDom mapDom = Game.Domains.Get<MapDom>();
 				// Pooled list with a starting capacity of 314.
-				using (PooledList<StarSystem> instance = PooledList<StarSystem>.Get(314))
+				using (PooledList<StarSystem> instance = PooledList<StarSystem>.Get(MapDom.NumSystems))
 				{
 					mapDom.GetWithinRange.AppendWithinRange(StarSystem, Config.Range, false, false, true, false, instance);
 					// The origin may be missing from the range query, so it is added once without
@@ -95,7 +95,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.SystemRebellion
 			if (StarSystem != null)
 			{
 				MapDom mapDom = Game.Domains.Get<MapDom>();
-				using (PooledList<StarSystem> instance = PooledList<StarSystem>.Get(314))
+				using (PooledList<StarSystem> instance = PooledList<StarSystem>.Get(MapDom.NumSystems))
 				{
 					mapDom.GetWithinRange.AppendWithinRange(StarSystem, Config.Range, false, false, true, false, instance);
 					if (!instance.Contains(StarSystem))

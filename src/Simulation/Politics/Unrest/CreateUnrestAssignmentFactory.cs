@@ -83,7 +83,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Unrest
         public override void AppendUnassignedValidPlayer(IList<Assignment> list)
         {
             // 314 is the capacity requested from the pool for the list of visible systems.
-            using (PooledList<StarSystem> pooledList = PooledList<StarSystem>.Get(314))
+            using (PooledList<StarSystem> pooledList = PooledList<StarSystem>.Get(MapDom.NumSystems))
             {
                 this.VisibilityDom.GetVisibleSystems(pooledList);
                 for (int index = 0; index < pooledList.Count; ++index)

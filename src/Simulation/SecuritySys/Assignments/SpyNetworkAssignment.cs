@@ -96,7 +96,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.SecuritySys.Assignments
 		{
 			// The list comes from a pool; the using block returns it, so it must not be kept
 			// beyond this scope.
-			using (var visibleSystems = PooledList<StarSystem>.Get(314))
+			using (var visibleSystems = PooledList<StarSystem>.Get(MapDom.NumSystems))
 			{
 				VisibilityDom.GetVisibleSystems(visibleSystems);
 

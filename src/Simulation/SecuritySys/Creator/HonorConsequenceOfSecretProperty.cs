@@ -27,25 +27,25 @@ This property has a non-negligble performance cost.";
         protected override float GetValue(Secret secret, Character other)
         {
             // A new list is built per call, which adds to the cost noted in the help.
-            var list = new List<MoralActOutcome>();
-            secret.AppendOutcomes(other, list);
-            var num = 0;
-            for (var index = 0; index < list.Count; ++index)
+            var outcomeList = new List<MoralActOutcome>();
+            secret.AppendOutcomes(other, outcomeList);
+            var tokenSum = 0;
+            for (var index = 0; index < outcomeList.Count; ++index)
             {
                 // Strength is taken as an absolute value, so the sign only comes from the act
                 // type. For example, Crime 3, ThouShaltNot -2 and ThouShalt 4 give 3+2-4 = 1.
-                if (list[index].ActType == MoralActType.Crime
-                    || list[index].ActType == MoralActType.ThouShaltNot)
+                if (outcomeList[index].ActType == MoralActType.Crime
+                    || outcomeList[index].ActType == MoralActType.ThouShaltNot)
                 {
-                    num += Math.Abs(list[index].Strength);
+                    tokenSum += Math.Abs(outcomeList[index].Strength);
                 }
-                else if (list[index].ActType == MoralActType.ThouShalt)
+                else if (outcomeList[index].ActType == MoralActType.ThouShalt)
                 {
-                    num -= Math.Abs(list[index].Strength);
+                    tokenSum -= Math.Abs(outcomeList[index].Strength);
                 }
             }
             // Other act types add nothing.
-            return num;
+            return tokenSum;
         }
 
         public override string GetDescriptionScript()

@@ -63,21 +63,21 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Unrest
 		/// </summary>
 		public LazyText GetShownReason(StarSystem starSystem)
 		{
-			QuellUnrestAssignment assignment = GetAssignment(starSystem.RulingHouse, starSystem);
-			QuellUnrestAssignment assignment2 = starSystem.IsCapitalSystem() ? null : GetAssignment(starSystem.Faction.GetLeadingHouse(), starSystem);
-			QuellUnrestAssignment assignment3 = starSystem.Faction.IsMasterFaction() ? null : GetAssignment(starSystem.Faction.GetArchonHouse(), starSystem);
+			QuellUnrestAssignment rulingHouseAssignment = GetAssignment(starSystem.RulingHouse, starSystem);
+			QuellUnrestAssignment leadingHouseAssignment = starSystem.IsCapitalSystem() ? null : GetAssignment(starSystem.Faction.GetLeadingHouse(), starSystem);
+			QuellUnrestAssignment archonHouseAssignment = starSystem.Faction.IsMasterFaction() ? null : GetAssignment(starSystem.Faction.GetArchonHouse(), starSystem);
 			QuellUnrestAssignment quellUnrestAssignment = null;
-			if (assignment != null && assignment2 == null && assignment3 == null)
+			if (rulingHouseAssignment != null && leadingHouseAssignment == null && archonHouseAssignment == null)
 			{
-				quellUnrestAssignment = assignment;
+				quellUnrestAssignment = rulingHouseAssignment;
 			}
-			else if (assignment == null && assignment2 != null && assignment3 == null)
+			else if (rulingHouseAssignment == null && leadingHouseAssignment != null && archonHouseAssignment == null)
 			{
-				quellUnrestAssignment = assignment2;
+				quellUnrestAssignment = leadingHouseAssignment;
 			}
-			else if (assignment == null && assignment2 == null && assignment3 != null)
+			else if (rulingHouseAssignment == null && leadingHouseAssignment == null && archonHouseAssignment != null)
 			{
-				quellUnrestAssignment = assignment3;
+				quellUnrestAssignment = archonHouseAssignment;
 			}
 			if (quellUnrestAssignment != null)
 			{
@@ -88,26 +88,26 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Unrest
 
 		public LazyText GetDescription(StarSystem starSystem)
 		{
-			QuellUnrestAssignment assignment = GetAssignment(starSystem.RulingHouse, starSystem);
-			QuellUnrestAssignment assignment2 = starSystem.IsCapitalSystem() ? null : GetAssignment(starSystem.Faction.GetLeadingHouse(), starSystem);
-			QuellUnrestAssignment assignment3 = starSystem.Faction.IsMasterFaction() ? null : GetAssignment(starSystem.Faction.GetArchonHouse(), starSystem);
+			QuellUnrestAssignment rulingHouseAssignment = GetAssignment(starSystem.RulingHouse, starSystem);
+			QuellUnrestAssignment leadingHouseAssignment = starSystem.IsCapitalSystem() ? null : GetAssignment(starSystem.Faction.GetLeadingHouse(), starSystem);
+			QuellUnrestAssignment archonHouseAssignment = starSystem.Faction.IsMasterFaction() ? null : GetAssignment(starSystem.Faction.GetArchonHouse(), starSystem);
 			// Has a capacity of three, one slot for each possible house; a house may appear more
 			// than once if it fills several roles.
-			using (PooledList<Character> instance = PooledList<Character>.Get(3))
+			using (PooledList<Character> quellerHeadList = PooledList<Character>.Get(3))
 			{
-				if (assignment != null)
+				if (rulingHouseAssignment != null)
 				{
-					instance.Add(assignment.House.GetCurrentHead());
+					quellerHeadList.Add(rulingHouseAssignment.House.GetCurrentHead());
 				}
-				if (assignment2 != null)
+				if (leadingHouseAssignment != null)
 				{
-					instance.Add(assignment2.House.GetCurrentHead());
+					quellerHeadList.Add(leadingHouseAssignment.House.GetCurrentHead());
 				}
-				if (assignment3 != null)
+				if (archonHouseAssignment != null)
 				{
-					instance.Add(assignment3.House.GetCurrentHead());
+					quellerHeadList.Add(archonHouseAssignment.House.GetCurrentHead());
 				}
-				return Game.GetText("Unrest.QuellUnrestRebellionFactor.Description", "QuellList", instance, "StarSystem", starSystem);
+				return Game.GetText("Unrest.QuellUnrestRebellionFactor.Description", "QuellList", quellerHeadList, "StarSystem", starSystem);
 			}
 		}
 

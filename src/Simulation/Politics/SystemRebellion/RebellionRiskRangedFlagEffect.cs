@@ -65,21 +65,21 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.SystemRebellion
 			{
 				MapDom mapDom = Game.Domains.Get<MapDom>();
 				// Pooled list with a starting capacity of 314.
-				using (PooledList<StarSystem> instance = PooledList<StarSystem>.Get(MapDom.NumSystems))
+				using (PooledList<StarSystem> systemsInRange = PooledList<StarSystem>.Get(MapDom.NumSystems))
 				{
-					mapDom.GetWithinRange.AppendWithinRange(StarSystem, Config.Range, false, false, true, false, instance);
+					mapDom.GetWithinRange.AppendWithinRange(StarSystem, Config.Range, false, false, true, false, systemsInRange);
 					// The origin may be missing from the range query, so it is added once without
 					// creating a duplicate.
-					if (!instance.Contains(StarSystem))
+					if (!systemsInRange.Contains(StarSystem))
 					{
-						instance.Add(StarSystem);
+						systemsInRange.Add(StarSystem);
 					}
-					for (int i = 0; i < instance.Count; i++)
+					for (int i = 0; i < systemsInRange.Count; i++)
 					{
 						// Uncolonized systems are skipped because they take no rebellion risk.
-						if (instance[i].IsColonized)
+						if (systemsInRange[i].IsColonized)
 						{
-							EntityFlags entityFlags = instance[i].Get<EntityFlags>();
+							EntityFlags entityFlags = systemsInRange[i].Get<EntityFlags>();
 							if (entityFlags != null)
 							{
 								entityFlags.AddFlagEffect(this);
@@ -95,18 +95,18 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.SystemRebellion
 			if (StarSystem != null)
 			{
 				MapDom mapDom = Game.Domains.Get<MapDom>();
-				using (PooledList<StarSystem> instance = PooledList<StarSystem>.Get(MapDom.NumSystems))
+				using (PooledList<StarSystem> systemsInRange = PooledList<StarSystem>.Get(MapDom.NumSystems))
 				{
-					mapDom.GetWithinRange.AppendWithinRange(StarSystem, Config.Range, false, false, true, false, instance);
-					if (!instance.Contains(StarSystem))
+					mapDom.GetWithinRange.AppendWithinRange(StarSystem, Config.Range, false, false, true, false, systemsInRange);
+					if (!systemsInRange.Contains(StarSystem))
 					{
-						instance.Add(StarSystem);
+						systemsInRange.Add(StarSystem);
 					}
-					for (int i = 0; i < instance.Count; i++)
+					for (int i = 0; i < systemsInRange.Count; i++)
 					{
-						if (instance[i].IsColonized)
+						if (systemsInRange[i].IsColonized)
 						{
-							EntityFlags entityFlags = instance[i].Get<EntityFlags>();
+							EntityFlags entityFlags = systemsInRange[i].Get<EntityFlags>();
 							if (entityFlags != null)
 							{
 								entityFlags.RemoveFlagEffect(this);

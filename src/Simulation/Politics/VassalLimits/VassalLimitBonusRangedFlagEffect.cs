@@ -51,13 +51,13 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.VassalLimits
 		/// </summary>
 		private static void UpdateVassalLimits(System.Collections.Generic.IList<StarSystem> localSystemList)
 		{
-			using (PooledHashSet<Faction> instance = PooledHashSet<Faction>.Get())
+			using (PooledHashSet<Faction> updatedFactions = PooledHashSet<Faction>.Get())
 			{
 				for (int i = 0; i < localSystemList.Count; i++)
 				{
-					if (localSystemList[i].Faction != null && !instance.Contains(localSystemList[i].Faction))
+					if (localSystemList[i].Faction != null && !updatedFactions.Contains(localSystemList[i].Faction))
 					{
-						instance.Add(localSystemList[i].Faction);
+						updatedFactions.Add(localSystemList[i].Faction);
 						VassalLimitTracker vassalLimitTracker = localSystemList[i].Faction.Get<VassalLimitTracker>();
 						if (vassalLimitTracker != null)
 						{

@@ -47,7 +47,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
     /// A constant weight means accepting a pressed claim demand is scored the same in every case;
     /// its chance depends only on whatever the other choices weigh.
     /// </summary>
-    private readonly ICalculationNode AcceptClaimDemandWeight = (ICalculationNode) new ConstantValue(1f);
+    private readonly ICalculationNode AcceptClaimDemandWeight = new ConstantValue(1f);
 
     public ChangeFactionAllegiance(Game game)
     {
@@ -69,8 +69,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
       // ends. The second entry, a constant 1, is the weight of the refuse choice.
       this.ChangeAllegianceOfferWeightList = new List<ICalculationNode>()
       {
-        (ICalculationNode) new Multiply(2f, (ICalculationNode) new LinearMapClamp((ICalculationNode) new AdjSumMutualApprovals(this.Game, "Actor", "OldArchon"), -2f, 2f, 1f, 0.1f), (ICalculationNode) new LinearMapClamp((ICalculationNode) new AdjSumMutualApprovals(this.Game, "Actor", "Leader"), -2f, 2f, 0.5f, 1.5f), (ICalculationNode) new LinearMapClamp((ICalculationNode) new AdjKinshipFactor(this.Game, "Actor", "OldArchon", false), 0.0f, 1f, 1f, 0.1f), (ICalculationNode) new LinearMapClamp((ICalculationNode) new AdjKinshipFactor(this.Game, "Actor", "Leader", false), 0.0f, 1f, 1f, 1.5f), (ICalculationNode) new LinearMapClamp((ICalculationNode) new AdjMoralStrengthFromChoice("Actor"), -1f, 1f, 0.25f, 1.75f), (ICalculationNode) new TraitToMultiplier<Greedy>(this.Game, "Actor", 1.25f), (ICalculationNode) new TraitToMultiplier<Proud>(this.Game, "Actor", 1.25f), (ICalculationNode) new TraitToMultiplier<Brave>(this.Game, "Actor", 1.125f), (ICalculationNode) new Heuristics.CalcPWCFromFactionStrength(this.Game, "Actor", "OldArchon", true)),
-        (ICalculationNode) new ConstantValue(1f)
+        new Multiply(2f, new LinearMapClamp(new AdjSumMutualApprovals(this.Game, "Actor", "OldArchon"), -2f, 2f, 1f, 0.1f), new LinearMapClamp(new AdjSumMutualApprovals(this.Game, "Actor", "Leader"), -2f, 2f, 0.5f, 1.5f), new LinearMapClamp(new AdjKinshipFactor(this.Game, "Actor", "OldArchon", false), 0.0f, 1f, 1f, 0.1f), new LinearMapClamp(new AdjKinshipFactor(this.Game, "Actor", "Leader", false), 0.0f, 1f, 1f, 1.5f), new LinearMapClamp(new AdjMoralStrengthFromChoice("Actor"), -1f, 1f, 0.25f, 1.75f), new TraitToMultiplier<Greedy>(this.Game, "Actor", 1.25f), new TraitToMultiplier<Proud>(this.Game, "Actor", 1.25f), new TraitToMultiplier<Brave>(this.Game, "Actor", 1.125f), new Heuristics.CalcPWCFromFactionStrength(this.Game, "Actor", "OldArchon", true)),
+        new ConstantValue(1f)
       };
       // The request uses an additive sum of signed factors, each tagged with a reason key. A
       // per-character random jitter in the range ±0.1 keeps tied cases from always going the same
@@ -78,8 +78,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
       // near-zero constant of 0.01, so refusal wins only when the sum ends up lower than that.
       this.RequestDecisionWeightList = new List<ICalculationNode>()
       {
-        (ICalculationNode) new DecisionFactorSum(this.Game, (ICalculationNode) new LinearMapClamp((ICalculationNode) new Heuristics.RandomBasedOnCharID("Actor"), 0.0f, 1f, -0.1f, 0.1f), "!Politics.ChangeFactionAllegianceRequest.NewArchonApprovalReason", (ICalculationNode) new LinearMapClamp((ICalculationNode) new AdjApprovalTo(this.Game, "Actor", "NewArchon"), -1f, 1f, -1f, 1f), "!Politics.ChangeFactionAllegianceRequest.OldArchonApprovalReason", (ICalculationNode) new LinearMapClamp((ICalculationNode) new AdjApprovalTo(this.Game, "Actor", "OldArchon"), -1f, 1f, 1f, -1f), "!DecisionFactor.UnshownReason", (ICalculationNode) new LinearMapClamp((ICalculationNode) new AdjKinshipFactor(this.Game, "Actor", "NewArchon", false), 0.0f, 0.85f, 0.0f, 0.25f), "!Politics.ChangeFactionAllegianceRequest.KinshipReason", (ICalculationNode) new LinearMapClamp((ICalculationNode) new AdjKinshipFactor(this.Game, "Actor", "OldArchon", false), 0.0f, 0.85f, 0.0f, -0.25f), "!Politics.ChangeFactionAllegianceRequest.MoralReason", (ICalculationNode) new LinearMapClamp((ICalculationNode) new AdjMoralStrengthFromChoice("Actor"), -1f, 1f, -1f, 1f), "!Politics.ChangeFactionAllegianceRequest.StrengthReason", (ICalculationNode) new LinearMapClamp((ICalculationNode) new Heuristics.CalcPWCFromFactionStrength(this.Game, "NewArchon", "OldArchon", true), 0.0f, 1f, 0.5f, -0.5f)),
-        (ICalculationNode) new ConstantValue(0.01f)
+        new DecisionFactorSum(this.Game, new LinearMapClamp(new Heuristics.RandomBasedOnCharID("Actor"), 0.0f, 1f, -0.1f, 0.1f), "!Politics.ChangeFactionAllegianceRequest.NewArchonApprovalReason", new LinearMapClamp(new AdjApprovalTo(this.Game, "Actor", "NewArchon"), -1f, 1f, -1f, 1f), "!Politics.ChangeFactionAllegianceRequest.OldArchonApprovalReason", new LinearMapClamp(new AdjApprovalTo(this.Game, "Actor", "OldArchon"), -1f, 1f, 1f, -1f), "!DecisionFactor.UnshownReason", new LinearMapClamp(new AdjKinshipFactor(this.Game, "Actor", "NewArchon", false), 0.0f, 0.85f, 0.0f, 0.25f), "!Politics.ChangeFactionAllegianceRequest.KinshipReason", new LinearMapClamp(new AdjKinshipFactor(this.Game, "Actor", "OldArchon", false), 0.0f, 0.85f, 0.0f, -0.25f), "!Politics.ChangeFactionAllegianceRequest.MoralReason", new LinearMapClamp(new AdjMoralStrengthFromChoice("Actor"), -1f, 1f, -1f, 1f), "!Politics.ChangeFactionAllegianceRequest.StrengthReason", new LinearMapClamp(new Heuristics.CalcPWCFromFactionStrength(this.Game, "NewArchon", "OldArchon", true), 0.0f, 1f, 0.5f, -0.5f)),
+        new ConstantValue(0.01f)
       };
     }
 
@@ -101,21 +101,21 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
       MasterClaim masterClaim = claim as MasterClaim;
       // masterClaim is assumed non-null. A claim of any other type throws inside the lambda or the
       // outcome calculation. CanPressDirectly is the guard that filters these out.
-      return new DecisionChoice(this.Game, "Politics.ChangeFactionAllegiance.DemandedChoice", (Action) (() => this.ChangeAllegiance(masterClaim.ClaimedFaction, masterClaim.ClaimingFaction, false)), new DecisionChoice.Config()
+      return new DecisionChoice(this.Game, "Politics.ChangeFactionAllegiance.DemandedChoice", () => this.ChangeAllegiance(masterClaim.ClaimedFaction, masterClaim.ClaimingFaction, false), new DecisionChoice.Config()
       {
         ParameterDictionary = new Dictionary<string, object>()
         {
           {
             "Claim",
-            (object) claim
+            claim
           },
           {
             "ClaimExerciser",
-            (object) claim.CurrentExerciser
+            claim.CurrentExerciser
           },
           {
             "ClaimantController",
-            (object) claim.ClaimantController
+            claim.ClaimantController
           }
         },
         MoralActOutcomes = this.MoralityDom.GetOutcomes(this.ChangedAllegianceCrime.GetMoralActs(acceptingCharacter, acceptingCharacter.GetLegalArchon(), masterClaim.ClaimingFaction)),
@@ -223,10 +223,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
       // decision.
       this.Visibility.EnsureAwarenessOf((IEnumerable<Character>) destMasterFaction.LeaderList, (IEnumerable<Character>) faction.LeaderList);
       Dictionary<string, object> dictionary = new Dictionary<string, object>();
-      dictionary.Add("OfferingCharacter", (object) factionLeader);
-      dictionary.Add("SourceLeague", (object) sourceLeague);
-      dictionary.Add("DestinationFaction", (object) destMasterFaction);
-      dictionary.Add("Faction", (object) faction);
+      dictionary.Add("OfferingCharacter", factionLeader);
+      dictionary.Add("SourceLeague", sourceLeague);
+      dictionary.Add("DestinationFaction", destMasterFaction);
+      dictionary.Add("Faction", faction);
       Decision decision = new Decision(destLeader, this.ChangeAllegianceOfferWeightList, new RefList()
       {
         {
@@ -242,30 +242,30 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
       acceptConfig.ParameterDictionary = dictionary;
       acceptConfig.MoralActOutcomes = this.MoralityDom.GetOutcomes(this.ChangedAllegianceAcceptedCrime.GetMoralActs(destLeader, legalArchon, faction, false));
       List<SuggestedInfo> acceptSuggestedInfoList = new List<SuggestedInfo>();
-      acceptSuggestedInfoList.Add(new SuggestedInfo((Entity) faction, new Type[0]));
-      acceptSuggestedInfoList.Add(new SuggestedInfo((Entity) sourceLeague, new Type[1]
+      acceptSuggestedInfoList.Add(new SuggestedInfo(faction, new Type[0]));
+      acceptSuggestedInfoList.Add(new SuggestedInfo(sourceLeague, new Type[1]
       {
         typeof (VassalFactionsPanel)
       }));
       acceptConfig.SuggestedInfoList = acceptSuggestedInfoList;
-      decision.AddChoice(new DecisionChoice(this.Game, "Politics.ChangeFactionAllegianceOffer.AcceptChoice", (Action) (() => this.ChangeAllegiance(factionLeader, destLeader)), acceptConfig));
+      decision.AddChoice(new DecisionChoice(this.Game, "Politics.ChangeFactionAllegianceOffer.AcceptChoice", () => this.ChangeAllegiance(factionLeader, destLeader), acceptConfig));
       DecisionChoice.Config refuseConfig = new DecisionChoice.Config();
       List<SuggestedInfo> refuseSuggestedInfoList = new List<SuggestedInfo>();
-      refuseSuggestedInfoList.Add(new SuggestedInfo((Entity) faction, new Type[0]));
-      refuseSuggestedInfoList.Add(new SuggestedInfo((Entity) sourceLeague, new Type[1]
+      refuseSuggestedInfoList.Add(new SuggestedInfo(faction, new Type[0]));
+      refuseSuggestedInfoList.Add(new SuggestedInfo(sourceLeague, new Type[1]
       {
         typeof (VassalFactionsPanel)
       }));
       refuseConfig.SuggestedInfoList = refuseSuggestedInfoList;
       refuseConfig.TitleKey = "General.RefuseOffer";
-      decision.AddChoice(new DecisionChoice(this.Game, "Politics.ChangeFactionAllegianceOffer.RefuseChoice", (Action) (() => this.ChangeAllegianceOfferRefused(faction, destMasterFaction)), refuseConfig));
+      decision.AddChoice(new DecisionChoice(this.Game, "Politics.ChangeFactionAllegianceOffer.RefuseChoice", () => this.ChangeAllegianceOfferRefused(faction, destMasterFaction), refuseConfig));
       EventUpdate update = this.Game.Events.OpenUpdate("Politics.ChangeFactionAllegiance.OfferUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
       update.SetLocation(capitalSystem);
       update.AddRelatedCharacter(factionLeader, "Leader");
-      update.AddRelatedCharacter(destLeader, MinimumImportance.PlayerOnly, (string) null);
-      update.SetParameter("Faction", (object) faction);
-      update.SetParameter("SourceLeague", (object) sourceLeague);
-      update.SetParameter("DestinationFaction", (object) destMasterFaction);
+      update.AddRelatedCharacter(destLeader, MinimumImportance.PlayerOnly, null);
+      update.SetParameter("Faction", faction);
+      update.SetParameter("SourceLeague", sourceLeague);
+      update.SetParameter("DestinationFaction", destMasterFaction);
       this.Game.Events.CloseAsDecision(update, decision, false);
     }
 
@@ -286,7 +286,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
       EventUpdate update = this.Game.Events.OpenUpdate("Politics.ChangeFactionAllegiance.RequestUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
       update.SetLocation(capitalSystem);
       update.AddRelatedCharacter(destLeader, "Leader");
-      update.SetParameter("SourceLeague", (object) sourceLeague);
+      update.SetParameter("SourceLeague", sourceLeague);
       Decision decision = new Decision(factionLeader, this.RequestDecisionWeightList, new RefList()
       {
         {
@@ -300,22 +300,22 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
       });
       // Acceptance moves the vassal to the legal leader's faction, not the current leader's. The
       // decision itself goes to the vassal's leader.
-      decision.AddChoice(new DecisionChoice(this.Game, "Politics.ChangeFactionAllegianceRequest.AcceptChoice", (Action) (() => this.ChangeAllegiance(factionLeader, legalLeader)), new DecisionChoice.Config()
+      decision.AddChoice(new DecisionChoice(this.Game, "Politics.ChangeFactionAllegianceRequest.AcceptChoice", () => this.ChangeAllegiance(factionLeader, legalLeader), new DecisionChoice.Config()
       {
         ParameterDictionary = new Dictionary<string, object>()
         {
           {
             "OfferingCharacter",
-            (object) destLeader
+            destLeader
           },
           {
             "SourceLeague",
-            (object) sourceLeague
+            sourceLeague
           }
         },
         MoralActOutcomes = this.MoralityDom.GetOutcomes(this.ChangedAllegianceCrime.GetMoralActs(factionLeader, legalArchon, destMasterFaction))
       }));
-      decision.AddChoice(new DecisionChoice(this.Game, "Politics.ChangeFactionAllegianceRequest.RefuseChoice", (Action) (() => this.ChangeAllegianceRequestRefused(faction, destMasterFaction)), new DecisionChoice.Config()
+      decision.AddChoice(new DecisionChoice(this.Game, "Politics.ChangeFactionAllegianceRequest.RefuseChoice", () => this.ChangeAllegianceRequestRefused(faction, destMasterFaction), new DecisionChoice.Config()
       {
         TitleKey = "General.RefuseRequest"
       }));
@@ -348,11 +348,11 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
       EventUpdate update = this.Game.Events.OpenUpdate("Politics.ChangeFactionAllegiance.AcceptedUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
       update.SetLocation(capitalSystem);
       update.AddRelatedCharacter(factionLeader, MinimumImportance.Medium, "Leader");
-      update.AddRelatedCharacter(currentArchon, MinimumImportance.Medium, (string) null);
-      update.AddRelatedCharacter(destLeader, MinimumImportance.Medium, (string) null);
-      update.SetParameter("Faction", (object) faction);
-      update.SetParameter("SourceLeague", (object) sourceLeague);
-      update.SetParameter("DestinationLeague", (object) destMasterFaction);
+      update.AddRelatedCharacter(currentArchon, MinimumImportance.Medium, null);
+      update.AddRelatedCharacter(destLeader, MinimumImportance.Medium, null);
+      update.SetParameter("Faction", faction);
+      update.SetParameter("SourceLeague", sourceLeague);
+      update.SetParameter("DestinationLeague", destMasterFaction);
       // A destination master without a league gets one created first, because the faction is then
       // moved into destMasterFaction.League and that value must not be null.
       if (destMasterFaction.League == null)
@@ -364,7 +364,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
       this.PoliticsDom.ChangeMasterSubject.ForgiveTrespasses(destLeader, factionLeader);
       // DestinationLeague was first set to the master faction. It is overwritten here because the
       // league may only have come into existence a few lines above.
-      update.SetParameter("DestinationLeague", (object) destMasterFaction.League);
+      update.SetParameter("DestinationLeague", destMasterFaction.League);
       this.MoralityDom.TriggerMoralActs(update, this.ChangedAllegianceCrime.GetMoralActs(factionLeader, legalArchon, destMasterFaction), false);
       // The Any call only enumerates the outcomes, and its boolean result is discarded. If
       // TriggerMoralActs yields lazily, removing the call could stop the accepted-crime acts from
@@ -373,11 +373,11 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
       // Territory sizes are counted after the move, so the old league total excludes the departing
       // faction and the new league total is taken without it. If the old master's league was
       // disbanded, only the master's own systems are counted.
-      int oldLeagueSystemCount = masterFaction.League != null ? sourceLeague.FactionList.Sum<Faction>((Func<Faction, int>) (f => f.SystemList.Count<StarSystem>())) : masterFaction.SystemList.Count<StarSystem>();
+      int oldLeagueSystemCount = masterFaction.League != null ? sourceLeague.FactionList.Sum<Faction>(f => f.SystemList.Count<StarSystem>()) : masterFaction.SystemList.Count<StarSystem>();
       // The faction is filtered out explicitly because it is already in the destination league at
       // this point. For example, if the destination league holds 8 systems plus the mover's 3,
       // newLeagueSystemCount is 8 and the gained emotion runs from 8 to 11.
-      int newLeagueSystemCount = destMasterFaction.League.FactionList.Where<Faction>((Func<Faction, bool>) (f => f != faction)).Sum<Faction>((Func<Faction, int>) (f => f.SystemList.Count<StarSystem>()));
+      int newLeagueSystemCount = destMasterFaction.League.FactionList.Where<Faction>(f => f != faction).Sum<Faction>(f => f.SystemList.Count<StarSystem>());
       int count = faction.SystemList.Count<StarSystem>();
       foreach (Character leader in destMasterFaction.LeaderList)
         this.Emotion.AddEmotion(new FactionGainedEmotion(this.Game, update, leader, ResponsibleParty.Solely(factionLeader, 0.5f), newLeagueSystemCount, newLeagueSystemCount + count));
@@ -396,7 +396,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
       update.SetLocation(faction.CapitalSystem);
       update.AddRelatedCharacter(factionLeader, "Leader");
       update.AddRelatedCharacter(destLeader, "DestLeader");
-      update.SetParameter("SourceLeague", (object) factionLeader.GetLeague());
+      update.SetParameter("SourceLeague", factionLeader.GetLeague());
       // Refusals are hidden updates that exist only to carry the resentment emotion of the spurned
       // leaders.
       update.IsHidden = true;
@@ -415,10 +415,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
       EventUpdate update = this.Game.Events.OpenUpdate("Politics.ChangeFactionAllegiance.RequestRefusedUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
       update.SetLocation(faction.CapitalSystem);
       update.AddRelatedCharacter(factionLeader, "Leader");
-      update.AddRelatedCharacter(destLeader, MinimumImportance.PlayerOnly, (string) null);
-      update.SetParameter("OldArchon", (object) currentArchon);
-      update.SetParameter("SourceLeague", (object) factionLeader.GetFaction());
-      update.SetParameter("DestinationFaction", (object) destLeader.GetFaction());
+      update.AddRelatedCharacter(destLeader, MinimumImportance.PlayerOnly, null);
+      update.SetParameter("OldArchon", currentArchon);
+      update.SetParameter("SourceLeague", factionLeader.GetFaction());
+      update.SetParameter("DestinationFaction", destLeader.GetFaction());
       // The lowest-weighted reason is read from the shared request weight list. That only reflects
       // this refusal if no other decision has evaluated that node since this one.
       if (destLeader.IsPlayerCharacter())

@@ -121,7 +121,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.RomanceSys
 
     protected override Dictionary<string, object> GetParameterDictionary()
     {
-      return new Dictionary<string, object>() { { "Character", (object) this.Admirer }, { "TargetCharacter", (object)this.TargetCharacter } };
+      return new Dictionary<string, object>() { { "Character", this.Admirer }, { "TargetCharacter", this.TargetCharacter } };
     }
 
     protected override void BecomeAwareExt(Character character, EventUpdate containingUpdate)

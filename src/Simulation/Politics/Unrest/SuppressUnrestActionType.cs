@@ -55,7 +55,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Unrest
 
         protected override Dictionary<string, object> GetTextParameterDictionary()
         {
-            return base.GetTextParameterDictionary().ChainAdd<string, object>("TargetSystem", (object) this.Actor.GetHomeSystem());
+            return base.GetTextParameterDictionary().ChainAdd<string, object>("TargetSystem", this.Actor.GetHomeSystem());
         }
 
         public override VisibleValidity GetValidityExt(LazyText invalidReason)

@@ -81,9 +81,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.AI
             if (faction == null)
                 return 0f;
 
-            foreach (var f2 in context[OtherFactionEnumerableKey] as IEnumerable<Faction>)
+            foreach (var otherFaction in context[OtherFactionEnumerableKey] as IEnumerable<Faction>)
             {
-                if (WarsDom.AreAtWar(faction, f2))
+                if (WarsDom.AreAtWar(faction, otherFaction))
                 {
                     return 1f;
                 }

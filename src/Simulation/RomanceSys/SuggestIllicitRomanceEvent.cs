@@ -46,20 +46,20 @@ namespace Telmetra.StarDynasties.Engine.Simulation.RomanceSys
     public void Do(Character actor, Character askedCharacter)
     {
       EventUpdate update = this.Game.Events.OpenUpdate("RomanceSys.SuggestIllicitRomanceDecisionUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
-      update.SetLocation(actor.Location, (string) null);
+      update.SetLocation(actor.Location, null);
       update.AddRelatedCharacter(actor, "Character");
       // The proposal itself stays hidden.
       update.IsHidden = true;
       // A proposal made in the same location is harder to discover (Medium) than one made from
       // elsewhere (Easy).
-      update.SetParameter("SecretDifficulty", actor.Location == askedCharacter.Location ? (object) SecurityDom.GetName(SecretDiscoveryDifficulty.Medium) : (object) SecurityDom.GetName(SecretDiscoveryDifficulty.Easy));
+      update.SetParameter("SecretDifficulty", actor.Location == askedCharacter.Location ? SecurityDom.GetName(SecretDiscoveryDifficulty.Medium) : SecurityDom.GetName(SecretDiscoveryDifficulty.Easy));
       if (this.KinshipDom.IsIncestDistance(actor, askedCharacter))
       {
-        this.Game.Telemetry.IncrementCounter((object) "Romance", (object) "Proposal.Incest");
+        this.Game.Telemetry.IncrementCounter("Romance", "Proposal.Incest");
         update.AddDescription("Incest");
       }
       else
-        this.Game.Telemetry.IncrementCounter((object) "Romance", (object) "Proposal.NonIncest");
+        this.Game.Telemetry.IncrementCounter("Romance", "Proposal.NonIncest");
       // Awareness is ensured before approval is read.
       this.Game.Domains.Get<VisibilityDom>().EnsureAwarenessOf(askedCharacter, actor);
       float approvalTowards = this.RelationshipsDom.GetApprovalTowards(askedCharacter, actor);
@@ -77,29 +77,29 @@ namespace Telmetra.StarDynasties.Engine.Simulation.RomanceSys
       {
         {
           "TargetCharacter",
-          (Entity)actor
+          actor
         },
         {
           "ActorSpouse",
-          (Entity) this.Game.Domains.Get<PersonalDom>().GetSpouse(askedCharacter)
+          this.Game.Domains.Get<PersonalDom>().GetSpouse(askedCharacter)
         }
       });
       // Only the accept choice carries the update's parameters, which include SecretDifficulty.
-      decision.AddChoice(new DecisionChoice(this.Game, "Romance.SuggestIllicitRomance.AcceptChoice", (System.Action) (() => this.Game.Domains.Get<Telmetra.StarDynasties.Engine.RomanceSys.RomanceDom>().StartRomance(actor, askedCharacter)), new DecisionChoice.Config()
+      decision.AddChoice(new DecisionChoice(this.Game, "Romance.SuggestIllicitRomance.AcceptChoice", () => this.Game.Domains.Get<Telmetra.StarDynasties.Engine.RomanceSys.RomanceDom>().StartRomance(actor, askedCharacter), new DecisionChoice.Config()
       {
         SuggestedInfoList = new List<SuggestedInfo>()
         {
-          new SuggestedInfo((Entity) actor),
-          new SuggestedInfo((Entity) askedCharacter)
+          new SuggestedInfo(actor),
+          new SuggestedInfo(askedCharacter)
         },
         ParameterDictionary = update.GetParameterDictionary()
       }));
-      decision.AddChoice(new DecisionChoice(this.Game, "Romance.SuggestIllicitRomance.RefuseChoice", (System.Action) (() => this.Refused(actor, askedCharacter)), new DecisionChoice.Config()
+      decision.AddChoice(new DecisionChoice(this.Game, "Romance.SuggestIllicitRomance.RefuseChoice", () => this.Refused(actor, askedCharacter), new DecisionChoice.Config()
       {
         SuggestedInfoList = new List<SuggestedInfo>()
         {
-          new SuggestedInfo((Entity) actor),
-          new SuggestedInfo((Entity) askedCharacter)
+          new SuggestedInfo(actor),
+          new SuggestedInfo(askedCharacter)
         }
       }));
       this.Game.Events.CloseAsDecision(update, decision, false);
@@ -108,7 +108,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.RomanceSys
     private void Refused(Character character, Character askedCharacter)
     {
       EventUpdate eventUpdate = this.Game.Events.OpenUpdate("RomanceSys.IllicitRomanceRefusedUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
-      eventUpdate.SetLocation(character.Location, (string) null);
+      eventUpdate.SetLocation(character.Location, null);
       eventUpdate.AddRelatedCharacter(character, "Character");
       eventUpdate.AddRelatedCharacter(askedCharacter, "AskedCharacter");
       // Only a player proposer is told the key of the lowest factor from the last evaluation.

@@ -231,11 +231,11 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
       {
         {
           "OldArchon",
-          (Entity)currentArchon
+          currentArchon
         },
         {
           "Leader",
-          (Entity)factionLeader
+          factionLeader
         }
       });
       DecisionChoice.Config acceptConfig = new DecisionChoice.Config();
@@ -291,11 +291,11 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
       {
         {
           "OldArchon",
-          (Entity)currentArchon
+          currentArchon
         },
         {
           "NewArchon",
-          (Entity)destLeader
+          destLeader
         }
       });
       // Acceptance moves the vassal to the legal leader's faction, not the current leader's. The

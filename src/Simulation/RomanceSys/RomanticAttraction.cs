@@ -128,7 +128,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.RomanceSys
     {
       containingUpdate.AddRelatedCharacter(this.Admirer, "Admirer");
       if (!this.TargetCharacter.IsPlayerCharacter())
-        containingUpdate.AddRelatedCharacter(this.TargetCharacter, MinimumImportance.PlayerOnly, (string)null);
+        containingUpdate.AddRelatedCharacter(this.TargetCharacter, MinimumImportance.PlayerOnly, null);
       // Whoever learns the secret is also made aware of the target.
       this.VisibilityDom.EnsureAwarenessOf(character, this.TargetCharacter);
       Love love = this.Admirer.Get<Love>();
@@ -195,7 +195,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.RomanceSys
     public void MarriedLoveInterest()
     {
       EventUpdate eventUpdate = this.Game.Events.OpenUpdate("Romance.RomanticAttractionRevealedByMarriageUpdate", StoryAbstraction.TightDependent, ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
-      eventUpdate.SetLocation(this.Admirer.Location, (string) null);
+      eventUpdate.SetLocation(this.Admirer.Location, null);
       eventUpdate.AddRelatedCharacter(this.Admirer, "Admirer");
       eventUpdate.AddRelatedCharacter(this.TargetCharacter, "TargetCharacter");
       this.RevealedExt((Character) null, eventUpdate);

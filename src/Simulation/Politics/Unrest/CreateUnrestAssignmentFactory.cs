@@ -83,14 +83,14 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Unrest
         public override void AppendUnassignedValidPlayer(IList<Assignment> list)
         {
             // 314 is the capacity requested from the pool for the list of visible systems.
-            using (PooledList<StarSystem> pooledList = PooledList<StarSystem>.Get(MapDom.NumSystems))
+            using (PooledList<StarSystem> visibleSystems = PooledList<StarSystem>.Get(MapDom.NumSystems))
             {
-                this.VisibilityDom.GetVisibleSystems(pooledList);
-                for (int index = 0; index < pooledList.Count; ++index)
+                this.VisibilityDom.GetVisibleSystems(visibleSystems);
+                for (int index = 0; index < visibleSystems.Count; ++index)
                 {
                     // The player may target any visible populated system, including its own home.
-                    if (pooledList[index].IsPopulated())
-                        list.Add((Assignment) CreateUnrestAssignment.Get(this.Game, this, this.Game.PlayerHouse, pooledList[index]));
+                    if (visibleSystems[index].IsPopulated())
+                        list.Add((Assignment) CreateUnrestAssignment.Get(this.Game, this, this.Game.PlayerHouse, visibleSystems[index]));
                 }
             }
         }

@@ -76,7 +76,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Unrest
                         candidateSystemList.Add(starSystem);
                 }
                 for (int index = 0; index < candidateSystemList.Count; ++index)
-                    list.Add((Assignment) CreateUnrestAssignment.Get(this.Game, this, house, candidateSystemList[index]));
+                    list.Add(CreateUnrestAssignment.Get(this.Game, this, house, candidateSystemList[index]));
             }
         }
 
@@ -90,7 +90,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Unrest
                 {
                     // The player may target any visible populated system, including its own home.
                     if (visibleSystems[index].IsPopulated())
-                        list.Add((Assignment) CreateUnrestAssignment.Get(this.Game, this, this.Game.PlayerHouse, visibleSystems[index]));
+                        list.Add(CreateUnrestAssignment.Get(this.Game, this, this.Game.PlayerHouse, visibleSystems[index]));
                 }
             }
         }
@@ -102,7 +102,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Unrest
             // offer nothing.
             if (starSystem == null || !starSystem.IsPopulated() || !this.VisibilityDom.IsVisible(starSystem))
                 return;
-            list.Add((Assignment) CreateUnrestAssignment.Get(this.Game, this, this.Game.PlayerHouse, starSystem));
+            list.Add(CreateUnrestAssignment.Get(this.Game, this, this.Game.PlayerHouse, starSystem));
         }
 
         public override ICharacterAction GetAssigneeDrivenPlayerAction(Character assignee)

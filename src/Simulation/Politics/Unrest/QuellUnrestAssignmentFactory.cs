@@ -41,7 +41,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Unrest
             // The AI only considers quelling when its home system has any rebellion chance above
             // zero.
             if (this.SystemRebellionDom.GetProb(house.HomeSystem) > 0f)
-                list.Add((Assignment) QuellUnrestAssignment.Get(this.Game, this, house));
+                list.Add(QuellUnrestAssignment.Get(this.Game, this, house));
         }
 
         public override void AppendUnassignedPlayer(Entity target, IList<Assignment> list)
@@ -50,7 +50,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Unrest
             // any other target or a null gives nothing.
             if ((object) (target as StarSystem) != (object) this.Game.PlayerHouse.HomeSystem)
                 return;
-            list.Add((Assignment) QuellUnrestAssignment.Get(this.Game, this, this.Game.PlayerHouse));
+            list.Add(QuellUnrestAssignment.Get(this.Game, this, this.Game.PlayerHouse));
         }
 
         public override ICharacterAction GetAssigneeDrivenPlayerAction(Character assignee)

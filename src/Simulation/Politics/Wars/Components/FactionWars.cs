@@ -376,20 +376,20 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Components
     /// Conversely, a vassal can be considered at war with something his master isn't considered at war with, and thus isn't auto-considered at war with the master (in case he does something like rebels)</summary>
     public IEnumerable<Faction> GetFactionsConsideredAtWarWith()
     {
-      var hashSet = new HashSet<Faction>();
+      var factionsAtWar = new HashSet<Faction>();
 
       // grab all my wars
       foreach (var war in ExplicitWarList)
       {
         var factionInWar = war.GetOpposingFaction(Faction);
 
-        hashSet.Add(factionInWar);
+        factionsAtWar.Add(factionInWar);
 
         // add the full league of a held-at war faction
         if (factionInWar.IsMasterFaction())
         {
           foreach (var faction in factionInWar.League.FactionList)
-            hashSet.Add(faction);
+            factionsAtWar.Add(faction);
         }
       }
 
@@ -402,18 +402,18 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Components
           // GetOpposingFaction is called with a faction that is not a side of the master's war.
           var factionInWar = war.GetOpposingFaction(Faction);
 
-          hashSet.Add(factionInWar);
+          factionsAtWar.Add(factionInWar);
 
           // add the full league of a held-at war faction
           if (factionInWar.IsMasterFaction())
           {
             foreach (var faction in factionInWar.League.FactionList)
-              hashSet.Add(faction);
+              factionsAtWar.Add(faction);
           }
         }
       }
 
-      return hashSet;
+      return factionsAtWar;
     }
 
     public IEnumerable<War> GetAllParticipatingWars()

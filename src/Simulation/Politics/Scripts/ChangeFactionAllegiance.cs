@@ -369,7 +369,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
       // The Any call only enumerates the outcomes, and its boolean result is discarded. If
       // TriggerMoralActs yields lazily, removing the call could stop the accepted-crime acts from
       // firing.
-      this.MoralityDom.TriggerMoralActs(update, this.ChangedAllegianceAcceptedCrime.GetMoralActs(destLeader, legalArchon, faction, isLeadingLeaderRebellion), false).Any<MoralActOutcome>((Func<MoralActOutcome, bool>) (o => o.ResultingDebt != null));
+      this.MoralityDom.TriggerMoralActs(update, this.ChangedAllegianceAcceptedCrime.GetMoralActs(destLeader, legalArchon, faction, isLeadingLeaderRebellion), false).Any<MoralActOutcome>(o => o.ResultingDebt != null);
       // Territory sizes are counted after the move, so the old league total excludes the departing
       // faction and the new league total is taken without it. If the old master's league was
       // disbanded, only the master's own systems are counted.

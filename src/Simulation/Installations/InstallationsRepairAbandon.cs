@@ -125,8 +125,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
             }
 
             Installation installation = null;
-            int num = 0;
-            int num2 = 0;
+            int repairedCount = 0;
+            int rangedRepairedCount = 0;
             // Stops early when there are no more candidates, so fewer than count may be repaired;
             // count 0 or less does nothing.
             for (int i = 0; i < count; i++)
@@ -139,14 +139,14 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
 
                 nextRandomRepairCandidate.SetStateFunctional(true, true);
                 installation = nextRandomRepairCandidate;
-                num++;
+                repairedCount++;
                 if (nextRandomRepairCandidate.IsRanged)
                 {
-                    num2++;
+                    rangedRepairedCount++;
                 }
             }
 
-            if (num <= 0)
+            if (repairedCount <= 0)
             {
                 return;
             }
@@ -158,7 +158,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
             // A single repair uses the per-installation emotions. Several use the multiple-repair
             // emotion at weight 2 for the ruler. For the leader and archon the weight is 1 when
             // only one repaired installation was ranged and 2 otherwise.
-            if (num == 1)
+            if (repairedCount == 1)
             {
                 this.AddRepairEmotions(update, installation, blamedCharacter, currentRuler, currentLeader, currentArchon);
                 return;
@@ -169,18 +169,18 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
                 this.EmotionDom.AddEventEmotion(update, "Installations.Repair.Multiple.RepairedEmotion", currentRuler, ResponsibleParty.Solely(blamedCharacter, 1f), 2f);
             }
 
-            if (num2 > 0)
+            if (rangedRepairedCount > 0)
             {
                 // Each character reacts at most once even when one person holds several of the
                 // ruler, leader and archon roles.
                 if (currentLeader != null && currentLeader != currentRuler)
                 {
-                    this.EmotionDom.AddEventEmotion(update, "Installations.Repair.Multiple.RepairedEmotion", currentLeader, ResponsibleParty.Solely(blamedCharacter, 1f), (num2 != 1) ? 2f : 1f);
+                    this.EmotionDom.AddEventEmotion(update, "Installations.Repair.Multiple.RepairedEmotion", currentLeader, ResponsibleParty.Solely(blamedCharacter, 1f), (rangedRepairedCount != 1) ? 2f : 1f);
                 }
 
                 if (currentArchon != null && currentArchon != currentLeader && currentArchon != currentRuler)
                 {
-                    this.EmotionDom.AddEventEmotion(update, "Installations.Repair.Multiple.RepairedEmotion", currentArchon, ResponsibleParty.Solely(blamedCharacter, 1f), (num2 != 1) ? 2f : 1f);
+                    this.EmotionDom.AddEventEmotion(update, "Installations.Repair.Multiple.RepairedEmotion", currentArchon, ResponsibleParty.Solely(blamedCharacter, 1f), (rangedRepairedCount != 1) ? 2f : 1f);
                 }
             }
         }
@@ -238,8 +238,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
             }
 
             Installation installation = null;
-            int num = 0;
-            int num2 = 0;
+            int abandonedCount = 0;
+            int rangedAbandonedCount = 0;
             // Same early stop and weighting rules as the random repair above.
             for (int i = 0; i < count; i++)
             {
@@ -251,14 +251,14 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
 
                 nextRandomAbandonCandidate.SetStateInDisrepair(true);
                 installation = nextRandomAbandonCandidate;
-                num++;
+                abandonedCount++;
                 if (nextRandomAbandonCandidate.IsRanged)
                 {
-                    num2++;
+                    rangedAbandonedCount++;
                 }
             }
 
-            if (num <= 0)
+            if (abandonedCount <= 0)
             {
                 return;
             }
@@ -267,7 +267,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
             Character currentLeader = starSystem.GetCurrentLeader();
             Character currentArchon = starSystem.GetCurrentArchon();
             update.SetParameter("Emotion_StarSystem", starSystem);
-            if (num == 1)
+            if (abandonedCount == 1)
             {
                 this.AddAbandonEmotions(update, installation, blamedCharacter, currentRuler, currentLeader, currentArchon);
                 return;
@@ -278,16 +278,16 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
                 this.EmotionDom.AddEventEmotion(update, "Installations.Abandon.Multiple.AbandonedEmotion", currentRuler, ResponsibleParty.Solely(blamedCharacter, 1f), 2f);
             }
 
-            if (num2 > 0)
+            if (rangedAbandonedCount > 0)
             {
                 if (currentLeader != null && currentLeader != currentRuler)
                 {
-                    this.EmotionDom.AddEventEmotion(update, "Installations.Abandon.Multiple.AbandonedEmotion", currentLeader, ResponsibleParty.Solely(blamedCharacter, 1f), (num2 != 1) ? 2f : 1f);
+                    this.EmotionDom.AddEventEmotion(update, "Installations.Abandon.Multiple.AbandonedEmotion", currentLeader, ResponsibleParty.Solely(blamedCharacter, 1f), (rangedAbandonedCount != 1) ? 2f : 1f);
                 }
 
                 if (currentArchon != null && currentArchon != currentLeader && currentArchon != currentRuler)
                 {
-                    this.EmotionDom.AddEventEmotion(update, "Installations.Abandon.Multiple.AbandonedEmotion", currentArchon, ResponsibleParty.Solely(blamedCharacter, 1f), (num2 != 1) ? 2f : 1f);
+                    this.EmotionDom.AddEventEmotion(update, "Installations.Abandon.Multiple.AbandonedEmotion", currentArchon, ResponsibleParty.Solely(blamedCharacter, 1f), (rangedAbandonedCount != 1) ? 2f : 1f);
                 }
             }
         }

@@ -193,23 +193,23 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
 		/// </summary>
 		public void NewGameResetForPlayer()
 		{
-			int num = 0;
-			int num2 = 0;
+			int nonRangedCount = 0;
+			int rangedCount = 0;
 			for (int i = 0; i < _InstallationList.Count; i++)
 			{
 				if (_InstallationList[i].Rarity != 0)
 				{
 					if (_InstallationList[i].IsRanged)
 					{
-						num2++;
+						rangedCount++;
 					}
 					else
 					{
-						num++;
+						nonRangedCount++;
 					}
 				}
 			}
-			if (num > 5)
+			if (nonRangedCount > 5)
 			{
 				for (int j = 0; j < _InstallationList.Count; j++)
 				{
@@ -219,21 +219,21 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
 						// RemoveInstallation shrinks the list, so the index steps back to revisit
 						// the shifted element.
 						j--;
-						num--;
-						if (num == 5)
+						nonRangedCount--;
+						if (nonRangedCount == 5)
 						{
 							break;
 						}
 					}
 				}
 			}
-			else if (num < 5)
+			else if (nonRangedCount < 5)
 			{
 				// For example, 3 non-ranged found means 2 more are requested. The blueprint source
 				// may return fewer.
-				AddNonRanged(5 - num);
+				AddNonRanged(5 - nonRangedCount);
 			}
-			if (num2 > 4)
+			if (rangedCount > 4)
 			{
 				for (int k = 0; k < _InstallationList.Count; k++)
 				{
@@ -241,17 +241,17 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
 					{
 						RemoveInstallation(_InstallationList[k]);
 						k--;
-						num2--;
-						if (num2 == 4)
+						rangedCount--;
+						if (rangedCount == 4)
 						{
 							break;
 						}
 					}
 				}
 			}
-			else if (num2 < 4)
+			else if (rangedCount < 4)
 			{
-				AddRanged(4 - num2);
+				AddRanged(4 - rangedCount);
 			}
 		}
 
@@ -271,15 +271,15 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
 
 		public int GetNumInstallations(InstallationState state)
 		{
-			int num = 0;
+			int count = 0;
 			for (int i = 0; i < _InstallationList.Count; i++)
 			{
 				if (_InstallationList[i].State == state)
 				{
-					num++;
+					count++;
 				}
 			}
-			return num;
+			return count;
 		}
 
 		public bool CanAddInstallation(string blueprintID)
@@ -373,7 +373,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
 		{
 			using (PooledList<Installation> pooledList = PooledList<Installation>.Get(_InstallationList.Count))
 			{
-				bool flag = false;
+				bool tierHasWealthGenerating = false;
 				// Starts at Exorbitant and lowers the bar whenever a cheaper broken installation
 				// turns up, so only the cheapest tier is kept. Wealth-generating ones are kept
 				// only if at least one is in that tier.
@@ -386,27 +386,27 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
 						{
 							installationCost = _InstallationList[i].Cost;
 							pooledList.Clear();
-							flag = false;
+							tierHasWealthGenerating = false;
 						}
 						if (_InstallationList[i].Cost == installationCost)
 						{
 							pooledList.Add(_InstallationList[i]);
 							if (preferWealthGenerating && _InstallationList[i].IsBaseWealthGenerating)
 							{
-								flag = true;
+								tierHasWealthGenerating = true;
 							}
 						}
 					}
 				}
 				if (pooledList.Count > 0)
 				{
-					if (flag)
+					if (tierHasWealthGenerating)
 					{
-						for (int num = pooledList.Count - 1; num >= 0; num--)
+						for (int i = pooledList.Count - 1; i >= 0; i--)
 						{
-							if (!pooledList[num].IsBaseWealthGenerating)
+							if (!pooledList[i].IsBaseWealthGenerating)
 							{
-								pooledList.RemoveAt(num);
+								pooledList.RemoveAt(i);
 							}
 						}
 					}

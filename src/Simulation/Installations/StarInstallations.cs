@@ -197,7 +197,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
 			int rangedCount = 0;
 			for (int i = 0; i < _InstallationList.Count; i++)
 			{
-				if (_InstallationList[i].Rarity != 0)
+				if (_InstallationList[i].Rarity != InstallationRarity.Always)
 				{
 					if (_InstallationList[i].IsRanged)
 					{
@@ -213,7 +213,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
 			{
 				for (int j = 0; j < _InstallationList.Count; j++)
 				{
-					if (_InstallationList[j].Rarity != 0 && !_InstallationList[j].IsRanged && _InstallationList[j].State == InstallationState.InDisrepair)
+					if (_InstallationList[j].Rarity != InstallationRarity.Always && !_InstallationList[j].IsRanged && _InstallationList[j].State == InstallationState.InDisrepair)
 					{
 						RemoveInstallation(_InstallationList[j]);
 						// RemoveInstallation shrinks the list, so the index steps back to revisit
@@ -237,7 +237,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
 			{
 				for (int k = 0; k < _InstallationList.Count; k++)
 				{
-					if (_InstallationList[k].Rarity != 0 && _InstallationList[k].IsRanged && _InstallationList[k].State == InstallationState.InDisrepair)
+					if (_InstallationList[k].Rarity != InstallationRarity.Always && _InstallationList[k].IsRanged && _InstallationList[k].State == InstallationState.InDisrepair)
 					{
 						RemoveInstallation(_InstallationList[k]);
 						k--;
@@ -422,7 +422,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
 			{
 				for (int i = 0; i < _InstallationList.Count; i++)
 				{
-					if (_InstallationList[i].State == InstallationState.Functional && _InstallationList[i].Rarity != 0 && InstallationsDom.RepairAbandon.CanAbandon(_InstallationList[i]))
+					if (_InstallationList[i].State == InstallationState.Functional && _InstallationList[i].Rarity != InstallationRarity.Always && InstallationsDom.RepairAbandon.CanAbandon(_InstallationList[i]))
 					{
 						pooledList.Add(_InstallationList[i]);
 					}
@@ -434,7 +434,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
 				{
 					for (int j = 0; j < _InstallationList.Count; j++)
 					{
-						if (_InstallationList[j].State == InstallationState.UnderRepair && _InstallationList[j].Rarity != 0 && InstallationsDom.RepairAbandon.CanAbandon(_InstallationList[j]))
+						if (_InstallationList[j].State == InstallationState.UnderRepair && _InstallationList[j].Rarity != InstallationRarity.Always && InstallationsDom.RepairAbandon.CanAbandon(_InstallationList[j]))
 						{
 							pooledList.Add(_InstallationList[j]);
 						}
@@ -485,7 +485,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
 				for (int i = 0; i < _InstallationList.Count; i++)
 				{
 					// Always and Special installations are never removed by these random culls.
-					if (_InstallationList[i].Rarity != 0 && _InstallationList[i].Rarity != InstallationRarity.Special && !_InstallationList[i].IsRanged && _InstallationList[i].State == InstallationState.InDisrepair)
+					if (_InstallationList[i].Rarity != InstallationRarity.Always && _InstallationList[i].Rarity != InstallationRarity.Special && !_InstallationList[i].IsRanged && _InstallationList[i].State == InstallationState.InDisrepair)
 					{
 						pooledList.Add(_InstallationList[i]);
 					}
@@ -503,7 +503,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
 			{
 				for (int i = 0; i < _InstallationList.Count; i++)
 				{
-					if (_InstallationList[i].Rarity != 0 && _InstallationList[i].Rarity != InstallationRarity.Special && _InstallationList[i].IsRanged && _InstallationList[i].State == InstallationState.InDisrepair)
+					if (_InstallationList[i].Rarity != InstallationRarity.Always && _InstallationList[i].Rarity != InstallationRarity.Special && _InstallationList[i].IsRanged && _InstallationList[i].State == InstallationState.InDisrepair)
 					{
 						pooledList.Add(_InstallationList[i]);
 					}

@@ -91,10 +91,10 @@ internal class SwapAmbassadorEvent
       return;
     House house = actor.House.Get<HouseDiplomacy>().GetHouseAmbassadorSentTo(currentAmbassador);
     Character currentHead = house.GetCurrentHead();
-    EventUpdate update1 = this.Game.Events.OpenUpdate("Diplomacy.SwapAmbassadorDecisionUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
-    update1.SetLocation(currentAmbassador.Location, (string) null);
-    update1.AddRelatedCharacter(currentAmbassador, "CurrentAmbassador");
-    update1.SetParameter("TargetDomain", (object) house.GetDomain());
+    EventUpdate update = this.Game.Events.OpenUpdate("Diplomacy.SwapAmbassadorDecisionUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
+    update.SetLocation(currentAmbassador.Location, (string) null);
+    update.AddRelatedCharacter(currentAmbassador, "CurrentAmbassador");
+    update.SetParameter("TargetDomain", (object) house.GetDomain());
     Decision decision = new Decision(actor, (List<ICalculationNode>) null, new RefList()
     {
       {
@@ -104,15 +104,15 @@ internal class SwapAmbassadorEvent
     });
     // A relative strength below 0.6 means the actor is the weaker side and prefers a better envoy;
     // otherwise the worse-envoy weight applies.
-    bool flag = this.MilitaryDom.Heuristics.GetRelativeDomainStrength(actor.House, house, true, false, true) < 0.6f;
+    bool actorIsWeaker = this.MilitaryDom.Heuristics.GetRelativeDomainStrength(actor.House, house, true, false, true) < 0.6f;
     if (canKeepCurrent)
     {
       decision.AddChoice(new DecisionChoice(this.Game, "Diplomacy.SwapAmbassador.BackChoice", () => { }, new DecisionChoice.Config()
       {
         DoNotFilter = true,
-        ParameterDictionary = update1.GetParameterDictionary(),
+        ParameterDictionary = update.GetParameterDictionary(),
         ExtendContext = new RefList() { { "Ambassador", currentAmbassador } },
-        WeightCalculation = flag ? this.ChooseBetterAmbassadorWeight : this.ChooseWorseAmbassadorWeight
+        WeightCalculation = actorIsWeaker ? this.ChooseBetterAmbassadorWeight : this.ChooseWorseAmbassadorWeight
       }));
     }
     this.DiplomacyDom.GetPotentialAmbassadors(actor.House, ref CharacterList);
@@ -132,23 +132,23 @@ internal class SwapAmbassadorEvent
           new SuggestedInfo(potentialAmbassador)
         },
         ExtendContext = new RefList() { { "Ambassador", potentialAmbassador } },
-        WeightCalculation = flag ? this.ChooseBetterAmbassadorWeight : this.ChooseWorseAmbassadorWeight
+        WeightCalculation = actorIsWeaker ? this.ChooseBetterAmbassadorWeight : this.ChooseWorseAmbassadorWeight
       }));
     }
     CharacterList.Clear();
-    this.Game.Events.CloseAsDecision(update1, decision, false);
+    this.Game.Events.CloseAsDecision(update, decision, false);
   }
   private void SwapAmbassador(Character actor, Character currentAmbassador, House targetHouse, Character newAmbassador)
   {
     Character currentHead = targetHouse.GetCurrentHead();
     // The host head must know the new envoy before weighing approval of them.
     this.VisibilityDom.EnsureMutualAwareness(currentHead, newAmbassador);
-    EventUpdate update1 = this.Game.Events.OpenUpdate("Diplomacy.AcceptNewAmbassdorDecisionUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
-    update1.SetLocation(targetHouse.HomeSystem, (string) null);
-    update1.AddRelatedCharacter(actor, "CurrentHead");
-    update1.AddRelatedCharacter(newAmbassador, "NewAmbassador");
-    update1.AddRelatedCharacter(currentAmbassador, "CurrentAmbassador");
-    update1.SetParameter("TargetDomain", (object) targetHouse.GetDomain());
+    EventUpdate update = this.Game.Events.OpenUpdate("Diplomacy.AcceptNewAmbassdorDecisionUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
+    update.SetLocation(targetHouse.HomeSystem, (string) null);
+    update.AddRelatedCharacter(actor, "CurrentHead");
+    update.AddRelatedCharacter(newAmbassador, "NewAmbassador");
+    update.AddRelatedCharacter(currentAmbassador, "CurrentAmbassador");
+    update.SetParameter("TargetDomain", (object) targetHouse.GetDomain());
     // Context keys here must match the names read by AcceptSwapDecisionWeightList.
     Decision decision = new Decision(currentHead, this.AcceptSwapDecisionWeightList, new RefList()
     {
@@ -183,7 +183,7 @@ internal class SwapAmbassadorEvent
       },
       TitleKey = "General.RefuseOffer"
     }));
-    this.Game.Events.CloseAsDecision(update1, decision, false);
+    this.Game.Events.CloseAsDecision(update, decision, false);
   }
   private void Accepted(
     Character actor,
@@ -192,21 +192,21 @@ internal class SwapAmbassadorEvent
     Character newAmbassador)
   {
     Character currentHead = targetHouse.GetCurrentHead();
-    EventUpdate update1 = this.Game.Events.OpenUpdate("Diplomacy.SwapAmbassador.AcceptedUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
-    update1.SetLocation(targetHouse.HomeSystem, (string) null);
-    update1.AddRelatedCharacter(actor, MinimumImportance.High, "CurrentHead");
-    update1.AddRelatedCharacter(currentAmbassador, MinimumImportance.Highest, "CurrentAmbassador");
-    update1.AddRelatedCharacter(newAmbassador, MinimumImportance.Highest, "NewAmbassador");
-    update1.AddRelatedCharacter(currentHead, MinimumImportance.Highest, (string) null);
-    update1.SetParameter("TargetDomain", (object) targetHouse.GetDomain());
-    update1.ImportanceAlgorithm = UpdateImportanceAlgo.MinimumTwo;
+    EventUpdate update = this.Game.Events.OpenUpdate("Diplomacy.SwapAmbassador.AcceptedUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
+    update.SetLocation(targetHouse.HomeSystem, (string) null);
+    update.AddRelatedCharacter(actor, MinimumImportance.High, "CurrentHead");
+    update.AddRelatedCharacter(currentAmbassador, MinimumImportance.Highest, "CurrentAmbassador");
+    update.AddRelatedCharacter(newAmbassador, MinimumImportance.Highest, "NewAmbassador");
+    update.AddRelatedCharacter(currentHead, MinimumImportance.Highest, (string) null);
+    update.SetParameter("TargetDomain", (object) targetHouse.GetDomain());
+    update.ImportanceAlgorithm = UpdateImportanceAlgo.MinimumTwo;
     // Each following child event replaces rather than nests under this update; the edge is set
     // again before each call because it applies only to the next child.
     this.Game.Events.SetNextChildEdge(StoryAbstraction.Replace);
     this.DiplomacyDom.AmbassadorReturned(currentAmbassador, (Character) null);
     this.Game.Events.SetNextChildEdge(StoryAbstraction.Replace);
     this.DiplomacyDom.SendAmbassadorEvent.SendAmbassadorAccepted(newAmbassador, targetHouse);
-    this.Game.Events.CloseUpdate(update1);
+    this.Game.Events.CloseUpdate(update);
   }
   private void Refused(
     Character actor,
@@ -215,18 +215,18 @@ internal class SwapAmbassadorEvent
     Character newAmbassador)
   {
     Character currentHead = targetHouse.GetCurrentHead();
-    EventUpdate update1 = this.Game.Events.OpenUpdate("Diplomacy.SwapAmbassador.RefusedUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
-    update1.SetLocation(targetHouse.HomeSystem, (string) null);
-    update1.AddRelatedCharacter(currentHead, MinimumImportance.Highest, "TargetHead");
-    update1.AddRelatedCharacter(actor, MinimumImportance.Highest, "CurrentHead");
-    update1.AddRelatedCharacter(currentAmbassador, MinimumImportance.Highest, "CurrentAmbassador");
-    update1.AddRelatedCharacter(newAmbassador, MinimumImportance.Highest, "NewAmbassador");
-    update1.SetParameter("TargetDomain", (object) targetHouse.GetDomain());
+    EventUpdate update = this.Game.Events.OpenUpdate("Diplomacy.SwapAmbassador.RefusedUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
+    update.SetLocation(targetHouse.HomeSystem, (string) null);
+    update.AddRelatedCharacter(currentHead, MinimumImportance.Highest, "TargetHead");
+    update.AddRelatedCharacter(actor, MinimumImportance.Highest, "CurrentHead");
+    update.AddRelatedCharacter(currentAmbassador, MinimumImportance.Highest, "CurrentAmbassador");
+    update.AddRelatedCharacter(newAmbassador, MinimumImportance.Highest, "NewAmbassador");
+    update.SetParameter("TargetDomain", (object) targetHouse.GetDomain());
     if (actor.IsPlayerCharacter())
-      update1.AddDescription(((DecisionFactorSum) this.AcceptSwapDecisionWeightList[0]).GetKeyOfLastLowestFactor());
-    this.EmotionDom.AddEventEmotion(update1, "DiplomacySys.AmbassadorRefusedEmotion", actor, ResponsibleParty.Solely(currentHead, 1f), 1f);
-    this.EmotionDom.AddEventEmotion(update1, "DiplomacySys.RefusedAsAmbassadorEmotion", newAmbassador, ResponsibleParty.Solely(currentHead, 1f), 1f);
-    this.Game.Events.CloseUpdate(update1);
+      update.AddDescription(((DecisionFactorSum) this.AcceptSwapDecisionWeightList[0]).GetKeyOfLastLowestFactor());
+    this.EmotionDom.AddEventEmotion(update, "DiplomacySys.AmbassadorRefusedEmotion", actor, ResponsibleParty.Solely(currentHead, 1f), 1f);
+    this.EmotionDom.AddEventEmotion(update, "DiplomacySys.RefusedAsAmbassadorEmotion", newAmbassador, ResponsibleParty.Solely(currentHead, 1f), 1f);
+    this.Game.Events.CloseUpdate(update);
   }
 }
 }

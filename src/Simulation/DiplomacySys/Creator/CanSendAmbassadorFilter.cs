@@ -15,8 +15,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.DiplomacySys.Creator {
       this.DiplomacyDom = this.Game == null ? (DiplomacyDom) null : this.Game.Domains.Get<DiplomacyDom>();
     }
     public override bool PassesFilter(House house) {
-      House house1 = this.OtherLink.Get();
-      return house1 != null && this.DiplomacyDom.CanSendAmbassador(house, house1);
+      House otherHouse = this.OtherLink.Get();
+      return otherHouse != null && this.DiplomacyDom.CanSendAmbassador(house, otherHouse);
     }
     public override string GetDescriptionScript() {
       return "able to send an ambassador to " + this.OtherLink.GetDescriptionScript();

@@ -31,10 +31,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Gatherings.Logic
     /// </summary>
     public void Do(Gathering gathering, Character winner, Character loser, float probWinner, float injuryRateMultiplier)
     {
-      float num = (float) this.Game.Random.NextDouble();
-      if (num < probWinner * LoserDeathRate * injuryRateMultiplier)
+      float roll = (float) this.Game.Random.NextDouble();
+      if (roll < probWinner * LoserDeathRate * injuryRateMultiplier)
         this.ContestantDies(gathering, loser, winner);
-      else if (num < probWinner * LoserInjuryRate * injuryRateMultiplier)
+      else if (roll < probWinner * LoserInjuryRate * injuryRateMultiplier)
         this.ContestantIsInjured(gathering, loser, winner);
       // The winner rolls separately, scaled by the chance they were expected to lose. With
       // probWinner 0.8 the threshold is 0.2 × 0.0625 = 0.0125.

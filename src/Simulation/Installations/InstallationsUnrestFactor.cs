@@ -12,10 +12,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
         public float GetProbability(StarSystem starSystem)
         {
             StarInstallations starInstallations = starSystem.Get<StarInstallations>();
-            float num = (starInstallations != null) ? ((float)starInstallations.NumFunctionalInstallations) : 0f;
+            float functionalCount = (starInstallations != null) ? ((float)starInstallations.NumFunctionalInstallations) : 0f;
             // Risk falls linearly with working installations: 0 working gives 7/300, about 0.023;
             // 7 gives 0; above 7 it goes negative. A system without StarInstallations counts as 0.
-            return (7f - num) / 300f;
+            return (7f - functionalCount) / 300f;
         }
 
         public LazyText GetShownReason(StarSystem starSystem)

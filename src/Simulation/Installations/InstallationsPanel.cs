@@ -119,8 +119,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
                 this.ImageDarken = this.AddImage(size);
                 this.RangedIconUnderlay = this.AddImage(size);
                 this.RangedIconUnderlay.SetImage(InstallationView.RangedIconUnderlay);
-                UIRect rect2 = new UIRect(2f, 2f, 32f, 32f);
-                this.RangedIcon = this.AddImage(rect2);
+                UIRect rangedIconRect = new UIRect(2f, 2f, 32f, 32f);
+                this.RangedIcon = this.AddImage(rangedIconRect);
                 this.RangedIcon.SetImage(InstallationView.RangedIcon);
                 this.UnderConstruction = this.AddImage(size);
                 this.UnderConstruction.SetImage(InstallationView.UnderConstructionIcon);
@@ -131,30 +131,30 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
                 {
                     // Slots are right-aligned at a 22 pixel pitch (20 icon plus 2 gap), slot 0
                     // leftmost; for a 136.9 wide image slot 3 sits at x = 136.9 - 22 = 114.9.
-                    UIRect rect3 = new UIRect((float)(size.Width - (float)(4 - i) * 22f), 2f, 20f, 20f);
-                    ImageSubController control = this.AddImage(rect3);
+                    UIRect effectIconRect = new UIRect((float)(size.Width - (float)(4 - i) * 22f), 2f, 20f, 20f);
+                    ImageSubController control = this.AddImage(effectIconRect);
                     control.SetActive(false);
                     this.EffectIconList.Add(control);
                 }
 
-                UIRect rect4 = new UIRect((float)size.Width - 2f - 32f, (float)size.Height - 2f - 32f, 32f, 32f);
-                this.Icon = this.AddImage(rect4);
+                UIRect iconRect = new UIRect((float)size.Width - 2f - 32f, (float)size.Height - 2f - 32f, 32f, 32f);
+                this.Icon = this.AddImage(iconRect);
                 this.ImageBorder = this.AddImage(size);
                 this.ImageBorder.SetImage(BorderImage);
                 this.ImageBorder.SetImageType(ImageType.Sliced);
-                UIRect rect5 = new UIRect((float)size.Width, 0f, base.Size.Width - size.Width - 64f, base.Size.Height);
-                this.Label = this.AddLabel(rect5, TextType.RevisedDefault, TextAdjustment.TopLeft);
+                UIRect labelRect = new UIRect((float)size.Width, 0f, base.Size.Width - size.Width - 64f, base.Size.Height);
+                this.Label = this.AddLabel(labelRect, TextType.RevisedDefault, TextAdjustment.TopLeft);
                 this.Label.SetMargin(4f);
                 // Added after the visuals so it covers the whole row for tooltips and hover, but
                 // before the repair button so the button stays clickable.
                 this.TooltipDetector = this.AddImage(rect);
                 this.TooltipDetector.PointerEntered += this.TooltipDetector_PointerEntered;
                 this.TooltipDetector.PointerExited += this.TooltipDetector_PointerExited;
-                UIRect rect6 = new UIRect(base.Size.Width - 64f, 0f, 64f, base.Size.Height);
-                this.RepairButton = this.AddButton(rect6);
+                UIRect buttonRect = new UIRect(base.Size.Width - 64f, 0f, 64f, base.Size.Height);
+                this.RepairButton = this.AddButton(buttonRect);
                 this.RepairButton.Set("REPAIR");
                 this.RepairButton.Clicked += this.RepairButton_Clicked;
-                this.AlreadyUnderRepairLabel = this.AddLabel(rect6, TextType.SmallTitle, TextAdjustment.Center);
+                this.AlreadyUnderRepairLabel = this.AddLabel(buttonRect, TextType.SmallTitle, TextAdjustment.Center);
                 // Lets the repair button's enabled state be refreshed when the game changes static
                 // state.
                 this.Game.MarkedNonStatic += this.Game_MarkedNonStatic;
@@ -206,11 +206,11 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
                 using (PooledList<IImage> instance = PooledList<IImage>.Get(8))
                 {
                     cellData.AppendEffectIcons(instance);
-                    // Icons fill from the right: with 2 icons, num is 2, so slots 0 and 1 are
-                    // hidden and slots 2 and 3 show icons 0 and 1. More than 4 icons gives num 0
-                    // and only the first 4 are shown.
-                    int num = Math.Max(0, 4 - instance.Count);
-                    for (int i = 0; i < num; i++)
+                    // Icons fill from the right: with 2 icons, hiddenSlotCount is 2, so slots 0 and
+                    // 1 are hidden and slots 2 and 3 show icons 0 and 1. More than 4 icons gives
+                    // hiddenSlotCount 0 and only the first 4 are shown.
+                    int hiddenSlotCount = Math.Max(0, 4 - instance.Count);
+                    for (int i = 0; i < hiddenSlotCount; i++)
                     {
                         ImageSubController control = this.EffectIconList[i];
                         control.SetActive(false);
@@ -218,11 +218,11 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
 
                     if (instance.Count > 0)
                     {
-                        for (int i = num; i < 4; i++)
+                        for (int i = hiddenSlotCount; i < 4; i++)
                         {
                             ImageSubController imageSubController = this.EffectIconList[i];
                             imageSubController.SetActive(true);
-                            imageSubController.SetImage(instance[i - num]);
+                            imageSubController.SetImage(instance[i - hiddenSlotCount]);
                         }
                         this.EffectsIconUnderlay.SetActive(true);
                         // The underlay hugs the shown icons plus a 4 pixel pad: for 2 icons it is

@@ -32,7 +32,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
         {
             base.Initialize();
             UIRect uiRect = new UIRect(0f, 0f, this.DrawArea.Width + 26f, this.DrawArea.Height - 1);
-            UISize size = new UISize(this.DrawArea.Width + 6f, 77f);
+            UISize size = new UISize(this.DrawArea.Width + 6f, InstallationItem.CellHeight);
             ImageSubController control = this.AddImage(new UIRect(0f, uiRect.Top, uiRect.Width - 20f, 1f));
             control.SetColor(ColorLibrary.Seperator);
             this.SetTitle(this.TitleText, null, null);
@@ -119,7 +119,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
                 this.ImageDarken = this.AddImage(size);
                 this.RangedIconUnderlay = this.AddImage(size);
                 this.RangedIconUnderlay.SetImage(InstallationView.RangedIconUnderlay);
-                UIRect rangedIconRect = new UIRect(2f, 2f, 32f, 32f);
+                UIRect rangedIconRect = new UIRect(IconInset, IconInset, IconSize, IconSize);
                 this.RangedIcon = this.AddImage(rangedIconRect);
                 this.RangedIcon.SetImage(InstallationView.RangedIcon);
                 this.UnderConstruction = this.AddImage(size);
@@ -127,30 +127,30 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
                 this.EffectsIconUnderlay = this.AddImage(size);
                 this.EffectsIconUnderlay.SetImage(InstallationView.EffectsIconUnderlay);
                 this.EffectsIconUnderlay.SetImageType(ImageType.Sliced);
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < MaxEffectIcons; i++)
                 {
                     // Slots are right-aligned at a 22 pixel pitch (20 icon plus 2 gap), slot 0
                     // leftmost; for a 136.9 wide image slot 3 sits at x = 136.9 - 22 = 114.9.
-                    UIRect effectIconRect = new UIRect((float)(size.Width - (float)(4 - i) * 22f), 2f, 20f, 20f);
+                    UIRect effectIconRect = new UIRect((float)(size.Width - (float)(MaxEffectIcons - i) * 22f), IconInset, EffectIconSize, EffectIconSize);
                     ImageSubController control = this.AddImage(effectIconRect);
                     control.SetActive(false);
                     this.EffectIconList.Add(control);
                 }
 
-                UIRect iconRect = new UIRect((float)size.Width - 2f - 32f, (float)size.Height - 2f - 32f, 32f, 32f);
+                UIRect iconRect = new UIRect((float)size.Width - IconInset - IconSize, (float)size.Height - IconInset - IconSize, IconSize, IconSize);
                 this.Icon = this.AddImage(iconRect);
                 this.ImageBorder = this.AddImage(size);
                 this.ImageBorder.SetImage(BorderImage);
                 this.ImageBorder.SetImageType(ImageType.Sliced);
-                UIRect labelRect = new UIRect((float)size.Width, 0f, base.Size.Width - size.Width - 64f, base.Size.Height);
+                UIRect labelRect = new UIRect((float)size.Width, 0f, base.Size.Width - size.Width - ButtonWidth, base.Size.Height);
                 this.Label = this.AddLabel(labelRect, TextType.RevisedDefault, TextAdjustment.TopLeft);
-                this.Label.SetMargin(4f);
+                this.Label.SetMargin(LabelMargin);
                 // Added after the visuals so it covers the whole row for tooltips and hover, but
                 // before the repair button so the button stays clickable.
                 this.TooltipDetector = this.AddImage(rect);
                 this.TooltipDetector.PointerEntered += this.TooltipDetector_PointerEntered;
                 this.TooltipDetector.PointerExited += this.TooltipDetector_PointerExited;
-                UIRect buttonRect = new UIRect(base.Size.Width - 64f, 0f, 64f, base.Size.Height);
+                UIRect buttonRect = new UIRect(base.Size.Width - ButtonWidth, 0f, ButtonWidth, base.Size.Height);
                 this.RepairButton = this.AddButton(buttonRect);
                 this.RepairButton.Set("REPAIR");
                 this.RepairButton.Clicked += this.RepairButton_Clicked;
@@ -209,7 +209,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
                     // Icons fill from the right: with 2 icons, hiddenSlotCount is 2, so slots 0 and
                     // 1 are hidden and slots 2 and 3 show icons 0 and 1. More than 4 icons gives
                     // hiddenSlotCount 0 and only the first 4 are shown.
-                    int hiddenSlotCount = Math.Max(0, 4 - instance.Count);
+                    int hiddenSlotCount = Math.Max(0, MaxEffectIcons - instance.Count);
                     for (int i = 0; i < hiddenSlotCount; i++)
                     {
                         ImageSubController control = this.EffectIconList[i];
@@ -218,7 +218,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
 
                     if (instance.Count > 0)
                     {
-                        for (int i = hiddenSlotCount; i < 4; i++)
+                        for (int i = hiddenSlotCount; i < MaxEffectIcons; i++)
                         {
                             ImageSubController imageSubController = this.EffectIconList[i];
                             imageSubController.SetActive(true);

@@ -131,18 +131,18 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
                 {
                     // Slots are right-aligned at a 22 pixel pitch (20 icon plus 2 gap), slot 0
                     // leftmost; for a 136.9 wide image slot 3 sits at x = 136.9 - 22 = 114.9.
-                    UIRect effectIconRect = new UIRect((float)(size.Width - (float)(MaxEffectIcons - i) * 22f), IconInset, EffectIconSize, EffectIconSize);
+                    UIRect effectIconRect = new UIRect(size.Width - (float)(MaxEffectIcons - i) * 22f, IconInset, EffectIconSize, EffectIconSize);
                     ImageSubController control = this.AddImage(effectIconRect);
                     control.SetActive(false);
                     this.EffectIconList.Add(control);
                 }
 
-                UIRect iconRect = new UIRect((float)size.Width - IconInset - IconSize, (float)size.Height - IconInset - IconSize, IconSize, IconSize);
+                UIRect iconRect = new UIRect(size.Width - IconInset - IconSize, size.Height - IconInset - IconSize, IconSize, IconSize);
                 this.Icon = this.AddImage(iconRect);
                 this.ImageBorder = this.AddImage(size);
                 this.ImageBorder.SetImage(BorderImage);
                 this.ImageBorder.SetImageType(ImageType.Sliced);
-                UIRect labelRect = new UIRect((float)size.Width, 0f, base.Size.Width - size.Width - ButtonWidth, base.Size.Height);
+                UIRect labelRect = new UIRect(size.Width, 0f, base.Size.Width - size.Width - ButtonWidth, base.Size.Height);
                 this.Label = this.AddLabel(labelRect, TextType.RevisedDefault, TextAdjustment.TopLeft);
                 this.Label.SetMargin(LabelMargin);
                 // Added after the visuals so it covers the whole row for tooltips and hover, but

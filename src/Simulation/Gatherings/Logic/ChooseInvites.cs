@@ -81,10 +81,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Gatherings.Logic
     /// </summary>
     public Cost GetCostOfInviting(IList<House> houseList)
     {
-      Cost zero = Cost.Free;
+      Cost totalCost = Cost.Free;
       for (int index = houseList.Count - 1; index >= 0; --index)
-        zero += this.GetCostOfInviting(houseList[index]);
-      return zero;
+        totalCost += this.GetCostOfInviting(houseList[index]);
+      return totalCost;
     }
 
     /// <summary>

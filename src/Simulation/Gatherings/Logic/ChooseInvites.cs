@@ -210,8 +210,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Gatherings.Logic
       // Group choices have zero weight, so a non-player host never picks them by weight. They are
       // only added for the player anyway.
       config.WeightCalculation = this.DummyWeight;
-      DecisionChoice.Config config1 = config;
-      return new DecisionChoice(this.Game, choiceKey, (Action) (() => this.Invite(gathering, houseList, acceptedInviteList)), config1);
+      return new DecisionChoice(this.Game, choiceKey, (Action) (() => this.Invite(gathering, houseList, acceptedInviteList)), config);
     }
 
     private DecisionChoice GetChoice(
@@ -231,8 +230,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Gatherings.Logic
       config.WeightCalculation = calculationNode;
       // The invite weight nodes read TargetCharacter from this context.
       config.ExtendContext = new RefList() { { "TargetCharacter", (object) house.GetCurrentHead() } };
-      DecisionChoice.Config config1 = config;
-      return new DecisionChoice(this.Game, isExpecting ? "Gatherings.InviteExpectingHouseChoice" : "Gatherings.InviteHouseChoice", (Action) (() => this.Invite(gathering, house, (IList<House>) acceptedInviteList)), config1);
+      return new DecisionChoice(this.Game, isExpecting ? "Gatherings.InviteExpectingHouseChoice" : "Gatherings.InviteHouseChoice", (Action) (() => this.Invite(gathering, house, (IList<House>) acceptedInviteList)), config);
     }
 
     /// <summary>

@@ -192,7 +192,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Gatherings.Logic
       IList<House> houseList,
       List<House> acceptedInviteList)
     {
-      Dictionary<string, object> dictionary = (Dictionary<string, object>) null;
+      Dictionary<string, object> dictionary = null;
       if (gathering.Host.IsPlayerCharacter())
       {
         LazyText coordinateStructure = LazyText.Get((string) null);
@@ -219,7 +219,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Gatherings.Logic
       bool isExpecting,
       List<House> acceptedInviteList)
     {
-      Dictionary<string, object> dictionary = (Dictionary<string, object>) null;
+      Dictionary<string, object> dictionary = null;
       if (gathering.Host.IsPlayerCharacter())
         dictionary = !house.GetCurrentHead().IsVisible() ? new Dictionary<string, object>() { { "Invitee", (object) LazyText.Get("the ruler of ", (object) house.HomeSystem, (object) null) } } : new Dictionary<string, object>() { { "Invitee", (object) house.GetCurrentHead() } };
       DecisionChoice.Config config = new DecisionChoice.Config();

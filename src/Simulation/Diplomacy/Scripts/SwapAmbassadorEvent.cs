@@ -48,7 +48,7 @@ internal class SwapAmbassadorEvent
     {
       // Without a diplomacy council member the skill factor is fixed at 1 rather than scaled by
       // skill.
-      return RolesDom.GetCouncilMember(c.GetHouse("Actor"), HouseRole.Diplomacy) == (Character) null;
+      return RolesDom.GetCouncilMember(c.GetHouse("Actor"), HouseRole.Diplomacy) == null;
     }, new ConstantValue(1f), new LinearMapClamp(new SkillLevelInRoleCalc(Game, "Ambassador", HouseRole.Diplomacy), 0f, 1f, 1f, 2f)), new LinearMapClamp(new IsSecretConspiratorCalc(Game, "Ambassador", "Actor", "TargetHouseCurrentHead"), 0f, 1f, 1f, 0.1f)));
     // Used against stronger houses: skill maps inversely (0 gives 2, 1 gives 1), so less able
     // envoys score higher.
@@ -60,23 +60,23 @@ internal class SwapAmbassadorEvent
   public static readonly Cost StandardCost = Cost.AP_Small;
   public bool CanSwapAmbassador(Character actor, Character currentAmbassador)
   {
-    return this.CanSwapAmbassador(actor, currentAmbassador, (LazyText) null) == VisibleValidity.Valid;
+    return this.CanSwapAmbassador(actor, currentAmbassador, null) == VisibleValidity.Valid;
   }
   public VisibleValidity CanSwapAmbassador(Character actor, Character currentAmbassador, LazyText invalidReason)
   {
     // Null or ineligible input is hidden rather than shown as invalid, so the action never appears
     // for it.
-    if (actor == (Character) null || currentAmbassador == (Character) null)
+    if (actor == null || currentAmbassador == null)
       return VisibleValidity.InvalidHide;
     if (!actor.IsCurrent() || !actor.IsRuler() || !currentAmbassador.IsAmbassador())
       return VisibleValidity.InvalidHide;
-    if ((object) actor.House != (object) currentAmbassador.House)
+    if (actor.House != currentAmbassador.House)
       return VisibleValidity.InvalidHide;
     // Only the empty case reports a reason, the one refusal a player can see and act on.
     this.DiplomacyDom.GetPotentialAmbassadors(actor.House, ref CharacterList);
     if (CharacterList.Count == 0)
     {
-      if ((object) invalidReason != null)
+      if (invalidReason != null)
         invalidReason.Append("There are no characters available that could be sent as ambassadors");
       return VisibleValidity.InvalidShow;
     }
@@ -92,10 +92,10 @@ internal class SwapAmbassadorEvent
     House house = actor.House.Get<HouseDiplomacy>().GetHouseAmbassadorSentTo(currentAmbassador);
     Character currentHead = house.GetCurrentHead();
     EventUpdate update = this.Game.Events.OpenUpdate("Diplomacy.SwapAmbassadorDecisionUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
-    update.SetLocation(currentAmbassador.Location, (string) null);
+    update.SetLocation(currentAmbassador.Location, null);
     update.AddRelatedCharacter(currentAmbassador, "CurrentAmbassador");
     update.SetParameter("TargetDomain", (object) house.GetDomain());
-    Decision decision = new Decision(actor, (List<ICalculationNode>) null, new RefList()
+    Decision decision = new Decision(actor, null, new RefList()
     {
       {
         "TargetHouseCurrentHead",
@@ -144,7 +144,7 @@ internal class SwapAmbassadorEvent
     // The host head must know the new envoy before weighing approval of them.
     this.VisibilityDom.EnsureMutualAwareness(currentHead, newAmbassador);
     EventUpdate update = this.Game.Events.OpenUpdate("Diplomacy.AcceptNewAmbassdorDecisionUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
-    update.SetLocation(targetHouse.HomeSystem, (string) null);
+    update.SetLocation(targetHouse.HomeSystem, null);
     update.AddRelatedCharacter(actor, "CurrentHead");
     update.AddRelatedCharacter(newAmbassador, "NewAmbassador");
     update.AddRelatedCharacter(currentAmbassador, "CurrentAmbassador");
@@ -193,17 +193,17 @@ internal class SwapAmbassadorEvent
   {
     Character currentHead = targetHouse.GetCurrentHead();
     EventUpdate update = this.Game.Events.OpenUpdate("Diplomacy.SwapAmbassador.AcceptedUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
-    update.SetLocation(targetHouse.HomeSystem, (string) null);
+    update.SetLocation(targetHouse.HomeSystem, null);
     update.AddRelatedCharacter(actor, MinimumImportance.High, "CurrentHead");
     update.AddRelatedCharacter(currentAmbassador, MinimumImportance.Highest, "CurrentAmbassador");
     update.AddRelatedCharacter(newAmbassador, MinimumImportance.Highest, "NewAmbassador");
-    update.AddRelatedCharacter(currentHead, MinimumImportance.Highest, (string) null);
+    update.AddRelatedCharacter(currentHead, MinimumImportance.Highest, null);
     update.SetParameter("TargetDomain", (object) targetHouse.GetDomain());
     update.ImportanceAlgorithm = UpdateImportanceAlgo.MinimumTwo;
     // Each following child event replaces rather than nests under this update; the edge is set
     // again before each call because it applies only to the next child.
     this.Game.Events.SetNextChildEdge(StoryAbstraction.Replace);
-    this.DiplomacyDom.AmbassadorReturned(currentAmbassador, (Character) null);
+    this.DiplomacyDom.AmbassadorReturned(currentAmbassador, null);
     this.Game.Events.SetNextChildEdge(StoryAbstraction.Replace);
     this.DiplomacyDom.SendAmbassadorEvent.SendAmbassadorAccepted(newAmbassador, targetHouse);
     this.Game.Events.CloseUpdate(update);
@@ -216,7 +216,7 @@ internal class SwapAmbassadorEvent
   {
     Character currentHead = targetHouse.GetCurrentHead();
     EventUpdate update = this.Game.Events.OpenUpdate("Diplomacy.SwapAmbassador.RefusedUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
-    update.SetLocation(targetHouse.HomeSystem, (string) null);
+    update.SetLocation(targetHouse.HomeSystem, null);
     update.AddRelatedCharacter(currentHead, MinimumImportance.Highest, "TargetHead");
     update.AddRelatedCharacter(actor, MinimumImportance.Highest, "CurrentHead");
     update.AddRelatedCharacter(currentAmbassador, MinimumImportance.Highest, "CurrentAmbassador");

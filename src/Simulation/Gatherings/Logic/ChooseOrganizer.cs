@@ -28,9 +28,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Gatherings.Logic
       Character councilMember = this.RolesDom.GetCouncilMember(hostingHouse, HouseRole.Administration);
       if (councilMember != null)
         return councilMember;
-      Character bestMember = (Character) null;
+      Character bestMember = null;
       float bestSkillLevel = float.MinValue;
-      Character bestCouncilMember = (Character) null;
+      Character bestCouncilMember = null;
       foreach (Character member in this.RolesDom.GetCouncilMembers(hostingHouse))
       {
         float skillLevel = member.Get<CharacterRoles>().GetSkillLevel(HouseRole.Administration);
@@ -49,7 +49,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Gatherings.Logic
       // is only still float.MinValue when that search found no one.
       foreach (Character livingMember in hostingHouse.LivingMemberList)
       {
-        if (livingMember.IsAdult() && (object) livingMember != (object) currentHead && !livingMember.IsUnderArrest())
+        if (livingMember.IsAdult() && livingMember != currentHead && !livingMember.IsUnderArrest())
         {
           float skillLevel = livingMember.Get<CharacterRoles>().GetSkillLevel(HouseRole.Administration);
           if ((double) skillLevel > (double) bestSkillLevel)

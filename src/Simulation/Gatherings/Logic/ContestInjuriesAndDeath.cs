@@ -69,7 +69,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Gatherings.Logic
       this.InheritanceDom.DeathInheritance.CharacterDied(character, opponent);
       // The gathering is ruined if the dead contestant was the host or one of its honoured
       // characters.
-      if ((object) gathering.Host == (object) character || gathering.HonoredCharacterList.Contains(character))
+      if (gathering.Host == character || gathering.HonoredCharacterList.Contains(character))
         gathering.Ruin();
       this.Game.Events.CloseUpdate(eventUpdate);
     }

@@ -8,7 +8,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Diplomacy.Creator {
     internal class CanDoImproveRelationsAssignmentFilter :
 CanDoAssignmentFilter<ImproveRelationsAssignmentFactory, Character> {
     protected override Assignment GetValidAssignment(House house, Character targetCharacter) {
-      return !(targetCharacter == null || (object) targetCharacter == (object) house.GetCurrentHead()) && house.GetCurrentHead().IsAwareOf(targetCharacter) && targetCharacter.IsEnabled ? ImproveRelationsAssignment.Get(Game, Factory, house, targetCharacter) : null;
+      return !(targetCharacter == null || targetCharacter == house.GetCurrentHead()) && house.GetCurrentHead().IsAwareOf(targetCharacter) && targetCharacter.IsEnabled ? ImproveRelationsAssignment.Get(Game, Factory, house, targetCharacter) : null;
     }
     public override string GetDescriptionScript() {
       return "assignable to task: Improve Relations with " + TargetLink.GetDescriptionScript();

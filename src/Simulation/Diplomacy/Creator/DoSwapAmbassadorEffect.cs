@@ -35,7 +35,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Diplomacy.Creator {
     }
     public override string GetDescriptionScript() {
       // Returns null while no envoy is linked so no partial description is shown.
-      return this.AmbassadorLink.HasValue ? this.AmbassadorLink.GetDescriptionScript() + " is swapped with another ambassador" : (string) null;
+      return this.AmbassadorLink.HasValue ? this.AmbassadorLink.GetDescriptionScript() + " is swapped with another ambassador" : null;
     }
   }
 }

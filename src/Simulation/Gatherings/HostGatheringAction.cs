@@ -96,17 +96,18 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Gatherings
 		{
 			var paramDic = GetTextParameterDictionary();
 
-			var tmp = Game.ParsingManager.AppendParsedTextByKey(
+			var description = Game.ParsingManager.AppendParsedTextByKey(
 					"Gatherings.HostGatheringAction.Description.Start",
 					paramDic,
 					new TextContext(forceVisibility),
 					null);
 
 			// The second fragment is appended to the parsing manager's output, not explicitly to
-			// tmp, so it only joins the description if that call writes into the same text.
+			// description, so it only joins the description if that call writes into the same
+			// text.
 			if (TargetCharacter == Actor)
 			{
-				tmp.Append(" ");
+				description.Append(" ");
 
 				Game.ParsingManager.AppendParsedText(
 					"Gatherings.HostGatheringAction.Description.NotPC",
@@ -115,7 +116,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Gatherings
 					null);
 			}
 
-			return tmp;
+			return description;
 		}
 
 		protected override Dictionary<string, object> GetTextParameterDictionary()

@@ -33,11 +33,11 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Diplomacy {
     /// Instances come from a pool, so every field must be set here and cleared in OnRelease.
     /// </summary>
     public static ImproveRelationsAssignment Get(Game game, ImproveRelationsAssignmentFactory factory, House house, Character targetCharacter) {
-      var obj = DisposablePooledObject.Get(() => {
+      var assignment = DisposablePooledObject.Get(() => {
         return new ImproveRelationsAssignment();
       });
-      obj.InitializeAssignmentOnCharacter(game, "Diplomacy.ImproveRelationsAssignment", factory, house, targetCharacter);
-      return obj;
+      assignment.InitializeAssignmentOnCharacter(game, "Diplomacy.ImproveRelationsAssignment", factory, house, targetCharacter);
+      return assignment;
     }
 
     ImproveRelationsAssignment() {

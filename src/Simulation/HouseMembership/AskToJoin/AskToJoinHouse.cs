@@ -203,20 +203,20 @@ namespace Telmetra.StarDynasties.Engine.Simulation.HouseMembership.AskToJoin
 
             // This is read before ChangeHouse, so it still names the head of the house being left.
             var targetHead = targetCharacter.GetCurrentHead();
-            var data1 = Game.Events.OpenUpdate(actor.IsPlayerCharacter() ? "HouseMembership.JoinYourHouseUpdate" : "HouseMembership.JoinHouseOfKinUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
-            data1.SetLocation(actor.Location);
-            data1.AddRelatedCharacter(targetCharacter, MinimumImportance.High);
-            data1.AddRelatedCharacter(actor, MinimumImportance.PlayerOnly, "Head");
-            data1.AddRelatedCharacter(targetHead, MinimumImportance.PlayerOnly);
+            var update = Game.Events.OpenUpdate(actor.IsPlayerCharacter() ? "HouseMembership.JoinYourHouseUpdate" : "HouseMembership.JoinHouseOfKinUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
+            update.SetLocation(actor.Location);
+            update.AddRelatedCharacter(targetCharacter, MinimumImportance.High);
+            update.AddRelatedCharacter(actor, MinimumImportance.PlayerOnly, "Head");
+            update.AddRelatedCharacter(targetHead, MinimumImportance.PlayerOnly);
             // The House parameter is set before the change, so it refers to the target's old
             // house.
-            data1.SetParameter("House", targetCharacter.House);
-            EmotionDom.AddEventEmotion(data1, "HouseMembership.JoinedOnAskedEmotion", targetCharacter, ResponsibleParty.Solely(actor, 1), 1);
-            EmotionDom.AddEventEmotion(data1, "HouseMembership.JoinedOnSrcHeadEmotion", targetHead, ResponsibleParty.Equal(actor, targetCharacter), 1);
-            EmotionDom.AddEventEmotion(data1, "HouseMembership.JoinedOnDstHeadEmotion", actor, ResponsibleParty.Solely(targetCharacter, 1), 1);
+            update.SetParameter("House", targetCharacter.House);
+            EmotionDom.AddEventEmotion(update, "HouseMembership.JoinedOnAskedEmotion", targetCharacter, ResponsibleParty.Solely(actor, 1), 1);
+            EmotionDom.AddEventEmotion(update, "HouseMembership.JoinedOnSrcHeadEmotion", targetHead, ResponsibleParty.Equal(actor, targetCharacter), 1);
+            EmotionDom.AddEventEmotion(update, "HouseMembership.JoinedOnDstHeadEmotion", actor, ResponsibleParty.Solely(targetCharacter, 1), 1);
             // The house change happens while the update is still open, before CloseUpdate.
             PoliticsDom.House.ChangeHouse(targetCharacter, actor.House, targetCharacter);
-            Game.Events.CloseUpdate(data1);
+            Game.Events.CloseUpdate(update);
         }
     }
 }

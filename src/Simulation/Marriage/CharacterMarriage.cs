@@ -35,23 +35,23 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Marriage
 			if (spouse != null)
 			{
 				// The pooled lists are disposed by the using blocks once they have been used.
-				using (var pooledList = EmotionDom.GetEmotionsPooled<LivingWithPartnerEmotion>(spouse))
+				using (var livingWithEmotions = EmotionDom.GetEmotionsPooled<LivingWithPartnerEmotion>(spouse))
 				{
-					for (int i = 0; i < pooledList.Count; i++)
+					for (int i = 0; i < livingWithEmotions.Count; i++)
 					{
-						if (pooledList[i].Spouse == Character)
+						if (livingWithEmotions[i].Spouse == Character)
 						{
-							pooledList[i].UpdateStateExceptional();
+							livingWithEmotions[i].UpdateStateExceptional();
 						}
 					}
 				}
-				using (var pooledList2 = EmotionDom.GetEmotionsPooled<ApartFromPartnerEmotion>(spouse))
+				using (var apartFromEmotions = EmotionDom.GetEmotionsPooled<ApartFromPartnerEmotion>(spouse))
 				{
-					for (int j = 0; j < pooledList2.Count; j++)
+					for (int j = 0; j < apartFromEmotions.Count; j++)
 					{
-						if (pooledList2[j].Spouse == Character)
+						if (apartFromEmotions[j].Spouse == Character)
 						{
-							pooledList2[j].UpdateStateExceptional();
+							apartFromEmotions[j].UpdateStateExceptional();
 						}
 					}
 				}

@@ -88,13 +88,13 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Emotion
 		public int CompareTo(Feeling other)
 		{
 			// Only magnitude is compared: intensities 0.3 and -0.3 compare as equal.
-			float sum = Math.Abs(Intensity);
-			float sum2 = Math.Abs(other.Intensity);
-			if (sum > sum2)
+			float magnitude = Math.Abs(Intensity);
+			float otherMagnitude = Math.Abs(other.Intensity);
+			if (magnitude > otherMagnitude)
 			{
 				return 1;
 			}
-			if (sum < sum2)
+			if (magnitude < otherMagnitude)
 			{
 				return -1;
 			}

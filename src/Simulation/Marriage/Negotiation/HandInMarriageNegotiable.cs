@@ -148,15 +148,15 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Marriage.Negotiation
             else
             {
                 //They only needs to be a shared Marriage character 
-                HandInMarriageNegotiable other2 = other as HandInMarriageNegotiable;
-                if (other2 != null)
+                HandInMarriageNegotiable otherHand = other as HandInMarriageNegotiable;
+                if (otherHand != null)
                 {
                     // Any shared character counts as half equivalent, since one person cannot be
                     // married twice.
-                    if ((other2.OfferSpouse == OfferSpouse) ||
-                         (other2.OfferSpouse == ConsiderSpouse) ||
-                         (other2.ConsiderSpouse == OfferSpouse) ||
-                         (other2.ConsiderSpouse == ConsiderSpouse))
+                    if ((otherHand.OfferSpouse == OfferSpouse) ||
+                         (otherHand.OfferSpouse == ConsiderSpouse) ||
+                         (otherHand.ConsiderSpouse == OfferSpouse) ||
+                         (otherHand.ConsiderSpouse == ConsiderSpouse))
                     {
                         return 0.5f;
                     }

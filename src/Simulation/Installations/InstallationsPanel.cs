@@ -203,33 +203,33 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
                 this.UnderConstruction.SetActive(cellData.State != InstallationState.Functional);
                 this.RangedIcon.SetActive(cellData.IsRanged);
                 this.RangedIconUnderlay.SetActive(cellData.IsRanged);
-                using (PooledList<IImage> instance = PooledList<IImage>.Get(8))
+                using (PooledList<IImage> effectIcons = PooledList<IImage>.Get(8))
                 {
-                    cellData.AppendEffectIcons(instance);
+                    cellData.AppendEffectIcons(effectIcons);
                     // Icons fill from the right: with 2 icons, hiddenSlotCount is 2, so slots 0 and
                     // 1 are hidden and slots 2 and 3 show icons 0 and 1. More than 4 icons gives
                     // hiddenSlotCount 0 and only the first 4 are shown.
-                    int hiddenSlotCount = Math.Max(0, MaxEffectIcons - instance.Count);
+                    int hiddenSlotCount = Math.Max(0, MaxEffectIcons - effectIcons.Count);
                     for (int i = 0; i < hiddenSlotCount; i++)
                     {
                         ImageSubController control = this.EffectIconList[i];
                         control.SetActive(false);
                     }
 
-                    if (instance.Count > 0)
+                    if (effectIcons.Count > 0)
                     {
                         for (int i = hiddenSlotCount; i < MaxEffectIcons; i++)
                         {
                             ImageSubController imageSubController = this.EffectIconList[i];
                             imageSubController.SetActive(true);
-                            imageSubController.SetImage(instance[i - hiddenSlotCount]);
+                            imageSubController.SetImage(effectIcons[i - hiddenSlotCount]);
                         }
                         this.EffectsIconUnderlay.SetActive(true);
                         // The underlay hugs the shown icons plus a 4 pixel pad: for 2 icons it is
                         // 48 wide and starts 48 left of the image's right edge. The width uses the
                         // full icon count, so with more than 4 icons it grows past the 4 visible
                         // slots.
-                        UIRect rect = new UIRect(base.Size.Height * 16f / 9f - (float)instance.Count * 22f - 4f, 0f, 22f * (float)instance.Count + 4f, 26f);
+                        UIRect rect = new UIRect(base.Size.Height * 16f / 9f - (float)effectIcons.Count * 22f - 4f, 0f, 22f * (float)effectIcons.Count + 4f, 26f);
                         this.EffectsIconUnderlay.Rect = rect;
                     }
                     else
@@ -331,10 +331,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
                 // clears highlights regardless.
                 if (this.LastInstallation.IsRanged)
                 {
-                    using (PooledList<StarSystem> instance = PooledList<StarSystem>.Get())
+                    using (PooledList<StarSystem> systemsInRange = PooledList<StarSystem>.Get())
                     {
-                        this.LastInstallation.AppendSystemsInRangeIfRanged(instance);
-                        this.Game.UIManager.RequestHighlightSystems(instance);
+                        this.LastInstallation.AppendSystemsInRangeIfRanged(systemsInRange);
+                        this.Game.UIManager.RequestHighlightSystems(systemsInRange);
                     }
                 }
             }

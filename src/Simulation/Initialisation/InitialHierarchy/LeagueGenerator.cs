@@ -29,11 +29,11 @@ internal class LeagueGenerator
     {
         public static ContentionPoint Get(House sideA, House sideB, float balanceFromA)
         {
-            ContentionPoint obj = Get(() => new ContentionPoint(), 128);
-            obj.SideA = sideA;
-            obj.SideB = sideB;
-            obj.BalanceFromA = balanceFromA;
-            return obj;
+            ContentionPoint contentionPoint = Get(() => new ContentionPoint(), 128);
+            contentionPoint.SideA = sideA;
+            contentionPoint.SideB = sideB;
+            contentionPoint.BalanceFromA = balanceFromA;
+            return contentionPoint;
         }
 
         public House SideA { get; private set; }

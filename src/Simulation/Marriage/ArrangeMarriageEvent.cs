@@ -154,14 +154,14 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Marriage
 				}));
 
 
-			IEnumerable<Character> enumerator;
-			enumerator = actor.KnownCharacterList.Where(c => Game.Domains.Get<MarriageDom>().CanBeMarriedToEachOther(HouseMember, c));
+			IEnumerable<Character> candidates;
+			candidates = actor.KnownCharacterList.Where(c => Game.Domains.Get<MarriageDom>().CanBeMarriedToEachOther(HouseMember, c));
 			// For the player, candidates are sorted by social rank, scaled by 0.33 for each
 			// direction of missing attraction. For example, rank 3 with attraction one way only
 			// scores 3 × 1 × 0.33 ≈ 0.99.
 			if (actor.IsPlayerCharacter())
 			{
-				enumerator = enumerator.OrderByDescending(c =>
+				candidates = candidates.OrderByDescending(c =>
 				(int)c.Get<CharacterSocialRank>().Rank
 				* (PersonalDom.IsSexuallyAttractedTo(HouseMember, c) ? 1.0f : 0.33f)
 				* (PersonalDom.IsSexuallyAttractedTo(c, HouseMember) ? 1.0f : 0.33f)
@@ -172,7 +172,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Marriage
 			// The cost is the same for every candidate because it depends only on the actor and
 			// the member.
 			var cost = GetCost(actor, targetMember);
-			foreach (Character potentialPartner in enumerator)
+			foreach (Character potentialPartner in candidates)
 			{
 				string title = null;
 				string desc = null;

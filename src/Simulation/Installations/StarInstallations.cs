@@ -209,7 +209,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
 					}
 				}
 			}
-			if (nonRangedCount > 5)
+			if (nonRangedCount > DefaultPlayerNonRanged)
 			{
 				for (int j = 0; j < _InstallationList.Count; j++)
 				{
@@ -220,20 +220,20 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
 						// the shifted element.
 						j--;
 						nonRangedCount--;
-						if (nonRangedCount == 5)
+						if (nonRangedCount == DefaultPlayerNonRanged)
 						{
 							break;
 						}
 					}
 				}
 			}
-			else if (nonRangedCount < 5)
+			else if (nonRangedCount < DefaultPlayerNonRanged)
 			{
 				// For example, 3 non-ranged found means 2 more are requested. The blueprint source
 				// may return fewer.
-				AddNonRanged(5 - nonRangedCount);
+				AddNonRanged(DefaultPlayerNonRanged - nonRangedCount);
 			}
-			if (rangedCount > 4)
+			if (rangedCount > DefaultPlayerRanged)
 			{
 				for (int k = 0; k < _InstallationList.Count; k++)
 				{
@@ -242,16 +242,16 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
 						RemoveInstallation(_InstallationList[k]);
 						k--;
 						rangedCount--;
-						if (rangedCount == 4)
+						if (rangedCount == DefaultPlayerRanged)
 						{
 							break;
 						}
 					}
 				}
 			}
-			else if (rangedCount < 4)
+			else if (rangedCount < DefaultPlayerRanged)
 			{
-				AddRanged(4 - rangedCount);
+				AddRanged(DefaultPlayerRanged - rangedCount);
 			}
 		}
 
@@ -530,14 +530,14 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
 		{
 			// The upper bound of Random.Next is exclusive, so this yields 3 to 6, never
 			// MaxNonRanged 7.
-			int count = base.Game.Random.Next(3, 7);
+			int count = base.Game.Random.Next(MinNonRanged, MaxNonRanged);
 			AddNonRanged(count);
 		}
 
 		private void AddRanged()
 		{
 			// This yields 3 or 4, never MaxRanged 5.
-			int count = base.Game.Random.Next(3, 5);
+			int count = base.Game.Random.Next(MinRanged, MaxRanged);
 			AddRanged(count);
 		}
 

@@ -160,8 +160,7 @@ internal class ImproveAttackAssignment : AssignmentOnSystem
 	}
 
 	/// <summary>
-	/// The cap on the attack bonus, in percent; CalculateCurrentBonus uses a literal 50 and both
-	/// must change together.
+	/// The cap on the attack bonus, in percent.
 	/// </summary>
 	private const float MaxAttackBonus = 50f;
 
@@ -253,6 +252,6 @@ internal class ImproveAttackAssignment : AssignmentOnSystem
 	{
 		// Grows linearly with sunk duration and is capped at full; with Duration 400, 100 sunk
 		// gives 50 * 0.25 = 12.5 percent.
-		return 50f * Math.Min(1f, SunkDurationCost / Factory.Duration);
+		return MaxAttackBonus * Math.Min(1f, SunkDurationCost / Factory.Duration);
 	}
 }

@@ -37,7 +37,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
             control.SetColor(ColorLibrary.Seperator);
             this.SetTitle(this.TitleText, null, null);
             this.InstallationItemList = new ListSubController<Installation, InstallationItem>(base.Game, size);
-            this.AddList(this.InstallationItemList, uiRect, 8f);
+            this.AddList(this.InstallationItemList, uiRect, CellSpacing);
         }
 
         protected override void Update(object entity)

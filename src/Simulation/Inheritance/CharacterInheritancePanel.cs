@@ -52,7 +52,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Inheritance
 			SetTitle(TitleText);
 			UIRect successorListArea = new UIRect(0, 0, DrawArea.Width + 26, DrawArea.Height - 1);
 
-			var listSize = new UISize(DrawArea.Width + 6, 48);
+			var listSize = new UISize(DrawArea.Width + 6, SuccessorItem.CellHeight);
 			AddImage(new UIRect(0, successorListArea.Top, successorListArea.Width - 20, 1)).SetColor(ColorLibrary.Seperator);
 			AddList(SuccessorListControl = new ListSubController<CellData, SuccessorItem>(Game, listSize), successorListArea, CellSpacing);
 		}

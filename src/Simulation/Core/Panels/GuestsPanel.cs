@@ -23,7 +23,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core.Panels
 
 			var ListRect = new UIRect(0, 0, DrawArea.Width + 26, DrawArea.Height - 1);
 
-			var seperatorLineSize = new UISize(DrawArea.Width + 6, 70);
+			var seperatorLineSize = new UISize(DrawArea.Width + 6, GuestItem.CellHeight);
 
 			// Line to seperate
 			var seperator = AddImage(new UIRect(0, ListRect.Top, ListRect.Width - 20, 1));

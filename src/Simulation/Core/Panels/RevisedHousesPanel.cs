@@ -82,10 +82,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core.Panels
                 var houseRect = new UIRect(0, 0, CardSize);
                 HouseCard = AddEntityCard(houseRect);
 
-                var cardRect = new UIRect(houseRect.Right + 4, 0, CardSize);
+                var cardRect = new UIRect(houseRect.Right + Spacing, 0, CardSize);
                 HeadCard = AddCharacterCard(cardRect);
 
-                var bgRect = new UIRect(cardRect.Right + 4, 0, Size.Width - cardRect.Right - 4, CellHeight);
+                var bgRect = new UIRect(cardRect.Right + Spacing, 0, Size.Width - cardRect.Right - Spacing, CellHeight);
                 AddImage(bgRect).SetColor(ColorLibrary.TextBox);
 
                 Label = AddLabel(bgRect, TextType.RevisedDefault, TextAdjustment.Left);

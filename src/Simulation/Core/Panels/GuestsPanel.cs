@@ -23,13 +23,13 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core.Panels
 
 			var ListRect = new UIRect(0, 0, DrawArea.Width + 26, DrawArea.Height - 1);
 
-			var seperatorLineSize = new UISize(DrawArea.Width + 6, GuestItem.CellHeight);
+			var cellSize = new UISize(DrawArea.Width + 6, GuestItem.CellHeight);
 
 			// Line to seperate
 			var seperator = AddImage(new UIRect(0, ListRect.Top, ListRect.Width - 20, 1));
 			seperator.SetColor(ColorLibrary.Seperator);
 
-			AddList(GuestListControl = new ListSubController<Character, GuestItem>(Game, seperatorLineSize), ListRect, CellSpacing);
+			AddList(GuestListControl = new ListSubController<Character, GuestItem>(Game, cellSize), ListRect, CellSpacing);
 		}
 
 		protected override void Update(object entity)

@@ -189,7 +189,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Military.Components
 			if (_VesselTypeWeightList[(int)targetVessel] < SumWeight)
 			{
 				_VesselTypeWeightList[(int)targetVessel]++;
-				int x = ((int)targetVessel == 0) ? 1 : 0;
+				int x = (targetVessel == Vessel.Bomber) ? 1 : 0;
 				int y = (x == 1 || targetVessel == Vessel.Interceptor) ? 2 : 1;
 				if (_VesselTypeWeightList[x] == 0)
 				{

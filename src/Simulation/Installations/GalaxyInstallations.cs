@@ -15,9 +15,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
 		/// </summary>
 		LazyText					DebugShowInstallationStatistics()
 		{
-			LazyText list = LazyText.Get();
+			LazyText text = LazyText.Get();
 
-			Dictionary<string, int> dictionary = new Dictionary<string, int>();
+			Dictionary<string, int> countByName = new Dictionary<string, int>();
 
 			for (int i = 0; i < this.Galaxy.AllStarSystemList.Count; i++)
 			{
@@ -33,20 +33,20 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
 
 							// TryGetValue leaves count at 0 for a new name, so the first
 							// occurrence stores 1.
-							dictionary.TryGetValue(component.InstallationList[j].NameAsString, out count);
+							countByName.TryGetValue(component.InstallationList[j].NameAsString, out count);
 							count++;
-							dictionary[component.InstallationList[j].NameAsString] = count;
+							countByName[component.InstallationList[j].NameAsString] = count;
 						}
 					}
 				}
 			}
 
-			list.Append("Installation, Count");
-			foreach (KeyValuePair<string, int> item in dictionary)
+			text.Append("Installation, Count");
+			foreach (KeyValuePair<string, int> item in countByName)
 			{
-				list.Append(Environment.NewLine, item.Key, ", ", item.Value);
+				text.Append(Environment.NewLine, item.Key, ", ", item.Value);
 			}
-			return list;
+			return text;
 		}
 
 		IEnumerable<DebugGetData> IDebugGetDataFactory.GetDebugGetDatas()

@@ -16,7 +16,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Gatherings.Logic
       for (int index = gathering.ParticipantList.Count - 1; index >= 0; --index)
       {
         Character participant = gathering.ParticipantList[index];
-        if (!participant.IsAlive() || (object) participant.Location != (object) gathering.HostingHouse.HomeSystem && !gathering.ParticipantList.Contains(participant.GetCurrentHead()))
+        if (!participant.IsAlive() || participant.Location != gathering.HostingHouse.HomeSystem && !gathering.ParticipantList.Contains(participant.GetCurrentHead()))
           gathering.RemoveCharacter(participant);
       }
     }

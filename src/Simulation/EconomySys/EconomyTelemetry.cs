@@ -66,7 +66,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.EconomySys
         }
 
         /// <summary>
-        /// Disabled houses and houses of HouseType.None are never sampled.
+        /// Disabled houses and houses of HouseType.Noble are never sampled.
         /// </summary>
         public void AddSample(House house)
         {

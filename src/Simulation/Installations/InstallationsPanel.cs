@@ -260,18 +260,18 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
                     if (visibleValidity != VisibleValidity.InvalidHide)
                     {
                         this.RepairButton.SetActive(true);
-                        LazyText lazyText = LazyText.Get(Parameters.GetString("Installations.Repair.PanelButton.Title", true), Environment.NewLine + " <size=80%>", null, null, null, null, null, null, null);
+                        LazyText buttonText = LazyText.Get(Parameters.GetString("Installations.Repair.PanelButton.Title", true), Environment.NewLine + " <size=80%>", null, null, null, null, null, null, null);
                         if (startCost.CanPay(this.Game.PlayerCharacter))
                         {
-                            lazyText.Append(startCost);
+                            buttonText.Append(startCost);
                         }
                         else
                         {
-                            lazyText.Append("<nv>", startCost, "</nv>", null, null, null, null, null, null);
+                            buttonText.Append("<nv>", startCost, "</nv>", null, null, null, null, null, null);
                         }
 
-                        lazyText.Append("</size>");
-                        this.RepairButton.Set(lazyText);
+                        buttonText.Append("</size>");
+                        this.RepairButton.Set(buttonText);
                         if (visibleValidity == VisibleValidity.Valid && startCost.CanPay(this.Game.PlayerCharacter))
                         {
                             // Even when payable and valid, the button is only clickable while the

@@ -185,17 +185,17 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Gatherings.Logic
             var houseType = house.GetHouseType();
             if (houseType == HouseType.Ruling)
             {
-                return 1;
+                return Gathering.AdditionalGuestsRuler;
             }
                 
             if (houseType == HouseType.Leading)
             {
-                return 2;
+                return Gathering.AdditionalGuestsLeader;
             }
 
             if (houseType == HouseType.Archon)
             {
-                return 4;
+                return Gathering.AdditionalGuestsArchon;
             }
 
             return 0;

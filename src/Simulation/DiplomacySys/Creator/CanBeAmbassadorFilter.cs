@@ -12,7 +12,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.DiplomacySys.Creator {
     }
     protected override void OnRefsUpdated() {
       base.OnRefsUpdated();
-      this.DiplomacyDom = this.Game == null ? (DiplomacyDom) null : this.Game.Domains.Get<DiplomacyDom>();
+      this.DiplomacyDom = this.Game == null ? null : this.Game.Domains.Get<DiplomacyDom>();
     }
     public override bool PassesFilter(Character character) {
       return character != null && this.DiplomacyDom.CanBeAmbassador(character);

@@ -8,11 +8,11 @@ namespace Telmetra.StarDynasties.Engine.Simulation.DiplomacySys.Creator {
     internal class CanSendAmbassadorFilter : FilterOnRelationship<House, House> {
     private DiplomacyDom DiplomacyDom;
     public CanSendAmbassadorFilter()
-      : base((string) null) {
+      : base(null) {
       this.HelpInfo = "Can this house send an ambassador to the other house?";
     }
     protected override void OnRefsUpdated() {
-      this.DiplomacyDom = this.Game == null ? (DiplomacyDom) null : this.Game.Domains.Get<DiplomacyDom>();
+      this.DiplomacyDom = this.Game == null ? null : this.Game.Domains.Get<DiplomacyDom>();
     }
     public override bool PassesFilter(House house) {
       House otherHouse = this.OtherLink.Get();

@@ -17,7 +17,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.DiplomacySys.Creator {
     }
     protected override void OnRefsUpdated() {
       base.OnRefsUpdated();
-      this.DiplomacyDom = this.Game == null ? (DiplomacyDom) null : this.Game.Domains.Get<DiplomacyDom>();
+      this.DiplomacyDom = this.Game == null ? null : this.Game.Domains.Get<DiplomacyDom>();
     }
     public override void Do(EventUpdate update, Decision decision) {
       Character ambassador = this.AmbassadorLink.Get();

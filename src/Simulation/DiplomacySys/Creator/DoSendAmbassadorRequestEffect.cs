@@ -13,7 +13,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.DiplomacySys.Creator
         {
             HelpInfo = "Triggers a request by the head of Character to send an ambassador to TargetHouse.\r\nCharacter must be a diplomat in their house.";
             // The character link has no label, so the editor shows it unnamed.
-            AddFixedChild(CharacterLink = new Telmetra.StarDynasties.Engine.Creator.Story.Context.Link<Character>((string)null, false));
+            AddFixedChild(CharacterLink = new Telmetra.StarDynasties.Engine.Creator.Story.Context.Link<Character>(null, false));
             AddFixedChild(TargetHouseLink = new Telmetra.StarDynasties.Engine.Creator.Story.Context.Link<House>("Target House", false));
         }
         protected override void OnRefsUpdated()

@@ -226,8 +226,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Gatherings.Logic
       config.Cost = this.GetCostOfInviting(house);
       config.ParameterDictionary = dictionary;
       config.RelatedCharacter = house.GetCurrentHead();
-      ICalculationNode calculationNode = isExpecting ? this.InviteExpectantWeight : this.InviteWeight;
-      config.WeightCalculation = calculationNode;
+      config.WeightCalculation = isExpecting ? this.InviteExpectantWeight : this.InviteWeight;
       // The invite weight nodes read TargetCharacter from this context.
       config.ExtendContext = new RefList() { { "TargetCharacter", (object) house.GetCurrentHead() } };
       return new DecisionChoice(this.Game, isExpecting ? "Gatherings.InviteExpectingHouseChoice" : "Gatherings.InviteHouseChoice", (Action) (() => this.Invite(gathering, house, (IList<House>) acceptedInviteList)), config);

@@ -258,8 +258,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Gatherings.Logic
       EventUpdate eventUpdate = this.Game.Events.OpenUpdate("Gatherings.AcceptedMassInviteUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
       eventUpdate.SetLocation(gathering.HostingHouse.HomeSystem, null);
       eventUpdate.AddRelatedCharacter(gathering.Host, MinimumImportance.PlayerOnly, "Host");
-      PersistableList<Character> persistableList = new PersistableList<Character>((IEnumerable<Character>) ((IEnumerable<Character>) ((IEnumerable<House>) acceptedInviteList).Select<House, Character>((Func<House, Character>) (h => h.GetCurrentHead()))).OrderBy<Character, string>((Func<Character, string>) (c => c.LastName)));
-      eventUpdate.SetParameter("AcceptedList", (object) persistableList);
+      PersistableList<Character> acceptedHeads = new PersistableList<Character>((IEnumerable<Character>) ((IEnumerable<Character>) ((IEnumerable<House>) acceptedInviteList).Select<House, Character>((Func<House, Character>) (h => h.GetCurrentHead()))).OrderBy<Character, string>((Func<Character, string>) (c => c.LastName)));
+      eventUpdate.SetParameter("AcceptedList", (object) acceptedHeads);
       eventUpdate.SetParameter("Occasion", (object) gathering.Occasion);
       this.Game.Events.CloseUpdate(eventUpdate);
     }
@@ -315,21 +315,21 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Gatherings.Logic
       else if (gathering.UninvitedExpectingHouseList.Count <= 3)
       {
         eventUpdate = this.Game.Events.OpenUpdate("Gatherings.HostSnubbedUpdate.Some", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
-        PersistableList<Character> persistableList = new PersistableList<Character>();
+        PersistableList<Character> snubbedHeads = new PersistableList<Character>();
         for (int index = 0; index < gathering.UninvitedExpectingHouseList.Count; ++index)
         {
-          persistableList.Add(gathering.UninvitedExpectingHouseList[index].GetCurrentHead());
-          eventUpdate.AddRelatedCharacter(persistableList[index], MinimumImportance.Highest, (string) null);
+          snubbedHeads.Add(gathering.UninvitedExpectingHouseList[index].GetCurrentHead());
+          eventUpdate.AddRelatedCharacter(snubbedHeads[index], MinimumImportance.Highest, (string) null);
         }
-        eventUpdate.SetParameter("UninvitedList", (object) persistableList);
+        eventUpdate.SetParameter("UninvitedList", (object) snubbedHeads);
       }
       else
       {
         eventUpdate = this.Game.Events.OpenUpdate("Gatherings.HostSnubbedUpdate.Many", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
-        PersistableList<Character> persistableList = new PersistableList<Character>();
+        PersistableList<Character> snubbedHeads = new PersistableList<Character>();
         for (int index = 0; index < gathering.UninvitedExpectingHouseList.Count; ++index)
-          persistableList.Add(gathering.UninvitedExpectingHouseList[index].GetCurrentHead());
-        eventUpdate.SetParameter("UninvitedList", (object) persistableList);
+          snubbedHeads.Add(gathering.UninvitedExpectingHouseList[index].GetCurrentHead());
+        eventUpdate.SetParameter("UninvitedList", (object) snubbedHeads);
       }
       eventUpdate.SetLocation(gathering.HostingHouse.HomeSystem, null);
       eventUpdate.AddRelatedCharacter(gathering.Host, MinimumImportance.Highest, "Host");

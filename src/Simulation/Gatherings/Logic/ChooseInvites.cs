@@ -319,7 +319,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Gatherings.Logic
         for (int index = 0; index < gathering.UninvitedExpectingHouseList.Count; ++index)
         {
           snubbedHeads.Add(gathering.UninvitedExpectingHouseList[index].GetCurrentHead());
-          eventUpdate.AddRelatedCharacter(snubbedHeads[index], MinimumImportance.Highest, (string) null);
+          eventUpdate.AddRelatedCharacter(snubbedHeads[index], MinimumImportance.Highest, null);
         }
         eventUpdate.SetParameter("UninvitedList", (object) snubbedHeads);
       }

@@ -316,13 +316,13 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations {
 					// When the system's overlord is not the acting house, the overlord's own
 					// master's opinion also counts.
 					if (investingHouse != Assignment.House) {
-						Character father = coreDom.Traversal.GetMaster(investingHeadOfState);
-						if (father != null) {
+						Character investingMaster = coreDom.Traversal.GetMaster(investingHeadOfState);
+						if (investingMaster != null) {
 							// Lerp maps the first factor from [0, 1] into [0.7, 1], so a poor
 							// opinion at the first level can cut the score by at most 30% before
 							// the second factor is applied.
 							approvalMultiplier = ExtraMath.Lerp(0.7f, 1f, approvalMultiplier);
-							approvalMultiplier *= Math.Max(0, Math.Min(1, ((1 + relationshipDom.GetApprovalDirtyTowards(father, investingHeadOfState)) / 0.5f) + kinshipDom.CalculateAdjKinshipFactor(father, investingHeadOfState, false)));
+							approvalMultiplier *= Math.Max(0, Math.Min(1, ((1 + relationshipDom.GetApprovalDirtyTowards(investingMaster, investingHeadOfState)) / 0.5f) + kinshipDom.CalculateAdjKinshipFactor(investingMaster, investingHeadOfState, false)));
 						}
 					}
 				}

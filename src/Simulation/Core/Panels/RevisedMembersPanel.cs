@@ -119,7 +119,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core.Panels
 			CouncilTitle = AddLabel( TempRect, TextType.SmallTitle, TextAdjustment.Left );
 			CouncilTitle.SetText( LazyText.Get( "COUNCIL" ) );
 			CouncilTitle.SetColor( ColorLibrary.Header );
-			CouncilTitle.SetMargin( 0, 8, 0, 0 );
+			CouncilTitle.SetMargin( 0, TitleTopMargin, 0, 0 );
 
 			IList<HouseRole> roleList = RolesDom.GetRoles();
 
@@ -167,16 +167,16 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core.Panels
 			AssignmentsTitle = AddLabel( TempRect, TextType.SmallTitle, TextAdjustment.Left );
 			AssignmentsTitle.SetColor( ColorLibrary.Header );
 			AssignmentsTitle.SetText( LazyText.Get( "ASSIGNMENTS" ) );
-			AssignmentsTitle.SetMargin( 0, 8, 0, 0 );
+			AssignmentsTitle.SetMargin( 0, TitleTopMargin, 0, 0 );
 
 			//Idle
 			IdleTitle = AddLabel( TempRect, TextType.SmallTitle, TextAdjustment.Left );
 			IdleTitle.SetColor( ColorLibrary.Header );
-			IdleTitle.SetMargin( 0, 8, 0, 0 );
+			IdleTitle.SetMargin( 0, TitleTopMargin, 0, 0 );
 
 			InactiveTitle = AddLabel( TempRect, TextType.SmallTitle, TextAdjustment.Left );
 			InactiveTitle.SetColor( ColorLibrary.Header );
-			InactiveTitle.SetMargin( 0, 8, 0, 0 );
+			InactiveTitle.SetMargin( 0, TitleTopMargin, 0, 0 );
 		}
 
 		/// <summary>

@@ -415,10 +415,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Inheritance.Components
 				}
 				else if (ht == dershipHouseType)
 				{
-					using (var d1 = CoreDom.Traversal.GetSystems(_RulingHouseWhereHeirList[i].GetDomain()))
-					using (var d2 = CoreDom.Traversal.GetSystems(highestRankingRulingHouse.GetDomain()))
+					using (var candidateSystems = CoreDom.Traversal.GetSystems(_RulingHouseWhereHeirList[i].GetDomain()))
+					using (var highestSystems = CoreDom.Traversal.GetSystems(highestRankingRulingHouse.GetDomain()))
 					{
-						if (d1.Count > d2.Count)
+						if (candidateSystems.Count > highestSystems.Count)
 						{
 							dershipHouseType = ht;
 							highestRankingRulingHouse = _RulingHouseWhereHeirList[i];

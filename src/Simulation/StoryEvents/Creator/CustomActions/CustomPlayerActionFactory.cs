@@ -73,8 +73,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.StoryEvents.Creator.CustomAct
                     yield return new CustomPlayerActionOnHouse(Game, 
                     storyEventAsPlayerActionOnHouse, house);
                 }
-                int num = i;
-                i = num + 1;
+                i++;
             }
             yield break;
         }
@@ -92,8 +91,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.StoryEvents.Creator.CustomAct
                 {
                     yield return new CustomPlayerActionOnStarSystem(Game, storyEventAsPlayerActionOnStarSystem, starSystem);
                 }
-                int num = i;
-                i = num + 1;
+                i++;
             }
             yield break;
         }

@@ -46,7 +46,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
         /// </summary>
         float IEffectivenessMultiplierFlagEffect.CalculateMultiplier(Assignment assignment, Character character, bool isAtLocation, Text.LazyText working, string tabulation)
         {
-            float num = 0.0f;
+            float multiplier = 0.0f;
 
             PrepConfig();
 
@@ -56,7 +56,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
             {
                 // Amount is a percentage, so it is divided by 100 to give a fraction; for example
                 // 15 becomes 0.15.
-                num += Config.Amount / 100f;     
+                multiplier += Config.Amount / 100f;     
                 
                 // working is null when only the number is wanted; the breakdown text is built only
                 // when a caller passes a buffer.
@@ -76,7 +76,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
                 }
             }
 
-            return num;
+            return multiplier;
         }
 
         public class EffectConfig : SimpleFlagEffectConfigWithAmount

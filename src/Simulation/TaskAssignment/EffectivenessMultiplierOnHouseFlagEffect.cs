@@ -42,14 +42,14 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
         /// </summary>
         float IEffectivenessMultiplierFlagEffect.CalculateMultiplier(Assignment assignment, Character character, bool isAtLocation, Text.LazyText working, string tabulation)
         {
-            float num = 0.0f;
+            float multiplier = 0.0f;
 
             PrepConfig();
 
             if (assignment.House == Entity && Config.Amount != 0f)
             {
                 // Converts the percentage to a fraction; for example -10 becomes -0.1.
-                num += Config.Amount / 100f;
+                multiplier += Config.Amount / 100f;
                 
                 if (working != null)
                 {
@@ -67,7 +67,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
                 }                
             }
 
-            return num;
+            return multiplier;
         }
 
         public class EffectConfig : SimpleFlagEffectConfigWithAmount

@@ -65,34 +65,34 @@ namespace Telmetra.StarDynasties.Engine.Utility
 			int spot = 0;
 			for (int i = 0; i < colInHex.Length; ++i)
 			{
-				int num = colInHex[i].FromHex();
-				if (num != -1)
+				int digit = colInHex[i].FromHex();
+				if (digit != -1)
 				{
 					switch (spot)
 					{
 						case 0:
-							red = num * 16;
+							red = digit * 16;
 							break;
 						case 1:
-							red += num;
+							red += digit;
 							break;
 						case 2:
-							grn = num * 16;
+							grn = digit * 16;
 							break;
 						case 3:
-							grn += num;
+							grn += digit;
 							break;
 						case 4:
-							blu = num * 16;
+							blu = digit * 16;
 							break;
 						case 5:
-							blu += num;
+							blu += digit;
 							break;
 						case 6:
-							alp = num * 16;
+							alp = digit * 16;
 							break;
 						case 7:
-							alp += num;
+							alp += digit;
 							break;
 					}
 					// Anything after the eighth hex digit is ignored.

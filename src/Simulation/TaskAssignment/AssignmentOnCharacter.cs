@@ -77,39 +77,39 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
 			if (this.OnCharacterFactory.CanOnlyTargetHouseMembers && this.TargetCharacter.House != base.House)
 			{
 				Diagnostics.IntegrityReport integrityReport = report;
-                string[] array = new string[8];
-                array[0] = "Assignment (";
-                array[1] = this?.ToString();
-                array[2] = ") is tagged as CanOnlyTargetHouseMembers but the target character (";
-                array[3] = this.TargetCharacter?.ToString();
-                array[4] = ") is a member of ";
-                array[5] = this.TargetCharacter.House?.ToString();
-                array[6] = ", not ";
-                array[7] = base.House?.ToString();
-				integrityReport.AddFailure(string.Concat(array));
+                string[] failureParts = new string[8];
+                failureParts[0] = "Assignment (";
+                failureParts[1] = this?.ToString();
+                failureParts[2] = ") is tagged as CanOnlyTargetHouseMembers but the target character (";
+                failureParts[3] = this.TargetCharacter?.ToString();
+                failureParts[4] = ") is a member of ";
+                failureParts[5] = this.TargetCharacter.House?.ToString();
+                failureParts[6] = ", not ";
+                failureParts[7] = base.House?.ToString();
+				integrityReport.AddFailure(string.Concat(failureParts));
 			}
 			if (this.OnCharacterFactory.CanOnlyTargetNonHouseMembers && this.TargetCharacter.House == base.House)
 			{
 				Diagnostics.IntegrityReport integrityReport = report;
-                string[] array = new string[6];
-                array[0] = "Assignment (";
-                array[1] = this?.ToString();
-                array[2] = ") is tagged as CanOnlyTargetNonHouseMembers but the target character (";
-                array[3] = this.TargetCharacter?.ToString();
-                array[4] = ") is a member of ";
-                array[5] = this.TargetCharacter.House?.ToString();
-				integrityReport.AddFailure(string.Concat(array));
+                string[] failureParts = new string[6];
+                failureParts[0] = "Assignment (";
+                failureParts[1] = this?.ToString();
+                failureParts[2] = ") is tagged as CanOnlyTargetNonHouseMembers but the target character (";
+                failureParts[3] = this.TargetCharacter?.ToString();
+                failureParts[4] = ") is a member of ";
+                failureParts[5] = this.TargetCharacter.House?.ToString();
+				integrityReport.AddFailure(string.Concat(failureParts));
 			}
 			if (!this.OnCharacterFactory.CanTargetBeAssignee && this.Assignee == this.TargetCharacter)
 			{
 				Diagnostics.IntegrityReport integrityReport = report;
-                string[] array = new string[5];
-                array[0] = "Assignment (";
-                array[1] = this?.ToString();
-                array[2] = ") is NOT tagged as CanTargetBeAssignee but the assignee is the same as the target character (";
-                array[3] = this.TargetCharacter?.ToString();
-                array[4] = ")";
-                integrityReport.AddFailure(string.Concat(array));
+                string[] failureParts = new string[5];
+                failureParts[0] = "Assignment (";
+                failureParts[1] = this?.ToString();
+                failureParts[2] = ") is NOT tagged as CanTargetBeAssignee but the assignee is the same as the target character (";
+                failureParts[3] = this.TargetCharacter?.ToString();
+                failureParts[4] = ")";
+                integrityReport.AddFailure(string.Concat(failureParts));
 			}
 		}
 

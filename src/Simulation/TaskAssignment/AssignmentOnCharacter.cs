@@ -76,7 +76,6 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
 			base.IntegrityCheck(report);
 			if (this.OnCharacterFactory.CanOnlyTargetHouseMembers && this.TargetCharacter.House != base.House)
 			{
-				Diagnostics.IntegrityReport integrityReport = report;
                 string[] failureParts = new string[8];
                 failureParts[0] = "Assignment (";
                 failureParts[1] = this?.ToString();
@@ -86,11 +85,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
                 failureParts[5] = this.TargetCharacter.House?.ToString();
                 failureParts[6] = ", not ";
                 failureParts[7] = base.House?.ToString();
-				integrityReport.AddFailure(string.Concat(failureParts));
+				report.AddFailure(string.Concat(failureParts));
 			}
 			if (this.OnCharacterFactory.CanOnlyTargetNonHouseMembers && this.TargetCharacter.House == base.House)
 			{
-				Diagnostics.IntegrityReport integrityReport = report;
                 string[] failureParts = new string[6];
                 failureParts[0] = "Assignment (";
                 failureParts[1] = this?.ToString();
@@ -98,18 +96,17 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
                 failureParts[3] = this.TargetCharacter?.ToString();
                 failureParts[4] = ") is a member of ";
                 failureParts[5] = this.TargetCharacter.House?.ToString();
-				integrityReport.AddFailure(string.Concat(failureParts));
+				report.AddFailure(string.Concat(failureParts));
 			}
 			if (!this.OnCharacterFactory.CanTargetBeAssignee && this.Assignee == this.TargetCharacter)
 			{
-				Diagnostics.IntegrityReport integrityReport = report;
                 string[] failureParts = new string[5];
                 failureParts[0] = "Assignment (";
                 failureParts[1] = this?.ToString();
                 failureParts[2] = ") is NOT tagged as CanTargetBeAssignee but the assignee is the same as the target character (";
                 failureParts[3] = this.TargetCharacter?.ToString();
                 failureParts[4] = ")";
-                integrityReport.AddFailure(string.Concat(failureParts));
+                report.AddFailure(string.Concat(failureParts));
 			}
 		}
 

@@ -78,7 +78,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
 			{
                 string[] failureParts = new string[8];
                 failureParts[0] = "Assignment (";
-                failureParts[1] = this?.ToString();
+                failureParts[1] = this.ToString();
                 failureParts[2] = ") is tagged as CanOnlyTargetHouseMembers but the target character (";
                 failureParts[3] = this.TargetCharacter?.ToString();
                 failureParts[4] = ") is a member of ";
@@ -91,7 +91,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
 			{
                 string[] failureParts = new string[6];
                 failureParts[0] = "Assignment (";
-                failureParts[1] = this?.ToString();
+                failureParts[1] = this.ToString();
                 failureParts[2] = ") is tagged as CanOnlyTargetNonHouseMembers but the target character (";
                 failureParts[3] = this.TargetCharacter?.ToString();
                 failureParts[4] = ") is a member of ";
@@ -102,7 +102,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
 			{
                 string[] failureParts = new string[5];
                 failureParts[0] = "Assignment (";
-                failureParts[1] = this?.ToString();
+                failureParts[1] = this.ToString();
                 failureParts[2] = ") is NOT tagged as CanTargetBeAssignee but the assignee is the same as the target character (";
                 failureParts[3] = this.TargetCharacter?.ToString();
                 failureParts[4] = ")";

@@ -386,8 +386,7 @@ namespace Telmetra.StarDynasties.Engine
             {
                 if (SocialStatusEventList != null)
                 {
-                    var e = (IEnumerable<SocialStatusEvent>)SocialStatusEventList;
-                    return e;
+                    return SocialStatusEventList;
                 }
                 return Enumerable.Empty<SocialStatusEvent>();
             }
@@ -399,8 +398,7 @@ namespace Telmetra.StarDynasties.Engine
             {
                 if (MoralActOutcomeList != null)
                 {
-                    var e = (IEnumerable<MoralActOutcome>)MoralActOutcomeList;
-                    return e;
+                    return MoralActOutcomeList;
                 }
                 return Enumerable.Empty<MoralActOutcome>();
             }

@@ -92,8 +92,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
       // specific assignee.
       assignment.AppendEffectDescription( description, TextContext.Default, assignment.CalculateEffectiveness( null, "" ) );
 
-      SimpleEntityState state = new SimpleEntityState( true, AssignedIcon, "Assignment", description, contextObject );
-      return state;
+      return new SimpleEntityState( true, AssignedIcon, "Assignment", description, contextObject );
     }
 
     private static IImage AssignedIcon = new SimpleImageRef( "assignment_assigned", RGBColors.White );

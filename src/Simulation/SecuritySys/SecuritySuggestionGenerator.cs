@@ -38,7 +38,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.SecuritySys {
         void AddCoverUpSuggestion(List<IPlayerSuggestion> suggestionList) {
             // Only player secrets that have at least one victim and a discovery difficulty of 2 or
             // lower are listed.
-            using(var secrets = this.Game.PlayerCharacter.Get<CharacterSecrets>().SecretList.Where(s => 2 >= (int)s.EffectiveDiscoveryDifficulty && s.Victims.Any()).ToPooledList()) {
+            using(var secrets = this.Game.PlayerCharacter.Get<CharacterSecrets>().SecretList.Where(s => SecretDiscoveryDifficulty.Hard >= s.EffectiveDiscoveryDifficulty && s.Victims.Any()).ToPooledList()) {
                 if(secrets.Count <= 0) {
                     return;
                 }

@@ -48,7 +48,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.SocialStatus
         /// <summary>
         /// Strength 3 gives an initial intensity of 0.09; negative strength gives disrespect.
         /// </summary>
-        public float InitialIntensity { get { return Strength * 0.03f; } }
+        public float InitialIntensity { get { return Strength * SocialStatusDom.StatusStrengthToOpinionMultiplier; } }
 
         public IList<ModifierImpact> ModifierImpactList { get { return ExtraCollections.EmptyList<ModifierImpact>(); } }
 

@@ -123,7 +123,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
 			{
 				if (invalidReason != null)
 				{
-					invalidReason.Append(this.TargetCharacter, " is dead", null, null, null, null, null, null, null);
+					invalidReason.Append(this.TargetCharacter, " is dead");
 				}
 				return VisibleValidity.InvalidShow;
 			}
@@ -131,7 +131,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
 			{
 				if (invalidReason != null)
 				{
-					invalidReason.Append(this.TargetCharacter, " is not a member of ", base.House, null, null, null, null, null, null);
+					invalidReason.Append(this.TargetCharacter, " is not a member of ", base.House);
 				}
 				return VisibleValidity.InvalidShow;
 			}
@@ -139,7 +139,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
 			{
 				if (invalidReason != null)
 				{
-					invalidReason.Append(this.TargetCharacter, " is a member of ", base.House, null, null, null, null, null, null);
+					invalidReason.Append(this.TargetCharacter, " is a member of ", base.House);
 				}
 				return VisibleValidity.InvalidShow;
 			}
@@ -152,7 +152,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
 				{
 					if (invalidReason != null)
 					{
-						invalidReason.Append(base.House, " has no members that could be assigned to this task", null, null, null, null, null, null, null);
+						invalidReason.Append(base.House, " has no members that could be assigned to this task");
 					}
 					return VisibleValidity.InvalidShow;
 				}
@@ -161,7 +161,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
 			{
 				if (invalidReason != null)
 				{
-					invalidReason.Append(this.Assignee, " cannot be assigned to this task", null, null, null, null, null, null, null);
+					invalidReason.Append(this.Assignee, " cannot be assigned to this task");
 				}
 				return VisibleValidity.InvalidShow;
 			}
@@ -189,11 +189,11 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
 			{
 				LazyText text = LazyText.Get();
 				text.Append(this);
-				text.Append(Environment.NewLine + "Assigned: ", this.Assignee, null, null, null, null, null, null, null);
+				text.Append(Environment.NewLine + "Assigned: ", this.Assignee);
 				text.Append(Environment.NewLine + Environment.NewLine);
 				if (!this.IsOngoing)
 				{
-					text.Append("In ~").AppendNeutral(this.CalculateTurnsLeft(), null).Append(" turns: ");
+					text.Append("In ~").AppendNeutral(this.CalculateTurnsLeft()).Append(" turns: ");
 				}
 				this.AppendEffectDescription(text, TextContext.Default, this.CalculateEffectiveness(null, ""));
 				// Clicking the state opens the assignee's view; 3000 is passed as given.
@@ -228,7 +228,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
 			{
 				if (invalidReason != null)
 				{
-					invalidReason.Append(character, " is the target of this assignment", null, null, null, null, null, null, null);
+					invalidReason.Append(character, " is the target of this assignment");
 				}
 				return VisibleValidity.InvalidShow;
 			}
@@ -272,7 +272,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
 					multiplier = ExtraMath.LinearMapClamp(characterRoles.GetSkillLevel(HouseRole.Security), 0f, 100f, 0f, OpposingPersonalScoreMaxModifier);
 					if (working != null)
 					{
-						working.Append(Environment.NewLine + tabulation).AppendColorCodedSigned(100f * multiplier, 0, "%").Append(" ", this.TargetCharacter, " Security Skill (", null, null, null, null, null, null).AppendColorCoded(characterRoles.GetSkillLevel(HouseRole.Security), 0, null).Append(")");
+						working.Append(Environment.NewLine + tabulation).AppendColorCodedSigned(100f * multiplier, 0, "%").Append(" ", this.TargetCharacter, " Security Skill (").AppendColorCoded(characterRoles.GetSkillLevel(HouseRole.Security), 0).Append(")");
 					}
 				}
 			}

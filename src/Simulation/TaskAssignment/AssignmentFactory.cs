@@ -270,7 +270,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
 
 			protected void AppendInfo<TAssignment>(TAssignment assignment, LazyText text) where TAssignment : Assignment
 			{
-				text.Append("Cost: ", assignment.GetCost(), null, null, null, null, null, null, null);
+				text.Append("Cost: ", assignment.GetCost());
 				if (!assignment.GetCost().CanPay(base.Actor))
 				{
 					text.AppendNegative(" (Cannot pay cost)");

@@ -20,7 +20,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
 		/// Third-to-last flag through last are passed straight to DefaultMapMode; this checker is
 		/// built with a true flag in the same way.
 		/// </summary>
-		public AssignmentMapMode(Game game) : base(game, new SimpleImageRef("assignment_assigned"), LazyText.Get("Assignments" + Environment.NewLine + Environment.NewLine + "Minimizes the icon clutter of the map so that you can see what your assigned characters are working on", null, null, null, null, null, null, null, null), true, true, false)
+		public AssignmentMapMode(Game game) : base(game, new SimpleImageRef("assignment_assigned"), LazyText.Get("Assignments" + Environment.NewLine + Environment.NewLine + "Minimizes the icon clutter of the map so that you can see what your assigned characters are working on"), true, true, false)
         {
             StateChecker = new AssignmentStateChecker(this.Game, true);
         }
@@ -35,7 +35,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
                 // The master faction's capital gets the archon colour; every other capital gets
                 // the leader colour.
                 RGBColor color = starSystem.Faction.IsMasterFaction() ? DefaultMapMode.CapitalArchonColor : DefaultMapMode.CapitalLeaderColor;
-                list.Add(new SimpleTextElement("Capital", new SimpleImageRef("capital", color), null, LazyText.Get("This is the capital system of ", starSystem.Faction, null, null, null, null, null, null, null)));
+                list.Add(new SimpleTextElement("Capital", new SimpleImageRef("capital", color), null, LazyText.Get("This is the capital system of ", starSystem.Faction)));
             }
             // Each assignment state found for the system is turned into one map icon, after the
             // capital icon.

@@ -250,7 +250,7 @@ namespace Telmetra.StarDynasties.Engine.Views
             {
                 ConfirmState();
                 var apComponent = Character.Get<ResetActionPointsTrigger>();
-                return apComponent != null ? apComponent.GetAPBreakDown() : LazyText.Get(null, null, null, null, null, null, null, null, null);
+                return apComponent != null ? apComponent.GetAPBreakDown() : LazyText.Get();
             }
         }
 

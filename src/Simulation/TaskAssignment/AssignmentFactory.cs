@@ -281,7 +281,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
 				float effectivenessRaw = assignment.CalculateEffectiveness(base.TargetCharacter, AssigneeLocation.Moving);
 				if (!assignment.IsOngoing)
 				{
-					text.Append("In ~").AppendNeutral(assignment.CalculateTurnsLeft(effectivenessRaw), null).Append(" turns: ");
+					text.Append("In ~").AppendNeutral(assignment.CalculateTurnsLeft(effectivenessRaw)).Append(" turns: ");
 				}
 				assignment.AppendEffectDescription(text, TextContext.Default, effectivenessRaw);
 				using (LazyText invalidReason = LazyText.Get())

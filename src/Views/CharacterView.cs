@@ -179,7 +179,7 @@ namespace Telmetra.StarDynasties.Engine.Views
                 // steps reorders the displayed paragraph.
                 LazyText text = Game.GetText("CharacterImportance.Intro", (object)ImportanceCalculator.MapToText(Game.Events.ImportanceCalculator.Calculate(Character, false)), ImportanceCalculator.MapToText(ImportanceLevel.Lowest), ImportanceCalculator.MapToText(ImportanceLevel.Highest), null, null);
                 Game.Events.ImportanceCalculator.AppendExplanation(text, Character, false);
-                text.Append(Parameters.GetString("CharacterImportance.Outro", null));
+                text.Append(Parameters.GetString("CharacterImportance.Outro"));
 
                 return text;
             }

@@ -72,7 +72,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.StoryEvents.Creator.CustomAct
             var dictionary = base.GetTextParameterDictionary();
             if (StoryEventPlayerAction != null)
             {
-                ((StoryletBase)StoryEventPlayerAction).Context.Populate(dictionary);
+                StoryEventPlayerAction.Context.Populate(dictionary);
             }
             return dictionary;
         }

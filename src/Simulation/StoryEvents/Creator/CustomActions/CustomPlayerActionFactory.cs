@@ -75,7 +75,6 @@ namespace Telmetra.StarDynasties.Engine.Simulation.StoryEvents.Creator.CustomAct
                 }
                 i++;
             }
-            yield break;
         }
 
         /// <summary>
@@ -93,7 +92,6 @@ namespace Telmetra.StarDynasties.Engine.Simulation.StoryEvents.Creator.CustomAct
                 }
                 i++;
             }
-            yield break;
         }
     }
 }

@@ -284,11 +284,11 @@ namespace Telmetra.StarDynasties.Engine
                 var prob = next.Select(n => n.Node.Utility == null ? 1f : n.Node.Utility.GetValue(n.ModifiedContext))
                                .ToList();
 
-                var lowValue = prob.Sum();
+                var totalWeight = prob.Sum();
 
                 // When every weight is zero there is nothing to normalise by, so each choice is
                 // labelled 0% and the order is left as added instead of dividing by zero.
-                if (lowValue == 0.0f)
+                if (totalWeight == 0.0f)
                 {
                     foreach (var n in next)
                     {
@@ -302,7 +302,7 @@ namespace Telmetra.StarDynasties.Engine
                 {
                     // Each label is the choice's share of the total weight; weights 1, 3 and 4
                     // give "12.50%", "37.50%" and "50.00%".
-                    next[i].Analysis = (prob[i] * 100 / lowValue).ToString("n2") + "%";
+                    next[i].Analysis = (prob[i] * 100 / totalWeight).ToString("n2") + "%";
                 }
 
                 // Ranking happens after the labels are set, so each label stays attached to its

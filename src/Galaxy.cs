@@ -25,7 +25,7 @@ namespace Telmetra.StarDynasties.Engine
 		/// Read once from the simulation parameters when the type is first used, so a later change
 		/// to the parameter has no effect in a running process.
 		/// </summary>
-		private static readonly int RetainDeadCharactersInYears = Parameters.GetInt("Simulation.RetainDeadCharactersInYears", null);
+		private static readonly int RetainDeadCharactersInYears = Parameters.GetInt("Simulation.RetainDeadCharactersInYears");
 
 		[PersistableProperty]
 		public WorldTime CurrentTime { get; private set; }

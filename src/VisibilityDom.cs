@@ -30,10 +30,10 @@ namespace Telmetra.StarDynasties.Engine
     {
         private static ILog Log = LogManager.GetLogger(typeof(VisibilityDom));
 
-        private static readonly float NotableUpdateThreshold = Parameters.GetFloat("Event.NotableThreshold", null);
-        private static readonly float MajorUpdateThreshold = Parameters.GetFloat("Event.MajorThreshold", null);
+        private static readonly float NotableUpdateThreshold = Parameters.GetFloat("Event.NotableThreshold");
+        private static readonly float MajorUpdateThreshold = Parameters.GetFloat("Event.MajorThreshold");
 
-        private static readonly float ContactApprovalForPropagation = Parameters.GetFloat("Visibility.ContactApprovalForPropagation", null);
+        private static readonly float ContactApprovalForPropagation = Parameters.GetFloat("Visibility.ContactApprovalForPropagation");
 
         ProximityDom Proximity;
         OpinionDom OpinionMgr;

@@ -110,7 +110,7 @@ internal class SecurityDom : Domain
 
 	static SecurityDom()
 	{
-		SecurityScoreToLevelMultiplier = Parameters.GetFloat("SecuritySys.SecurityScoreToLevelMultiplier", null);
+		SecurityScoreToLevelMultiplier = Parameters.GetFloat("SecuritySys.SecurityScoreToLevelMultiplier");
 		SecretEasyColor = ColorLibrary.Negative;
 		SecretMediumColor = RGBColor.Average(ColorLibrary.Negative, ColorLibrary.NeutralValue);
 		SecretHardColor = ColorLibrary.NeutralValue;

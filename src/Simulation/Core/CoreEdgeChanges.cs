@@ -261,7 +261,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core
 				// Record the move of the house from one star system to another
 				if (formerHomeSystem != null && starSystem != null)
 				{
-					Game.Events.AddChangeRecord("Core.ChangeHomeSystemOfHouseRecord", house, starSystem, null, null, null);
+					Game.Events.AddChangeRecord("Core.ChangeHomeSystemOfHouseRecord", house, starSystem);
 				}
 
 				Log.Info(house + "'s home system has become " + (starSystem == null ? "NULL" : starSystem.ToString()) + " (previously " + (formerHomeSystem == null ? "NULL" : formerHomeSystem.ToString()) + ")");

@@ -25,7 +25,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
 
         public InstallationsPanel()
         {
-            this.TitleText = LazyText.Get(Parameters.GetString("Installations.InstallationsPanel.Title", true), null, null, null, null, null, null, null, null);
+            this.TitleText = LazyText.Get(Parameters.GetString("Installations.InstallationsPanel.Title", true));
         }
 
         public override void Initialize()
@@ -43,7 +43,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
         protected override void Update(object entity)
         {
             StarSystem starSystem = entity as StarSystem;
-            this.SetTitle(this.TitleText, this.Game.GetTextSimple("Installations.InstallationsPanel.Title.Tooltip", entity, null, null, null, null, null, null), "installations");
+            this.SetTitle(this.TitleText, this.Game.GetTextSimple("Installations.InstallationsPanel.Title.Tooltip", entity), "installations");
             List<Installation> orderedInstallations = starSystem.Get<StarInstallations>().GetOrderedInstallations();
             this.InstallationItemList.SetData(orderedInstallations, starSystem);
         }
@@ -253,21 +253,21 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
                     this.AlreadyUnderRepairLabel.SetActive(false);
                     this.RepairAssignment = RepairInstallationAssignment.Get(this.Game, this.InstallationsDom.RepairInstallationFactory, this.Game.PlayerHouse, this.LastInstallation.StarSystem, this.LastInstallation);
                     Cost startCost = this.RepairAssignment.GetCost();
-                    LazyText output = LazyText.Get(null, null, null, null, null, null, null, null, null);
+                    LazyText output = LazyText.Get();
                     VisibleValidity visibleValidity = this.RepairAssignment.IsValid(output);
                     // InvalidHide suppresses the button entirely; InvalidShow keeps it visible but
                     // disabled with the reason as tooltip.
                     if (visibleValidity != VisibleValidity.InvalidHide)
                     {
                         this.RepairButton.SetActive(true);
-                        LazyText buttonText = LazyText.Get(Parameters.GetString("Installations.Repair.PanelButton.Title", true), Environment.NewLine + " <size=80%>", null, null, null, null, null, null, null);
+                        LazyText buttonText = LazyText.Get(Parameters.GetString("Installations.Repair.PanelButton.Title", true), Environment.NewLine + " <size=80%>");
                         if (startCost.CanPay(this.Game.PlayerCharacter))
                         {
                             buttonText.Append(startCost);
                         }
                         else
                         {
-                            buttonText.Append("<nv>", startCost, "</nv>", null, null, null, null, null, null);
+                            buttonText.Append("<nv>", startCost, "</nv>");
                         }
 
                         buttonText.Append("</size>");
@@ -287,7 +287,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
                             this.LastRepairButtonEnabledState = false;
                             if (visibleValidity == VisibleValidity.InvalidShow)
                             {
-                                this.SetTooltip(this.RepairButton, LazyText.Get("<nv>", output, "</nv>", null, null, null, null, null, null));
+                                this.SetTooltip(this.RepairButton, LazyText.Get("<nv>", output, "</nv>"));
                             }
                         }
                     }
@@ -302,7 +302,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
                 else if (cellData.State == InstallationState.UnderRepair)
                 {
                     this.AlreadyUnderRepairLabel.SetActive(true);
-                    this.AlreadyUnderRepairLabel.SetText(this.Game.GetText("Installations.Repair.Panel.UnderRepairMessage", "House", cellData.CurrentRepairInstallation.House, null, null, null, null, null, null, null, null, null, null, null, null, null, null));
+                    this.AlreadyUnderRepairLabel.SetText(this.Game.GetText("Installations.Repair.Panel.UnderRepairMessage", "House", cellData.CurrentRepairInstallation.House));
                 }
             }
 

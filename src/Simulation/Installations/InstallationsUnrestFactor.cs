@@ -20,12 +20,12 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
 
         public LazyText GetShownReason(StarSystem starSystem)
         {
-            return LazyText.Get(Parameters.GetString("Unrest.Factor.Installations.Reason", true), null, null, null, null, null, null, null, null);
+            return LazyText.Get(Parameters.GetString("Unrest.Factor.Installations.Reason", true));
         }
 
         public LazyText GetDescription(StarSystem starSystem)
         {
-            return LazyText.Get(Parameters.GetString("Unrest.Factor.Installations.Description", true), null, null, null, null, null, null, null, null);
+            return LazyText.Get(Parameters.GetString("Unrest.Factor.Installations.Description", true));
         }
     }
 }

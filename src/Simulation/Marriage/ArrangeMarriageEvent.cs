@@ -184,7 +184,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Marriage
 				};
 				// The reason text is only built for the player. It stays null for AI actors, so
 				// the reason?.Append calls do nothing for them.
-				var reason = actor.IsPlayerCharacter() ? LazyText.Get(null, null, null, null, null, null, null, null, null) : null;
+				var reason = actor.IsPlayerCharacter() ? LazyText.Get() : null;
 
 				var consequence = GetMarriageMoveConsequence(HouseMember, potentialPartner, reason);
 				if (consequence == MarriageMoveConsequence.HouseMemberMoves)

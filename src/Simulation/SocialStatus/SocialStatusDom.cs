@@ -74,7 +74,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.SocialStatus
 
                 if (IsCharacterRelated == false)
                 {
-                    Game.Events.AddChangeRecord("SocialStatus.EventRecord", statusEvent, null, null, null);
+                    Game.Events.AddChangeRecord("SocialStatus.EventRecord", statusEvent);
                 }
             }
         }

@@ -105,7 +105,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Traits {
 					TraitTypeList.Add(traitType);
 					_TraitList.Add(TraitDom.GetTrait(traitType));
 					if (!isSilent) {
-						Game.Events.AddChangeRecord("Traits.AddRecord", Entity, trait.Text, null, null, null);
+						Game.Events.AddChangeRecord("Traits.AddRecord", Entity, trait.Text);
 					}
 					trait.OnAdd(Entity);
 					OnAddTrait();
@@ -128,7 +128,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Traits {
 				Trait trait = TraitDom.GetTrait(traitType);
 				// Removal always logs a change record. There is no silent option, so Clear logs
 				// one per trait.
-				Game.Events.AddChangeRecord("Traits.RemoveRecord", Entity, trait.Text, null, null, null);
+				Game.Events.AddChangeRecord("Traits.RemoveRecord", Entity, trait.Text);
 				trait.OnRemove(Entity);
 				OnRemoveTrait();
 			}

@@ -86,7 +86,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.Negotiation
 				}
 				else if (direction == -2)
 				{
-					text.Append("Changes to master claims of ", faction, null, null, null, null, null, null, null);
+					text.Append("Changes to master claims of ", faction);
 				}
 			}
 		}

@@ -28,7 +28,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Military.Components
 		/// Fraction of the gap to the target strength closed per tick, read once from game
 		/// parameters when the type is first used.
 		/// </summary>
-		public static readonly float MilitaryLerpToTargetPerTick = Parameters.GetFloat("Military.MilitaryLerpToTargetPerTick", null);
+		public static readonly float MilitaryLerpToTargetPerTick = Parameters.GetFloat("Military.MilitaryLerpToTargetPerTick");
 		const float MaintainCost = 1f;
 		const float BuildCost = 5f;
 		const float DecayRate = 0.25f;

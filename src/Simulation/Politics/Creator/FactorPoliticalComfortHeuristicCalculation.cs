@@ -49,7 +49,7 @@ value is higher.";
 			}
 
 			float heuristic =
-				PoliticsDom.PoliticalBase.GetMedianApprovalFromBaseOf(character, character, null, null, null);
+				PoliticsDom.PoliticalBase.GetMedianApprovalFromBaseOf(character, character);
 
 			// Comfort of -0.2 or lower triples the value, 0.2 leaves it unchanged, and 0.6 or
 			// higher cuts it to a quarter. Values in between are interpolated, so 0.4 gives 0.625.

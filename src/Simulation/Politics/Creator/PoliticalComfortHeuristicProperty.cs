@@ -26,7 +26,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Creator
 		{
 			// The character is passed both as the one being measured and as the viewpoint; the
 			// result is expected in -1 to 1.
-			return PoliticsDom.PoliticalBase.GetMedianApprovalFromBaseOf(character, character, null, null, null);
+			return PoliticsDom.PoliticalBase.GetMedianApprovalFromBaseOf(character, character);
 		}
 
 		public override string GetDescriptionScript()

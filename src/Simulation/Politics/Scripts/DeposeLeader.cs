@@ -322,7 +322,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
                 {
                     args.SetAsRulingHouse = true;
                     var newHouse = PoliticsDom.GenerateNew.NewHouse(args);
-                    PoliticsDom.Head.AppointHead.AppointDecision(false, currentArchon, capitalSystem, newHouse, null, null, null);
+                    PoliticsDom.Head.AppointHead.AppointDecision(false, currentArchon, capitalSystem, newHouse);
                 }
             }
             else

@@ -49,7 +49,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution.Tacti
 		protected override void PopulateForText(Dictionary<string, object> textDictionary)
 		{
 			base.PopulateForText(textDictionary);
-			LazyText dishonorText = LazyText.Get(null, null, null, null, null, null, null, null, null);
+			LazyText dishonorText = LazyText.Get();
 			// Repeats the crime mark once per rounded unit of Value, matching the penalty size:
 			// 2.6 gives three marks.
 			for(int i = (Int32)(Math.Abs(Math.Round(this.Value))); i > 0; --i)

@@ -25,25 +25,25 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
 
         public InstallationsPanel()
         {
-            this.TitleText = LazyText.Get(Parameters.GetString("Installations.InstallationsPanel.Title", true), null, null, null, null, null, null, null, null);
+            this.TitleText = LazyText.Get(Parameters.GetString("Installations.InstallationsPanel.Title", true));
         }
 
         public override void Initialize()
         {
             base.Initialize();
             UIRect uiRect = new UIRect(0f, 0f, this.DrawArea.Width + 26f, this.DrawArea.Height - 1);
-            UISize size = new UISize(this.DrawArea.Width + 6f, 77f);
+            UISize size = new UISize(this.DrawArea.Width + 6f, InstallationItem.CellHeight);
             ImageSubController control = this.AddImage(new UIRect(0f, uiRect.Top, uiRect.Width - 20f, 1f));
             control.SetColor(ColorLibrary.Seperator);
             this.SetTitle(this.TitleText, null, null);
             this.InstallationItemList = new ListSubController<Installation, InstallationItem>(base.Game, size);
-            this.AddList(this.InstallationItemList, uiRect, 8f);
+            this.AddList(this.InstallationItemList, uiRect, CellSpacing);
         }
 
         protected override void Update(object entity)
         {
             StarSystem starSystem = entity as StarSystem;
-            this.SetTitle(this.TitleText, this.Game.GetTextSimple("Installations.InstallationsPanel.Title.Tooltip", entity, null, null, null, null, null, null), "installations");
+            this.SetTitle(this.TitleText, this.Game.GetTextSimple("Installations.InstallationsPanel.Title.Tooltip", entity), "installations");
             List<Installation> orderedInstallations = starSystem.Get<StarInstallations>().GetOrderedInstallations();
             this.InstallationItemList.SetData(orderedInstallations, starSystem);
         }
@@ -119,42 +119,42 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
                 this.ImageDarken = this.AddImage(size);
                 this.RangedIconUnderlay = this.AddImage(size);
                 this.RangedIconUnderlay.SetImage(InstallationView.RangedIconUnderlay);
-                UIRect rect2 = new UIRect(2f, 2f, 32f, 32f);
-                this.RangedIcon = this.AddImage(rect2);
+                UIRect rangedIconRect = new UIRect(IconInset, IconInset, IconSize, IconSize);
+                this.RangedIcon = this.AddImage(rangedIconRect);
                 this.RangedIcon.SetImage(InstallationView.RangedIcon);
                 this.UnderConstruction = this.AddImage(size);
                 this.UnderConstruction.SetImage(InstallationView.UnderConstructionIcon);
                 this.EffectsIconUnderlay = this.AddImage(size);
                 this.EffectsIconUnderlay.SetImage(InstallationView.EffectsIconUnderlay);
                 this.EffectsIconUnderlay.SetImageType(ImageType.Sliced);
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < MaxEffectIcons; i++)
                 {
                     // Slots are right-aligned at a 22 pixel pitch (20 icon plus 2 gap), slot 0
                     // leftmost; for a 136.9 wide image slot 3 sits at x = 136.9 - 22 = 114.9.
-                    UIRect rect3 = new UIRect((float)(size.Width - (float)(4 - i) * 22f), 2f, 20f, 20f);
-                    ImageSubController control = this.AddImage(rect3);
+                    UIRect effectIconRect = new UIRect(size.Width - (float)(MaxEffectIcons - i) * 22f, IconInset, EffectIconSize, EffectIconSize);
+                    ImageSubController control = this.AddImage(effectIconRect);
                     control.SetActive(false);
                     this.EffectIconList.Add(control);
                 }
 
-                UIRect rect4 = new UIRect((float)size.Width - 2f - 32f, (float)size.Height - 2f - 32f, 32f, 32f);
-                this.Icon = this.AddImage(rect4);
+                UIRect iconRect = new UIRect(size.Width - IconInset - IconSize, size.Height - IconInset - IconSize, IconSize, IconSize);
+                this.Icon = this.AddImage(iconRect);
                 this.ImageBorder = this.AddImage(size);
                 this.ImageBorder.SetImage(BorderImage);
                 this.ImageBorder.SetImageType(ImageType.Sliced);
-                UIRect rect5 = new UIRect((float)size.Width, 0f, base.Size.Width - size.Width - 64f, base.Size.Height);
-                this.Label = this.AddLabel(rect5, TextType.RevisedDefault, TextAdjustment.TopLeft);
-                this.Label.SetMargin(4f);
+                UIRect labelRect = new UIRect(size.Width, 0f, base.Size.Width - size.Width - ButtonWidth, base.Size.Height);
+                this.Label = this.AddLabel(labelRect, TextType.RevisedDefault, TextAdjustment.TopLeft);
+                this.Label.SetMargin(LabelMargin);
                 // Added after the visuals so it covers the whole row for tooltips and hover, but
                 // before the repair button so the button stays clickable.
                 this.TooltipDetector = this.AddImage(rect);
                 this.TooltipDetector.PointerEntered += this.TooltipDetector_PointerEntered;
                 this.TooltipDetector.PointerExited += this.TooltipDetector_PointerExited;
-                UIRect rect6 = new UIRect(base.Size.Width - 64f, 0f, 64f, base.Size.Height);
-                this.RepairButton = this.AddButton(rect6);
+                UIRect buttonRect = new UIRect(base.Size.Width - ButtonWidth, 0f, ButtonWidth, base.Size.Height);
+                this.RepairButton = this.AddButton(buttonRect);
                 this.RepairButton.Set("REPAIR");
                 this.RepairButton.Clicked += this.RepairButton_Clicked;
-                this.AlreadyUnderRepairLabel = this.AddLabel(rect6, TextType.SmallTitle, TextAdjustment.Center);
+                this.AlreadyUnderRepairLabel = this.AddLabel(buttonRect, TextType.SmallTitle, TextAdjustment.Center);
                 // Lets the repair button's enabled state be refreshed when the game changes static
                 // state.
                 this.Game.MarkedNonStatic += this.Game_MarkedNonStatic;
@@ -203,33 +203,33 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
                 this.UnderConstruction.SetActive(cellData.State != InstallationState.Functional);
                 this.RangedIcon.SetActive(cellData.IsRanged);
                 this.RangedIconUnderlay.SetActive(cellData.IsRanged);
-                using (PooledList<IImage> instance = PooledList<IImage>.Get(8))
+                using (PooledList<IImage> effectIcons = PooledList<IImage>.Get(8))
                 {
-                    cellData.AppendEffectIcons(instance);
-                    // Icons fill from the right: with 2 icons, num is 2, so slots 0 and 1 are
-                    // hidden and slots 2 and 3 show icons 0 and 1. More than 4 icons gives num 0
-                    // and only the first 4 are shown.
-                    int num = Math.Max(0, 4 - instance.Count);
-                    for (int i = 0; i < num; i++)
+                    cellData.AppendEffectIcons(effectIcons);
+                    // Icons fill from the right: with 2 icons, hiddenSlotCount is 2, so slots 0 and
+                    // 1 are hidden and slots 2 and 3 show icons 0 and 1. More than 4 icons gives
+                    // hiddenSlotCount 0 and only the first 4 are shown.
+                    int hiddenSlotCount = Math.Max(0, MaxEffectIcons - effectIcons.Count);
+                    for (int i = 0; i < hiddenSlotCount; i++)
                     {
                         ImageSubController control = this.EffectIconList[i];
                         control.SetActive(false);
                     }
 
-                    if (instance.Count > 0)
+                    if (effectIcons.Count > 0)
                     {
-                        for (int i = num; i < 4; i++)
+                        for (int i = hiddenSlotCount; i < MaxEffectIcons; i++)
                         {
                             ImageSubController imageSubController = this.EffectIconList[i];
                             imageSubController.SetActive(true);
-                            imageSubController.SetImage(instance[i - num]);
+                            imageSubController.SetImage(effectIcons[i - hiddenSlotCount]);
                         }
                         this.EffectsIconUnderlay.SetActive(true);
                         // The underlay hugs the shown icons plus a 4 pixel pad: for 2 icons it is
                         // 48 wide and starts 48 left of the image's right edge. The width uses the
                         // full icon count, so with more than 4 icons it grows past the 4 visible
                         // slots.
-                        UIRect rect = new UIRect(base.Size.Height * 16f / 9f - (float)instance.Count * 22f - 4f, 0f, 22f * (float)instance.Count + 4f, 26f);
+                        UIRect rect = new UIRect(base.Size.Height * 16f / 9f - (float)effectIcons.Count * 22f - 4f, 0f, 22f * (float)effectIcons.Count + 4f, 26f);
                         this.EffectsIconUnderlay.Rect = rect;
                     }
                     else
@@ -253,25 +253,25 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
                     this.AlreadyUnderRepairLabel.SetActive(false);
                     this.RepairAssignment = RepairInstallationAssignment.Get(this.Game, this.InstallationsDom.RepairInstallationFactory, this.Game.PlayerHouse, this.LastInstallation.StarSystem, this.LastInstallation);
                     Cost startCost = this.RepairAssignment.GetCost();
-                    LazyText output = LazyText.Get(null, null, null, null, null, null, null, null, null);
+                    LazyText output = LazyText.Get();
                     VisibleValidity visibleValidity = this.RepairAssignment.IsValid(output);
                     // InvalidHide suppresses the button entirely; InvalidShow keeps it visible but
                     // disabled with the reason as tooltip.
                     if (visibleValidity != VisibleValidity.InvalidHide)
                     {
                         this.RepairButton.SetActive(true);
-                        LazyText lazyText = LazyText.Get(Parameters.GetString("Installations.Repair.PanelButton.Title", true), Environment.NewLine + " <size=80%>", null, null, null, null, null, null, null);
+                        LazyText buttonText = LazyText.Get(Parameters.GetString("Installations.Repair.PanelButton.Title", true), Environment.NewLine + " <size=80%>");
                         if (startCost.CanPay(this.Game.PlayerCharacter))
                         {
-                            lazyText.Append(startCost);
+                            buttonText.Append(startCost);
                         }
                         else
                         {
-                            lazyText.Append("<nv>", startCost, "</nv>", null, null, null, null, null, null);
+                            buttonText.Append("<nv>", startCost, "</nv>");
                         }
 
-                        lazyText.Append("</size>");
-                        this.RepairButton.Set(lazyText);
+                        buttonText.Append("</size>");
+                        this.RepairButton.Set(buttonText);
                         if (visibleValidity == VisibleValidity.Valid && startCost.CanPay(this.Game.PlayerCharacter))
                         {
                             // Even when payable and valid, the button is only clickable while the
@@ -287,7 +287,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
                             this.LastRepairButtonEnabledState = false;
                             if (visibleValidity == VisibleValidity.InvalidShow)
                             {
-                                this.SetTooltip(this.RepairButton, LazyText.Get("<nv>", output, "</nv>", null, null, null, null, null, null));
+                                this.SetTooltip(this.RepairButton, LazyText.Get("<nv>", output, "</nv>"));
                             }
                         }
                     }
@@ -302,7 +302,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
                 else if (cellData.State == InstallationState.UnderRepair)
                 {
                     this.AlreadyUnderRepairLabel.SetActive(true);
-                    this.AlreadyUnderRepairLabel.SetText(this.Game.GetText("Installations.Repair.Panel.UnderRepairMessage", "House", cellData.CurrentRepairInstallation.House, null, null, null, null, null, null, null, null, null, null, null, null, null, null));
+                    this.AlreadyUnderRepairLabel.SetText(this.Game.GetText("Installations.Repair.Panel.UnderRepairMessage", "House", cellData.CurrentRepairInstallation.House));
                 }
             }
 
@@ -331,10 +331,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
                 // clears highlights regardless.
                 if (this.LastInstallation.IsRanged)
                 {
-                    using (PooledList<StarSystem> instance = PooledList<StarSystem>.Get())
+                    using (PooledList<StarSystem> systemsInRange = PooledList<StarSystem>.Get())
                     {
-                        this.LastInstallation.AppendSystemsInRangeIfRanged(instance);
-                        this.Game.UIManager.RequestHighlightSystems(instance);
+                        this.LastInstallation.AppendSystemsInRangeIfRanged(systemsInRange);
+                        this.Game.UIManager.RequestHighlightSystems(systemsInRange);
                     }
                 }
             }

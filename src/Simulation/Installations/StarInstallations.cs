@@ -193,65 +193,65 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
 		/// </summary>
 		public void NewGameResetForPlayer()
 		{
-			int num = 0;
-			int num2 = 0;
+			int nonRangedCount = 0;
+			int rangedCount = 0;
 			for (int i = 0; i < _InstallationList.Count; i++)
 			{
-				if (_InstallationList[i].Rarity != 0)
+				if (_InstallationList[i].Rarity != InstallationRarity.Always)
 				{
 					if (_InstallationList[i].IsRanged)
 					{
-						num2++;
+						rangedCount++;
 					}
 					else
 					{
-						num++;
+						nonRangedCount++;
 					}
 				}
 			}
-			if (num > 5)
+			if (nonRangedCount > DefaultPlayerNonRanged)
 			{
 				for (int j = 0; j < _InstallationList.Count; j++)
 				{
-					if (_InstallationList[j].Rarity != 0 && !_InstallationList[j].IsRanged && _InstallationList[j].State == InstallationState.InDisrepair)
+					if (_InstallationList[j].Rarity != InstallationRarity.Always && !_InstallationList[j].IsRanged && _InstallationList[j].State == InstallationState.InDisrepair)
 					{
 						RemoveInstallation(_InstallationList[j]);
 						// RemoveInstallation shrinks the list, so the index steps back to revisit
 						// the shifted element.
 						j--;
-						num--;
-						if (num == 5)
+						nonRangedCount--;
+						if (nonRangedCount == DefaultPlayerNonRanged)
 						{
 							break;
 						}
 					}
 				}
 			}
-			else if (num < 5)
+			else if (nonRangedCount < DefaultPlayerNonRanged)
 			{
 				// For example, 3 non-ranged found means 2 more are requested. The blueprint source
 				// may return fewer.
-				AddNonRanged(5 - num);
+				AddNonRanged(DefaultPlayerNonRanged - nonRangedCount);
 			}
-			if (num2 > 4)
+			if (rangedCount > DefaultPlayerRanged)
 			{
 				for (int k = 0; k < _InstallationList.Count; k++)
 				{
-					if (_InstallationList[k].Rarity != 0 && _InstallationList[k].IsRanged && _InstallationList[k].State == InstallationState.InDisrepair)
+					if (_InstallationList[k].Rarity != InstallationRarity.Always && _InstallationList[k].IsRanged && _InstallationList[k].State == InstallationState.InDisrepair)
 					{
 						RemoveInstallation(_InstallationList[k]);
 						k--;
-						num2--;
-						if (num2 == 4)
+						rangedCount--;
+						if (rangedCount == DefaultPlayerRanged)
 						{
 							break;
 						}
 					}
 				}
 			}
-			else if (num2 < 4)
+			else if (rangedCount < DefaultPlayerRanged)
 			{
-				AddRanged(4 - num2);
+				AddRanged(DefaultPlayerRanged - rangedCount);
 			}
 		}
 
@@ -271,15 +271,15 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
 
 		public int GetNumInstallations(InstallationState state)
 		{
-			int num = 0;
+			int count = 0;
 			for (int i = 0; i < _InstallationList.Count; i++)
 			{
 				if (_InstallationList[i].State == state)
 				{
-					num++;
+					count++;
 				}
 			}
-			return num;
+			return count;
 		}
 
 		public bool CanAddInstallation(string blueprintID)
@@ -373,7 +373,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
 		{
 			using (PooledList<Installation> pooledList = PooledList<Installation>.Get(_InstallationList.Count))
 			{
-				bool flag = false;
+				bool tierHasWealthGenerating = false;
 				// Starts at Exorbitant and lowers the bar whenever a cheaper broken installation
 				// turns up, so only the cheapest tier is kept. Wealth-generating ones are kept
 				// only if at least one is in that tier.
@@ -386,27 +386,27 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
 						{
 							installationCost = _InstallationList[i].Cost;
 							pooledList.Clear();
-							flag = false;
+							tierHasWealthGenerating = false;
 						}
 						if (_InstallationList[i].Cost == installationCost)
 						{
 							pooledList.Add(_InstallationList[i]);
 							if (preferWealthGenerating && _InstallationList[i].IsBaseWealthGenerating)
 							{
-								flag = true;
+								tierHasWealthGenerating = true;
 							}
 						}
 					}
 				}
 				if (pooledList.Count > 0)
 				{
-					if (flag)
+					if (tierHasWealthGenerating)
 					{
-						for (int num = pooledList.Count - 1; num >= 0; num--)
+						for (int i = pooledList.Count - 1; i >= 0; i--)
 						{
-							if (!pooledList[num].IsBaseWealthGenerating)
+							if (!pooledList[i].IsBaseWealthGenerating)
 							{
-								pooledList.RemoveAt(num);
+								pooledList.RemoveAt(i);
 							}
 						}
 					}
@@ -422,7 +422,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
 			{
 				for (int i = 0; i < _InstallationList.Count; i++)
 				{
-					if (_InstallationList[i].State == InstallationState.Functional && _InstallationList[i].Rarity != 0 && InstallationsDom.RepairAbandon.CanAbandon(_InstallationList[i]))
+					if (_InstallationList[i].State == InstallationState.Functional && _InstallationList[i].Rarity != InstallationRarity.Always && InstallationsDom.RepairAbandon.CanAbandon(_InstallationList[i]))
 					{
 						pooledList.Add(_InstallationList[i]);
 					}
@@ -434,7 +434,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
 				{
 					for (int j = 0; j < _InstallationList.Count; j++)
 					{
-						if (_InstallationList[j].State == InstallationState.UnderRepair && _InstallationList[j].Rarity != 0 && InstallationsDom.RepairAbandon.CanAbandon(_InstallationList[j]))
+						if (_InstallationList[j].State == InstallationState.UnderRepair && _InstallationList[j].Rarity != InstallationRarity.Always && InstallationsDom.RepairAbandon.CanAbandon(_InstallationList[j]))
 						{
 							pooledList.Add(_InstallationList[j]);
 						}
@@ -485,7 +485,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
 				for (int i = 0; i < _InstallationList.Count; i++)
 				{
 					// Always and Special installations are never removed by these random culls.
-					if (_InstallationList[i].Rarity != 0 && _InstallationList[i].Rarity != InstallationRarity.Special && !_InstallationList[i].IsRanged && _InstallationList[i].State == InstallationState.InDisrepair)
+					if (_InstallationList[i].Rarity != InstallationRarity.Always && _InstallationList[i].Rarity != InstallationRarity.Special && !_InstallationList[i].IsRanged && _InstallationList[i].State == InstallationState.InDisrepair)
 					{
 						pooledList.Add(_InstallationList[i]);
 					}
@@ -503,7 +503,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
 			{
 				for (int i = 0; i < _InstallationList.Count; i++)
 				{
-					if (_InstallationList[i].Rarity != 0 && _InstallationList[i].Rarity != InstallationRarity.Special && _InstallationList[i].IsRanged && _InstallationList[i].State == InstallationState.InDisrepair)
+					if (_InstallationList[i].Rarity != InstallationRarity.Always && _InstallationList[i].Rarity != InstallationRarity.Special && _InstallationList[i].IsRanged && _InstallationList[i].State == InstallationState.InDisrepair)
 					{
 						pooledList.Add(_InstallationList[i]);
 					}
@@ -530,14 +530,14 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations
 		{
 			// The upper bound of Random.Next is exclusive, so this yields 3 to 6, never
 			// MaxNonRanged 7.
-			int count = base.Game.Random.Next(3, 7);
+			int count = base.Game.Random.Next(MinNonRanged, MaxNonRanged);
 			AddNonRanged(count);
 		}
 
 		private void AddRanged()
 		{
 			// This yields 3 or 4, never MaxRanged 5.
-			int count = base.Game.Random.Next(3, 5);
+			int count = base.Game.Random.Next(MinRanged, MaxRanged);
 			AddRanged(count);
 		}
 

@@ -121,14 +121,14 @@ namespace Telmetra.StarDynasties.Engine.Simulation.RomanceSys
 
     protected override Dictionary<string, object> GetParameterDictionary()
     {
-      return new Dictionary<string, object>() { { "Character", (object) this.Admirer }, { "TargetCharacter", (object)this.TargetCharacter } };
+      return new Dictionary<string, object>() { { "Character", this.Admirer }, { "TargetCharacter", this.TargetCharacter } };
     }
 
     protected override void BecomeAwareExt(Character character, EventUpdate containingUpdate)
     {
       containingUpdate.AddRelatedCharacter(this.Admirer, "Admirer");
       if (!this.TargetCharacter.IsPlayerCharacter())
-        containingUpdate.AddRelatedCharacter(this.TargetCharacter, MinimumImportance.PlayerOnly, (string)null);
+        containingUpdate.AddRelatedCharacter(this.TargetCharacter, MinimumImportance.PlayerOnly, null);
       // Whoever learns the secret is also made aware of the target.
       this.VisibilityDom.EnsureAwarenessOf(character, this.TargetCharacter);
       Love love = this.Admirer.Get<Love>();
@@ -149,13 +149,13 @@ namespace Telmetra.StarDynasties.Engine.Simulation.RomanceSys
         {
           // A spouse, a romantic partner, or someone who loves the admirer becomes jealous, with
           // the blame split equally between the pair.
-          bool flag = character == this.Personal.GetSpouse(this.Admirer) || this.RomanceDom.AreRomanticPartners(this.Admirer, character);
-          if (!flag)
+          bool isJealous = character == this.Personal.GetSpouse(this.Admirer) || this.RomanceDom.AreRomanticPartners(this.Admirer, character);
+          if (!isJealous)
           {
-            Love love1 = character.Get<Love>();
-            flag = love1 != null && love1.LovedCharacter == this.Admirer;
+            Love characterLove = character.Get<Love>();
+            isJealous = characterLove != null && characterLove.LovedCharacter == this.Admirer;
           }
-          if (flag)
+          if (isJealous)
             this.EmotionDom.AddEventEmotion(containingUpdate, "Romance.JealousOfPartnerAttractionEmotion", character, ResponsibleParty.Equal(this.Admirer, this.TargetCharacter), 1f);
         }
       }
@@ -195,7 +195,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.RomanceSys
     public void MarriedLoveInterest()
     {
       EventUpdate eventUpdate = this.Game.Events.OpenUpdate("Romance.RomanticAttractionRevealedByMarriageUpdate", StoryAbstraction.TightDependent, ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
-      eventUpdate.SetLocation(this.Admirer.Location, (string) null);
+      eventUpdate.SetLocation(this.Admirer.Location, null);
       eventUpdate.AddRelatedCharacter(this.Admirer, "Admirer");
       eventUpdate.AddRelatedCharacter(this.TargetCharacter, "TargetCharacter");
       this.RevealedExt((Character) null, eventUpdate);

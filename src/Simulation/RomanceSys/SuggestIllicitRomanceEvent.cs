@@ -38,28 +38,28 @@ namespace Telmetra.StarDynasties.Engine.Simulation.RomanceSys
       // DecisionFactorSum, so the sum must stay first.
       this.SuggestDecisionWeightList = new List<ICalculationNode>()
       {
-          (ICalculationNode) new DecisionFactorSum(this.Game, (ICalculationNode) new LinearMapClamp((ICalculationNode) new Heuristics.RandomBasedOnCharID("Actor"), 0.0f, 1f, 0.0f, 0.2f), "!Romance.Suggest.RuleBreakerReason", (ICalculationNode) new LinearMapClamp((ICalculationNode) new HasTrait<RuleBreaker>(this.Game, "Actor"), -1f, 1f, -0.2f, 0.2f), "!Romance.Suggest.SpouseApprovalReason", (ICalculationNode) new LinearMapClamp((ICalculationNode) new AdjApprovalTo(this.Game, "Actor", "ActorSpouse"), -1f, 1f, -0.25f, 0.25f), "!Romance.Suggest.ApprovalReason", (ICalculationNode) new LinearMapClamp((ICalculationNode) new AdjApprovalTo(this.Game, "Actor", "TargetCharacter"), -1f, 1f, -1.4f, 0.6f), "!Romance.Suggest.ContactReason", (ICalculationNode) new LinearMapClamp((ICalculationNode) new Heuristics.ContactTo(this.Game, "Actor", "TargetCharacter"), 0.0f, 1f, -0.75f, 0.25f), "!Romance.Suggest.KinshipReason", (ICalculationNode) new LinearMapClamp((ICalculationNode) new Heuristics.GeneticDistance(this.Game, "Actor", "TargetCharacter"), 2f, 10f, -0.9f, 0.0f), "!DecisionFactor.UnshownReason", (ICalculationNode) new IfThenElse((IfThenElse.GetBooleanDelegateDef) (c => CoreEntityExtensions.GetCharacter((Dictionary<string, object>) c, "Actor").Get<Love>().LovedCharacter == CoreEntityExtensions.GetCharacter((Dictionary<string, object>) c, "TargetCharacter")), (CalculationNode) new ConstantValue(0.5f)), "!Romance.Suggest.AttractionReason", (ICalculationNode) new IfThenElse((IfThenElse.GetBooleanDelegateDef) (c => !this.Personal.IsSexuallyAttractedTo(CoreEntityExtensions.GetCharacter(c, "Actor"), CoreEntityExtensions.GetCharacter(c, "TargetCharacter"))), (CalculationNode) new ConstantValue("Not Sexually Attracted", -0.5f))),
-          (ICalculationNode) new ConstantValue(0.01f)
+          new DecisionFactorSum(this.Game, new LinearMapClamp(new Heuristics.RandomBasedOnCharID("Actor"), 0.0f, 1f, 0.0f, 0.2f), "!Romance.Suggest.RuleBreakerReason", new LinearMapClamp(new HasTrait<RuleBreaker>(this.Game, "Actor"), -1f, 1f, -0.2f, 0.2f), "!Romance.Suggest.SpouseApprovalReason", new LinearMapClamp(new AdjApprovalTo(this.Game, "Actor", "ActorSpouse"), -1f, 1f, -0.25f, 0.25f), "!Romance.Suggest.ApprovalReason", new LinearMapClamp(new AdjApprovalTo(this.Game, "Actor", "TargetCharacter"), -1f, 1f, -1.4f, 0.6f), "!Romance.Suggest.ContactReason", new LinearMapClamp(new Heuristics.ContactTo(this.Game, "Actor", "TargetCharacter"), 0.0f, 1f, -0.75f, 0.25f), "!Romance.Suggest.KinshipReason", new LinearMapClamp(new Heuristics.GeneticDistance(this.Game, "Actor", "TargetCharacter"), 2f, 10f, -0.9f, 0.0f), "!DecisionFactor.UnshownReason", new IfThenElse((IfThenElse.GetBooleanDelegateDef) (c => CoreEntityExtensions.GetCharacter((Dictionary<string, object>) c, "Actor").Get<Love>().LovedCharacter == CoreEntityExtensions.GetCharacter((Dictionary<string, object>) c, "TargetCharacter")), (CalculationNode) new ConstantValue(0.5f)), "!Romance.Suggest.AttractionReason", new IfThenElse((IfThenElse.GetBooleanDelegateDef) (c => !this.Personal.IsSexuallyAttractedTo(CoreEntityExtensions.GetCharacter(c, "Actor"), CoreEntityExtensions.GetCharacter(c, "TargetCharacter"))), (CalculationNode) new ConstantValue("Not Sexually Attracted", -0.5f))),
+          new ConstantValue(0.01f)
       };
     }
 
     public void Do(Character actor, Character askedCharacter)
     {
       EventUpdate update = this.Game.Events.OpenUpdate("RomanceSys.SuggestIllicitRomanceDecisionUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
-      update.SetLocation(actor.Location, (string) null);
+      update.SetLocation(actor.Location, null);
       update.AddRelatedCharacter(actor, "Character");
       // The proposal itself stays hidden.
       update.IsHidden = true;
       // A proposal made in the same location is harder to discover (Medium) than one made from
       // elsewhere (Easy).
-      update.SetParameter("SecretDifficulty", actor.Location == askedCharacter.Location ? (object) SecurityDom.GetName(SecretDiscoveryDifficulty.Medium) : (object) SecurityDom.GetName(SecretDiscoveryDifficulty.Easy));
+      update.SetParameter("SecretDifficulty", actor.Location == askedCharacter.Location ? SecurityDom.GetName(SecretDiscoveryDifficulty.Medium) : SecurityDom.GetName(SecretDiscoveryDifficulty.Easy));
       if (this.KinshipDom.IsIncestDistance(actor, askedCharacter))
       {
-        this.Game.Telemetry.IncrementCounter((object) "Romance", (object) "Proposal.Incest");
+        this.Game.Telemetry.IncrementCounter("Romance", "Proposal.Incest");
         update.AddDescription("Incest");
       }
       else
-        this.Game.Telemetry.IncrementCounter((object) "Romance", (object) "Proposal.NonIncest");
+        this.Game.Telemetry.IncrementCounter("Romance", "Proposal.NonIncest");
       // Awareness is ensured before approval is read.
       this.Game.Domains.Get<VisibilityDom>().EnsureAwarenessOf(askedCharacter, actor);
       float approvalTowards = this.RelationshipsDom.GetApprovalTowards(askedCharacter, actor);
@@ -77,29 +77,29 @@ namespace Telmetra.StarDynasties.Engine.Simulation.RomanceSys
       {
         {
           "TargetCharacter",
-          (Entity)actor
+          actor
         },
         {
           "ActorSpouse",
-          (Entity) this.Game.Domains.Get<PersonalDom>().GetSpouse(askedCharacter)
+          this.Game.Domains.Get<PersonalDom>().GetSpouse(askedCharacter)
         }
       });
       // Only the accept choice carries the update's parameters, which include SecretDifficulty.
-      decision.AddChoice(new DecisionChoice(this.Game, "Romance.SuggestIllicitRomance.AcceptChoice", (System.Action) (() => this.Game.Domains.Get<Telmetra.StarDynasties.Engine.RomanceSys.RomanceDom>().StartRomance(actor, askedCharacter)), new DecisionChoice.Config()
+      decision.AddChoice(new DecisionChoice(this.Game, "Romance.SuggestIllicitRomance.AcceptChoice", () => this.Game.Domains.Get<Telmetra.StarDynasties.Engine.RomanceSys.RomanceDom>().StartRomance(actor, askedCharacter), new DecisionChoice.Config()
       {
         SuggestedInfoList = new List<SuggestedInfo>()
         {
-          new SuggestedInfo((Entity) actor),
-          new SuggestedInfo((Entity) askedCharacter)
+          new SuggestedInfo(actor),
+          new SuggestedInfo(askedCharacter)
         },
         ParameterDictionary = update.GetParameterDictionary()
       }));
-      decision.AddChoice(new DecisionChoice(this.Game, "Romance.SuggestIllicitRomance.RefuseChoice", (System.Action) (() => this.Refused(actor, askedCharacter)), new DecisionChoice.Config()
+      decision.AddChoice(new DecisionChoice(this.Game, "Romance.SuggestIllicitRomance.RefuseChoice", () => this.Refused(actor, askedCharacter), new DecisionChoice.Config()
       {
         SuggestedInfoList = new List<SuggestedInfo>()
         {
-          new SuggestedInfo((Entity) actor),
-          new SuggestedInfo((Entity) askedCharacter)
+          new SuggestedInfo(actor),
+          new SuggestedInfo(askedCharacter)
         }
       }));
       this.Game.Events.CloseAsDecision(update, decision, false);
@@ -108,7 +108,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.RomanceSys
     private void Refused(Character character, Character askedCharacter)
     {
       EventUpdate eventUpdate = this.Game.Events.OpenUpdate("RomanceSys.IllicitRomanceRefusedUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
-      eventUpdate.SetLocation(character.Location, (string) null);
+      eventUpdate.SetLocation(character.Location, null);
       eventUpdate.AddRelatedCharacter(character, "Character");
       eventUpdate.AddRelatedCharacter(askedCharacter, "AskedCharacter");
       // Only a player proposer is told the key of the lowest factor from the last evaluation.

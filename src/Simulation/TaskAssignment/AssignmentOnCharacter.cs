@@ -76,40 +76,37 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
 			base.IntegrityCheck(report);
 			if (this.OnCharacterFactory.CanOnlyTargetHouseMembers && this.TargetCharacter.House != base.House)
 			{
-				Diagnostics.IntegrityReport integrityReport = report;
-                string[] array = new string[8];
-                array[0] = "Assignment (";
-                array[1] = this?.ToString();
-                array[2] = ") is tagged as CanOnlyTargetHouseMembers but the target character (";
-                array[3] = this.TargetCharacter?.ToString();
-                array[4] = ") is a member of ";
-                array[5] = this.TargetCharacter.House?.ToString();
-                array[6] = ", not ";
-                array[7] = base.House?.ToString();
-				integrityReport.AddFailure(string.Concat(array));
+                string[] failureParts = new string[8];
+                failureParts[0] = "Assignment (";
+                failureParts[1] = this.ToString();
+                failureParts[2] = ") is tagged as CanOnlyTargetHouseMembers but the target character (";
+                failureParts[3] = this.TargetCharacter?.ToString();
+                failureParts[4] = ") is a member of ";
+                failureParts[5] = this.TargetCharacter.House?.ToString();
+                failureParts[6] = ", not ";
+                failureParts[7] = base.House?.ToString();
+				report.AddFailure(string.Concat(failureParts));
 			}
 			if (this.OnCharacterFactory.CanOnlyTargetNonHouseMembers && this.TargetCharacter.House == base.House)
 			{
-				Diagnostics.IntegrityReport integrityReport = report;
-                string[] array = new string[6];
-                array[0] = "Assignment (";
-                array[1] = this?.ToString();
-                array[2] = ") is tagged as CanOnlyTargetNonHouseMembers but the target character (";
-                array[3] = this.TargetCharacter?.ToString();
-                array[4] = ") is a member of ";
-                array[5] = this.TargetCharacter.House?.ToString();
-				integrityReport.AddFailure(string.Concat(array));
+                string[] failureParts = new string[6];
+                failureParts[0] = "Assignment (";
+                failureParts[1] = this.ToString();
+                failureParts[2] = ") is tagged as CanOnlyTargetNonHouseMembers but the target character (";
+                failureParts[3] = this.TargetCharacter?.ToString();
+                failureParts[4] = ") is a member of ";
+                failureParts[5] = this.TargetCharacter.House?.ToString();
+				report.AddFailure(string.Concat(failureParts));
 			}
 			if (!this.OnCharacterFactory.CanTargetBeAssignee && this.Assignee == this.TargetCharacter)
 			{
-				Diagnostics.IntegrityReport integrityReport = report;
-                string[] array = new string[5];
-                array[0] = "Assignment (";
-                array[1] = this?.ToString();
-                array[2] = ") is NOT tagged as CanTargetBeAssignee but the assignee is the same as the target character (";
-                array[3] = this.TargetCharacter?.ToString();
-                array[4] = ")";
-                integrityReport.AddFailure(string.Concat(array));
+                string[] failureParts = new string[5];
+                failureParts[0] = "Assignment (";
+                failureParts[1] = this.ToString();
+                failureParts[2] = ") is NOT tagged as CanTargetBeAssignee but the assignee is the same as the target character (";
+                failureParts[3] = this.TargetCharacter?.ToString();
+                failureParts[4] = ")";
+                report.AddFailure(string.Concat(failureParts));
 			}
 		}
 
@@ -126,7 +123,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
 			{
 				if (invalidReason != null)
 				{
-					invalidReason.Append(this.TargetCharacter, " is dead", null, null, null, null, null, null, null);
+					invalidReason.Append(this.TargetCharacter, " is dead");
 				}
 				return VisibleValidity.InvalidShow;
 			}
@@ -134,7 +131,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
 			{
 				if (invalidReason != null)
 				{
-					invalidReason.Append(this.TargetCharacter, " is not a member of ", base.House, null, null, null, null, null, null);
+					invalidReason.Append(this.TargetCharacter, " is not a member of ", base.House);
 				}
 				return VisibleValidity.InvalidShow;
 			}
@@ -142,7 +139,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
 			{
 				if (invalidReason != null)
 				{
-					invalidReason.Append(this.TargetCharacter, " is a member of ", base.House, null, null, null, null, null, null);
+					invalidReason.Append(this.TargetCharacter, " is a member of ", base.House);
 				}
 				return VisibleValidity.InvalidShow;
 			}
@@ -155,7 +152,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
 				{
 					if (invalidReason != null)
 					{
-						invalidReason.Append(base.House, " has no members that could be assigned to this task", null, null, null, null, null, null, null);
+						invalidReason.Append(base.House, " has no members that could be assigned to this task");
 					}
 					return VisibleValidity.InvalidShow;
 				}
@@ -164,7 +161,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
 			{
 				if (invalidReason != null)
 				{
-					invalidReason.Append(this.Assignee, " cannot be assigned to this task", null, null, null, null, null, null, null);
+					invalidReason.Append(this.Assignee, " cannot be assigned to this task");
 				}
 				return VisibleValidity.InvalidShow;
 			}
@@ -192,11 +189,11 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
 			{
 				LazyText text = LazyText.Get();
 				text.Append(this);
-				text.Append(Environment.NewLine + "Assigned: ", this.Assignee, null, null, null, null, null, null, null);
+				text.Append(Environment.NewLine + "Assigned: ", this.Assignee);
 				text.Append(Environment.NewLine + Environment.NewLine);
 				if (!this.IsOngoing)
 				{
-					text.Append("In ~").AppendNeutral(this.CalculateTurnsLeft(), null).Append(" turns: ");
+					text.Append("In ~").AppendNeutral(this.CalculateTurnsLeft()).Append(" turns: ");
 				}
 				this.AppendEffectDescription(text, TextContext.Default, this.CalculateEffectiveness(null, ""));
 				// Clicking the state opens the assignee's view; 3000 is passed as given.
@@ -231,7 +228,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
 			{
 				if (invalidReason != null)
 				{
-					invalidReason.Append(character, " is the target of this assignment", null, null, null, null, null, null, null);
+					invalidReason.Append(character, " is the target of this assignment");
 				}
 				return VisibleValidity.InvalidShow;
 			}
@@ -275,7 +272,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.TaskAssignment
 					multiplier = ExtraMath.LinearMapClamp(characterRoles.GetSkillLevel(HouseRole.Security), 0f, 100f, 0f, OpposingPersonalScoreMaxModifier);
 					if (working != null)
 					{
-						working.Append(Environment.NewLine + tabulation).AppendColorCodedSigned(100f * multiplier, 0, "%").Append(" ", this.TargetCharacter, " Security Skill (", null, null, null, null, null, null).AppendColorCoded(characterRoles.GetSkillLevel(HouseRole.Security), 0, null).Append(")");
+						working.Append(Environment.NewLine + tabulation).AppendColorCodedSigned(100f * multiplier, 0, "%").Append(" ", this.TargetCharacter, " Security Skill (").AppendColorCoded(characterRoles.GetSkillLevel(HouseRole.Security), 0).Append(")");
 					}
 				}
 			}

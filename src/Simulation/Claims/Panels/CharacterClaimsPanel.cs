@@ -30,7 +30,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.Panels
 			SetTitle( TitleText );
 
 			var columnRect = new UIRect( 0, 0, DrawArea.Width + 26, DrawArea.Height - 1 );
-			var cellSize = new UISize( DrawArea.Width + 6, 44 );
+			var cellSize = new UISize( DrawArea.Width + 6, ClaimListControl.CellHeight );
 
 			AddImage( new UIRect( 0, columnRect.Top, columnRect.Width - 20, 1 ) ).SetColor( ColorLibrary.Seperator );
 
@@ -199,7 +199,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.Panels
 				// The label fills whatever width is left between the card and the right-hand info
 				// icon.
 				var labelWidth = Size.Width - CardRect.Width - Spacing*2 - IconSize.Width;
-				var labelRect = new UIRect( CardRect.Right + 4, 0, labelWidth, CellHeight );
+				var labelRect = new UIRect( CardRect.Right + Spacing, 0, labelWidth, CellHeight );
 				AddImage( labelRect ).SetColor( ColorLibrary.TextBox );
 
 				Label = AddLabel( labelRect, TextType.RevisedDefault, TextAdjustment.Left );

@@ -48,7 +48,7 @@ internal class SwapAmbassadorEvent
     {
       // Without a diplomacy council member the skill factor is fixed at 1 rather than scaled by
       // skill.
-      return RolesDom.GetCouncilMember(c.GetHouse("Actor"), HouseRole.Diplomacy) == (Character) null;
+      return RolesDom.GetCouncilMember(c.GetHouse("Actor"), HouseRole.Diplomacy) == null;
     }, new ConstantValue(1f), new LinearMapClamp(new SkillLevelInRoleCalc(Game, "Ambassador", HouseRole.Diplomacy), 0f, 1f, 1f, 2f)), new LinearMapClamp(new IsSecretConspiratorCalc(Game, "Ambassador", "Actor", "TargetHouseCurrentHead"), 0f, 1f, 1f, 0.1f)));
     // Used against stronger houses: skill maps inversely (0 gives 2, 1 gives 1), so less able
     // envoys score higher.
@@ -60,23 +60,23 @@ internal class SwapAmbassadorEvent
   public static readonly Cost StandardCost = Cost.AP_Small;
   public bool CanSwapAmbassador(Character actor, Character currentAmbassador)
   {
-    return this.CanSwapAmbassador(actor, currentAmbassador, (LazyText) null) == VisibleValidity.Valid;
+    return this.CanSwapAmbassador(actor, currentAmbassador, null) == VisibleValidity.Valid;
   }
   public VisibleValidity CanSwapAmbassador(Character actor, Character currentAmbassador, LazyText invalidReason)
   {
     // Null or ineligible input is hidden rather than shown as invalid, so the action never appears
     // for it.
-    if (actor == (Character) null || currentAmbassador == (Character) null)
+    if (actor == null || currentAmbassador == null)
       return VisibleValidity.InvalidHide;
     if (!actor.IsCurrent() || !actor.IsRuler() || !currentAmbassador.IsAmbassador())
       return VisibleValidity.InvalidHide;
-    if ((object) actor.House != (object) currentAmbassador.House)
+    if (actor.House != currentAmbassador.House)
       return VisibleValidity.InvalidHide;
     // Only the empty case reports a reason, the one refusal a player can see and act on.
     this.DiplomacyDom.GetPotentialAmbassadors(actor.House, ref CharacterList);
     if (CharacterList.Count == 0)
     {
-      if ((object) invalidReason != null)
+      if (invalidReason != null)
         invalidReason.Append("There are no characters available that could be sent as ambassadors");
       return VisibleValidity.InvalidShow;
     }
@@ -91,11 +91,11 @@ internal class SwapAmbassadorEvent
       return;
     House house = actor.House.Get<HouseDiplomacy>().GetHouseAmbassadorSentTo(currentAmbassador);
     Character currentHead = house.GetCurrentHead();
-    EventUpdate update1 = this.Game.Events.OpenUpdate("Diplomacy.SwapAmbassadorDecisionUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
-    update1.SetLocation(currentAmbassador.Location, (string) null);
-    update1.AddRelatedCharacter(currentAmbassador, "CurrentAmbassador");
-    update1.SetParameter("TargetDomain", (object) house.GetDomain());
-    Decision decision = new Decision(actor, (List<ICalculationNode>) null, new RefList()
+    EventUpdate update = this.Game.Events.OpenUpdate("Diplomacy.SwapAmbassadorDecisionUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
+    update.SetLocation(currentAmbassador.Location, null);
+    update.AddRelatedCharacter(currentAmbassador, "CurrentAmbassador");
+    update.SetParameter("TargetDomain", (object) house.GetDomain());
+    Decision decision = new Decision(actor, null, new RefList()
     {
       {
         "TargetHouseCurrentHead",
@@ -104,15 +104,15 @@ internal class SwapAmbassadorEvent
     });
     // A relative strength below 0.6 means the actor is the weaker side and prefers a better envoy;
     // otherwise the worse-envoy weight applies.
-    bool flag = this.MilitaryDom.Heuristics.GetRelativeDomainStrength(actor.House, house, true, false, true) < 0.6f;
+    bool actorIsWeaker = this.MilitaryDom.Heuristics.GetRelativeDomainStrength(actor.House, house, true, false, true) < 0.6f;
     if (canKeepCurrent)
     {
       decision.AddChoice(new DecisionChoice(this.Game, "Diplomacy.SwapAmbassador.BackChoice", () => { }, new DecisionChoice.Config()
       {
         DoNotFilter = true,
-        ParameterDictionary = update1.GetParameterDictionary(),
+        ParameterDictionary = update.GetParameterDictionary(),
         ExtendContext = new RefList() { { "Ambassador", currentAmbassador } },
-        WeightCalculation = flag ? this.ChooseBetterAmbassadorWeight : this.ChooseWorseAmbassadorWeight
+        WeightCalculation = actorIsWeaker ? this.ChooseBetterAmbassadorWeight : this.ChooseWorseAmbassadorWeight
       }));
     }
     this.DiplomacyDom.GetPotentialAmbassadors(actor.House, ref CharacterList);
@@ -132,23 +132,23 @@ internal class SwapAmbassadorEvent
           new SuggestedInfo(potentialAmbassador)
         },
         ExtendContext = new RefList() { { "Ambassador", potentialAmbassador } },
-        WeightCalculation = flag ? this.ChooseBetterAmbassadorWeight : this.ChooseWorseAmbassadorWeight
+        WeightCalculation = actorIsWeaker ? this.ChooseBetterAmbassadorWeight : this.ChooseWorseAmbassadorWeight
       }));
     }
     CharacterList.Clear();
-    this.Game.Events.CloseAsDecision(update1, decision, false);
+    this.Game.Events.CloseAsDecision(update, decision, false);
   }
   private void SwapAmbassador(Character actor, Character currentAmbassador, House targetHouse, Character newAmbassador)
   {
     Character currentHead = targetHouse.GetCurrentHead();
     // The host head must know the new envoy before weighing approval of them.
     this.VisibilityDom.EnsureMutualAwareness(currentHead, newAmbassador);
-    EventUpdate update1 = this.Game.Events.OpenUpdate("Diplomacy.AcceptNewAmbassdorDecisionUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
-    update1.SetLocation(targetHouse.HomeSystem, (string) null);
-    update1.AddRelatedCharacter(actor, "CurrentHead");
-    update1.AddRelatedCharacter(newAmbassador, "NewAmbassador");
-    update1.AddRelatedCharacter(currentAmbassador, "CurrentAmbassador");
-    update1.SetParameter("TargetDomain", (object) targetHouse.GetDomain());
+    EventUpdate update = this.Game.Events.OpenUpdate("Diplomacy.AcceptNewAmbassdorDecisionUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
+    update.SetLocation(targetHouse.HomeSystem, null);
+    update.AddRelatedCharacter(actor, "CurrentHead");
+    update.AddRelatedCharacter(newAmbassador, "NewAmbassador");
+    update.AddRelatedCharacter(currentAmbassador, "CurrentAmbassador");
+    update.SetParameter("TargetDomain", (object) targetHouse.GetDomain());
     // Context keys here must match the names read by AcceptSwapDecisionWeightList.
     Decision decision = new Decision(currentHead, this.AcceptSwapDecisionWeightList, new RefList()
     {
@@ -183,7 +183,7 @@ internal class SwapAmbassadorEvent
       },
       TitleKey = "General.RefuseOffer"
     }));
-    this.Game.Events.CloseAsDecision(update1, decision, false);
+    this.Game.Events.CloseAsDecision(update, decision, false);
   }
   private void Accepted(
     Character actor,
@@ -192,21 +192,21 @@ internal class SwapAmbassadorEvent
     Character newAmbassador)
   {
     Character currentHead = targetHouse.GetCurrentHead();
-    EventUpdate update1 = this.Game.Events.OpenUpdate("Diplomacy.SwapAmbassador.AcceptedUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
-    update1.SetLocation(targetHouse.HomeSystem, (string) null);
-    update1.AddRelatedCharacter(actor, MinimumImportance.High, "CurrentHead");
-    update1.AddRelatedCharacter(currentAmbassador, MinimumImportance.Highest, "CurrentAmbassador");
-    update1.AddRelatedCharacter(newAmbassador, MinimumImportance.Highest, "NewAmbassador");
-    update1.AddRelatedCharacter(currentHead, MinimumImportance.Highest, (string) null);
-    update1.SetParameter("TargetDomain", (object) targetHouse.GetDomain());
-    update1.ImportanceAlgorithm = UpdateImportanceAlgo.MinimumTwo;
+    EventUpdate update = this.Game.Events.OpenUpdate("Diplomacy.SwapAmbassador.AcceptedUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
+    update.SetLocation(targetHouse.HomeSystem, null);
+    update.AddRelatedCharacter(actor, MinimumImportance.High, "CurrentHead");
+    update.AddRelatedCharacter(currentAmbassador, MinimumImportance.Highest, "CurrentAmbassador");
+    update.AddRelatedCharacter(newAmbassador, MinimumImportance.Highest, "NewAmbassador");
+    update.AddRelatedCharacter(currentHead, MinimumImportance.Highest, null);
+    update.SetParameter("TargetDomain", (object) targetHouse.GetDomain());
+    update.ImportanceAlgorithm = UpdateImportanceAlgo.MinimumTwo;
     // Each following child event replaces rather than nests under this update; the edge is set
     // again before each call because it applies only to the next child.
     this.Game.Events.SetNextChildEdge(StoryAbstraction.Replace);
-    this.DiplomacyDom.AmbassadorReturned(currentAmbassador, (Character) null);
+    this.DiplomacyDom.AmbassadorReturned(currentAmbassador, null);
     this.Game.Events.SetNextChildEdge(StoryAbstraction.Replace);
     this.DiplomacyDom.SendAmbassadorEvent.SendAmbassadorAccepted(newAmbassador, targetHouse);
-    this.Game.Events.CloseUpdate(update1);
+    this.Game.Events.CloseUpdate(update);
   }
   private void Refused(
     Character actor,
@@ -215,18 +215,18 @@ internal class SwapAmbassadorEvent
     Character newAmbassador)
   {
     Character currentHead = targetHouse.GetCurrentHead();
-    EventUpdate update1 = this.Game.Events.OpenUpdate("Diplomacy.SwapAmbassador.RefusedUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
-    update1.SetLocation(targetHouse.HomeSystem, (string) null);
-    update1.AddRelatedCharacter(currentHead, MinimumImportance.Highest, "TargetHead");
-    update1.AddRelatedCharacter(actor, MinimumImportance.Highest, "CurrentHead");
-    update1.AddRelatedCharacter(currentAmbassador, MinimumImportance.Highest, "CurrentAmbassador");
-    update1.AddRelatedCharacter(newAmbassador, MinimumImportance.Highest, "NewAmbassador");
-    update1.SetParameter("TargetDomain", (object) targetHouse.GetDomain());
+    EventUpdate update = this.Game.Events.OpenUpdate("Diplomacy.SwapAmbassador.RefusedUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
+    update.SetLocation(targetHouse.HomeSystem, null);
+    update.AddRelatedCharacter(currentHead, MinimumImportance.Highest, "TargetHead");
+    update.AddRelatedCharacter(actor, MinimumImportance.Highest, "CurrentHead");
+    update.AddRelatedCharacter(currentAmbassador, MinimumImportance.Highest, "CurrentAmbassador");
+    update.AddRelatedCharacter(newAmbassador, MinimumImportance.Highest, "NewAmbassador");
+    update.SetParameter("TargetDomain", (object) targetHouse.GetDomain());
     if (actor.IsPlayerCharacter())
-      update1.AddDescription(((DecisionFactorSum) this.AcceptSwapDecisionWeightList[0]).GetKeyOfLastLowestFactor());
-    this.EmotionDom.AddEventEmotion(update1, "DiplomacySys.AmbassadorRefusedEmotion", actor, ResponsibleParty.Solely(currentHead, 1f), 1f);
-    this.EmotionDom.AddEventEmotion(update1, "DiplomacySys.RefusedAsAmbassadorEmotion", newAmbassador, ResponsibleParty.Solely(currentHead, 1f), 1f);
-    this.Game.Events.CloseUpdate(update1);
+      update.AddDescription(((DecisionFactorSum) this.AcceptSwapDecisionWeightList[0]).GetKeyOfLastLowestFactor());
+    this.EmotionDom.AddEventEmotion(update, "DiplomacySys.AmbassadorRefusedEmotion", actor, ResponsibleParty.Solely(currentHead, 1f), 1f);
+    this.EmotionDom.AddEventEmotion(update, "DiplomacySys.RefusedAsAmbassadorEmotion", newAmbassador, ResponsibleParty.Solely(currentHead, 1f), 1f);
+    this.Game.Events.CloseUpdate(update);
   }
 }
 }

@@ -81,10 +81,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Gatherings.Logic
     /// </summary>
     public Cost GetCostOfInviting(IList<House> houseList)
     {
-      Cost zero = Cost.Free;
+      Cost totalCost = Cost.Free;
       for (int index = houseList.Count - 1; index >= 0; --index)
-        zero += this.GetCostOfInviting(houseList[index]);
-      return zero;
+        totalCost += this.GetCostOfInviting(houseList[index]);
+      return totalCost;
     }
 
     /// <summary>
@@ -192,7 +192,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Gatherings.Logic
       IList<House> houseList,
       List<House> acceptedInviteList)
     {
-      Dictionary<string, object> dictionary = (Dictionary<string, object>) null;
+      Dictionary<string, object> dictionary = null;
       if (gathering.Host.IsPlayerCharacter())
       {
         LazyText coordinateStructure = LazyText.Get((string) null);
@@ -210,8 +210,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Gatherings.Logic
       // Group choices have zero weight, so a non-player host never picks them by weight. They are
       // only added for the player anyway.
       config.WeightCalculation = this.DummyWeight;
-      DecisionChoice.Config config1 = config;
-      return new DecisionChoice(this.Game, choiceKey, (Action) (() => this.Invite(gathering, houseList, acceptedInviteList)), config1);
+      return new DecisionChoice(this.Game, choiceKey, (Action) (() => this.Invite(gathering, houseList, acceptedInviteList)), config);
     }
 
     private DecisionChoice GetChoice(
@@ -220,19 +219,17 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Gatherings.Logic
       bool isExpecting,
       List<House> acceptedInviteList)
     {
-      Dictionary<string, object> dictionary = (Dictionary<string, object>) null;
+      Dictionary<string, object> dictionary = null;
       if (gathering.Host.IsPlayerCharacter())
         dictionary = !house.GetCurrentHead().IsVisible() ? new Dictionary<string, object>() { { "Invitee", (object) LazyText.Get("the ruler of ", (object) house.HomeSystem, (object) null) } } : new Dictionary<string, object>() { { "Invitee", (object) house.GetCurrentHead() } };
       DecisionChoice.Config config = new DecisionChoice.Config();
       config.Cost = this.GetCostOfInviting(house);
       config.ParameterDictionary = dictionary;
       config.RelatedCharacter = house.GetCurrentHead();
-      ICalculationNode calculationNode = isExpecting ? this.InviteExpectantWeight : this.InviteWeight;
-      config.WeightCalculation = calculationNode;
+      config.WeightCalculation = isExpecting ? this.InviteExpectantWeight : this.InviteWeight;
       // The invite weight nodes read TargetCharacter from this context.
       config.ExtendContext = new RefList() { { "TargetCharacter", (object) house.GetCurrentHead() } };
-      DecisionChoice.Config config1 = config;
-      return new DecisionChoice(this.Game, isExpecting ? "Gatherings.InviteExpectingHouseChoice" : "Gatherings.InviteHouseChoice", (Action) (() => this.Invite(gathering, house, (IList<House>) acceptedInviteList)), config1);
+      return new DecisionChoice(this.Game, isExpecting ? "Gatherings.InviteExpectingHouseChoice" : "Gatherings.InviteHouseChoice", (Action) (() => this.Invite(gathering, house, (IList<House>) acceptedInviteList)), config);
     }
 
     /// <summary>
@@ -261,8 +258,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Gatherings.Logic
       EventUpdate eventUpdate = this.Game.Events.OpenUpdate("Gatherings.AcceptedMassInviteUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
       eventUpdate.SetLocation(gathering.HostingHouse.HomeSystem, null);
       eventUpdate.AddRelatedCharacter(gathering.Host, MinimumImportance.PlayerOnly, "Host");
-      PersistableList<Character> persistableList = new PersistableList<Character>((IEnumerable<Character>) ((IEnumerable<Character>) ((IEnumerable<House>) acceptedInviteList).Select<House, Character>((Func<House, Character>) (h => h.GetCurrentHead()))).OrderBy<Character, string>((Func<Character, string>) (c => c.LastName)));
-      eventUpdate.SetParameter("AcceptedList", (object) persistableList);
+      PersistableList<Character> acceptedHeads = new PersistableList<Character>((IEnumerable<Character>) ((IEnumerable<Character>) ((IEnumerable<House>) acceptedInviteList).Select<House, Character>((Func<House, Character>) (h => h.GetCurrentHead()))).OrderBy<Character, string>((Func<Character, string>) (c => c.LastName)));
+      eventUpdate.SetParameter("AcceptedList", (object) acceptedHeads);
       eventUpdate.SetParameter("Occasion", (object) gathering.Occasion);
       this.Game.Events.CloseUpdate(eventUpdate);
     }
@@ -318,21 +315,21 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Gatherings.Logic
       else if (gathering.UninvitedExpectingHouseList.Count <= 3)
       {
         eventUpdate = this.Game.Events.OpenUpdate("Gatherings.HostSnubbedUpdate.Some", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
-        PersistableList<Character> persistableList = new PersistableList<Character>();
+        PersistableList<Character> snubbedHeads = new PersistableList<Character>();
         for (int index = 0; index < gathering.UninvitedExpectingHouseList.Count; ++index)
         {
-          persistableList.Add(gathering.UninvitedExpectingHouseList[index].GetCurrentHead());
-          eventUpdate.AddRelatedCharacter(persistableList[index], MinimumImportance.Highest, (string) null);
+          snubbedHeads.Add(gathering.UninvitedExpectingHouseList[index].GetCurrentHead());
+          eventUpdate.AddRelatedCharacter(snubbedHeads[index], MinimumImportance.Highest, null);
         }
-        eventUpdate.SetParameter("UninvitedList", (object) persistableList);
+        eventUpdate.SetParameter("UninvitedList", (object) snubbedHeads);
       }
       else
       {
         eventUpdate = this.Game.Events.OpenUpdate("Gatherings.HostSnubbedUpdate.Many", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
-        PersistableList<Character> persistableList = new PersistableList<Character>();
+        PersistableList<Character> snubbedHeads = new PersistableList<Character>();
         for (int index = 0; index < gathering.UninvitedExpectingHouseList.Count; ++index)
-          persistableList.Add(gathering.UninvitedExpectingHouseList[index].GetCurrentHead());
-        eventUpdate.SetParameter("UninvitedList", (object) persistableList);
+          snubbedHeads.Add(gathering.UninvitedExpectingHouseList[index].GetCurrentHead());
+        eventUpdate.SetParameter("UninvitedList", (object) snubbedHeads);
       }
       eventUpdate.SetLocation(gathering.HostingHouse.HomeSystem, null);
       eventUpdate.AddRelatedCharacter(gathering.Host, MinimumImportance.Highest, "Host");

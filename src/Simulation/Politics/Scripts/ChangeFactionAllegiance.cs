@@ -47,7 +47,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
     /// A constant weight means accepting a pressed claim demand is scored the same in every case;
     /// its chance depends only on whatever the other choices weigh.
     /// </summary>
-    private readonly ICalculationNode AcceptClaimDemandWeight = (ICalculationNode) new ConstantValue(1f);
+    private readonly ICalculationNode AcceptClaimDemandWeight = new ConstantValue(1f);
 
     public ChangeFactionAllegiance(Game game)
     {
@@ -69,8 +69,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
       // ends. The second entry, a constant 1, is the weight of the refuse choice.
       this.ChangeAllegianceOfferWeightList = new List<ICalculationNode>()
       {
-        (ICalculationNode) new Multiply(2f, (ICalculationNode) new LinearMapClamp((ICalculationNode) new AdjSumMutualApprovals(this.Game, "Actor", "OldArchon"), -2f, 2f, 1f, 0.1f), (ICalculationNode) new LinearMapClamp((ICalculationNode) new AdjSumMutualApprovals(this.Game, "Actor", "Leader"), -2f, 2f, 0.5f, 1.5f), (ICalculationNode) new LinearMapClamp((ICalculationNode) new AdjKinshipFactor(this.Game, "Actor", "OldArchon", false), 0.0f, 1f, 1f, 0.1f), (ICalculationNode) new LinearMapClamp((ICalculationNode) new AdjKinshipFactor(this.Game, "Actor", "Leader", false), 0.0f, 1f, 1f, 1.5f), (ICalculationNode) new LinearMapClamp((ICalculationNode) new AdjMoralStrengthFromChoice("Actor"), -1f, 1f, 0.25f, 1.75f), (ICalculationNode) new TraitToMultiplier<Greedy>(this.Game, "Actor", 1.25f), (ICalculationNode) new TraitToMultiplier<Proud>(this.Game, "Actor", 1.25f), (ICalculationNode) new TraitToMultiplier<Brave>(this.Game, "Actor", 1.125f), (ICalculationNode) new Heuristics.CalcPWCFromFactionStrength(this.Game, "Actor", "OldArchon", true)),
-        (ICalculationNode) new ConstantValue(1f)
+        new Multiply(2f, new LinearMapClamp(new AdjSumMutualApprovals(this.Game, "Actor", "OldArchon"), -2f, 2f, 1f, 0.1f), new LinearMapClamp(new AdjSumMutualApprovals(this.Game, "Actor", "Leader"), -2f, 2f, 0.5f, 1.5f), new LinearMapClamp(new AdjKinshipFactor(this.Game, "Actor", "OldArchon", false), 0.0f, 1f, 1f, 0.1f), new LinearMapClamp(new AdjKinshipFactor(this.Game, "Actor", "Leader", false), 0.0f, 1f, 1f, 1.5f), new LinearMapClamp(new AdjMoralStrengthFromChoice("Actor"), -1f, 1f, 0.25f, 1.75f), new TraitToMultiplier<Greedy>(this.Game, "Actor", 1.25f), new TraitToMultiplier<Proud>(this.Game, "Actor", 1.25f), new TraitToMultiplier<Brave>(this.Game, "Actor", 1.125f), new Heuristics.CalcPWCFromFactionStrength(this.Game, "Actor", "OldArchon", true)),
+        new ConstantValue(1f)
       };
       // The request uses an additive sum of signed factors, each tagged with a reason key. A
       // per-character random jitter in the range ±0.1 keeps tied cases from always going the same
@@ -78,8 +78,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
       // near-zero constant of 0.01, so refusal wins only when the sum ends up lower than that.
       this.RequestDecisionWeightList = new List<ICalculationNode>()
       {
-        (ICalculationNode) new DecisionFactorSum(this.Game, (ICalculationNode) new LinearMapClamp((ICalculationNode) new Heuristics.RandomBasedOnCharID("Actor"), 0.0f, 1f, -0.1f, 0.1f), "!Politics.ChangeFactionAllegianceRequest.NewArchonApprovalReason", (ICalculationNode) new LinearMapClamp((ICalculationNode) new AdjApprovalTo(this.Game, "Actor", "NewArchon"), -1f, 1f, -1f, 1f), "!Politics.ChangeFactionAllegianceRequest.OldArchonApprovalReason", (ICalculationNode) new LinearMapClamp((ICalculationNode) new AdjApprovalTo(this.Game, "Actor", "OldArchon"), -1f, 1f, 1f, -1f), "!DecisionFactor.UnshownReason", (ICalculationNode) new LinearMapClamp((ICalculationNode) new AdjKinshipFactor(this.Game, "Actor", "NewArchon", false), 0.0f, 0.85f, 0.0f, 0.25f), "!Politics.ChangeFactionAllegianceRequest.KinshipReason", (ICalculationNode) new LinearMapClamp((ICalculationNode) new AdjKinshipFactor(this.Game, "Actor", "OldArchon", false), 0.0f, 0.85f, 0.0f, -0.25f), "!Politics.ChangeFactionAllegianceRequest.MoralReason", (ICalculationNode) new LinearMapClamp((ICalculationNode) new AdjMoralStrengthFromChoice("Actor"), -1f, 1f, -1f, 1f), "!Politics.ChangeFactionAllegianceRequest.StrengthReason", (ICalculationNode) new LinearMapClamp((ICalculationNode) new Heuristics.CalcPWCFromFactionStrength(this.Game, "NewArchon", "OldArchon", true), 0.0f, 1f, 0.5f, -0.5f)),
-        (ICalculationNode) new ConstantValue(0.01f)
+        new DecisionFactorSum(this.Game, new LinearMapClamp(new Heuristics.RandomBasedOnCharID("Actor"), 0.0f, 1f, -0.1f, 0.1f), "!Politics.ChangeFactionAllegianceRequest.NewArchonApprovalReason", new LinearMapClamp(new AdjApprovalTo(this.Game, "Actor", "NewArchon"), -1f, 1f, -1f, 1f), "!Politics.ChangeFactionAllegianceRequest.OldArchonApprovalReason", new LinearMapClamp(new AdjApprovalTo(this.Game, "Actor", "OldArchon"), -1f, 1f, 1f, -1f), "!DecisionFactor.UnshownReason", new LinearMapClamp(new AdjKinshipFactor(this.Game, "Actor", "NewArchon", false), 0.0f, 0.85f, 0.0f, 0.25f), "!Politics.ChangeFactionAllegianceRequest.KinshipReason", new LinearMapClamp(new AdjKinshipFactor(this.Game, "Actor", "OldArchon", false), 0.0f, 0.85f, 0.0f, -0.25f), "!Politics.ChangeFactionAllegianceRequest.MoralReason", new LinearMapClamp(new AdjMoralStrengthFromChoice("Actor"), -1f, 1f, -1f, 1f), "!Politics.ChangeFactionAllegianceRequest.StrengthReason", new LinearMapClamp(new Heuristics.CalcPWCFromFactionStrength(this.Game, "NewArchon", "OldArchon", true), 0.0f, 1f, 0.5f, -0.5f)),
+        new ConstantValue(0.01f)
       };
     }
 
@@ -101,21 +101,21 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
       MasterClaim masterClaim = claim as MasterClaim;
       // masterClaim is assumed non-null. A claim of any other type throws inside the lambda or the
       // outcome calculation. CanPressDirectly is the guard that filters these out.
-      return new DecisionChoice(this.Game, "Politics.ChangeFactionAllegiance.DemandedChoice", (Action) (() => this.ChangeAllegiance(masterClaim.ClaimedFaction, masterClaim.ClaimingFaction, false)), new DecisionChoice.Config()
+      return new DecisionChoice(this.Game, "Politics.ChangeFactionAllegiance.DemandedChoice", () => this.ChangeAllegiance(masterClaim.ClaimedFaction, masterClaim.ClaimingFaction, false), new DecisionChoice.Config()
       {
         ParameterDictionary = new Dictionary<string, object>()
         {
           {
             "Claim",
-            (object) claim
+            claim
           },
           {
             "ClaimExerciser",
-            (object) claim.CurrentExerciser
+            claim.CurrentExerciser
           },
           {
             "ClaimantController",
-            (object) claim.ClaimantController
+            claim.ClaimantController
           }
         },
         MoralActOutcomes = this.MoralityDom.GetOutcomes(this.ChangedAllegianceCrime.GetMoralActs(acceptingCharacter, acceptingCharacter.GetLegalArchon(), masterClaim.ClaimingFaction)),
@@ -214,71 +214,59 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
       if (!this.CanOfferChangeAllegiance(faction.GetCurrentLeader(), destMasterFaction))
         return;
       StarSystem capitalSystem = faction.CapitalSystem;
-      League league1 = faction.League;
-      Character currentArchon = league1.GetCurrentArchon();
-      Character legalArchon = league1.GetLegalArchon();
-      Character currentLeader1 = destMasterFaction.GetCurrentLeader();
-      Character currentLeader2 = faction.GetCurrentLeader();
+      League sourceLeague = faction.League;
+      Character currentArchon = sourceLeague.GetCurrentArchon();
+      Character legalArchon = sourceLeague.GetLegalArchon();
+      Character destLeader = destMasterFaction.GetCurrentLeader();
+      Character factionLeader = faction.GetCurrentLeader();
       // The destination leaders must know the offering faction's leaders before they see the
       // decision.
       this.Visibility.EnsureAwarenessOf((IEnumerable<Character>) destMasterFaction.LeaderList, (IEnumerable<Character>) faction.LeaderList);
       Dictionary<string, object> dictionary = new Dictionary<string, object>();
-      dictionary.Add("OfferingCharacter", (object) currentLeader2);
-      dictionary.Add("SourceLeague", (object) league1);
-      dictionary.Add("DestinationFaction", (object) destMasterFaction);
-      dictionary.Add("Faction", (object) faction);
-      Decision decision1 = new Decision(currentLeader1, this.ChangeAllegianceOfferWeightList, new RefList()
+      dictionary.Add("OfferingCharacter", factionLeader);
+      dictionary.Add("SourceLeague", sourceLeague);
+      dictionary.Add("DestinationFaction", destMasterFaction);
+      dictionary.Add("Faction", faction);
+      Decision decision = new Decision(destLeader, this.ChangeAllegianceOfferWeightList, new RefList()
       {
         {
           "OldArchon",
-          (Entity)currentArchon
+          currentArchon
         },
         {
           "Leader",
-          (Entity)currentLeader2
+          factionLeader
         }
       });
-      Decision decision2 = decision1;
-      Game game1 = this.Game;
-      string key1 = "Politics.ChangeFactionAllegianceOffer.AcceptChoice";
-      Action action1 = (Action) (() => this.ChangeAllegiance(currentLeader2, currentLeader1));
-      DecisionChoice.Config config1 = new DecisionChoice.Config();
-      config1.ParameterDictionary = dictionary;
-      config1.MoralActOutcomes = this.MoralityDom.GetOutcomes(this.ChangedAllegianceAcceptedCrime.GetMoralActs(currentLeader1, legalArchon, faction, false));
-      DecisionChoice.Config config2 = config1;
-      List<SuggestedInfo> suggestedInfoList1 = new List<SuggestedInfo>();
-      suggestedInfoList1.Add(new SuggestedInfo((Entity) faction, new Type[0]));
-      suggestedInfoList1.Add(new SuggestedInfo((Entity) league1, new Type[1]
+      DecisionChoice.Config acceptConfig = new DecisionChoice.Config();
+      acceptConfig.ParameterDictionary = dictionary;
+      acceptConfig.MoralActOutcomes = this.MoralityDom.GetOutcomes(this.ChangedAllegianceAcceptedCrime.GetMoralActs(destLeader, legalArchon, faction, false));
+      List<SuggestedInfo> acceptSuggestedInfoList = new List<SuggestedInfo>();
+      acceptSuggestedInfoList.Add(new SuggestedInfo(faction, new Type[0]));
+      acceptSuggestedInfoList.Add(new SuggestedInfo(sourceLeague, new Type[1]
       {
         typeof (VassalFactionsPanel)
       }));
-      config2.SuggestedInfoList = suggestedInfoList1;
-      DecisionChoice choice1 = new DecisionChoice(game1, key1, action1, config2);
-      decision2.AddChoice(choice1);
-      Decision decision3 = decision1;
-      Game game2 = this.Game;
-      string key2 = "Politics.ChangeFactionAllegianceOffer.RefuseChoice";
-      Action action2 = (Action) (() => this.ChangeAllegianceOfferRefused(faction, destMasterFaction));
-      DecisionChoice.Config config3 = new DecisionChoice.Config();
-      DecisionChoice.Config config4 = config3;
-      List<SuggestedInfo> suggestedInfoList2 = new List<SuggestedInfo>();
-      suggestedInfoList2.Add(new SuggestedInfo((Entity) faction, new Type[0]));
-      suggestedInfoList2.Add(new SuggestedInfo((Entity) league1, new Type[1]
+      acceptConfig.SuggestedInfoList = acceptSuggestedInfoList;
+      decision.AddChoice(new DecisionChoice(this.Game, "Politics.ChangeFactionAllegianceOffer.AcceptChoice", () => this.ChangeAllegiance(factionLeader, destLeader), acceptConfig));
+      DecisionChoice.Config refuseConfig = new DecisionChoice.Config();
+      List<SuggestedInfo> refuseSuggestedInfoList = new List<SuggestedInfo>();
+      refuseSuggestedInfoList.Add(new SuggestedInfo(faction, new Type[0]));
+      refuseSuggestedInfoList.Add(new SuggestedInfo(sourceLeague, new Type[1]
       {
         typeof (VassalFactionsPanel)
       }));
-      config4.SuggestedInfoList = suggestedInfoList2;
-      config3.TitleKey = "General.RefuseOffer";
-      DecisionChoice choice2 = new DecisionChoice(game2, key2, action2, config3);
-      decision3.AddChoice(choice2);
+      refuseConfig.SuggestedInfoList = refuseSuggestedInfoList;
+      refuseConfig.TitleKey = "General.RefuseOffer";
+      decision.AddChoice(new DecisionChoice(this.Game, "Politics.ChangeFactionAllegianceOffer.RefuseChoice", () => this.ChangeAllegianceOfferRefused(faction, destMasterFaction), refuseConfig));
       EventUpdate update = this.Game.Events.OpenUpdate("Politics.ChangeFactionAllegiance.OfferUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
       update.SetLocation(capitalSystem);
-      update.AddRelatedCharacter(currentLeader2, "Leader");
-      update.AddRelatedCharacter(currentLeader1, MinimumImportance.PlayerOnly, (string) null);
-      update.SetParameter("Faction", (object) faction);
-      update.SetParameter("SourceLeague", (object) league1);
-      update.SetParameter("DestinationFaction", (object) destMasterFaction);
-      this.Game.Events.CloseAsDecision(update, decision1, false);
+      update.AddRelatedCharacter(factionLeader, "Leader");
+      update.AddRelatedCharacter(destLeader, MinimumImportance.PlayerOnly, null);
+      update.SetParameter("Faction", faction);
+      update.SetParameter("SourceLeague", sourceLeague);
+      update.SetParameter("DestinationFaction", destMasterFaction);
+      this.Game.Events.CloseAsDecision(update, decision, false);
     }
 
     /// <summary>
@@ -288,46 +276,46 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
     public void ChangeAllegianceRequest(Faction faction, Faction destMasterFaction)
     {
       StarSystem capitalSystem = faction.CapitalSystem;
-      League league1 = faction.League;
-      Character currentArchon = league1.GetCurrentArchon();
-      Character legalArchon = league1.GetLegalArchon();
-      Character currentLeader1 = destMasterFaction.GetCurrentLeader();
+      League sourceLeague = faction.League;
+      Character currentArchon = sourceLeague.GetCurrentArchon();
+      Character legalArchon = sourceLeague.GetLegalArchon();
+      Character destLeader = destMasterFaction.GetCurrentLeader();
       Character legalLeader = destMasterFaction.GetLegalLeader();
-      Character currentLeader2 = faction.GetCurrentLeader();
+      Character factionLeader = faction.GetCurrentLeader();
       this.Visibility.EnsureAwarenessOf((IEnumerable<Character>) faction.LeaderList, (IEnumerable<Character>) destMasterFaction.LeaderList);
       EventUpdate update = this.Game.Events.OpenUpdate("Politics.ChangeFactionAllegiance.RequestUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
       update.SetLocation(capitalSystem);
-      update.AddRelatedCharacter(currentLeader1, "Leader");
-      update.SetParameter("SourceLeague", (object) league1);
-      Decision decision = new Decision(currentLeader2, this.RequestDecisionWeightList, new RefList()
+      update.AddRelatedCharacter(destLeader, "Leader");
+      update.SetParameter("SourceLeague", sourceLeague);
+      Decision decision = new Decision(factionLeader, this.RequestDecisionWeightList, new RefList()
       {
         {
           "OldArchon",
-          (Entity)currentArchon
+          currentArchon
         },
         {
           "NewArchon",
-          (Entity)currentLeader1
+          destLeader
         }
       });
       // Acceptance moves the vassal to the legal leader's faction, not the current leader's. The
       // decision itself goes to the vassal's leader.
-      decision.AddChoice(new DecisionChoice(this.Game, "Politics.ChangeFactionAllegianceRequest.AcceptChoice", (Action) (() => this.ChangeAllegiance(currentLeader2, legalLeader)), new DecisionChoice.Config()
+      decision.AddChoice(new DecisionChoice(this.Game, "Politics.ChangeFactionAllegianceRequest.AcceptChoice", () => this.ChangeAllegiance(factionLeader, legalLeader), new DecisionChoice.Config()
       {
         ParameterDictionary = new Dictionary<string, object>()
         {
           {
             "OfferingCharacter",
-            (object) currentLeader1
+            destLeader
           },
           {
             "SourceLeague",
-            (object) league1
+            sourceLeague
           }
         },
-        MoralActOutcomes = this.MoralityDom.GetOutcomes(this.ChangedAllegianceCrime.GetMoralActs(currentLeader2, legalArchon, destMasterFaction))
+        MoralActOutcomes = this.MoralityDom.GetOutcomes(this.ChangedAllegianceCrime.GetMoralActs(factionLeader, legalArchon, destMasterFaction))
       }));
-      decision.AddChoice(new DecisionChoice(this.Game, "Politics.ChangeFactionAllegianceRequest.RefuseChoice", (Action) (() => this.ChangeAllegianceRequestRefused(faction, destMasterFaction)), new DecisionChoice.Config()
+      decision.AddChoice(new DecisionChoice(this.Game, "Politics.ChangeFactionAllegianceRequest.RefuseChoice", () => this.ChangeAllegianceRequestRefused(faction, destMasterFaction), new DecisionChoice.Config()
       {
         TitleKey = "General.RefuseRequest"
       }));
@@ -346,25 +334,25 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
       bool isLeadingLeaderRebellion = false)
     {
       StarSystem capitalSystem = faction.CapitalSystem;
-      League league1 = faction.League;
+      League sourceLeague = faction.League;
       // masterFaction is captured before the league can be disbanded. The lost emotions later go
       // to its leaders even if the league no longer exists.
-      Faction masterFaction = league1.MasterFaction;
+      Faction masterFaction = sourceLeague.MasterFaction;
       // The archon and legal archon are read before the move, so the moral acts and status loss
       // are charged against the league the faction is leaving.
-      Character currentArchon = league1.GetCurrentArchon();
-      Character legalArchon = league1.GetLegalArchon();
-      Character currentLeader1 = destMasterFaction.GetCurrentLeader();
+      Character currentArchon = sourceLeague.GetCurrentArchon();
+      Character legalArchon = sourceLeague.GetLegalArchon();
+      Character destLeader = destMasterFaction.GetCurrentLeader();
       destMasterFaction.GetLegalLeader();
-      Character currentLeader2 = faction.GetCurrentLeader();
+      Character factionLeader = faction.GetCurrentLeader();
       EventUpdate update = this.Game.Events.OpenUpdate("Politics.ChangeFactionAllegiance.AcceptedUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
       update.SetLocation(capitalSystem);
-      update.AddRelatedCharacter(currentLeader2, MinimumImportance.Medium, "Leader");
-      update.AddRelatedCharacter(currentArchon, MinimumImportance.Medium, (string) null);
-      update.AddRelatedCharacter(currentLeader1, MinimumImportance.Medium, (string) null);
-      update.SetParameter("Faction", (object) faction);
-      update.SetParameter("SourceLeague", (object) league1);
-      update.SetParameter("DestinationLeague", (object) destMasterFaction);
+      update.AddRelatedCharacter(factionLeader, MinimumImportance.Medium, "Leader");
+      update.AddRelatedCharacter(currentArchon, MinimumImportance.Medium, null);
+      update.AddRelatedCharacter(destLeader, MinimumImportance.Medium, null);
+      update.SetParameter("Faction", faction);
+      update.SetParameter("SourceLeague", sourceLeague);
+      update.SetParameter("DestinationLeague", destMasterFaction);
       // A destination master without a league gets one created first, because the faction is then
       // moved into destMasterFaction.League and that value must not be null.
       if (destMasterFaction.League == null)
@@ -373,72 +361,72 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts
       // masterFaction.League to detect whether the old league still exists, so the order matters.
       this.PoliticsDom.League.DisbandLeagueIfOneOrNoVassal(faction.League);
       this.CoreDom.EdgeChanges.ChangeLeagueOfFaction(faction, destMasterFaction.League, true);
-      this.PoliticsDom.ChangeMasterSubject.ForgiveTrespasses(currentLeader1, currentLeader2);
+      this.PoliticsDom.ChangeMasterSubject.ForgiveTrespasses(destLeader, factionLeader);
       // DestinationLeague was first set to the master faction. It is overwritten here because the
       // league may only have come into existence a few lines above.
-      update.SetParameter("DestinationLeague", (object) destMasterFaction.League);
-      this.MoralityDom.TriggerMoralActs(update, this.ChangedAllegianceCrime.GetMoralActs(currentLeader2, legalArchon, destMasterFaction), false);
+      update.SetParameter("DestinationLeague", destMasterFaction.League);
+      this.MoralityDom.TriggerMoralActs(update, this.ChangedAllegianceCrime.GetMoralActs(factionLeader, legalArchon, destMasterFaction), false);
       // The Any call only enumerates the outcomes, and its boolean result is discarded. If
       // TriggerMoralActs yields lazily, removing the call could stop the accepted-crime acts from
       // firing.
-      this.MoralityDom.TriggerMoralActs(update, this.ChangedAllegianceAcceptedCrime.GetMoralActs(currentLeader1, legalArchon, faction, isLeadingLeaderRebellion), false).Any<MoralActOutcome>((Func<MoralActOutcome, bool>) (o => o.ResultingDebt != null));
+      this.MoralityDom.TriggerMoralActs(update, this.ChangedAllegianceAcceptedCrime.GetMoralActs(destLeader, legalArchon, faction, isLeadingLeaderRebellion), false).Any<MoralActOutcome>(o => o.ResultingDebt != null);
       // Territory sizes are counted after the move, so the old league total excludes the departing
       // faction and the new league total is taken without it. If the old master's league was
       // disbanded, only the master's own systems are counted.
-      int num1 = masterFaction.League != null ? league1.FactionList.Sum<Faction>((Func<Faction, int>) (f => f.SystemList.Count<StarSystem>())) : masterFaction.SystemList.Count<StarSystem>();
+      int oldLeagueSystemCount = masterFaction.League != null ? sourceLeague.FactionList.Sum<Faction>(f => f.SystemList.Count<StarSystem>()) : masterFaction.SystemList.Count<StarSystem>();
       // The faction is filtered out explicitly because it is already in the destination league at
       // this point. For example, if the destination league holds 8 systems plus the mover's 3,
-      // num2 is 8 and the gained emotion runs from 8 to 11.
-      int num2 = destMasterFaction.League.FactionList.Where<Faction>((Func<Faction, bool>) (f => f != faction)).Sum<Faction>((Func<Faction, int>) (f => f.SystemList.Count<StarSystem>()));
+      // newLeagueSystemCount is 8 and the gained emotion runs from 8 to 11.
+      int newLeagueSystemCount = destMasterFaction.League.FactionList.Where<Faction>(f => f != faction).Sum<Faction>(f => f.SystemList.Count<StarSystem>());
       int count = faction.SystemList.Count<StarSystem>();
       foreach (Character leader in destMasterFaction.LeaderList)
-        this.Emotion.AddEmotion(new FactionGainedEmotion(this.Game, update, leader, ResponsibleParty.Solely(currentLeader2, 0.5f), num2, num2 + count));
-      this.SocialStatusDom.AddEvent("Politics.FactionGainedStatusEvent", update, currentLeader1);
+        this.Emotion.AddEmotion(new FactionGainedEmotion(this.Game, update, leader, ResponsibleParty.Solely(factionLeader, 0.5f), newLeagueSystemCount, newLeagueSystemCount + count));
+      this.SocialStatusDom.AddEvent("Politics.FactionGainedStatusEvent", update, destLeader);
       foreach (Character leader in masterFaction.LeaderList)
-        this.Emotion.AddEmotion(new FactionLostEmotion(this.Game, update, leader, ResponsibleParty.Equal(currentLeader1, currentLeader2), num1 + count, num1));
+        this.Emotion.AddEmotion(new FactionLostEmotion(this.Game, update, leader, ResponsibleParty.Equal(destLeader, factionLeader), oldLeagueSystemCount + count, oldLeagueSystemCount));
       this.SocialStatusDom.AddEvent("Politics.FactionLostStatusEvent", update, currentArchon);
       this.Game.Events.CloseUpdate(update);
     }
 
     private void ChangeAllegianceOfferRefused(Faction faction, Faction destMasterFaction)
     {
-      Character currentLeader1 = destMasterFaction.GetCurrentLeader();
-      Character currentLeader2 = faction.GetCurrentLeader();
+      Character destLeader = destMasterFaction.GetCurrentLeader();
+      Character factionLeader = faction.GetCurrentLeader();
       EventUpdate update = this.Game.Events.OpenUpdate("Politics.ChangeFactionAllegiance.OfferRefusedUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
       update.SetLocation(faction.CapitalSystem);
-      update.AddRelatedCharacter(currentLeader2, "Leader");
-      update.AddRelatedCharacter(currentLeader1, "DestLeader");
-      update.SetParameter("SourceLeague", (object) currentLeader2.GetLeague());
+      update.AddRelatedCharacter(factionLeader, "Leader");
+      update.AddRelatedCharacter(destLeader, "DestLeader");
+      update.SetParameter("SourceLeague", factionLeader.GetLeague());
       // Refusals are hidden updates that exist only to carry the resentment emotion of the spurned
       // leaders.
       update.IsHidden = true;
       this.Emotion.AddEventEmotion(update, "ChangeAllegianceOfferRefusedEmotion", (IEnumerable<Character>) faction.LeaderList, new List<ResponsibleParty>()
       {
-        new ResponsibleParty(currentLeader1, 1f)
+        new ResponsibleParty(destLeader, 1f)
       }, 1f);
       this.Game.Events.CloseUpdate(update);
     }
 
     private void ChangeAllegianceRequestRefused(Faction faction, Faction destMasterFaction)
     {
-      Character currentLeader1 = destMasterFaction.GetCurrentLeader();
-      Character currentLeader2 = faction.GetCurrentLeader();
+      Character destLeader = destMasterFaction.GetCurrentLeader();
+      Character factionLeader = faction.GetCurrentLeader();
       Character currentArchon = faction.League.GetCurrentArchon();
       EventUpdate update = this.Game.Events.OpenUpdate("Politics.ChangeFactionAllegiance.RequestRefusedUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
       update.SetLocation(faction.CapitalSystem);
-      update.AddRelatedCharacter(currentLeader2, "Leader");
-      update.AddRelatedCharacter(currentLeader1, MinimumImportance.PlayerOnly, (string) null);
-      update.SetParameter("OldArchon", (object) currentArchon);
-      update.SetParameter("SourceLeague", (object) currentLeader2.GetFaction());
-      update.SetParameter("DestinationFaction", (object) currentLeader1.GetFaction());
+      update.AddRelatedCharacter(factionLeader, "Leader");
+      update.AddRelatedCharacter(destLeader, MinimumImportance.PlayerOnly, null);
+      update.SetParameter("OldArchon", currentArchon);
+      update.SetParameter("SourceLeague", factionLeader.GetFaction());
+      update.SetParameter("DestinationFaction", destLeader.GetFaction());
       // The lowest-weighted reason is read from the shared request weight list. That only reflects
       // this refusal if no other decision has evaluated that node since this one.
-      if (currentLeader1.IsPlayerCharacter())
+      if (destLeader.IsPlayerCharacter())
         update.AddDescription(((DecisionFactorSum) this.RequestDecisionWeightList[0]).GetKeyOfLastLowestFactor());
       update.IsHidden = true;
       this.Emotion.AddEventEmotion(update, "ChangeAllegianceRequestRefusedEmotion", (IEnumerable<Character>) destMasterFaction.LeaderList, new List<ResponsibleParty>()
       {
-        new ResponsibleParty(currentLeader2, 1f)
+        new ResponsibleParty(factionLeader, 1f)
       }, 1f);
       this.Game.Events.CloseUpdate(update);
     }

@@ -29,32 +29,32 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Unrest
 		{
 			// Each contribution is the change rate times 0.01, so rates of -4 and -6 give a total
 			// of -0.1.
-			float num = 0f;
-			QuellUnrestAssignment assignment = GetAssignment(starSystem.RulingHouse, starSystem);
-			if (assignment != null)
+			float probability = 0f;
+			QuellUnrestAssignment rulingHouseAssignment = GetAssignment(starSystem.RulingHouse, starSystem);
+			if (rulingHouseAssignment != null)
 			{
-				num += assignment.GetUnrestChangeRate(assignment.CalculateEffectiveness(null, "")) * 0.01f;
+				probability += rulingHouseAssignment.GetUnrestChangeRate(rulingHouseAssignment.CalculateEffectiveness(null, "")) * 0.01f;
 			}
 			// The leading house is skipped for a capital system, which presumably avoids counting
 			// the ruling house twice.
 			if (!starSystem.IsCapitalSystem())
 			{
-				QuellUnrestAssignment assignment2 = GetAssignment(starSystem.Faction.GetLeadingHouse(), starSystem);
-				if (assignment2 != null)
+				QuellUnrestAssignment leadingHouseAssignment = GetAssignment(starSystem.Faction.GetLeadingHouse(), starSystem);
+				if (leadingHouseAssignment != null)
 				{
-					num += assignment2.GetUnrestChangeRate(assignment2.CalculateEffectiveness(null, "")) * 0.01f;
+					probability += leadingHouseAssignment.GetUnrestChangeRate(leadingHouseAssignment.CalculateEffectiveness(null, "")) * 0.01f;
 				}
 			}
 			// The archon house counts only when the faction is not the master faction.
 			if (!starSystem.Faction.IsMasterFaction())
 			{
-				QuellUnrestAssignment assignment3 = GetAssignment(starSystem.Faction.GetArchonHouse(), starSystem);
-				if (assignment3 != null)
+				QuellUnrestAssignment archonHouseAssignment = GetAssignment(starSystem.Faction.GetArchonHouse(), starSystem);
+				if (archonHouseAssignment != null)
 				{
-					num += assignment3.GetUnrestChangeRate(assignment3.CalculateEffectiveness(null, "")) * 0.01f;
+					probability += archonHouseAssignment.GetUnrestChangeRate(archonHouseAssignment.CalculateEffectiveness(null, "")) * 0.01f;
 				}
 			}
-			return num;
+			return probability;
 		}
 
 		/// <summary>
@@ -63,21 +63,21 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Unrest
 		/// </summary>
 		public LazyText GetShownReason(StarSystem starSystem)
 		{
-			QuellUnrestAssignment assignment = GetAssignment(starSystem.RulingHouse, starSystem);
-			QuellUnrestAssignment assignment2 = starSystem.IsCapitalSystem() ? null : GetAssignment(starSystem.Faction.GetLeadingHouse(), starSystem);
-			QuellUnrestAssignment assignment3 = starSystem.Faction.IsMasterFaction() ? null : GetAssignment(starSystem.Faction.GetArchonHouse(), starSystem);
+			QuellUnrestAssignment rulingHouseAssignment = GetAssignment(starSystem.RulingHouse, starSystem);
+			QuellUnrestAssignment leadingHouseAssignment = starSystem.IsCapitalSystem() ? null : GetAssignment(starSystem.Faction.GetLeadingHouse(), starSystem);
+			QuellUnrestAssignment archonHouseAssignment = starSystem.Faction.IsMasterFaction() ? null : GetAssignment(starSystem.Faction.GetArchonHouse(), starSystem);
 			QuellUnrestAssignment quellUnrestAssignment = null;
-			if (assignment != null && assignment2 == null && assignment3 == null)
+			if (rulingHouseAssignment != null && leadingHouseAssignment == null && archonHouseAssignment == null)
 			{
-				quellUnrestAssignment = assignment;
+				quellUnrestAssignment = rulingHouseAssignment;
 			}
-			else if (assignment == null && assignment2 != null && assignment3 == null)
+			else if (rulingHouseAssignment == null && leadingHouseAssignment != null && archonHouseAssignment == null)
 			{
-				quellUnrestAssignment = assignment2;
+				quellUnrestAssignment = leadingHouseAssignment;
 			}
-			else if (assignment == null && assignment2 == null && assignment3 != null)
+			else if (rulingHouseAssignment == null && leadingHouseAssignment == null && archonHouseAssignment != null)
 			{
-				quellUnrestAssignment = assignment3;
+				quellUnrestAssignment = archonHouseAssignment;
 			}
 			if (quellUnrestAssignment != null)
 			{
@@ -88,26 +88,26 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Unrest
 
 		public LazyText GetDescription(StarSystem starSystem)
 		{
-			QuellUnrestAssignment assignment = GetAssignment(starSystem.RulingHouse, starSystem);
-			QuellUnrestAssignment assignment2 = starSystem.IsCapitalSystem() ? null : GetAssignment(starSystem.Faction.GetLeadingHouse(), starSystem);
-			QuellUnrestAssignment assignment3 = starSystem.Faction.IsMasterFaction() ? null : GetAssignment(starSystem.Faction.GetArchonHouse(), starSystem);
+			QuellUnrestAssignment rulingHouseAssignment = GetAssignment(starSystem.RulingHouse, starSystem);
+			QuellUnrestAssignment leadingHouseAssignment = starSystem.IsCapitalSystem() ? null : GetAssignment(starSystem.Faction.GetLeadingHouse(), starSystem);
+			QuellUnrestAssignment archonHouseAssignment = starSystem.Faction.IsMasterFaction() ? null : GetAssignment(starSystem.Faction.GetArchonHouse(), starSystem);
 			// Has a capacity of three, one slot for each possible house; a house may appear more
 			// than once if it fills several roles.
-			using (PooledList<Character> instance = PooledList<Character>.Get(3))
+			using (PooledList<Character> quellerHeadList = PooledList<Character>.Get(3))
 			{
-				if (assignment != null)
+				if (rulingHouseAssignment != null)
 				{
-					instance.Add(assignment.House.GetCurrentHead());
+					quellerHeadList.Add(rulingHouseAssignment.House.GetCurrentHead());
 				}
-				if (assignment2 != null)
+				if (leadingHouseAssignment != null)
 				{
-					instance.Add(assignment2.House.GetCurrentHead());
+					quellerHeadList.Add(leadingHouseAssignment.House.GetCurrentHead());
 				}
-				if (assignment3 != null)
+				if (archonHouseAssignment != null)
 				{
-					instance.Add(assignment3.House.GetCurrentHead());
+					quellerHeadList.Add(archonHouseAssignment.House.GetCurrentHead());
 				}
-				return Game.GetText("Unrest.QuellUnrestRebellionFactor.Description", "QuellList", instance, "StarSystem", starSystem);
+				return Game.GetText("Unrest.QuellUnrestRebellionFactor.Description", "QuellList", quellerHeadList, "StarSystem", starSystem);
 			}
 		}
 

@@ -73,10 +73,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.StoryEvents.Creator.CustomAct
                     yield return new CustomPlayerActionOnHouse(Game, 
                     storyEventAsPlayerActionOnHouse, house);
                 }
-                int num = i;
-                i = num + 1;
+                i++;
             }
-            yield break;
         }
 
         /// <summary>
@@ -92,10 +90,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.StoryEvents.Creator.CustomAct
                 {
                     yield return new CustomPlayerActionOnStarSystem(Game, storyEventAsPlayerActionOnStarSystem, starSystem);
                 }
-                int num = i;
-                i = num + 1;
+                i++;
             }
-            yield break;
         }
     }
 }

@@ -182,13 +182,13 @@ namespace Telmetra.StarDynasties.Engine.ChildrenSys
 
 		/// <summary>
 		/// Maps medical care quality through three points at 0, 6 and 15, clamped outside that
-		/// range. Sickly mothers get 0.10, 0.6 and 0.2 at those points; others get 0.02, 0.01 and
+		/// range. Sickly mothers get 0.10, 0.06 and 0.02 at those points; others get 0.02, 0.01 and
 		/// 0.0.
 		/// </summary>
 		public static float GetProbabilityOfChildbirthComplications( float medicalCareQuality, bool isSickly )
 		{
 			return isSickly
-				? ExtraMath.LinearMapClamp( medicalCareQuality, 0f, 6.0f, 15.0f, 0.10f, 0.6f, 0.2f )
+				? ExtraMath.LinearMapClamp( medicalCareQuality, 0f, 6.0f, 15.0f, 0.10f, 0.06f, 0.02f )
 				: ExtraMath.LinearMapClamp( medicalCareQuality, 0f, 6.0f, 15.0f, 0.02f, 0.01f, 0.0f );
 		}
 

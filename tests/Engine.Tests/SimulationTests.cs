@@ -101,6 +101,16 @@ namespace Engine.Tests
         }
 
         [Fact]
+        public void SicklyChildbirthComplicationsFallAsMedicalCareImproves()
+        {
+            var noCare = PregnancyComponent.GetProbabilityOfChildbirthComplications(0f, true);
+            var moderateCare = PregnancyComponent.GetProbabilityOfChildbirthComplications(6f, true);
+
+            Assert.True(moderateCare < noCare);
+            Assert.True(PregnancyComponent.GetProbabilityOfChildbirthComplications(15f, true) < moderateCare);
+        }
+
+        [Fact]
         public void AFleetOfOneShipClassIsNotCountedAsNoFleet()
         {
             Assert.True(new FleetStrength(10, 0, 0).IsNonZeroRounded);

@@ -189,7 +189,7 @@ namespace Telmetra.StarDynasties.Engine
 
         internal bool CanBeMarriedToEachOther(Character character, Character otherCharacter)
         {
-            return CanBeMarried(character) && CanBeMarried(otherCharacter);
+            return CanBeMarried(character) && CanBeMarried(otherCharacter) && Kinship.GetGeneticDistanceBetween(character, otherCharacter) >= MarriageMinGeneticDistance;
         }
 
         internal bool IsSexuallyAttractedTo(Character character, Character targetCharacter)

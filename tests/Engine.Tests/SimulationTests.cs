@@ -2,6 +2,7 @@ using System.Linq;
 using Telmetra.StarDynasties.Engine;
 using Telmetra.StarDynasties.Engine.ChildrenSys;
 using Telmetra.StarDynasties.Engine.Evaluator;
+using Telmetra.StarDynasties.Engine.Marriage;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Military;
 using Telmetra.StarDynasties.Engine.Simulation.Morality;
@@ -98,6 +99,19 @@ namespace Engine.Tests
             Assert.Equal(2, kinship.CalculateKinDistanceBetween(child, child.Father));
             Assert.Equal(3, kinship.CalculateKinDistanceBetween(married, married.SpouseList[0]));
             Assert.Equal(KinshipDom.GeneticDistanceUnrelated, kinship.GetGeneticDistanceBetween(married, married.SpouseList[0]));
+        }
+
+        [Fact]
+        public void CloseKinMayNotBeMarried()
+        {
+            var personal = Game.Domains.Get<PersonalDom>();
+            var kinship = Game.Domains.Get<KinshipDom>();
+            var marriageable = Game.Galaxy.CharacterList.Where(personal.CanBeMarried).ToList();
+            var closeKin = marriageable.SelectMany(c => marriageable.Where(o => o != c && o.House == c.House
+                && kinship.GetGeneticDistanceBetween(c, o) < MarriageDom.MinGeneticDistance).Select(o => (c, o))).ToList();
+
+            Assert.NotEmpty(closeKin);
+            Assert.DoesNotContain(closeKin, p => personal.CanBeMarriedToEachOther(p.c, p.o));
         }
 
         [Fact]

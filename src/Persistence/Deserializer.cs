@@ -40,8 +40,8 @@ namespace Telmetra.StarDynasties.Engine.Persistence
             // missing file throws from FileStream before anything is read.
             using (GZipStreamExtReader stream = new GZipStreamExtReader(new FileStream(filename, FileMode.Open)))
             {
-                // One instance serves every root in the file, so type ids, object ids and the
-                // OnRetrieved list carry over from root to root.
+                // One instance serves every root in the file, so type ids and object ids carry over
+                // from root to root.
                 Deserializer serializer = new Deserializer(stream);
 
                 // Each pass reads one root object and everything it references; numObjToRetrieve
@@ -100,6 +100,8 @@ namespace Telmetra.StarDynasties.Engine.Persistence
             // make sure to invoke OnRetrieved after every object is deserialized
             foreach (IRetrievedHandler onRetrived in OnRetrievedObjectList)
                 onRetrived.OnRetrieved();
+            // Cleared so that a later root does not retrieve this root's objects again.
+            OnRetrievedObjectList.Clear();
             
             return returnObj;
         }

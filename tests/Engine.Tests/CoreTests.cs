@@ -71,6 +71,21 @@ namespace Engine.Tests
             Assert.Same(all[0], ((SavedHouse)all[1]).Liege);
         }
 
+        [Fact]
+        public void ALaterRootLeavesTheObjectsOfEarlierRootsRetrievedOnce()
+        {
+            var summary = new SavedHouse { Name = "summary" };
+            summary.ByName = new PersistableDictionary<string, SavedHouse> { { "summary", summary } };
+            var game = new SavedHouse { Name = "game" };
+            var file = Path.GetTempFileName();
+
+            Serializer.Persist(file, Version.Get("1.2.3.4"), summary, game);
+            var all = Deserializer.Retrieve(file);
+            File.Delete(file);
+
+            Assert.Same(all[0], Assert.Single(((SavedHouse)all[0]).ByName).Value);
+        }
+
         private static int AutoInitializedRuns;
         private static bool NotAutoInitializedRan;
 

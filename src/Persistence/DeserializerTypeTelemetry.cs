@@ -16,18 +16,18 @@ namespace Telmetra.StarDynasties.Engine.Persistence
         private long LastFilePos;
         /// <summary>
         /// The first call only sets the baseline. Each later call records the distance from the
-        /// previous position under the type passed in. Example: blocks at 100 and 160 record 60
-        /// bytes.
+        /// previous position under the type of the previous block, which fills that gap. Example:
+        /// blocks at 100 and 160 record 60 bytes for the block at 100.
         /// </summary>
         public void OnReadObjectBlock(Type type, long filePos)
         {
             if (LastReadType != null)
             {
                 TypeTelemetry typeTelemetry;
-                if (!Telemetry.TryGetValue(type, out typeTelemetry))
+                if (!Telemetry.TryGetValue(LastReadType, out typeTelemetry))
                 {
-                    typeTelemetry = new TypeTelemetry(type);
-                    Telemetry[type] = typeTelemetry;
+                    typeTelemetry = new TypeTelemetry(LastReadType);
+                    Telemetry[LastReadType] = typeTelemetry;
                 }
 
                 typeTelemetry.TrackSeenInstance(filePos - LastFilePos);

@@ -4,6 +4,10 @@ using System.Linq;
 using Telmetra.StarDynasties.Engine;
 using Telmetra.StarDynasties.Engine.Configuration;
 using Telmetra.StarDynasties.Engine.Persistence;
+using log4net;
+using log4net.Appender;
+using log4net.Core;
+using log4net.Repository.Hierarchy;
 using Xunit;
 
 namespace Engine.Tests
@@ -84,6 +88,29 @@ namespace Engine.Tests
             File.Delete(file);
 
             Assert.Same(all[0], Assert.Single(((SavedHouse)all[0]).ByName).Value);
+        }
+
+        [Fact]
+        public void TelemetryCreditsEachGapToTheBlockThatFillsIt()
+        {
+            var logger = (Logger)LogManager.GetLogger(typeof(DeserializerTypeTelemetry)).Logger;
+            var wasConfigured = logger.Hierarchy.Configured;
+            var memory = new MemoryAppender();
+            logger.AddAppender(memory);
+            logger.Level = Level.Debug;
+            logger.Hierarchy.Configured = true;
+            var telemetry = new DeserializerTypeTelemetry();
+
+            telemetry.OnReadObjectBlock(typeof(string), 100);
+            telemetry.OnReadObjectBlock(typeof(int), 160);
+            telemetry.OnReadObjectBlock(typeof(int), 170);
+            telemetry.LogTelemetry();
+            logger.Hierarchy.Configured = wasConfigured;
+            logger.RemoveAppender(memory);
+            logger.Level = null;
+
+            Assert.Equal(new[] { "String, NumInstances = 1, TotalBytes = 60, AvgBytes = 60", "Int32, NumInstances = 1, TotalBytes = 10, AvgBytes = 10" },
+                memory.GetEvents().Select(e => e.RenderedMessage));
         }
 
         private static int AutoInitializedRuns;

@@ -108,13 +108,13 @@ namespace Telmetra.StarDynasties.Engine.Utility
             toNode.IncomingEdgeList.Add(edge);
 
             // If the edge goes from earlier to later in the current order, the order still holds.
-            // If the target comes first, the order must be recomputed. Edges touching inactive
-            // nodes do not affect the order.
+            // If the target comes first, or the edge loops back to its source, the order must be
+            // recomputed. Edges touching inactive nodes do not affect the order.
             if (SortState == SortStateEnum.Sorted && fromNode.IsActive && toNode.IsActive)
             {
                 foreach (var node in SortedNodeList)
                 {
-                    if (node == fromNode) { return; }
+                    if (node == fromNode && node != toNode) { return; }
                     if (node == toNode)
                     {
                         SortState = SortStateEnum.Unsorted;
@@ -133,7 +133,9 @@ namespace Telmetra.StarDynasties.Engine.Utility
                     if (node.Value == null)
                     {
                         // Only a change from inactive to active adds the node to the active list.
-                        // Replacing the value of an active node does not add it twice.
+                        // Replacing the value of an active node does not add it twice. The value is
+                        // set first so that a loop back to the node itself counts as active.
+                        node.Value = value;
                         MarkNodeActive(node);
                     }
                     node.Value = value;

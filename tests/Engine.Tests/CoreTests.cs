@@ -4,6 +4,7 @@ using System.Linq;
 using Telmetra.StarDynasties.Engine;
 using Telmetra.StarDynasties.Engine.Configuration;
 using Telmetra.StarDynasties.Engine.Persistence;
+using Telmetra.StarDynasties.Engine.Utility;
 using log4net;
 using log4net.Appender;
 using log4net.Core;
@@ -111,6 +112,22 @@ namespace Engine.Tests
 
             Assert.Equal(new[] { "String, NumInstances = 1, TotalBytes = 60, AvgBytes = 60", "Int32, NumInstances = 1, TotalBytes = 10, AvgBytes = 10" },
                 memory.GetEvents().Select(e => e.RenderedMessage));
+        }
+
+        [Fact]
+        public void ASelfLoopMakesTheGraphCyclic()
+        {
+            var looped = new DirectedGraph<string>();
+            looped.AddNode("a");
+            Assert.True(looped.IsAcyclic());
+            var activated = new DirectedGraph<string>();
+            activated.AddEdge("b", "b");
+
+            looped.AddEdge("a", "a");
+            activated.AddNode("b");
+
+            Assert.False(looped.IsAcyclic());
+            Assert.False(activated.IsAcyclic());
         }
 
         private static int AutoInitializedRuns;

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Telmetra.StarDynasties.Engine;
 using Telmetra.StarDynasties.Engine.ChildrenSys;
@@ -6,6 +7,9 @@ using Telmetra.StarDynasties.Engine.Marriage;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Military;
 using Telmetra.StarDynasties.Engine.Simulation.Morality;
+using Telmetra.StarDynasties.Engine.Simulation.Negotiation;
+using Telmetra.StarDynasties.Engine.Simulation.Negotiation.Utility;
+using Telmetra.StarDynasties.Engine.Text;
 using Xunit;
 
 namespace Engine.Tests
@@ -99,6 +103,45 @@ namespace Engine.Tests
             Assert.Equal(2, kinship.CalculateKinDistanceBetween(child, child.Father));
             Assert.Equal(3, kinship.CalculateKinDistanceBetween(married, married.SpouseList[0]));
             Assert.Equal(KinshipDom.GeneticDistanceUnrelated, kinship.GetGeneticDistanceBetween(married, married.SpouseList[0]));
+        }
+
+        /// <summary>An ask the responder refuses outright but may grant as a favour, and that no threat or counter suits.</summary>
+        class FavourOnlyAsk : Negotiable, IUtilityFactor
+        {
+            public FavourOnlyAsk(Game game, Character responder)
+            {
+                InitializeNegotiable(game, "Test.FavourOnlyAsk", responder, game.PlayerCharacter, NegotiableType.Request);
+            }
+
+            public override bool IsFavourIfOutrightAccept { get { return true; } }
+            public override bool IsCompatibleExt(Negotiable other) { return other == null; }
+
+            protected override void AppendRefuseFactors(IList<IUtilityFactor> factorList, Character character)
+            {
+                if (character == Actor) factorList.Add(this);
+            }
+
+            float IUtilityFactor.GetValue(Character character)
+            {
+                return NegotiableType == NegotiableType.FavourRequest ? 10f : 1000f;
+            }
+        }
+
+        [Fact]
+        public void AnAskThatMayBeGrantedAsAFavourIsNotPredictedRefused()
+        {
+            var playerHouse = Game.Galaxy.HouseList.First(h => h.IsRuling() && h.GetCurrentHead() != null);
+            Game.Domains.Get<CoreDom>().PlayerManagement.SetPlayerHouse(playerHouse);
+            var responder = Game.Galaxy.HouseList.First(h => h != playerHouse && h.GetCurrentHead() != null).GetCurrentHead();
+
+            using (var text = LazyText.Get())
+            {
+                var prediction = Game.Domains.Get<NegotiationDom>().PlayerRequestOrDemand.Predict(responder, new FavourOnlyAsk(Game, responder), text, false);
+
+                Assert.Contains("<nv>Will Refuse</nv> if you ask politely", text.ToString());
+                Assert.Contains("<v>May Accept</v> if you make request in repayment of past favours", text.ToString());
+                Assert.Equal(ExpectedResponseOutcome.Uncertain, prediction);
+            }
         }
 
         [Fact]

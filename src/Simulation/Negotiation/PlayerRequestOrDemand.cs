@@ -94,10 +94,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Negotiation {
                }
             }
 
-            // With no usable threat no threat line is written and the polite prediction is
-            // returned. This return skips the favour result, so a favour prediction of Uncertain
-            // is reported only as the polite result.
-            if (threat_list.Count == 0 || has_compatible_threat == false) return base_result;
+            // With no usable threat no threat line is written; a polite Refuse gives way to the
+            // favour result, which stays Refuse when the favour route was not available.
+            if (threat_list.Count == 0 || has_compatible_threat == false) return base_result == ExpectedResponseOutcome.Refuse ? favour_result : base_result;
             threat_list.DisposeContentsAndClear();
          }
 

@@ -4,6 +4,8 @@ using System.Linq;
 using Telmetra.StarDynasties.Engine;
 using Telmetra.StarDynasties.Engine.Configuration;
 using Telmetra.StarDynasties.Engine.Persistence;
+using Telmetra.StarDynasties.Engine.Simulation.Combat.Buildup;
+using Telmetra.StarDynasties.Engine.Simulation.Negotiation;
 using Telmetra.StarDynasties.Engine.Utility;
 using log4net;
 using log4net.Appender;
@@ -128,6 +130,22 @@ namespace Engine.Tests
 
             Assert.False(looped.IsAcyclic());
             Assert.False(activated.IsAcyclic());
+        }
+
+        [Fact]
+        public void ALoadedDecisionKeepsItsPredictionBand()
+        {
+            var logic = DecisionLogic.Get(null, 4);
+            logic.Add(DecisionLogicFactor.Get(null, 3, "Key"));
+            var file = Path.GetTempFileName();
+
+            Serializer.Persist(file, Version.Get("1.2.3.4"), logic);
+            var loaded = (DecisionLogic)Deserializer.Retrieve(file)[0];
+            File.Delete(file);
+            loaded.Initialize(null);
+
+            // A sum of 3 is inside the band of 4 either side of zero.
+            Assert.Equal(ExpectedResponseOutcome.Uncertain, loaded.Prediction);
         }
 
         private static int AutoInitializedRuns;

@@ -18,6 +18,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.Buildup {
         private static readonly bool IsLogging = true;
 
         private Game Game;
+        [PersistableField]
         private float PredictionThreshold;
         private float SumFactor;
 

@@ -5,6 +5,8 @@ using Telmetra.StarDynasties.Engine.ChildrenSys;
 using Telmetra.StarDynasties.Engine.Evaluator;
 using Telmetra.StarDynasties.Engine.Marriage;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
+using Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution;
+using Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution.TacticEffects;
 using Telmetra.StarDynasties.Engine.Simulation.Military;
 using Telmetra.StarDynasties.Engine.Simulation.Morality;
 using Telmetra.StarDynasties.Engine.Simulation.Negotiation;
@@ -165,6 +167,15 @@ namespace Engine.Tests
 
             Assert.True(moderateCare < noCare);
             Assert.True(PregnancyComponent.GetProbabilityOfChildbirthComplications(15f, true) < moderateCare);
+        }
+
+        [Fact]
+        public void AnEnemyCommanderDeathEffectIsScoredAsGoodForItsOwnSide()
+        {
+            var effect = (ITacticEffectUtility)new EnemyCommanderDeathTacticEffectFactory(Game).Create(null, TacticEffectType.Offense, new[] { "2" });
+
+            Assert.Equal(1f, effect.GetUtility(true, null));
+            Assert.Equal(-2f, effect.GetUtility(false, null));
         }
 
         [Fact]

@@ -5,7 +5,7 @@ using System.Globalization;
 namespace Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution.TacticEffects
 {
 	/// <summary>
-	/// Registered under "EnemyCommanderDeath" but builds a CommanderDeathTacticEffect.
+	/// Registered under "EnemyCommanderDeath"; builds an EnemyCommanderDeathTacticEffect.
 	/// </summary>
 	internal class EnemyCommanderDeathTacticEffectFactory : TacticEffectFactory
 	{
@@ -28,7 +28,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution.Tacti
 			{
 				Single.TryParse(paramList[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out v);
 			}
-			return new CommanderDeathTacticEffect(Game, tactic, effectType, v);
+			return new EnemyCommanderDeathTacticEffect(Game, tactic, effectType, v);
 		}
 	}
 }

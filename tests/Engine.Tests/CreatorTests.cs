@@ -7,6 +7,7 @@ using Telmetra.StarDynasties.Engine.Creator;
 using Telmetra.StarDynasties.Engine.Creator.Editor;
 using Telmetra.StarDynasties.Engine.Creator.Story;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context.Elements;
+using Telmetra.StarDynasties.Engine.Creator.Story.Effects;
 using Telmetra.StarDynasties.Engine.Creator.Story.Filter;
 using Telmetra.StarDynasties.Engine.MurderSys;
 using Telmetra.StarDynasties.Engine.SecuritySys;
@@ -81,7 +82,7 @@ namespace Engine.Tests
 
     }
 
-    /// <summary>The rules of the filters a story event's context rests on, on the shared game.</summary>
+    /// <summary>The rules of the filters a story event's context rests on, and what its effects do and say, on the shared game.</summary>
     [Collection("Game")]
     public class CreatorRuleTests
     {
@@ -137,6 +138,32 @@ namespace Engine.Tests
             range.SetValueX(tokens + 1);
             range.SetValueY(tokens + 1);
             Assert.False(filter.PassesFilter(attempt));
+        }
+
+        /// <summary>A new story of the given type on the shared game, played by the player on the target, with the given effect added.</summary>
+        StoryNodeEffect AddEffect<T>(string storyType, string effectType, T target) where T : class
+        {
+            var story = CreatorHelper.CreateNew().CreateNew(storyType);
+            var effects = CreatorTests.Walk(story).OfType<IEditorCollectionNode>().Single(n => n.Name == "Story Effects");
+            effects.AddChild(effectType);
+            ((Storylet)story).SetRefs((Storylet)story, Fixture.Game);
+            CreatorTests.Walk(story).OfType<RelatedEntity<Character>>().First().Entity = Fixture.Game.PlayerCharacter;
+            CreatorTests.Walk(story).OfType<RelatedEntity<T>>().Last().Entity = target;
+            return (StoryNodeEffect)effects.GetChild(0);
+        }
+
+        [Fact]
+        public void AnEmotionBlamedOnOthersButTooSmallToChangeOpinionsIsDescribedByItsIntensity()
+        {
+            var game = Fixture.Game;
+            // A ruling head who is not a leader is moved by nothing, so no opinion changes.
+            var target = game.Galaxy.AllCharacterList.First(c => c.IsAlive() && c.IsHead() && c.IsRuler() && !c.IsLeader() && c != game.PlayerCharacter);
+            var emotion = AddEffect("Story Event As Player Action On Character", "Add Emotion", target);
+            CreatorTests.Walk(emotion).OfType<IEditorDropdownPropertyNode>().Single(n => n.Name == "Effected Character(s)").SetSelectedIndex(1);
+            ((IEditorCollectionNode)CreatorTests.Walk(emotion).Single(n => n.Name == "Blamed Characters")).AddChild("Responsible Character");
+            Assert.Null(CreatorTests.Walk(emotion).OfType<IEditorStringPropertyNode>().Single(n => n.Name == "Modifiers").SetValue("IsHead--;IsRuler--"));
+
+            Assert.Contains("somewhat pleased", emotion.GetDescriptionScript());
         }
     }
 }

@@ -162,8 +162,6 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Emotion.Creator {
                         }).Distinct();
 
                         if(distinctResps.Any()) {
-                            retValSet = true;
-
                             foreach(Character c in distinctResps) {
                                 // Portions are summed per character, so a repeated entry counts
                                 // with its combined share.
@@ -181,6 +179,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Emotion.Creator {
                                 // Changes under 0.01 are not shown; the value is printed times
                                 // 100, so 0.05 appears as "+5".
                                 if(Math.Abs(approvalChange) > 0.01f) {
+                                    retValSet = true;
                                     if(!string.IsNullOrEmpty(retVal)) retVal += Environment.NewLine + "@";
                                     retVal += "<cv>" + (approvalChange > 0 ? "+" : "") + (approvalChange * 100).ToString("n0") + "</cv> to " + EffectedCharacterListLink.GetDescriptionScript()
                                         + "'s opinion of " + Story.Context.ReverseLookup(c).GetDescriptionScript();

@@ -9,7 +9,9 @@ using Telmetra.StarDynasties.Engine.RevisedTutorial;
 using Telmetra.StarDynasties.Engine.Simulation.Combat;
 using Telmetra.StarDynasties.Engine.Simulation.Combat.Buildup;
 using Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution;
+using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Core.Components;
+using Telmetra.StarDynasties.Engine.Simulation.Morality.Charging;
 using Telmetra.StarDynasties.Engine.Simulation.Installations;
 using Telmetra.StarDynasties.Engine.Text;
 using Telmetra.StarDynasties.Engine.UI;
@@ -351,6 +353,32 @@ namespace Engine.Tests
                 Assert.True(game.PlayerHouse.IsLeading());
                 player.EndTurn();
                 Assert.False(player.IsEnding);
+            }
+            finally
+            {
+                game.Stop();
+            }
+        }
+
+        [Fact]
+        public void ARulerWhoPunishesTheirMasterByRebellionRisesAgainstThem()
+        {
+            var player = GameFixture.Create(GameFixture.Seed);
+            var game = player.Game;
+            try
+            {
+                var leader = game.PlayerCharacter;
+                var ruler = game.Galaxy.HouseList.Select(h => h.GetCurrentHead())
+                    .First(c => c != null && c.IsRuler() && !c.IsLeader() && game.Domains.Get<CoreDom>().Traversal.IsMaster(leader, c));
+                player.RunQueued(() => game.Debug.Do(new DebugAction("Play as ruler", () => game.Domains.Get<CoreDom>().PlayerManagement.SetPlayerHouse(ruler.House))));
+
+                player.Resume(() => game.Debug.Do(new DebugAction("Punish", () => PlayerReactToCharge.Do(game, leader, ruler, false))));
+                player.Decision.SetChoice(player.Decision.GetChoices().Single(c => c.Choice.ActionName == "MoralitySys.Charging.PlayerReactToCharge.RebelChoice"));
+                player.Resume(game.CurrentUpdateOrDecisionSeen);
+                while (player.Pending != Player.Prompt.DebugDone)
+                    player.Answer();
+
+                Assert.NotSame(leader.GetFaction(), ruler.GetFaction());
             }
             finally
             {

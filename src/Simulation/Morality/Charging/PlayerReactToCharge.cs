@@ -97,12 +97,23 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Morality.Charging {
 
 				if (viablePunishments.Rebel) {
 					// Rebellion is by the player against their master, so the moral outcomes are
-					// computed against the criminal house's legal head, not the criminal.
-					decision.AddChoice(new DecisionChoice(game, "MoralitySys.Charging.PlayerReactToCharge.RebelChoice", () => politicsDom.LeaderRebellion.Rebel(pc), new DecisionChoice.Config {
-						ParameterDictionary = eventToUse.GetParameterDictionary(),
-						Cost = LeaderRebellionAction._Cost,
-						MoralActOutcomes = politicsDom.LeaderRebellion.LeaderRebellionCrime.GetOutcomes(pc, criminal.House.LegalHead)
-					}));
+					// computed against the criminal house's legal head, not the criminal. A leader
+					// rebels as a leader, anyone else as a ruler; this split must match the one in
+					// GetViable that decided Rebel.
+					if (pc.IsLeader()) {
+						decision.AddChoice(new DecisionChoice(game, "MoralitySys.Charging.PlayerReactToCharge.RebelChoice", () => politicsDom.LeaderRebellion.Rebel(pc), new DecisionChoice.Config {
+							ParameterDictionary = eventToUse.GetParameterDictionary(),
+							Cost = LeaderRebellionAction._Cost,
+							MoralActOutcomes = politicsDom.LeaderRebellion.LeaderRebellionCrime.GetOutcomes(pc, criminal.House.LegalHead)
+						}));
+					}
+					else {
+						decision.AddChoice(new DecisionChoice(game, "MoralitySys.Charging.PlayerReactToCharge.RebelChoice", () => politicsDom.RulerRebellion.Rebel(pc), new DecisionChoice.Config {
+							ParameterDictionary = eventToUse.GetParameterDictionary(),
+							Cost = new RulerRebellionAction(game, pc).Cost,
+							MoralActOutcomes = politicsDom.RulerRebellion.RulerRebellionCrime.GetOutcomes(pc, criminal.House.LegalHead)
+						}));
+					}
 				}
 
 				if (viablePunishments.DeclareWar) {

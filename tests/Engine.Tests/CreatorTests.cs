@@ -9,7 +9,9 @@ using Telmetra.StarDynasties.Engine.Creator.Story;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context.Elements;
 using Telmetra.StarDynasties.Engine.Creator.Story.Effects;
 using Telmetra.StarDynasties.Engine.Creator.Story.Filter;
+using Telmetra.StarDynasties.Engine.Diagnostics;
 using Telmetra.StarDynasties.Engine.MurderSys;
+using Telmetra.StarDynasties.Engine.Punishment;
 using Telmetra.StarDynasties.Engine.SecuritySys;
 using Telmetra.StarDynasties.Engine.Simulation.OpinionSys.Creator;
 using Xunit;
@@ -164,6 +166,21 @@ namespace Engine.Tests
             Assert.Null(CreatorTests.Walk(emotion).OfType<IEditorStringPropertyNode>().Single(n => n.Name == "Modifiers").SetValue("IsHead--;IsRuler--"));
 
             Assert.Contains("somewhat pleased", emotion.GetDescriptionScript());
+        }
+
+        [Fact]
+        public void AHumiliateEffectHumiliatesTheCharacterAndDoesNotTortureThem()
+        {
+            var game = Fixture.Game;
+            var torture = game.Domains.Get<PunishmentDom>().TortureCharacter;
+            var target = game.Galaxy.AllCharacterList.First(c => c.Location != null && c.Location.GetCurrentRuler() != game.PlayerCharacter && torture.CanBeTorturedByRuler(c));
+            var humiliate = AddEffect("Story Event As Player Action On Character", "Do Humiliate Character", target);
+            CreatorTests.Walk(humiliate).OfType<IEditorDropdownPropertyNode>().Single(n => n.Name == "Character").SetSelectedIndex(1);
+
+            Fixture.Player.RunQueued(() => game.Debug.Do(new DebugAction("Humiliate", () => humiliate.Do(null, null))));
+            var emotions = game.Domains.Get<EmotionDom>().AppendEmotions(target, new List<InternalEmotion>()).Select(e => e.Name).ToList();
+            Assert.Contains("Punishment.HumiliatedEmotion", emotions);
+            Assert.DoesNotContain("Punishment.PainEmotion", emotions);
         }
     }
 }

@@ -21,7 +21,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Punishment.Creator {
         }
 
         public override void Do(EventUpdate update, Decision decision) {
-            PunishmentDom.TortureCharacter.Do(CharacterLink.Get(), UseNormalMorality.IsChecked);
+            var target = CharacterLink.Get();
+            if (target?.Location != null) {
+                PunishmentDom.TortureCharacter.DoHumiliate(target.Location.GetCurrentRuler(), target, true, UseNormalMorality.IsChecked);
+            }
         }
 
         public override string GetDescriptionScript() {

@@ -106,9 +106,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Punishment.Scripts
 
         /// <summary>
         /// Shames the target without hurting them; the rules of torture decide who may do it. A
-        /// public humiliation is shown more widely.
+        /// public humiliation is shown more widely. With useNormalMorality false, no moral acts
+        /// are triggered.
         /// </summary>
-        public void DoHumiliate(Character actor, Character targetCharacter, bool isPublic)
+        public void DoHumiliate(Character actor, Character targetCharacter, bool isPublic, bool useNormalMorality = true)
         {
             if (CanTorture(actor, targetCharacter))
             {
@@ -119,7 +120,10 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Punishment.Scripts
                 EventUpdate update = Game.Events.OpenUpdate("Punishment.HumiliateUpdate", ContextWhileOpen.Normal, StoryAbstraction.TightDependent);
                 update.SetLocation(actor.Location);
                 EmotionDom.AddEventEmotion(update, "Punishment.HumiliatedEmotion", targetCharacter, ResponsibleParty.Solely(actor));
-                HumiliateCrime.TriggerMoralActs(update, actor, targetCharacter);
+                if (useNormalMorality)
+                {
+                    HumiliateCrime.TriggerMoralActs(update, actor, targetCharacter);
+                }
                 update.AddRelatedCharacter(actor, isPublic ? MinimumImportance.Medium : MinimumImportance.High, "Character");
                 update.AddRelatedCharacter(targetCharacter, isPublic ? MinimumImportance.Medium : MinimumImportance.High, "TargetCharacter");
                 Game.Events.CloseUpdate(update);

@@ -13,6 +13,7 @@ using Telmetra.StarDynasties.Engine.Diagnostics;
 using Telmetra.StarDynasties.Engine.MurderSys;
 using Telmetra.StarDynasties.Engine.Punishment;
 using Telmetra.StarDynasties.Engine.SecuritySys;
+using Telmetra.StarDynasties.Engine.Simulation.Installations;
 using Telmetra.StarDynasties.Engine.Simulation.OpinionSys.Creator;
 using Xunit;
 
@@ -166,6 +167,18 @@ namespace Engine.Tests
             Assert.Null(CreatorTests.Walk(emotion).OfType<IEditorStringPropertyNode>().Single(n => n.Name == "Modifiers").SetValue("IsHead--;IsRuler--"));
 
             Assert.Contains("somewhat pleased", emotion.GetDescriptionScript());
+        }
+
+        [Fact]
+        public void TheRepairInstallationTaskIsDescribedAsARepair()
+        {
+            var game = Fixture.Game;
+            var home = game.PlayerHouse.HomeSystem;
+            var repair = AddEffect("Story Event As Player Action On Star System", "Do Repair Installation Assignment", home);
+            CreatorTests.Walk(repair).OfType<IEditorDropdownPropertyNode>().Single(n => n.Name == "Target StarSystem").SetSelectedIndex(0);
+            Assert.Null(CreatorTests.Walk(repair).OfType<IEditorStringPropertyNode>().Single(n => n.Name == "Installation ID").SetValue(home.Get<StarInstallations>().InstallationList[0].BlueprintID));
+
+            Assert.Contains("repair", repair.GetDescriptionScript());
         }
 
         [Fact]

@@ -58,7 +58,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Installations.Creator.Effects
 
             if (blueprint != null)
             {
-                return Parameters.Format("Prediction.Effect.DoImproveRelationsAssignment", "Assignee", AssigneeLink.GetDescriptionScript(), "Installation", blueprint.InstallationName, "Target", TargetLink.GetDescriptionScript());
+                return Parameters.Format("Prediction.Effect.DoInstallationRepair", "Assignee", AssigneeLink.GetDescriptionScript(), "Installation", blueprint.InstallationName, "Target", TargetLink.GetDescriptionScript());
             }
             else
             {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Telmetra.StarDynasties.Engine;
+using Telmetra.StarDynasties.Engine.Claims;
 using Telmetra.StarDynasties.Engine.Creator;
 using Telmetra.StarDynasties.Engine.Creator.Editor;
 using Telmetra.StarDynasties.Engine.Creator.Story;
@@ -13,6 +14,8 @@ using Telmetra.StarDynasties.Engine.Diagnostics;
 using Telmetra.StarDynasties.Engine.MurderSys;
 using Telmetra.StarDynasties.Engine.Punishment;
 using Telmetra.StarDynasties.Engine.SecuritySys;
+using Telmetra.StarDynasties.Engine.Simulation.Claims.Components;
+using Telmetra.StarDynasties.Engine.Simulation.Claims.Creator.Filters;
 using Telmetra.StarDynasties.Engine.Simulation.Installations;
 using Telmetra.StarDynasties.Engine.Simulation.OpinionSys.Creator;
 using Xunit;
@@ -194,6 +197,21 @@ namespace Engine.Tests
             var emotions = game.Domains.Get<EmotionDom>().AppendEmotions(target, new List<InternalEmotion>()).Select(e => e.Name).ToList();
             Assert.Contains("Punishment.HumiliatedEmotion", emotions);
             Assert.DoesNotContain("Punishment.PainEmotion", emotions);
+        }
+
+        [Fact]
+        public void ABaronFilterMatchesTheRulersClaimOnTheSystemTheyRule()
+        {
+            var rulers = Fixture.Game.Galaxy.AllCharacterList.Where(c => c.IsAlive() && c.IsRuler() && !c.IsLeader()).ToList();
+            Func<Character, ClaimStrength> ruling = c => c.Get<CharacterClaims>().GetRulingClaimStrength(c.GetHomeSystem());
+
+            Assert.Contains(rulers, c => ruling(c) == ClaimStrength.Strong);
+            Assert.All(rulers, c =>
+            {
+                Assert.Equal(ruling(c) == ClaimStrength.None, new IsBaronUpstart().PassesFilter(c));
+                Assert.Equal(ruling(c) == ClaimStrength.Weak, new IsBaronCredible().PassesFilter(c));
+                Assert.Equal(ruling(c) == ClaimStrength.Strong, new IsBaronRightful().PassesFilter(c));
+            });
         }
     }
 }

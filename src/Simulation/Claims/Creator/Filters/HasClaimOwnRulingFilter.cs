@@ -5,8 +5,8 @@ using Telmetra.StarDynasties.Engine.Simulation.Claims.Components;
 namespace Telmetra.StarDynasties.Engine.Simulation.Claims.Creator.Filters
 {
     /// <summary>
-    /// Base for filters testing a ruler's claim on their own faction; each subclass fixes the exact
-    /// strength required.
+    /// Base for filters testing a ruler's ruling claim on the system they rule; each subclass fixes
+    /// the exact strength required.
     /// </summary>
     internal abstract class HasClaimOwnRulingFilter : Filter<Character>
     {
@@ -23,9 +23,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Claims.Creator.Filters
                     CharacterClaims characterClaims = character.Get<CharacterClaims>();
                     if (characterClaims != null)
                     {
-                        // This reads the leading claim on the ruler's faction, the same call the
-                        // duke filters make, and not a ruling claim on a system.
-                        return characterClaims.GetLeadingClaimStrength(character.GetFaction()) == this.Strength;
+                        // A ruler's house rules its home system, so that is the system the claim
+                        // is read on.
+                        return characterClaims.GetRulingClaimStrength(character.GetHomeSystem()) == this.Strength;
                     }
                 }
             }

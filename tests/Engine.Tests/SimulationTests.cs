@@ -2,11 +2,13 @@ using System.Collections.Generic;
 using System.Linq;
 using Telmetra.StarDynasties.Engine;
 using Telmetra.StarDynasties.Engine.ChildrenSys;
+using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Evaluator;
 using Telmetra.StarDynasties.Engine.Marriage;
-using Telmetra.StarDynasties.Engine.Simulation.Core;
 using Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution;
 using Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution.TacticEffects;
+using Telmetra.StarDynasties.Engine.Simulation.Core;
+using Telmetra.StarDynasties.Engine.Simulation.Core.Events;
 using Telmetra.StarDynasties.Engine.Simulation.Military;
 using Telmetra.StarDynasties.Engine.Simulation.Morality;
 using Telmetra.StarDynasties.Engine.Simulation.Negotiation;
@@ -176,6 +178,31 @@ namespace Engine.Tests
 
             Assert.Equal(1f, effect.GetUtility(true, null));
             Assert.Equal(-2f, effect.GetUtility(false, null));
+        }
+
+        private class MasterChanges : IEntityEventSubscriber<HouseMasterChangedEventArgs>
+        {
+            public readonly List<(House, House, House)> Seen = new List<(House, House, House)>();
+
+            public void HandleEvent(Entity entity, HouseMasterChangedEventArgs eventArgs)
+            {
+                Seen.Add((eventArgs.House, eventArgs.PrevMasterHouse, eventArgs.NewMasterHouse));
+            }
+        }
+
+        [Fact]
+        public void AHouseMovedToNoHomeSystemIsToldItHasNoMaster()
+        {
+            var game = new Game(43, Difficulty.Medium, null, false);
+            var core = game.Domains.Get<CoreDom>();
+            var house = game.Galaxy.HouseList.First(h => h.IsEnabled && !h.IsRuling() && core.Traversal.GetMaster(h) != null);
+            var master = core.Traversal.GetMaster(house);
+            var changes = new MasterChanges();
+            core.EdgeChanges.HouseMasterChangedEvent.Subscribe(changes);
+
+            game.Events.ResolveEvent(() => core.EdgeChanges.ChangeHomeSystemOfHouse(house, null));
+
+            Assert.Contains((house, master, (House)null), changes.Seen);
         }
 
         [Fact]

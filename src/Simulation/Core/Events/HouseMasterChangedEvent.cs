@@ -57,15 +57,12 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Core.Events
 
         #region IEntityEventSubscriber members
         /// <summary>
-        /// A house with no home system is not recomputed. Its traversal result may still change,
-        /// and the integrity check will report it.
+        /// A house moved to no home system is recomputed too, since it is still enabled when this is
+        /// published and its master is then lost.
         /// </summary>
         public void HandleEvent(Entity entity, Events.HouseHomeSystemChangedEventArgs eventArgs)
         {
-            if (eventArgs.NewHomeSystem != null)
-            {
-                eventArgs.House.Get<HouseMasterChangedEvent>().TriggerEvent();
-            }
+            eventArgs.House.Get<HouseMasterChangedEvent>().TriggerEvent();
         }
 
         /// <summary>

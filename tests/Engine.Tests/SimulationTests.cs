@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Telmetra.StarDynasties.Engine;
@@ -5,6 +6,7 @@ using Telmetra.StarDynasties.Engine.ChildrenSys;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
 using Telmetra.StarDynasties.Engine.Evaluator;
 using Telmetra.StarDynasties.Engine.Marriage;
+using Telmetra.StarDynasties.Engine.ProximitySys;
 using Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution;
 using Telmetra.StarDynasties.Engine.Simulation.Combat.CombatResolution.TacticEffects;
 using Telmetra.StarDynasties.Engine.Simulation.Core;
@@ -13,6 +15,8 @@ using Telmetra.StarDynasties.Engine.Simulation.Military;
 using Telmetra.StarDynasties.Engine.Simulation.Morality;
 using Telmetra.StarDynasties.Engine.Simulation.Negotiation;
 using Telmetra.StarDynasties.Engine.Simulation.Negotiation.Utility;
+using Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Morality;
+using Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Scripts;
 using Telmetra.StarDynasties.Engine.Text;
 using Xunit;
 
@@ -203,6 +207,28 @@ namespace Engine.Tests
             game.Events.ResolveEvent(() => core.EdgeChanges.ChangeHomeSystemOfHouse(house, null));
 
             Assert.Contains((house, master, (House)null), changes.Seen);
+        }
+
+        [Fact]
+        public void AMasterWithNoVassalNearAConqueredSystemKeepsItAndBearsTheAnnexation()
+        {
+            var game = new Game(44, Difficulty.Medium, null, false);
+            var crime = new UnjustifiedAnnexationCrime(game);
+            var morality = game.Domains.Get<MoralityDom>();
+            Func<StarSystem, Faction> loser = s => s.Get<StarProximity>().NearbyFactionList.FirstOrDefault(f => f.League != s.Faction.League);
+            var system = game.Galaxy.AllStarSystemList.First(s => s.Faction != null && s.Faction.IsMasterFaction() && loser(s) != null
+                && !s.Get<StarProximity>().NearbyFactionList.Any(f => f != s.Faction && f.League == s.Faction.League)
+                && morality.GetOutcomes(crime.GetMoralActs(s.GetCurrentLeader(), s, s.Faction, loser(s))).Any(o => o.Strength != 0));
+            var updates = new List<string>();
+
+            game.Events.ResolveEvent(() =>
+            {
+                var conquest = game.Events.OpenUpdate("Conquest");
+                new DetermineSystemOwner(game).Do(system, loser(system));
+                updates.AddRange(conquest.ChildList.Select(u => u.UpdateName));
+            });
+
+            Assert.Contains("Politics.Wars.SystemConquered.UnjustifiedAnnexationUpdate", updates);
         }
 
         [Fact]

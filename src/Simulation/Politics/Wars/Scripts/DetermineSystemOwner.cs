@@ -99,8 +99,8 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Scripts
                 IEnumerable<Faction> possibleVassalFactions =
                     starSystem.Get<StarProximity>().NearbyFactionList.Where(
                         f => f != starSystem.Faction && f.League == starSystem.Faction.League);
-                // A master with no eligible neighbour leaves this method without any update or
-                // moral acts.
+                // A master with no eligible neighbour keeps the system below, as any other faction
+                // does.
                 if (possibleVassalFactions.Any())
                 {
                     EventUpdate update = Game.Events.OpenUpdate("Politics.Wars.SystemConquered.ChooseOwnerDecisionUpdate");
@@ -153,10 +153,7 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Scripts
                     return;
                 }
             }
-            else
-            {
-                NonMasterKeepSystem(starSystem, losingFaction);
-            }
+            NonMasterKeepSystem(starSystem, losingFaction);
         }
 
         private void MasterKeepSystem(StarSystem starSystem, Faction losingFaction)

@@ -4,6 +4,7 @@ using System.Linq;
 using Telmetra.StarDynasties.Engine;
 using Telmetra.StarDynasties.Engine.ChildrenSys;
 using Telmetra.StarDynasties.Engine.DomainComponentModel;
+using Telmetra.StarDynasties.Engine.EconomySys;
 using Telmetra.StarDynasties.Engine.Evaluator;
 using Telmetra.StarDynasties.Engine.Marriage;
 using Telmetra.StarDynasties.Engine.ProximitySys;
@@ -15,6 +16,7 @@ using Telmetra.StarDynasties.Engine.Simulation.Military;
 using Telmetra.StarDynasties.Engine.Simulation.Morality;
 using Telmetra.StarDynasties.Engine.Simulation.Negotiation;
 using Telmetra.StarDynasties.Engine.Simulation.Negotiation.Utility;
+using Telmetra.StarDynasties.Engine.Simulation.Politics;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Morality;
 using Telmetra.StarDynasties.Engine.Simulation.Politics.Wars.Scripts;
 using Telmetra.StarDynasties.Engine.Text;
@@ -229,6 +231,23 @@ namespace Engine.Tests
             });
 
             Assert.Contains("Politics.Wars.SystemConquered.UnjustifiedAnnexationUpdate", updates);
+        }
+
+        [Fact]
+        public void TheTrueStateValueOfTakingASystemIgnoresItsMaskedWealth()
+        {
+            var utility = Game.Domains.Get<PoliticsDom>().TakeSystemOpportunityUtility;
+            var leader = Game.Galaxy.CharacterList.First(c => c.IsAlive() && c.IsLeader());
+            var system = Game.Galaxy.AllStarSystemList.First(s => s.Faction != null && s.Faction != leader.GetFaction()
+                && utility.GetPrototypicalUtility(leader, s) > 0);
+            var economy = system.Get<StarEconomy>();
+            var trueValue = utility.GetPrototypicalUtility(leader, system);
+
+            economy.MaskedInfrastructureLevel.Set(economy.InfrastructureLevel == 1 ? 2 : 1);
+            var maskedValue = utility.GetPrototypicalUtility(leader, system);
+            economy.MaskedInfrastructureLevel.ClearMasking();
+
+            Assert.Equal(trueValue, maskedValue);
         }
 
         [Fact]

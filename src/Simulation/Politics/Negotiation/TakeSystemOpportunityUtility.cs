@@ -95,9 +95,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Negotiation
         /// </remarks>
         public float GetPrototypicalUtility(Character character, StarSystem starSystem)
         {
-            // Reads masked wealth inside the prototypical, true-state estimate, unlike the masked
-            // method, which uses infrastructure.
-            float utility = starSystem.Get<Telmetra.StarDynasties.Engine.EconomySys.StarEconomy>().GetMaskedBaseWealthGenerated() * 5;
+            // Reads the true wealth, as the rest of this true-state estimate reads the true state;
+            // the masked method uses infrastructure instead.
+            float utility = starSystem.Get<Telmetra.StarDynasties.Engine.EconomySys.StarEconomy>().GetBaseWealthGenerated() * 5;
             float attackerPWC = MilitaryDom.Utility.CalculatePWC(character.House, starSystem.Faction.GetLeadingHouse(), starSystem);
             utility *= ExtraMath.LinearMapClamp(attackerPWC, ConquerPWCMapFrom, ConquerPWCMapTo);
 

@@ -36,8 +36,9 @@ namespace Telmetra.StarDynasties.Engine.Simulation.Politics.Scripts {
       KinshipDom = Game.Domains.Get<KinshipDom>();
       MoralityDom = Game.Domains.Get<MoralityDom>();
 
-      // Move weight is the target's infrastructure level over the actor's, times 1.5: a target at
-      // level 4 against a home at level 2 gives 3.
+      // One weight per choice: accepting the move weighs the target's infrastructure level over
+      // the actor's, refusing weighs 1.5, so a target at level 4 against a home at level 2 weighs
+      // 2 against 1.5.
       OpportunityToMoveDecisionWeights = new() {
         new Multiply(
           new Divide(

@@ -4,6 +4,13 @@ using System.Linq;
 using Telmetra.StarDynasties.Engine;
 using Telmetra.StarDynasties.Engine.Configuration;
 using Telmetra.StarDynasties.Engine.Persistence;
+using Telmetra.StarDynasties.Engine.Simulation.Combat.Buildup;
+using Telmetra.StarDynasties.Engine.Simulation.Negotiation;
+using Telmetra.StarDynasties.Engine.Utility;
+using log4net;
+using log4net.Appender;
+using log4net.Core;
+using log4net.Repository.Hierarchy;
 using Xunit;
 
 namespace Engine.Tests
@@ -69,6 +76,76 @@ namespace Engine.Tests
             Assert.Equal("summary", Assert.IsType<SavedHouse>(Assert.Single(header)).Name);
             Assert.Equal(new[] { "summary", "game" }, all.Cast<SavedHouse>().Select(h => h.Name));
             Assert.Same(all[0], ((SavedHouse)all[1]).Liege);
+        }
+
+        [Fact]
+        public void ALaterRootLeavesTheObjectsOfEarlierRootsRetrievedOnce()
+        {
+            var summary = new SavedHouse { Name = "summary" };
+            summary.ByName = new PersistableDictionary<string, SavedHouse> { { "summary", summary } };
+            var game = new SavedHouse { Name = "game" };
+            var file = Path.GetTempFileName();
+
+            Serializer.Persist(file, Version.Get("1.2.3.4"), summary, game);
+            var all = Deserializer.Retrieve(file);
+            File.Delete(file);
+
+            Assert.Same(all[0], Assert.Single(((SavedHouse)all[0]).ByName).Value);
+        }
+
+        [Fact]
+        public void TelemetryCreditsEachGapToTheBlockThatFillsIt()
+        {
+            var logger = (Logger)LogManager.GetLogger(typeof(DeserializerTypeTelemetry)).Logger;
+            var wasConfigured = logger.Hierarchy.Configured;
+            var memory = new MemoryAppender();
+            logger.AddAppender(memory);
+            logger.Level = Level.Debug;
+            logger.Hierarchy.Configured = true;
+            var telemetry = new DeserializerTypeTelemetry();
+
+            telemetry.OnReadObjectBlock(typeof(string), 100);
+            telemetry.OnReadObjectBlock(typeof(int), 160);
+            telemetry.OnReadObjectBlock(typeof(int), 170);
+            telemetry.LogTelemetry();
+            logger.Hierarchy.Configured = wasConfigured;
+            logger.RemoveAppender(memory);
+            logger.Level = null;
+
+            Assert.Equal(new[] { "String, NumInstances = 1, TotalBytes = 60, AvgBytes = 60", "Int32, NumInstances = 1, TotalBytes = 10, AvgBytes = 10" },
+                memory.GetEvents().Select(e => e.RenderedMessage));
+        }
+
+        [Fact]
+        public void ASelfLoopMakesTheGraphCyclic()
+        {
+            var looped = new DirectedGraph<string>();
+            looped.AddNode("a");
+            Assert.True(looped.IsAcyclic());
+            var activated = new DirectedGraph<string>();
+            activated.AddEdge("b", "b");
+
+            looped.AddEdge("a", "a");
+            activated.AddNode("b");
+
+            Assert.False(looped.IsAcyclic());
+            Assert.False(activated.IsAcyclic());
+        }
+
+        [Fact]
+        public void ALoadedDecisionKeepsItsPredictionBand()
+        {
+            var logic = DecisionLogic.Get(null, 4);
+            logic.Add(DecisionLogicFactor.Get(null, 3, "Key"));
+            var file = Path.GetTempFileName();
+
+            Serializer.Persist(file, Version.Get("1.2.3.4"), logic);
+            var loaded = (DecisionLogic)Deserializer.Retrieve(file)[0];
+            File.Delete(file);
+            loaded.Initialize(null);
+
+            // A sum of 3 is inside the band of 4 either side of zero.
+            Assert.Equal(ExpectedResponseOutcome.Uncertain, loaded.Prediction);
         }
 
         private static int AutoInitializedRuns;

@@ -3,13 +3,20 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Telmetra.StarDynasties.Engine;
+using Telmetra.StarDynasties.Engine.Claims;
 using Telmetra.StarDynasties.Engine.Creator;
 using Telmetra.StarDynasties.Engine.Creator.Editor;
 using Telmetra.StarDynasties.Engine.Creator.Story;
 using Telmetra.StarDynasties.Engine.Creator.Story.Context.Elements;
+using Telmetra.StarDynasties.Engine.Creator.Story.Effects;
 using Telmetra.StarDynasties.Engine.Creator.Story.Filter;
+using Telmetra.StarDynasties.Engine.Diagnostics;
 using Telmetra.StarDynasties.Engine.MurderSys;
+using Telmetra.StarDynasties.Engine.Punishment;
 using Telmetra.StarDynasties.Engine.SecuritySys;
+using Telmetra.StarDynasties.Engine.Simulation.Claims.Components;
+using Telmetra.StarDynasties.Engine.Simulation.Claims.Creator.Filters;
+using Telmetra.StarDynasties.Engine.Simulation.Installations;
 using Telmetra.StarDynasties.Engine.Simulation.OpinionSys.Creator;
 using Xunit;
 
@@ -81,7 +88,7 @@ namespace Engine.Tests
 
     }
 
-    /// <summary>The rules of the filters a story event's context rests on, on the shared game.</summary>
+    /// <summary>The rules of the filters a story event's context rests on, and what its effects do and say, on the shared game.</summary>
     [Collection("Game")]
     public class CreatorRuleTests
     {
@@ -137,6 +144,74 @@ namespace Engine.Tests
             range.SetValueX(tokens + 1);
             range.SetValueY(tokens + 1);
             Assert.False(filter.PassesFilter(attempt));
+        }
+
+        /// <summary>A new story of the given type on the shared game, played by the player on the target, with the given effect added.</summary>
+        StoryNodeEffect AddEffect<T>(string storyType, string effectType, T target) where T : class
+        {
+            var story = CreatorHelper.CreateNew().CreateNew(storyType);
+            var effects = CreatorTests.Walk(story).OfType<IEditorCollectionNode>().Single(n => n.Name == "Story Effects");
+            effects.AddChild(effectType);
+            ((Storylet)story).SetRefs((Storylet)story, Fixture.Game);
+            CreatorTests.Walk(story).OfType<RelatedEntity<Character>>().First().Entity = Fixture.Game.PlayerCharacter;
+            CreatorTests.Walk(story).OfType<RelatedEntity<T>>().Last().Entity = target;
+            return (StoryNodeEffect)effects.GetChild(0);
+        }
+
+        [Fact]
+        public void AnEmotionBlamedOnOthersButTooSmallToChangeOpinionsIsDescribedByItsIntensity()
+        {
+            var game = Fixture.Game;
+            // A ruling head who is not a leader is moved by nothing, so no opinion changes.
+            var target = game.Galaxy.AllCharacterList.First(c => c.IsAlive() && c.IsHead() && c.IsRuler() && !c.IsLeader() && c != game.PlayerCharacter);
+            var emotion = AddEffect("Story Event As Player Action On Character", "Add Emotion", target);
+            CreatorTests.Walk(emotion).OfType<IEditorDropdownPropertyNode>().Single(n => n.Name == "Effected Character(s)").SetSelectedIndex(1);
+            ((IEditorCollectionNode)CreatorTests.Walk(emotion).Single(n => n.Name == "Blamed Characters")).AddChild("Responsible Character");
+            Assert.Null(CreatorTests.Walk(emotion).OfType<IEditorStringPropertyNode>().Single(n => n.Name == "Modifiers").SetValue("IsHead--;IsRuler--"));
+
+            Assert.Contains("somewhat pleased", emotion.GetDescriptionScript());
+        }
+
+        [Fact]
+        public void TheRepairInstallationTaskIsDescribedAsARepair()
+        {
+            var game = Fixture.Game;
+            var home = game.PlayerHouse.HomeSystem;
+            var repair = AddEffect("Story Event As Player Action On Star System", "Do Repair Installation Assignment", home);
+            CreatorTests.Walk(repair).OfType<IEditorDropdownPropertyNode>().Single(n => n.Name == "Target StarSystem").SetSelectedIndex(0);
+            Assert.Null(CreatorTests.Walk(repair).OfType<IEditorStringPropertyNode>().Single(n => n.Name == "Installation ID").SetValue(home.Get<StarInstallations>().InstallationList[0].BlueprintID));
+
+            Assert.Contains("repair", repair.GetDescriptionScript());
+        }
+
+        [Fact]
+        public void AHumiliateEffectHumiliatesTheCharacterAndDoesNotTortureThem()
+        {
+            var game = Fixture.Game;
+            var torture = game.Domains.Get<PunishmentDom>().TortureCharacter;
+            var target = game.Galaxy.AllCharacterList.First(c => c.Location != null && c.Location.GetCurrentRuler() != game.PlayerCharacter && torture.CanBeTorturedByRuler(c));
+            var humiliate = AddEffect("Story Event As Player Action On Character", "Do Humiliate Character", target);
+            CreatorTests.Walk(humiliate).OfType<IEditorDropdownPropertyNode>().Single(n => n.Name == "Character").SetSelectedIndex(1);
+
+            Fixture.Player.RunQueued(() => game.Debug.Do(new DebugAction("Humiliate", () => humiliate.Do(null, null))));
+            var emotions = game.Domains.Get<EmotionDom>().AppendEmotions(target, new List<InternalEmotion>()).Select(e => e.Name).ToList();
+            Assert.Contains("Punishment.HumiliatedEmotion", emotions);
+            Assert.DoesNotContain("Punishment.PainEmotion", emotions);
+        }
+
+        [Fact]
+        public void ABaronFilterMatchesTheRulersClaimOnTheSystemTheyRule()
+        {
+            var rulers = Fixture.Game.Galaxy.AllCharacterList.Where(c => c.IsAlive() && c.IsRuler() && !c.IsLeader()).ToList();
+            Func<Character, ClaimStrength> ruling = c => c.Get<CharacterClaims>().GetRulingClaimStrength(c.GetHomeSystem());
+
+            Assert.Contains(rulers, c => ruling(c) == ClaimStrength.Strong);
+            Assert.All(rulers, c =>
+            {
+                Assert.Equal(ruling(c) == ClaimStrength.None, new IsBaronUpstart().PassesFilter(c));
+                Assert.Equal(ruling(c) == ClaimStrength.Weak, new IsBaronCredible().PassesFilter(c));
+                Assert.Equal(ruling(c) == ClaimStrength.Strong, new IsBaronRightful().PassesFilter(c));
+            });
         }
     }
 }

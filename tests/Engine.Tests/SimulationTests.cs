@@ -199,7 +199,7 @@ namespace Engine.Tests
         [Fact]
         public void AHouseMovedToNoHomeSystemIsToldItHasNoMaster()
         {
-            var game = new Game(43, Difficulty.Medium, null, false);
+            var game = Game;
             var core = game.Domains.Get<CoreDom>();
             var house = game.Galaxy.HouseList.First(h => h.IsEnabled && !h.IsRuling() && core.Traversal.GetMaster(h) != null);
             var master = core.Traversal.GetMaster(house);
@@ -214,7 +214,7 @@ namespace Engine.Tests
         [Fact]
         public void AMasterWithNoVassalNearAConqueredSystemKeepsItAndBearsTheAnnexation()
         {
-            var game = new Game(44, Difficulty.Medium, null, false);
+            var game = Game;
             var crime = new UnjustifiedAnnexationCrime(game);
             var morality = game.Domains.Get<MoralityDom>();
             Func<StarSystem, Faction> loser = s => s.Get<StarProximity>().NearbyFactionList.FirstOrDefault(f => f.League != s.Faction.League);

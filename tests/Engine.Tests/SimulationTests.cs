@@ -207,6 +207,7 @@ namespace Engine.Tests
             core.EdgeChanges.HouseMasterChangedEvent.Subscribe(changes);
 
             game.Events.ResolveEvent(() => core.EdgeChanges.ChangeHomeSystemOfHouse(house, null));
+            core.EdgeChanges.HouseMasterChangedEvent.Unsubscribe(changes);
 
             Assert.Contains((house, master, (House)null), changes.Seen);
         }
